@@ -1,0 +1,1 @@
+namespace Brivirel.ViewModels.Chart;

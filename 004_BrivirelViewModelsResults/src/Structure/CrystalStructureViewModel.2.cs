@@ -1,0 +1,509 @@
+using BaseLibrary.DependencyInjection;
+using BaseLibrary.Text;
+using Brivirel.Business.Results;
+using Brivirel.Business.Results.Runs;
+using Brivirel.Models.Basic;
+using Brivirel.Models.Results;
+using Brivirel.ViewModels.Base;
+using Brivirel.ViewModels.Results.Import;
+using ReactiveUI.Reactive;
+using Viewer3D;
+using Viewer3D.Crystal;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive;
+using System.Threading.Tasks;
+using Brivirel.Models.Results.Runs;
+using Pelrenia.Math;
+using Pelrenia.Results;
+
+namespace Brivirel.ViewModels.Results.Structure;
+
+/// <summary>
+/// View model of the crystal structure view.
+/// </summary>
+public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawingTarget {
+    /// <summary>
+    /// Background options in menu order.
+    /// </summary>
+    public static IReadOnlyList<string> BackgroundOptions => AppearancePresets.Backgrounds;
+
+    /// <summary>
+    /// Outline options in menu order.
+    /// </summary>
+    public static IReadOnlyList<string> OutlineOptions => AppearancePresets.Outlines;
+
+    /// <summary>
+    /// Color-scheme options in menu order.
+    /// </summary>
+    public static IReadOnlyList<string> ColorSchemeOptions => AppearancePresets.ColorSchemes;
+
+    /// <summary>
+    /// Label mode options in menu order.
+    /// </summary>
+    public static IReadOnlyList<string> LabelTextOptions => AppearancePresets.LabelTexts;
+
+    /// <summary>
+    /// The predefined colors a selected object can be assigned.
+    /// </summary>
+    public static IReadOnlyList<AppearanceColorOption> ColorOptions => AppearancePresets.Colors;
+
+    /// <summary>
+    /// Standard bond-length cutoff presets.
+    /// </summary>
+    public static IReadOnlyList<string> BondLengthOptions { get; } = new[] {
+        "Off", "CCDC ×1.0", "CCDC ×1.1", "CCDC ×1.2",
+    };
+
+    /// <summary>
+    /// Preset names, alphabetically.
+    /// </summary>
+    public static IReadOnlyList<string> PresetNames { get; }
+
+    /// <summary>
+    /// True when the current import-base structure was open in an earlier
+    /// session and restored from the app preferences store. False means
+    /// the host seeded or resynced the controller in this session.
+    /// </summary>
+    public bool KeepUserAppearance { get; init; }
+
+    /// <summary>
+    /// True when the current base result was open in an earlier session,
+    /// so its view tabs should restore their own remembered view from the
+    /// same app preferences store.
+    /// </summary>
+    public bool KeepViewChoices { get; init; }
+
+    /// <summary>
+    /// True when chart/color numbering must persist across structures.
+    /// </summary>
+    public bool LockColorScheme { get; init; }
+
+    /// <summary>
+    /// Selected atom ids in full-structure order.
+    /// </summary>
+    public IReadOnlyList<int> SelectedItemIds {
+        get => dbv;
+        // MemberNotNull tells the nullable analysis that the backing field is assigned once the
+        // setter runs. Constructors that go through this setter therefore satisfy the non-null
+        // contract without assigning the field directly. The same pattern holds for the other
+        // string and list properties below.
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dbv))] private set => this.RaiseAndSetIfChanged(ref dbv, value);
+    }
+
+    /// <summary>
+    /// True when the selection is non-empty.
+    /// </summary>
+    public bool HasSelection {
+        get => dev;
+        // RaiseAndSetIfChanged raises a change notification only when the value actually differs,
+        // so reassigning the same value does not refire bindings or subscribers.
+        private set => this.RaiseAndSetIfChanged(ref dev, value);
+    }
+
+    /// <summary>
+    /// Number of atoms hidden from the view.
+    /// </summary>
+    public int HiddenAtomCount {
+        get => dew;
+        private set => this.RaiseAndSetIfChanged(ref dew, value);
+    }
+
+    /// <summary>
+    /// Compact label for the hidden atom count, empty when none hidden.
+    /// </summary>
+    public string HiddenAtomsText {
+        get => dbw;
+        // Like the other MemberNotNull setters, assigning through this property counts as
+        // initializing the backing field for nullable analysis.
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dbw))] private set => this.RaiseAndSetIfChanged(ref dbw, value);
+    }
+
+    /// <summary>
+    /// Element color key of the current scene (empty when no colored atoms).
+    /// </summary>
+    public IReadOnlyList<ColorLegendEntry> ColorLegend {
+        get => dbx;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dbx))] private set => this.RaiseAndSetIfChanged(ref dbx, value);
+    }
+
+    /// <summary>
+    /// True when atoms are visible in the structure view.
+    /// </summary>
+    public bool ShowAtoms {
+        get => dby;
+        // Public setter so two-way bindings from the view can toggle it. Subscribers see a change
+        // notification only on an actual value change.
+        set => this.RaiseAndSetIfChanged(ref dby, value);
+    }
+
+    /// <summary>
+    /// True when bonds are drawn (mirrored on the controller).
+    /// </summary>
+    public bool ShowBonds {
+        get => dbz;
+        set => this.RaiseAndSetIfChanged(ref dbz, value);
+    }
+
+    /// <summary>
+    /// True when the unit cell frame is visible.
+    /// </summary>
+    public bool ShowCell {
+        get => dca;
+        set => this.RaiseAndSetIfChanged(ref dca, value);
+    }
+
+    /// <summary>
+    /// True when cation-centred coordination polyhedra are shown (mirrored
+    /// on the controller).
+    /// </summary>
+    public bool ShowPolyhedronCenters {
+        get => dcb;
+        set => this.RaiseAndSetIfChanged(ref dcb, value);
+    }
+
+    /// <summary>
+    /// Selected color-scheme menu index (mirrored on the controller).
+    /// </summary>
+    public int ColorSchemeIndex {
+        get => dex;
+        // Holds a menu index into ColorSchemeOptions. The setter does not check the range, so
+        // callers must keep it within the list's bounds.
+        set => this.RaiseAndSetIfChanged(ref dex, value);
+    }
+
+    /// <summary>
+    /// Selected label mode index (mirrored on the controller).
+    /// </summary>
+    public int LabelTextIndex {
+        // Holds an index into LabelTextOptions. The setter does not check the range.
+        get => dey;
+        set => this.RaiseAndSetIfChanged(ref dey, value);
+    }
+
+    /// <summary>
+    /// Label size in scene units (mirrored on the controller).
+    /// </summary>
+    public double LabelSize {
+        get => dcc;
+        set => this.RaiseAndSetIfChanged(ref dcc, value);
+    }
+
+    /// <summary>
+    /// Selected background menu index (mirrored on the controller).
+    /// </summary>
+    public int BackgroundIndex {
+        get => dez;
+        // Holds an index into BackgroundOptions. The setter does not check the range.
+        set => this.RaiseAndSetIfChanged(ref dez, value);
+    }
+
+    /// <summary>
+    /// Selected outline menu index (mirrored on the controller).
+    /// </summary>
+    public int OutlineIndex {
+        // Holds an index into OutlineOptions. The setter does not check the range.
+        get => dfa;
+        set => this.RaiseAndSetIfChanged(ref dfa, value);
+    }
+
+    /// <summary>
+    /// Background color driving the scene host, or null for the default dark gray.
+    /// </summary>
+    public Rgba? SceneBackground {
+        get => dfb;
+        // Null is a meaningful value here (the default background), so bindings must handle null
+        // rather than treat it as unset.
+        private set => this.RaiseAndSetIfChanged(ref dfb, value);
+    }
+
+    /// <summary>
+    /// Cell edge width driving the scene host, or null when there is no cell.
+    /// </summary>
+    public double? OutlineWidth {
+        get => dfc;
+        // Null means there is no cell to outline, distinct from a width of zero.
+        private set => this.RaiseAndSetIfChanged(ref dfc, value);
+    }
+
+    /// <summary>
+    /// Appearance scope backed by this view's selection-bar text boxes.
+    /// </summary>
+    public AppearanceContextKind ContextKind {
+        get => dfd;
+        private set => this.RaiseAndSetIfChanged(ref dfd, value);
+    }
+
+    /// <summary>
+    /// Hint shown in the hide-element selection bar box.
+    /// </summary>
+    public string HideElementText {
+        get => dcd;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcd))] private set => this.RaiseAndSetIfChanged(ref dcd, value);
+    }
+
+    /// <summary>
+    /// Hint shown in the hide-site selection bar box.
+    /// </summary>
+    public string HideSiteText {
+        get => dce;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dce))] private set => this.RaiseAndSetIfChanged(ref dce, value);
+    }
+
+    /// <summary>
+    /// Hint shown in the show-only-site selection bar box.
+    /// </summary>
+    public string ShowOnlySiteText {
+        get => dcf;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcf))] private set => this.RaiseAndSetIfChanged(ref dcf, value);
+    }
+
+    /// <summary>
+    /// Hint shown on the no-bonds selection actions for site labels.
+    /// </summary>
+    public string NoBondsSiteText {
+        get => dcg;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcg))] private set => this.RaiseAndSetIfChanged(ref dcg, value);
+    }
+
+    /// <summary>
+    /// Hint shown on the no-bonds selection actions for element labels.
+    /// </summary>
+    public string NoBondsElementText {
+        get => dch;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dch))] private set => this.RaiseAndSetIfChanged(ref dch, value);
+    }
+
+    /// <summary>
+    /// Command that applies a bond-length cutoff preset.
+    /// </summary>
+    public ReactiveCommand<string, Unit> BondLengthCommand { get; private set; }
+
+    /// <summary>
+    /// True while the selection still contains at least one live bond.
+    /// </summary>
+    public bool CanDeleteSelectedBonds {
+        get => dfe;
+        private set => this.RaiseAndSetIfChanged(ref dfe, value);
+    }
+
+    /// <summary>
+    /// State hint for the delete-bonds selection action.
+    /// </summary>
+    public string DeleteBondTip {
+        get => dci;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dci))] private set => this.RaiseAndSetIfChanged(ref dci, value);
+    }
+
+    /// <summary>
+    /// Number of bonds removed from the current structure.
+    /// </summary>
+    public int RemovedBondCount {
+        get => dff;
+        private set => this.RaiseAndSetIfChanged(ref dff, value);
+    }
+
+    /// <summary>
+    /// True when at least one bond was removed.
+    /// </summary>
+    public bool HasRemovedBonds {
+        get => dfg;
+        private set => this.RaiseAndSetIfChanged(ref dfg, value);
+    }
+
+    /// <summary>
+    /// Footer count/status hint for explicit bond restoration.
+    /// </summary>
+    public string RestoreBondsText {
+        get => dcj;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcj))] private set => this.RaiseAndSetIfChanged(ref dcj, value);
+    }
+
+    /// <summary>
+    /// State hint for the restore-bonds action.
+    /// </summary>
+    public string RestoreBondsTip {
+        get => dck;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dck))] private set => this.RaiseAndSetIfChanged(ref dck, value);
+    }
+
+    /// <summary>
+    /// Deletes the bonds of the selected atoms.
+    /// </summary>
+    public ReactiveCommand<Unit, Unit> DeleteBondsCommand { get; private set; }
+
+    /// <summary>
+    /// Restores all removed bonds.
+    /// </summary>
+    public ReactiveCommand<Unit, Unit> RestoreAllBondsCommand { get; private set; }
+
+    /// <summary>
+    /// True when an undo step is available.
+    /// </summary>
+    public bool CanUndo {
+        get => dfh;
+        private set => this.RaiseAndSetIfChanged(ref dfh, value);
+    }
+
+    /// <summary>
+    /// True when a redo step is available.
+    /// </summary>
+    public bool CanRedo {
+        get => dfi;
+        private set => this.RaiseAndSetIfChanged(ref dfi, value);
+    }
+
+    /// <summary>
+    /// Bound rows of the Appearance page's individual-atoms section.
+    /// </summary>
+    public IReadOnlyList<AppearanceRowOption> AtomRows {
+        get => dcl;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcl))] private set => this.RaiseAndSetIfChanged(ref dcl, value);
+    }
+
+    /// <summary>
+    /// Bound rows of the Appearance page's polyhedra section.
+    /// </summary>
+    public IReadOnlyList<AppearanceRowOption> PolyhedronRows {
+        get => dcm;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcm))] private set => this.RaiseAndSetIfChanged(ref dcm, value);
+    }
+
+    /// <summary>
+    /// Appearance action applied by the contextual bar and Appearance page.
+    /// </summary>
+    public ReactiveCommand<string, Unit> AppearanceActionCommand { get; private set; }
+
+    /// <summary>
+    /// SetColor command used by typed verbs and the right-click menu.
+    /// </summary>
+    public ReactiveCommand<AppearanceColorOption, Unit> ColorCommand { get; private set; }
+
+    /// <summary>
+    /// SetOpacity command used by typed verbs and the right-click menu.
+    /// </summary>
+    public ReactiveCommand<string, Unit> OpacityCommand { get; private set; }
+
+    /// <summary>
+    /// Runs the Appearance page's hide-selection backend.
+    /// </summary>
+    public ReactiveCommand<Unit, Unit> HideSelectionCommand { get; private set; }
+
+    /// <summary>
+    /// Runs the Appearance page's show-all backend.
+    /// </summary>
+    public ReactiveCommand<Unit, Unit> ShowAllCommand { get; private set; }
+
+    /// <summary>
+    /// Runs the Appearance page's undo backend.
+    /// </summary>
+    public ReactiveCommand<Unit, Unit> UndoCommand { get; private set; }
+
+    /// <summary>
+    /// Runs the Appearance page's redo backend.
+    /// </summary>
+    public ReactiveCommand<Unit, Unit> RedoCommand { get; private set; }
+
+    /// <summary>
+    /// Runs the Appearance page's clear-selection backend.
+    /// </summary>
+    public ReactiveCommand<Unit, Unit> ClearSelectionCommand { get; private set; }
+
+    /// <summary>
+    /// Applies the selected named preset to the active unit.
+    /// </summary>
+    public ReactiveCommand<string, Unit> ApplyPresetCommand { get; private set; }
+
+    /// <summary>
+    /// Applies one choice from a specific surface row's chip.
+    /// </summary>
+    public ReactiveCommand<AppearanceRowColorChoice, Unit> RowColorCommand { get; private set; }
+
+    /// <summary>
+    /// Key under which the appearance of the current structure is stored.
+    /// </summary>
+    public string AppearanceKey { get; set; }
+
+    /// <summary>
+    /// Internal so other code in the assembly can use the same store instance this view model
+    /// resolved.
+    /// </summary>
+    internal IStructureAppearanceStore AppearanceStore {
+        get {
+            // Resolved lazily on first access and cached in the field, so the container is
+            // consulted at most once per instance. Later reads reuse the same store even if the
+            // container registration changes.
+            return appearanceStore ?? (appearanceStore = Locator.ConstantContainer.Resolve<IStructureAppearanceStore>());
+        }
+    }
+
+    internal CrystalAppearance Appearance {
+        get {
+            // Returns whatever appearance.Current holds at the moment of the call. Callers that
+            // read it twice may see different objects if the current appearance is replaced in
+            // between.
+            return appearance.Current;
+        }
+    }
+
+    /// <summary>
+    /// Only this class can set it; outside code can read it but not change it.
+    /// </summary>
+    internal bool AppearanceCameFromStore { get; private set; }
+
+    /// <summary>
+    /// Reports progress in FramesNotice before the await, then replaces it with the outcome. Every
+    /// outcome, including a thrown exception, goes through Notify, so the notice never stays stuck
+    /// on the progress text.
+    /// </summary>
+    private async Task SaveFramesAsync() {
+        // Set first so the bound notice shows work in progress while the export runs. Notify later
+        // overwrites it with the final message.
+        FramesNotice = "Saving frames...";
+
+        try {
+            // The export is awaited here, so any exception it raises surfaces in the catch below
+            // rather than escaping the command.
+            SaveFramesResult result = await FileExportServices.SaveFrames(System.Text.Encoding.UTF8);
+
+            // Only Ok counts as success. NothingSelected and Stopped get their own wording, and
+            // any other or future result value falls through to the generic failure text.
+            switch(result) {
+                case SaveFramesResult.NothingSelected:
+                    Notify("No frame to save", false);
+
+                    break;
+                case SaveFramesResult.Stopped:
+                    Notify("Save aborted", false);
+
+                    break;
+                case SaveFramesResult.Ok:
+                    Notify("Frames saved", true);
+
+                    break;
+                // Catches any result value not listed above, so a new enum member still produces a
+                // failure notice rather than no notice at all.
+                default:
+                    Notify("Frames not saved", false);
+
+                    break;
+            }
+        } catch(Exception e) {
+            // The exception message is prefixed and then shortened with ShortDescription(70) so a
+            // long message still fits the notice area. The exception is not rethrown, so a failed
+            // save is reported only through the notice and the notification.
+            Notify(("Frames not saved: " + e.Message).ShortDescription(70), false);
+        }
+    }
+
+    /// <summary>
+    /// Single exit point for frame-save feedback. It keeps the on-view FramesNotice and the
+    /// notification log in agreement, because both always receive the same text. The ok flag is
+    /// passed through to AddNotification unchanged.
+    /// </summary>
+    private void Notify(string text, bool ok) {
+        FramesNotice = text;
+        AddNotification(NotificationTopic.DebugInformation, text, ok);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Brivirel.ViewModels.Tools.Diffractometer;
+
+/// <summary>
+/// Turns an FPA export into the text written out for it.
+/// </summary>
+public interface IFpaExportTextService
+{
+    string Write(Pelrenia.Diffractometer.FpaExport export);
+}

@@ -1,0 +1,10 @@
+namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
+
+using Pelrenia.Diffractometer;
+using System.Text.Json.Serialization;
+
+[JsonSourceGenerationOptions(WriteIndented = true, UseStringEnumConverter = true, NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals, Converters = [typeof(GoniometerModeNameConverter)])]
+[JsonSerializable(typeof(DiffractometerOptionsState))]
+internal sealed partial class DiffractometerOptionsStateJsonContext : JsonSerializerContext
+{
+}

@@ -1,0 +1,16 @@
+using System.Text.Json.Serialization;
+
+namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
+
+/// <summary>
+/// Генератор сериализаторов настроек схемы дифрактометра.
+/// </summary>
+[JsonSourceGenerationOptions(
+        WriteIndented = true,
+        UseStringEnumConverter = true,
+        NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
+        Converters = [typeof(GoniometerModeNameConverter)])]
+[JsonSerializable(typeof(DiffractometerOptionsState))]
+internal sealed partial class DiffractometerOptionsStateJsonContext : JsonSerializerContext
+{
+}

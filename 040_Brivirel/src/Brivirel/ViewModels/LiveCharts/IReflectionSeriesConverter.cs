@@ -1,0 +1,18 @@
+using BaseLibrary.Core.Base.Base.Observable;
+using LiveChartsCore;
+using LiveChartsCore.Defaults;
+using LiveChartsCore.SkiaSharpView;
+using Brivirel.Models.Basic;
+using ReactiveUI.Reactive;
+using System.Collections.ObjectModel;
+using ObservableReflection = BaseLibrary.Core.Base.Base.Observable.ObservableReflection<string>;
+
+namespace Brivirel.ViewModels.LiveCharts{
+    /// <summary>
+    /// Converts a series collection, turning series built on ObservableReflection values into
+    /// series built on ObservablePoint values.
+    /// </summary>
+    public interface IReflectionSeriesConverter{
+        ObservableCollection<ISeries> TransformObservableReflectionToObservablePointSeries(ObservableCollection<ISeries> series);
+    }
+}

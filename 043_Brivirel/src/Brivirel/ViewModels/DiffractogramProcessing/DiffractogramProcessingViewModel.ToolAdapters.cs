@@ -1,0 +1,8 @@
+using Brivirel.Models.DiffractogramProcessing;
+using Brivirel.ViewModels.Tools;
+
+namespace Brivirel.ViewModels.DiffractogramProcessing;
+
+public sealed partial class DiffractogramProcessingViewModel
+{
+}

@@ -1,0 +1,6 @@
+namespace Pelrenia.Diffractometer;
+
+/// <summary>Base type for sample geometries.</summary>
+public abstract record SampleBase
+{
+}

@@ -1,0 +1,9 @@
+    using Pelrenia.Results;
+    using System.Text.Json.Serialization;
+
+    namespace Brivirel.Models.Results
+    {
+        [JsonSerializable(typeof(RefinementModelSnapshot))]
+        [JsonSourceGenerationOptions(WriteIndented = true, DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull, NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals)]
+        public partial class RefinementModelJsonContext : JsonSerializerContext { }
+    }

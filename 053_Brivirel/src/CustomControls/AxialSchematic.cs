@@ -1,0 +1,8 @@
+namespace Brivirel.CustomControls;
+
+/// <summary>
+/// The axial data-flow schematic.
+/// </summary>
+public sealed class AxialSchematic : SchematicControlBase
+{
+}

@@ -1,0 +1,23 @@
+namespace Brivirel.Services;
+
+/// <summary>Shell-owned column header value retaining the exact title plus operator-facing explanation.</summary>
+public sealed class ColumnHeaderInfo
+{
+    /// <summary>
+    /// The title may be empty but not null, while the tooltip must contain visible text.
+    /// </summary>
+    public ColumnHeaderInfo(string title, string tooltip)
+    {
+        ArgumentNullException.ThrowIfNull(title);
+        ArgumentException.ThrowIfNullOrWhiteSpace(tooltip);
+        Title = title;
+        Tooltip = tooltip;
+    }
+
+    public string Title { get; }
+    public string Tooltip { get; }
+    /// <summary>
+    /// Returning the title lets list and header controls display the object directly.
+    /// </summary>
+    public override string ToString() => Title;
+}
