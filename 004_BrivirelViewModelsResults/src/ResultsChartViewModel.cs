@@ -16,7 +16,7 @@ using LiveChartsCore.SkiaSharpView.VisualElements;
 using Brivirel.Models.Results;
 using Brivirel.ViewModels.Works;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia;
 using Pelrenia.Objects.Profiles;

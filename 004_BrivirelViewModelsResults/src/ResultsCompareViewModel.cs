@@ -14,7 +14,7 @@ using Brivirel.Models.Basic;
 using Brivirel.Models.Results;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.Analysis;
 using Pelrenia.Runs;
 

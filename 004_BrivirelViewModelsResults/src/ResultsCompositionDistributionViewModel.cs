@@ -5,7 +5,7 @@ using BaseLibrary.Numbers;
 using ElmeVex;
 using EvroMex;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.Results;
 
 namespace Brivirel.ViewModels.Results;

@@ -8,8 +8,8 @@ using Brivirel.Models.Basic;
 using Brivirel.Models.Results;
 using Brivirel.ViewModels.Base;
 
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 using Pelrenia.Results;

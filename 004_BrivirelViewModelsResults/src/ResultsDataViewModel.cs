@@ -4,8 +4,8 @@ using System.Reactive.Subjects;
 
 using BaseLibrary.Collections;
 
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 
 using Pelrenia.Results;
 

@@ -16,7 +16,7 @@ using Brivirel.Models.Results;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Chart;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Analysis;
 using Pelrenia.Runs;

@@ -18,7 +18,7 @@ using Pelrenia.Runs;
 using Brivirel.ViewModels.Works;
 using ReactiveUI;
 using ReactiveUI.Binding;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 
 namespace Brivirel.ViewModels.Results;
 

@@ -8,8 +8,8 @@ using DynamicData;
 using Brivirel.Models.Basic;
 using Brivirel.Models.Results;
 using ReactiveUI;
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using Pelrenia.Math.Nodes;
 using Pelrenia.Results;
 

@@ -10,8 +10,8 @@ using BaseLibrary.Collections;
 using BaseLibrary.Numbers;
 using DynamicData;
 using Brivirel.Models.Results;
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Results;
 

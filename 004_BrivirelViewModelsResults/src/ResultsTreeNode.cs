@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using SolteLin.NavigationBar.Model;
 using Brivirel.Models.Results;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.Results;

@@ -9,8 +9,8 @@ using EvroMex;
 using Brivirel.Business.Results;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.Results

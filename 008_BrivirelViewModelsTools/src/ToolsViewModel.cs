@@ -14,7 +14,7 @@ using Brivirel.ViewModels.Tools.Crystallography;
 using Brivirel.ViewModels.Tools.Diffractometer;
 using Brivirel.ViewModels.Tools.DiffractionSimulator;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.Tools

@@ -1,5 +1,5 @@
 using ReactiveUI.SourceGenerators;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 
 namespace ElmeVex;
 public partial class GetOneTextEntryViewModel : ReactiveObject {

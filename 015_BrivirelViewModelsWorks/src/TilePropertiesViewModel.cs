@@ -9,7 +9,7 @@ using System.Reactive.Linq;
 using Brivirel.Models.HubWorks;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 
 namespace Brivirel.ViewModels.Works;
 #pragma warning disable CS8618

@@ -1,7 +1,7 @@
 using Brivirel.Models.Basic;
 using Brivirel.Models.HubWorks;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

@@ -4,7 +4,7 @@ using System.Reactive;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.LiveCharts;
 using ReactiveUI.SourceGenerators;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using SkiaSharp;
 
 using TorrerenColors = BaseLibrary.Colors;

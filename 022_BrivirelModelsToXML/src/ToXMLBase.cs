@@ -1,7 +1,7 @@
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using System.CodeDom.Compiler;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;

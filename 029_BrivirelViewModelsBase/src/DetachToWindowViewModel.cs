@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Reactive;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.Base;

@@ -7,8 +7,8 @@ using Brivirel.Models.Basic;
 using Brivirel.Models.ToXML;
 using ReactiveUI;
 using ReactiveUI.Binding; // Para WhenAnyValueUnsafe
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using System;
 using System.IO;
 using System.Linq.Expressions;

@@ -11,8 +11,8 @@ using ElmeVex;
 using EvroMex;
 using Brivirel.Models.ToXML;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using Pelrenia;
 
 namespace Brivirel.ViewModels.Pelrenia;

@@ -12,7 +12,7 @@ using Brivirel.Models.ToXML;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.LiveCharts.ViewModels;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Agent.Knowledge;
 using Pelrenia.Basic;

@@ -9,7 +9,7 @@ using Brivirel.Desktop.Services;
 using Brivirel.Models.Basic;
 using Brivirel.Services;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Avalonia.Reactive;
+using ReactiveUI.Avalonia;
 using System;
 using System.Reactive.Concurrency;
 using System.Threading;

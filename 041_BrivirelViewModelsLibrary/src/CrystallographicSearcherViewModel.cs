@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 using Brivirel.Models.COD;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Crystallography;
 using Lattice = Pelrenia.Crystallography.Symbols.Lattice;

@@ -24,7 +24,7 @@ namespace Brivirel.ViewModels.Library
     using ElmeVex;
     using EvroMex;
     using ReactiveUI;
-    using ReactiveUI.Reactive;
+    using ReactiveUI;
 
     public class LibraryCodViewModel : ViewModelPageBase
     {

@@ -12,7 +12,7 @@ using ElmeVex;
 using EvroMex;
 
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 using Brivirel.Business.Files;

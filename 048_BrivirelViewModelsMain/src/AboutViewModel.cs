@@ -4,7 +4,7 @@ using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using ElmeVex;
 using EvroMex;

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Workspace;
 using Brivirel.ViewModels.Base;

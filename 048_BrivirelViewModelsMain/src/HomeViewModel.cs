@@ -15,7 +15,7 @@ using Brivirel.Models.COD;
 using Brivirel.Models.HubWorks;
 using Brivirel.ViewModels.Base;
 using ReactiveUI.Binding;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 /// <summary>

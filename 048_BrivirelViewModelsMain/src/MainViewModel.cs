@@ -21,9 +21,9 @@ using Brivirel.Models.Basic;
 using Brivirel.Models.Job;
 using Brivirel.Models.ToXML;
 using ReactiveUI.Binding;
-using ReactiveUI.Binding.Reactive;
+using ReactiveUI.Binding;
 using ReactiveUI.SourceGenerators;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.Runs;
 
 namespace Brivirel.ViewModels.Main

@@ -3,7 +3,7 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 
 namespace Brivirel.ViewModels.Main
 {

@@ -1,7 +1,7 @@
 using Brivirel.Business.Results;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using System.Collections.ObjectModel;
 using System.Reactive;

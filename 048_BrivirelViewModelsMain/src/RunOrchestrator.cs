@@ -14,7 +14,7 @@ using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.LiveCharts;
 using Brivirel.ViewModels.Results;
 using Brivirel.ViewModels.Pelrenia;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia;
 using Pelrenia.Results;
 using Pelrenia.Runs;

@@ -7,7 +7,7 @@ using System.Reactive.Linq;
 using Brivirel.Business.COD;
 using Brivirel.Models.Basic;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.Main

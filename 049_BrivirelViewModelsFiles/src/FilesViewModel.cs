@@ -12,8 +12,8 @@ using Brivirel.Business.Files;
 using Brivirel.ViewModels.Base;
 using Brivirel.Models.Files;
 using ReactiveUI;
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.Files;

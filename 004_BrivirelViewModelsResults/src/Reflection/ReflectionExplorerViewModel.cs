@@ -15,7 +15,7 @@ using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.DiffractogramProcessing;
 using Brivirel.ViewModels.Results.Structure;
 using Brivirel.ViewModels.Tools.DiffractionSimulator;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.CIF;
 using Viewer3D;
 using Viewer3D.Crystal;

@@ -3,7 +3,7 @@ using System.Reactive.Linq;
 using BaseLibrary.Math;
 using ReactiveUI.SourceGenerators;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.CIF;
 using Pelrenia.Math;
 using Viewer3D;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Viewer3D;
 
 namespace Brivirel.ViewModels.Results.Structure;

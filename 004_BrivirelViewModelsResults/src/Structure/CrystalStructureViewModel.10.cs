@@ -1,8 +1,8 @@
 using System.Collections.Immutable;
 using System.Globalization;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using Viewer3D;
 using Viewer3D.Crystal;
 

@@ -6,7 +6,7 @@ using Brivirel.Models.Basic;
 using Brivirel.Models.Results;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results.Import;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Viewer3D;
 using Viewer3D.Crystal;
 using System;

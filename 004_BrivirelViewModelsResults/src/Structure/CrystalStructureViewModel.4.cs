@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.DiffractogramProcessing;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Viewer3D;
 using Viewer3D.Crystal;
 

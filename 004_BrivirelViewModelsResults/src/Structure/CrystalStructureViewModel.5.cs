@@ -4,7 +4,7 @@ using System.Linq;
 
 using Brivirel.ViewModels.Base;
 
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 using Viewer3D;

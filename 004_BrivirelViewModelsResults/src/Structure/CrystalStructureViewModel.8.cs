@@ -9,7 +9,7 @@ using Brivirel.Models.Results;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.DiffractogramProcessing;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Results;
 using Pelrenia.Results.Text;

@@ -10,7 +10,7 @@ using System.Text.Json;
 using System.Threading;
 using LiveChartsCore;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Analysis;
 using Brivirel.Business.Reporting;

@@ -19,7 +19,7 @@ using Brivirel.ViewModels.Results.Structure;
 using Brivirel.ViewModels.Tools.Crystallography;
 using Brivirel.ViewModels.Tools.Selection;
 using ReactiveUI.Binding;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using SkiaSharp;
 using Pelrenia.CIF;
 using Pelrenia.Objects.ObjectsBase;

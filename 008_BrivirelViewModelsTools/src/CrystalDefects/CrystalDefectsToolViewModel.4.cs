@@ -13,7 +13,7 @@ using Brivirel.Business.Crystals.Presets;
 using Brivirel.Models.Basic;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results.Structure;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.CIF;
 using Pelrenia.Objects.Crystallography.Defects;
 using Viewer3D;

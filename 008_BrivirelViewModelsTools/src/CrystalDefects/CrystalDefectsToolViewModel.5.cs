@@ -3,7 +3,7 @@ using System.Reactive.Linq;
 using BaseLibrary.DependencyInjection;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results.Structure;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.Objects.Crystallography;
 using Pelrenia.Objects.Crystallography.Defects;
 using Viewer3D;

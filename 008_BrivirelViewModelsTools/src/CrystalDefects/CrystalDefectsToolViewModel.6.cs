@@ -4,7 +4,7 @@ using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results;
 using Brivirel.ViewModels.Results.Structure;
 using ReactiveUI.Binding;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.Objects.Crystallography.Defects;
 
 namespace Brivirel.ViewModels.Tools.CrystalDefects;

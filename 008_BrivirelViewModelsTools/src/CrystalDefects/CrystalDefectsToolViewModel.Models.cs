@@ -3,7 +3,7 @@ namespace Brivirel.ViewModels.Tools.CrystalDefects;
 using System.Numerics;
 using System.Reactive.Linq;
 using ReactiveUI;
-using ReactiveUI.Binding.Reactive;
+using ReactiveUI.Binding;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Objects.Crystallography.Defects;
 

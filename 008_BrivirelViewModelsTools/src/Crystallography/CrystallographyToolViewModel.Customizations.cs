@@ -10,7 +10,7 @@ using Brivirel.Business.Crystals.Presets;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Library;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.CIF;
 using UiThread = BaseLibrary.IUIThreadServices;

@@ -14,7 +14,7 @@ using Brivirel.Models.Basic;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results.Structure;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.CIF;
 using Viewer3D.Crystal;

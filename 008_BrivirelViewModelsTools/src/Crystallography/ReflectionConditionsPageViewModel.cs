@@ -9,8 +9,8 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using BaseLibrary;
-using ReactiveUI.Reactive;
-using ReactiveUI.Binding.Reactive;
+using ReactiveUI;
+using ReactiveUI.Binding;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.CIF;
 

@@ -30,11 +30,11 @@ using Pelrenia.Objects.Atoms;
 using Pelrenia.Objects.Atoms.Extensions;
 using Pelrenia.Results;
 using Pelrenia.SearchMatch;
-using ReactiveUI.Primitives.Reactive;
+using ReactiveUI.Primitives;
 
 using CrystallographicCell = Pelrenia.Objects.Crystallography.CrystallographicCell;
 using CrystallographyCellExtensions = Pelrenia.Objects.Crystallography.Extensions.CrystallographyCellExtensions;
-using ReactiveCommand = ReactiveUI.Reactive.ReactiveCommand;
+using ReactiveCommand = ReactiveUI.ReactiveCommand;
 using Unit = System.Reactive.Unit;
 
 namespace Brivirel.ViewModels.Tools.DiffractionSimulator;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Reactive;
 using System.Threading.Tasks;
 using Brivirel.ViewModels.Results.Structure;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.CIF;
 
 namespace Brivirel.ViewModels.Tools.DiffractionSimulator;

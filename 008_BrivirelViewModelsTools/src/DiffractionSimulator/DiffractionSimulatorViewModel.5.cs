@@ -2,8 +2,8 @@
 using System;
 using System.Collections.Generic;
 using ReactiveUI;
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results.Reflection;

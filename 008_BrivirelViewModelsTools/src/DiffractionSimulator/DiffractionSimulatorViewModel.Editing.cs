@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using Brivirel.Business.Crystals.Presets;
 using Brivirel.ViewModels.Results.Structure;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.CIF;
 

@@ -6,7 +6,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using Brivirel.ViewModels.Results.Structure;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.CIF;
 using Pelrenia.SearchMatch;

@@ -7,7 +7,7 @@ using Brivirel.ViewModels.Results.Structure;
 using Brivirel.ViewModels.Tools.Crystallography;
 using Brivirel.ViewModels.Tools.DiffractionSimulator.Acquisition;
 using ReactiveUI.Binding;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.CIF;
 using Pelrenia.Diffractometer;
 using Pelrenia.SearchMatch;

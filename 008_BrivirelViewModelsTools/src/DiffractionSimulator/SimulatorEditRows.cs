@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 
 namespace Brivirel.ViewModels.Tools.DiffractionSimulator;
 

@@ -4,7 +4,7 @@ using BaseLibrary;
 using Brivirel.Business.Results;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Diffractometer;
 using Pelrenia.Diffractometer.Inscription;

@@ -14,7 +14,7 @@ using BaseLibrary.DependencyInjection;
 using ElmeVex;
 using EvroMex;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.Diffractometer;
 using Pelrenia.Diffractometer.Inscription;
 using Brivirel.ViewModels.Base;

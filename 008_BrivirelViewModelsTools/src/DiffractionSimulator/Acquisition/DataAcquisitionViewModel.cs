@@ -1,8 +1,8 @@
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results;
 using Brivirel.ViewModels.Tools.Diffractometer.Scene;
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Diffractometer;
 using Pelrenia.SearchMatch;

@@ -11,7 +11,7 @@ using BaseLibrary.DependencyInjection;
 using ElmeVex;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Base.Forms;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.Diffractometer;
 
 namespace Brivirel.ViewModels.Tools.Diffractometer.ActiveWork

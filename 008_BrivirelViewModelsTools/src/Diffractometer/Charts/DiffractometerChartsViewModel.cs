@@ -1,6 +1,6 @@
 using LiveChartsCore.Defaults;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia.Diffractometer;
 using SkiaSharp;
 using System.Reactive;

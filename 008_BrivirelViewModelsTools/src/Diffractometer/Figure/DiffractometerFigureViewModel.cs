@@ -5,7 +5,7 @@ using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Base.Forms;
 using Brivirel.ViewModels.Tools.Diffractometer.Options;
 using ReactiveUI.Binding;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using System.Diagnostics.CodeAnalysis;
 using System.Reactive;

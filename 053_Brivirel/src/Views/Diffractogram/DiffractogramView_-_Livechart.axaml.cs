@@ -23,7 +23,7 @@ using LiveChartsCore.Kernel.Sketches;
 using LiveChartsCore.Measure;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Avalonia;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using System.CodeDom.Compiler;
 using System.Threading.Tasks;
 using System.Windows.Input;

@@ -17,7 +17,7 @@ using Brivirel.CustomControls;
 using Brivirel.Models.HubWorks;
 using Brivirel.ViewModels.Library;
 using Brivirel.ViewModels.Works;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 
 namespace Brivirel.Views.Library
 {

@@ -7,8 +7,8 @@ using System.Reactive.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using Brivirel.ViewModels.Pelrenia;
-using ReactiveUI.Reactive;
-using ReactiveUI.Binding.Reactive;
+using ReactiveUI;
+using ReactiveUI.Binding;
 
 namespace Brivirel.Views.Pelrenia;
 

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using Avalonia.Controls;
 using Brivirel.CustomControls;
 using Brivirel.ViewModels.Results;
-using ReactiveUI.Binding.Reactive;
+using ReactiveUI.Binding;
 
 namespace Brivirel.Views.Results;
 

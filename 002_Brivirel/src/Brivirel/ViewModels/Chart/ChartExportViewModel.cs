@@ -4,7 +4,7 @@ using BaseLibrary;
 using BaseLibrary.DependencyInjection;
 using ElmeVex;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 
 namespace Brivirel.ViewModels.Chart;
 

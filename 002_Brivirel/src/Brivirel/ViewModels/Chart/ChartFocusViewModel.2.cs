@@ -2,7 +2,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using BaseLibrary;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 
 namespace Brivirel.ViewModels.Chart;
 

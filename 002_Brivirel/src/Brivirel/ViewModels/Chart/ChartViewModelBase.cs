@@ -12,7 +12,7 @@ using ElmeVex;
 using EvroMex;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using Pelrenia;
 
 namespace Brivirel.ViewModels.Chart;

@@ -3,7 +3,7 @@ using LiveChartsCore;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.SkiaSharpView;
 using Brivirel.Models.Basic;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using System.Collections.ObjectModel;
 using ObservableReflection = BaseLibrary.Core.Base.Base.Observable.ObservableReflection<string>;
 

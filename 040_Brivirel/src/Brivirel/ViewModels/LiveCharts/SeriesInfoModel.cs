@@ -6,7 +6,7 @@ using LiveChartsCore.Kernel;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
 using LiveChartsCore.SkiaSharpView.Painting;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using SkiaSharp;
 using System.Reactive.Linq;
 

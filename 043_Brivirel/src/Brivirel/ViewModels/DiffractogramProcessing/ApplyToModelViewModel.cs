@@ -3,7 +3,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;

@@ -3,7 +3,7 @@ using BaseLibrary.DependencyInjection;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using System;
 using System.Collections.Generic;

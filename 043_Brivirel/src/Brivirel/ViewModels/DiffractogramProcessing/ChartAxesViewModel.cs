@@ -4,7 +4,7 @@ using LiveChartsCore.Measure;
 using LiveChartsCore.SkiaSharpView;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Chart;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;

@@ -7,7 +7,7 @@ using System.Reactive.Subjects;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 

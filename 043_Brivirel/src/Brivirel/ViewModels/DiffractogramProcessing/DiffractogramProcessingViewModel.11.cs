@@ -3,7 +3,7 @@ using Brivirel.Business.Crystals;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Library;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Basic;
 

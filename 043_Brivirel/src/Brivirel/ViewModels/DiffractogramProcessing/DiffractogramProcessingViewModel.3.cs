@@ -27,7 +27,7 @@ using Brivirel.ViewModels.Chart;
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using BaseLibrary.Exception;
 using BaseLibrary.Collections;
 using Pelrenia.Objects.Crystallography;

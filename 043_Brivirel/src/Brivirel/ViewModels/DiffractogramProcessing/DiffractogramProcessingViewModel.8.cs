@@ -14,8 +14,8 @@ using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Chart;
 using ReactiveUI;
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using Pelrenia.SearchMatch.Contracts;
 using SkiaSharp;
 

@@ -12,7 +12,7 @@ using Brivirel.Models.Files;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Chart;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using SkiaSharp;
 using GOSBaseInsectionInterface;
 using GOSDialogServicesInterface.OpenFileDialog;

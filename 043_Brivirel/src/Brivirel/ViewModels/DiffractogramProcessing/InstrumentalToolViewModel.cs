@@ -1,8 +1,8 @@
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Base.Forms;
 using ReactiveUI;
-using ReactiveUI.Binding.Reactive;
-using ReactiveUI.Reactive;
+using ReactiveUI.Binding;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Basic;
 using Pelrenia.Results;

@@ -5,7 +5,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;

@@ -9,7 +9,7 @@ using System.Reactive.Linq;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;

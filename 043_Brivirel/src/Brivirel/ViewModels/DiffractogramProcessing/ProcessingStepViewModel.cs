@@ -1,7 +1,7 @@
 using System.Reactive;
 using System.Windows.Input;
 using Brivirel.ViewModels.Base;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;

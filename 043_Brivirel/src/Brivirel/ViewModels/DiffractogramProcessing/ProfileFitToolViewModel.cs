@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 using EvroMex;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.SearchMatch.Contracts;
 

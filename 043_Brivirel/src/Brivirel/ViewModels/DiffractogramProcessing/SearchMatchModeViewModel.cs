@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Reactive.Linq;
 using ReactiveUI;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Brivirel.Business.Crystals;
 using Brivirel.Business.COD;

@@ -12,7 +12,7 @@ using System.Windows.Input;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Library;
-using ReactiveUI.Reactive;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Math;
 using Pelrenia.SearchMatch.Contracts;
