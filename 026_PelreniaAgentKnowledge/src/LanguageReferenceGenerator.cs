@@ -102,7 +102,7 @@ public static class LanguageReferenceGenerator
 
             sb.Append(i + 1).Append(". `").Append(info.ObjectClass).Append(' ').Append(Signature(decl)).AppendLine("`");
 
-            foreach ((Pelrenia.Basic.Enumerators.ParameterType type, string name, string defaultValue) in decl.Parameters)
+            foreach ((Pelrenia.Enumerators.ParameterType type, string name, string defaultValue) in decl.Parameters)
             {
                 sb.Append("   - ").Append(string.IsNullOrWhiteSpace(name) ? "(unnamed)" : name).Append(": ").Append(type.ToString().ToLowerInvariant());
                 if (!string.IsNullOrWhiteSpace(defaultValue))
@@ -136,7 +136,7 @@ public static class LanguageReferenceGenerator
     private static string Signature(DeclarationInfo declaration)
     {
         List<string> parts = new(declaration.Parameters.Length);
-        foreach ((Pelrenia.Basic.Enumerators.ParameterType type, string name, _) in declaration.Parameters)
+        foreach ((Pelrenia.Enumerators.ParameterType type, string name, _) in declaration.Parameters)
         {
             string label = string.IsNullOrWhiteSpace(name) ? type.ToString().ToLowerInvariant() : name;
             parts.Add($"({type.ToString().ToLowerInvariant()}){label}");

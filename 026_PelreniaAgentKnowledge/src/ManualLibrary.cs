@@ -140,7 +140,7 @@ public sealed class ManualLibrary : IManualLibrary
             if (sb.Length > 0) sb.Append("\n\n");
             // Heading depth is the section level plus one, capped at six, the deepest markdown
             // heading. For example, level 2 gives "###" and level 7 gives "######".
-            sb.Append(new string('#', Math.Min(section.Level + 1, 6))).Append(' ')
+            sb.Append(new string('#', System.Math.Min(section.Level + 1, 6))).Append(' ')
               .Append(section.Number).Append(' ').Append(section.Title);
             if (section.Text.Length > 0) sb.Append('\n').Append(section.Text);
         }

@@ -23,7 +23,7 @@ internal static class TextTokenEstimate
     /// 3.
     /// </summary>
     public static int EstimateText(ReadOnlySpan<byte> utf8)
-        => (int)Math.Ceiling(utf8.Length / BytesPerToken);
+        => (int)System.Math.Ceiling(utf8.Length / BytesPerToken);
 
     /// <summary>
     /// Counts UTF-8 bytes, not chars, so multi-byte text estimates higher: "é" is 2 bytes, giving 1
@@ -32,5 +32,5 @@ internal static class TextTokenEstimate
     public static int EstimateText(string text)
         => string.IsNullOrEmpty(text)
             ? 0
-            : (int)Math.Ceiling(Encoding.UTF8.GetByteCount(text) / BytesPerToken);
+            : (int)System.Math.Ceiling(Encoding.UTF8.GetByteCount(text) / BytesPerToken);
 }

@@ -30,7 +30,7 @@ namespace Pelrenia.Objects
             this.sink = sink;
         }
 
-        public void ReportJointSolve(int terminalLevel, IReadOnlyList<(int index, string label)> columns)
+        public void ReportJointSolve(int terminalLevel, IReadOnlyList<(int Key, string Label)> columns)
         {
             if (columns is null || columns.Count == 0) return;
             // Joint-step keys are kept until the next flush or clear, so AddOneByOne does not

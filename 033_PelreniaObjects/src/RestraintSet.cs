@@ -198,7 +198,7 @@ public sealed class RestraintSet : IRestraintBlock, ICalculeYc
     {
         // Square root of the weight, so each squared row adds weight times the squared normalized
         // distance to the sum of squares.
-        double root = Math.Sqrt(Weight);
+        double root = System.Math.Sqrt(Weight);
         double[] rows = new double[terms.Length];
         for (int i = 0; i < terms.Length; i++)
         {

@@ -1,0 +1,231 @@
+using System.Globalization;
+using Pelrenia.Math.Nodes;
+
+namespace Pelrenia.Objects;
+
+/// <summary>
+/// The run-time state of a Pelrenia text: the variables by pool key, the nodes read from the
+/// parameters, and the errors and node problems the objects report.
+/// </summary>
+public class Pools : IPools, IErrorSink
+{
+    private readonly SortedDictionary<int, Variable> variables = [];
+    private readonly List<(int Line, int Code, string ObjectClass, string Message)> errors = [];
+    private readonly List<(List<Node> Nodes, string Parameter, string ObjectLabel, byte ErrorType)> nodeProblems = [];
+    private int[] variableKeys = [];
+
+    /// <summary>The pool keys of the variables, in key order (after <see cref="VariablesProcessKeyList"/>).</summary>
+    public int[] VariableKeys => variableKeys;
+
+    /// <summary>Adds a variable under its pool key; false when the key is taken.</summary>
+    public bool VariablesTryAdd(Variable variable)
+    {
+        if (!variables.TryAdd(variable.IndexPoolVar, variable)) return false;
+        VariablesProcessKeyList();
+        return true;
+    }
+
+    public void VariablesProcessKeyList() => variableKeys = [.. variables.Keys];
+
+    public bool VariablesIsNull(int key) => !variables.TryGetValue(key, out Variable v) || v is null;
+
+    public Variable VariablesRead(int key) => variables[key];
+
+    public Variable VariablesReadNotThreadSafe(int key) => variables[key];
+
+    public IReadOnlyDictionary<int, Variable> VariablesRead() => variables;
+
+    /// <summary>Recalculates every defined variable, in key order.</summary>
+    public void CalculeAllVariables()
+    {
+        foreach (Variable v in variables.Values) v.Calculate();
+    }
+
+    public void CalculeAllVariablesThatDependOf(int key)
+    {
+        if (!variables.TryGetValue(key, out Variable changed)) return;
+        // Definitions are recalculated in key order; a definition that names a variable of a later
+        // key takes another pass, so the passes repeat until no value moves.
+        for (int pass = 0; pass <= variables.Count; pass++)
+        {
+            bool moved = false;
+            foreach (Variable v in variables.Values)
+            {
+                if (!DependsOn(v, changed)) continue;
+                double before = v.GetValue();
+                v.Calculate();
+                moved |= !before.Equals(v.GetValue());
+            }
+            if (!moved) break;
+        }
+    }
+
+    private static bool DependsOn(Variable v, Variable target)
+    {
+        var seen = new HashSet<Variable>(ReferenceEqualityComparer.Instance);
+        var stack = new Stack<Variable>(v.VariablesDependent ?? []);
+        while (stack.Count > 0)
+        {
+            Variable d = stack.Pop();
+            if (ReferenceEquals(d, target)) return true;
+            if (seen.Add(d)) foreach (Variable e in d.VariablesDependent ?? []) stack.Push(e);
+        }
+        return false;
+    }
+
+    public double EvaluateNode(Node node)
+    {
+        if (node is null) return double.NaN;
+        try
+        {
+            return node.GetValue();
+        }
+        catch (ArithmeticException)
+        {
+            return double.NaN;
+        }
+    }
+
+    public void ErrorsWrite(int line, int code, string objectClass, string message) =>
+        errors.Add((line, code, objectClass, message));
+
+    public void AddErrorNode(int terminalLevel, int line, int code, string objectClass, string message, List<Node> nodes) =>
+        errors.Add((line, code, objectClass, message));
+
+    public int ErrorsCount() => errors.Count;
+
+    public void ErrorsClear() => errors.Clear();
+
+    public void ProcessNodeProblemsWhitoutVariables(List<Node> nodes, string parameter, string objectLabel, byte errorType, int terminalLevel) =>
+        nodeProblems.Add((nodes, parameter, objectLabel, errorType));
+
+    public int NodesProblemWithoutVariablesCount() => nodeProblems.Count;
+
+    /// <summary>
+    /// Reads a parameter token into a node: a number (<c>@</c> before it makes it a refined
+    /// variable of its own, <c>#</c> or <c>!</c> a fixed one), a variable name, or an expression of
+    /// numbers, variables, <c>+ - * / ^</c>, parentheses and the functions of <see cref="Node.Functions"/>.
+    /// </summary>
+    public Node ReadNode(string text, int line, int index)
+    {
+        var reader = new ExpressionReader(this, text);
+        Node node = reader.Read();
+        node.Line = line;
+        node.IndexParameter = index;
+        return node;
+    }
+
+    internal Variable FindVariable(string identifier) =>
+        variables.Values.FirstOrDefault(v => string.Equals(v.Identifier, identifier, StringComparison.Ordinal));
+
+    private sealed class ExpressionReader(Pools pools, string text)
+    {
+        private int pos;
+
+        public Node Read()
+        {
+            Node node = Sum();
+            Skip();
+            if (pos != text.Length) throw new FormatException($"Unexpected '{text[pos]}' in '{text}'.");
+            return node;
+        }
+
+        private void Skip()
+        {
+            while (pos < text.Length && char.IsWhiteSpace(text[pos])) pos++;
+        }
+
+        private bool Take(char c)
+        {
+            Skip();
+            if (pos < text.Length && text[pos] == c) { pos++; return true; }
+            return false;
+        }
+
+        private Node Sum()
+        {
+            Node left = Product();
+            while (true)
+            {
+                if (Take('+')) left = new Node("+", left, Product());
+                else if (Take('-')) left = new Node("-", left, Product());
+                else return left;
+            }
+        }
+
+        private Node Product()
+        {
+            Node left = Power();
+            while (true)
+            {
+                if (Take('*')) left = new Node("*", left, Power());
+                else if (Take('/')) left = new Node("/", left, Power());
+                else return left;
+            }
+        }
+
+        private Node Power()
+        {
+            Node left = Unary();
+            return Take('^') ? new Node("^", left, Power()) : left;
+        }
+
+        private Node Unary()
+        {
+            if (Take('-')) return new Node("neg", Unary());
+            if (Take('+')) return Unary();
+            return Primary();
+        }
+
+        private Node Primary()
+        {
+            Skip();
+            if (Take('('))
+            {
+                Node inner = Sum();
+                if (!Take(')')) throw new FormatException($"Missing ')' in '{text}'.");
+                return inner;
+            }
+            if (pos >= text.Length) throw new FormatException($"Missing value in '{text}'.");
+
+            char marker = text[pos];
+            if (marker is '@' or '#' or '!')
+            {
+                pos++;
+                double value = Number();
+                // A refined number is a variable of its own, under a key below every declared one.
+                int key = pools.variables.Count == 0 ? -1 : System.Math.Min(-1, pools.variables.Keys.First() - 1);
+                var variable = new Variable($"{marker}{value.ToString(CultureInfo.InvariantCulture)}", value, marker == '@');
+                variable.SetIndexPool(key);
+                pools.VariablesTryAdd(variable);
+                return variable;
+            }
+            if (char.IsDigit(marker) || marker == '.') return new Node(Number());
+
+            int start = pos;
+            while (pos < text.Length && (char.IsLetterOrDigit(text[pos]) || text[pos] == '_')) pos++;
+            if (start == pos) throw new FormatException($"Unexpected '{marker}' in '{text}'.");
+            string name = text[start..pos];
+            if (Take('('))
+            {
+                var arguments = new List<Node> { Sum() };
+                while (Take(',')) arguments.Add(Sum());
+                if (!Take(')')) throw new FormatException($"Missing ')' after {name} in '{text}'.");
+                return new Node(name, [.. arguments]);
+            }
+            return pools.FindVariable(name) ?? throw new FormatException($"Unknown variable '{name}'.");
+        }
+
+        private double Number()
+        {
+            int start = pos;
+            while (pos < text.Length && (char.IsDigit(text[pos]) || text[pos] == '.'
+                   || ((text[pos] is 'e' or 'E') && pos + 1 < text.Length && (char.IsDigit(text[pos + 1]) || text[pos + 1] is '-' or '+'))
+                   || ((text[pos] is '-' or '+') && pos > start && text[pos - 1] is 'e' or 'E')))
+                pos++;
+            if (!double.TryParse(text[start..pos], NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
+                throw new FormatException($"'{text[start..pos]}' is no number.");
+            return value;
+        }
+    }
+}
