@@ -1,4 +1,6 @@
 using Pelrenia.Crystallography;
+using Pelrenia.Objects.Atoms;
+using Pelrenia.Objects.Crystallography;
 
 namespace Brivirel.Tests.Pelrenia;
 
@@ -56,5 +58,36 @@ public class SpaceGroupTests
         Assert.Equal(0, SGMethods.GetSpaceGroup("no such group").ITCNumber);
         Assert.Equal(1, SGMethods.AxisChoice(SGMethods.GetSpaceGroup("P 1 1 21/b")));
         Assert.Equal(Symbols.Lattice.Rhombohedral, SGMethods.GetSpaceGroup("R -3 m:R").Lattice);
+    }
+
+    [Theory]
+    [InlineData("F m -3 m", 1, 0, 0, 6)]
+    [InlineData("F m -3 m", 1, 1, 1, 8)]
+    [InlineData("F m -3 m", 1, 2, 3, 48)]
+    [InlineData("P 63/m m c", 1, 0, 0, 6)]
+    [InlineData("P -3 1 m", 1, 0, 1, 12)]
+    [InlineData("P -3 m 1", 1, 0, 1, 6)]
+    [InlineData("R -3 m:R", 1, 0, 0, 6)]
+    [InlineData("P 1 1 2/m", 1, 2, 0, 2)]
+    public void LaueClassGivesTheReflectionMultiplicity(string symbol, int h, int k, int l, int multiplicity)
+    {
+        SpaceGroupInfo info = SGMethods.GetSpaceGroup(symbol);
+        Symbols.Laue laue = SGMethods.GetLaue(ref info.ITCNumber)!.Value;
+        LatticeBase lattice = LatticeBase.LatticeConstruct(info.Lattice, null!, 0, SGMethods.AxisChoice(info));
+
+        Assert.Equal(multiplicity, lattice.GetListHKL([h, k, l], laue).Multiplicity);
+    }
+
+    [Fact]
+    public void FormulaMassAndMetric()
+    {
+        Assert.True(ChemicalFormulaMass.TryGetMolarMass("Ca(OH)2", out double mass));
+        Assert.Equal(74.092, mass, 3);
+        Assert.True(ChemicalFormulaMass.TryGetMolarMass("CuSO4·5H2O", out mass));
+        Assert.Equal(249.68, mass, 2);
+        Assert.False(ChemicalFormulaMass.TryGetMolarMass("Xq2O", out _));
+
+        LatticeBase cubic = LatticeBase.LatticeConstruct(Symbols.Lattice.Cubic, [4, 4, 4, 90, 90, 90], 0, 0);
+        Assert.Equal((64.0, 0.25), (Math.Round(cubic.Volume, 9), Math.Round(cubic.AS, 12)));
     }
 }

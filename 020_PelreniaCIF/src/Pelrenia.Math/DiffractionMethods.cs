@@ -1,0 +1,13 @@
+namespace Pelrenia.Math;
+
+/// <summary>Relations of powder diffraction geometry.</summary>
+public static class DiffractionMethods
+{
+    /// <summary>The interplanar spacing d = lambda / (2 sin theta) of a 2theta position (degrees).</summary>
+    public static double CalculeDBragg(double twoTheta, double lambda) =>
+        lambda / (2 * System.Math.Sin(twoTheta * System.Math.PI / 360));
+
+    /// <summary>As <see cref="CalculeDBragg"/>, NaN where no spacing exists (2theta outside (0, 180], lambda not positive).</summary>
+    public static double CalculeDBraggOrNaN(double twoTheta, double lambda) =>
+        twoTheta > 0 && twoTheta <= 180 && lambda > 0 ? CalculeDBragg(twoTheta, lambda) : double.NaN;
+}
