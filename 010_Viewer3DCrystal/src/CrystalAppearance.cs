@@ -25,7 +25,7 @@ public sealed record CrystalAppearance
     public bool ShowAnnotations { get; init; } = true;
 
     /// <summary>原子の配色。</summary>
-    public AtomColorScheme ColorScheme { get; init; } = AtomColorScheme.ByElement;
+    public AtomColorScheme ColorScheme { get; init; } = AtomColorScheme.Element;
 
     /// <summary>ラベルの大きさ。</summary>
     public double? LabelSize { get; init; }

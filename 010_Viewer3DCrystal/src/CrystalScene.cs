@@ -47,7 +47,7 @@ public sealed record class CrystalSceneOptions
 	/// faster than atoms alone.
 	/// </summary>
 	public const int PolyhedronCost = 8;
-	public CrystalStyle Style { get; init; } = CrystalStyle.BallStick;
+	public CrystalStyle Style { get; init; } = CrystalStyle.BallAndStick;
 	public int RepeatA { get; init; } = 1;
 	public int RepeatB { get; init; } = 1;
 	public int RepeatC { get; init; } = 1;
@@ -56,7 +56,7 @@ public sealed record class CrystalSceneOptions
 	/// than the atom limit.
 	/// </summary>
 	public int MaxCost { get; init; } = MaxAtoms;
-	public CrystalClip Clip { get; init; } = CrystalClip.None;
+	public CrystalClip Clip { get; init; } = CrystalClip.Cell;
 	/// <summary>
 	/// Fractional coordinates, so the default is the cell centre whatever the cell lengths.
 	/// </summary>

@@ -1828,7 +1828,7 @@ public sealed class CrystalSceneBuilder
                 Color = tint,
                 EdgeColor = style.EdgeColor,
                 EdgeWidth = style.EdgeWidth is float w && float.IsFinite(w) && w > 0 ? w : 1.5f,
-                Lighting = MeshLighting.Flat,
+                Lighting = MeshLighting.KeyLight,
                 DoubleSided = options.PolyhedronBackFaces,
             };
         }

@@ -87,14 +87,14 @@ public sealed class CrystalTrajectory
         CrystalSceneOptions open_options = options with
         {
             RepeatA = 1, RepeatB = 1, RepeatC = 1,
-            Clip = options.Clip == CrystalClip.Finite ? CrystalClip.Finite : CrystalClip.None,
+            Clip = options.Clip == CrystalClip.Finite ? CrystalClip.Finite : CrystalClip.Cell,
         };
 
         // For low detail, and only with styles where it differs, a second scene of each
         // frame is built without principal ellipses and polyhedron back faces; its
         // weight is counted with the rest before any scene is built.
         bool fallback = lowDetail && options.Style is
-            CrystalStyle.WireModel or CrystalStyle.AtomsAndBonds or CrystalStyle.CellOnly;
+            CrystalStyle.ThermalEllipsoids or CrystalStyle.Polyhedra or CrystalStyle.PolyhedraWithEllipsoids;
 
         static CrystalSceneOptions OptionsFor(CrystalTrajectoryFrame frame,
             CrystalSceneOptions periodic, CrystalSceneOptions open) =>

@@ -154,10 +154,10 @@ public static class ThermalMotion
         // In low detail, these styles also get a second, plainer scene per frame, without
         // principal ellipses or polyhedron back faces.
         bool rebuild = lowDetail
-            && sceneOptions.Style is CrystalStyle.BallAndStick or CrystalStyle.Wireframe or CrystalStyle.Polyhedral;
+            && sceneOptions.Style is CrystalStyle.ThermalEllipsoids or CrystalStyle.Polyhedra or CrystalStyle.PolyhedraWithEllipsoids;
         // Frames were bounded to 8..120 by Check.
         int frames = motion.FramesPerPeriod;
-        SequenceRepeat repeat = SequenceRepeat.Forever;
+        SequenceRepeat repeat = SequenceRepeat.Loop;
         // The estimate is checked against the cap before any frame is built.
         SceneSequence.CheckWeight(
             builder.Estimate(structure, sceneOptions, appearance).Atoms * frames * (rebuild ? 2L : 1L),

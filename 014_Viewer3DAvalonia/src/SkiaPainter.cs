@@ -56,10 +56,10 @@ internal static class SkiaPainter
             var kind = DrawList.KindOf(commands[i]);
 
             // A run of opaque primitives is one indexed triangle mesh.
-            if (kind == DrawKind.Triangles)
+            if (kind == DrawKind.Triangle)
             {
                 var end = i;
-                while (end < commands.Length && DrawList.KindOf(commands[end]) == DrawKind.Triangles) end++;
+                while (end < commands.Length && DrawList.KindOf(commands[end]) == DrawKind.Triangle) end++;
                 PaintTriangles(canvas, list, commands[i..end], mesh);
                 // i already points past the run, so the loop skips the i++ at its end.
                 i = end;
@@ -301,7 +301,7 @@ internal static class SkiaPainter
     {
         var highlight = Rgba.Lerp(color, Rgba.White, 0.55f);
         // The lerp toward white would change alpha, so the highlight keeps the body's opacity.
-        highlight.A = color.A;
+        highlight = highlight with { A = color.A };
         var shadow = color.Shade(0.45f);
         // The gradient centre is 0.35r up and left, and its radius is 1.35r. The far rim lies
         // about 1.49r from that centre, so it is clamped to the shadow colour.
@@ -444,7 +444,7 @@ internal static class SkiaPainter
         stroke.PathEffect = null;
         foreach (var line in frame.Back)
         {
-            var major = line.Kind == AxesFrameSegmentKind.Major;
+            var major = line.Kind == AxesFrameSegmentKind.Grid;
             // Major lines are fainter than minor ones: alpha 40 against 110.
             stroke.Color = label.WithAlpha(major ? (byte)40 : (byte)110);
             stroke.StrokeWidth = major ? 0.75f : 1f;

@@ -124,6 +124,80 @@ public static class AxesFrame
         return value.ToString("F" + decimals.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
     }
 
+    /// <summary>The frame in world space for a view: the box edges on faces turned away, with the grid on those
+    /// faces, go behind the data; the other edges, and the ticks on the silhouette edge lowest on screen for each
+    /// axis not running along the view, go before it, with their numbers and the axis titles.</summary>
+    public static AxesFrameLayout Layout(AxesFrameOptions options, AxesFrameLimits limits, in AxesFrameView view)
+    {
+        ArgumentNullException.ThrowIfNull(options);
+        float min = (float)limits.Min, max = (float)limits.Max;
+        // Offsets are split evenly over the two axes perpendicular to an edge, as FrameRadius counts them.
+        float perAxis = (max - min) / MathF.Sqrt(2f);
+        Func<double, string> format = options.Format ?? (value => FormatTick(value, limits.Step));
+        float Bound(int side) => side < 0 ? min : max;
+
+        List<(int Axis, int Side)> backFaces = [];
+        for (int axis = 0; axis < 3; axis++)
+            foreach (int side in Sides)
+                if (IsBackFace(axis, side, limits, view)) backFaces.Add((axis, side));
+
+        List<AxesFrameSegment> back = [], front = [];
+        List<AxesFrameLabel> labels = [];
+        var tickEdges = new (int Side1, int Side2)?[3];
+        int ticks = limits.TickCount;
+        for (int along = 0; along < 3; along++)
+        {
+            int axis1 = (along + 1) % 3, axis2 = (along + 2) % 3;
+            bool alongView = MathF.Abs(Vector3.Dot(Unit(along), view.ViewDirection)) >= AlongViewCosine;
+            float lowest = float.PositiveInfinity;
+            foreach (int side1 in Sides)
+                foreach (int side2 in Sides)
+                {
+                    var edge = new AxesFrameSegment(Point(along, min, axis1, Bound(side1), axis2, Bound(side2)),
+                        Point(along, max, axis1, Bound(side1), axis2, Bound(side2)), AxesFrameSegmentKind.Edge, along);
+                    bool back1 = backFaces.Contains((axis1, side1)), back2 = backFaces.Contains((axis2, side2));
+                    (back1 || back2 ? back : front).Add(edge);
+                    // A silhouette edge lies between a face turned away and one turned to the viewer.
+                    float height = view.ScreenHeight((edge.Start + edge.End) / 2);
+                    if (!alongView && back1 != back2 && height < lowest)
+                    {
+                        lowest = height;
+                        var key = EdgeKey(along, axis1, side1, axis2, side2);
+                        tickEdges[along] = (key.Axis1, key.Axis2);
+                    }
+                }
+
+            if (tickEdges[along] is not { } tickEdge) continue;
+            Vector3 outward = Unit(axis1) * tickEdge.Side1 + Unit(axis2) * tickEdge.Side2;
+            for (int i = 0; i < ticks; i++)
+            {
+                Vector3 start = Point(along, (float)limits.Tick(i), axis1, Bound(tickEdge.Side1), axis2, Bound(tickEdge.Side2));
+                front.Add(new AxesFrameSegment(start, start + outward * (TickLength * perAxis), AxesFrameSegmentKind.Tick, along));
+                labels.Add(new AxesFrameLabel(start + outward * (NumberOffset * perAxis), format(limits.Tick(i)), along, false));
+            }
+
+            if (along < options.AxisTitles.Length && !string.IsNullOrEmpty(options.AxisTitles[along]))
+                labels.Add(new AxesFrameLabel(Point(along, (min + max) / 2, axis1, Bound(tickEdge.Side1), axis2, Bound(tickEdge.Side2))
+                    + outward * (TitleOffset * perAxis), options.AxisTitles[along], along, true));
+        }
+
+        // The grid runs across each face turned away, one line per inner tick of each of its two axes.
+        if (options.ShowGrid)
+            foreach ((int axis, int side) in backFaces)
+                for (int k = 1; k <= 2; k++)
+                {
+                    int marked = (axis + k) % 3, across = (axis + 3 - k) % 3;
+                    for (int i = 1; i < ticks - 1; i++)
+                    {
+                        float t = (float)limits.Tick(i);
+                        back.Add(new AxesFrameSegment(Point(axis, Bound(side), marked, t, across, min),
+                            Point(axis, Bound(side), marked, t, across, max), AxesFrameSegmentKind.Grid, marked));
+                    }
+                }
+
+        return new AxesFrameLayout(limits, backFaces, tickEdges, back, front, labels, options.Title);
+    }
+
     private static readonly int[] Sides = [-1, 1];
 
     /// <summary>Whether the box face (<paramref name="axis"/>, <paramref name="side"/>) faces away from the viewer:

@@ -96,7 +96,7 @@ public sealed class CameraTurntable {
     CameraState state = From;
     // The turntable rotation goes after the start orientation, and the result is renormalized so
     // that float error cannot build up in the stored state.
-    state.Orientation = Quaternion.Normalize(Quaternion.Concatenate(From.Orientation, rotation));
+    state = state with { Orientation = Quaternion.Normalize(Quaternion.Concatenate(From.Orientation, rotation)) };
     return state;
   }
 

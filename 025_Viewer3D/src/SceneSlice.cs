@@ -48,7 +48,7 @@ public static class SceneSlice
     /// <summary>
     /// <paramref name="color"/> with its alpha lowered to at most <paramref name="alpha"/>.
     /// </summary>
-    static Rgba Fade(Rgba color, byte alpha) { var c = color; c.A = Math.Min(color.A, alpha); return c; }
+    static Rgba Fade(Rgba color, byte alpha) => color with { A = Math.Min(color.A, alpha) };
 
     /// <summary>
     /// A null color array stays null, so an unused color channel stays unused.
