@@ -99,9 +99,9 @@ public sealed record class CrystalSceneOptions
 	public Rgba VoidColor { get; init; } = new(150, 150, 150);
 	public double VoidOpacity { get; init; } = 0.5;
 	/// <summary>
-	/// Empty by default; entries are offsets in Angstrom, not fractional units.
+	/// None (null) by default; entries are offsets in Angstrom, not fractional units.
 	/// </summary>
-	public IReadOnlyList<Vector3> AtomOffsets { get; init; } = [];
+	public IReadOnlyList<Vector3>? AtomOffsets { get; init; }
 }
 public sealed record ElementLegendEntry(string Element, Rgba Color);
 public sealed record ColorLegendEntry(string Text, Rgba Color);
