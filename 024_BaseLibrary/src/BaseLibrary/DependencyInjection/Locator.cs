@@ -1,0 +1,9 @@
+namespace BaseLibrary.DependencyInjection;
+
+/// <summary>
+/// The application's service container.
+/// </summary>
+public static class Locator
+{
+    public static IContainer ConstantContainer { get; } = new Container();
+}
