@@ -2,9 +2,6 @@ using System.Security.Cryptography;
 
 namespace Pelrenia.Workspace;
 
-/// <summary>The outcome of resolving a user-supplied reference to one work (F92/F94, decision D2).</summary>
-public enum LibraryWorkResolution { Found, NotFound, Ambiguous }
-
 public interface ILibraryWorkResolver
 {
     /// <summary>

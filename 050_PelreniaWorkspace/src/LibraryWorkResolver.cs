@@ -78,7 +78,7 @@ public sealed class LibraryWorkResolver : ILibraryWorkResolver
 
     private string? WorkFolderOf(string path)
     {
-        if (library.Classify(path) is not (LibraryPathKind.WorkDirectory or LibraryPathKind.WorkManifest))
+        if (library.Classify(path) is not (LibraryPathKind.Work or LibraryPathKind.InsideWork))
             return null;
 
         string full = Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
@@ -86,7 +86,7 @@ public sealed class LibraryWorkResolver : ILibraryWorkResolver
             .Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries);
         // The first three parts under the works folder, counted from it, name the work folder, so
         // a manifest or any deeper path inside a work gives back that work's folder. This relies
-        // on Classify having accepted the path as a work directory or manifest.
+        // on Classify having accepted the path as a work or a path inside one.
         return Path.Combine(library.WorksFolder, relative[0], relative[1], relative[2]);
     }
 
@@ -113,7 +113,7 @@ public sealed class LibraryWorkResolver : ILibraryWorkResolver
         string readablePath = entry == null
             ? ReadablePathOf(folder) ?? LibraryReadablePath.Format(null, null, null)
             : ReadableOf(entry);
-        return new LibraryWorkResolveResult(LibraryWorkResolution.Found, folder, Path.GetFileName(folder),
+        return new LibraryWorkResolveResult(LibraryWorkResolution.Resolved, folder, Path.GetFileName(folder),
             readablePath, []);
     }
 

@@ -68,7 +68,7 @@ public sealed class StudyLocator(IBrivirelLibrary? library) : IStudyLocator
         // throwing.
         if (TryFull(workFolder) is not { } full) return null;
         // Without a library every path is unrecognized, so no study folder is ever returned.
-        var kind = library?.Classify(full) ?? LibraryPathKind.Unrecognized;
+        var kind = library?.Classify(full) ?? LibraryPathKind.Outside;
         return kind switch
         {
             LibraryPathKind.Project => Path.Combine(full, StudyFolders.Name),
@@ -85,7 +85,7 @@ public sealed class StudyLocator(IBrivirelLibrary? library) : IStudyLocator
         if (TryFull(path) is not { } full || !StudyFolders.IsStudyName(Path.GetFileName(full))) return false;
         var parent = Path.GetDirectoryName(full);
         if (parent is null) return false;
-        var kind = library?.Classify(parent) ?? LibraryPathKind.Unrecognized;
+        var kind = library?.Classify(parent) ?? LibraryPathKind.Outside;
         // Here a study folder counts only when its parent is a Project or an Experiment, never a
         // Work.
         return kind == LibraryPathKind.Project || kind == LibraryPathKind.Experiment;
