@@ -16,7 +16,7 @@ public static class ReportChartData
         ArgumentNullException.ThrowIfNull(chart);
         ArgumentNullException.ThrowIfNull(series);
 
-        if (series.Source == ReportChartSeriesSource.BuiltIn)
+        if (series.Source == ReportSeriesSource.ChartData)
         {
             return chart.Data;
         }
@@ -48,7 +48,7 @@ public static class ReportChartData
         int cap = series.RowCount ?? full;
         // Clamping keeps a negative cap at zero rows and an oversized cap at the table size, e.g.
         // cap 50 on 12 rows plots 12.
-        return Math.Clamp(cap, 0, full);
+        return System.Math.Clamp(cap, 0, full);
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ public static class ReportChartData
         ReportCell cell = cells[column];
         // Only the three numeric kinds count; text or other cells become NaN so the point keeps
         // its position.
-        return cell.Kind is ReportCellKind.Integer or ReportCellKind.Float or ReportCellKind.Scientific
+        return cell.Kind is ReportCellKind.Integer or ReportCellKind.Number or ReportCellKind.Esd
             ? cell.Number
             : double.NaN;
     }

@@ -38,7 +38,7 @@ public sealed class ResultsReportComposer : IResultsReportComposer
             Author: null,
             Subject: "Results of a powder diffraction refinement",
             Created: data.GeneratedAt,
-            Producer: data.Versions.Count > 0 ? string.Join(", ", data.Versions) : "Pelrenia");
+            Creator: data.Versions.Count > 0 ? string.Join(", ", data.Versions) : "Pelrenia");
 
         return new ReportDocument(
             new ReportHeader(data.WorkName, Title),
@@ -482,7 +482,7 @@ public sealed class ResultsReportComposer : IResultsReportComposer
         /// own lists are passed in here.
         /// </summary>
         public ReportFigureSlot Slot(ReportChart chart)
-            => new(chart.Key, chart.Caption, Content: null, Number: Numbers[chart], Chart: chart);
+            => new(chart.Key, chart.Caption, Png: null, Number: Numbers[chart], Chart: chart);
 
         // "Figure 3" for one, "Figures 3 and 4" / "Figures 3 to 5" for several.
         public string Cite(IEnumerable<ReportChart> charts)

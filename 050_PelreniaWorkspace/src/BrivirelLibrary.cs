@@ -128,7 +128,7 @@ public sealed class BrivirelLibrary : IBrivirelLibrary
         var depthKinds = new[] { LibraryEntryKind.Project, LibraryEntryKind.Experiment, LibraryEntryKind.Work };
         // Only the first three segments must be codes; anything deeper is free-form content inside
         // a work.
-        for (var depth = 0; depth < Math.Min(segments.Length, depthKinds.Length); depth++)
+        for (var depth = 0; depth < System.Math.Min(segments.Length, depthKinds.Length); depth++)
             if (!LibraryCodes.IsCodeOf(depthKinds[depth], segments[depth]))
                 return LibraryPathKind.LibraryOther;
         // For example "P-000001\E-000002\W-000003\notes" has four segments and is InsideWork.

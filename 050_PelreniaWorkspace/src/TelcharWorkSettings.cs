@@ -18,7 +18,7 @@ public sealed record TelcharWorkSettings(
     /// <summary>
     /// A value such as 35 becomes 20 and -3 becomes 0.
     /// </summary>
-    public static int ClampRestartCount(int value) => Math.Clamp(value, 0, MaxRestartCount);
+    public static int ClampRestartCount(int value) => System.Math.Clamp(value, 0, MaxRestartCount);
 }
 
 /// <summary>The Work-local, Workspace-owned Telchar options document.</summary>

@@ -73,7 +73,7 @@ public sealed class RunGainMapService : IRunGainMapService
             return;
         // The drift is relative: recorded 0.1000 against recomputed 0.1015 is 1.5%, above the 1%
         // tolerance, so it warns.
-        if (Math.Abs(recomputed - recorded) / recorded <= ReconstructionTolerance)
+        if (System.Math.Abs(recomputed - recorded) / recorded <= ReconstructionTolerance)
             return;
         warnings.Add(new RunGainMapWarning("reconstruction_differs",
             string.Format(CultureInfo.InvariantCulture,

@@ -69,7 +69,7 @@ public sealed class RunHistoryStore : IRunHistoryStore
             // An explicit duration wins; otherwise it is measured from the pending start, clamped
             // at zero so a clock that stepped backwards never yields a negative value.
             var duration = completion.DurationMs
-                ?? (long)Math.Max(0, (now - pending.StartedUtc).TotalMilliseconds);
+                ?? (long)System.Math.Max(0, (now - pending.StartedUtc).TotalMilliseconds);
             // The run number is taken under the lock from the current log, so two writers racing
             // to complete can never both get the same number; blobs are written before the lock
             // because they are content-addressed and need no ordering.
@@ -104,8 +104,8 @@ public sealed class RunHistoryStore : IRunHistoryStore
     public IReadOnlyList<RunHistoryEntry> List(string work, int skip = 0, int take = int.MaxValue) =>
         this.BuildEntries(work).Values
             .OrderByDescending(e => e.Number)
-            .Skip(Math.Max(0, skip))
-            .Take(Math.Max(0, take))
+            .Skip(System.Math.Max(0, skip))
+            .Take(System.Math.Max(0, take))
             .ToList();
 
     public RunHistoryEntry? Get(string work, int number) =>
