@@ -274,7 +274,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
 
     /// <summary>The anode tubes offered for the radiation.</summary>
     public static IReadOnlyList<AnodeTube> Anodes { get; } =
-        [AnodeTube.Copper, AnodeTube.Chromium, AnodeTube.Cobalt, AnodeTube.Molybdenum, AnodeTube.Silver];
+        [AnodeTube.Cu, AnodeTube.Cr, AnodeTube.Co, AnodeTube.Mo, AnodeTube.Ag];
 
     public override string Title => "Diffraction Simulator";
 

@@ -10,4 +10,8 @@ public static class DiffractionMethods
     /// <summary>As <see cref="CalculeDBragg"/>, NaN where no spacing exists (2theta outside (0, 180], lambda not positive).</summary>
     public static double CalculeDBraggOrNaN(double twoTheta, double lambda) =>
         twoTheta > 0 && twoTheta <= 180 && lambda > 0 ? CalculeDBragg(twoTheta, lambda) : double.NaN;
+
+    /// <summary>The 2theta (degrees) at which spacing d reflects wavelength lambda; NaN when lambda > 2d.</summary>
+    public static double Calcule2ThetaBragg(double d, double lambda) =>
+        2 * System.Math.Asin(lambda / (2 * d)) * 180 / System.Math.PI;
 }

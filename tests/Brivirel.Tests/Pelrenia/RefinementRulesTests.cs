@@ -79,3 +79,24 @@ public class RefinementRulesTests
         Assert.Contains("RestraintWeight", ManualLibrary.Embedded().FindSection("Restraints")!.Text);
     }
 }
+
+public class SoftwareCitationTests
+{
+    [Fact]
+    public void CitationIsReadFromTheReferenceFileAndWrittenInApaStyle()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        var citation = new global::Pelrenia.Citation.SoftwareCitation();
+        Assert.Null(citation.TryRead(folder));
+
+        File.WriteAllLines(Path.Combine(folder, "brivirel_reference.ris"),
+        [
+            "TY  - COMP", "AU  - Doe, J.", "AU  - Roe, R.", "TI  - Brivirel", "ET  - 2.1", "PY  - 2026", "DO  - 10.1/b", "ER  - ",
+            "TY  - COMP", "AU  - Doe, J.", "TI  - Pelrenia", "PY  - 2025", "UR  - https://pelrenia.example", "ER  - ",
+        ]);
+        var record = citation.TryRead(folder)!;
+
+        Assert.Equal("Doe, J., & Roe, R. (2026). Brivirel (Version 2.1) [Computer software]. https://doi.org/10.1/b", citation.Apa(record, record.Brivirel));
+        Assert.Equal("Doe, J. (2025). Pelrenia [Computer software].", citation.Apa(record, record.Pelrenia, false));
+    }
+}
