@@ -1,4 +1,5 @@
 using Pelrenia.Crystallography;
+using Pelrenia.Math;
 using Pelrenia.Math.Matrix;
 using static Pelrenia.Crystallography.Symbols;
 
@@ -16,16 +17,10 @@ public sealed class LatticeBase
         AxisChoice = axisChoice;
         if (parameters is not { Length: >= 6 }) return;
 
-        double a = parameters[0], b = parameters[1], c = parameters[2];
-        double ca = Cos(parameters[3]), cb = Cos(parameters[4]), cg = Cos(parameters[5]);
-        var g = new MatrixArrays(3, 3);
-        g[0, 0] = a * a; g[1, 1] = b * b; g[2, 2] = c * c;
-        g[0, 1] = g[1, 0] = a * b * cg;
-        g[0, 2] = g[2, 0] = a * c * cb;
-        g[1, 2] = g[2, 1] = b * c * ca;
+        iMatrix g = CrystallographyMethods.BuildMetric(parameters);
         G = g;
-        Volume = a * b * c * global::System.Math.Sqrt(1 - ca * ca - cb * cb - cg * cg + 2 * ca * cb * cg);
-        if (MatrixMethods.TryInverseLU(g, out MatrixArrays gs))
+        Volume = CrystallographyMethods.CalculeVolumeCell(parameters[0], parameters[1], parameters[2], parameters[3], parameters[4], parameters[5]);
+        if (MatrixMethods.TryInverseLU(g, out iMatrix gs))
         {
             GS = gs;
             AS = global::System.Math.Sqrt(gs[0, 0]);
@@ -37,8 +32,6 @@ public sealed class LatticeBase
             VolumeS = 1 / Volume;
         }
     }
-
-    private static double Cos(double degrees) => global::System.Math.Cos(degrees * global::System.Math.PI / 180);
 
     /// <summary>
     /// The lattice of a system and setting (the monoclinic unique axis code of

@@ -72,7 +72,7 @@ public static class MatrixMethods
     }
 
     /// <summary>Inverse by LU decomposition with partial pivoting; false for a singular matrix.</summary>
-    public static bool TryInverseLU(iMatrix matrix, out MatrixArrays inverse)
+    public static bool TryInverseLU(iMatrix matrix, out iMatrix inverse)
     {
         int n = matrix.RowCount;
         var lu = new MatrixArrays(matrix);
@@ -96,7 +96,8 @@ public static class MatrixMethods
             }
         }
 
-        inverse = new MatrixArrays(n, n);
+        var result = new MatrixArrays(n, n);
+        inverse = result;
         for (int column = 0; column < n; column++)
         {
             var x = new double[n];
@@ -112,7 +113,7 @@ public static class MatrixMethods
                 for (int j = i + 1; j < n; j++) sum -= lu[i, j] * x[j];
                 x[i] = sum / lu[i, i];
             }
-            for (int i = 0; i < n; i++) inverse[i, column] = x[i];
+            for (int i = 0; i < n; i++) result[i, column] = x[i];
         }
         return true;
     }
