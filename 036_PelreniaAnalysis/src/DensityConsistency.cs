@@ -40,7 +40,7 @@ public static class DensityConsistency
         foreach (int integer in RatioIntegers)
         {
             // Tolerance grows with the integer: 3% of 4 accepts factors from 3.88 to 4.12.
-            if (Math.Abs(factor - integer) <= RatioIntegerTolerance * integer)
+            if (System.Math.Abs(factor - integer) <= RatioIntegerTolerance * integer)
             {
                 bool cellIsBig = ratio >= 1;
                 string direction = cellIsBig
@@ -55,7 +55,7 @@ public static class DensityConsistency
         }
 
         // Deviations of 10% or less are accepted as ordinary chemistry.
-        double relative = Math.Abs(ratio - 1.0);
+        double relative = System.Math.Abs(ratio - 1.0);
         if (relative <= FormulaTolerance)
         {
             return null;
@@ -77,7 +77,7 @@ public static class DensityConsistency
         }
 
         // Measured relative to the declared density, so 2.2 against 2.0 is 10% and passes.
-        double relative = Math.Abs(calculated / declared - 1.0);
+        double relative = System.Math.Abs(calculated / declared - 1.0);
         if (relative <= FormulaTolerance) return null;
         return new PlausibilityFinding(
             "warning",

@@ -32,10 +32,10 @@ public sealed class SerialCorrelationEsdFactor : IEsdCorrection
 
         // AR(1) estimate rho = 1 - DW/2, clamped so negative correlation never shrinks
         // uncertainties and rho stays below 1.
-        var rho = Math.Clamp(1.0 - durbinWatson / 2.0, 0.0, MaxRho);
+        var rho = System.Math.Clamp(1.0 - durbinWatson / 2.0, 0.0, MaxRho);
         // Factor sqrt((1+rho)/(1-rho)); DW 1.0 gives rho 0.5 and factor sqrt(3) ≈ 1.73, and the
         // cap of 0.99 limits it to about 14.1.
-        var factor = rho <= 0 ? 1.0 : Math.Sqrt((1.0 + rho) / (1.0 - rho));
+        var factor = rho <= 0 ? 1.0 : System.Math.Sqrt((1.0 + rho) / (1.0 - rho));
 
         return new EsdCorrection(durbinWatson, rho, factor, AutoregressiveMethod, points);
     }

@@ -99,7 +99,7 @@ public sealed class HamiltonTest : IModelComparer
         double fCritical = Distributions.FInverseCumulative(added, df, 1.0 - alpha);
         // Hamilton's critical R ratio, sqrt(b·F/df + 1); with b=1, df=100 and F≈3.94 it is about
         // 1.0195.
-        double rCritical = Math.Sqrt((added * fCritical) / df + 1.0);
+        double rCritical = System.Math.Sqrt((added * fCritical) / df + 1.0);
         // Inverts the same relation to turn the observed R ratio into an F statistic.
         double fObserved = (ratio * ratio - 1.0) * df / added;
         // A ratio at or below one gives a non-positive F, reported as p = 1.
@@ -108,5 +108,5 @@ public sealed class HamiltonTest : IModelComparer
             observations, ratio > rCritical, PowderCaveat, null);
     }
 
-    private static double Clamp(double rho) => Math.Clamp(rho, 0.0, 0.99);
+    private static double Clamp(double rho) => System.Math.Clamp(rho, 0.0, 0.99);
 }

@@ -42,7 +42,7 @@ public sealed class ModelGainLocator : IModelGainLocator
         {
             // Named sigma but holds sqrt(w), so with w = 1/variance each residual comes out in
             // units of sigma: w = 0.25, residual 4 gives 2.
-            var sigma = Math.Sqrt(w[i]);
+            var sigma = System.Math.Sqrt(w[i]);
             var res1 = y[i] - simple.Yc[i];
             var res2 = y[i] - complex.Yc[i];
             r1[i] = res1 * sigma;
@@ -95,8 +95,8 @@ public sealed class ModelGainLocator : IModelGainLocator
         }
 
         // Ratio rms: sqrt(ss_simple / ss_total), e.g. 4 / 100 gives 0.2.
-        var rmsSimple = ss_total > 0 ? Math.Sqrt(ss_simple / ss_total) : double.NaN;
-        var rmsComplex = ss_total > 0 ? Math.Sqrt(ss_complex / ss_total) : double.NaN;
+        var rmsSimple = ss_total > 0 ? System.Math.Sqrt(ss_simple / ss_total) : double.NaN;
+        var rmsComplex = ss_total > 0 ? System.Math.Sqrt(ss_complex / ss_total) : double.NaN;
         return new ModelGainMap(points, folded, regionStats, ss_simple, ss_complex, rmsSimple, rmsComplex, null);
     }
 
@@ -177,7 +177,7 @@ public sealed class ModelGainLocator : IModelGainLocator
                 // A partner must carry the same hkl in another phase and lie within
                 // PartnerDistance; the nearest wins, ties keep the first found.
                 if (other.Reflection.H != info.Reflection.H || other.Reflection.K != info.Reflection.K || other.Reflection.L != info.Reflection.L) continue;
-                var distance = Math.Abs(other.Reflection.TwoTheta - info.Reflection.TwoTheta);
+                var distance = System.Math.Abs(other.Reflection.TwoTheta - info.Reflection.TwoTheta);
                 if (distance > options.PartnerDistance || distance >= bestDistance) continue;
                 best = other;
                 bestDistance = distance;
@@ -187,12 +187,12 @@ public sealed class ModelGainLocator : IModelGainLocator
             // to its composition sign, or keeps +1 along two_theta.
             if (best != null && bestDistance > 0)
             {
-                info.Sign = Math.Sign(best.Reflection.TwoTheta - info.Reflection.TwoTheta);
+                info.Sign = System.Math.Sign(best.Reflection.TwoTheta - info.Reflection.TwoTheta);
                 info.Source = AxisTowardPhase;
             }
             else if (info.Reflection.TowardSign != 0)
             {
-                info.Sign = Math.Sign(info.Reflection.TowardSign);
+                info.Sign = System.Math.Sign(info.Reflection.TowardSign);
                 info.Source = AxisTowardComposition;
             }
         }
@@ -206,7 +206,7 @@ public sealed class ModelGainLocator : IModelGainLocator
                 // A reflection's own partner does not count against isolation, so a split pair can
                 // still be folded.
                 if (ReferenceEquals(other, r) || !other.Strong || ReferenceEquals(other, r.Partner)) continue;
-                if (Math.Abs(other.Reflection.TwoTheta - r.Reflection.TwoTheta) >= options.IsolationDistance) continue;
+                if (System.Math.Abs(other.Reflection.TwoTheta - r.Reflection.TwoTheta) >= options.IsolationDistance) continue;
                 isolated = false;
                 break;
             }
@@ -224,7 +224,7 @@ public sealed class ModelGainLocator : IModelGainLocator
         foreach (var r in reflections)
         {
             if (r.Partner == null) continue;
-            between.Add((Math.Min(r.Reflection.TwoTheta, r.Partner.Reflection.TwoTheta), Math.Max(r.Reflection.TwoTheta, r.Partner.Reflection.TwoTheta)));
+            between.Add((System.Math.Min(r.Reflection.TwoTheta, r.Partner.Reflection.TwoTheta), System.Math.Max(r.Reflection.TwoTheta, r.Partner.Reflection.TwoTheta)));
         }
         var regions = new GainRegionKind[x.Length];
         for (var i = 0; i < x.Length; i++)
@@ -253,7 +253,7 @@ public sealed class ModelGainLocator : IModelGainLocator
     {
         // The small epsilon keeps a ratio like 0.3 / 0.1 from flooring to 2; with
         // IsolationDistance 0.3 and BinWidth 0.1 there are 7 bins, -3..3.
-        var half = (int)Math.Floor(options.IsolationDistance / options.BinWidth + 1e-9);
+        var half = (int)System.Math.Floor(options.IsolationDistance / options.BinWidth + 1e-9);
         var size = 2 * half + 1;
         var s1 = new double[size];
         var s2 = new double[size];
@@ -267,10 +267,10 @@ public sealed class ModelGainLocator : IModelGainLocator
                 // Multiplying by Sign flips the axis so every folded reflection points toward its
                 // partner or composition on the positive side.
                 var offset = (x[i] - anchor) * r.Sign;
-                if (Math.Abs(offset) > options.IsolationDistance + options.BinWidth / 2) continue;
+                if (System.Math.Abs(offset) > options.IsolationDistance + options.BinWidth / 2) continue;
                 // Away-from-zero rounding keeps the fold symmetric; an offset of exactly -0.05
                 // with width 0.1 lands in bin -1, not 0.
-                var bin = (int)Math.Round(offset / options.BinWidth, MidpointRounding.AwayFromZero);
+                var bin = (int)System.Math.Round(offset / options.BinWidth, MidpointRounding.AwayFromZero);
                 if (bin < -half || bin > half) continue;
                 s1[bin + half] += r1[i];
                 s2[bin + half] += r2[i];
@@ -304,6 +304,6 @@ public sealed class ModelGainLocator : IModelGainLocator
             sum += v * v;
         }
         // Every bin weighs the same regardless of its point count.
-        return Math.Sqrt(sum / bins.Count);
+        return System.Math.Sqrt(sum / bins.Count);
     }
 }

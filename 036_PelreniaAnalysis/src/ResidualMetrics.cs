@@ -42,7 +42,7 @@ public static class ResidualAnalyzer
         var hasFirst = true;
         // Segments beyond the shortest of the three outer arrays are ignored, as are points beyond
         // the shortest inner array.
-        var segmentCount = Math.Min(x.Length, Math.Min(observed.Length, calculated.Length));
+        var segmentCount = System.Math.Min(x.Length, System.Math.Min(observed.Length, calculated.Length));
 
         for (var segment = 0; segment < segmentCount; segment++)
         {
@@ -56,14 +56,14 @@ public static class ResidualAnalyzer
             }
 
             var sigma = errors is not null && segment < errors.Length ? errors[segment] : null;
-            var count = Math.Min(xs.Length, Math.Min(os.Length, cs.Length));
+            var count = System.Math.Min(xs.Length, System.Math.Min(os.Length, cs.Length));
             var previous = 0d;
 
             for (var i = 0; i < count; i++)
             {
                 // Weights by the given sigma only when it is positive; otherwise falls back to
                 // sqrt(max(1, |observed|)), so zero counts still divide by 1.
-                var s = sigma is not null && sigma.Length > i && sigma[i] > 0 ? sigma[i] : Math.Sqrt(Math.Max(1, Math.Abs(os[i])));
+                var s = sigma is not null && sigma.Length > i && sigma[i] > 0 ? sigma[i] : System.Math.Sqrt(System.Math.Max(1, System.Math.Abs(os[i])));
                 var value = (os[i] - cs[i]) / s;
 
                 // The first point overall seeds the total; later segments add to it without
@@ -109,7 +109,7 @@ public static class ResidualAnalyzer
             return Empty;
         }
 
-        var count = Math.Min(x.Length, Math.Min(observed.Length, calculated.Length));
+        var count = System.Math.Min(x.Length, System.Math.Min(observed.Length, calculated.Length));
 
         // One point has no neighbour to difference, so it gets the NaN summary.
         if (count < 2)
@@ -122,7 +122,7 @@ public static class ResidualAnalyzer
 
         for (var i = 0; i < count; i++)
         {
-            var s = errors is not null && errors.Length > i && errors[i] > 0 ? errors[i] : Math.Sqrt(Math.Max(1, Math.Abs(observed[i])));
+            var s = errors is not null && errors.Length > i && errors[i] > 0 ? errors[i] : System.Math.Sqrt(System.Math.Max(1, System.Math.Abs(observed[i])));
             normalized[i] = (observed[i] - calculated[i]) / s;
             sum += normalized[i];
         }
@@ -147,7 +147,7 @@ public static class ResidualAnalyzer
 
         for (var i = 1; i < count; i++)
         {
-            if (Math.Abs(normalized[i]) > Math.Abs(normalized[worst]))
+            if (System.Math.Abs(normalized[i]) > System.Math.Abs(normalized[worst]))
             {
                 worst = i;
             }
@@ -176,7 +176,7 @@ public static class ResidualAnalyzer
         {
             // Only excess observed intensity counts; places where the calculation overshoots are
             // clipped to zero.
-            difference[i] = Math.Max(0, observed[i] - calculated[i]);
+            difference[i] = System.Math.Max(0, observed[i] - calculated[i]);
             if (difference[i] > maximum)
             {
                 maximum = difference[i];
@@ -231,7 +231,7 @@ public static class ResidualAnalyzer
         {
             // A peak within 0.5 of any listed reflection position, in the same units as x, counts
             // as explained.
-            if (Math.Abs(reflections[i] - twoTheta) <= ExplainedWindow)
+            if (System.Math.Abs(reflections[i] - twoTheta) <= ExplainedWindow)
             {
                 return true;
             }

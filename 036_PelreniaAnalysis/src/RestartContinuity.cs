@@ -63,7 +63,7 @@ public static class ResidualVectors
             if (s < errors.Length && errors[s] is { } sigma)
             {
                 // Longer error segments are truncated to the shape length so offsets stay aligned.
-                Array.Copy(sigma, 0, output, offset, Math.Min(sigma.Length, count));
+                Array.Copy(sigma, 0, output, offset, System.Math.Min(sigma.Length, count));
             }
 
             offset += count;

@@ -26,7 +26,7 @@ public sealed class StartingPointSpreadAnalyzer : IStartingPointSpreadAnalyzer
         var bestChi2 = usable.Min(a => a.Chi2);
         // Tolerance is relative to the best chi2: best 200 with tolerance 0.01 keeps attempts up
         // to 202. Abs keeps the window upward when the best chi2 is negative.
-        usable = usable.Where(a => a.Chi2 <= bestChi2 + Math.Abs(bestChi2) * chi2Tolerance).ToList();
+        usable = usable.Where(a => a.Chi2 <= bestChi2 + System.Math.Abs(bestChi2) * chi2Tolerance).ToList();
         if (usable.Count < 2)
             return Array.Empty<ParameterSpread>();
 
@@ -70,7 +70,7 @@ public sealed class StartingPointSpreadAnalyzer : IStartingPointSpreadAnalyzer
             var highEsd = double.IsFinite(high.Esd) ? high.Esd : 0.0;
             // ESDs of the two extremes add in quadrature: 0.3 and 0.4 give 0.5, so a spread above
             // 1.5 is reported.
-            var combinedEsd = Math.Sqrt(lowEsd * lowEsd + highEsd * highEsd);
+            var combinedEsd = System.Math.Sqrt(lowEsd * lowEsd + highEsd * highEsd);
             // With no positive uncertainty the test has no scale, so the parameter is never
             // reported.
             if (combinedEsd <= 0.0 || high.Value - low.Value <= EsdSeparation * combinedEsd)

@@ -28,6 +28,10 @@ public static class AtomicWeight
     /// <summary>Every element in order of atomic number: element Z is at index Z - 1.</summary>
     public static AtomicWeightInfo[] AtomicInfos { get; } = Build();
 
+    /// <summary>The covalent radius (Å, Cordero et al. 2008) of an element; NaN for one the table lacks.</summary>
+    public static double GetCovalentRadius(int atomicNumber) =>
+        Viewer3D.Crystal.ElementTable.All.FirstOrDefault(e => e.Z == atomicNumber)?.Radius ?? double.NaN;
+
     private static AtomicWeightInfo[] Build()
     {
         string[] f = Table.Split(' ', StringSplitOptions.RemoveEmptyEntries);
