@@ -61,7 +61,7 @@ public abstract class ObjectBase
                                   && f.Skip(count).All(t => (t & PropertyType.NotNullable) == 0))
                               ?? forms[0];
         if (count > form.Length || form.Skip(count).Any(t => (t & PropertyType.NotNullable) != 0))
-            ((IErrorSink)pools).ErrorsWrite(Line, 1100, ObjectClass,
+            ((IErrorSink)pools).ErrorsWrite(Line, 1132, ObjectClass,
                 $"{ObjectClass} takes {form.Count(t => (t & PropertyType.NotNullable) != 0)} to {form.Length} parameters: {count} given");
 
         for (int i = 0; i < form.Length; i++)

@@ -102,8 +102,8 @@ public class Pools : IPools, IErrorSink
     public int NodesProblemWithoutVariablesCount() => nodeProblems.Count;
 
     /// <summary>
-    /// Reads a parameter token into a node: a number (<c>@</c> before it makes it a refined
-    /// variable of its own, <c>#</c> or <c>!</c> a fixed one), a variable name, or an expression of
+    /// Reads a parameter token into a node: a number (<c>@</c> or <c>!</c> before it makes it a refined
+    /// variable of its own, <c>#</c> a fixed one), a variable name, or an expression of
     /// numbers, variables, <c>+ - * / ^</c>, parentheses and the functions of <see cref="Node.Functions"/>.
     /// </summary>
     public Node ReadNode(string text, int line, int index)
@@ -193,9 +193,9 @@ public class Pools : IPools, IErrorSink
             {
                 pos++;
                 double value = Number();
-                // A refined number is a variable of its own, under a key below every declared one.
+                // A marked number is a variable of its own, under a key below every declared one.
                 int key = pools.variables.Count == 0 ? -1 : System.Math.Min(-1, pools.variables.Keys.First() - 1);
-                var variable = new Variable($"{marker}{value.ToString(CultureInfo.InvariantCulture)}", value, marker == '@');
+                var variable = new Variable($"{marker}{value.ToString(CultureInfo.InvariantCulture)}", value, marker != '#');
                 variable.SetIndexPool(key);
                 pools.VariablesTryAdd(variable);
                 return variable;

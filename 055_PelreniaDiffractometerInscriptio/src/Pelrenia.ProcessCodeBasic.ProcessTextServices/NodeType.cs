@@ -9,7 +9,7 @@ public enum NodeType
     /// <summary>A plain number.</summary>
     Number,
     Numeric = Number,
-    /// <summary>A number written with its refinement marker (<c>@</c> refined, <c>#</c> or <c>!</c> fixed).</summary>
+    /// <summary>A number written with its refinement marker (<c>@</c> or <c>!</c> refined, <c>#</c> fixed).</summary>
     Real,
     /// <summary>A quoted text.</summary>
     Text,
