@@ -211,6 +211,7 @@ public class Pools : IPools, IErrorSink
                 var arguments = new List<Node> { Sum() };
                 while (Take(',')) arguments.Add(Sum());
                 if (!Take(')')) throw new FormatException($"Missing ')' after {name} in '{text}'.");
+                if (!Node.Functions.Contains(name, StringComparer.OrdinalIgnoreCase)) throw new FormatException($"Unknown function '{name}'.");
                 return new Node(name, [.. arguments]);
             }
             return pools.FindVariable(name) ?? throw new FormatException($"Unknown variable '{name}'.");

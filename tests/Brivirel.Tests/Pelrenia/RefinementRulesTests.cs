@@ -43,6 +43,59 @@ public class RefinementRulesTests
         Assert.Equal(1, pools.ErrorsCount());
     }
 
+    /// <summary>
+    /// Least squares through the engine's own pieces: the residual rows and their numerical
+    /// derivatives come from a restraint block (model - data per point), and each Gauss-Newton step
+    /// is the coupled one-by-one solve of the normal equations for (p, q).
+    /// </summary>
+    private static (double P, double Q, int Steps) Fit(string model, double[] x, double[] y, double p0, double q0)
+    {
+        var pools = new Pools();
+        var p = new Variable("p", p0, isFit: true);
+        var q = new Variable("q", q0, isFit: true);
+        p.SetIndexPool(0);
+        q.SetIndexPool(1);
+        pools.VariablesTryAdd(p);
+        pools.VariablesTryAdd(q);
+        var terms = x.Select((xi, i) => Restraint(pools, model.Replace("X", $"({xi})"), $"{y[i]}", "1").ToTerm()).ToList();
+        var block = new RestraintSet(pools, terms);
+
+        for (int step = 1; step <= 30; step++)
+        {
+            block.CalculateYc();
+            double[] rows = block.Yc[0];
+            block.SaveYcBeforeOptimization();
+            block.CalculeYDeriv(0, 0, isDualSide: true, 0);
+            block.CalculeYDeriv(1, 0, isDualSide: true, 0);
+            double[] jp = p.DerivY[0][0], jq = q.DerivY[0][0];
+            double Dot(double[] a, double[] b) => a.Zip(b, (u, v) => u * v).Sum();
+
+            Assert.True(MatrixMethods.TryInverseLU(new MatrixArrays(new[] { new[] { Dot(jp, jp) } }), out iMatrix inverse));
+            var coupled = OneByOneCoupling.Solve(inverse, [true], [Dot(jp, jq)], Dot(jq, jq), -Dot(jq, rows), 0, [-Dot(jp, rows)])!;
+            p.UpdateDelta(coupled.DeltaJ[0]);
+            q.UpdateDelta(coupled.DeltaO);
+            if (Math.Abs(coupled.DeltaO) < 1e-9 && Math.Abs(coupled.DeltaJ[0]) < 1e-9)
+                return (p.GetValue(), q.GetValue(), step);
+        }
+        return (p.GetValue(), q.GetValue(), int.MaxValue);
+    }
+
+    [Fact]
+    public void LeastSquaresConvergesOnALinearAndANonlinearModel()
+    {
+        double[] x = [0, 1, 2, 3, 4, 5];
+
+        // y = 1 + 2x: the first step lands on the solution, the second only confirms it.
+        var line = Fit("p + q * X", x, [.. x.Select(v => 1 + 2 * v)], 0, 0);
+        Assert.Equal((1.0, 2.0), (Math.Round(line.P, 6), Math.Round(line.Q, 6)));
+        Assert.Equal(2, line.Steps);
+
+        // y = 3 exp(-0.7 x) from (1, 0.2).
+        var decay = Fit("p * exp(0 - q * X)", x, [.. x.Select(v => 3 * Math.Exp(-0.7 * v))], 1, 0.2);
+        Assert.Equal((3.0, 0.7), (Math.Round(decay.P, 6), Math.Round(decay.Q, 6)));
+        Assert.True(decay.Steps < 30);
+    }
+
     [Fact]
     public void CovarianceOfAStraightLineFit()
     {
