@@ -10,7 +10,6 @@ using Brivirel.Models.Basic;
 using Brivirel.Models.Job;
 
 
-using ViewerGraphics.Shared;
 using Viewer3D.Crystal;
 using Brivirel.CustomControls;
 
