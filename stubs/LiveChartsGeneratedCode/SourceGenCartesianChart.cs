@@ -50,7 +50,14 @@ public abstract class SourceGenCartesianChart : SourceGenChart, ICartesianChartV
 
     public CartesianChartEngine Core => Cartesian.Core;
 
-    protected override InMemorySkiaSharpChart Build() => new SKCartesianChart(this);
+    protected override InMemorySkiaSharpChart Build() => new SKCartesianChart(this)
+    {
+        // What the copy leaves out.
+        ZoomMode = ZoomMode,
+        FindingStrategy = FindingStrategy,
+        ZoomingSpeed = ZoomingSpeed,
+        MatchAxesScreenDataRatio = MatchAxesScreenDataRatio,
+    };
 
     protected override IEnumerable<IEnumerable?> ObservedCollections() => [Series, VisualElements, XAxes, YAxes, Sections];
 
