@@ -215,8 +215,8 @@ public sealed class BrivirelLibrary : IBrivirelLibrary
         // The inscription is written directly and not through the temporary-file write the
         // metadata uses.
         File.WriteAllText(Path.Combine(workFolder, "Workfile.sin"), EmptyInscription);
-        return new LibraryCreateResult(null, null, WorkFolder: workFolder, Title: sanitizedTitle,
-            Adjusted: sanitizedTitle != title,
+        return new LibraryCreateResult(null, null, WorkFolder: workFolder, WorkTitle: sanitizedTitle,
+            WorkTitleAdjusted: sanitizedTitle != title,
             ProjectCode: Path.GetFileName(projectFolder!), ProjectTitle: sanitizedProject, ProjectCreated: createProject,
             ExperimentCode: Path.GetFileName(experimentFolder!), ExperimentTitle: sanitizedExperiment, ExperimentCreated: createExperiment,
             WorkCode: Path.GetFileName(workFolder));
@@ -262,12 +262,12 @@ public sealed class BrivirelLibrary : IBrivirelLibrary
             var destination = FreeTrashName(trash, code);
             var info = new DeletedWorkInfo(
                 SchemaVersion: 1,
-                OriginalPath: folder,
-                Code: code,
-                Title: title,
+                OriginalFolder: folder,
+                WorkCode: code,
+                WorkTitle: title,
                 ExperimentCode: Path.GetFileName(experimentFolder),
                 ProjectCode: Path.GetFileName(Path.GetDirectoryName(experimentFolder)!),
-                DeletedAt: now().ToUniversalTime(),
+                DeletedAtUtc: now().ToUniversalTime(),
                 Reason: string.IsNullOrWhiteSpace(reason) ? null : reason.Trim());
             // The record is written before the move; if the move fails the catch removes it.
             File.WriteAllText(infoFile, System.Text.Json.JsonSerializer.Serialize(info, DeletedWorkJsonContext.Default.DeletedWorkInfo));
