@@ -1,5 +1,3 @@
-using Pelrenia.Analysis;
-using Pelrenia.Telchar;
 
 namespace Pelrenia.Runs;
 
