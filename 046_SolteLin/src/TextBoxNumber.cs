@@ -64,7 +64,7 @@ namespace SolteLin
             bool valid = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double number)
                          && (!IsInteger || (number == Math.Round(number) && number >= int.MinValue && number <= int.MaxValue))
                          && !(number < MinValue) && !(number > MaxValue);
-            DataValidationErrors.SetError(this, valid || empty ? null : new ArgumentException(Expected()));
+            DataValidationErrors.SetError(this, valid || empty ? null : new DataValidationException(Expected()));
             if (!valid && !empty)
                 return;
 
