@@ -89,7 +89,7 @@ namespace Brivirel.Models.Diffractogram
 
             // Fill and stroke are reassigned on every call because the empty case sets them to
             // null.
-            Geometry.Fill = new SolidColorPaint(new SKColor(230, 230, 230), strokeThickness: 0);
+            Geometry.Fill = new SolidColorPaint(new SKColor(230, 230, 230), strokeWidth: 0);
 
             // The accent array is read from index 1 to 3, so it must hold at least four entries;
             // without an accent a dark grey border is used.
@@ -100,7 +100,7 @@ namespace Brivirel.Models.Diffractogram
                     Brivirel.Models.Basic.BrivirelStatic.SystemAccentColor[3])
                 : new SKColor(40, 40, 40);
 
-            Geometry.Stroke = new SolidColorPaint(color, strokeThickness: 2);
+            Geometry.Stroke = new SolidColorPaint(color, strokeWidth: 2);
 
             return mainStack;
         }

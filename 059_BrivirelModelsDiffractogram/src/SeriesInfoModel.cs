@@ -1,6 +1,6 @@
 using System;
 using System.Reactive.Linq;
-using GOSChartServices;
+using TORRERENChartServices;
 using BaseLibrary.DependencyInjection;
 using LiveChartsCore;
 using LiveChartsCore.Defaults;
@@ -9,7 +9,7 @@ using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
 using LiveChartsCore.SkiaSharpView.Painting;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using SkiaSharp;
 
 namespace Brivirel.Models.Diffractogram;
@@ -19,17 +19,17 @@ namespace Brivirel.Models.Diffractogram;
 /// Exposes one chart series to the UI: IsVisible mirrors series visibility and Color holds its
 /// solid paint colour as alpha, red, green, blue bytes.
 /// </summary>
-public class SeriesInfoModel : ReactiveObject
+public partial class SeriesInfoModel : ReactiveObject
 {
     private IChartServices chartServices;
     private readonly LiveChartsCore.ISeries Series;
     private bool isProcessByteColor;
 
     [Reactive]
-    public bool IsVisible { get; set; }
+    public partial bool IsVisible { get; set; }
 
     [Reactive]
-    public byte[] Color { get; set; }
+    public partial byte[] Color { get; set; }
 
     public string Name { get => Series.Name ?? "Unnamed Series"; }
 
