@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using BaseLibrary.Numbers;
+using Pelrenia.Results;
+
+namespace Pelrenia.Objects.Crystallography.Defects;
+
+/// <summary>Builds the block of a defect request from a crystal cell.</summary>
+public interface ICrystalDefectGenerator
+{
+    DefectBlock Generate(ResultsCell cell, DefectRequest request, CancellationToken token);
+}
+
+/// <summary>Builds the frames of an animated defect mechanism from a crystal cell.</summary>
+public interface IDefectAnimationGenerator
+{
+    DefectAnimation Generate(ResultsCell cell, DefectAnimationRequest request, CancellationToken token);
+}
+
+public sealed partial class CrystalDefectGenerator : ICrystalDefectGenerator, IDefectAnimationGenerator
+{
+    private readonly IVoidAnalysisService? voids;
+
+    /// <param name="voids">Gives the free radius of the cell's voids, which sets how far an interstitial pushes its neighbours.</param>
+    public CrystalDefectGenerator(IVoidAnalysisService? voids)
+    {
+        this.voids = voids;
+    }
+
+    public DefectBlock Generate(ResultsCell cell, DefectRequest request, CancellationToken token) =>
+        Generate(CellOf(cell), request, token);
+
+    public DefectAnimation Generate(ResultsCell cell, DefectAnimationRequest request, CancellationToken token) =>
+        Generate(CellOf(cell), request, token);
+
+    /// <summary>The cell's lattice, every position of its atoms and of its voids (Va), with each void's analysed radius.</summary>
+    private DefectCrystalCell CellOf(ResultsCell cell)
+    {
+        IReadOnlyList<VoidAnalysis> analyses = cell.Voids is { Count: > 0 } && voids is not null ? voids.Analyze(cell) : [];
+        IEnumerable<DefectCellSite> Sites(List<ResultsAtom>? rows, bool isVoid) =>
+            (rows ?? []).Where(r => r is not null).SelectMany((row, i) => Positions(row).Select(p => new DefectCellSite(isVoid ? "Va" : row.Element, p)
+            {
+                Radius = isVoid && analyses.Count == rows!.Count && analyses[i] is { RadiusVoid: var radius } ? radius : double.NaN,
+            }));
+        return new DefectCrystalCell(Value(cell.A), Value(cell.B), Value(cell.C), Value(cell.Alpha), Value(cell.Beta), Value(cell.Gamma))
+        {
+            Sites = Sites(cell.Atoms, false).ToList(),
+            Voids = Sites(cell.Voids, true).ToList(),
+        };
+    }
+
+    private static IEnumerable<DefectVector> Positions(ResultsAtom row) =>
+        row.AllPositions is { Length: > 0 } all && all.All(p => p is { Length: >= 3 })
+            ? all.Select(p => new DefectVector(p[0], p[1], p[2]))
+            : [new DefectVector(Value(row.X), Value(row.Y), Value(row.Z))];
+
+    private static double Value(NumberESD number) => number.HasValue ? number.Value : double.NaN;
+}
