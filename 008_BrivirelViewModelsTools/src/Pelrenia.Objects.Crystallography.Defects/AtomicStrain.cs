@@ -43,10 +43,9 @@ public interface IAtomicStrain
 /// <summary>
 /// The atomic strain of a block: at each atom the deformation gradient F that best maps the ideal
 /// bond vectors to its bonds (least squares over its bonded neighbours), ε = (F + Fᵀ)/2 − I,
-/// E = (FᵀF − I)/2 and the rotation ω = (F − Fᵀ)/2. A bond's ideal vector is the nearest-neighbour
-/// vector of the perfect crystal nearest to it, so a lattice that has slipped by a lattice vector
-/// is not strained; without the block's cell it is the bond of the reference positions plus the
-/// plastic displacement.
+/// E = (FᵀF − I)/2 and the rotation ω = (F − Fᵀ)/2. A bond's ideal vector is its bond in the
+/// perfect crystal after the slip (reference plus plastic displacement), so slipped, faulted or
+/// twinned crystal is not strained.
 /// </summary>
 public sealed class AtomicStrain : IAtomicStrain
 {
@@ -57,16 +56,24 @@ public sealed class AtomicStrain : IAtomicStrain
         var real = new DefectVector[n];
         for (int i = 0; i < n; i++)
             real[i] = block.Atoms[i].Position;
-        IReadOnlyList<DefectVector>? lattice = null;
+        IReadOnlyList<DefectVector> lattice = [];
+        double nearest = 0;
         if (block.Cell is { } cell && block.Frame.Count == 3)
         {
             var perfect = new DefectLattice(cell);
+            nearest = perfect.Nearest;
             lattice = Enumerable.Range(0, perfect.Sites.Length).SelectMany(perfect.NeighbourVectors)
                 .Select(v => new DefectVector(v.Dot(block.Frame[0]), v.Dot(block.Frame[1]), v.Dot(block.Frame[2]))).ToList();
         }
-        DefectVector Ideal(int i, int j) => lattice is { Count: > 0 }
-            ? lattice.MinBy(v => v.DistanceTo(real[j] - real[i]))
-            : block.Atoms[j].Reference + block.Atoms[j].PlasticDisplacement - block.Atoms[i].Reference - block.Atoms[i].PlasticDisplacement;
+        DefectVector Ideal(int i, int j)
+        {
+            DefectVector slipped = block.Atoms[j].Reference + block.Atoms[j].PlasticDisplacement
+                - block.Atoms[i].Reference - block.Atoms[i].PlasticDisplacement;
+            // Where the slip is no lattice vector (beside a line's core) the bond is read against the
+            // perfect-crystal neighbour vector nearest to it.
+            return lattice.Count == 0 || Math.Abs(slipped.Length - nearest) < 0.02 * nearest
+                ? slipped : lattice.MinBy(v => v.DistanceTo(real[j] - real[i]));
+        }
 
         var neighbours = new List<(int Atom, DefectVector Ideal)>[n];
         for (int i = 0; i < n; i++)
@@ -100,13 +107,16 @@ public sealed class AtomicStrain : IAtomicStrain
         var v = new double[3, 3];
         foreach ((int j, DefectVector ideal) in neighbours)
         {
-            double[] d0 = Arr(ideal);
-            double[] d = Arr(real[j] - real[i]);
-            for (int r = 0; r < 3; r++)
+            DefectVector d = real[j] - real[i];
+            double[] d0 = [ideal.X, ideal.Y, ideal.Z];
             for (int c = 0; c < 3; c++)
             {
-                w[r, c] += d0[r] * d0[c];
-                v[r, c] += d[r] * d0[c];
+                w[0, c] += ideal.X * d0[c];
+                w[1, c] += ideal.Y * d0[c];
+                w[2, c] += ideal.Z * d0[c];
+                v[0, c] += d.X * d0[c];
+                v[1, c] += d.Y * d0[c];
+                v[2, c] += d.Z * d0[c];
             }
         }
         if (Inverse(w) is not { } wi)
@@ -125,8 +135,6 @@ public sealed class AtomicStrain : IAtomicStrain
         var rotation = new DefectVector((f[2, 1] - f[1, 2]) / 2, (f[0, 2] - f[2, 0]) / 2, (f[1, 0] - f[0, 1]) / 2);
         return new AtomStrainMeasure(strain, lagrange, rotation);
     }
-
-    private static double[] Arr(DefectVector p) => [p.X, p.Y, p.Z];
 
     /// <summary>The inverse of a 3×3 matrix, null where the neighbours are (nearly) coplanar.</summary>
     internal static double[,]? Inverse(double[,] m)

@@ -246,50 +246,46 @@ internal sealed class DefectLattice
     }
 }
 
-/// <summary>A uniform grid of points for neighbour searches.</summary>
-internal sealed class DefectGrid
+/// <summary>Neighbour search on a uniform grid of points.</summary>
+internal static class DefectGrid
 {
-    private readonly double size;
-    private readonly Dictionary<(int, int, int), List<int>> cells = [];
-    private readonly IReadOnlyList<DefectVector> points;
-
-    public DefectGrid(IReadOnlyList<DefectVector> points, double size)
-    {
-        this.points = points;
-        this.size = size;
-        for (int i = 0; i < points.Count; i++)
-        {
-            var key = Key(points[i]);
-            if (!cells.TryGetValue(key, out var list))
-                cells[key] = list = [];
-            list.Add(i);
-        }
-    }
-
-    private (int, int, int) Key(DefectVector p) => ((int)Math.Floor(p.X / size), (int)Math.Floor(p.Y / size), (int)Math.Floor(p.Z / size));
-
-    /// <summary>The points within <paramref name="radius"/> (no more than the grid size) of <paramref name="p"/>.</summary>
-    public IEnumerable<int> Near(DefectVector p, double radius)
-    {
-        var (x, y, z) = Key(p);
-        for (int i = x - 1; i <= x + 1; i++)
-        for (int j = y - 1; j <= y + 1; j++)
-        for (int k = z - 1; k <= z + 1; k++)
-            if (cells.TryGetValue((i, j, k), out var list))
-                foreach (int n in list)
-                    if (points[n].DistanceTo(p) <= radius)
-                        yield return n;
-    }
+    private static long Key(long x, long y, long z) => ((x + (1 << 20)) << 42) | ((y + (1 << 20)) << 21) | (z + (1 << 20));
 
     /// <summary>Every pair of points closer than <paramref name="cutoff"/>, each once, the lower index first.</summary>
     public static List<(int, int)> Pairs(IReadOnlyList<DefectVector> points, double cutoff)
     {
-        var grid = new DefectGrid(points, cutoff);
-        var pairs = new List<(int, int)>();
+        var cells = new Dictionary<long, List<int>>();
+        var keys = new (long X, long Y, long Z)[points.Count];
         for (int i = 0; i < points.Count; i++)
-            foreach (int j in grid.Near(points[i], cutoff))
-                if (j > i)
-                    pairs.Add((i, j));
+        {
+            DefectVector p = points[i];
+            keys[i] = ((long)Math.Floor(p.X / cutoff), (long)Math.Floor(p.Y / cutoff), (long)Math.Floor(p.Z / cutoff));
+            long key = Key(keys[i].X, keys[i].Y, keys[i].Z);
+            if (!cells.TryGetValue(key, out var list))
+                cells[key] = list = [];
+            list.Add(i);
+        }
+        var pairs = new List<(int, int)>();
+        double limit = cutoff * cutoff;
+        for (int i = 0; i < points.Count; i++)
+        {
+            DefectVector p = points[i];
+            for (long x = keys[i].X - 1; x <= keys[i].X + 1; x++)
+            for (long y = keys[i].Y - 1; y <= keys[i].Y + 1; y++)
+            for (long z = keys[i].Z - 1; z <= keys[i].Z + 1; z++)
+            {
+                if (!cells.TryGetValue(Key(x, y, z), out var list))
+                    continue;
+                foreach (int j in list)
+                {
+                    if (j <= i)
+                        continue;
+                    double dx = points[j].X - p.X, dy = points[j].Y - p.Y, dz = points[j].Z - p.Z;
+                    if (dx * dx + dy * dy + dz * dz < limit)
+                        pairs.Add((i, j));
+                }
+            }
+        }
         return pairs;
     }
 }
