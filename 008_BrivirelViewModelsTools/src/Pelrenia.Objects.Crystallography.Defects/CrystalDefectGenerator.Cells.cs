@@ -39,10 +39,11 @@ public sealed partial class CrystalDefectGenerator : ICrystalDefectGenerator, ID
     {
         IReadOnlyList<VoidAnalysis> analyses = cell.Voids is { Count: > 0 } && voids is not null ? voids.Analyze(cell) : [];
         IEnumerable<DefectCellSite> Sites(List<ResultsAtom>? rows, bool isVoid) =>
-            (rows ?? []).Where(r => r is not null).SelectMany((row, i) => Positions(row).Select(p => new DefectCellSite(isVoid ? "Va" : row.Element, p)
-            {
-                Radius = isVoid && analyses.Count == rows!.Count && analyses[i] is { RadiusVoid: var radius } ? radius : double.NaN,
-            }));
+            (rows ?? []).SelectMany((row, i) => row is null ? Enumerable.Empty<DefectCellSite>()
+                : Positions(row).Select(p => new DefectCellSite(isVoid ? "Va" : ElementOf(row), p)
+                {
+                    Radius = isVoid && analyses.Count == rows!.Count && analyses[i] is { RadiusVoid: var radius } ? radius : double.NaN,
+                }));
         return new DefectCrystalCell(Value(cell.A), Value(cell.B), Value(cell.C), Value(cell.Alpha), Value(cell.Beta), Value(cell.Gamma))
         {
             Sites = Sites(cell.Atoms, false).ToList(),
@@ -54,6 +55,16 @@ public sealed partial class CrystalDefectGenerator : ICrystalDefectGenerator, ID
         row.AllPositions is { Length: > 0 } all && all.All(p => p is { Length: >= 3 })
             ? all.Select(p => new DefectVector(p[0], p[1], p[2]))
             : [new DefectVector(Value(row.X), Value(row.Y), Value(row.Z))];
+
+    /// <summary>The element symbol that leads the atom's type (O2- gives O) or, without a type, its label (Fe1 gives Fe).</summary>
+    private static string ElementOf(ResultsAtom row)
+    {
+        string name = string.IsNullOrWhiteSpace(row.Type) ? row.Label ?? string.Empty : row.Type.Trim();
+        int length = name.Length > 0 && char.IsLetter(name[0]) ? 1 : 0;
+        while (length > 0 && length < name.Length && char.IsLower(name[length]))
+            length++;
+        return length > 0 ? name[..length] : name;
+    }
 
     private static double Value(NumberESD number) => number.HasValue ? number.Value : double.NaN;
 }
