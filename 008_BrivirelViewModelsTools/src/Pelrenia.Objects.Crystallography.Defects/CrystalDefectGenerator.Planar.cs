@@ -23,7 +23,9 @@ public sealed partial class CrystalDefectGenerator
             nearest = scene.Nearest;
             Spacing = scene.Lattice.PlaneSpacing(scene.Frame[1]);
             layer0 = scene.Atoms.Where(a => LayerOf(a.Reference) == 0).Select(a => InPlane(a.Reference)).ToList();
-            S = scene.Atoms.Where(a => LayerOf(a.Reference) == 1).Select(a => InPlane(a.Reference)).MinBy(p => p.Length);
+            // S: the in-plane part of the shortest bond from the layer at the origin to the layer above.
+            S = scene.ToLocalAll(scene.Lattice.NeighbourVectors(0)).Where(v => Math.Abs(v.Y - Spacing) < 1e-6)
+                .Select(InPlane).DefaultIfEmpty(DefectVector.Zero).MinBy(p => p.Length);
         }
 
         public int LayerOf(DefectVector p) => (int)Math.Round(p.Y / Spacing);
@@ -103,7 +105,8 @@ public sealed partial class CrystalDefectGenerator
         // The letters of the layers as they end up, and each atom's class by them.
         var byLayer = stacking.Letters(scene.Present);
         var letters = byLayer.ToDictionary(g => g.Layer, g => g.Letter);
-        int period = byLayer.Where(g => g.Layer is >= -3 and < 0).Select(g => g.Letter).Distinct().Count() == 3 ? 3 : 2;
+        // Three letters (ABC) where the perfect crystal has an atom two layers up at 2S, two (AB) otherwise.
+        int period = lattice.ElementAt(scene.ToCartesian(2 * stacking.S + new DefectVector(0, 2 * d, 0))) is null ? 2 : 3;
         scene.Layers = stacking.Sequence(scene.Present);
         var faulted = new List<DefectScene.Work>();
         foreach (var group in byLayer)

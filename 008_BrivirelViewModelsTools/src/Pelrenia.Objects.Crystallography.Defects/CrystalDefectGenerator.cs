@@ -65,7 +65,7 @@ public sealed partial class CrystalDefectGenerator
             : LineFrame(lattice, firstLine.Kind == DefectKind.ScrewDislocation);
         var scene = new DefectScene(lattice, frame, CellsOf(main), main.Poisson);
         IReadOnlyList<DefectVoidSite> voids = scene.VoidSites();
-        var taken = new HashSet<DefectScene.Work>(ReferenceEqualityComparer.Instance);
+        var taken = new HashSet<DefectScene.Work>();
         (DefectVector Core, DefectVector B)? onlyLine = null;
         int lines = 0;
         foreach (DefectRequest member in members)

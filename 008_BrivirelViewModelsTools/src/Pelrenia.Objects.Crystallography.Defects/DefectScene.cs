@@ -161,11 +161,11 @@ internal sealed class DefectScene
     }
 
     /// <summary>The finished block.</summary>
-    public DefectBlock Finish(IReadOnlyList<DefectVoidSite>? voids = null, BurgersCircuit? circuit = null,
+    public DefectBlock Finish(IReadOnlyList<DefectVoidSite>? voids = null,
         Func<List<DefectAtom>, List<(int, int)>, BurgersCircuit?>? circuitOf = null)
     {
         var present = Present.ToList();
-        var index = new Dictionary<Work, int>(ReferenceEqualityComparer.Instance);
+        var index = new Dictionary<Work, int>();
         for (int i = 0; i < present.Count; i++)
             index[present[i]] = i;
         var atoms = present.Select(a => new DefectAtom(a.Element, a.Class, a.Reference, a.Elastic, a.Plastic)).ToList();
@@ -193,7 +193,7 @@ internal sealed class DefectScene
             Burgers = Burgers,
             BurgersText = BurgersText,
             Core = Core,
-            Circuit = circuit ?? circuitOf?.Invoke(atoms, bonds),
+            Circuit = circuitOf?.Invoke(atoms, bonds),
             Domain = new DefectDomain(Half),
             Cell = Lattice.Cell,
             Frame = Frame,
