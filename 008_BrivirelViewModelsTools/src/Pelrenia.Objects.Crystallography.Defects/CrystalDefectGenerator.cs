@@ -90,10 +90,14 @@ public sealed partial class CrystalDefectGenerator
     private static (DefectVector Core, DefectVector B) AddLine(DefectScene scene, DefectLattice lattice, DefectRequest request)
     {
         bool screw = request.Kind == DefectKind.ScrewDislocation;
-        var (_, _, cartesian) = LineFrame(lattice, screw);
+        // The shortest translation nearest the line (screw) or across it (edge); in the block's own
+        // frame that is the b the frame was built from.
+        DefectVector cartesian = lattice.ShortTranslations().MaxBy(v => screw ? v.Dot(scene.Frame[2]) : v.Dot(scene.Frame[0]));
         DefectVector b = scene.ToLocal(cartesian);
         var (plane, column) = scene.Spacings();
-        DefectVector asked = request.CorePosition ?? DefectVector.Zero;
+        // A further line without a place of its own stands two channels beside the one before it, inside the block.
+        int before = scene.Members.Count(m => IsLine(m.Kind));
+        DefectVector asked = request.CorePosition ?? new DefectVector(Math.Min(2 * before * column, scene.Half.X - 2 * column), 0, 0);
         double xc = asked.X, yc = asked.Y;
         if (request.SnapCore || request.CorePosition is null)
         {
