@@ -47,7 +47,7 @@ public sealed record class CrystalSceneOptions
 	/// faster than atoms alone.
 	/// </summary>
 	public const int PolyhedronCost = 8;
-	public CrystalStyle Style { get; init; } = CrystalStyle.BallStick;
+	public CrystalStyle Style { get; init; } = CrystalStyle.BallAndStick;
 	public int RepeatA { get; init; } = 1;
 	public int RepeatB { get; init; } = 1;
 	public int RepeatC { get; init; } = 1;
@@ -56,7 +56,7 @@ public sealed record class CrystalSceneOptions
 	/// than the atom limit.
 	/// </summary>
 	public int MaxCost { get; init; } = MaxAtoms;
-	public CrystalClip Clip { get; init; } = CrystalClip.None;
+	public CrystalClip Clip { get; init; } = CrystalClip.Cell;
 	/// <summary>
 	/// Fractional coordinates, so the default is the cell centre whatever the cell lengths.
 	/// </summary>
@@ -99,9 +99,9 @@ public sealed record class CrystalSceneOptions
 	public Rgba VoidColor { get; init; } = new(150, 150, 150);
 	public double VoidOpacity { get; init; } = 0.5;
 	/// <summary>
-	/// Empty by default; entries are offsets in Angstrom, not fractional units.
+	/// None (null) by default; entries are offsets in Angstrom, not fractional units.
 	/// </summary>
-	public IReadOnlyList<Vector3> AtomOffsets { get; init; } = [];
+	public IReadOnlyList<Vector3>? AtomOffsets { get; init; }
 }
 public sealed record ElementLegendEntry(string Element, Rgba Color);
 public sealed record ColorLegendEntry(string Text, Rgba Color);
