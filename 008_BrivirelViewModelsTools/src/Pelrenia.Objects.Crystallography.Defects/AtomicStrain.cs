@@ -15,7 +15,7 @@ public readonly record struct SymmetricTensor(double XX, double YY, double ZZ, d
     public double Trace => XX + YY + ZZ;
 
     /// <summary>The von Mises shear invariant η (Shimizu, Ogata and Li, 2007).</summary>
-    public double VonMises => Math.Sqrt(XY * XY + XZ * XZ + YZ * YZ
+    public double VonMises => System.Math.Sqrt(XY * XY + XZ * XZ + YZ * YZ
         + ((XX - YY) * (XX - YY) + (YY - ZZ) * (YY - ZZ) + (ZZ - XX) * (ZZ - XX)) / 6);
 
     /// <summary>The component nᵀ T d resolved on the plane of normal n along d.</summary>
@@ -71,7 +71,7 @@ public sealed class AtomicStrain : IAtomicStrain
                 - block.Atoms[i].Reference - block.Atoms[i].PlasticDisplacement;
             // Where the slip is no lattice vector (beside a line's core) the bond is read against the
             // perfect-crystal neighbour vector nearest to it.
-            return lattice.Count == 0 || Math.Abs(slipped.Length - nearest) < 0.02 * nearest
+            return lattice.Count == 0 || System.Math.Abs(slipped.Length - nearest) < 0.02 * nearest
                 ? slipped : lattice.MinBy(v => v.DistanceTo(real[j] - real[i]));
         }
 
@@ -142,8 +142,8 @@ public sealed class AtomicStrain : IAtomicStrain
         double det = m[0, 0] * (m[1, 1] * m[2, 2] - m[1, 2] * m[2, 1])
             - m[0, 1] * (m[1, 0] * m[2, 2] - m[1, 2] * m[2, 0])
             + m[0, 2] * (m[1, 0] * m[2, 1] - m[1, 1] * m[2, 0]);
-        double scale = Math.Pow(Math.Abs(m[0, 0]) + Math.Abs(m[1, 1]) + Math.Abs(m[2, 2]), 3);
-        if (!(Math.Abs(det) > 1e-8 * scale))
+        double scale = System.Math.Pow(System.Math.Abs(m[0, 0]) + System.Math.Abs(m[1, 1]) + System.Math.Abs(m[2, 2]), 3);
+        if (!(System.Math.Abs(det) > 1e-8 * scale))
             return null;
         var inv = new double[3, 3];
         for (int r = 0; r < 3; r++)

@@ -65,10 +65,10 @@ public sealed partial class CrystalDefectGenerator
         /// <summary>How many frames fit under the atom-frame ceiling for a block of <paramref name="atoms"/> atoms.</summary>
         private int Count(int atoms)
         {
-            int frames = Math.Clamp(request.Frames, 2, 240);
+            int frames = System.Math.Clamp(request.Frames, 2, 240);
             if (atoms > 0 && (long)atoms * frames > request.MaxAtomFrames)
             {
-                int fit = (int)Math.Max(2, request.MaxAtomFrames / atoms);
+                int fit = (int)System.Math.Max(2, request.MaxAtomFrames / atoms);
                 Diagnostics.Add($"The block holds {atoms} atoms: {fit} frames are built instead of {frames}, to stay within {request.MaxAtomFrames} atom frames. Choose a smaller block for more frames.");
                 frames = fit;
             }
@@ -90,7 +90,7 @@ public sealed partial class CrystalDefectGenerator
             }
         }
 
-        private static double Snap(double x, double column) => column / 2 + Math.Round((x - column / 2) / column) * column;
+        private static double Snap(double x, double column) => column / 2 + System.Math.Round((x - column / 2) / column) * column;
 
         private double Valley(double x, double column) => request.PeierlsValleys ? Snap(x, column) : x;
 
@@ -116,7 +116,7 @@ public sealed partial class CrystalDefectGenerator
                 (s.Burgers, s.BurgersText, s.Core) = (b, lattice.LatticeText(cartesian), new DefectVector(x, yc, 0));
                 s.NotePlane(yc, "glide-plane");
                 Stress(s);
-                if (Math.Abs(x) <= s.Half.X)
+                if (System.Math.Abs(x) <= s.Half.X)
                 {
                     s.NoteLine(x, yc, symbol: screw ? "↻" : "⊥");
                     return $"the line is at x = {F(x)} Å; behind it the top half has slipped by b";
@@ -170,7 +170,7 @@ public sealed partial class CrystalDefectGenerator
                 s.AddLine(-b, right, yc, Nearest);
                 s.NoteLine(left, yc, symbol: screw ? "↻" : "⊥");
                 s.NoteLine(right, yc, symbol: screw ? "↺" : "⊤");
-                double l = Math.Min(2 * Nearest, (right - left) / 2);
+                double l = System.Math.Min(2 * Nearest, (right - left) / 2);
                 s.Notes.Add(new DefectAnnotation(DefectAnnotationKind.Arrow, [new(left, yc + plane, 0), new(left + l, yc + plane, 0)], "attraction"));
                 s.Notes.Add(new DefectAnnotation(DefectAnnotationKind.Arrow, [new(right, yc + plane, 0), new(right - l, yc + plane, 0)], "attraction"));
                 return $"the lines are {F(right - left)} Å apart";
@@ -190,7 +190,7 @@ public sealed partial class CrystalDefectGenerator
             var stacking = new Stacking(probe);
             double yc = plane / 2, nu = probe.Poisson;
             // The leading partial is the Shockley vector that carries the layer above onto the next stacking site.
-            DefectVector[] shockley = [new(b.X / 2, 0, b.X / (2 * Math.Sqrt(3))), new(b.X / 2, 0, -b.X / (2 * Math.Sqrt(3)))];
+            DefectVector[] shockley = [new(b.X / 2, 0, b.X / (2 * System.Math.Sqrt(3))), new(b.X / 2, 0, -b.X / (2 * System.Math.Sqrt(3)))];
             DefectVector lead = shockley.MinBy(p => stacking.Reduce(p - stacking.S).Length);
             DefectVector trail = b - lead;
             string leadText = lattice.LatticeText(lead.X * frame[0] + lead.Y * frame[1] + lead.Z * frame[2]);
@@ -199,7 +199,7 @@ public sealed partial class CrystalDefectGenerator
             if (request.Stage == DissociationStage.FaultRibbon)
             {
                 // GPa Å² / (mJ/m²) = 100 Å.
-                double width = 100 * shear * lead.Dot(lead) * (2 + nu) / (8 * Math.PI * gamma * (1 - nu));
+                double width = 100 * shear * lead.Dot(lead) * (2 + nu) / (8 * System.Math.PI * gamma * (1 - nu));
                 double room = 2 * (probe.Half.X - column);
                 if (!(width <= room))
                 {
@@ -230,11 +230,11 @@ public sealed partial class CrystalDefectGenerator
             }
 
             // One leading partial sweeps each plane in turn: two planes leave an extrinsic fault, several a twin.
-            int planes = request.Stage == DissociationStage.ExtrinsicFault ? 2 : Math.Clamp(request.TwinLayers, 3, 8);
+            int planes = request.Stage == DissociationStage.ExtrinsicFault ? 2 : System.Math.Clamp(request.TwinLayers, 3, 8);
             Play(() => Scene(frame), (s, t, _) =>
             {
                 double reach = s.Half.X + 2 * column, progress = t * planes;
-                int current = Math.Min((int)progress, planes - 1);
+                int current = System.Math.Min((int)progress, planes - 1);
                 (s.Burgers, s.BurgersText) = (lead, leadText);
                 for (int j = 0; j <= current; j++)
                 {
@@ -246,7 +246,7 @@ public sealed partial class CrystalDefectGenerator
                     if (j == current)
                     {
                         s.Core = new DefectVector(x, y, 0);
-                        if (Math.Abs(x) <= s.Half.X)
+                        if (System.Math.Abs(x) <= s.Half.X)
                             s.NoteLine(x, y, "partial-dislocation", null);
                     }
                 }
@@ -262,9 +262,9 @@ public sealed partial class CrystalDefectGenerator
         {
             DefectScene scene = Scene(CellFrame);
             var rng = new Random(request.Seed);
-            int jumps = Math.Clamp(request.Jumps, 1, 20);
+            int jumps = System.Math.Clamp(request.Jumps, 1, 20);
             double margin = Nearest;
-            bool Inside(DefectVector p) => Math.Abs(p.X) < scene.Half.X - margin && Math.Abs(p.Y) < scene.Half.Y - margin && Math.Abs(p.Z) < scene.Half.Z - margin;
+            bool Inside(DefectVector p) => System.Math.Abs(p.X) < scene.Half.X - margin && System.Math.Abs(p.Y) < scene.Half.Y - margin && System.Math.Abs(p.Z) < scene.Half.Z - margin;
 
             IReadOnlyList<DefectVoidSite> voids = scene.VoidSites();
             DefectScene.Work mover;
@@ -281,7 +281,7 @@ public sealed partial class CrystalDefectGenerator
                 mover = new DefectScene.Work(element, start) { Class = DefectAtomClass.SubstitutionalDefect };
                 r1 = scene.Atoms.Min(a => a.Reference.DistanceTo(start));
                 double radius = Block.InterstitialRadius ?? (InterstitialRadii.TryGetValue(element, out double known) ? known : InterstitialRadii["C"]);
-                delta = Math.Max(0, radius - lattice.Voids.First(v => v.Kind == kind).Radius);
+                delta = System.Math.Max(0, radius - lattice.Voids.First(v => v.Kind == kind).Radius);
                 scene.Atoms.Add(mover);
             }
             else
@@ -299,7 +299,7 @@ public sealed partial class CrystalDefectGenerator
             var path = new List<DefectVector> { here };
             for (int j = 0; j < jumps; j++)
             {
-                var next = sites.Where(p => Math.Abs(p.DistanceTo(here) - step) < 0.05 * step && Inside(p)).ToList();
+                var next = sites.Where(p => System.Math.Abs(p.DistanceTo(here) - step) < 0.05 * step && Inside(p)).ToList();
                 if (next.Count == 0)
                     break;
                 here = next[rng.Next(next.Count)];
@@ -327,7 +327,7 @@ public sealed partial class CrystalDefectGenerator
             {
                 token.ThrowIfCancellationRequested();
                 double progress = k / (double)(count - 1) * jumps;
-                int j = Math.Min((int)progress, jumps - 1);
+                int j = System.Math.Min((int)progress, jumps - 1);
                 double t = progress - j;
                 foreach (var a in scene.Atoms)
                     (a.Elastic, a.Plastic, a.Class) = (DefectVector.Zero, DefectVector.Zero, a == mover && interstitial ? a.Class : DefectAtomClass.Host);
@@ -372,16 +372,16 @@ public sealed partial class CrystalDefectGenerator
                 {
                     int m = stacking.LayerOf(a.Reference);
                     if (m >= 1)
-                        a.Plastic = Math.Min(m, sheared) * stacking.S;
+                        a.Plastic = System.Math.Min(m, sheared) * stacking.S;
                     a.Class = m <= 0 ? DefectAtomClass.GrainBoundary
                         : m < (int)sheared ? DefectAtomClass.GrainBoundary2
                         : m == (int)sheared ? DefectAtomClass.FaultedLayer : DefectAtomClass.GrainBoundary;
                 }
-                (s.Displaced, s.Core) = (t > 0, new DefectVector(0, Math.Floor(sheared) * d, 0));
+                (s.Displaced, s.Core) = (t > 0, new DefectVector(0, System.Math.Floor(sheared) * d, 0));
                 s.Layers = stacking.Sequence(s.Present);
                 s.NotePlane(0, "twin-plane");
                 if ((int)sheared > 0)
-                    s.NotePlane(Math.Floor(sheared) * d, "twin-plane");
+                    s.NotePlane(System.Math.Floor(sheared) * d, "twin-plane");
                 Stress(s);
                 return $"{(int)sheared} of {top} layers twinned";
             });
@@ -394,12 +394,12 @@ public sealed partial class CrystalDefectGenerator
         public void LowAngleWall()
         {
             var (frame, b, cartesian) = LineFrame(lattice, false);
-            int spacing = BoundarySpacingCells(request.BoundaryAngleDegrees), lines = Math.Clamp(request.Dislocations, 2, 9);
-            var cells = new DefectCellCounts(2 * (int)Math.Ceiling(2.5 * spacing + 2), lines * spacing + 6, 2);
+            int spacing = BoundarySpacingCells(request.BoundaryAngleDegrees), lines = System.Math.Clamp(request.Dislocations, 2, 9);
+            var cells = new DefectCellCounts(2 * (int)System.Math.Ceiling(2.5 * spacing + 2), lines * spacing + 6, 2);
             var (plane, column) = Scene(frame, cells).Spacings();
             var rng = new Random(request.Seed);
             double yc = plane / 2;
-            var planes = Enumerable.Range(0, lines).Select(j => yc + Math.Round((j - (lines - 1) / 2.0) * spacing) * plane).ToArray();
+            var planes = Enumerable.Range(0, lines).Select(j => yc + System.Math.Round((j - (lines - 1) / 2.0) * spacing) * plane).ToArray();
             var starts = planes.Select(_ => (2 * rng.NextDouble() - 1) * 0.6 * 2.5 * spacing * column).ToArray();
             double angle = QuantizedBoundaryAngle(request.BoundaryAngleDegrees);
             Play(() => Scene(frame, cells), (s, t, _) =>

@@ -24,11 +24,11 @@ public sealed partial class CrystalDefectGenerator
             Spacing = scene.Lattice.PlaneSpacing(scene.Frame[1]);
             layer0 = scene.Atoms.Where(a => LayerOf(a.Reference) == 0).Select(a => InPlane(a.Reference)).ToList();
             // S: the in-plane part of the shortest bond from the layer at the origin to the layer above.
-            S = scene.ToLocalAll(scene.Lattice.NeighbourVectors(0)).Where(v => Math.Abs(v.Y - Spacing) < 1e-6)
+            S = scene.ToLocalAll(scene.Lattice.NeighbourVectors(0)).Where(v => System.Math.Abs(v.Y - Spacing) < 1e-6)
                 .Select(InPlane).DefaultIfEmpty(DefectVector.Zero).MinBy(p => p.Length);
         }
 
-        public int LayerOf(DefectVector p) => (int)Math.Round(p.Y / Spacing);
+        public int LayerOf(DefectVector p) => (int)System.Math.Round(p.Y / Spacing);
 
         private static DefectVector InPlane(DefectVector p) => new(p.X, 0, p.Z);
 
@@ -137,7 +137,7 @@ public sealed partial class CrystalDefectGenerator
         if (unlike.Count == 0)
             throw new InvalidOperationException("An antiphase boundary needs an ordered crystal of two or more elements.");
         DefectVector n = scene.Frame[1];
-        DefectVector r = unlike.OrderBy(v => Math.Abs(v.Dot(n)) > 1e-6).ThenBy(v => v.Length).First();
+        DefectVector r = unlike.OrderBy(v => System.Math.Abs(v.Dot(n)) > 1e-6).ThenBy(v => v.Length).First();
         foreach (var a in scene.Atoms.Where(a => layer[a] >= 1))
         {
             a.Element = scene.Lattice.ElementAt(scene.ToCartesian(a.Reference) + r) ?? a.Element;

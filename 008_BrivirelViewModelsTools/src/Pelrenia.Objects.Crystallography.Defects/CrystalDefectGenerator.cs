@@ -21,18 +21,18 @@ public sealed partial class CrystalDefectGenerator
 
     /// <summary>The spacing D of the lines of a tilt wall, in lattice parameters, nearest θ = b/D with b = a.</summary>
     public static int BoundarySpacingCells(double angleDegrees) =>
-        Math.Max(1, (int)Math.Round(180 / (Math.PI * angleDegrees)));
+        System.Math.Max(1, (int)System.Math.Round(180 / (System.Math.PI * angleDegrees)));
 
     /// <summary>The tilt angle θ = b/D, in degrees, that the whole spacing of <see cref="BoundarySpacingCells"/> draws.</summary>
     public static double QuantizedBoundaryAngle(double angleDegrees) =>
-        180 / Math.PI / BoundarySpacingCells(angleDegrees);
+        180 / System.Math.PI / BoundarySpacingCells(angleDegrees);
 
     private static bool IsLine(DefectKind kind) => kind is DefectKind.EdgeDislocation or DefectKind.ScrewDislocation;
 
     private static bool IsPlanar(DefectKind kind) => kind >= DefectKind.TwinBoundary;
 
     private static DefectCellCounts CellsOf(DefectRequest request) =>
-        request.Cells ?? new DefectCellCounts(2 * Math.Max(1, request.BlockCells), 2 * Math.Max(1, request.BlockCells), 2 * Math.Max(1, request.BlockCells));
+        request.Cells ?? new DefectCellCounts(2 * System.Math.Max(1, request.BlockCells), 2 * System.Math.Max(1, request.BlockCells), 2 * System.Math.Max(1, request.BlockCells));
 
     private static readonly DefectVector[] CellFrame = [new(1, 0, 0), new(0, 1, 0), new(0, 0, 1)];
 
@@ -56,7 +56,7 @@ public sealed partial class CrystalDefectGenerator
         ArgumentNullException.ThrowIfNull(request);
         var lattice = new DefectLattice(cell);
         IReadOnlyList<DefectRequest> members = request.Defects is { Count: > 0 } listed ? listed : [request];
-        DefectRequest main = members[Math.Clamp(request.PrimaryDefect, 0, members.Count - 1)];
+        DefectRequest main = members[System.Math.Clamp(request.PrimaryDefect, 0, members.Count - 1)];
         if (IsPlanar(main.Kind))
             return Planar(lattice, main);
 
@@ -79,8 +79,8 @@ public sealed partial class CrystalDefectGenerator
             else if (!IsPlanar(member.Kind))
                 AddPoint(scene, member, voids, taken);
         }
-        scene.Core = scene.Members.Count > 0 ? scene.Members[Math.Clamp(request.PrimaryDefect, 0, scene.Members.Count - 1)].Center : DefectVector.Zero;
-        int half = Math.Clamp(main.CircuitHalfSize, 1, 10);
+        scene.Core = scene.Members.Count > 0 ? scene.Members[System.Math.Clamp(request.PrimaryDefect, 0, scene.Members.Count - 1)].Center : DefectVector.Zero;
+        int half = System.Math.Clamp(main.CircuitHalfSize, 1, 10);
         return scene.Finish(voids, circuitOf: lines == 1 && onlyLine is { } line
             ? (atoms, bonds) => Circuit(atoms, bonds, line.Core, half, scene.ToLocalAll(lattice.ShortTranslations()), scene.Nearest)
             : null);
@@ -97,12 +97,12 @@ public sealed partial class CrystalDefectGenerator
         var (plane, column) = scene.Spacings();
         // A further line without a place of its own stands two channels beside the one before it, inside the block.
         int before = scene.Members.Count(m => IsLine(m.Kind));
-        DefectVector asked = request.CorePosition ?? new DefectVector(Math.Min(2 * before * column, scene.Half.X - 2 * column), 0, 0);
+        DefectVector asked = request.CorePosition ?? new DefectVector(System.Math.Min(2 * before * column, scene.Half.X - 2 * column), 0, 0);
         double xc = asked.X, yc = asked.Y;
         if (request.SnapCore || request.CorePosition is null)
         {
-            xc = column / 2 + Math.Round((xc - column / 2) / column) * column;
-            yc = plane / 2 + Math.Round((yc - plane / 2) / plane) * plane;
+            xc = column / 2 + System.Math.Round((xc - column / 2) / column) * column;
+            yc = plane / 2 + System.Math.Round((yc - plane / 2) / plane) * plane;
         }
         double factor = request.CoreRadiusFactor is { } f && double.IsFinite(f) && f > 0 ? f : 1;
         scene.AddLine(b, xc, yc, factor * scene.Nearest);
@@ -114,7 +114,7 @@ public sealed partial class CrystalDefectGenerator
         scene.Notes.Add(new DefectAnnotation(DefectAnnotationKind.Arrow,
             [new(xc - b.X / 2, yc - plane, scene.Half.Z - b.Z), new(xc + b.X / 2, yc - plane, scene.Half.Z)], "burgers"));
         var coreAtoms = scene.Present.Where(a => a.Class is DefectAtomClass.DislocationCore or DefectAtomClass.ExtraHalfPlane
-            && Math.Abs(a.Reference.X - xc) < 2 * scene.Nearest).ToList();
+            && System.Math.Abs(a.Reference.X - xc) < 2 * scene.Nearest).ToList();
         scene.Members.Add((request.Kind, core, coreAtoms));
         return (core, b);
     }
@@ -168,7 +168,7 @@ public sealed partial class CrystalDefectGenerator
                 r1 = scene.Present.Where(a => a != atom).Min(a => a.Reference.DistanceTo(center));
                 double voidRadius = scene.Lattice.Voids.FirstOrDefault(v => v.Kind == chosen.Kind).Radius;
                 double radius = request.InterstitialRadius ?? (InterstitialRadii.TryGetValue(element, out double known) ? known : InterstitialRadii["C"]);
-                delta = request.RelaxNeighbours ? Math.Max(0, radius - voidRadius) : 0;
+                delta = request.RelaxNeighbours ? System.Math.Max(0, radius - voidRadius) : 0;
                 break;
             }
             case DefectKind.SelfInterstitial:
@@ -219,7 +219,7 @@ public sealed partial class CrystalDefectGenerator
         int start = Enumerable.Range(0, atoms.Count).MinBy(i => P(i).DistanceTo(core + new DefectVector(-s, -s, 0)));
         double z0 = P(start).Z;
         double Cost(int j, DefectVector target) =>
-            Math.Sqrt((P(j).X - target.X) * (P(j).X - target.X) + (P(j).Y - target.Y) * (P(j).Y - target.Y)) + Math.Abs(P(j).Z - z0);
+            System.Math.Sqrt((P(j).X - target.X) * (P(j).X - target.X) + (P(j).Y - target.Y) * (P(j).Y - target.Y)) + System.Math.Abs(P(j).Z - z0);
         DefectVector[] corners = [core + new DefectVector(s, -s, 0), core + new DefectVector(s, s, 0), core + new DefectVector(-s, s, 0)];
         var path = new List<int> { start };
         var visited = new HashSet<int> { start };

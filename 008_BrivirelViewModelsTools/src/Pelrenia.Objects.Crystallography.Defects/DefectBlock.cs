@@ -48,7 +48,7 @@ public sealed record BurgersCircuit(IReadOnlyList<BurgersStep> Steps, DefectVect
 public sealed record DefectDomain(DefectVector Half)
 {
     public bool Contains(DefectVector p) =>
-        Math.Abs(p.X) <= Half.X + 1e-6 && Math.Abs(p.Y) <= Half.Y + 1e-6 && Math.Abs(p.Z) <= Half.Z + 1e-6;
+        System.Math.Abs(p.X) <= Half.X + 1e-6 && System.Math.Abs(p.Y) <= Half.Y + 1e-6 && System.Math.Abs(p.Z) <= Half.Z + 1e-6;
 }
 
 /// <summary>An atom or a void of a unit cell, at fractional coordinates.</summary>

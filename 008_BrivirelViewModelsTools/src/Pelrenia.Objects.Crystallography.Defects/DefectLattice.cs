@@ -23,9 +23,9 @@ internal sealed class DefectLattice
     {
         ArgumentNullException.ThrowIfNull(cell);
         Cell = cell;
-        double ca = Cos(cell.Alpha), cb = Cos(cell.Beta), cg = Cos(cell.Gamma), sg = Math.Sin(cell.Gamma * Math.PI / 180);
+        double ca = Cos(cell.Alpha), cb = Cos(cell.Beta), cg = Cos(cell.Gamma), sg = System.Math.Sin(cell.Gamma * System.Math.PI / 180);
         double cy = (ca - cb * cg) / sg;
-        double cz = Math.Sqrt(Math.Max(0, 1 - cb * cb - cy * cy));
+        double cz = System.Math.Sqrt(System.Math.Max(0, 1 - cb * cb - cy * cy));
         Basis = [new(cell.A, 0, 0), new(cell.B * cg, cell.B * sg, 0), new(cell.C * cb, cell.C * cy, cell.C * cz)];
         if (!(cell.A > 0 && cell.B > 0 && cell.C > 0 && cz > 0) || cell.Sites.Count == 0)
             throw new ArgumentException("The cell needs positive lattice parameters and at least one atom.", nameof(cell));
@@ -43,9 +43,9 @@ internal sealed class DefectLattice
         Voids = Unique(cell.Voids).Select(v => VoidOf(ToCartesian(Wrap(v.Fractional)), v.Radius)).ToArray();
     }
 
-    private static double Cos(double degrees) => Math.Cos(degrees * Math.PI / 180);
+    private static double Cos(double degrees) => System.Math.Cos(degrees * System.Math.PI / 180);
     private static double Comp(DefectVector v, int r) => r == 0 ? v.X : r == 1 ? v.Y : v.Z;
-    private static DefectVector Wrap(DefectVector f) => new(f.X - Math.Floor(f.X), f.Y - Math.Floor(f.Y), f.Z - Math.Floor(f.Z));
+    private static DefectVector Wrap(DefectVector f) => new(f.X - System.Math.Floor(f.X), f.Y - System.Math.Floor(f.Y), f.Z - System.Math.Floor(f.Z));
 
     /// <summary>The cell's sites with repeats (the same position given twice) left out.</summary>
     private static IEnumerable<DefectCellSite> Unique(IReadOnlyList<DefectCellSite> sites)
@@ -61,7 +61,7 @@ internal sealed class DefectLattice
     }
 
     private static bool Periodic(DefectVector d) =>
-        Math.Abs(d.X - Math.Round(d.X)) < 1e-4 && Math.Abs(d.Y - Math.Round(d.Y)) < 1e-4 && Math.Abs(d.Z - Math.Round(d.Z)) < 1e-4;
+        System.Math.Abs(d.X - System.Math.Round(d.X)) < 1e-4 && System.Math.Abs(d.Y - System.Math.Round(d.Y)) < 1e-4 && System.Math.Abs(d.Z - System.Math.Round(d.Z)) < 1e-4;
 
     public DefectVector ToCartesian(DefectVector f) => f.X * Basis[0] + f.Y * Basis[1] + f.Z * Basis[2];
 
@@ -89,7 +89,7 @@ internal sealed class DefectLattice
     /// <summary>The vectors from an atom of <paramref name="site"/> to its nearest neighbours.</summary>
     public IReadOnlyList<DefectVector> NeighbourVectors(int site) =>
         Sites.SelectMany(t => Around(t.Offset - Sites[site].Offset))
-            .Where(v => Math.Abs(v.Length - Nearest) < 0.02 * Nearest).ToList();
+            .Where(v => System.Math.Abs(v.Length - Nearest) < 0.02 * Nearest).ToList();
 
     /// <summary>The shortest translations of the crystal that join nearest neighbours.</summary>
     public IReadOnlyList<DefectVector> ShortTranslations()
@@ -102,7 +102,7 @@ internal sealed class DefectLattice
     public DefectVector InPlaneTranslation(DefectVector n)
     {
         var inPlane = Sites.SelectMany(t => Around(t.Offset - Sites[0].Offset)).Concat(Around(DefectVector.Zero))
-            .Where(v => v.Length > 1e-3 && Math.Abs(v.Dot(n)) < 1e-6 && IsTranslation(v)).ToList();
+            .Where(v => v.Length > 1e-3 && System.Math.Abs(v.Dot(n)) < 1e-6 && IsTranslation(v)).ToList();
         double shortest = inPlane.Min(v => v.Length);
         return Preferred(inPlane.Where(v => v.Length < shortest + 1e-4));
     }
@@ -128,7 +128,7 @@ internal sealed class DefectLattice
     public double PlaneSpacing(DefectVector n)
     {
         var heights = Sites.SelectMany(s => Sites.SelectMany(t => Around(t.Offset - s.Offset)))
-            .Select(v => Math.Abs(v.Dot(n))).Where(h => h > 1e-4).DefaultIfEmpty(0);
+            .Select(v => System.Math.Abs(v.Dot(n))).Where(h => h > 1e-4).DefaultIfEmpty(0);
         return heights.Min();
     }
 
@@ -151,10 +151,10 @@ internal sealed class DefectLattice
         for (int l = -1; l <= 1; l++)
         {
             DefectVector n = (h * reciprocal[0] + k * reciprocal[1] + l * reciprocal[2]).Normalized();
-            if (n == DefectVector.Zero || (within is { } w && Math.Abs(n.Dot(w.Normalized())) > 1e-6))
+            if (n == DefectVector.Zero || (within is { } w && System.Math.Abs(n.Dot(w.Normalized())) > 1e-6))
                 continue;
             double spacing = PlaneSpacing(n), pref = n.Dot(preference);
-            if (spacing > bestSpacing + 1e-6 || (Math.Abs(spacing - bestSpacing) <= 1e-6 && pref > bestPreference))
+            if (spacing > bestSpacing + 1e-6 || (System.Math.Abs(spacing - bestSpacing) <= 1e-6 && pref > bestPreference))
                 (best, bestSpacing, bestPreference) = (n, spacing, pref);
         }
         return best;
@@ -198,15 +198,15 @@ internal sealed class DefectLattice
             DefectVector corner = origin + ((c & 1) == 0 ? -half.X : half.X) * frame[0]
                 + ((c & 2) == 0 ? -half.Y : half.Y) * frame[1] + ((c & 4) == 0 ? -half.Z : half.Z) * frame[2];
             DefectVector f = ToFractional(corner);
-            (lo0, hi0) = (Math.Min(lo0, f.X), Math.Max(hi0, f.X));
-            (lo1, hi1) = (Math.Min(lo1, f.Y), Math.Max(hi1, f.Y));
-            (lo2, hi2) = (Math.Min(lo2, f.Z), Math.Max(hi2, f.Z));
+            (lo0, hi0) = (System.Math.Min(lo0, f.X), System.Math.Max(hi0, f.X));
+            (lo1, hi1) = (System.Math.Min(lo1, f.Y), System.Math.Max(hi1, f.Y));
+            (lo2, hi2) = (System.Math.Min(lo2, f.Z), System.Math.Max(hi2, f.Z));
         }
         var found = new List<(int, DefectVector)>();
         const double eps = 1e-6;
-        for (int i = (int)Math.Floor(lo0) - 1; i <= (int)Math.Ceiling(hi0); i++)
-        for (int j = (int)Math.Floor(lo1) - 1; j <= (int)Math.Ceiling(hi1); j++)
-        for (int k = (int)Math.Floor(lo2) - 1; k <= (int)Math.Ceiling(hi2); k++)
+        for (int i = (int)System.Math.Floor(lo0) - 1; i <= (int)System.Math.Ceiling(hi0); i++)
+        for (int j = (int)System.Math.Floor(lo1) - 1; j <= (int)System.Math.Ceiling(hi1); j++)
+        for (int k = (int)System.Math.Floor(lo2) - 1; k <= (int)System.Math.Ceiling(hi2); k++)
         {
             DefectVector cellOrigin = i * Basis[0] + j * Basis[1] + k * Basis[2] - origin;
             for (int s = 0; s < offsets.Length; s++)
@@ -225,7 +225,7 @@ internal sealed class DefectLattice
     public DefectVector HalfExtent(DefectVector[] frame, DefectCellCounts cells)
     {
         int[] n = [cells.A, cells.B, cells.C];
-        double H(DefectVector e) => Enumerable.Range(0, 3).Sum(i => n[i] / 2.0 * Math.Abs(Basis[i].Dot(e)));
+        double H(DefectVector e) => Enumerable.Range(0, 3).Sum(i => n[i] / 2.0 * System.Math.Abs(Basis[i].Dot(e)));
         return new DefectVector(H(frame[0]), H(frame[1]), H(frame[2]));
     }
 
@@ -236,9 +236,9 @@ internal sealed class DefectLattice
         foreach (int q in new[] { 1, 2, 3, 4, 6 })
         {
             double[] c = [f.X * q, f.Y * q, f.Z * q];
-            if (c.All(x => Math.Abs(x - Math.Round(x)) < 1e-4))
+            if (c.All(x => System.Math.Abs(x - System.Math.Round(x)) < 1e-4))
             {
-                string indices = string.Concat(c.Select(x => ((long)Math.Round(x)).ToString(CultureInfo.InvariantCulture)));
+                string indices = string.Concat(c.Select(x => ((long)System.Math.Round(x)).ToString(CultureInfo.InvariantCulture)));
                 return (q == 1 ? "a" : $"a/{q}") + "[" + indices + "]";
             }
         }
@@ -259,7 +259,7 @@ internal static class DefectGrid
         for (int i = 0; i < points.Count; i++)
         {
             DefectVector p = points[i];
-            keys[i] = ((long)Math.Floor(p.X / cutoff), (long)Math.Floor(p.Y / cutoff), (long)Math.Floor(p.Z / cutoff));
+            keys[i] = ((long)System.Math.Floor(p.X / cutoff), (long)System.Math.Floor(p.Y / cutoff), (long)System.Math.Floor(p.Z / cutoff));
             long key = Key(keys[i].X, keys[i].Y, keys[i].Z);
             if (!cells.TryGetValue(key, out var list))
                 cells[key] = list = [];

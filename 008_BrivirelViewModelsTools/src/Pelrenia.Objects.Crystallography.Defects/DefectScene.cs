@@ -77,7 +77,7 @@ internal sealed class DefectScene
     public (double Plane, double Column) Spacings()
     {
         double plane = Lattice.PlaneSpacing(Frame[1]);
-        var xs = Present.Where(a => Math.Abs(a.Reference.Y) < 1e-3).Select(a => a.Reference.X).OrderBy(x => x).ToList();
+        var xs = Present.Where(a => System.Math.Abs(a.Reference.Y) < 1e-3).Select(a => a.Reference.X).OrderBy(x => x).ToList();
         double column = xs.Zip(xs.Skip(1), (a, b) => b - a).Where(d => d > 1e-3).DefaultIfEmpty(Nearest).Min();
         return (plane, column);
     }
@@ -90,25 +90,25 @@ internal sealed class DefectScene
     /// </summary>
     public void AddLine(DefectVector b, double xc, double yc, double coreRadius = 0)
     {
-        double nu = Poisson, reach = Math.Max(Half.X, Half.Y) + Nearest;
+        double nu = Poisson, reach = System.Math.Max(Half.X, Half.Y) + Nearest;
         foreach (Work a in Present)
         {
             double x = a.Reference.X - xc, y = a.Reference.Y - yc, r2 = x * x + y * y;
             if (r2 < 1e-12)
                 continue;
-            double theta = Math.Atan2(y, x);
+            double theta = System.Math.Atan2(y, x);
             var total = new DefectVector(
-                b.X / (2 * Math.PI) * (theta + x * y / (2 * (1 - nu) * r2)),
-                -b.X / (2 * Math.PI) * ((1 - 2 * nu) / (4 * (1 - nu)) * Math.Log(r2 / (reach * reach)) + (x * x - y * y) / (4 * (1 - nu) * r2)),
-                b.Z / (2 * Math.PI) * theta);
+                b.X / (2 * System.Math.PI) * (theta + x * y / (2 * (1 - nu) * r2)),
+                -b.X / (2 * System.Math.PI) * ((1 - 2 * nu) / (4 * (1 - nu)) * System.Math.Log(r2 / (reach * reach)) + (x * x - y * y) / (4 * (1 - nu) * r2)),
+                b.Z / (2 * System.Math.PI) * theta);
             DefectVector plastic = x < 0 ? (y > 0 ? 0.5 : -0.5) * b : DefectVector.Zero;
             a.Plastic += plastic;
             a.Elastic += total - plastic;
             if (coreRadius > 0 && a.Class == DefectAtomClass.Host)
             {
-                if (Math.Sqrt(r2) <= coreRadius)
+                if (System.Math.Sqrt(r2) <= coreRadius)
                     a.Class = DefectAtomClass.DislocationCore;
-                else if (Math.Abs(b.X) > 1e-9 && y * Math.Sign(b.X) > 0 && x > -Math.Abs(b.X) - 1e-6 && x <= 1e-6)
+                else if (System.Math.Abs(b.X) > 1e-9 && y * System.Math.Sign(b.X) > 0 && x > -System.Math.Abs(b.X) - 1e-6 && x <= 1e-6)
                     a.Class = DefectAtomClass.ExtraHalfPlane;
             }
         }
@@ -138,7 +138,7 @@ internal sealed class DefectScene
             }
             a.Elastic += delta * (r1 / d) * (r1 / d) / d * r;
         }
-        RelaxationVolume += 4 * Math.PI * r1 * r1 * delta;
+        RelaxationVolume += 4 * System.Math.PI * r1 * r1 * delta;
         if (delta != 0)
             Displaced = true;
         return neighbours;
