@@ -157,7 +157,11 @@ public class TORRERENChartsBusiness(SKTypeface? typeface = null, CultureInfo? cu
     public byte[] RenderCartesianChartPng(IEnumerable<ISeries> series, string title, string xName, string yName,
                                           LegendPosition legendPosition, int width, int height,
                                           double? minX, double? maxX, double? minY, double? maxY, double scale)
-        => Png(Cartesian(series, title, xName, yName, legendPosition, width, height, minX, maxX, minY, maxY, new SKColor(0x30, 0x30, 0x30), scale));
+    {
+        SKCartesianChart chart = Cartesian(series, title, xName, yName, legendPosition, width, height, minX, maxX, minY, maxY, new SKColor(0x30, 0x30, 0x30), scale);
+        chart.Background = SKColors.White;
+        return Png(chart);
+    }
 
     public byte[] RenderPieChartPng(IEnumerable<ISeries> series, string title, LegendPosition legendPosition, int width, int height, double scale)
     {
