@@ -23,4 +23,14 @@ public class ObjectFields(IPools pools, string objectClass, List<(NodeType Type,
 
     /// <summary>The comment written after the object on its line, with its marker; null for none.</summary>
     public string Comment { get; init; }
+
+    /// <summary>A line that holds only a comment (no class), with its marker.</summary>
+    public static ObjectFields CreateTrivia(IPools pools, string comment, int line, ObjectLevel level = ObjectLevel.Low) =>
+        new(pools, null, [], [], line, (int)level) { Comment = comment };
+}
+
+/// <summary>The depth an object is written at; Low is the top of the text.</summary>
+public enum ObjectLevel
+{
+    Low
 }
