@@ -21,6 +21,17 @@ public interface IPelreniaTextServices
 
     /// <summary>The first word of the line <paramref name="offset"/> is on; empty for a line without one.</summary>
     string GetFirstWordInLine(ref string text, int offset);
+
+    /// <summary>The variable declarations of the text, in text order.</summary>
+    List<VariableFields> ReadVariableExplicit(string text, IPools pools = null);
+
+    /// <summary>
+    /// The number token at <paramref name="start"/> turned over: a refined one (<c>@</c>, <c>!</c>) as
+    /// a fixed number (without marker and esd), a fixed one (plain or <c>#</c>) as a refined one. The
+    /// token's span, marker and esd included, is returned in <paramref name="start"/> and
+    /// <paramref name="end"/> (inclusive); null when no number is there.
+    /// </summary>
+    string FitFixNumber(string text, ref int start, ref int end);
 }
 
 /// <summary>
@@ -100,6 +111,95 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
         int start = position;
         while (position < text.Length && (char.IsLetterOrDigit(text[position]) || text[position] == '_')) position++;
         return text[start..position];
+    }
+
+    public List<VariableFields> ReadVariableExplicit(string text, IPools pools = null)
+    {
+        var found = new List<VariableFields>();
+        int offset = 0;
+        int lineNumber = 0;
+        while (offset <= text.Length)
+        {
+            lineNumber++;
+            int end = offset;
+            while (end < text.Length && !ProcessTextServices.IsEndLineChar(text[end])) end++;
+            string line = text[offset..end];
+            int comment = CommentStart(line);
+            string content = comment < 0 ? line : line[..comment];
+            string trimmed = content.Trim();
+            if (IsVariableDeclaration(trimmed))
+            {
+                int start = content.Length - content.TrimStart().Length;
+                int equals = trimmed.IndexOf('=');
+                string right = trimmed[(equals + 1)..].Trim();
+                List<string> restType = null, restValue = null;
+                int rest = right.IndexOf("rest={", StringComparison.Ordinal);
+                if (rest >= 0)
+                {
+                    int close = right.IndexOf('}', rest);
+                    string[] words = right[(rest + 6)..(close < 0 ? right.Length : close)].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    restType = [];
+                    restValue = [];
+                    for (int k = 0; k + 1 < words.Length; k += 2)
+                    {
+                        restType.Add(words[k]);
+                        restValue.Add(words[k + 1]);
+                    }
+                    right = right[..rest].Trim();
+                }
+                bool isNumber = TypeOf(right) is NodeType.Number or NodeType.Real;
+                found.Add(new VariableFields
+                {
+                    Identifier = trimmed[..equals].Trim(),
+                    Line = lineNumber,
+                    Index = offset + start,
+                    Length = content.TrimEnd().Length - start,
+                    Value = isNumber ? right : null,
+                    Equation = isNumber ? null : right,
+                    RestType = restType,
+                    RestValue = restValue
+                });
+            }
+            // A CR LF pair ends one line.
+            offset = end < text.Length && text[end] == '\r' && end + 1 < text.Length && text[end + 1] == '\n' ? end + 2 : end + 1;
+        }
+        return found;
+    }
+
+    public string FitFixNumber(string text, ref int start, ref int end)
+    {
+        if (start < 0 || start >= text.Length) return null;
+        static bool Digit(char c) => char.IsDigit(c) || c == '.';
+        int s = start;
+        if (text[s] is '@' or '!' or '#') s++;
+        else while (s > 0 && Digit(text[s - 1])) s--;
+        int numberStart = s;
+        if (s > 0 && text[s - 1] is '-' or '+' && (s == 1 || !char.IsLetterOrDigit(text[s - 2]))) numberStart = --s;
+        int first = s > 0 && text[s - 1] is '@' or '!' or '#' ? s - 1 : s;
+        if (text[first] is '@' or '!' or '#') numberStart = first + 1;
+
+        int e = numberStart;
+        if (e < text.Length && text[e] is '-' or '+') e++;
+        while (e < text.Length && Digit(text[e])) e++;
+        if (e < text.Length && text[e] is 'e' or 'E' && e + 1 < text.Length && (char.IsDigit(text[e + 1]) || text[e + 1] is '-' or '+'))
+        {
+            e += 2;
+            while (e < text.Length && char.IsDigit(text[e])) e++;
+        }
+        string number = text[numberStart..e];
+        if (!double.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out _)) return null;
+        int last = e - 1;
+        // The esd written after a refined value, {12}, belongs to the token.
+        if (e < text.Length && text[e] == '{')
+        {
+            int close = text.IndexOf('}', e);
+            if (close > 0) last = close;
+        }
+
+        char marker = text[first] is '@' or '!' or '#' ? text[first] : ' ';
+        start = first;
+        end = last;
+        return marker is '@' or '!' ? number : "@" + number;
     }
 
     /// <summary>The offset of the <c>//</c> that starts the line's comment (not inside quotes); -1 for none.</summary>
