@@ -14,4 +14,16 @@ public static class DiffractionMethods
     /// <summary>The 2theta (degrees) at which spacing d reflects wavelength lambda; NaN when lambda > 2d.</summary>
     public static double Calcule2ThetaBragg(double d, double lambda) =>
         2 * System.Math.Asin(lambda / (2 * d)) * 180 / System.Math.PI;
+
+    /// <summary>
+    /// The peak height of a pseudo-Voigt of unit area with full width at half maximum
+    /// <paramref name="fwhm"/> and Lorentzian fraction <paramref name="eta"/>:
+    /// eta 2 / (pi H) + (1 - eta) (2 / H) sqrt(ln 2 / pi).
+    /// </summary>
+    public static double psVoigtPeakHeight(double fwhm, double eta) =>
+        eta * 2 / (System.Math.PI * fwhm) + (1 - eta) * 2 / fwhm * System.Math.Sqrt(System.Math.Log(2) / System.Math.PI);
+
+    /// <summary>The area of a pseudo-Voigt of that height, width and Lorentzian fraction.</summary>
+    public static double psVoigtAreaFromHeight(double height, double fwhm, double eta) =>
+        height / psVoigtPeakHeight(fwhm, eta);
 }
