@@ -1,5 +1,5 @@
 using System;
-using BaseLibrary.SystemUtility;
+using static BaseLibrary.SystemUtility;
 
 namespace Brivirel.Models.Basic;
 

@@ -1,6 +1,5 @@
 using System.Numerics;
 using System.Runtime.CompilerServices;
-using BaseLibrary.Math.Matrix;
 using BaseLibrary.Numbers;
 namespace BaseLibrary.Math;
 

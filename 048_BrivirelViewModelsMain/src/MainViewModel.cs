@@ -495,7 +495,7 @@ namespace Brivirel.ViewModels.Main
                 .ToProperty(this, nameof(HasWork), out hasWork);
             this.WhenAnyValue(x => x.WindowsState).Subscribe(x =>
             {
-                if (settingsVM!.OSVersion == SystemUtility.WindowsVersion.Win11)
+                if (settingsVM!.OSVersion == SystemUtility.WindowsVersion.Windows11)
                 {
                     // Only on Windows 11, where window state 3 selects the single-button spacing
                     // and any other state the four-button one.

@@ -1,6 +1,6 @@
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
-using BaseLibrary.SystemUtility;
+using static BaseLibrary.SystemUtility;
 using SolteLin;
 using ElmeVex;
 using EvroMex;

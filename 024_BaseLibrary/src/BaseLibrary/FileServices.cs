@@ -17,7 +17,7 @@ public class FileServices(IFileServicesText? text = null, IFileServicesFile? fil
 
 public class FileServicesText : IFileServicesText
 {
-    public string? ReadTXT(string path) => System.IO.File.Exists(path) ? System.IO.File.ReadAllText(path) : null;
+    public string? ReadTXT(string path) => FileMethods.ReadTXT(path);
 
     public async Task<string?> ReadTXTAsync(string path) => System.IO.File.Exists(path) ? await System.IO.File.ReadAllTextAsync(path) : null;
 
@@ -58,6 +58,35 @@ public class FileServicesFile : IFileServicesFile
     public DateTime FileLastModification(string path) => System.IO.File.Exists(path) ? System.IO.File.GetLastWriteTime(path) : DateTime.MinValue;
 
     public bool VerifyIfEncrypted(string path) => System.IO.File.Exists(path) && System.IO.File.GetAttributes(path).HasFlag(FileAttributes.Encrypted);
+
+    public void CopyConserveTime(string source, string destination, bool overwrite, bool onlyIfDifferentDate = false)
+    {
+        DateTime written = System.IO.File.GetLastWriteTime(source);
+        if (onlyIfDifferentDate && System.IO.File.Exists(destination) && System.IO.File.GetLastWriteTime(destination) == written)
+            return;
+        System.IO.File.Copy(source, destination, overwrite);
+        System.IO.File.SetCreationTime(destination, System.IO.File.GetCreationTime(source));
+        System.IO.File.SetLastWriteTime(destination, written);
+    }
+
+    public async Task CopyFileSafeLinuxAsync(string source, string destination, bool overwrite)
+    {
+        if (!overwrite && System.IO.File.Exists(destination))
+            throw new IOException("The file already exists: " + destination);
+        string temp = destination + "." + Guid.NewGuid().ToString("N") + ".tmp";
+        try
+        {
+            await using (var input = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read, 81920, true))
+            await using (var output = new FileStream(temp, FileMode.CreateNew, FileAccess.Write, FileShare.None, 81920, true))
+                await input.CopyToAsync(output);
+            System.IO.File.Move(temp, destination, overwrite);
+        }
+        finally
+        {
+            if (System.IO.File.Exists(temp))
+                System.IO.File.Delete(temp);
+        }
+    }
 
     public void CopyFileCarefulEncription(string source, string destination, string folderTemp)
     {
@@ -128,22 +157,7 @@ public class FileServicesDirectory : IFileServicesDirectory
 
 public class FileServicesName : IFileServicesName
 {
-    private static readonly char[] Forbidden = Path.GetInvalidFileNameChars().Concat(new[] { '<', '>', ':', '"', '/', '\\', '|', '?', '*' }).Distinct().ToArray();
-
-    public string FileNameAvailable(string filePath, char? separator = null)
-    {
-        if (!System.IO.File.Exists(filePath) && !System.IO.Directory.Exists(filePath))
-            return filePath;
-        string folder = Path.GetDirectoryName(filePath) ?? string.Empty;
-        string name = Path.GetFileNameWithoutExtension(filePath);
-        string extension = Path.GetExtension(filePath);
-        for (int n = 1; ; n++)
-        {
-            string candidate = Path.Combine(folder, (separator is { } c ? name + c + n : name + " (" + n + ")") + extension);
-            if (!System.IO.File.Exists(candidate) && !System.IO.Directory.Exists(candidate))
-                return candidate;
-        }
-    }
+    public string FileNameAvailable(string filePath, char? separator = null) => FileMethods.FileNameAvailable(filePath, separator);
 
     public void InfoFromFilePath(ref string filePath, ref string name, ref string folder, ref string extension)
     {
@@ -152,19 +166,7 @@ public class FileServicesName : IFileServicesName
         extension = Path.GetExtension(filePath);
     }
 
-    public string CutCharacterFileForbiden(string name, bool strict)
-    {
-        var text = new StringBuilder(name.Length);
-        foreach (char c in name)
-        {
-            if (Forbidden.Contains(c))
-                continue;
-            if (strict && !(char.IsAsciiLetterOrDigit(c) || c is ' ' or '-' or '_' or '.'))
-                continue;
-            text.Append(c);
-        }
-        return text.ToString();
-    }
+    public string CutCharacterFileForbiden(string name, bool strict) => FileMethods.CutCharacterFileForbiden(name, strict);
 }
 
 public class FileServicesCheck : IFileServicesCheck

@@ -31,7 +31,7 @@ public class FileTXTIO : IFileTXTIO
         TextResult = null;
         try
         {
-            TextResult = File.ReadAllText(path);
+            TextResult = System.IO.File.ReadAllText(path);
             return true;
         }
         catch (System.Exception ex)
@@ -47,13 +47,13 @@ public class FileTXTIO : IFileTXTIO
         string bak = path + ".bak";
         try
         {
-            if (File.Exists(path))
-                File.Copy(path, bak, true);
+            if (System.IO.File.Exists(path))
+                System.IO.File.Copy(path, bak, true);
             string temp = path + ".tmp";
-            File.WriteAllText(temp, text, new UTF8Encoding(false));
-            File.Move(temp, path, true);
-            if (!stayBak && File.Exists(bak))
-                File.Delete(bak);
+            System.IO.File.WriteAllText(temp, text, new UTF8Encoding(false));
+            System.IO.File.Move(temp, path, true);
+            if (!stayBak && System.IO.File.Exists(bak))
+                System.IO.File.Delete(bak);
             return true;
         }
         catch (System.Exception ex)

@@ -6,7 +6,7 @@ namespace BaseLibrary;
 /// </summary>
 public readonly struct GOSResult
 {
-    public GOSResult(bool success, Exception? exception = null, string? message = null, byte option = 0, object? obj = null)
+    public GOSResult(bool success, System.Exception? exception = null, string? message = null, byte option = 0, object? obj = null)
     {
         Success = success;
         Exception = exception;
@@ -18,12 +18,15 @@ public readonly struct GOSResult
     /// <summary>A failure described only by its message.</summary>
     public GOSResult(string message) : this(false, null, message) { }
 
+    /// <summary>A failure by the exception.</summary>
+    public GOSResult(System.Exception exception) : this(false, exception) { }
+
     public GOSResult(bool success, string? message) : this(success, null, message) { }
 
     public GOSResult(bool success, byte option) : this(success, null, null, option) { }
 
     public bool Success { get; }
-    public Exception? Exception { get; }
+    public System.Exception? Exception { get; }
     public string? Message { get; }
     public byte Option { get; }
     public object? Object { get; }

@@ -38,6 +38,13 @@ public interface IFileServicesFile
     /// a failed copy never leaves a partial destination.
     /// </summary>
     void CopyFileCarefulEncription(string source, string destination, string folderTemp);
+    /// <summary>
+    /// Copies the file keeping its creation and last write times; with onlyIfDifferentDate an
+    /// existing destination of the same last write time is left as it is.
+    /// </summary>
+    void CopyConserveTime(string source, string destination, bool overwrite, bool onlyIfDifferentDate = false);
+    /// <summary>Copies by streams through a temporary file beside the destination, then moves it in place.</summary>
+    Task CopyFileSafeLinuxAsync(string source, string destination, bool overwrite);
 }
 
 public interface IFileServicesDirectory

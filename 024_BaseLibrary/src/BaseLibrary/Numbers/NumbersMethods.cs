@@ -5,9 +5,12 @@ namespace BaseLibrary.Numbers;
 
 public static class NumbersMethods
 {
-    public static bool IsNaN(double value) => double.IsNaN(value);
+    public static bool IsNaN(this double value) => double.IsNaN(value);
 
-    public static bool IsNotNaN(double value) => !double.IsNaN(value);
+    public static bool IsNotNaN(this double value) => !double.IsNaN(value);
+
+    /// <summary>The value rounded to the given decimals, halves away from zero.</summary>
+    public static double RoundDecimal(this double value, int decimals) => System.Math.Round(value, decimals, MidpointRounding.AwayFromZero);
 
     public static double Bigger(double a, double b) => a > b ? a : b;
 

@@ -1,11 +1,9 @@
-using BaseLibrary.Core.Base.Base.Observable;
 using LiveChartsCore;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.SkiaSharpView;
 using Brivirel.Models.Basic;
 using ReactiveUI;
 using System.Collections.ObjectModel;
-using ObservableReflection = BaseLibrary.Core.Base.Base.Observable.ObservableReflection<string>;
 
 namespace Brivirel.ViewModels.LiveCharts{
     /// <summary>

@@ -13,7 +13,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System;
 using BaseLibrary.DependencyInjection;
-using ObservableReflection = BaseLibrary.Core.Base.Base.Observable.ObservableReflection<string>;
 namespace Brivirel.ViewModels.LiveCharts{
     /// <summary>
     /// Wraps one chart series so its visibility and its colour can be bound; Color holds four bytes

@@ -1,0 +1,31 @@
+using Avalonia.Threading;
+
+namespace BaseLibrary;
+
+/// <summary>
+/// Runs work on Avalonia's UI thread; work asked for from the UI thread itself runs at once.
+/// </summary>
+public class AvaloniaUIThreadServices : IUIThreadServices
+{
+    public void RunOnUIThread(Action action)
+    {
+        if (Dispatcher.UIThread.CheckAccess())
+            action();
+        else
+            Dispatcher.UIThread.Invoke(action);
+    }
+
+    public T RunOnUIThread<T>(Func<T> function)
+        => Dispatcher.UIThread.CheckAccess() ? function() : Dispatcher.UIThread.Invoke(function);
+
+    public Task RunOnUIThreadAsync(Action action)
+    {
+        if (!Dispatcher.UIThread.CheckAccess())
+            return Dispatcher.UIThread.InvokeAsync(action).GetTask();
+        action();
+        return Task.CompletedTask;
+    }
+
+    public Task<T> RunOnUIThreadAsync<T>(Func<T> function)
+        => Dispatcher.UIThread.CheckAccess() ? Task.FromResult(function()) : Dispatcher.UIThread.InvokeAsync(function).GetTask();
+}
