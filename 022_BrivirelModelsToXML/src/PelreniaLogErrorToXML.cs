@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using BaseLibrary.File;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.Models.ToXML
