@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using BaseLibrary.Results;
 using Pelrenia.Analysis;
 using Pelrenia.Basic;
 using Pelrenia.Objects;

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using BaseLibrary.DependencyInjection;
-using BaseLibrary.GOS;
 using Pelrenia.Analysis;
 using Pelrenia.Objects;
 

@@ -2,7 +2,6 @@ namespace Brivirel.ViewModels.Results;
 
 using BaseLibrary;
 using BaseLibrary.Collections;
-using BaseLibrary.Colors;
 using BaseLibrary.DependencyInjection;
 using BaseLibrary.Text;
 using DynamicData;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive;
-using BaseLibrary.File;
 using BaseLibrary.Numbers;
 using Brivirel.ViewModels.Base;
 using ReactiveUI.Binding;

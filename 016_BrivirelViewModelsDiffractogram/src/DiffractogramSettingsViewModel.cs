@@ -7,7 +7,6 @@ using ReactiveUI.SourceGenerators;
 using ReactiveUI;
 using SkiaSharp;
 
-using TorrerenColors = BaseLibrary.Colors;
 
 namespace Brivirel.ViewModels.Diffractogram
 {

@@ -23,9 +23,6 @@ using System.Reactive.Linq;
 using TextMateModels;
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
-using BaseLibrary.Dialog;
-using BaseLibrary.File;
-using BaseLibrary.Exception;
 using BaseLibrary.Text;
 
 namespace Brivirel.ViewModels.Pelrenia;

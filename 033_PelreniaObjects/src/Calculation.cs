@@ -2,7 +2,6 @@ using BaseLibrary;
 using BaseLibrary.Collections;
 using BaseLibrary.General;
 using BaseLibrary.Math;
-using BaseLibrary.Math.Matrix;
 using BaseLibrary.Numbers;
 using Pelrenia;
 using Pelrenia.Basic;

@@ -1,4 +1,4 @@
-using BaseLibrary.DependencyInjection.Locator;
+using static BaseLibrary.DependencyInjection.Locator;
 
 namespace Pelrenia.Analysis;
 

@@ -1,5 +1,4 @@
 using BaseLibrary;
-using BaseLibrary.Exception;
 using Brivirel.Models.Job;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using Avalonia.Markup.Xaml;
 
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
-using BaseLibrary.Exception;
 
 using GOSBaseInsection;
 using EvroMex;

@@ -4,8 +4,6 @@ using Avalonia.Controls.ApplicationLifetimes;
 
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
-using BaseLibrary.General.SystemOperations;
-using BaseLibrary.Exception;
 
 using SolteLin;
 using ElmeVex;

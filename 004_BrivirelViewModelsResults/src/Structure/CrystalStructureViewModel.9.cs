@@ -29,7 +29,6 @@ using Pelrenia.Runs;
 using Pelrenia.Workspace;
 using Viewer3D.Crystal;
 using Viewer3D;
-using BaseLibrary.Math.Matrix;
 
 namespace Brivirel.ViewModels.Results.Structure
 {

@@ -8,7 +8,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using BaseLibrary;
-using BaseLibrary.Exception;
 using BaseLibrary.General;
 using BaseLibrary.Math;
 using ElmeVex;

@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using BaseLibrary.Math.Matrix;
 using LiveChartsCore;
 using LiveChartsCore.Axes;
 using LiveChartsCore.Core;

@@ -1,7 +1,6 @@
 using AvaloniaEdit.Document;
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
-using BaseLibrary.Exception.Language;
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Disposables;

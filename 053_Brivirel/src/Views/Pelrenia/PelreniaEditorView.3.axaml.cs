@@ -21,7 +21,6 @@ using FluentAvalonia.UI.Controls;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BaseLibrary.File.HelpInformation;
 using Pelrenia.Basic;
 using Brivirel.Services;
 using Brivirel.CustomControls;

@@ -1,4 +1,3 @@
-using BaseLibrary.Colors;
 using TORRERENChartServices;
 using LiveChartsCore;
 using LiveChartsCore.Defaults;

@@ -28,7 +28,6 @@ using BaseLibrary;
 using BaseLibrary.DependencyInjection;
 using ReactiveUI;
 using ReactiveUI;
-using BaseLibrary.Exception;
 using BaseLibrary.Collections;
 using Pelrenia.Objects.Crystallography;
 using Telchar_Object = Pelrenia.Telchar.Telchar_Object;

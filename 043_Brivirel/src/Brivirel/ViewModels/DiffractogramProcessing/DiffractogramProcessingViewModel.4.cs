@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using BaseLibrary.DependencyInjection;
 using BaseLibrary.General;
-using BaseLibrary.File;
 using GOSBaseInsectionInterface;
 using GOSDialogServicesInterface;
 using LiveChartsCore;

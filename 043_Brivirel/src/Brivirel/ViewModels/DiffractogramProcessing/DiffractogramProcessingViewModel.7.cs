@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
 using System.Reactive;
-using BaseLibrary.Numbers.Estimation;
 using BaseLibrary.DependencyInjection;
-using BaseLibrary.Exception;
 using GOSBaseInsectionInterface.Messages;
 using GOSDialogServicesInterface.Services.Commands;
 using GOSDialogServicesInterface.Services.FilesManager;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brivirel.Models.DiffractogramProcessing;
-using BaseLibrary.Exception;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Reactive;
