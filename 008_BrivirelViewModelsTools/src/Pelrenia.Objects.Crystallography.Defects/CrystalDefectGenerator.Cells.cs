@@ -20,29 +20,26 @@ public interface IDefectAnimationGenerator
 
 public sealed partial class CrystalDefectGenerator : ICrystalDefectGenerator, IDefectAnimationGenerator
 {
-    private readonly IVoidAnalysisService? voids;
-
-    /// <param name="voids">Gives the free radius of the cell's voids, which sets how far an interstitial pushes its neighbours.</param>
-    public CrystalDefectGenerator(IVoidAnalysisService? voids)
-    {
-        this.voids = voids;
-    }
-
     public DefectBlock Generate(ResultsCell cell, DefectRequest request, CancellationToken token) =>
         Generate(CellOf(cell), request, token);
 
     public DefectAnimation Generate(ResultsCell cell, DefectAnimationRequest request, CancellationToken token) =>
         Generate(CellOf(cell), request, token);
 
+    /// <summary>The free radius of each void row of the cell, where a void analysis gives them.</summary>
+    partial void VoidRadii(ResultsCell cell, ref IReadOnlyList<double>? radii);
+
     /// <summary>The cell's lattice, every position of its atoms and of its voids (Va), with each void's analysed radius.</summary>
     private DefectCrystalCell CellOf(ResultsCell cell)
     {
-        IReadOnlyList<VoidAnalysis> analyses = cell.Voids is { Count: > 0 } && voids is not null ? voids.Analyze(cell) : [];
+        IReadOnlyList<double>? radii = null;
+        if (cell.Voids is { Count: > 0 })
+            VoidRadii(cell, ref radii);
         IEnumerable<DefectCellSite> Sites(List<ResultsAtom>? rows, bool isVoid) =>
             (rows ?? []).SelectMany((row, i) => row is null ? Enumerable.Empty<DefectCellSite>()
                 : Positions(row).Select(p => new DefectCellSite(isVoid ? "Va" : ElementOf(row), p)
                 {
-                    Radius = isVoid && analyses.Count == rows!.Count && analyses[i] is { RadiusVoid: var radius } ? radius : double.NaN,
+                    Radius = isVoid && radii is not null && radii.Count == rows!.Count ? radii[i] : double.NaN,
                 }));
         return new DefectCrystalCell(Value(cell.A), Value(cell.B), Value(cell.C), Value(cell.Alpha), Value(cell.Beta), Value(cell.Gamma))
         {
