@@ -28,4 +28,6 @@ public partial class ResultsPhase : IResults
     public List<ResultsReflection> Reflections { get; set; } = [];
     public List<ResultsObjectsGeneral> ProfilesObjects { get; set; } = [];
     public List<ResultsObjectsGeneral> POrientation { get; set; } = [];
+    /// <summary>The charts of the phase (size distribution, strain...).</summary>
+    public List<ResultsChartData> DataChart { get; set; } = [];
 }
