@@ -5,6 +5,8 @@ namespace Pelrenia.Results;
 /// <summary>The results of one experimental (a measured pattern) and of the phases refined against it.</summary>
 public class ResultsExperimental : ResultsData
 {
+    /// <summary>The row of the experimental in the fit chart's arrays (its first entry), or null when it has none.</summary>
+    public int[] index { get; set; }
     public List<ResultsPhase> Phases { get; set; } = [];
     public List<ResultsObjectsGeneral> Radiations { get; set; } = [];
     public List<ResultsObjectsGeneral> Profiles { get; set; } = [];
