@@ -34,6 +34,8 @@ public class ResultsCell : IResults
     /// <summary>Global instability index, in valence units (NaN when not computed).</summary>
     public double GlobalInstabilityIndex { get; set; } = double.NaN;
     public List<ResultsRigidBody> RigidBodies { get; set; }
+    /// <summary>What a thermal analysis of this cell works from (null when the engine gave none).</summary>
+    public ThermalInput ThermalInput { get; set; }
     public ResultsThermalAnalysis Thermal { get; set; }
     public ResultsThermalRestraint ThermalRestraint { get; set; }
 }

@@ -1,14 +1,14 @@
 namespace Pelrenia.Results;
 
-/// <summary>How the thermal motion of a bond or group was modelled.</summary>
+/// <summary>The thermal-motion correction applied to a bond, or the model fitted to a rigid group.</summary>
 public enum ThermalBondModel
 {
-    /// <summary>The two atoms move independently.</summary>
-    Independent,
-    /// <summary>The neighbour rides on the central atom.</summary>
+    /// <summary>A site has no displacement parameter: no correction.</summary>
+    None,
+    /// <summary>The lighter atom rides on the other.</summary>
     Riding,
-    /// <summary>The group moves as a rigid body (TLS).</summary>
-    Rigid_Body,
-    /// <summary>The anions move within the polyhedron of the cation.</summary>
+    /// <summary>The group librates isotropically (t, l): isotropic parameters, or a failed Hirshfeld test.</summary>
+    IsotropicLibration,
+    /// <summary>A TLS fit of the group of anions around the cation (T, L, S).</summary>
     Within_An_Polyhedron
 }
