@@ -34,6 +34,6 @@ public partial class ResultsMain : IResults
     public ResultsCorrelation Correlation { get; set; }
 
     /// <summary>Data files that belong to no experimental.</summary>
-    public List<ResultsData> Datas { get; set; }
+    public ObservableCollection<ResultsData> Datas { get; set; }
     public ObservableCollection<ResultsExperimental> Experimentals { get; set; }
 }

@@ -11,6 +11,11 @@ public sealed record PelreniaChartData(
     double[][][] Yc,
     double[][][] Yb,
     double[][][] Re,
-    List<string> Labels,
+    IReadOnlyList<string> Labels,
     bool ExperimentalChanged,
-    double Chi2);
+    double Chi2)
+{
+    /// <summary>The five curve arrays alone.</summary>
+    public void Deconstruct(out double[][][] x, out double[][][] y, out double[][][] yc, out double[][][] yb, out double[][][] re)
+        => (x, y, yc, yb, re) = (X, Y, Yc, Yb, Re);
+}
