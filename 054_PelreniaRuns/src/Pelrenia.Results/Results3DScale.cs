@@ -1,3 +1,5 @@
+using BaseLibrary.Math;
+
 namespace Pelrenia.Results;
 
 /// <summary>The axes of the 3D views of a direction-dependent quantity.</summary>
