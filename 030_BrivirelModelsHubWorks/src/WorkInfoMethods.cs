@@ -179,7 +179,7 @@ namespace Brivirel.Models.HubWorks
             parent?.OnFinishGetChildren();
         }
         #region Titles - Parte para forçar cada item a ter a sua titulação
-        public static void VerifyTitle(this WorkInfoBase info, bool isCreatingListVerify, char? mode)
+        public static void VerifyTitle(this WorkInfoBase info, bool isCreatingListVerify = false, char? mode = null)
         {
             if (info == null)
                 throw new ArgumentNullException(nameof(info));
