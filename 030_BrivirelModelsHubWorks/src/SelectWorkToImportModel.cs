@@ -1,4 +1,6 @@
 using ReactiveUI;
+using System.Xml;
+using System.Xml.Linq;
 
 namespace Brivirel.Models.HubWorks
 {
@@ -18,6 +20,10 @@ namespace Brivirel.Models.HubWorks
 
         public WorkInfo WorkLibrary { get; }
         public string WorkToImportPath { get; }
+        /// <summary>The library work as "Project > Experiment > Work".</summary>
+        public string ExistingWork { get; private set; }
+        /// <summary>The work of the import file as "Project > Experiment > Work".</summary>
+        public string WorkToImport { get; private set; }
         Action<Choice> choiceNotifier;
         Choice choice;
         /// <summary>None leaves the work out of the import.</summary>
@@ -35,6 +41,28 @@ namespace Brivirel.Models.HubWorks
         {
             WorkLibrary = workLibrary;
             WorkToImportPath = workToImportPath;
+        }
+
+        public void GetInformationToShow()
+        {
+            ExistingWork = WorkLibrary.GetAllTreeParent();
+            string work = WorkToImportPath, experiment = Path.GetDirectoryName(work)!, project = Path.GetDirectoryName(experiment)!;
+            WorkToImport = string.Join(" > ", new[] { project, experiment, work }.Select(TitleOf));
+        }
+
+        /// <summary>The title in the folder's Properties.xml, else the folder name.</summary>
+        static string TitleOf(string folder)
+        {
+            string file = Path.Combine(folder, ObjectToFolder.InfoXMLFileName);
+            try
+            {
+                if (File.Exists(file) && XDocument.Parse(File.ReadAllText(file).TrimStart('\uFEFF')).Root?.Element("Title")?.Value is { Length: > 0 } title)
+                    return title;
+            }
+            catch (XmlException)
+            {
+            }
+            return Path.GetFileName(folder);
         }
 
         /// <summary>Tells the list each choice made on this entry.</summary>
