@@ -511,6 +511,8 @@ public class AtomToShow : INotifyPropertyChanged, INotifyDataErrorInfo {
 	/// <summary>
 	/// An empty name returns every error; an unknown or error-free name returns an empty list.
 	/// </summary>
+	public bool HasErrors => _errors.Any();
+
 	public IEnumerable GetErrors(string propertyName) {
 		if (string.IsNullOrWhiteSpace(propertyName)) {
 			return _errors.SelectMany(x => x.Value);

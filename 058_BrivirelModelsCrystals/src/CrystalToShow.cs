@@ -862,6 +862,8 @@ namespace Brivirel.Models.Crystals
             // Some rules also set the Error* strings as a side effect.
             return _validations[par].Where(x => x.Item1()).Select(x => x.Item2).ToList();
         }
+        public bool HasErrors => _errors.Any();
+
         public IEnumerable GetErrors(string propertyName)
         {
             // A null or blank name returns every stored message, as INotifyDataErrorInfo expects
