@@ -1,5 +1,6 @@
 #nullable enable
 namespace Pelrenia.Services;
+using Math = System.Math;
 
 using System;
 using System.Collections.Generic;
@@ -66,8 +67,8 @@ public static class DerivativePeakDetectionServices
     var degree1 = Math.Clamp(firstDerivativePolynomialDegree, 1, points - 1);
     var degree2 = Math.Clamp(secondDerivativePolynomialDegree, 2, points - 1);
 
-    var d1 = BaseLibrary.Math.NumericMethods.SavitzkyGolaySmooth(y, points, degree1, order: 1, delta: dx);
-    var d2 = BaseLibrary.Math.NumericMethods.SavitzkyGolaySmooth(y, points, degree2, order: 2, delta: dx);
+    var d1 = BaseLibrary.Math.NumericMethods.SavitzkyGolaySmooth(y, points, degree1, derivativeOrder: 1, step: dx);
+    var d2 = BaseLibrary.Math.NumericMethods.SavitzkyGolaySmooth(y, points, degree2, derivativeOrder: 2, step: dx);
 
     // Estimativa do ruído (diferenças de ordem 1) — na profundidade de detecção, sem
     // seção fixa de baixo sinal. Se o usuário informou noiseSigma, ele é usado em todo o perfil.
@@ -82,7 +83,7 @@ public static class DerivativePeakDetectionServices
 
     // Depth-detection threshold: a minimum of 2nd derivative is accepted
     // only where it sticks out noiseFactor × σ̂ × ∥w∥ below zero (∥w∥ = L2 norm of the weights).
-    var w = BaseLibrary.Math.NumericMethods.SavitzkyGolayWeights(half, degree2, order: 2, position: 0.0, delta: dx);
+    var w = BaseLibrary.Math.NumericMethods.SavitzkyGolayWeights(half, degree2, derivativeOrder: 2, offset: 0.0, step: dx);
     // The noise in the second derivative is σ̂ times the L2 norm of the filter weights. This holds
     // for independent noise of equal variance at every sample.
     var sigmaDepth = noiseSigma * L2Norm(w);

@@ -1,6 +1,7 @@
 using BaseLibrary.Math;
 
 namespace Pelrenia.Services;
+using Math = System.Math;
 
 /// <summary>
 ///     Detecção de picos pela transformada de ondinha contínua Mexican Hat (Ricker) e pelo

@@ -1,6 +1,7 @@
 using BaseLibrary.Math;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>How much of a Debye ring the sensor sees. <see cref="Fraction"/> is in [0, 1], 1 over the full 360 deg.
 /// The gamma limits are NaN while the ring is unseen and when the covered arc does not contain the reference

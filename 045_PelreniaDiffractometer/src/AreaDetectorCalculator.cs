@@ -3,6 +3,7 @@ using Pelrenia.Diffractometer;
 
 namespace Pelrenia.Diffractometer
 {
+    using Math = System.Math;
     /// <summary>
     /// The per-pixel accounting for one detector frame at its current setting.
     /// </summary>
@@ -219,7 +220,7 @@ namespace Pelrenia.Diffractometer
             // The centred sample sits at the origin: the along-beam offset moves
             // the ray back upstream and the across-beam offset folds into the
             // in-plane coordinate.
-            Vec3 origin = plane == DiffractionPlane.Equatorial
+            Vec3 origin = plane == DiffractionPlane.Horizontal
                 ? new Vec3(-acrossBeamMm, 0.0, -alongBeamMm)
                 : new Vec3(0.0, -acrossBeamMm, -alongBeamMm);
 

@@ -3,6 +3,7 @@ using Pelrenia.Diffractometer;
 
 namespace Pelrenia.Diffractometer
 {
+    using Math = System.Math;
     /// <summary>
     /// Turns a frame into a deliberately coarse map of angles and active cells.
     /// </summary>

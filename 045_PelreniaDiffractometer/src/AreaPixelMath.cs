@@ -1,6 +1,7 @@
 using BaseLibrary.Math;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>The small geometric operations both sensors share: turning a 2theta/chi direction into one, the tangent
 /// to constant 2theta at it along which the ring's width is felt, and the geometry of a pixel hit from a sample.</summary>

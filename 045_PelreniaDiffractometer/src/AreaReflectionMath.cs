@@ -1,6 +1,7 @@
 using BaseLibrary.Math;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>Geometric factors of an asymmetric reflection.</summary>
 internal static class AreaReflectionMath

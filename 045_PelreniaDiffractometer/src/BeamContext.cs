@@ -120,17 +120,17 @@ namespace Pelrenia.Diffractometer
         public AxialResult BuildAxial(double sampleAxialWidthMm, double secondaryRadiusMm,
             double? areaReceiverLengthMm = null, double? beamLimitAtSampleMm = null) =>
             AxialGeometry.Calculate(new AxialInput(
-                AxialSizeMm: this.AxialSizeMm,
-                FineFocus: this.Synchrotron is not null,
+                SourceLengthMm: this.AxialSizeMm,
+                SourceAtSample: this.Synchrotron is not null,
                 SourceDivergenceDeg: this.AxialSourceDivergenceDeg,
                 PrimaryRadiusMm: this.r1,
                 SecondaryRadiusMm: secondaryRadiusMm,
-                MaskAxialWidthMm: this.incident.Mask?.AxialWidthMm,
+                MaskWidthMm: this.incident.Mask?.AxialWidthMm,
                 MaskDistanceToAxisMm: this.incident.Mask?.DistanceToAxisMm ?? 0,
-                IncidentSollerApertureDeg: this.incident.Soller is null ? null : UnitConversions.SollerApertureDeg(this.incident.Soller),
-                SampleAxialWidthMm: sampleAxialWidthMm,
-                DiffractedSollerApertureDeg: this.diffracted.Soller is null ? null : UnitConversions.SollerApertureDeg(this.diffracted.Soller),
-                ReceivingSlitAxialLengthMm: this.detector is LinearDetector ld ? ld.AxialHeightMm
+                IncidentSollerDeg: this.incident.Soller is null ? null : UnitConversions.SollerApertureDeg(this.incident.Soller),
+                SampleWidthMm: sampleAxialWidthMm,
+                DiffractedSollerDeg: this.diffracted.Soller is null ? null : UnitConversions.SollerApertureDeg(this.diffracted.Soller),
+                ReceiverLengthMm: this.detector is LinearDetector ld ? ld.AxialHeightMm
                     : detector.IsArea() ? areaReceiverLengthMm
                     : this.diffracted.ReceivingSlit?.AxialLengthMm,
                 BeamLimitAtSampleMm: beamLimitAtSampleMm));

@@ -30,6 +30,34 @@ internal static class CircularSampleMath
     public static double ShortestIlluminatedChordMm(double diameterMm, double beamAxialWidthMm)
         => ChordMm(diameterMm, beamAxialWidthMm / 2);
 
+    /// <summary>
+    /// The mean of a single-chord fraction over the beam's axial width h: the strip at axial offset y
+    /// sees the chord 2·√(r²−y²) and, past the rim, nothing. The integral over [0, h/2] is split where
+    /// a listed chord length is reached and at the rim, and each panel takes the Gauss-Legendre rule.
+    /// </summary>
+    public static double AverageOverIlluminatedWidth(double diameterMm, double beamAxialWidthMm,
+                                                     double[] chordBreaksMm, Func<double, double> fractionOfChord)
+    {
+        double r = diameterMm / 2, halfWidth = beamAxialWidthMm / 2;
+        double top = System.Math.Min(r, halfWidth);
+        var edges = new List<double> { 0, top };
+        foreach (double chord in chordBreaksMm)
+        {
+            double y = System.Math.Sqrt(System.Math.Max(0, r * r - chord * chord / 4));
+            if (y > 0 && y < top)
+                edges.Add(y);
+        }
+        edges.Sort();
+        double sum = 0;
+        for (int k = 1; k < edges.Count; k++)
+        {
+            double start = edges[k - 1], span = edges[k] - start;
+            for (int i = 0; i < NodesPerPanel; i++)
+                sum += Panel.Weights[i] * span * fractionOfChord(ChordMm(diameterMm, start + span * Panel.Nodes[i]));
+        }
+        return sum / halfWidth;
+    }
+
     public static double IlluminatedAreaMm2(double diameterMm, double sourceSideMm,
                                             double oppositeSideMm, double beamAxialWidthMm)
     {

@@ -1,6 +1,7 @@
 using System;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 public sealed record CurvedAreaDetector : DetectorBase
 {

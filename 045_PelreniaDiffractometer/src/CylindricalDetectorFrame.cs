@@ -4,6 +4,7 @@ using BaseLibrary;
 using BaseLibrary.Math;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>Binds a <see cref="CurvedAreaDetector"/> surface to the shared area-detector contract.</summary>
 internal sealed class CylindricalDetectorFrame: IAreaDetectorFrame

@@ -13,5 +13,5 @@ internal static class DetectionDistance
         _ => setup.Goniometer.EffectiveSecondaryRadiusMm
     };
 
-    public static bool IsArea(DetectorBase detector) => detector is FlatAreaDetector or CurvedAreaDetector;
+    public static bool IsArea(this DetectorBase detector) => detector is FlatAreaDetector or CurvedAreaDetector;
 }

@@ -1,4 +1,5 @@
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>
 /// Diffractometer engine. It validates a setup and computes point and scan results, the FPA export, area detector frames,

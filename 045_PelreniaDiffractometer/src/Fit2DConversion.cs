@@ -4,6 +4,7 @@ using BaseLibrary;
 using BaseLibrary.Math;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>
 /// Converts between the PONI detector setup and Fit2D's beam-centre/tilt setup.

@@ -4,6 +4,7 @@ using BaseLibrary;
 using BaseLibrary.Math;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>
 /// Binds a <see cref="FlatAreaDetector"/> surface to the beam-centre pixel geometry.

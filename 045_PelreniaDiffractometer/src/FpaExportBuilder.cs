@@ -189,7 +189,7 @@ internal sealed class FpaExportBuilder {
 		double linearViewAngle = DetectorGeometry.WindowViewAngleLinearDeg(panel, r2);
 		double innerAngle = linear.MaskedInnerAngleDeg;
 		string comments = samplePart.Length == 1 ? "; sample length over R1" : "";
-		if (linear.ScanMode == LPSDScanMode.ContinuousScan) {
+		if (linear.ScanMode == LinearDetectorScanMode.ContinuousScan) {
 			Object("LPSDContinuousScan", $"slit aperture and view angle of the {Number(panel)} mm detector window, 2 atan(window / (2 R2)), in degrees{comments}; replaces EquatorialDivergence",
 				[Value("alphadiv", alpha), Value("viewangle", viewAngle), .. samplePart]);
 			Comment($"Step scan alternative: EquatorialDivergence {Number(alpha)}{sampleText} with LPSDDefocusing {Number(alpha)} {Number(linearViewAngle)} {Number(innerAngle)}{sampleText}, instead of LPSDContinuousScan.");

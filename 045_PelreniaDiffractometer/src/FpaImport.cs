@@ -1,6 +1,7 @@
 using BaseLibrary.Math;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>The diffractometer setting recovered from an FPA export.</summary>
 public static class FpaImport
@@ -315,7 +316,7 @@ public static class FpaImport
             {
                 Setup = Setup with
                 {
-                    Source = synchrotron.DiffractionPlane == SynchrotronDiffractionPlane.Sagittal
+                    Source = synchrotron.DiffractionPlane == DiffractionPlane.Horizontal
                         ? synchrotron with { BeamVerticalMm = axialMm }
                         : synchrotron with { BeamHorizontalMm = axialMm }
                 };

@@ -3,6 +3,7 @@ using BaseLibrary;
 using BaseLibrary.Math;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>One ray/detector-surface contact in physical detector coordinates.</summary>
 /// <param name="Position">Surface contact in diffractometer coordinates (mm).</param>

@@ -49,7 +49,7 @@ public sealed class InscriptionExportBuilder : IInscriptionExportBuilder
     var calculator = SetupValidator.IsTransmissionMode(setup.Goniometer.Mode)
       ? (IPointCalculator)new TransmissionPointCalculator(setup, beam)
       : new PointCalculator(setup, beam);
-    var export = FpaExportBuilder.Build(setup, calculator, AreaDetectorCalculator.TryCreate(setup, beam), omitIrrelevantObjects: true);
+    var export = FpaExportBuilder.Build(setup, calculator, AreaDetectorCalculator.TryCreate(setup, beam), instrumentWritten: true);
 
     // Without the profile, only entries not flagged as profile are kept, so the instrument entries
     // written above stay ahead of the builder's own.

@@ -5,6 +5,7 @@ using System;
 using static BaseLibrary.Math.MathMethods;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>The pointwise diffractometer geometry at one 2θ/ω position: the automatic divergence slit, illuminated-length
 /// saturation, illuminated fraction, apparent focus, receiving slit, analyzer acceptance, sample transparency, flat-specimen
@@ -129,19 +130,19 @@ internal sealed class PointCalculator : IPointCalculator
 
         var result = new OverflowAngles
         {
-            ConditionOn = omegaFollowsTheta ? OverflowCondition.Theta : OverflowCondition.Omega,
+            ConditionOn = omegaFollowsTheta ? OverflowCondition.TwoTheta : OverflowCondition.Omega,
             OppositeSideOmegaDeg = opposite,
             BothSidesOmegaDeg = both,
             LinearOmegaDeg = linear,
+            // The 2θ equivalents are set only when ω follows θ; with an independent ω there is no
+            // single 2θ for an overflow angle.
+            OppositeSideTwoThetaDeg = omegaFollowsTheta ? 2.0 * opposite : null,
+            BothSidesTwoThetaDeg = omegaFollowsTheta ? 2.0 * both : null,
+            LinearTwoThetaDeg = omegaFollowsTheta ? 2.0 * linear : null,
+            // A NaN or an angle of 90° or more for the opposite side means the beam overflows at every
+            // reachable ω.
+            AlwaysOverflows = double.IsNaN(opposite) || opposite >= 90.0,
         };
-        // The 2θ equivalents are set only when ω follows θ; with an independent ω there is no
-        // single 2θ for an overflow angle.
-        result.OppositeSideTwoThetaDeg = omegaFollowsTheta ? 2.0 * opposite : null;
-        result.BothSidesTwoThetaDeg = omegaFollowsTheta ? 2.0 * both : null;
-        result.LinearTwoThetaDeg = omegaFollowsTheta ? 2.0 * linear : null;
-        // A NaN or an angle of 90° or more for the opposite side means the beam overflows at every
-        // reachable ω.
-        result.AlwaysOverflows = double.IsNaN(opposite) || opposite >= 90.0;
         return result;
     }
 
@@ -541,13 +542,12 @@ internal sealed class PointCalculator : IPointCalculator
             BeamSizeDeg = beamSizeDeg,
             PixelDeg = pixelDeg,
             SensorParallaxDeg = parallaxDeg,
+            // The total is NaN when an area detector is present but this 2θ falls outside it, so an
+            // off-detector point never shows a finite width.
+            TotalDeg = area == null || area.IsOnDetector
+                ? WidthEstimateMath.Quadrature([sourceDeg, receiverDeg, flatSpecimenDeg, transparencyDeg, defocusingDeg, axialDeg, spectralDeg, beamSizeDeg, pixelDeg, parallaxDeg])
+                : double.NaN,
         };
-
-        // The total is NaN when an area detector is present but this 2θ falls outside it, so an
-        // off-detector point never shows a finite width.
-        result.TotalDeg = area == null || area.IsOnDetector
-            ? WidthEstimateMath.Quadrature([sourceDeg, receiverDeg, flatSpecimenDeg, transparencyDeg, defocusingDeg, axialDeg, spectralDeg, beamSizeDeg, pixelDeg, parallaxDeg])
-            : double.NaN;
         return result;
     }
 

@@ -1,4 +1,5 @@
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 public sealed record ScanRange
 {

@@ -300,7 +300,7 @@ internal static partial class SetupValidator
             Between(issues, "Goniometer.FixedOmegaDeg", "Fixed omega",
                 omega, 0, 90, "deg", minInclusive: false, maxInclusive: true);
         }
-        else if (g.Mode is GoniometerMode.Reflection or GoniometerMode.ParallelBeam)
+        else if (g.Mode is GoniometerMode.Asymmetric or GoniometerMode.ParallelBeam)
         {
             issues.Add(Error("Goniometer.FixedOmegaDeg",
                 $"Fixed omega is required in the {g.Mode} mode."));
@@ -308,8 +308,8 @@ internal static partial class SetupValidator
     }
 
     internal static bool IsReflectionMode(GoniometerMode mode) =>
-        mode is GoniometerMode.Reflection or GoniometerMode.ParallelBeam
-            or GoniometerMode.SeemannBohlin or GoniometerMode.SurfaceStage;
+        mode is GoniometerMode.Asymmetric or GoniometerMode.ParallelBeam
+            or GoniometerMode.SeemannBohlin or GoniometerMode.BraggBrentanoSymmetric;
 
     private static void Source(
         List<ValidationIssue> issues, SourceBase source, GoniometerMode mode, IWavelengthTable table)
@@ -790,6 +790,51 @@ internal static partial class SetupValidator
                 issues.Add(Error("Detector", "Detector type is not supported yet."));
                 break;
         }
+    }
+
+    private static void Scan(List<ValidationIssue> issues, ScanRange scan, Goniometer g)
+    {
+        Between(issues, "Scan.StartDeg", "Scan start", scan.StartDeg, 0, 180, "deg", minInclusive: false, maxInclusive: false);
+        Between(issues, "Scan.EndDeg", "Scan end", scan.EndDeg, 0, 180, "deg", minInclusive: false, maxInclusive: false);
+        Positive(issues, "Scan.StepDeg", "Scan step", scan.StepDeg);
+        if (!(scan.EndDeg > scan.StartDeg))
+        {
+            issues.Add(Error("Scan.EndDeg", "Scan end must be greater than the scan start."));
+        }
+        else if (scan.PointCount > ScanRange.MaxPoints)
+        {
+            issues.Add(Error("Scan.StepDeg", $"The scan must not exceed {ScanRange.MaxPoints} points."));
+        }
+
+        // A fixed omega in reflection must stay below every 2theta of the scan (see ValidatePoint).
+        if (IsReflectionMode(g.Mode) && g.FixedOmegaDeg is { } omega && !(omega < scan.StartDeg))
+        {
+            issues.Add(Error("Scan.StartDeg", "Scan start must be greater than the fixed omega in reflection."));
+        }
+    }
+
+    /// <summary>A Soller slit gives its aperture directly or through its spacing and length (UnitConversions.SollerApertureDeg).</summary>
+    private static void Soller(List<ValidationIssue> issues, SollerSlit? soller, string field, string label, double radius)
+    {
+        if (soller is null)
+        {
+            return;
+        }
+
+        if (soller.ApertureDeg is { } aperture)
+        {
+            Between(issues, field + ".ApertureDeg", label + " aperture", aperture, 0, 90, "deg", minInclusive: false, maxInclusive: false);
+        }
+        else
+        {
+            if (soller.SpacingMm is null || soller.LengthMm is null)
+            {
+                issues.Add(Error(field, label + " needs an aperture, or a spacing and a length."));
+            }
+            OptionalPositive(issues, field + ".SpacingMm", label + " spacing", soller.SpacingMm);
+            OptionalPositive(issues, field + ".LengthMm", label + " length", soller.LengthMm);
+        }
+        OptionalDistance(issues, field + ".DistanceToAxisMm", label + " distance", soller.DistanceToAxisMm, radius);
     }
 
     private static ValidationIssue Error(string field, string message) =>

@@ -1,4 +1,5 @@
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 // Which part of the chain defines the modelled region.
 internal readonly record struct ResolvedTransmissionBeam(

@@ -1,6 +1,7 @@
 using BaseLibrary.Math;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 /// <summary>
 /// Point calculator for transmission samples: a capillary (Debye-Scherrer) or a transmission plate.
@@ -56,7 +57,7 @@ internal sealed class TransmissionPointCalculator : IPointCalculator
 
         // A synchrotron source never gets a collimator limit, even if one is configured.
         axialHoleMm = beam.Synchrotron is not null ? null : setup.IncidentOptics.Collimator?.DiameterMm;
-        axial = beam.BuildAxial(sampleAxialLength, detectorDistance, detectionHeightMm: null, axialHoleMm);
+        axial = beam.BuildAxial(sampleAxialLength, detectorDistance, areaReceiverLengthMm: null, axialHoleMm);
 
         // An infinite extent on the sample leaves the beam fraction undefined; both fractions are capped at one.
         var onSample = axial.ExtentOnSampleMm;
@@ -155,7 +156,7 @@ internal sealed class TransmissionPointCalculator : IPointCalculator
     {
         // With no beam kind there is no illumination. BuildPlate then reports both fractions as
         // NaN.
-        if (resolved.Kind == TransmissionBeamKind.None)
+        if (resolved.Kind == TransmissionBeamKind.Undefined)
         {
             return null;
         }
@@ -250,8 +251,8 @@ internal sealed class TransmissionPointCalculator : IPointCalculator
                     ? TransmissionPlateMath.DirectBeamTransmission(muT.Value, a) : null
             },
             AbsorptionFactor = muT is not null
-                ? new Quantity(TransmissionPlateMath.AbsorptionFactor(muT.Value, a, b), unit: "",
-                    source: "Beer-Lambert integral over the plate thickness")
+                ? new Quantity(TransmissionPlateMath.AbsorptionFactor(muT.Value, a, b), Unit: "",
+                    Reference: "Beer-Lambert integral over the plate thickness")
                 : null,
             BeamFractionOnSample = fractionOnSample,
             SampleFractionIlluminated = sampleFraction,
@@ -278,29 +279,29 @@ internal sealed class TransmissionPointCalculator : IPointCalculator
             var total = CapillaryMath.AbsorptionFactor(twoThetaDeg, muR.Value);
             var disc = CapillaryMath.Disc(twoThetaDeg, muR.Value);
 
-            absorption = new Quantity(total, unit: "",
-                description: "interpolation between the forward and the backward factor",
-                source: "Sabine et al. (1998), as the engine Capillary object");
+            absorption = new Quantity(total, Unit: "",
+                Approximation: "interpolation between the forward and the backward factor",
+                Reference: "Sabine et al. (1998), as the engine Capillary object");
 
             // When no optimum is defined at this 2theta, relative stays NaN rather than null,
             // unlike the case with unknown mu.
             relative = double.IsNaN(optimal) ? double.NaN
                 : muR.Value * total / (optimal * CapillaryMath.AbsorptionFactor(twoThetaDeg, optimal));
-            quadrature = disc.Volume;
+            quadrature = disc.Weight;
 
             // Centroid of the Beer-Lambert weight over the section, taken to the detector like a
             // displaced sample.
             var sectionShift = areaCalculator is null
-                ? CapillaryMath.CentroidShiftDeg(twoThetaDeg, disc.Horizontal, disc.Vertical,
-                    diameter / 2, detectionDistanceMm: detectorDistance)
+                ? CapillaryMath.CentroidShiftDeg(twoThetaDeg, disc.X, disc.Y,
+                    diameter / 2, detectorDistanceMm: detectorDistance)
                 : areaCalculator.DisplacedSampleShiftDeg(twoThetaDeg,
-                    -disc.Horizontal * diameter / 2, -disc.Vertical * diameter / 2);
-            absorptionShift = new Quantity(sectionShift, unit: "deg",
-                description: "centroid of the Beer-Lambert weight over the capillary section, with the capillary fully in the beam",
-                source: "quadrature over the disc, taken to the sample displacement law");
-            absorptionEngine = new Quantity(CapillaryMath.EngineAbsorptionShiftDeg(twoThetaDeg, muR.Value), unit: "deg",
-                description: "engine value; it does not scale with the capillary radius or the detector distance",
-                source: "engine Capillary object, EnableShift");
+                    -disc.X * diameter / 2, -disc.Y * diameter / 2);
+            absorptionShift = new Quantity(sectionShift, Unit: "deg",
+                Approximation: "centroid of the Beer-Lambert weight over the capillary section, with the capillary fully in the beam",
+                Reference: "quadrature over the disc, taken to the sample displacement law");
+            absorptionEngine = new Quantity(CapillaryMath.EngineAbsorptionShiftDeg(twoThetaDeg, muR.Value), Unit: "deg",
+                Approximation: "engine value; it does not scale with the capillary radius or the detector distance",
+                Reference: "engine Capillary object, EnableShift");
         }
 
         return new TransmissionResult
@@ -332,12 +333,12 @@ internal sealed class TransmissionPointCalculator : IPointCalculator
         // one model applies at a time, depending on whether an area detector exists.
         var method = areaCalculator is null ? OnCircle : OnAreaDetector;
         var geometric = new Quantity(
-            DisplacementShiftDeg(twoThetaDeg, alongBeamMm, acrossBeamMm), unit: "deg", source: method);
+            DisplacementShiftDeg(twoThetaDeg, alongBeamMm, acrossBeamMm), Unit: "deg", Reference: method);
         return new TransmissionShifts
         {
             SampleDisplacement = geometric,
-            AlongBeam = new Quantity(DisplacementShiftDeg(twoThetaDeg, alongBeamMm, 0), unit: "deg", source: method),
-            AcrossBeam = new Quantity(DisplacementShiftDeg(twoThetaDeg, 0, acrossBeamMm), unit: "deg", source: method),
+            AlongBeam = new Quantity(DisplacementShiftDeg(twoThetaDeg, alongBeamMm, 0), Unit: "deg", Reference: method),
+            AcrossBeam = new Quantity(DisplacementShiftDeg(twoThetaDeg, 0, acrossBeamMm), Unit: "deg", Reference: method),
             CapillaryAbsorption = capillaryAbsorption,
             CapillaryAbsorptionEngine = capillaryAbsorptionEngine,
             TotalDeg = geometric.Value + (capillaryAbsorption?.Value ?? 0)
@@ -428,14 +429,13 @@ internal sealed class TransmissionPointCalculator : IPointCalculator
             BeamSizeDeg = beamSize,
             SampleExtentDeg = sampleExtent,
             PixelDeg = pixel,
-            SensorParallaxDeg = parallax
+            SensorParallaxDeg = parallax,
+            // Terms that are null are assumed to be skipped by Quadrature. The total is NaN only for
+            // an area detector whose pixel lies off the detector.
+            TotalDeg = area is null || area.IsOnDetector
+                ? WidthEstimateMath.Quadrature(sourceDeg, receiverDeg, beamSize, sampleExtent, axialDeg, spectralDeg, pixel, parallax)
+                : double.NaN
         };
-
-        // Terms that are null are assumed to be skipped by Quadrature. The total is NaN only for
-        // an area detector whose pixel lies off the detector.
-        width.TotalDeg = area is null || area.IsOnDetector
-            ? WidthEstimateMath.Quadrature(sourceDeg, receiverDeg, beamSize, sampleExtent, axialDeg, spectralDeg, pixel, parallax)
-            : double.NaN;
         return width;
     }
 

@@ -1,6 +1,7 @@
 using System;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 internal static class TruncatedExponential
 {

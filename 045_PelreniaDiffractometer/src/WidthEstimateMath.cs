@@ -2,6 +2,7 @@ using System;
 using BaseLibrary.Math;
 
 namespace Pelrenia.Diffractometer;
+using Math = System.Math;
 
 internal static class WidthEstimateMath
 {

@@ -1,4 +1,5 @@
 namespace Pelrenia.Diffractometer.Inscription;
+using Math = System.Math;
 
 using BaseLibrary.Numbers;
 using Pelrenia;

@@ -2,6 +2,7 @@ using Pelrenia.Objects;
 using Pelrenia.ProcessCodeBasic.ProcessTextServices;
 
 namespace Pelrenia.Diffractometer.Inscription;
+using Math = System.Math;
 
 /// <summary>
 /// Reads the <c>Experimental</c> and <c>Simulation</c> paragraphs of an

@@ -2,6 +2,7 @@ using Pelrenia.Objects;
 using NodeType = Pelrenia.ProcessCodeBasic.ProcessTextServices.NodeType;
 
 namespace Pelrenia.Diffractometer.Inscription;
+using Math = System.Math;
 
 /// <summary>
 /// Builds the reference simulation script for a diffractometer setup.
