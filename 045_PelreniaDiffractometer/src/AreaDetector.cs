@@ -1,4 +1,3 @@
-using Pelrenia.Diffractometer.Implementation;
 
 namespace Pelrenia.Diffractometer;
 

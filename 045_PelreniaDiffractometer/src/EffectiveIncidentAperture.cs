@@ -1,5 +1,3 @@
-using Pelrenia.Basic.Diffractometer.Beam;
-using Pelrenia.Basic.Diffractometer.Optics;
 
 namespace Pelrenia.Diffractometer;
 

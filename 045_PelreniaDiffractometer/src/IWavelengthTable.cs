@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Pelrenia.Math.Algebra;
 
 namespace Pelrenia.Diffractometer
 {

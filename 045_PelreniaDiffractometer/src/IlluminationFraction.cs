@@ -1,5 +1,4 @@
 using BaseLibrary.Math;
-using Pelrenia.Basic.Diffractometer.Optics;
 using Pelrenia.Math;
 using M = System.Math;
 

@@ -1,5 +1,4 @@
 using Pelrenia.Basic;
-using Pelrenia.Math.Algebra;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,9 +47,9 @@ namespace Pelrenia.Diffractometer
             var k2 = Line(tube, RadiationList.Klist.ALPHA2);
             var kb = Line(tube, RadiationList.Klist.BETA);
             return new Wavelengths(
-                kAlpha1: k1.Value.Lambda,
-                kAlpha2: k2?.Lambda, kAlpha2Intensity: k2?.Intensity,
-                kBeta: kb?.Lambda);
+                KAlpha1A: k1.Value.Lambda,
+                KAlpha2A: k2?.Lambda, KAlpha2Ratio: k2?.Intensity,
+                KBetaA: kb?.Lambda);
         }
         public RadiationListWavelengthTable()
         {

@@ -1,4 +1,3 @@
-using Pelrenia.Math.Algebra;
 using System.Linq;
 
 namespace Pelrenia.Diffractometer

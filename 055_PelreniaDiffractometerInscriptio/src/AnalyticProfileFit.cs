@@ -1,4 +1,3 @@
-using Pelrenia.Diffractometer.Processing;
 
 namespace Pelrenia.Diffractometer.Inscription;
 

@@ -1,5 +1,4 @@
 using Pelrenia.Objects;
-using Pelrenia.Telchar;
 
 namespace Pelrenia.Diffractometer.Inscription;
 
