@@ -295,7 +295,7 @@ namespace Pelrenia.Analysis
 						// A model with declared static U cannot be checked on its total: the thermal part is what has
 						// to sit in the crystallographic band. Without the declaration the total is the only quantity
 						// available, and says so in the message.
-						double statics = (atom.UStatic ?? 0.0) + (atom.UStaticCorrelated ?? 0.0);
+						double statics = (Value(atom.UStatic) ?? 0.0) + (Value(atom.UStaticCorrelated) ?? 0.0);
 						// Static parts summing to exactly zero, or to a non-finite value, fall
 						// back to checking the total Uiso.
 						bool decomposed = statics != 0.0 && double.IsFinite(statics);

@@ -61,5 +61,9 @@ public static class CrystallographyMethods
         return a * b * c * System.Math.Sqrt(1 - ca * ca - cb * cb - cg * cg + 2 * ca * cb * cg);
     }
 
+    /// <summary>The formal charge of a cell: the sum of oxidation state times multiplicity times occupancy.</summary>
+    public static double FormalChargeSum(IEnumerable<(double nox, double multiplicity, double occupancy)> terms) =>
+        terms.Sum(t => t.nox * t.multiplicity * t.occupancy);
+
     private static double Cos(double degrees) => System.Math.Cos(degrees * System.Math.PI / 180);
 }

@@ -1,4 +1,5 @@
 using Pelrenia.Analysis;
+using Pelrenia.Math;
 
 namespace Brivirel.Tests.Pelrenia;
 
@@ -16,5 +17,19 @@ public class AnalysisTests
 
         Assert.Equal("density_vs_formula", DensityConsistency.AgainstFormula("halite", "NaCl", 4, 179.4, 2.6)!.Code);
         Assert.Null(DensityConsistency.AgainstFormula("halite", "Xx", 4, 179.4, 2.6));
+    }
+
+    [Fact]
+    public void DebyeDisplacementHasItsLimitsAndScalesTheUisoBand()
+    {
+        // Copper (343 K, 63.55 amu) at room temperature: U about 0.006 Å² (B about 0.47 Å²).
+        Assert.Equal(0.0060, DebyeMethods.DebyeU(295, 343, 63.55), 4);
+        // Zero point 3 hbar² / (4 m kB θ), and the classical limit U proportional to T.
+        Assert.Equal(3 * 48.5075 / (4 * 63.55 * 343), DebyeMethods.DebyeU(0, 343, 63.55), 9);
+        Assert.Equal(2.0, DebyeMethods.DebyeU(20000, 343, 1) / DebyeMethods.DebyeU(10000, 343, 1), 3);
+
+        // Cooling narrows the band, the soft (upper) end more than the stiff one.
+        var (lower, upper) = DebyeMethods.ScaleRange(0.002, 0.03, 100, 150, 600, 295);
+        Assert.True(lower < 0.002 && upper < 0.03 && upper / 0.03 < lower / 0.002);
     }
 }
