@@ -1,5 +1,7 @@
 using Pelrenia.Analysis;
 using Pelrenia.Math;
+using Pelrenia.Results;
+using BaseLibrary.Numbers;
 
 namespace Brivirel.Tests.Pelrenia;
 
@@ -31,5 +33,18 @@ public class AnalysisTests
         // Cooling narrows the band, the soft (upper) end more than the stiff one.
         var (lower, upper) = DebyeMethods.ScaleRange(0.002, 0.03, 100, 150, 600, 295);
         Assert.True(lower < 0.002 && upper < 0.03 && upper / 0.03 < lower / 0.002);
+    }
+
+    [Fact]
+    public void PlausibilityFlagsANegativeUisoAndAFitBetterThanTheStatistics()
+    {
+        var atom = new ResultsAtom { Label = "Na1", Type = "Na+1", Multiplicity = 4, Occupation = new NumberESD(1, 0), Uiso = new NumberESD(-0.002, 0.001) };
+        var phase = new ResultsPhase { Label = "halite", Cell = new ResultsCell { Atoms = [atom] } };
+        var results = new ResultsMain { Experimentals = [new ResultsExperimental { Phases = [phase] }] };
+
+        IReadOnlyList<PlausibilityFinding> findings = new PlausibilityChecker().Check(new PlausibilityInput(results, false, 0.8));
+
+        Assert.Contains(findings, f => f.Code == "chi2_below_one" && f.Severity == "warning");
+        Assert.Contains(findings, f => f.Code == "uiso_negative" && f.Subject == "halite/Na1");
     }
 }
