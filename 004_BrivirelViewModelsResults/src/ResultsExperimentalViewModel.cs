@@ -9,8 +9,6 @@ using System.Threading.Tasks;
 using BaseLibrary;
 using BaseLibrary.Collections;
 using BaseLibrary.Numbers;
-using GOSBaseInsectionInterface;
-using GOSDialogServicesInterface;
 using LiveChartsCore.Measure;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;

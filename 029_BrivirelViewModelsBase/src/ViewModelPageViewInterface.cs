@@ -3,8 +3,6 @@ using BaseLibrary.DependencyInjection;
 using SolteLin;
 using ElmeVex;
 using EvroMex;
-using TORRERENDialogServicesInterface;
-using TORRERENNotificationInterface;
 using Brivirel.Models.Basic;
 using ReactiveUI;
 using System;

@@ -1,7 +1,7 @@
 using Brivirel.ViewModels.LiveCharts;
 using Brivirel.ViewModels.Base;
 using BaseLibrary;
-using GOSChartServices;
+using TORRERENChartServices;
 using ElmeVex;
 
 

@@ -7,8 +7,6 @@ using Avalonia;
 using Avalonia.Threading;
 using SolteLin;
 using ElmeVex;
-using GOSBaseAvalonia.Controls;
-using GOSBaseAvalonia.Icons;
 using EvroMex;
 using ReactiveUI;
 using ReactiveUI.Primitives;

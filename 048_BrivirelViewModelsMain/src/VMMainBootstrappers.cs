@@ -11,7 +11,7 @@ using Brivirel.ViewModels.Tools.Diffractometer.Library;
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
 using BaseLibrary.Numbers;
-using GOSChartServices;
+using TORRERENChartServices;
 using Brivirel.Models.Basic;
 using Pelrenia;
 using Pelrenia.CIF;

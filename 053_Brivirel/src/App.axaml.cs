@@ -8,7 +8,6 @@ using Avalonia.Markup.Xaml;
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
 
-using GOSBaseInsection;
 using EvroMex;
 
 using SolteLin;

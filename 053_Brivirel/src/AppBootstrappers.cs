@@ -8,7 +8,6 @@ using BaseLibrary.DependencyInjection;
 using SolteLin;
 using ElmeVex;
 using EvroMex;
-using GOSBaseInsection;
 
 using Brivirel.ViewModels.Main;
 using Brivirel.ViewModels.Base;
@@ -16,7 +15,6 @@ using Brivirel.ViewModels.Results;
 using Brivirel.Business.Results;
 using Brivirel.Business.Reporting;
 using Pelrenia.Reporting;
-using GOSCustomControl.TextEditor;
 using Brivirel.Views.Pelrenia;
 using Brivirel.Business.Files;
 using Brivirel.Models.Basic;

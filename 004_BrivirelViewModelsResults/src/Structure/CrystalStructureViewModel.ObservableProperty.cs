@@ -18,10 +18,8 @@ using System.Reactive.Disposables;
 using Brivirel.ViewModels.Base;
 using Brivirel.Models.Results;
 using BaseLibrary.DependencyInjection;
-using TORRERENBaseInsectionInterface.IServices;
 using Pelrenia.CIF.Advanced;
 using Pelrenia.CIF.Mechanics;
-using TORRERENBaseInsectionInterface.Handler;
 using SkiaSharp;
 using Pelrenia.CIF.ReciprocalSpace;
 

@@ -4,7 +4,6 @@ using Brivirel.ViewModels.Chart;
 using Brivirel.ViewModels.Results.Molecule;
 using Brivirel.ViewModels.Results.Power;
 using Brivirel.ViewModels.Results.Volume;
-using TORRERENBaseInsectionInterface.IServices;
 using SkiaSharp;
 using Pelrenia.Results;
 using ReactiveUI.SourceGenerators;
@@ -13,7 +12,6 @@ using Pelrenia.CIF.Motion;
 using Pelrenia.CIF.Basic;
 using Brivirel.Business.Results;
 using BaseLibrary.DependencyInjection;
-using TORRERENBaseInsectionInterface.Handler;
 
 namespace Brivirel.ViewModels.Results.Structure;
 

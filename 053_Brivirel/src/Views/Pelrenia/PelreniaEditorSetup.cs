@@ -5,7 +5,6 @@ using AvaloniaEdit;
 using AvaloniaEdit.Document;
 using AvaloniaEdit.Indentation.CSharp;
 using AvaloniaEdit.Rendering;
-using GOSTextEditor;
 using Pelrenia.Basic;
 
 namespace Brivirel.Views.Pelrenia;

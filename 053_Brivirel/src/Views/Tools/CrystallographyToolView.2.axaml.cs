@@ -2,8 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
-using GOSBaseInsection.InsectionParameter;
-using GOSBaseInsection.InsectionTool;
 using Brivirel.ViewModels.Tools;
 using ReactiveUI;
 

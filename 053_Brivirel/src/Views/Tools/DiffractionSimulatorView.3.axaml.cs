@@ -25,12 +25,6 @@ using Brivirel.ViewModels.Diffractogram;
 using Brivirel.Views.ToolWindows;
 using Brivirel.ViewModels.Main;
 using Brivirel.ViewModels.Reporting;
-using GOSNavigationBar;
-using GOSNavigationBar.NavigationItem;
-using GOSNavigationBar.NavigationItem.Leafes;
-using GOSNavigationBar.ToolBox;
-using GOSNotification;
-using GOSNotification.NotificationManagement;
 using Pelrenia.Toolbox.Crystal;
 
 namespace Brivirel.Views.Tools;

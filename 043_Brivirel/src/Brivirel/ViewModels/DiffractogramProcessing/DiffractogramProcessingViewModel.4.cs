@@ -6,8 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using BaseLibrary.DependencyInjection;
 using BaseLibrary.General;
-using GOSBaseInsectionInterface;
-using GOSDialogServicesInterface;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
 using LiveChartsCore.SkiaSharpView;

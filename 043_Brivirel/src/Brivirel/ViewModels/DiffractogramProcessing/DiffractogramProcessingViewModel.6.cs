@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using GOSBaseInsectionInterface;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using SkiaSharp;

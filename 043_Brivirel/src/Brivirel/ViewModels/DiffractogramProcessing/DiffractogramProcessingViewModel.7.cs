@@ -1,12 +1,6 @@
 using System.Collections.Concurrent;
 using System.Reactive;
 using BaseLibrary.DependencyInjection;
-using GOSBaseInsectionInterface.Messages;
-using GOSDialogServicesInterface.Services.Commands;
-using GOSDialogServicesInterface.Services.FilesManager;
-using GOSDialogServicesInterface.Services.InputDialog;
-using GOSDialogServicesInterface.Services.MessageBox;
-using GOSNotificationInterface.Messages;
 using LiveChartsCore;
 using LiveChartsCore.Kernel;
 using LiveChartsCore.Kernel.Sketches;

@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using GOSBaseInsectionInterface.Interfaces.CommonEventArgs;
 using Brivirel.Models.Basic;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.ViewModels.Base;

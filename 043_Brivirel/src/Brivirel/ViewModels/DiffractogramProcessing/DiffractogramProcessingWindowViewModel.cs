@@ -13,8 +13,6 @@ using Brivirel.ViewModels.Chart;
 using ReactiveUI;
 using ReactiveUI;
 using SkiaSharp;
-using GOSBaseInsectionInterface;
-using GOSDialogServicesInterface.OpenFileDialog;
 using LiveChartsCore.Kernel;
 using LiveChartsCore.Painting;
 using LiveChartsCore.SkiaSharpView;
