@@ -16,6 +16,10 @@ namespace Brivirel.Models.HubWorks
             Start = DateTime.Now.Date;
         }
         public ProjectInfo(bool isCopying, string folder, IPoolCodeID PoolCodeID = null, IFileServices fileServices = null, IFileTXTIO fileTXTIO = null, IWorkStorageService workStorage = null)
-            : base(isCopying, folder, PoolCodeID, fileServices, fileTXTIO, workStorage) { }
+            : base(isCopying, folder, PoolCodeID, fileServices, fileTXTIO, workStorage)
+        {
+            // A project has no parent entry: the folder that holds it stays its parent folder.
+            temporaryFolder = GetFolder();
+        }
     }
 }
