@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using PdfSharp.Fonts;
+using PdfSharpCore.Fonts;
 
 namespace Brivirel.Business.Reporting;
 
@@ -22,14 +22,15 @@ public static class ReportFonts {
 	static volatile bool configured;
 
 	/// <summary>
-	/// Whether font setup has run, or a font resolver has been installed by the host.
+	/// Whether font setup has run. PdfSharpCore installs a resolver of its own on the first read of
+	/// <see cref="GlobalFontSettings.FontResolver" />, so that property cannot tell.
 	/// </summary>
-	public static bool IsConfigured => configured || GlobalFontSettings.FontResolver is not null;
+	public static bool IsConfigured => configured;
 
 	/// <summary>
 	/// Installs the system font resolver unless a resolver is already installed - a host that
 	/// brought its own is trusted. A no-op once set up, so it is safe to call from every writer
-	/// before any <see cref="PdfSharp.Drawing.XFont"/> is created.
+	/// before any <see cref="PdfSharpCore.Drawing.XFont"/> is created.
 	/// </summary>
 	public static void Configure() {
 		using Lock.Scope scope = Gate.EnterScope();
@@ -40,16 +41,7 @@ public static class ReportFonts {
 		}
 
 		if (OperatingSystem.IsWindows()) {
-			// No resolver at all: PDFsharp reads the installed Windows fonts itself.
-			try {
-				// PDFsharp throws InvalidOperationException from this setter once a resolver is
-				// already in place; that case is caught below.
-				GlobalFontSettings.UseWindowsFontsUnderWindows = true;
-			} catch (InvalidOperationException) {
-				// Another party installed a resolver in the meantime - trusted, as on every other OS.
-			}
-			// Set even when the setter threw, since a resolver is then installed and setup counts
-			// as done.
+			// No resolver of ours: PdfSharpCore's own resolver reads the installed Windows fonts.
 			configured = true;
 			return;
 		}
@@ -70,7 +62,7 @@ public static class ReportFonts {
 /// The requested family is tried first, then the other known families in order. Nothing is
 /// bundled or cached - this reads TrueType files that already exist in the font folders.
 /// </remarks>
-public sealed class SystemFontResolver : IFontResolver, IFontResolverMarker {
+public sealed class SystemFontResolver : IFontResolver {
 	readonly IReadOnlyList<string> folders;
 
 	/// <summary>
@@ -129,6 +121,9 @@ public sealed class SystemFontResolver : IFontResolver, IFontResolverMarker {
 	/// wins.
 	/// </summary>
 	private sealed record Family(string Name, string[] Regular, string[] Bold, string[] Italic, string[] BoldItalic);
+
+	/// <see cref="IFontResolver.DefaultFontName" />
+	public string DefaultFontName => Families[0].Name;
 
 	// The face name is the path of the TrueType file ResolveTypeface found.
 	public byte[] GetFont(string faceName) => File.Exists(faceName) ? File.ReadAllBytes(faceName) : null;

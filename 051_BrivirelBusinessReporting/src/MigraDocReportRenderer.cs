@@ -1,13 +1,16 @@
 using System.Globalization;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
-using PdfSharp.Pdf;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Utils;
+using SixLabors.ImageSharp.PixelFormats;
 using Pelrenia.Reporting;
-using Document = MigraDoc.DocumentObjectModel.Document;
-using Image = MigraDoc.DocumentObjectModel.Shapes.Image;
-using Paragraph = MigraDoc.DocumentObjectModel.Paragraph;
-using Row = MigraDoc.DocumentObjectModel.Tables.Row;
-using Table = MigraDoc.DocumentObjectModel.Tables.Table;
+using Document = MigraDocCore.DocumentObjectModel.Document;
+using Image = MigraDocCore.DocumentObjectModel.Shapes.Image;
+using Paragraph = MigraDocCore.DocumentObjectModel.Paragraph;
+using Row = MigraDocCore.DocumentObjectModel.Tables.Row;
+using Table = MigraDocCore.DocumentObjectModel.Tables.Table;
 
 namespace Brivirel.Business.Reporting;
 
@@ -245,15 +248,15 @@ public sealed class MigraDocReportRenderer : IReportPdfRenderer
             case ReportNote note:
             {
                 Paragraph migradoc = section.AddParagraph(string.Empty, "Note");
-                // Any severity other than Attention or Warning gets the steel-blue bar. Only
-                // Warning notes are also bold.
+                // Any severity other than Warning or Error gets the steel-blue bar. Only
+                // Error notes are also bold.
                 migradoc.Format.Borders.Left.Color = note.Severity switch
                 {
-                    ReportNoteSeverity.Attention => Colors.DarkOrange,
-                    ReportNoteSeverity.Warning => Colors.DarkRed,
+                    ReportNoteSeverity.Warning => Colors.DarkOrange,
+                    ReportNoteSeverity.Error => Colors.DarkRed,
                     _ => Colors.SteelBlue,
                 };
-                AddText(migradoc, note.Text, bold: note.Severity == ReportNoteSeverity.Warning);
+                AddText(migradoc, note.Text, bold: note.Severity == ReportNoteSeverity.Error);
                 break;
             }
             case ReportTableBlock tableBlock:
@@ -280,7 +283,8 @@ public sealed class MigraDocReportRenderer : IReportPdfRenderer
                 {
                     // A figure scales to print width with the aspect ratio held, and carries its
                     // number-and-caption as an italic line beneath itself.
-                    Image image = section.AddImage("base64:" + Convert.ToBase64String(pngBytes));
+                    ImageSource.ImageSourceImpl ??= new ImageSharpImageSource<Rgba32>();
+                    Image image = section.AddImage(ImageSource.FromBinary(figure.Key, () => pngBytes));
                     image.Width = Unit.FromCentimeter(widthCm);
                     image.LockAspectRatio = true;
                     section.AddParagraph(FigureCaption(figure)).Format.Font.Italic = true;

@@ -152,7 +152,7 @@ namespace Brivirel.Business.Reporting
             if (data.SoftwareCitations.Count > 0)
             {
                 // Each citation becomes a single-cell row under one text column titled Software.
-                summary.Add(new ReportTable(SoftwareTitle, new[] { new ReportColumn(SoftwareTitle) }, data.SoftwareCitations.Select(s => (IReadOnlyList<ReportCell>)new[] { ReportCell.FromText(s) }).ToList()));
+                summary.Add(new ReportTable(SoftwareTitle, new[] { new ReportColumn(SoftwareTitle, string.Empty, ReportColumnKind.Text) }, data.SoftwareCitations.Select(s => (IReadOnlyList<ReportCell>)new[] { ReportCell.FromText(s) }).ToList()));
             }
 
             plans.Add(new SheetPlan(names.Add("Summary"), summary));
@@ -188,7 +188,7 @@ namespace Brivirel.Business.Reporting
                 {
                     // placed.Add stops a chart from landing on two sheets when several phases
                     // match it.
-                    if (chart.Placement == ReportChartPlacement.Adjacent && chart.Experimental == phase.ExperimentalLabel && chart.Phase == phase.Label && HasColumns(chart) && placed.Add(chart))
+                    if (chart.Placement == ReportChartPlacement.Phase && chart.Experimental == phase.ExperimentalLabel && chart.Phase == phase.Label && HasColumns(chart) && placed.Add(chart))
                     {
                         plans.Add(ChartSheet(names.Add(phase.Label, " - " + ShortTitle(chart.Title)), chart));
                     }
@@ -204,7 +204,7 @@ namespace Brivirel.Business.Reporting
                 // the points when it has one.
                 foreach (ReportChart chart in charts)
                 {
-                    if (chart.Placement == ReportChartPlacement.WithPattern)
+                    if (chart.Placement == ReportChartPlacement.Fit)
                     {
                         // A chart whose pattern label matches no pattern is left for the
                         // per-experiment sheets below.
@@ -214,7 +214,7 @@ namespace Brivirel.Business.Reporting
                         {
                             // The chart's table rides beside the points only when the chart has
                             // columns of its own.
-                            together.Add(new SheetChartPlan(chart, index, beside: chart.Data.Columns.Count > 0 ? chart.Data : null));
+                            together.Add(new SheetChartPlan(chart, index, Beside: chart.Data.Columns.Count > 0 ? chart.Data : null));
                         }
                     }
                 }
@@ -224,8 +224,8 @@ namespace Brivirel.Business.Reporting
 
             foreach (string experimental in charts.Select(c => c.Experimental).Distinct(StringComparer.Ordinal).ToList())
             {
-                // Adjacent charts are excluded here and get their own sheets further down.
-                List<ReportChart> own = charts.Where(c => c.Experimental == experimental && c.Placement != ReportChartPlacement.Adjacent && HasColumns(c) && !placed.Contains(c)).ToList();
+                // Phase charts are excluded here and get their own sheets further down.
+                List<ReportChart> own = charts.Where(c => c.Experimental == experimental && c.Placement != ReportChartPlacement.Phase && HasColumns(c) && !placed.Contains(c)).ToList();
 
                 if (own.Count != 0)
                 {
@@ -238,7 +238,7 @@ namespace Brivirel.Business.Reporting
 
             foreach (ReportChart chart in charts)
             {
-                if (chart.Placement == ReportChartPlacement.Adjacent && HasColumns(chart) && placed.Add(chart))
+                if (chart.Placement == ReportChartPlacement.Phase && HasColumns(chart) && placed.Add(chart))
                 {
                     // An adjacent chart with no phase falls back to its experiment label for the
                     // sheet name.
@@ -679,12 +679,12 @@ namespace Brivirel.Business.Reporting
                     Widen(widths, column, value.DisplayText.Length);
                     break;
 
-                case ReportCellKind.IntegerNumber:
+                case ReportCellKind.Integer:
                     r.Append(NumberCell(column, row, value.Number, StyleRegistry.Integer));
                     Widen(widths, column, value.DisplayText.Length);
                     break;
 
-                case ReportCellKind.EstimatedValue:
+                case ReportCellKind.Esd:
                     {
                         // Carry the same precision the parenthetical reports: round-shortest drops a
                         // trailing zero that the digits on both sides of it make significant, so the

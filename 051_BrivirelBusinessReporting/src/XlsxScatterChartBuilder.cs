@@ -22,7 +22,7 @@ public sealed class XlsxScatterChartBuilder : IXlsxChartBuilder
 
 
     /// <summary>このビルダーが扱うチャート種別。</summary>
-    public ReportChartKind Kind => ReportChartKind.XlsxScatter;
+    public ReportChartKind Kind => ReportChartKind.Scatter;
 
     /// <summary>散布図を構築する。 / Build a scatter chart.</summary>
     public void Build(ChartPart part, ReportChart chart, Func<ReportChartSeries, XlsxSeriesRange?> ranges)
@@ -134,7 +134,7 @@ public sealed class XlsxScatterChartBuilder : IXlsxChartBuilder
             case ReportSeriesStyle.Line:
                 s.Append(XlsxChartXml.Line(series.Argb, 12700), NoMarker());
                 break;
-            case ReportSeriesStyle.Vertical:
+            case ReportSeriesStyle.Ticks:
                 s.Append(XlsxChartXml.NoLine(), NoMarker());
                 // Vertical ticks are drawn as plus-only Y error bars of fixed length TickLength
                 // from each point. The line and marker are hidden, so only the ticks show. With no
@@ -146,7 +146,7 @@ public sealed class XlsxScatterChartBuilder : IXlsxChartBuilder
                     new ErrorBarValue { Val = series.TickLength },
                     XlsxChartXml.Line(series.Argb ?? 0xFF000000U, 12700)));
                 break;
-            case ReportSeriesStyle.Label:
+            case ReportSeriesStyle.VerticalMark:
                 s.Append(XlsxChartXml.Line(series.Argb, 12700), NoMarker());
                 // An empty Y range gets no label, because the label targets the last point and
                 // Count - 1 would underflow as a uint.

@@ -1,0 +1,68 @@
+using Brivirel.Business.Reporting;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using Pelrenia.Reporting;
+using PdfSharpCore.Pdf.IO;
+
+namespace Brivirel.Tests.Business;
+
+public class ReportWritersTests
+{
+    static ReportTable Table(string title, string header, string cell) =>
+        new(title, [new ReportColumn(header, string.Empty, ReportColumnKind.Text)], [[ReportCell.FromText(cell)]]);
+
+    static ReportDocument Document() => new(
+        new ReportHeader("Quartz work", "Refinement report"),
+        new ReportFooter("2026-01-01", ["Pelrenia 1"]),
+        [
+            new ReportSection("1", "Summary", [new ReportParagraph("Rwp fell below five percent."), new ReportNote(ReportNoteSeverity.Warning, "One phase"), new ReportTableBlock(Table("Phases", "Phase", "Quartz"))]),
+            new ReportSection("A", "Appendix", [new ReportParagraph("Second section starts a page.")]),
+        ],
+        new ReportMetadata("Refinement report", "Tester", "Quartz", DateTimeOffset.UnixEpoch, "Brivirel"));
+
+    [Fact]
+    public void Pdf_starts_a_landscape_page_for_the_appendix_only()
+    {
+        ReportFonts.Configure();
+        using MemoryStream pdf = new();
+        new MigraDocReportRenderer().Render(Document(), pdf);
+        pdf.Position = 0;
+        Assert.Equal(2, PdfReader.Open(pdf, PdfDocumentOpenMode.Import).PageCount);
+    }
+
+    [Fact]
+    public void Pdf_refuses_to_render_before_fonts_are_configured()
+    {
+        InvalidOperationException e = Assert.Throws<InvalidOperationException>(() => new MigraDocReportRenderer(() => false).Render(Document(), new MemoryStream()));
+        Assert.Equal(MigraDocReportRenderer.FontsNotConfiguredMessage, e.Message);
+    }
+
+    [Fact]
+    public void Docx_holds_the_section_text_and_table_cell()
+    {
+        using MemoryStream docx = new();
+        new OpenXmlReportDocxRenderer().Render(Document(), docx);
+        using WordprocessingDocument word = WordprocessingDocument.Open(docx, false);
+        string text = word.MainDocumentPart!.Document!.Body!.InnerText;
+        Assert.Contains("Rwp fell below five percent.", text);
+        Assert.Contains("Quartz", text);
+    }
+
+    [Fact]
+    public void Xlsx_puts_the_summary_table_on_its_sheet()
+    {
+        ReportTable empty = new(null, [], []);
+        ResultsReportData data = new("Quartz work", DateTimeOffset.UnixEpoch, ["Pelrenia 1"], [], Table("Summary", "Quantity", "Rwp 4.9"),
+            empty, empty, Table("Phases", "Phase", "Quartz"), [], [], empty, empty, empty, [], false, "converged", 3, 5, false, string.Empty);
+        using MemoryStream xlsx = new();
+        new XlsxResultsWriter().Write(data, xlsx);
+        using SpreadsheetDocument book = SpreadsheetDocument.Open(xlsx, false);
+        WorkbookPart part = book.WorkbookPart!;
+        Assert.Equal(["Summary", "Variables", "Phases"], part.Workbook!.Sheets!.Elements<Sheet>().Select(s => s.Name!.Value!).Take(3).ToArray());
+        Sheet summary = part.Workbook.Sheets.Elements<Sheet>().First();
+        SharedStringTable? strings = part.SharedStringTablePart?.SharedStringTable;
+        IEnumerable<string> texts = ((WorksheetPart)part.GetPartById(summary.Id!)).Worksheet!.Descendants<Cell>().Select(c =>
+            c.DataType?.Value == CellValues.SharedString ? strings!.ElementAt(int.Parse(c.CellValue!.Text)).InnerText : c.InnerText);
+        Assert.Contains("Rwp 4.9", texts);
+    }
+}
