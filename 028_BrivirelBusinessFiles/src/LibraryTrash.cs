@@ -363,7 +363,7 @@ public sealed class LibraryTrash : ILibraryTrash
 				DateTime.SpecifyKind(manifest.DeletedAtUtc, DateTimeKind.Utc),
 				manifest.OriginalFolder,
 				manifest.Files ?? Array.Empty<string>(),
-				byAgent: manifest.Kind is null);
+				ByAgent: manifest.Kind is null);
 		}
 		catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or JsonException)
 		{

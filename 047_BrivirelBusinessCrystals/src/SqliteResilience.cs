@@ -98,7 +98,7 @@ public static class SqliteResilience
   {
     var reason = (ex.SqliteErrorCode & 0xFF) == SQLITE_FULL
       ? DbEnvironmentReason.DiskFull
-      : DbEnvironmentReason.IoFailure;
+      : DbEnvironmentReason.ReadWriteFailure;
 
     var wrapped = new DbEnvironmentException(
       reason,

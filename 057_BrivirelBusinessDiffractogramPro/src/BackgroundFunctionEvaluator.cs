@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using Brivirel.Models.DiffractogramProcessing;
 
 namespace Brivirel.Business.DiffractogramProcessing;
 
