@@ -4,6 +4,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI.SourceGenerators;
+using BaseLibrary;
 using Pelrenia.CIF;
 using Pelrenia.Crystallography;
 

@@ -5,6 +5,8 @@ namespace BaseLibrary;
 /// </summary>
 public interface IUIThreadServices
 {
+    /// <summary>Whether the calling thread is the UI thread.</summary>
+    bool IsOnUIThread { get; }
     /// <summary>Runs the action on the UI thread and waits for it.</summary>
     void RunOnUIThread(Action action);
     /// <summary>Runs the function on the UI thread and returns its value.</summary>

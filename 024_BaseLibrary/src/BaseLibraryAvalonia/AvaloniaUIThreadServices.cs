@@ -7,6 +7,8 @@ namespace BaseLibrary;
 /// </summary>
 public class AvaloniaUIThreadServices : IUIThreadServices
 {
+    public bool IsOnUIThread => Dispatcher.UIThread.CheckAccess();
+
     public void RunOnUIThread(Action action)
     {
         if (Dispatcher.UIThread.CheckAccess())
