@@ -18,6 +18,9 @@ public class FileServicesTests : IDisposable
         File.WriteAllText(Path.Combine(folder, "Results (1).txt"), "");
         Assert.Equal(Path.Combine(folder, "Results (2).txt"), names.FileNameAvailable(path));
         Assert.Equal(Path.Combine(folder, "ResultsI1.txt"), names.FileNameAvailable(path, 'I'));
+        // Work titles become folder names: forbidden characters go, strict keeps plain ASCII only.
+        Assert.Equal("ab cd.e", FileMethods.CutCharacterFileForbiden("a<b> c:d?.e"));
+        Assert.Equal("Quartz-1", FileMethods.CutCharacterFileForbiden("Quartzα-1", true));
     }
 
     [Fact]

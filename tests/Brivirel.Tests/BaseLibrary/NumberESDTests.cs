@@ -50,5 +50,8 @@ public class NumberESDTests
         Assert.Equal("n/a", new NumberESD(double.NaN, 0.1, null, "n/a").NumberText);
         Assert.True(double.IsNaN(NumberESD.Parse("2.5").ESD));
         Assert.Equal(0.5, new NumberESD(1, 0.1).WithCorrectedEsd(0.5).ESDCorrected);
+        // Table columns sort by value; a number without one comes first.
+        Assert.Equal([new NumberESD(), new NumberESD(1, 0.1), new NumberESD(2, 0)],
+            new[] { new NumberESD(2, 0), new NumberESD(), new NumberESD(1, 0.1) }.Order().ToArray());
     }
 }

@@ -6,8 +6,9 @@ namespace BaseLibrary.Numbers;
 /// A measured value with its estimated standard deviation (esd), written in the crystallographic
 /// form "1.2345(6)": the digits in brackets are the esd in units of the value's last digit.
 /// A NumberESD made by the parameterless constructor has no value (HasValue false, all NaN).
+/// Numbers order by value (table columns sort with it); one without a value comes first, as NaN.
 /// </summary>
-public readonly struct NumberESD
+public readonly struct NumberESD : IComparable<NumberESD>
 {
     public NumberESD()
     {
@@ -47,6 +48,8 @@ public readonly struct NumberESD
         => !HasValue ? null
          : !double.IsFinite(Value) ? Text
          : NumbersMethods.DoubleResultText(Value, ESD, StringFormat ?? "G6");
+
+    public int CompareTo(NumberESD other) => (HasValue ? Value : double.NaN).CompareTo(other.HasValue ? other.Value : double.NaN);
 
     public NumberESD WithCorrectedEsd(double esdCorrected) => this with { ESDCorrected = esdCorrected };
 
