@@ -20,14 +20,20 @@ public class AvaloniaUIThreadServices : IUIThreadServices
     public T RunOnUIThread<T>(Func<T> function)
         => Dispatcher.UIThread.CheckAccess() ? function() : Dispatcher.UIThread.Invoke(function);
 
-    public Task RunOnUIThreadAsync(Action action)
+    public Task RunOnUIThreadAsync(Action action) => RunOnUIThreadAsync<object?>(() => { action(); return null; });
+
+    /// <summary>On the UI thread the function runs at once; its exception comes back in the task either way.</summary>
+    public Task<T> RunOnUIThreadAsync<T>(Func<T> function)
     {
         if (!Dispatcher.UIThread.CheckAccess())
-            return Dispatcher.UIThread.InvokeAsync(action).GetTask();
-        action();
-        return Task.CompletedTask;
+            return Dispatcher.UIThread.InvokeAsync(function).GetTask();
+        try
+        {
+            return Task.FromResult(function());
+        }
+        catch (System.Exception ex)
+        {
+            return Task.FromException<T>(ex);
+        }
     }
-
-    public Task<T> RunOnUIThreadAsync<T>(Func<T> function)
-        => Dispatcher.UIThread.CheckAccess() ? Task.FromResult(function()) : Dispatcher.UIThread.InvokeAsync(function).GetTask();
 }
