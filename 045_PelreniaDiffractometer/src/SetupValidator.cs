@@ -805,12 +805,6 @@ internal static partial class SetupValidator
         {
             issues.Add(Error("Scan.StepDeg", $"The scan must not exceed {ScanRange.MaxPoints} points."));
         }
-
-        // A fixed omega in reflection must stay below every 2theta of the scan (see ValidatePoint).
-        if (IsReflectionMode(g.Mode) && g.FixedOmegaDeg is { } omega && !(omega < scan.StartDeg))
-        {
-            issues.Add(Error("Scan.StartDeg", "Scan start must be greater than the fixed omega in reflection."));
-        }
     }
 
     /// <summary>A Soller slit gives its aperture directly or through its spacing and length (UnitConversions.SollerApertureDeg).</summary>
