@@ -329,8 +329,8 @@ public sealed class FpaInscriptionMerger
         // The parameters are joined in the order of their positions, not the order of the list. A
         // paragraph with none is labelled by its class alone.
         string title = string.Join(" ",
-            (paragraph.Parameters ?? new List<(NodeType NodeType, string Value, int Position)>())
-                .OrderBy(p => p.Position)
+            (paragraph.Parameters ?? new List<(NodeType NodeType, string Value, int Index)>())
+                .OrderBy(p => p.Index)
                 .Select(p => p.Value));
 
         return title.Length == 0 ? paragraph.ObjectClass : paragraph.ObjectClass + " " + title;
@@ -481,8 +481,8 @@ public sealed class FpaInscriptionMerger
             }
 
             // The first parameter is taken by position, whatever order the list holds.
-            string? text = (fields.Parameters ?? new List<(NodeType NodeType, string Value, int Position)>())
-                .OrderBy(p => p.Position)
+            string? text = (fields.Parameters ?? new List<(NodeType NodeType, string Value, int Index)>())
+                .OrderBy(p => p.Index)
                 .Select(p => p.Value)
                 .FirstOrDefault();
 
@@ -565,8 +565,8 @@ public sealed class FpaInscriptionMerger
             ObjectClass = fields.ObjectClass,
             Parameters =
             [
-                .. (fields.Parameters ?? new List<(NodeType NodeType, string Value, int Position)>())
-                    .OrderBy(p => p.Position)
+                .. (fields.Parameters ?? new List<(NodeType NodeType, string Value, int Index)>())
+                    .OrderBy(p => p.Index)
                     .Select(p => new FpaParameter("", p.Value, FpaValueReader.Evaluate(p.Value)))
             ],
             Placement = placement

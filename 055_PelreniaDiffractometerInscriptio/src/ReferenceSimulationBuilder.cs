@@ -141,7 +141,7 @@ public sealed class ReferenceSimulationBuilder
             // The objects must match export.Entries one to one and in the same order; otherwise
             // the index pairs the wrong entry.
             FpaExportEntry entry = export.Entries[i];
-            (entry.Placement == FpaPlacement.Source ? instrumentObjects : sampleObjects).Add(objects[i]);
+            (entry.Placement == FpaPlacement.Experimental ? instrumentObjects : sampleObjects).Add(objects[i]);
             if (emissionWidth
                 && string.Equals(entry.ObjectClass, "Radiation", StringComparison.OrdinalIgnoreCase)
                 && entry.Parameters.Count > 0)
