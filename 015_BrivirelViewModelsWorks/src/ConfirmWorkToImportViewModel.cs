@@ -4,6 +4,7 @@ namespace Brivirel.ViewModels.Works {
   using BaseLibrary.Collections;
 
   using Brivirel.Models.Basic;
+  using System.Diagnostics.CodeAnalysis;
   using Brivirel.ViewModels.Base;
 
   public partial class ConfirmWorkToImportViewModel: ViewModelBase {
@@ -11,31 +12,31 @@ namespace Brivirel.ViewModels.Works {
     public IEnumerable<SelectWorkToImportModel> List { get; }
 
     [Reactive]
-    public object? Selected {
-      get => field;
-      [MemberNotNull(nameof(field))]
+    public partial object? Selected {
+      get;
+      [MemberNotNull("field")]
       set;
     }= null;
 
     public Choice[] AllChoices => SelectWorkToImportModel.Choices;
 
     [Reactive]
-    public Choice? Choice {
+    public partial Choice? Choice {
       get;
       set;
     }= null;
 
     [Reactive]
-    public string? WorkfileLibrary {
-      get => field;
-      [MemberNotNull(nameof(field))]
+    public partial string? WorkfileLibrary {
+      get;
+      [MemberNotNull("field")]
       set;
     } = null;
 
     [Reactive]
-    public string? WorkfileToImport {
-      get => field;
-      [MemberNotNull(nameof(field))]
+    public partial string? WorkfileToImport {
+      get;
+      [MemberNotNull("field")]
       set;
     } = null;
 

@@ -4,14 +4,15 @@ namespace Brivirel.ViewModels.Works {
   using BaseLibrary.Collections;
 
   using Brivirel.Models.HubWorks;
+  using System.Diagnostics.CodeAnalysis;
   using Brivirel.ViewModels.Base;
 
   public partial class FlyoutToMoveViewModel: ViewModelBase {
-    [Reactive] public object? ProjectSelected { get; [MemberNotNull(nameof(field))] set; }
+    [Reactive] public partial object? ProjectSelected { get; [MemberNotNull("field")] set; }
 
-    [Reactive] public object? ExperimentSelected { get; [MemberNotNull(nameof(field))] set; }
+    [Reactive] public partial object? ExperimentSelected { get; [MemberNotNull("field")] set; }
 
-    [Reactive] public bool IsOK { get; set; }
+    [Reactive] public partial bool IsOK { get; set; }
 
     public string Phrase { get; set; }
 
@@ -28,9 +29,9 @@ namespace Brivirel.ViewModels.Works {
     public string MoveButtonText => "Move";
 
     [Reactive]
-    public string SearchText {
+    public partial string SearchText {
       get;
-      [MemberNotNull(nameof(field))]
+      [MemberNotNull("field")]
       set;
     } = string.Empty;
 

@@ -1,13 +1,14 @@
 namespace Brivirel.ViewModels.Works;
 
+using System.Diagnostics.CodeAnalysis;
 using Brivirel.ViewModels.Base;
 
 public sealed partial class InlineEdit: ViewModelBase {
   private readonly Func<string, bool> apply;
 
-  [Reactive] public bool IsEditing { get; private set; }
+  [Reactive] public partial bool IsEditing { get; private set; }
 
-  [Reactive] public string Text { get; [MemberNotNull(nameof(field))] set; } = string.Empty;
+  [Reactive] public partial string Text { get; [MemberNotNull("field")] set; } = string.Empty;
 
   public InlineEdit(Func<string, bool> apply) {
     ArgumentNullException.ThrowIfNull(apply);

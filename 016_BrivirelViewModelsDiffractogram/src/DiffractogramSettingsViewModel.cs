@@ -72,5 +72,32 @@ namespace Brivirel.ViewModels.Diffractogram
             ResetDefaultColorsCommand = ReactiveCommand.Create(action);
         }
 
+        /// <summary>
+        /// A copy of the display choices (not the series nor the command), for Cancel to restore.
+        /// </summary>
+        public DiffractogramSettingsViewModel CloneThis()
+        {
+            var clone = new DiffractogramSettingsViewModel();
+            CopyTo(clone);
+            return clone;
+        }
+
+        /// <summary>
+        /// Writes the display choices into target; its subscriptions see each change.
+        /// </summary>
+        public void CopyTo(DiffractogramSettingsViewModel target)
+        {
+            target.IsAutoYZoom = IsAutoYZoom;
+            target.IsAnimated = IsAnimated;
+            target.ShowScrollChart = ShowScrollChart;
+            target.ShowCoordinates = ShowCoordinates;
+            target.ShowPhases = ShowPhases;
+            target.PhasesAsArea = PhasesAsArea;
+            target.ShowBackgrounds = ShowBackgrounds;
+            target.ShowReflections = ShowReflections;
+            target.ShowWhite = ShowWhite;
+            target.SubtractBackground = SubtractBackground;
+        }
+
     }
 }

@@ -26,7 +26,6 @@ using BaseLibrary.Text;
 using EvroMex;
 
 using SolteLin;
-using SolteLin.SharedViews;
 
 using ElmeVex;
 
@@ -500,7 +499,7 @@ namespace Brivirel.ViewModels.Diffractogram
             }
             catch (Exception ex)
             {
-                await SendException(ex, message: "The diffractogram could not be saved as a text file. Check that the folder exists and can be written, then try again.");
+                await SendException(ex, userMessage: "The diffractogram could not be saved as a text file. Check that the folder exists and can be written, then try again.");
                 return;
             }
 
@@ -587,7 +586,7 @@ namespace Brivirel.ViewModels.Diffractogram
             }
             catch (Exception ex)
             {
-                await SendException(ex, message: "The diffractogram could not be saved as an image. Check that the folder exists and can be written, then try again.");
+                await SendException(ex, userMessage: "The diffractogram could not be saved as an image. Check that the folder exists and can be written, then try again.");
                 return;
             }
 

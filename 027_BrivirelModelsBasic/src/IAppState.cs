@@ -145,6 +145,11 @@ public interface IAppState
 
     IObservable<bool> ColorSystemChanges { get; }
 
+    /// <summary>
+    /// Called by a page once its subscriptions to these streams exist.
+    /// </summary>
+    void CapturePostRun();
+
     #endregion
 
     #endregion

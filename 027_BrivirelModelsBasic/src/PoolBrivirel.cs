@@ -66,6 +66,12 @@ public class PoolBrivirel : ReactiveObject, IAppState
     public IObservable<bool> PelreniaRunningChanges { get; }
     public IObservable<bool> ColorSystemChanges { get; }
     public IObservable<string> WorkActivationChanges { get; }
+
+    /// <summary>
+    /// The streams start with the current values, so a page subscribing after a run ended has
+    /// already been told of its end; nothing more is owed to it here.
+    /// </summary>
+    public void CapturePostRun() { }
     #endregion
 
     #region Properties

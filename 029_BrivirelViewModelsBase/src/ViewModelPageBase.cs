@@ -293,10 +293,10 @@ namespace Brivirel.ViewModels.Base
             // outer Concat never errors and later emissions still run.
             return source
                 .Select(x => Observable.FromAsync(() => handler(x))
-                    .Catch<Unit, Exception>(ex =>
+                    .Catch<System.Reactive.Unit, Exception>(ex =>
                     {
                         HandleSubscriptionException(ex);
-                        return Observable.Return(Unit.Default);
+                        return Observable.Return(System.Reactive.Unit.Default);
                     }))
                 .Concat()
                 .Subscribe(_ => { }, HandleSubscriptionException);
@@ -310,14 +310,14 @@ namespace Brivirel.ViewModels.Base
         {
             // Switch unsubscribes from the previous FromAsync, which only drops its result; the
             // running Task is not given a cancellation token here.
-            return source
+            // Observable.Switch by name: ReactiveUI.Binding (for WhenAnyValueUnsafe) has a Switch too.
+            return Observable.Switch(source
                 .Select(x => Observable.FromAsync(() => handler(x))
-                    .Catch<Unit, Exception>(ex =>
+                    .Catch<System.Reactive.Unit, Exception>(ex =>
                     {
                         HandleSubscriptionException(ex);
-                        return Observable.Return(Unit.Default);
-                    }))
-                .Switch()
+                        return Observable.Return(System.Reactive.Unit.Default);
+                    })))
                 .Subscribe(_ => { }, HandleSubscriptionException);
         }
 

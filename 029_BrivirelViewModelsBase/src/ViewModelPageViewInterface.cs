@@ -3,8 +3,6 @@ using BaseLibrary.DependencyInjection;
 using SolteLin;
 using ElmeVex;
 using EvroMex;
-using TORRERENDialogServicesInterface;
-using TORRERENNotificationInterface;
 using Brivirel.Models.Basic;
 using ReactiveUI;
 using System;
@@ -215,7 +213,7 @@ namespace Brivirel.ViewModels.Base
         /// <param name="viewmodel"></param>
         /// <param name="title"></param>
         /// <param name="background"></param>
-        protected async Task<bool?> FromViewModelDialog(object viewmodel, string title, string[] buttons, byte[] background)
+        protected async Task<bool?> FromViewModelDialog(object viewmodel, string title, string[] buttons, byte[] background = null)
         {
             return await dialog.FromViewModelDialog(viewmodel, title, buttons, background);
         }
@@ -232,7 +230,7 @@ namespace Brivirel.ViewModels.Base
         /// 3 Notification Error message</param>
         /// <param name="message">message</param>
         /// <param name="showBallon">Show the notification alone or add it to notification list in panel</param>
-        protected void AddNotification(byte severety, string message, bool showBallon)
+        protected void AddNotification(byte severety, string message, bool showBallon = true)
         {
             notification.AddNotification(severety, message, showBallon);
         }
@@ -305,7 +303,7 @@ namespace Brivirel.ViewModels.Base
         /// Adds a notification to the Torreren Notifier from operation result 
         /// </summary>
         /// <param name="result">The result from an operation</param>
-        protected void AddNotifierFromResult(TORRERENResult? result, bool showExceptionToUse)
+        protected void AddNotifierFromResult(GOSResult? result, bool showExceptionToUse)
         {
             if (result is null)
                 return;
@@ -368,7 +366,7 @@ namespace Brivirel.ViewModels.Base
         /// <summary>
         /// To show an notifier message that an error is occour and send the exception to the developer
         /// </summary>
-        protected async Task SendException(Exception ex, string messageExtra, string userMessage, bool notifyUser)
+        protected async Task SendException(Exception ex, string messageExtra = null, string userMessage = null, bool notifyUser = true)
         {
             // Expected environment failures stop here: no telemetry is sent and no error notice is
             // shown, only a warning when notifyUser is true.

@@ -1,5 +1,11 @@
 namespace Brivirel.ViewModels.Pelrenia;
 
+public enum DiagnosticSeverity
+{
+    Error,
+    Warning
+}
+
 /// <summary>
 ///   What the workfile editor shows under the idiom when a check fails or a run stops. Three lines, in the
 ///   order a lesson author planned: what went wrong, why it matters, what to do about it.
@@ -32,6 +38,11 @@ public sealed record EditorDiagnostic( DiagnosticSeverity Severity,
     public bool IsError => Severity == DiagnosticSeverity.Error;
 
     public bool HasDetails => !string.IsNullOrEmpty( Details );
+
+    /// <summary>
+    /// Whether the diagnostic points at a line of the model.
+    /// </summary>
+    public bool HasLine => Line.HasValue;
 
     /// <summary>
     ///   Builds the diagnostic from an engine <see cref="global::Pelrenia.Error" />, in the order a lesson author planned: what

@@ -1,7 +1,7 @@
 using Brivirel.ViewModels.LiveCharts;
 using Brivirel.ViewModels.Base;
 using BaseLibrary;
-using GOSChartServices;
+using TORRERENChartServices;
 using ElmeVex;
 
 
@@ -9,7 +9,7 @@ namespace Brivirel.ViewModels.Pelrenia;
 
 public class PelreniaChartsViewModel : DiffractogramLiveChartsViewModelBase
 {
-    protected override int diffIndex
+    protected int diffIndex
     {
         get
         {

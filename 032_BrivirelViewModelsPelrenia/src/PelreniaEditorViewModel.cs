@@ -27,7 +27,7 @@ using BaseLibrary.Text;
 
 namespace Brivirel.ViewModels.Pelrenia;
 
-[ReactiveClass]
+[IReactiveObject]
 public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IModelEditTarget
 {
     private IAvaloniaEditDocumentBusiness? documentEditor;
@@ -73,43 +73,43 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
     protected PelreniaEditToXML? ToXML { get => ToXMLBase as PelreniaEditToXML; set => ToXMLBase = value; }
 
     [Reactive]
-    public bool IsWordWrap { get; set; }
+    public partial bool IsWordWrap { get; set; }
 
     [Reactive]
-    public bool IsShowLineNumbers { get; set; }
+    public partial bool IsShowLineNumbers { get; set; }
 
     [Reactive]
-    public bool IsShowTextSigns { get; set; }
+    public partial bool IsShowTextSigns { get; set; }
 
     [Reactive]
-    public bool IsShowCharts { get; set; }
+    public partial bool IsShowCharts { get; set; }
 
     [Reactive]
-    public bool IsShowTerminal { get; set; }
+    public partial bool IsShowTerminal { get; set; }
 
     [Reactive]
-    public bool IsAutoAdjustFormat { get; set; }
+    public partial bool IsAutoAdjustFormat { get; set; }
 
     [Reactive]
-    public int SelectedIndexTheme { get; set; }
+    public partial int SelectedIndexTheme { get; set; }
 
     [Reactive]
-    public int Zoom { get; set; }
+    public partial int Zoom { get; set; }
 
     [Reactive]
-    public bool HasBackground { get; set; }
+    public partial bool HasBackground { get; set; }
 
     [Reactive]
-    public bool IsShowCodeCompletion { get; set; }
+    public partial bool IsShowCodeCompletion { get; set; }
 
     [Reactive]
-    public bool IsShowDeclarationTooltip { get; set; }
+    public partial bool IsShowDeclarationTooltip { get; set; }
 
     [Reactive]
-    public bool IsShowBlockBackground { get; set; }
+    public partial bool IsShowBlockBackground { get; set; }
 
     [Reactive]
-    public bool IsShowBlockGuides { get; set; }
+    public partial bool IsShowBlockGuides { get; set; }
 
     public IAvaloniaEditDocumentBusiness? DocumentEditor => documentEditor;
 
@@ -117,22 +117,22 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
         ChangeDocumentText.AsObservable();
 
     [Reactive]
-    public bool IsEditorEnable { get; set; }
+    public partial bool IsEditorEnable { get; set; }
 
     [Reactive]
-    public bool IsEditorReadOnly { get; set; }
+    public partial bool IsEditorReadOnly { get; set; }
 
     [Reactive]
-    public int EditorTheme { get; set; }
+    public partial int EditorTheme { get; set; }
 
     [Reactive]
-    public bool GotFocus { get; set; }
+    public partial bool GotFocus { get; set; }
 
     [Reactive]
-    public int OffSet { get; set; }
+    public partial int OffSet { get; set; }
 
     [Reactive]
-    public (int offSet, int Length)? SelectionToViewModel { get; set; }
+    public partial (int offSet, int Length)? SelectionToViewModel { get; set; }
 
     private Subject<(int offSet, int Length)> ChangeSelectionToView = new();
     private ObservableAsPropertyHelper<(int offSet, int Length)> selectionToView = ObservableAsPropertyHelper<(int offSet, int Length)>.Default();
@@ -140,7 +140,7 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
     public (int offSet, int Length) SelectionToView => selectionToView.Value;
 
     [Reactive]
-    public double FontSize { get; set; }
+    public partial double FontSize { get; set; }
 
     private double FontSizeDefault = 12;
     private double[] _zoomList = new double[]
@@ -189,20 +189,20 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
     public ReactiveCommand<Unit, Unit> TelcharOptionsCommand { get; }
 
     [Reactive]
-    public bool HasPendingExternalConflict { get; set; }
+    public partial bool HasPendingExternalConflict { get; set; }
 
     [Reactive]
-    public string? ExternalChangeNotice { get; set; }
+    public partial string? ExternalChangeNotice { get; set; }
 
     public ReactiveCommand<Unit, Unit> LoadExternalVersionCommand { get; }
     public ReactiveCommand<Unit, Unit> KeepEditorTextCommand { get; }
     public ReactiveCommand<Unit, Unit> DismissExternalChangeNoticeCommand { get; }
 
     [Reactive]
-    public bool IsRunInProgress { get; set; }
+    public partial bool IsRunInProgress { get; set; }
 
     [Reactive]
-    public bool IsEditingLocked { get; private set; }
+    public partial bool IsEditingLocked { get; private set; }
 
     public string TextFitFixDecimal => textFitFixDecimal.Value;
     public string TextFitFixDecimalOneByOne => textFitFixDecimalOneByOne.Value;
@@ -213,13 +213,13 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
 
 
     [Reactive]
-    public string? WordAtCaret { get; set; }
+    public partial string? WordAtCaret { get; set; }
 
     [Reactive]
-    public bool IsHelpOpen { get; set; }
+    public partial bool IsHelpOpen { get; set; }
 
     [Reactive]
-    public ObjectHelpDocument? Help { get; set; }
+    public partial ObjectHelpDocument? Help { get; set; }
 
     public ReactiveCommand<Unit, Unit> ShowObjectHelpCommand { get; }
     public ReactiveCommand<Unit, Unit> CloseHelpCommand { get; }
@@ -686,14 +686,14 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
     }
 
     [Reactive]
-    public IReadOnlyList<EditorDiagnostic> EngineDiagnostics { get; set; } = Array.Empty<EditorDiagnostic>();
+    public partial IReadOnlyList<EditorDiagnostic> EngineDiagnostics { get; set; } = Array.Empty<EditorDiagnostic>();
 
     /// <summary>
     /// Lines the Pelrenia agent wrote, rendered as the inscription's change bar. Set through
     /// <see cref="RequestAgentEditHighlight"/>, cleared whenever the pane's own text moves on.
     /// </summary>
     [Reactive]
-    public EditorLineRange? AgentEditedLines { get; private set; }
+    public partial EditorLineRange? AgentEditedLines { get; private set; }
 
     public bool HasUnsavedEdit => saveQueue.HasUnsaved || inscriptionSync.HasConflict;
 

@@ -31,7 +31,7 @@ public partial class ChartViewModelBase : ViewModelPageAfterRunningBase
     private volatile bool deferUpdateChart;
     private volatile bool pendingUpdateChart;
     protected int expIndex;
-    [ReactiveField(Setter.Public)]
+    [Reactive(SetModifier = AccessModifier.Public)]
     public partial int SelectedIndex { get; set; }
 
     private readonly ObservableCollection<string> experimentalsLabel = new ObservableCollection<string>();
@@ -392,15 +392,15 @@ public partial class ChartViewModelBase : ViewModelPageAfterRunningBase
         await RunHeavyUnderDataLockAsync(ProcessOptionalSeriesData);
     }
 
-    [ReactiveField] public partial bool ShowPhases { get; set; }
+    [Reactive] public partial bool ShowPhases { get; set; }
 
-    [ReactiveField] public partial bool PhasesAsArea { get; set; }
+    [Reactive] public partial bool PhasesAsArea { get; set; }
 
-    [ReactiveField] public partial bool ShowBackgrounds { get; set; }
+    [Reactive] public partial bool ShowBackgrounds { get; set; }
 
-    [ReactiveField] public partial bool ShowReflections { get; set; }
+    [Reactive] public partial bool ShowReflections { get; set; }
 
-    [ReactiveField] public partial bool ShowWhite { get; set; }
+    [Reactive] public partial bool ShowWhite { get; set; }
 
     protected void ProcessOptionalSeriesData()
     {

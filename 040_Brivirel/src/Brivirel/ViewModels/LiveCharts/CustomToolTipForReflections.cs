@@ -28,13 +28,13 @@ public class CustomToolTipForReflections : SKDefaultTooltip
 	/// <summary>
 	/// Left empty, so the base set-up does not run for this tooltip.
 	/// </summary>
-	protected override void Initialize(Chart chart)
+	protected override void Initialize(LiveChartsCore.Chart chart)
 	{
 	}
 
 	#region protected override LiveChartsCore.Drawing.Layouts.Layout<LiveChartsCore.SkiaSharpView.Drawing.SkiaSharpDrawingContext> GetLayout(System.Collections.Generic.IEnumerable<LiveChartsCore.Kernel.ChartPoint> foundPoints, LiveChartsCore.Chart chart)
 	//-------------------------------------------------------------------------------------------------------
-	protected override Layout<SkiaSharpDrawingContext> GetLayout(IEnumerable<ChartPoint> foundPoints, Chart chart)
+	protected override Layout<SkiaSharpDrawingContext> GetLayout(IEnumerable<ChartPoint> foundPoints, LiveChartsCore.Chart chart)
 																											  //-------------------------------------------------------------------------------------------------------
 	{
 		var content = new StackLayout()
@@ -120,7 +120,7 @@ public class CustomToolTipForReflections : SKDefaultTooltip
 	/// <param name="foundPoints">The found points.</param>
 	/// <param name="chart">The chart.</param>
 	//-------------------------------------------------------------------------------------------------------
-	public override void Show(IEnumerable<ChartPoint> foundPoints, Chart chart)
+	public override void Show(IEnumerable<ChartPoint> foundPoints, LiveChartsCore.Chart chart)
 	//-------------------------------------------------------------------------------------------------------
 	{
 		base.Show(foundPoints, chart);
@@ -133,7 +133,7 @@ public class CustomToolTipForReflections : SKDefaultTooltip
 	/// </summary>
 	/// <param name="chart">The chart.</param>
 	//-------------------------------------------------------------------------------------------------------
-	public override void Hide(Chart chart)
+	public override void Hide(LiveChartsCore.Chart chart)
 	//-------------------------------------------------------------------------------------------------------
 	{
 		base.Hide(chart);

@@ -17,7 +17,7 @@ namespace Brivirel.ViewModels.LiveCharts
             // Resolution order: the injected instance first, then the container, then a default
             // built with null arguments.
             _chartsBusiness ??= Locator.ConstantContainer.Resolve<IGOSChartsBusiness>();
-            _chartsBusiness ??= new GOSChartsBusiness(null, null);
+            _chartsBusiness ??= new TORRERENChartsBusiness(null, null);
         }
         public ObservableCollection<ISeries> TransformObservableReflectionToObservablePointSeries(ObservableCollection<ISeries> series)
         {

@@ -1,0 +1,6 @@
+namespace BaseLibrary;
+
+public static class ObjectExtensions
+{
+    public static bool IsNotNull(this object? value) => value is not null;
+}

@@ -1,0 +1,9 @@
+namespace Brivirel.ViewModels.Base;
+
+/// <summary>
+/// Opens the Pelrenia manual.
+/// </summary>
+public interface IPelreniaManualOpener {
+
+    Task OpenPelreniaManualAsync();
+}
