@@ -6,6 +6,7 @@ namespace Brivirel.ViewModels.Works {
   using Brivirel.Models.Basic;
   using System.Diagnostics.CodeAnalysis;
   using Brivirel.ViewModels.Base;
+  using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 
   public partial class ConfirmWorkToImportViewModel: ViewModelBase {
     private bool waitButtons;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.LiveCharts;
 using ReactiveUI.SourceGenerators;

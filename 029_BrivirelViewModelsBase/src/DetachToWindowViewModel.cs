@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using ReactiveUI;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;

@@ -45,6 +45,7 @@ public sealed class ViewModelServices
 
     private sealed class InlineUIThread : IUIThreadServices
     {
+        public bool IsOnUIThread => true;
         public void RunOnUIThread(Action action) => action();
         public T RunOnUIThread<T>(Func<T> function) => function();
         public Task RunOnUIThreadAsync(Action action) { action(); return Task.CompletedTask; }

@@ -1,4 +1,5 @@
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Linq;
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
