@@ -9,7 +9,7 @@ namespace Brivirel.ViewModels.Pelrenia;
 
 public class PelreniaChartsViewModel : DiffractogramLiveChartsViewModelBase
 {
-    protected override int diffIndex
+    protected int diffIndex
     {
         get
         {
