@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -26,7 +27,6 @@ using BaseLibrary.Text;
 using EvroMex;
 
 using SolteLin;
-using SolteLin.SharedViews;
 
 using ElmeVex;
 
@@ -500,7 +500,7 @@ namespace Brivirel.ViewModels.Diffractogram
             }
             catch (Exception ex)
             {
-                await SendException(ex, message: "The diffractogram could not be saved as a text file. Check that the folder exists and can be written, then try again.");
+                await SendException(ex, userMessage: "The diffractogram could not be saved as a text file. Check that the folder exists and can be written, then try again.");
                 return;
             }
 
@@ -587,7 +587,7 @@ namespace Brivirel.ViewModels.Diffractogram
             }
             catch (Exception ex)
             {
-                await SendException(ex, message: "The diffractogram could not be saved as an image. Check that the folder exists and can be written, then try again.");
+                await SendException(ex, userMessage: "The diffractogram could not be saved as an image. Check that the folder exists and can be written, then try again.");
                 return;
             }
 
