@@ -1,5 +1,3 @@
-using Brivirel.Models.HubWorks;
-
 namespace Brivirel.Business.Main;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Brivirel.Business.Basic;
 using Microsoft.EntityFrameworkCore;
 using Brivirel.Models.COD;
 using Brivirel.Models.Crystals;
@@ -10,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace Brivirel.Business.Crystals
 {
-    public partial class CrystalsDBAccess : Interfaces.ICrystalsDBAccess, Interfaces.ICrystalsDBReader, Interfaces.ICrystalsDBWriter
+    public partial class CrystalsDBAccess : ICrystalsDBAccess, ICrystalsDBReader, ICrystalsDBWriter
     {
         private string _dbFilePath;
         private Task _initializeContextTask;

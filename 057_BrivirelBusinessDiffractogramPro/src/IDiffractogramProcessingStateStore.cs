@@ -1,3 +1,5 @@
+using Brivirel.Models.DiffractogramProcessing;
+
 namespace Brivirel.Business.DiffractogramProcessing;
 
 public interface IDiffractogramProcessingStateStore
@@ -17,4 +19,6 @@ public interface IDiffractogramProcessingStateStore
     /// Clears only results; saved settings are left in place.
     /// </summary>
     void ClearResults(string workFolder);
+
+    void ClearSettings(string workFolder);
 }
