@@ -1,5 +1,3 @@
-namespace Brivirel.ViewModels.Crystals;
-
 using Pelrenia.CIF;
 
 using System;
@@ -20,6 +18,8 @@ using Pelrenia.Objects.Atoms;
 using DynamicData;
 
 using Brivirel.Models.Crystals;
+
+namespace Brivirel.ViewModels.Crystals;
 
 /// <summary>
 /// View model for crystal data displayed in UI controls.
