@@ -6,6 +6,8 @@ namespace Brivirel.ViewModels.Works {
   using Brivirel.Models.Basic;
   using System.Diagnostics.CodeAnalysis;
   using Brivirel.ViewModels.Base;
+  using System.Reactive.Linq;
+  using ReactiveUI;
   using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 
   public partial class ConfirmWorkToImportViewModel: ViewModelBase {

@@ -6,6 +6,8 @@ namespace Brivirel.ViewModels.Works {
   using Brivirel.Models.HubWorks;
   using System.Diagnostics.CodeAnalysis;
   using Brivirel.ViewModels.Base;
+  using System.Reactive.Linq;
+  using DynamicData;
 
   public partial class FlyoutToMoveViewModel: ViewModelBase {
     [Reactive] public partial object? ProjectSelected { get; [MemberNotNull("field")] set; }

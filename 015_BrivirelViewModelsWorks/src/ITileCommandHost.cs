@@ -1,5 +1,6 @@
 namespace Brivirel.ViewModels.Works;
 
+using System.Reactive.Linq;
 using Models.HubWorks;
 
 /// Work commands a tile invokes.

@@ -9,6 +9,7 @@ using System.Reactive.Linq;
 using Brivirel.Models.HubWorks;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
+using ReactiveUI.Primitives.Concurrency;
 using ReactiveUI;
 
 namespace Brivirel.ViewModels.Works;
@@ -153,7 +154,7 @@ public partial class TilePropertiesViewModel : ViewModelBase {
 		// Nothing to save when the model already holds this title.
 		if (WorkInfoBase.Title is not null && WorkInfoBase.Title == Title) return;
 		// The dirty flag stays set when renaming fails, so a later call can try again.
-		if (LibraryEntryRename.Title(WorkInfoBase, Title) is not LibraryRenameResult.Success) return;
+		if (LibraryEntryRename.Title(WorkInfoBase, Title) is not LibraryRenameResult.Renamed) return;
 		isTitleChanged = false;
 		MarkSaved();
 	}
@@ -164,9 +165,9 @@ public partial class TilePropertiesViewModel : ViewModelBase {
 	/// hide, so quick repeated saves keep it visible.
 	/// </summary>
 	void MarkSaved() {
-		Scheduler.Schedule(RxSchedulers.MainThreadScheduler, () => IsSaved = true);
+		RxSchedulers.MainThreadScheduler.Schedule(() => IsSaved = true);
 		savedTimer.Disposable = Scheduler.Schedule(clock, SavedVisibleFor, () =>
-			Scheduler.Schedule(RxSchedulers.MainThreadScheduler, () => IsSaved = false));
+			RxSchedulers.MainThreadScheduler.Schedule(() => IsSaved = false));
 	}
 	void DescriptionChanged() {
 		if (!isDescriptionChanged) return;

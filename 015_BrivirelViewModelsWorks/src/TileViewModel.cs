@@ -73,7 +73,7 @@ public partial class TileViewModel : ViewModelBase, IDisposable
         {
             // Only Chi2 and LastModified feed the texts, so other property changes skip the
             // refresh.
-            if (args.PropertyName is nameof(HubInfo.Chi2) or nameof(HubInfo.LastModified))
+            if (args.PropertyName is nameof(WorkInfo.Chi2) or nameof(WorkInfoBase.LastModified))
                 RefreshTexts();
         };
         NotifyCollectionChangedEventHandler childrenChanged = (_, _) => RefreshTexts();
