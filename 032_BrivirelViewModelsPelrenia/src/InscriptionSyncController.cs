@@ -133,7 +133,7 @@ public sealed class InscriptionSyncController : IDisposable
     ///     <paramref name="write"/> is given the live Inscription path. The clean write-back happens inside the
     ///     gate as well, so that between "the editor's text is written" and "the file's own changes are
     ///     ignored" no save from Pelrenia can come in and be read as the student's — that is what
-    ///     <see cref="InscriptionReloadDecision.AlreadyApplied"/> has to mean.
+    ///     <see cref="InscriptionReloadDecision.Ignore"/> has to mean.
     ///   </para>
     ///   <para>
     ///     Overwriting text the editor never showed is refused as <see cref="InscriptionWriteOutcome.Conflict"/>
@@ -266,7 +266,7 @@ public sealed class InscriptionSyncController : IDisposable
         // A change for a file no longer followed is applied without asking, since nothing here can
         // conflict with it.
         if ( !IsWatching( change.FilePath ) )
-            return InscriptionReloadDecision.ApplyNow;
+            return InscriptionReloadDecision.Reload;
 
         // An unresolved conflict counts as unsaved edits, so a further outside change also waits
         // instead of replacing the editor text.
@@ -275,15 +275,15 @@ public sealed class InscriptionSyncController : IDisposable
 
         switch ( decision )
         {
-            case InscriptionReloadDecision.ApplyNow:
-            case InscriptionReloadDecision.AlreadyApplied:
+            case InscriptionReloadDecision.Reload:
+            case InscriptionReloadDecision.Ignore:
                 // The applied text becomes the known text, so its own notification is not raised
                 // again as a change.
                 watcher?.MarkOwnWrite( change.Text );
                 PendingExternalText = null;
                 break;
 
-            case InscriptionReloadDecision.KeepWaiting:
+            case InscriptionReloadDecision.ConflictKeepEditor:
                 PendingExternalText = change.Text;
                 break;
         }

@@ -880,7 +880,7 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
                 ApplyExternalText(change.Text);
                 TryApplyAgentHighlight();
                 break;
-            case InscriptionReloadDecision.Conflict:
+            case InscriptionReloadDecision.ConflictKeepEditor:
                 // The popup is raised only on the first conflict. Later agent writes only refresh
                 // the banner text.
                 if (!HasPendingExternalConflict)

@@ -1,0 +1,27 @@
+using Brivirel.Business.Files;
+using Brivirel.ViewModels.Pelrenia;
+
+namespace Brivirel.Tests.ViewModels;
+
+public class InscriptionSyncTests
+{
+    // The open Workfile.sin changed on disk: with unsaved edits the editor keeps its text and the
+    // disk text waits; a clean editor reloads; a running job's writes are left alone.
+    [Fact]
+    public void OutsideChangeReloadsOrWaitsBehindUnsavedEdits()
+    {
+        string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Workfile.sin");
+        File.WriteAllText(file, "a");
+        using var sync = new InscriptionSyncController(new InscriptionFileWatcher(), null, null);
+        sync.Open(file, "a");
+
+        Assert.Equal(InscriptionReloadDecision.ConflictKeepEditor, sync.Decide(new(file, "b", DateTime.UtcNow), true, false, "a"));
+        Assert.True(sync.HasConflict);
+        Assert.Equal("b", sync.TakePendingExternalText());
+        Assert.False(sync.HasConflict);
+
+        Assert.Equal(InscriptionReloadDecision.Reload, sync.Decide(new(file, "c", DateTime.UtcNow), false, false, "b"));
+        Assert.Equal(InscriptionReloadDecision.IgnoreRunActive, sync.Decide(new(file, "d", DateTime.UtcNow), false, true, "c"));
+        Assert.Equal(InscriptionReloadDecision.Ignore, sync.Decide(new(file, "c", DateTime.UtcNow), false, false, "c"));
+    }
+}
