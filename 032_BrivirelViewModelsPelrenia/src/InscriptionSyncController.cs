@@ -80,6 +80,21 @@ public sealed class InscriptionSyncController : IDisposable
     }
 
     /// <summary>
+    ///   Follows the Inscription the editor has just loaded, taking what the disk holds as known; a blank path
+    ///   stops following.
+    /// </summary>
+    public void WatchInscription( string? inscriptionFile )
+    {
+        if ( string.IsNullOrWhiteSpace( inscriptionFile ) )
+        {
+            Close();
+            return;
+        }
+
+        Open( inscriptionFile, readDisk( inscriptionFile ) ?? string.Empty );
+    }
+
+    /// <summary>
     ///   Stops watching; the editor has nothing open to overwrite.
     /// </summary>
     public void Close()
