@@ -28,7 +28,7 @@ using BaseLibrary.Text;
 
 namespace Brivirel.ViewModels.Pelrenia;
 
-[IReactiveObject]
+[ReactiveClass]
 public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IModelEditTarget
 {
     private IAvaloniaEditDocumentBusiness? documentEditor;
