@@ -64,9 +64,9 @@ public sealed class ModelInsertionService : IModelInsertionService
             return request.Kind switch
             {
                 ModelInsertionKind.DataFiles => PlanDataFiles(inscription, request),
-                ModelInsertionKind.Phase => PlanPhases(inscription, request),
-                ModelInsertionKind.Fragment => PlanExperimentalChildren(inscription, request),
-                ModelInsertionKind.Experimental => PlanWholeExperimental(inscription, request),
+                ModelInsertionKind.Phases => PlanPhases(inscription, request),
+                ModelInsertionKind.ExperimentalChildren => PlanExperimentalChildren(inscription, request),
+                ModelInsertionKind.WholeExperimental => PlanWholeExperimental(inscription, request),
                 _ => throw new ArgumentOutOfRangeException(nameof(request), request.Kind, null),
             };
         }
