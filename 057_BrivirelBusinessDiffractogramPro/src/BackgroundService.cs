@@ -7,6 +7,9 @@ using System.Threading.Tasks;
 using BaseLibrary;
 using Pelrenia.Services;
 using Pelrenia.Telchar;
+using Brivirel.Models.DiffractogramProcessing;
+using BackgroundResult = Brivirel.Models.DiffractogramProcessing.BackgroundResult;
+using BackgroundMethod = Brivirel.Models.DiffractogramProcessing.BackgroundMethod;
 
 namespace Brivirel.Business.DiffractogramProcessing;
 

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using BaseLibrary;
+using Brivirel.Models.DiffractogramProcessing;
 using Pelrenia.Services;
 using Pelrenia.Telchar;
 
@@ -175,90 +176,4 @@ public sealed class DiffractogramDenoiseService : IDiffractogramDenoiseService
 		progress?.Report("Done.");
 		return new DenoiseResult(x, smoothed, baseName + "_denoised");
 	}
-}
-
-/// <summary>
-/// Parameters of an interactive wavelet denoise.
-/// </summary>
-public sealed class DenoiseRequest
-{
-	/// <summary>
-	/// Family used for wavelet denoising.
-	/// </summary>
-	public WaveletDenoiseFamily Family
-	{
-		get;
-		set;
-	} = WaveletDenoiseFamily.Daubechies;
-
-	/// <summary>
-	/// Selected wavelet order.
-	/// </summary>
-	public int Order
-	{
-		get;
-		set;
-	} = 5;
-
-	/// <summary>
-	/// Maximum number of decomposition levels.
-	/// </summary>
-	public int Levels
-	{
-		get;
-		set;
-	} = 3;
-
-	/// <summary>
-	/// Thresholding mode.
-	/// </summary>
-	public WaveletThresholdMode ThresholdMode
-	{
-		get;
-		set;
-	}
-
-	/// <summary>
-	/// Uses a per-level noise estimate.
-	/// </summary>
-	public bool PerLevelNoise
-	{
-		get;
-		set;
-	}
-}
-
-/// <summary>
-/// Outcome of a denoise run.
-/// </summary>
-public sealed class DenoiseResult
-{
-	/// <summary>
-	/// Stored but never exposed by this class.
-	/// </summary>
-	private readonly double[] x;
-	private readonly string label;
-
-	/// <summary>
-	/// Creates a denoise result.
-	/// </summary>
-	/// <param name="x">X-axis values shared by the raw and denoised diffractograms.</param>
-	/// <param name="y">Denoised ordinates defined at <paramref name="x"/>.</param>
-	/// <param name="label">Label of the denoised series.</param>
-	public DenoiseResult(double[] x, double[] y, string label)
-	{
-		this.x = x;
-		// The array is kept by reference, not copied.
-		Y = y;
-		this.label = label;
-	}
-
-	/// <summary>
-	/// Denoised ordinates defined at the result's x values.
-	/// </summary>
-	public double[] Y
-	{
-		get;
-	}
-
 }

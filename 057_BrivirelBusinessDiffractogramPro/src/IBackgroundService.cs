@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Brivirel.Models.DiffractogramProcessing;
 
 namespace Brivirel.Business.DiffractogramProcessing;
 
