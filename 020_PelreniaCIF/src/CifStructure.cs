@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using Pelrenia.Math;
-using Pelrenia.Math.Geometry;
-using Pelrenia.Math.ManagedAggregates;
-using Pelrenia.Math.Matrices;
 using Pelrenia.Math.Nodes;
-using Pelrenia.Math.Scalars;
 using Pelrenia.Objects.Crystallography;
 using Pelrenia.Results;
-using static Pelrenia.Basic.BasicGlobalFunctions;
 
 namespace Pelrenia.CIF;
 

@@ -12,6 +12,7 @@ using Pelrenia.Objects.AllCarriers;
 using Pelrenia.Objects.Atoms;
 using Pelrenia.Objects.Crystallography;
 using Pelrenia.ProcessCodeBasic;
+using Pelrenia.Results;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

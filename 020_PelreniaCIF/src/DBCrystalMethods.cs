@@ -24,13 +24,13 @@ namespace Pelrenia.CIF
             // The tolerance is relative to atomA's value, so the comparison is not symmetric. For
             // example, X = 0.5 allows a difference of up to 0.0005. When atomA.X is 0 the quotient
             // is infinite or NaN. A NaN result is never greater than 0.001, so the check passes.
-            if (Math.Abs((atomA.X - atomInfoB.X) / atomA.X) > 0.001) return false;
-            if (Math.Abs((atomA.Y - atomInfoB.Y) / atomA.Y) > 0.001) return false;
-            if (Math.Abs((atomA.Z - atomInfoB.Z) / atomA.Z) > 0.001) return false;
+            if (System.Math.Abs((atomA.X - atomInfoB.X) / atomA.X) > 0.001) return false;
+            if (System.Math.Abs((atomA.Y - atomInfoB.Y) / atomA.Y) > 0.001) return false;
+            if (System.Math.Abs((atomA.Z - atomInfoB.Z) / atomA.Z) > 0.001) return false;
             // The same relative 0.001 test applied to occupancy. With Occ = 1.0, values from 0.999
             // to 1.001 are accepted.
-            if (Math.Abs((atomA.Occ - atomInfoB.Occ) / atomA.Occ) > 0.001) return false;
-            if (Math.Abs((atomA.Uiso - atomInfoB.Uiso) / atomA.Uiso) > 0.001) return false;
+            if (System.Math.Abs((atomA.Occ - atomInfoB.Occ) / atomA.Occ) > 0.001) return false;
+            if (System.Math.Abs((atomA.Uiso - atomInfoB.Uiso) / atomA.Uiso) > 0.001) return false;
             
             // Atoms only match if both are anisotropic or both are not. HasUanis looks only at
             // U11, U22 and U33.
@@ -62,7 +62,7 @@ namespace Pelrenia.CIF
         {
             // A null value counts as 0, so null and 0.0000005 are treated as close. The bound is
             // strict: a difference of exactly 1e-6 fails.
-            return Math.Abs((a ?? 0.0) - (b ?? 0.0)) < 1e-6;
+            return System.Math.Abs((a ?? 0.0) - (b ?? 0.0)) < 1e-6;
         }
         
         /// <summary>
@@ -93,7 +93,7 @@ namespace Pelrenia.CIF
             {
                 // The tolerance is relative to A's value; at a = 10 Å, a difference of up to 0.01
                 // Å is allowed. Angles use the same ratio.
-                if (Math.Abs((crystalA.Lattice[i] - crystalB.Lattice[i]) / crystalA.Lattice[i]) > 0.001) return false;
+                if (System.Math.Abs((crystalA.Lattice[i] - crystalB.Lattice[i]) / crystalA.Lattice[i]) > 0.001) return false;
             }
             // test positions
             if (crystalA.DBAtoms == null && crystalB.DBAtoms != null) return false;

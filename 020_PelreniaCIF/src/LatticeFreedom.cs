@@ -1,7 +1,7 @@
 namespace Pelrenia.CIF;
 
 using System.Collections.Generic;
-using Pelrenia.Crystallography.Symbols;
+using static Pelrenia.Crystallography.Symbols;
 
 /// <summary>
 /// The refinement rule for one cell parameter: whether it is free, its source, and an optional value.

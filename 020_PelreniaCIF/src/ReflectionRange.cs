@@ -33,6 +33,6 @@ public sealed record ReflectionRange() {
     /// </summary>
     public double EffectiveDMin => DMin
         ?? (TwoThetaMax is > 0 and < 180
-            ? Lambda / (2.0 * Math.Sin(TwoThetaMax.Value * Math.PI / 360.0))
+            ? Lambda / (2.0 * System.Math.Sin(TwoThetaMax.Value * System.Math.PI / 360.0))
             : double.NaN);
 }

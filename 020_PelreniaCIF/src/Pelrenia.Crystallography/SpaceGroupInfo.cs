@@ -35,6 +35,9 @@ public struct SpaceGroupInfo
     }
 
     /// <summary>Monoclinic unique axis: 0 for b (beta free), 1 for c (gamma free), 2 for a (alpha free).</summary>
+    /// <summary>The Wyckoff positions of the setting, letter a first; empty for no group.</summary>
+    public readonly Objects.Atoms.WyckoffInfo[] WyckoffInfos => Objects.Atoms.WyckoffServices.GetWyckoffInfos(Hall);
+
     public readonly byte AxisChoice() => SGMethods.AxisChoice(this);
 
     public override readonly string ToString() => ITCNumber == 0 ? string.Empty : $"{ITCNumber} {HermannMauguin}";

@@ -1,0 +1,81 @@
+using Pelrenia.Crystallography;
+using Pelrenia.Math.Nodes;
+
+namespace Pelrenia.Objects.Atoms;
+
+/// <summary>
+/// An atom line of a Cell: <c>Type ["label"] x y z occupancy [Uiso]</c>. Its values are nodes of the
+/// text; <see cref="Calculate"/> reads them and places the atom's equivalent positions.
+/// </summary>
+public class AtomBase
+{
+    public AtomBase(string type, string label, Node[] values, int line)
+    {
+        Type = type;
+        Label = label;
+        Values = values;
+        Line = line;
+        Element = AtomicWeight.AtomicInfos.FirstOrDefault(e => e.Symbol == ElementSymbol(type));
+    }
+
+    public string Type { get; }
+
+    public string Label { get; }
+
+    public int Line { get; }
+
+    /// <summary>x, y, z, occupancy and Uiso (the last two may be missing).</summary>
+    internal Node[] Values { get; }
+
+    /// <summary>The element of the type; null for a type that names none.</summary>
+    public AtomicWeightInfo Element { get; }
+
+    public double X { get; private set; }
+    public double Y { get; private set; }
+    public double Z { get; private set; }
+    public double Occ { get; private set; } = 1;
+    public double Uiso { get; private set; }
+
+    /// <summary>The equivalent positions in the cell, reduced into [0, 1).</summary>
+    public List<double[]> Positions { get; private set; } = [];
+
+    public int Multiplicity => Positions.Count;
+
+    public WyckoffInfo Wyckoff { get; private set; }
+
+    /// <summary>Reads the node values and places the positions under the group's operations.</summary>
+    internal void Calculate(SpaceGroupOperations operations, SpaceGroupInfo group)
+    {
+        double Value(int i, double missing) => i < Values.Length && Values[i] is not null ? Values[i].GetValue() : missing;
+        X = Value(0, double.NaN);
+        Y = Value(1, double.NaN);
+        Z = Value(2, double.NaN);
+        Occ = Value(3, 1);
+        Uiso = Value(4, 0);
+        Positions = [];
+        foreach (SymmetryOperation op in operations.Operations)
+        {
+            var (px, py, pz) = op.ApplyToPoint(X, Y, Z);
+            if (!Positions.Any(p => Near(p[0], px) && Near(p[1], py) && Near(p[2], pz))) Positions.Add([px, py, pz]);
+        }
+        Wyckoff = new WyckoffServices().GetWyckoffInfo(group.WyckoffInfos, X, Y, Z);
+    }
+
+    private static bool Near(double a, double b)
+    {
+        double d = System.Math.Abs(a - b);
+        return System.Math.Min(d, 1 - d) < 1e-4;
+    }
+
+    /// <summary>The element symbol of a type: <c>Fe3+</c> gives <c>Fe</c>.</summary>
+    internal static string ElementSymbol(string type)
+    {
+        string letters = new([.. (type ?? string.Empty).TakeWhile(char.IsLetter)]);
+        return letters.Length switch
+        {
+            0 => letters,
+            1 => letters.ToUpperInvariant(),
+            _ => char.ToUpperInvariant(letters[0]) + letters[1..2].ToLowerInvariant()
+        };
+    }
+}

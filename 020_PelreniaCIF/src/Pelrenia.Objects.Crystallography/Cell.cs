@@ -1,0 +1,220 @@
+using System.Globalization;
+using BaseLibrary.Numbers;
+using Pelrenia.Crystallography;
+using Pelrenia.Math.Nodes;
+using Pelrenia.Objects.AllCarriers;
+using Pelrenia.Objects.Atoms;
+using Pelrenia.Results;
+using LatticeSystem = Pelrenia.Crystallography.Symbols.Lattice;
+using static Pelrenia.Crystallography.Symbols;
+
+namespace Pelrenia.Objects.Crystallography;
+
+/// <summary>
+/// The Cell object of a Pelrenia text: <c>Cell "symbol" a [b] [c] [angles]</c> (the free parameters of
+/// the lattice system, as <c>CifMethods.WriteCellSinFirstLine</c> writes them), with its atoms and
+/// <c>Z</c> as child lines. It places the atoms under the space group and generates the reflections
+/// of the carrier's d range, without the systematic absences, with their multiplicity and |F|².
+/// </summary>
+public class Cell
+{
+    private readonly Node[] parameters;
+    private double[] lattice;
+
+    public Cell(ObjectFields fields)
+    {
+        IPools pools = fields.Pools;
+        var values = fields.Parameters;
+        string symbol = values.Count > 0 ? values[0].Value.Trim('"') : string.Empty;
+        SpaceGroup = SGMethods.GetSpaceGroup(symbol);
+        System = SpaceGroup.ITCNumber != 0 ? SpaceGroup.Lattice
+            : Enum.TryParse(symbol, true, out LatticeSystem named) ? named : LatticeSystem.Triclinic;
+        // Without a group a lattice name gives the lattice's centrosymmetric primitive group.
+        if (SpaceGroup.ITCNumber == 0) SpaceGroup = Symbols.SpaceGroups[0];
+        parameters = [.. values.Skip(1).Select(p => Read(pools, p.Value, fields.Line, p.Index))];
+        foreach (ObjectFields child in fields.Children.Where(c => c.ObjectClass is not null))
+        {
+            if (string.Equals(child.ObjectClass, "Z", StringComparison.Ordinal))
+            {
+                Z = int.Parse(child.Parameters[0].Value, CultureInfo.InvariantCulture);
+                continue;
+            }
+            bool labelled = child.Parameters.Count > 0 && child.Parameters[0].Value.StartsWith('"');
+            string label = labelled ? child.Parameters[0].Value.Trim('"') : null;
+            Node[] atomValues = [.. child.Parameters.Skip(labelled ? 1 : 0).Select(p => Read(pools, p.Value, child.Line, p.Index))];
+            Atoms.Add(new AtomBase(child.ObjectClass, label, atomValues, child.Line));
+        }
+    }
+
+    public SpaceGroupInfo SpaceGroup { get; }
+
+    /// <summary>The lattice system the cell parameters follow.</summary>
+    public LatticeSystem System { get; }
+
+    public int Z { get; } = 1;
+
+    public List<AtomBase> Atoms { get; } = [];
+
+    /// <summary>The metrics; null before <see cref="PreCalculateNode"/>.</summary>
+    public LatticeBase Lattice { get; private set; }
+
+    /// <summary>The generated reflections by their order of decreasing d.</summary>
+    public SortedDictionary<int, ReflectionHKL> Reflections { get; } = [];
+
+    /// <summary>a, b, c (Å), alpha, beta, gamma (degrees).</summary>
+    public double[] Parameters => lattice;
+
+    /// <summary>Evaluates the cell parameters and atom values and places the atoms.</summary>
+    public void PreCalculateNode()
+    {
+        double P(int i) => i < parameters.Length ? parameters[i].GetValue() : double.NaN;
+        double a = P(0);
+        lattice = System switch
+        {
+            LatticeSystem.Cubic => [a, a, a, 90, 90, 90],
+            LatticeSystem.Tetragonal => [a, a, P(1), 90, 90, 90],
+            LatticeSystem.Hexagonal => [a, a, P(1), 90, 90, 120],
+            LatticeSystem.Rhombohedral => [a, a, a, P(1), P(1), P(1)],
+            LatticeSystem.Orthorhombic => [a, P(1), P(2), 90, 90, 90],
+            LatticeSystem.Monoclinic => SpaceGroup.AxisChoice() switch
+            {
+                1 => [a, P(1), P(2), 90, 90, P(3)],
+                2 => [a, P(1), P(2), P(3), 90, 90],
+                _ => [a, P(1), P(2), 90, P(3), 90]
+            },
+            _ => [a, P(1), P(2), P(3), P(4), P(5)]
+        };
+        Lattice = LatticeBase.LatticeConstruct(System, lattice, SpaceGroup.Index, SpaceGroup.AxisChoice());
+        SpaceGroupOperations operations = SpaceGroupOperations.FromSpaceGroup(SpaceGroup);
+        foreach (AtomBase atom in Atoms) atom.Calculate(operations, SpaceGroup);
+    }
+
+    /// <summary>Generates the reflections between the carrier's dMin and dMax.</summary>
+    public void PreCalcule(CarrierExperimental carrier)
+    {
+        Reflections.Clear();
+        double dMin = carrier.carrierCalc.dMin, dMax = carrier.carrierCalc.dMax;
+        if (!(dMin > 0) || Lattice?.GS is null) return;
+        SpaceGroupOperations operations = SpaceGroupOperations.FromSpaceGroup(SpaceGroup);
+        byte number = SpaceGroup.ITCNumber;
+        Laue laue = SGMethods.GetLaue(ref number) ?? Laue.L_1;
+        var seen = new HashSet<(int, int, int)>();
+        var found = new List<ReflectionHKL>();
+        int[] max = [(int)(lattice[0] / dMin), (int)(lattice[1] / dMin), (int)(lattice[2] / dMin)];
+        for (int h = -max[0]; h <= max[0]; h++)
+            for (int k = -max[1]; k <= max[1]; k++)
+                for (int l = -max[2]; l <= max[2]; l++)
+                {
+                    if ((h, k, l) == (0, 0, 0) || seen.Contains((h, k, l))) continue;
+                    double d = D(h, k, l);
+                    if (d < dMin || d > dMax) continue;
+                    var (equivalents, multiplicity) = Lattice.GetListHKL([h, k, l], laue);
+                    foreach (int[] e in equivalents)
+                    {
+                        seen.Add((e[0], e[1], e[2]));
+                        seen.Add((-e[0], -e[1], -e[2]));
+                    }
+                    if (IsAbsent(operations, h, k, l)) continue;
+                    found.Add(new ReflectionHKL(h, k, l, d, multiplicity) { F2 = F2(h, k, l, d) });
+                }
+        int key = 0;
+        foreach (ReflectionHKL r in found.OrderByDescending(r => r.D).ThenByDescending(r => r.H).ThenByDescending(r => r.K).ThenByDescending(r => r.L))
+            Reflections.Add(key++, r);
+    }
+
+    /// <summary>d (Å) of a reflection from the reciprocal metric.</summary>
+    public double D(int h, int k, int l)
+    {
+        var g = Lattice.GS;
+        double q = h * h * g[0, 0] + k * k * g[1, 1] + l * l * g[2, 2] + 2 * (h * k * g[0, 1] + h * l * g[0, 2] + k * l * g[1, 2]);
+        return 1 / global::System.Math.Sqrt(q);
+    }
+
+    /// <summary>
+    /// A reflection is systematically absent when an operation maps (hkl) onto itself with a
+    /// translation whose phase h·t is not whole.
+    /// </summary>
+    private static bool IsAbsent(SpaceGroupOperations operations, int h, int k, int l)
+    {
+        foreach (SymmetryOperation op in operations.Operations)
+        {
+            if (h * op.R(0, 0) + k * op.R(1, 0) + l * op.R(2, 0) != h
+                || h * op.R(0, 1) + k * op.R(1, 1) + l * op.R(2, 1) != k
+                || h * op.R(0, 2) + k * op.R(1, 2) + l * op.R(2, 2) != l) continue;
+            double phase = h * op.T(0) + k * op.T(1) + l * op.T(2);
+            if (global::System.Math.Abs(phase - global::System.Math.Round(phase)) > 1e-6) return true;
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// |F|² of the cell's atoms. Each atom scatters with its number of electrons (the forward
+    /// scattering factor) and the isotropic displacement factor exp(-8π²U s²), s = 1/(2d).
+    /// </summary>
+    private double F2(int h, int k, int l, double d)
+    {
+        double a = 0, b = 0, s2 = 1 / (4 * d * d);
+        foreach (AtomBase atom in Atoms)
+        {
+            double f = (atom.Element?.AtomicNumber ?? 0) * atom.Occ * global::System.Math.Exp(-8 * global::System.Math.PI * global::System.Math.PI * atom.Uiso * s2);
+            foreach (double[] p in atom.Positions)
+            {
+                double phase = 2 * global::System.Math.PI * (h * p[0] + k * p[1] + l * p[2]);
+                a += f * global::System.Math.Cos(phase);
+                b += f * global::System.Math.Sin(phase);
+            }
+        }
+        return a * a + b * b;
+    }
+
+    /// <summary>Volume of the cell, Å³.</summary>
+    public double GetVolume() => Lattice?.Volume ?? double.NaN;
+
+    /// <summary>Density, g/cm³, from the atoms' weights, multiplicities and occupancies.</summary>
+    public double CalculeDensity()
+    {
+        double mass = Atoms.Sum(a => a.Multiplicity * a.Occ * (a.Element?.Weigth ?? double.NaN));
+        // 1 g/mol in 1 Å³ is 1.66054 g/cm³.
+        return mass * 1.66053906660 / GetVolume();
+    }
+
+    /// <summary>Writes the cell, its group and its atoms into the results.</summary>
+    public void GetResults(ResultsCell results, CarrierExperimental carrier, CarrierPhase carrierPhase)
+    {
+        results.A = new NumberESD(lattice[0], 0);
+        results.B = new NumberESD(lattice[1], 0);
+        results.C = new NumberESD(lattice[2], 0);
+        results.Alpha = new NumberESD(lattice[3], 0);
+        results.Beta = new NumberESD(lattice[4], 0);
+        results.Gamma = new NumberESD(lattice[5], 0);
+        results.Volume = new NumberESD(GetVolume(), 0);
+        results.Density = new NumberESD(CalculeDensity(), 0);
+        results.Lattice = System.ToString();
+        results.SGHM = SpaceGroup.HermannMauguin;
+        results.SGHall = SpaceGroup.Hall;
+        results.SGNum = SpaceGroup.ITCNumber;
+        byte number = SpaceGroup.ITCNumber;
+        results.Laue = SGMethods.GetLaue(ref number)?.ToString();
+        results.SymmetryOperations = [.. SpaceGroupOperations.FromSpaceGroup(SpaceGroup).Operations.Select(o => o.ToXyzString())];
+        results.Atoms = [.. Atoms.Select(a => new ResultsAtom
+        {
+            Label = a.Label,
+            Type = a.Type,
+            Multiplicity = a.Multiplicity,
+            Wyckoff = a.Wyckoff?.Letter ?? '\0',
+            Symmetry = a.Wyckoff?.Symmetry,
+            X = new NumberESD(a.X, 0),
+            Y = new NumberESD(a.Y, 0),
+            Z = new NumberESD(a.Z, 0),
+            Occupation = new NumberESD(a.Occ, 0),
+            Uiso = new NumberESD(a.Uiso, 0),
+            AllPositions = [.. a.Positions]
+        })];
+    }
+
+    private static Node Read(IPools pools, string text, int line, int index)
+    {
+        if (pools is not null) return pools.ReadNode(text, line, index);
+        return new Node(double.Parse(text, CultureInfo.InvariantCulture));
+    }
+}

@@ -1,0 +1,88 @@
+using Pelrenia.Crystallography;
+using Pelrenia.Objects;
+using Pelrenia.Objects.AllCarriers;
+using Pelrenia.Objects.Atoms;
+using Pelrenia.Objects.Crystallography;
+using Pelrenia.Results;
+
+namespace Brivirel.Tests.CIF;
+
+public class CellAndWyckoffTests
+{
+    private static Cell ReadCell(string text, double dMin)
+    {
+        var pools = new Pools();
+        ObjectFields fields = new PelreniaTextServices().GetObjects(ref text, pools).Single(o => o.ObjectClass == "Cell");
+        var cell = new Cell(fields);
+        cell.PreCalculateNode();
+        var carrier = new CarrierExperimental();
+        carrier.carrierCalc.dMin = dMin;
+        carrier.carrierCalc.dMax = 1000;
+        cell.PreCalcule(carrier);
+        return cell;
+    }
+
+    [Fact]
+    public void RockSaltCellExpandsAtomsAndListsItsReflections()
+    {
+        Cell cell = ReadCell("Cell \"F m -3 m\" 5.64\n\tZ 4\n\tNa 0 0 0 1 0.01\n\tCl \"Cl1\" 0.5 0.5 0.5 1 0.01\n", 1.2);
+
+        Assert.Equal(225, cell.SpaceGroup.ITCNumber);
+        Assert.Equal(4, cell.Z);
+        Assert.Equal([4, 4], cell.Atoms.Select(a => a.Multiplicity));
+        Assert.Equal(['a', 'b'], cell.Atoms.Select(a => a.Wyckoff.Letter));
+        Assert.Equal(5.64 * 5.64 * 5.64, cell.GetVolume(), 6);
+        Assert.Equal(2.164, cell.CalculeDensity(), 3);
+
+        List<ReflectionHKL> reflections = [.. cell.Reflections.Values];
+        // F-centring leaves only h, k, l all even or all odd: 111, 200, 220, 311, 222, 400, 331, 420.
+        Assert.Equal(["111", "200", "220", "311", "222", "400", "331", "420"],
+            reflections.Select(r => string.Concat(new[] { r.H, r.K, r.L }.Select(System.Math.Abs).OrderDescending())));
+        Assert.Equal([8, 6, 12, 24, 8, 6, 24, 24], reflections.Select(r => r.Multiplicity));
+        Assert.Equal(2.82, reflections[1].D, 6);
+        // Na and Cl scatter in phase for even reflections, against each other for odd ones.
+        Assert.True(reflections[1].F2 > 10 * reflections[0].F2);
+
+        var results = new ResultsCell();
+        cell.GetResults(results, new CarrierExperimental(), new CarrierPhase());
+        Assert.Equal("Cl1", results.Atoms[1].Label);
+        Assert.Equal(192, results.SymmetryOperations.Count);
+    }
+
+    [Fact]
+    public void ScrewAxisAndGlideRemoveReflectionsOfP21c()
+    {
+        Cell cell = ReadCell("Cell \"P 1 21/c 1\" 5 6 7 100\n\tSi 0.1 0.2 0.3 1 0.01\n", 1.5);
+        var hkl = cell.Reflections.Values.Select(r => (r.H, r.K, r.L)).ToHashSet();
+
+        Assert.DoesNotContain(hkl, r => r.H == 0 && r.L == 0 && r.K % 2 != 0);
+        Assert.DoesNotContain(hkl, r => r.K == 0 && r.L % 2 != 0);
+        Assert.Contains(hkl, r => r.H == 0 && r.L == 0 && r.K != 0);
+        Assert.Equal(4, cell.Atoms[0].Multiplicity);
+    }
+
+    [Fact]
+    public void WyckoffPositionsFollowInternationalTables()
+    {
+        SpaceGroupInfo fm3m = SGMethods.GetSpaceGroup("F m -3 m");
+        Assert.Equal("a4m-3m b4m-3m c8-43m d24mmm e244mm f323m g48mm2 h48mm2 i48mm2 j96m k96m l1921",
+            string.Join(" ", fm3m.WyckoffInfos.Select(w => $"{w.Letter}{w.Multiplicity}{w.Symmetry}")));
+        Assert.Equal("x,1/4,1/4", fm3m.WyckoffInfos.Single(w => w.Letter == 'g').Position);
+
+        SpaceGroupInfo p21c = SGMethods.GetSpaceGroup("P 1 21/c 1");
+        Assert.Equal("a2 b2 c2 d2 e4", string.Join(" ", p21c.WyckoffInfos.Select(w => $"{w.Letter}{w.Multiplicity}")));
+
+        var services = new WyckoffServices();
+        // An equivalent of a special point is found on its position, and a point near a line is put on it.
+        Assert.Equal('b', services.GetWyckoffInfo(fm3m.WyckoffInfos, 0, 0.5, 0)!.Letter);
+        Assert.Equal('f', services.GetWyckoffInfo(fm3m.WyckoffInfos, 0.3, 0.7, 0.7)!.Letter);
+        Assert.Equal('d', services.GetWyckoffInfo(p21c.WyckoffInfos, 0.5, 0.5, 0)!.Letter);
+        WyckoffInfo e = fm3m.WyckoffInfos.Single(w => w.Letter == 'e');
+        Assert.Equal((0.2, 0.0, 0.0), Round(services.CalculePosition(e, 0.2, 0.001, 0.999)));
+        Assert.Equal(("x,1/4,1/4"), fm3m.WyckoffInfos[6].Position);
+        Assert.Equal(("(x = 0.2)", "1/4", "1/4"), services.GetPelreniaTextFromWyckoff(fm3m.WyckoffInfos[6], 0.2, 0.25, 0.25));
+    }
+
+    private static (double, double, double) Round((double X, double Y, double Z) p) =>
+        (System.Math.Round(p.X, 6), System.Math.Round(p.Y, 6), System.Math.Round(p.Z, 6));
+}
