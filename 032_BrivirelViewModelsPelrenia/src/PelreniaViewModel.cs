@@ -8,7 +8,6 @@ using Brivirel.Business.Files;
 using Brivirel.Models.Basic;
 using Brivirel.Models.ToXML;
 using Brivirel.ViewModels.Base;
-using Brivirel.ViewModels.LiveCharts.ViewModels;
 using ReactiveUI;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
