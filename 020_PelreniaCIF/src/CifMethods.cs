@@ -63,7 +63,7 @@ namespace Pelrenia.CIF
                 return log;
             }
 
-            foreach (var mBlock in blocks)
+            foreach (Match mBlock in blocks)
             {
                 var result = new DBCrystal { CIFFile = cifTextOriginal };
                 string spg1 = null;
@@ -86,7 +86,7 @@ namespace Pelrenia.CIF
                 string db2 = null, db2Code = null;
                 DBReference reference = null;
 
-                foreach (var mMRow in RegExCif.Entry.Matches(mBlock.Value))
+                foreach (Match mMRow in RegExCif.Entry.Matches(mBlock.Value))
                 {
                     string label = ((Capture)mMRow.Groups["Tag"]).Value.ToLowerInvariant();
                     string rawValue = ((Capture)mMRow.Groups["Value"]).Value;
@@ -369,7 +369,7 @@ namespace Pelrenia.CIF
                 // structural one.
                 var cifElements = CifLabelElement.FormulaElements(summaryFormula ?? structuralFormula);
                 List<SymmetryOperation> symops = null;
-                foreach (var loop in loops)
+                foreach (Match loop in loops)
                 {
                     List<DBAtom> lAtoms = GetAtoms(loop);
                     if (lAtoms?.Count > 0)

@@ -103,6 +103,14 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
         return sb.ToString();
     }
 
+    /// <summary>The identifier itself when <paramref name="identifiers"/> lacks it, else the first of identifier_0, identifier_1, ... it lacks.</summary>
+    public string UpdateIdentifier(string identifier, List<string> identifiers)
+    {
+        string candidate = identifier;
+        for (int n = 0; identifiers.Contains(candidate); n++) candidate = identifier + "_" + n.ToString(CultureInfo.InvariantCulture);
+        return candidate;
+    }
+
     public string GetFirstWordInLine(ref string text, int offset)
     {
         int position = offset;

@@ -144,7 +144,11 @@ public sealed class AdpConstraints
                 }
             }
         free = SiteSymmetry.IndependentColumns(p, 6);
+        Projector = p;
     }
+
+    /// <summary>The projector of the six components onto those the site allows.</summary>
+    internal double[,] Projector { get; }
 
     public bool IsFreeComponent(int component) => free.Contains(component);
 }

@@ -148,15 +148,18 @@ public class Cell
     }
 
     /// <summary>
-    /// |F|² of the cell's atoms. Each atom scatters with its number of electrons (the forward
-    /// scattering factor) and the isotropic displacement factor exp(-8π²U s²), s = 1/(2d).
+    /// |F|² of the cell's atoms: each scatters with the International Tables f0 of its type
+    /// (<see cref="XrayScattering"/>) times the isotropic displacement factor exp(-8π²U s²), s = 1/(2d);
+    /// a type the table lacks adds nothing.
     /// </summary>
     private double F2(int h, int k, int l, double d)
     {
         double a = 0, b = 0, s2 = 1 / (4 * d * d);
         foreach (AtomBase atom in Atoms)
         {
-            double f = (atom.Element?.AtomicNumber ?? 0) * atom.Occ * global::System.Math.Exp(-8 * global::System.Math.PI * global::System.Math.PI * atom.Uiso * s2);
+            double f0 = XrayScattering.F0(AtomMethods.TryCorrectAtomName(atom.Type) ?? atom.Type, s2);
+            if (double.IsNaN(f0)) continue;
+            double f = f0 * atom.Occ * global::System.Math.Exp(-8 * global::System.Math.PI * global::System.Math.PI * atom.Uiso * s2);
             foreach (double[] p in atom.Positions)
             {
                 double phase = 2 * global::System.Math.PI * (h * p[0] + k * p[1] + l * p[2]);

@@ -1,0 +1,79 @@
+using Pelrenia.CIF;
+using Pelrenia.Crystallography;
+using Pelrenia.Objects;
+using Pelrenia.Objects.Crystallography;
+
+namespace Brivirel.Tests.CIF;
+
+public class CifReadTests
+{
+    private const string Corundum = """
+        data_corundum
+        _chemical_formula_sum 'Al2 O3'
+        _cell_length_a 4.7589(2)
+        _cell_length_b 4.7589(2)
+        _cell_length_c 12.991(1)
+        _cell_angle_alpha 90
+        _cell_angle_beta 90
+        _cell_angle_gamma 120
+        _symmetry_space_group_name_H-M 'R -3 c'
+        _symmetry_Int_Tables_number 167
+        loop_
+        _atom_site_label
+        _atom_site_type_symbol
+        _atom_site_fract_x
+        _atom_site_fract_y
+        _atom_site_fract_z
+        _atom_site_occupancy
+        _atom_site_U_iso_or_equiv
+        Al1 Al3+ 0 0 0.35216 1 0.0030
+        O1 O2- 0.30624 0 0.25 1 0.0033
+        """;
+
+    [Fact]
+    public void CorundumCifGivesItsCellAndExpandsToThirtyAtoms()
+    {
+        var crystals = new List<DBCrystal>();
+        CifMethods.GetCrystalInfoFromCIF(Corundum, crystals);
+        DBCrystallographic read = Assert.Single(crystals).DBCrystallographic;
+
+        Assert.Equal("R -3 c:H", Symbols.SpaceGroups[read.SpaceGroupIndex].HermannMauguin);
+        Assert.Equal([4.7589, 4.7589, 12.991, 90, 90, 120], read.Lattice);
+        Assert.Equal(["Al1", "O1"], read.DBAtoms.Select(a => a.Label));
+
+        // The Cell text the file gives, read back as the engine's Cell.
+        string text = CifMethods.WriteCellSin(read, "", "", "corundum", false, "Al2 O3");
+        Assert.Contains("Cell \"R -3 c:H\" 4.7589 12.991", text);
+        Cell cell = new(new PelreniaTextServices().GetObjects(ref text, new Pools()).Single(o => o.ObjectClass == "Cell"));
+        cell.PreCalculateNode();
+        Assert.Equal([12, 18], cell.Atoms.Select(a => a.Multiplicity));
+        Assert.Equal(['c', 'e'], cell.Atoms.Select(a => a.Wyckoff.Letter));
+        Assert.Equal(3.99, cell.CalculeDensity(), 2);
+    }
+
+    [Fact]
+    public void WyckoffCellTextNamesFreeParametersAndTiesSymmetricUanis()
+    {
+        var crystals = new List<DBCrystal>();
+        CifMethods.GetCrystalInfoFromCIF(Corundum, crystals);
+        DBCrystallographic read = crystals[0].DBCrystallographic;
+
+        string text = CifMethods.WriteCellSin(read, "", "", "corundum", true, "Al2 O3");
+        Assert.Contains("Al3+ \"Al1\" 0 0 (zAl = 0.35216) 1 0.003", text);
+        Assert.Contains("O2- \"O1\" (xO = 0.30624) 0 1/4 1 0.0033", text);
+    }
+
+    [Fact]
+    public void FaceCentredCellToItsPrimitiveRhombohedralSetting()
+    {
+        double[,] p = { { 0, 0.5, 0.5 }, { 0.5, 0, 0.5 }, { 0.5, 0.5, 0 } };
+        double[,] g = SettingTransformation.TransformMetric(global::Pelrenia.Math.CrystallographyMethods.MetricArray([4, 4, 4, 90, 90, 90]), p);
+
+        Assert.Equal(8, g[0, 0], 9);      // a' = a/√2
+        Assert.Equal(4, g[0, 1], 9);      // cos α' = 1/2: α' = 60°
+        Assert.Equal(16 * 16, SettingTransformation.Determinant(g), 9);   // V' = V/4
+        Assert.Equal([0.25, 0.25, 0.25], SettingTransformation.TransformCoordinates(p, [0, 0, 0], [0.25, 0.25, 0.25]));
+        Assert.Equal([1, 1, 1], SettingTransformation.TransformIndices(p, 1, 1, 1));
+        Assert.Equal("1/2b+1/2c,1/2a+1/2c,1/2a+1/2b;0,0,0", SettingTransformation.Text(p, [0, 0, 0]));
+    }
+}
