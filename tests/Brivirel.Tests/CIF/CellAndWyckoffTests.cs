@@ -83,6 +83,28 @@ public class CellAndWyckoffTests
         Assert.Equal(("(x = 0.2)", "1/4", "1/4"), services.GetPelreniaTextFromWyckoff(fm3m.WyckoffInfos[6], 0.2, 0.25, 0.25));
     }
 
+    [Fact]
+    public void VoidsOfCopperAreItsOctahedralAndTetrahedralHoles()
+    {
+        ResultsCell Results(string atoms)
+        {
+            var results = new ResultsCell();
+            ReadCell("Cell \"F m -3 m\" 3.615\n" + atoms, 1000).GetResults(results, new CarrierExperimental(), new CarrierPhase());
+            return results;
+        }
+        ResultsCell cell = Results("\tCu 0 0 0 1 0.01\n");
+        cell.Voids = Results("\tCu 0.5 0.5 0.5 1 0\n\tCu 0.25 0.25 0.25 1 0\n").Atoms;
+
+        IReadOnlyList<VoidAnalysis> voids = new VoidAnalysisService().Analyze(cell);
+
+        Assert.Equal(["octahedral", "tetrahedral"], voids.Select(v => v.Kind));
+        Assert.Equal([6, 4], voids.Select(v => v.CoordinationNumber));
+        Assert.Equal(3.615 / 2, voids[0].Distances[0], 6);
+        Assert.Equal(3.615 * System.Math.Sqrt(3) / 4 - voids[1].RadiusHost, voids[1].RadiusVoid, 6);
+        Assert.Equal([1.0, 2.0], voids.Select(v => v.PerHostAtom));
+        Assert.Equal(8, voids[0].Polyhedron.Faces.Count);
+    }
+
     private static (double, double, double) Round((double X, double Y, double Z) p) =>
         (System.Math.Round(p.X, 6), System.Math.Round(p.Y, 6), System.Math.Round(p.Z, 6));
 }
