@@ -1206,7 +1206,7 @@ namespace Pelrenia.CIF
 
         // D and T are not inscription element types; the CIF symbol there is an isotope label.
         // As a type it is the whole isotope, as a label it qualifies a hydrogen the formula actually carries.
-        internal static string HydrogenOfIsotope(string type, bool fromLabel, string chemicalFormula)
+        internal static string HydrogenOfIsotope(string type, bool fromLabel = false, string chemicalFormula = null)
         {
             if (string.IsNullOrWhiteSpace(type))
             {

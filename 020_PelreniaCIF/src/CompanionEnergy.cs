@@ -170,6 +170,6 @@ namespace Pelrenia.CIF
     (
         StructureModel Model,
         IReadOnlyList<SiteOrigin> Origins,
-        string? Notice
+        string? Notice = null
     );
 }

@@ -174,5 +174,29 @@ namespace Pelrenia.CIF
 
             return true;
         }
+
+        /// <summary>
+        /// Copies every field of the crystal into <paramref name="target"/>: the record, its
+        /// reference and crystallographic data, and its element and reflection lists (as new lists).
+        /// </summary>
+        public static void CopyTo(this DBCrystal source, DBCrystal target)
+        {
+            target.IDDictionary = source.IDDictionary;
+            target.DBCrystalId = source.DBCrystalId;
+            target.Database = source.Database;
+            target.DataBaseCode = source.DataBaseCode;
+            target.Reference = source.Reference;
+            target.DBCrystallographic = source.DBCrystallographic;
+            target.DBElements = source.DBElements is null ? null : new List<DBElement>(source.DBElements);
+            target.DBReflections = source.DBReflections is null ? null : new List<DBReflection>(source.DBReflections);
+            target.MineralName = source.MineralName;
+            target.ChemicalName = source.ChemicalName;
+            target.ChemicalFormula = source.ChemicalFormula;
+            target.F2Max = source.F2Max;
+            target.CIFFile = source.CIFFile;
+            target.Observation = source.Observation;
+            target.DBIncluded = source.DBIncluded;
+            target.DBUpdated = source.DBUpdated;
+        }
     }
 }

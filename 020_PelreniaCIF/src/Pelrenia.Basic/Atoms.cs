@@ -23,4 +23,21 @@ public static class Atoms
         if (sign.Length != 1 || digits.Length + 1 != tail.Length) return type;
         return type[..start] + (digits.Length == 0 ? "1" : digits) + sign;
     }
+
+    /// <summary>
+    /// Whether a text has the form of an atom type: an element symbol, alone or with its charge
+    /// (<c>Fe</c>, <c>Fe3+</c>, <c>Fe+3</c>, <c>O2-</c>), in any letter case.
+    /// </summary>
+    public static bool CheckAtomNameFormat(string type)
+    {
+        string normalized = CorrectNOXSignOrder(type, true);
+        if (string.IsNullOrEmpty(normalized)) return false;
+        int letters = 0;
+        while (letters < normalized.Length && char.IsLetter(normalized[letters])) letters++;
+        if (letters is 0 or > 2) return false;
+        string symbol = char.ToUpperInvariant(normalized[0]) + normalized[1..letters].ToLowerInvariant();
+        string charge = normalized[letters..];
+        return Objects.Atoms.AtomMethods.VerifyElementName(symbol)
+            && (charge.Length == 0 || (charge.Length >= 2 && charge[..^1].All(char.IsDigit) && charge[^1] is '+' or '-'));
+    }
 }

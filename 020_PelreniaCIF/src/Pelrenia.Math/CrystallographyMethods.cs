@@ -6,7 +6,7 @@ namespace Pelrenia.Math;
 public static class CrystallographyMethods
 {
     /// <summary>The metric tensor G of the lattice a, b, c, alpha, beta, gamma.</summary>
-    public static double[,] MetricArray(double[] lattice)
+    public static double[,] MetricArray(this double[] lattice)
     {
         double a = lattice[0], b = lattice[1], c = lattice[2];
         double ca = Cos(lattice[3]), cb = Cos(lattice[4]), cg = Cos(lattice[5]);

@@ -12,7 +12,7 @@ public static class DiffractionMethods
         twoTheta > 0 && twoTheta <= 180 && lambda > 0 ? CalculeDBragg(twoTheta, lambda) : double.NaN;
 
     /// <summary>The 2theta (degrees) at which spacing d reflects wavelength lambda; NaN when lambda > 2d.</summary>
-    public static double Calcule2ThetaBragg(double d, double lambda) =>
+    public static double Calcule2ThetaBragg(this double d, double lambda) =>
         2 * System.Math.Asin(lambda / (2 * d)) * 180 / System.Math.PI;
 
     /// <summary>

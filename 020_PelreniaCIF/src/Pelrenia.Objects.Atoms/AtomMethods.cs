@@ -37,6 +37,9 @@ public static class AtomMethods
     public static double BoundAtomPosition(this double position) =>
         double.IsFinite(position) ? position - global::System.Math.Floor(position) : position;
 
+    /// <summary>A displacement Uiso (Å²) brought into [0, 2.5], the range a Cell line takes.</summary>
+    public static double BoundUiso(this double uiso) => System.Math.Clamp(uiso, 0, 2.5);
+
     /// <summary>
     /// The coordinate as a fraction with denominator 2, 3, 4, 6, 8 or 12 when it lies within 1e-4 of
     /// one (<c>1/3</c>, <c>-1/4</c>; with <paramref name="spaced"/>, <c>1 / 3</c>), else as its number.
