@@ -43,6 +43,11 @@ public class AtomBase
 
     public WyckoffInfo Wyckoff { get; private set; }
 
+    /// <summary>A Site line: several elements sharing one position, each with its fraction.</summary>
+    public bool IsSite => Elements.Count > 0;
+
+    public List<SiteElement> Elements { get; } = [];
+
     /// <summary>Reads the node values and places the positions under the group's operations.</summary>
     internal void Calculate(SpaceGroupOperations operations, SpaceGroupInfo group)
     {
@@ -52,6 +57,7 @@ public class AtomBase
         Z = Value(2, double.NaN);
         Occ = Value(3, 1);
         Uiso = Value(4, 0);
+        foreach (SiteElement element in Elements) element.Fraction = element.Value.GetValue();
         Positions = [];
         foreach (SymmetryOperation op in operations.Operations)
         {
@@ -78,4 +84,16 @@ public class AtomBase
             _ => char.ToUpperInvariant(letters[0]) + letters[1..2].ToLowerInvariant()
         };
     }
+}
+
+/// <summary>An element of a Site and its fraction of the site's occupancy.</summary>
+public class SiteElement(string type, Node value)
+{
+    public string Type { get; } = type;
+
+    internal Node Value { get; } = value;
+
+    public double Fraction { get; internal set; }
+
+    public AtomicWeightInfo Element { get; } = AtomicWeight.AtomicInfos.FirstOrDefault(e => e.Symbol == AtomBase.ElementSymbol(type));
 }

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Text.RegularExpressions;
 using BaseLibrary.Numbers;
 using Pelrenia.Crystallography;
 using Pelrenia.Math.Nodes;
@@ -42,7 +43,12 @@ public class Cell
             bool labelled = child.Parameters.Count > 0 && child.Parameters[0].Value.StartsWith('"');
             string label = labelled ? child.Parameters[0].Value.Trim('"') : null;
             Node[] atomValues = [.. child.Parameters.Skip(labelled ? 1 : 0).Select(p => Read(pools, p.Value, child.Line, p.Index))];
-            Atoms.Add(new AtomBase(child.ObjectClass, label, atomValues, child.Line));
+            var atom = new AtomBase(child.ObjectClass, label, atomValues, child.Line);
+            // A Site holds its elements as child lines, each with its fraction of the site.
+            if (string.Equals(child.ObjectClass, "Site", StringComparison.Ordinal))
+                foreach (ObjectFields element in child.Children.Where(c => c.ObjectClass is not null && c.Parameters.Count > 0 && AtomMethods.TryCorrectAtomName(c.ObjectClass) is not null))
+                    atom.Elements.Add(new SiteElement(element.ObjectClass, Read(pools, element.Parameters[0].Value, element.Line, element.Parameters[0].Index)));
+            Atoms.Add(atom);
         }
     }
 
@@ -157,7 +163,9 @@ public class Cell
         double a = 0, b = 0, s2 = 1 / (4 * d * d);
         foreach (AtomBase atom in Atoms)
         {
-            double f0 = XrayScattering.F0(AtomMethods.TryCorrectAtomName(atom.Type) ?? atom.Type, s2);
+            double f0 = atom.IsSite
+                ? atom.Elements.Sum(e => e.Fraction * XrayScattering.F0(AtomMethods.TryCorrectAtomName(e.Type), s2))
+                : XrayScattering.F0(AtomMethods.TryCorrectAtomName(atom.Type) ?? atom.Type, s2);
             if (double.IsNaN(f0)) continue;
             double f = f0 * atom.Occ * global::System.Math.Exp(-8 * global::System.Math.PI * global::System.Math.PI * atom.Uiso * s2);
             foreach (double[] p in atom.Positions)
@@ -176,7 +184,9 @@ public class Cell
     /// <summary>Density, g/cm³, from the atoms' weights, multiplicities and occupancies.</summary>
     public double CalculeDensity()
     {
-        double mass = Atoms.Sum(a => a.Multiplicity * a.Occ * (a.Element?.Weigth ?? double.NaN));
+        double mass = Atoms.Sum(a => a.Multiplicity * a.Occ * (a.IsSite
+            ? a.Elements.Sum(e => e.Fraction * (e.Element?.Weigth ?? double.NaN))
+            : a.Element?.Weigth ?? double.NaN));
         // 1 g/mol in 1 Å³ is 1.66054 g/cm³.
         return mass * 1.66053906660 / GetVolume();
     }
@@ -215,9 +225,23 @@ public class Cell
         })];
     }
 
+    /// <summary>
+    /// A parameter as a node. A parameter that declares a variable where it stands,
+    /// <c>(name = expression)</c>, gives that variable, registered in the pool for the parameters
+    /// after it that name it.
+    /// </summary>
     private static Node Read(IPools pools, string text, int line, int index)
     {
-        if (pools is not null) return pools.ReadNode(text, line, index);
-        return new Node(double.Parse(text, CultureInfo.InvariantCulture));
+        if (pools is null) return new Node(double.Parse(text, CultureInfo.InvariantCulture));
+        Match declaration = Declaration.Match(text);
+        if (!declaration.Success || pools is not Pools pool) return pools.ReadNode(text, line, index);
+        string name = declaration.Groups[1].Value;
+        if (pool.FindVariable(name) is { } known) return known;
+        var variable = new Variable(name, pools.ReadNode(declaration.Groups[2].Value, line, index));
+        variable.SetIndexPool(pool.VariableKeys.Length == 0 ? 0 : pool.VariableKeys[^1] + 1);
+        pool.VariablesTryAdd(variable);
+        return variable;
     }
+
+    private static readonly Regex Declaration = new(@"^\(\s*([A-Za-z_]\w*)\s*=\s*(.+)\)$", RegexOptions.Singleline);
 }

@@ -1,6 +1,7 @@
 using Pelrenia.CIF;
 using Pelrenia.Crystallography;
 using Pelrenia.Objects;
+using Pelrenia.Objects.Atoms;
 using Pelrenia.Objects.Crystallography;
 
 namespace Brivirel.Tests.CIF;
@@ -61,6 +62,46 @@ public class CifReadTests
         string text = CifMethods.WriteCellSin(read, "", "", "corundum", true, "Al2 O3");
         Assert.Contains("Al3+ \"Al1\" 0 0 (zAl = 0.35216) 1 0.003", text);
         Assert.Contains("O2- \"O1\" (xO = 0.30624) 0 1/4 1 0.0033", text);
+        Cell cell = new(new PelreniaTextServices().GetObjects(ref text, new Pools()).Single(o => o.ObjectClass == "Cell"));
+        cell.PreCalculateNode();
+        Assert.Equal([12, 18], cell.Atoms.Select(a => a.Multiplicity));
+        Assert.Equal(0.35216, cell.Atoms[0].Z);
+    }
+
+    [Fact]
+    public void AtomsSharingAPositionBecomeOneSiteOfTheirFractions()
+    {
+        const string magnesiowustite = """
+            data_mw
+            _cell_length_a 4.25
+            _cell_length_b 4.25
+            _cell_length_c 4.25
+            _cell_angle_alpha 90
+            _cell_angle_beta 90
+            _cell_angle_gamma 90
+            _symmetry_space_group_name_H-M 'F m -3 m'
+            loop_
+            _atom_site_label
+            _atom_site_type_symbol
+            _atom_site_fract_x
+            _atom_site_fract_y
+            _atom_site_fract_z
+            _atom_site_occupancy
+            _atom_site_U_iso_or_equiv
+            Mg1 Mg 0 0 0 0.6 0.01
+            Fe1 Fe 0 0 0 0.4 0.01
+            O1 O 0.5 0.5 0.5 1 0.01
+            """;
+        var crystals = new List<DBCrystal>();
+        CifMethods.GetCrystalInfoFromCIF(magnesiowustite, crystals);
+        string text = CifMethods.WriteCellSin(crystals[0].DBCrystallographic, "", "", "mw", false, "Mg0.6 Fe0.4 O");
+        Assert.Contains("\tSite ", text);
+
+        Cell cell = new(new PelreniaTextServices().GetObjects(ref text, new Pools()).Single(o => o.ObjectClass == "Cell"));
+        cell.PreCalculateNode();
+        AtomBase site = cell.Atoms.Single(a => a.IsSite);
+        Assert.Equal([0.6, 0.4], site.Elements.Select(e => System.Math.Round(e.Fraction, 9)));
+        Assert.Equal(4 * (0.6 * 24.305 + 0.4 * 55.845 + 15.999) * 1.66053906660 / (4.25 * 4.25 * 4.25), cell.CalculeDensity(), 9);
     }
 
     [Fact]
