@@ -40,4 +40,7 @@ public static class Atoms
         return Objects.Atoms.AtomMethods.VerifyElementName(symbol)
             && (charge.Length == 0 || (charge.Length >= 2 && charge[..^1].All(char.IsDigit) && charge[^1] is '+' or '-'));
     }
+
+    /// <summary>Whether a word is the symbol of a void (vacancy) line, <c>Va</c> in any letter case.</summary>
+    public static bool IsVoidSymbol(string word) => string.Equals(word?.Trim(), "Va", StringComparison.OrdinalIgnoreCase);
 }

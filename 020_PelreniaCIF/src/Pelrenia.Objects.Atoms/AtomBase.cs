@@ -39,6 +39,15 @@ public class AtomBase
     /// <summary>The equivalent positions in the cell, reduced into [0, 1).</summary>
     public List<double[]> Positions { get; private set; } = [];
 
+    /// <summary>The operation that carries the atom onto each of <see cref="Positions"/>.</summary>
+    internal List<SymmetryOperation> PositionOperations { get; private set; } = [];
+
+    /// <summary>The Uanis line under the atom: U11 U22 U33 U12 U13 U23; null for an isotropic atom.</summary>
+    internal Node[] UanisValues { get; set; }
+
+    /// <summary>U11 U22 U33 U12 U13 U23 (Å², on the reciprocal axes); null for an isotropic atom.</summary>
+    public double[] Uanis { get; private set; }
+
     public int Multiplicity => Positions.Count;
 
     public WyckoffInfo Wyckoff { get; private set; }
@@ -58,11 +67,15 @@ public class AtomBase
         Occ = Value(3, 1);
         Uiso = Value(4, 0);
         foreach (SiteElement element in Elements) element.Fraction = element.Value.GetValue();
+        Uanis = UanisValues is { Length: 6 } u ? [.. u.Select(n => n.GetValue())] : null;
         Positions = [];
+        PositionOperations = [];
         foreach (SymmetryOperation op in operations.Operations)
         {
             var (px, py, pz) = op.ApplyToPoint(X, Y, Z);
-            if (!Positions.Any(p => Near(p[0], px) && Near(p[1], py) && Near(p[2], pz))) Positions.Add([px, py, pz]);
+            if (Positions.Any(p => Near(p[0], px) && Near(p[1], py) && Near(p[2], pz))) continue;
+            Positions.Add([px, py, pz]);
+            PositionOperations.Add(op);
         }
         Wyckoff = new WyckoffServices().GetWyckoffInfo(group.WyckoffInfos, X, Y, Z);
     }

@@ -44,6 +44,8 @@ public class Cell
             string label = labelled ? child.Parameters[0].Value.Trim('"') : null;
             Node[] atomValues = [.. child.Parameters.Skip(labelled ? 1 : 0).Select(p => Read(pools, p.Value, child.Line, p.Index))];
             var atom = new AtomBase(child.ObjectClass, label, atomValues, child.Line);
+            if (child.Children.FirstOrDefault(c => string.Equals(c.ObjectClass, "Uanis", StringComparison.Ordinal)) is { Parameters.Count: 6 } uanis)
+                atom.UanisValues = [.. uanis.Parameters.Select(p => Read(pools, p.Value, uanis.Line, p.Index))];
             // A Site holds its elements as child lines, each with its fraction of the site.
             if (string.Equals(child.ObjectClass, "Site", StringComparison.Ordinal))
                 foreach (ObjectFields element in child.Children.Where(c => c.ObjectClass is not null && c.Parameters.Count > 0 && AtomMethods.TryCorrectAtomName(c.ObjectClass) is not null))
@@ -167,15 +169,32 @@ public class Cell
                 ? atom.Elements.Sum(e => e.Fraction * XrayScattering.F0(AtomMethods.TryCorrectAtomName(e.Type), s2))
                 : XrayScattering.F0(AtomMethods.TryCorrectAtomName(atom.Type) ?? atom.Type, s2);
             if (double.IsNaN(f0)) continue;
-            double f = f0 * atom.Occ * global::System.Math.Exp(-8 * global::System.Math.PI * global::System.Math.PI * atom.Uiso * s2);
-            foreach (double[] p in atom.Positions)
+            double f = f0 * atom.Occ * (atom.Uanis is null ? global::System.Math.Exp(-8 * global::System.Math.PI * global::System.Math.PI * atom.Uiso * s2) : 1);
+            for (int n = 0; n < atom.Positions.Count; n++)
             {
+                double[] p = atom.Positions[n];
                 double phase = 2 * global::System.Math.PI * (h * p[0] + k * p[1] + l * p[2]);
-                a += f * global::System.Math.Cos(phase);
-                b += f * global::System.Math.Sin(phase);
+                double t = atom.Uanis is null ? 1 : AnisotropicFactor(atom.Uanis, atom.PositionOperations[n], h, k, l);
+                a += f * t * global::System.Math.Cos(phase);
+                b += f * t * global::System.Math.Sin(phase);
             }
         }
         return a * a + b * b;
+    }
+
+    /// <summary>
+    /// exp(-2π² h'ᵀ U* h') of an anisotropic atom at the image made by an operation W, with
+    /// h' = Wᵀ h and U*ᵢⱼ = a*ᵢ a*ⱼ Uᵢⱼ.
+    /// </summary>
+    private double AnisotropicFactor(double[] u, SymmetryOperation op, int h, int k, int l)
+    {
+        double[] r = [h * op.R(0, 0) + k * op.R(1, 0) + l * op.R(2, 0), h * op.R(0, 1) + k * op.R(1, 1) + l * op.R(2, 1), h * op.R(0, 2) + k * op.R(1, 2) + l * op.R(2, 2)];
+        double[] star = [Lattice.AS, Lattice.BS, Lattice.CS];
+        double[,] tensor = { { u[0], u[3], u[4] }, { u[3], u[1], u[5] }, { u[4], u[5], u[2] } };
+        double sum = 0;
+        for (int i = 0; i < 3; i++)
+            for (int j = 0; j < 3; j++) sum += r[i] * r[j] * star[i] * star[j] * tensor[i, j];
+        return global::System.Math.Exp(-2 * global::System.Math.PI * global::System.Math.PI * sum);
     }
 
     /// <summary>Volume of the cell, Å³.</summary>
@@ -221,6 +240,7 @@ public class Cell
             Z = new NumberESD(a.Z, 0),
             Occupation = new NumberESD(a.Occ, 0),
             Uiso = new NumberESD(a.Uiso, 0),
+            Uanis = a.Uanis,
             AllPositions = [.. a.Positions]
         })];
     }

@@ -50,6 +50,21 @@ public class CellAndWyckoffTests
     }
 
     [Fact]
+    public void UanisScattersByItsOrientationAtEachImage()
+    {
+        // U11 = U22 = U33 with no cross terms is the isotropic Uiso; an elongated U damps
+        // reflections along its long axis more than across it.
+        Cell Of(string displacement) => ReadCell("Cell \"P 4/m m m\" 4 5\n\tCu 0 0 0 1 " + displacement + "\n", 0.8);
+        Cell iso = Of("0.02"), aniso = Of("\n\t\tUanis 0.02 0.02 0.02 0 0 0"), elongated = Of("\n\t\tUanis 0.01 0.01 0.05 0 0 0");
+        double F2(Cell c, int h, int k, int l) => c.Reflections.Values.Single(r =>
+            System.Math.Abs(r.L) == l && (System.Math.Abs(r.H), System.Math.Abs(r.K)) is var p && (p == (h, k) || p == (k, h))).F2;
+
+        Assert.Equal(F2(iso, 0, 0, 3), F2(aniso, 0, 0, 3), 9);
+        Assert.True(F2(elongated, 0, 0, 5) < F2(elongated, 4, 0, 0));
+        Assert.Equal([0.01, 0.01, 0.05, 0, 0, 0], elongated.Atoms[0].Uanis);
+    }
+
+    [Fact]
     public void ScrewAxisAndGlideRemoveReflectionsOfP21c()
     {
         Cell cell = ReadCell("Cell \"P 1 21/c 1\" 5 6 7 100\n\tSi 0.1 0.2 0.3 1 0.01\n", 1.5);
