@@ -2,7 +2,7 @@ namespace Pelrenia.Objects.Atoms;
 
 /// <summary>
 /// One Wyckoff position of a space-group setting (International Tables): its letter, multiplicity,
-/// oriented-free site-symmetry symbol and the coordinate triplet of its first point, such as
+/// site-symmetry point group (not oriented) and the coordinate triplet of its first point, such as
 /// <c>x,1/4,1/4</c>.
 /// </summary>
 public sealed class WyckoffInfo

@@ -7,9 +7,9 @@ namespace Pelrenia.Objects.Atoms;
 
 /// <summary>
 /// The Wyckoff positions of every setting of <see cref="Symbols.SpaceGroups"/>, read from the table
-/// <c>wyckoff-positions.txt</c> (International Tables letters, multiplicities, site symmetries and
-/// first-point triplets of each Hall symbol, generated with cctbx's sgtbx Wyckoff tables), and the
-/// matching of points to them.
+/// <c>wyckoff-positions.txt</c> (International Tables letters, multiplicities, site-symmetry point
+/// groups and first-point triplets of each Hall symbol, generated with cctbx's sgtbx Wyckoff tables,
+/// constants written in [0, 1) as the Tables write them), and the matching of points to them.
 /// </summary>
 public class WyckoffServices : IWyckoffServices
 {

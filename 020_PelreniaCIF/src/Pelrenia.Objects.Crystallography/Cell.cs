@@ -246,22 +246,27 @@ public class Cell
     }
 
     /// <summary>
-    /// A parameter as a node. A parameter that declares a variable where it stands,
-    /// <c>(name = expression)</c>, gives that variable, registered in the pool for the parameters
-    /// after it that name it.
+    /// A parameter as a node. A variable declared where it stands, <c>(name = expression)</c>
+    /// (alone or inside the parameter, as in <c>-(x = 0.1)</c>), is registered in the pool for the
+    /// parameters after it and read as its name.
     /// </summary>
     private static Node Read(IPools pools, string text, int line, int index)
     {
         if (pools is null) return new Node(double.Parse(text, CultureInfo.InvariantCulture));
-        Match declaration = Declaration.Match(text);
-        if (!declaration.Success || pools is not Pools pool) return pools.ReadNode(text, line, index);
-        string name = declaration.Groups[1].Value;
-        if (pool.FindVariable(name) is { } known) return known;
-        var variable = new Variable(name, pools.ReadNode(declaration.Groups[2].Value, line, index));
-        variable.SetIndexPool(pool.VariableKeys.Length == 0 ? 0 : pool.VariableKeys[^1] + 1);
-        pool.VariablesTryAdd(variable);
-        return variable;
+        if (pools is Pools pool)
+            text = Declaration.Replace(text, m =>
+            {
+                string name = m.Groups[1].Value;
+                if (pool.FindVariable(name) is null)
+                {
+                    var variable = new Variable(name, pools.ReadNode(m.Groups[2].Value, line, index));
+                    variable.SetIndexPool(pool.VariableKeys.Length == 0 ? 0 : global::System.Math.Max(0, pool.VariableKeys[^1] + 1));
+                    pool.VariablesTryAdd(variable);
+                }
+                return name;
+            });
+        return pools.ReadNode(text, line, index);
     }
 
-    private static readonly Regex Declaration = new(@"^\(\s*([A-Za-z_]\w*)\s*=\s*(.+)\)$", RegexOptions.Singleline);
+    private static readonly Regex Declaration = new(@"\(\s*([A-Za-z_]\w*)\s*=\s*([^()=]+)\)");
 }

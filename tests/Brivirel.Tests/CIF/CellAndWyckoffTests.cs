@@ -96,6 +96,10 @@ public class CellAndWyckoffTests
         Assert.Equal((0.2, 0.0, 0.0), Round(services.CalculePosition(e, 0.2, 0.001, 0.999)));
         Assert.Equal(("x,1/4,1/4"), fm3m.WyckoffInfos[6].Position);
         Assert.Equal(("(x = 0.2)", "1/4", "1/4"), services.GetPelreniaTextFromWyckoff(fm3m.WyckoffInfos[6], 0.2, 0.25, 0.25));
+
+        // Hexagonal positions as International Tables writes them (constants in [0, 1), 2x).
+        Assert.Equal("c2-6m2(1/3,2/3,1/4) h6mm2(x,2x,1/4) k12m(x,2x,z)", string.Join(" ", SGMethods.GetSpaceGroup("P 63/m m c").WyckoffInfos
+            .Where(w => w.Letter is 'c' or 'h' or 'k').Select(w => $"{w.Letter}{w.Multiplicity}{w.Symmetry}({w.Position})")));
     }
 
     [Fact]
