@@ -1,0 +1,98 @@
+using Pelrenia.Crystallography;
+using Pelrenia.Math.Nodes;
+
+namespace Pelrenia.Interpreter;
+
+/// <summary>One measured (or simulated) pattern of the inscription and the objects computed against it.</summary>
+internal sealed class ExperimentalModel
+{
+    public string Label = string.Empty;
+    public int Line;
+    public List<string> Files = [];
+    /// <summary>Wavelength (Å) and relative intensity of each line of the source.</summary>
+    public List<(Node Lambda, Node Ratio)> Radiations = [];
+    public Node? MonochromatorTwoTheta;
+    public Node[]? Profile;
+    public Node[] Chebyshev = [];
+    public Node? Zero;
+    public Node[]? Interval;
+    public List<PhaseModel> Phases = [];
+    /// <summary>The points, one segment per data file (or one for an Interval).</summary>
+    public double[][] X = [], Y = [], Sigma = [];
+    public bool HasData;
+}
+
+internal sealed class PhaseModel
+{
+    public string Label = string.Empty;
+    public int Line;
+    public Node? Scale;
+    public CellModel? Cell;
+    public Node[]? Profile;
+    public List<(Node TwoTheta, Node Intensity, Node[]? Profile)> Peaks = [];
+    /// <summary>The reflections of the last calculation, one list per wavelength (the first is the main line's).</summary>
+    public List<ReflectionState> Reflections = [];
+}
+
+internal sealed class CellModel
+{
+    public int Line;
+    public SpaceGroupInfo SpaceGroup;
+    public SpaceGroupOperations Operations = null!;
+    public Symbols.Lattice Lattice;
+    public Node[] Parameters = [];
+    public Node? Z;
+    public List<AtomModel> Atoms = [];
+    /// <summary>h k l of the unique reflections and their multiplicity, from the space group (made once per read).</summary>
+    public List<(int H, int K, int L, int Multiplicity)> Hkl = [];
+    public double HklDMin = double.NaN;
+
+    /// <summary>a, b, c, α, β, γ from the free parameters the lattice system takes.</summary>
+    public double[] GetLattice()
+    {
+        double[] p = Parameters.Select(n => n.GetValue()).ToArray();
+        return Lattice switch
+        {
+            Symbols.Lattice.Cubic => [p[0], p[0], p[0], 90, 90, 90],
+            Symbols.Lattice.Tetragonal => [p[0], p[0], p[1], 90, 90, 90],
+            Symbols.Lattice.Hexagonal => [p[0], p[0], p[1], 90, 90, 120],
+            Symbols.Lattice.Rhombohedral => [p[0], p[0], p[0], p[1], p[1], p[1]],
+            Symbols.Lattice.Orthorhombic => [p[0], p[1], p[2], 90, 90, 90],
+            Symbols.Lattice.Monoclinic => SGMethods.AxisChoice(SpaceGroup) switch
+            {
+                1 => [p[0], p[1], p[2], 90, 90, p[3]],
+                2 => [p[0], p[1], p[2], p[3], 90, 90],
+                _ => [p[0], p[1], p[2], 90, p[3], 90],
+            },
+            _ => [p[0], p[1], p[2], p[3], p[4], p[5]],
+        };
+    }
+
+    /// <summary>The number of free lattice parameters the Cell line takes for a lattice system.</summary>
+    public static int ParameterCount(Symbols.Lattice lattice) => lattice switch
+    {
+        Symbols.Lattice.Cubic => 1,
+        Symbols.Lattice.Tetragonal or Symbols.Lattice.Hexagonal or Symbols.Lattice.Rhombohedral => 2,
+        Symbols.Lattice.Orthorhombic => 3,
+        Symbols.Lattice.Monoclinic => 4,
+        _ => 6,
+    };
+}
+
+internal sealed class AtomModel
+{
+    public string Element = string.Empty;
+    public string Label = string.Empty;
+    public int Line;
+    public Node X = null!, Y = null!, Z = null!, Occupancy = null!;
+    public Node? Uiso;
+}
+
+/// <summary>A reflection as the last calculation placed it.</summary>
+internal sealed record ReflectionState(int H, int K, int L, int Multiplicity, double D, double TwoTheta, double F2, double Intensity, double Lambda);
+
+/// <summary>A restraint of the Calculation paragraph: ((expression - target) / sigma)².</summary>
+internal sealed record RestraintModel(Node Expression, Node Target, Node Sigma, string Label, int Line);
+
+/// <summary>A marked number of the text that the refinement may change: where it stands, to write it back.</summary>
+internal sealed record NumberSlot(Variable Variable, int Line, int Column, int Length, char Marker);

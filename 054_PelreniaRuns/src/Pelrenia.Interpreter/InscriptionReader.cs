@@ -1,0 +1,393 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Pelrenia.Crystallography;
+using Pelrenia.Math.Nodes;
+using Pelrenia.Objects;
+using Pelrenia.Objects.Atoms;
+using Pelrenia.ProcessCodeBasic.ProcessTextServices;
+
+namespace Pelrenia.Interpreter;
+
+/// <summary>
+/// Reads a Pelrenia text into the interpreter's model. Objects stand one a line, the class word first;
+/// the lines indented under an object are its children:
+/// <code>
+/// a = @5.43                              // a variable (@ or ! refined, # or plain fixed)
+/// Experimental "data.xy" ["more.xy"]     // or Data "file": the pattern(s), one segment a file
+///     Radiation lambda ratio             // one line per wavelength (Lambda lambda: ratio 1)
+///     MonochromatorTwoTheta deg          // Lorentz-polarisation
+///     psVoigt U V W P eta0 eta1 eta2     // FWHM² = U tan²θ + V tanθ + W + P/cos²θ, η = eta0 + eta1·2θ + eta2·(2θ)²
+///     Chebyshev c0 c1 ...                // background
+///     Zero z                             // 2θ zero shift
+///     Interval from to step              // the grid when there is no data file
+///     Phase "label"
+///         Scale s
+///         psVoigt ...                    // the phase's own profile
+///         ReflectionXI twoTheta area     // a single peak (child psVoigt fwhm eta)
+///         Cell "space group" a [b c angles as the lattice system takes them]
+///             Z n
+///             Element ["label"] x y z occupancy [Uiso]
+/// Calculation
+///     Cycles n | Tolerance t | Restraint expression target sigma [label] | (other settings)
+/// </code>
+/// Parameters are numbers, variable names or expressions; an esd written in braces after a number is skipped.
+/// </summary>
+internal sealed class InscriptionReader
+{
+    /// <summary>Objects of the language this engine reads but does not compute; each one found gives an alert.</summary>
+    private static readonly HashSet<string> NotComputed = new(StringComparer.OrdinalIgnoreCase)
+    {
+        "Uanis", "Nox", "Circle", "Split", "Filter", "EquatorialDivergence", "AxialDivergence", "AxialDivergenceFull",
+        "ReceivingSlitWidth", "TubeTails", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
+    };
+
+    private static readonly Regex Marked = new(@"^([@!#])?([-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?)(\{[^}]*\})?$", RegexOptions.Compiled);
+
+    private readonly Pools pools = new();
+    private readonly string[] lines;
+    private readonly int[] cursor;
+    private int anonymousKey = 100000;
+
+    public List<Error> Errors { get; } = [];
+    public List<Error> Alerts { get; } = [];
+    public List<ExperimentalModel> Experimentals { get; } = [];
+    public List<RestraintModel> Restraints { get; } = [];
+    public List<NumberSlot> Slots { get; } = [];
+    public List<(Variable Variable, double? Min, double? Max)> Limits { get; } = [];
+    public int Cycles { get; private set; } = 15;
+    public double Tolerance { get; private set; } = 1e-9;
+    public double RestraintWeight { get; private set; } = 1;
+    public Pools Pools => pools;
+
+    public InscriptionReader(string text)
+    {
+        lines = text.Split(["\r\n", "\n", "\r"], StringSplitOptions.None);
+        cursor = new int[lines.Length + 1];
+    }
+
+    public void Read(string text)
+    {
+        var services = new PelreniaTextServices();
+        int key = 1;
+        foreach (VariableFields declared in services.ReadVariableExplicit(text))
+        {
+            Variable variable;
+            if (declared.Value is not null)
+            {
+                variable = NumberVariable(declared.Identifier, declared.Value, declared.Line, declared.Identifier.Length, out _);
+                if (variable is null) continue;
+            }
+            else
+            {
+                Node? expression = Expression(declared.Equation ?? string.Empty, declared.Line, 0, declared.Identifier);
+                if (expression is null) continue;
+                variable = new Variable(declared.Identifier, expression);
+            }
+            variable.SetIndexPool(key++);
+            if (!pools.VariablesTryAdd(variable)) continue;
+            if (declared.RestType is { } types)
+            {
+                double? min = null, max = null;
+                for (int i = 0; i < types.Count; i++)
+                    if (double.TryParse(declared.RestValue[i], NumberStyles.Float, CultureInfo.InvariantCulture, out double limit))
+                    {
+                        if (types[i].Equals("min", StringComparison.OrdinalIgnoreCase)) min = limit;
+                        else if (types[i].Equals("max", StringComparison.OrdinalIgnoreCase)) max = limit;
+                    }
+                Limits.Add((variable, min, max));
+            }
+        }
+
+        foreach (ObjectFields o in services.GetObjects(ref text, pools).Where(o => o.ObjectClass is not null))
+        {
+            switch (o.ObjectClass.ToLowerInvariant())
+            {
+                case "experimental":
+                case "data":
+                    ReadExperimental(o);
+                    break;
+                case "calculation":
+                    ReadCalculation(o);
+                    break;
+                default:
+                    Unknown(o, "the root of the text");
+                    break;
+            }
+        }
+        if (Errors.Count == 0 && Experimentals.Count == 0)
+            AddError(1008, 0, string.Empty, "The text has no Experimental paragraph.");
+    }
+
+    private void ReadExperimental(ObjectFields o)
+    {
+        var e = new ExperimentalModel { Line = o.Line };
+        foreach (var p in o.Parameters)
+            if (p.Type == NodeType.Text) e.Files.Add(p.Value.Trim('"'));
+        e.Label = e.Files.FirstOrDefault() ?? o.ObjectClass;
+        foreach (ObjectFields c in Classed(o))
+        {
+            switch (c.ObjectClass.ToLowerInvariant())
+            {
+                case "radiation":
+                    if (Count(c, 1, 2)) e.Radiations.Add((Param(c, 0)!, c.Parameters.Count > 1 ? Param(c, 1)! : new Node(1)));
+                    break;
+                case "lambda":
+                    if (Count(c, 1, 1)) e.Radiations.Add((Param(c, 0)!, new Node(1)));
+                    break;
+                case "monochromatortwotheta":
+                    if (Count(c, 1, 1)) e.MonochromatorTwoTheta = Param(c, 0);
+                    break;
+                case "psvoigt":
+                    e.Profile = Profile(c);
+                    break;
+                case "chebyshev":
+                    if (Count(c, 1, 40)) e.Chebyshev = Params(c);
+                    break;
+                case "zero":
+                    if (Count(c, 1, 1)) e.Zero = Param(c, 0);
+                    break;
+                case "interval":
+                    if (Count(c, 3, 3)) e.Interval = Params(c);
+                    break;
+                case "phase":
+                    e.Phases.Add(ReadPhase(c));
+                    break;
+                default:
+                    Unknown(c, o.ObjectClass);
+                    break;
+            }
+        }
+        if (e.Radiations.Count == 0 && e.Phases.Any(p => p.Cell is not null))
+            AddError(1010, o.Line, o.ObjectClass, "The paragraph has no Radiation: a Cell needs the wavelength.");
+        Experimentals.Add(e);
+    }
+
+    private PhaseModel ReadPhase(ObjectFields o)
+    {
+        var phase = new PhaseModel { Line = o.Line, Label = o.Parameters.Count > 0 ? o.Parameters[0].Value.Trim('"') : "Phase" };
+        foreach (ObjectFields c in Classed(o))
+        {
+            switch (c.ObjectClass.ToLowerInvariant())
+            {
+                case "scale":
+                    if (Count(c, 1, 1)) phase.Scale = Param(c, 0);
+                    break;
+                case "psvoigt":
+                    phase.Profile = Profile(c);
+                    break;
+                case "reflectionxi":
+                    if (Count(c, 2, 2))
+                    {
+                        ObjectFields? own = Classed(c).FirstOrDefault(k => k.ObjectClass.Equals("psVoigt", StringComparison.OrdinalIgnoreCase));
+                        foreach (ObjectFields k in Classed(c).Where(k => k != own)) Unknown(k, c.ObjectClass);
+                        phase.Peaks.Add((Param(c, 0)!, Param(c, 1)!, own is null ? null : Profile(own)));
+                    }
+                    break;
+                case "cell":
+                    phase.Cell = ReadCell(c);
+                    break;
+                default:
+                    Unknown(c, o.ObjectClass);
+                    break;
+            }
+        }
+        phase.Scale ??= new Node(1);
+        return phase;
+    }
+
+    private CellModel? ReadCell(ObjectFields o)
+    {
+        if (o.Parameters.Count == 0 || o.Parameters[0].Type != NodeType.Text)
+        {
+            AddError(1004, o.Line, o.ObjectClass, "The Cell needs its space group in quotes, then the lattice parameters.");
+            return null;
+        }
+        string symbol = o.Parameters[0].Value.Trim('"');
+        SpaceGroupInfo sg = SGMethods.GetSpaceGroup(symbol);
+        if (sg.ITCNumber == 0)
+        {
+            AddError(1004, o.Line, o.ObjectClass, $"Unknown space group \"{symbol}\".");
+            return null;
+        }
+        var cell = new CellModel { Line = o.Line, SpaceGroup = sg, Lattice = sg.Lattice, Operations = SpaceGroupOperations.FromSpaceGroup(sg) };
+        int count = CellModel.ParameterCount(sg.Lattice);
+        if (o.Parameters.Count - 1 != count)
+        {
+            AddError(1002, o.Line, o.ObjectClass, $"A {sg.Lattice} cell takes {count} lattice parameter(s); the line has {o.Parameters.Count - 1}.", count);
+            return null;
+        }
+        cell.Parameters = Enumerable.Range(1, count).Select(i => Param(o, i)!).ToArray();
+        foreach (ObjectFields c in Classed(o))
+        {
+            if (c.ObjectClass.Equals("Z", StringComparison.OrdinalIgnoreCase))
+            {
+                if (Count(c, 1, 1)) cell.Z = Param(c, 0);
+                continue;
+            }
+            string element = ElementOf(c.ObjectClass);
+            if (element.Length == 0)
+            {
+                Unknown(c, o.ObjectClass);
+                continue;
+            }
+            if (!ScatteringFactors.Has(element))
+            {
+                AddError(1006, c.Line, c.ObjectClass, $"No X-ray scattering factor for the element {element}.");
+                continue;
+            }
+            int first = c.Parameters.Count > 0 && c.Parameters[0].Type == NodeType.Text ? 1 : 0;
+            int n = c.Parameters.Count - first;
+            if (n is < 4 or > 5)
+            {
+                AddError(1002, c.Line, c.ObjectClass, $"An atom takes x y z occupancy [Uiso]; the line has {n} parameter(s).", 5);
+                continue;
+            }
+            var atom = new AtomModel
+            {
+                Element = element, Line = c.Line,
+                Label = first == 1 ? c.Parameters[0].Value.Trim('"') : c.ObjectClass,
+                X = Param(c, first)!, Y = Param(c, first + 1)!, Z = Param(c, first + 2)!, Occupancy = Param(c, first + 3)!,
+                Uiso = n == 5 ? Param(c, first + 4) : null,
+            };
+            foreach (ObjectFields k in Classed(c))
+                if (!NotComputed.Contains(k.ObjectClass)) Unknown(k, c.ObjectClass);
+                else Alert(k);
+            cell.Atoms.Add(atom);
+        }
+        return cell;
+    }
+
+    private void ReadCalculation(ObjectFields o)
+    {
+        foreach (ObjectFields c in Classed(o))
+        {
+            switch (c.ObjectClass.ToLowerInvariant())
+            {
+                case "cycles":
+                    if (Count(c, 1, 1) && Param(c, 0) is { } cycles) Cycles = (int)cycles.GetValue();
+                    break;
+                case "tolerance":
+                    if (Count(c, 1, 1) && Param(c, 0) is { } tolerance) Tolerance = tolerance.GetValue();
+                    break;
+                case "restraintweight":
+                    if (Count(c, 1, 1) && Param(c, 0) is { } weight) RestraintWeight = weight.GetValue();
+                    break;
+                case "restraint":
+                    if (!Count(c, 3, 4)) break;
+                    Node? expression = Expression(c.Parameters[0].Value.Trim('"'), c.Line, 0, c.ObjectClass);
+                    Node? sigma = Param(c, 2);
+                    if (expression is null || sigma is null || Param(c, 1) is not { } target) break;
+                    if (!(sigma.GetValue() > 0))
+                        AddError(1003, c.Line, c.ObjectClass, "The sigma of a restraint must be more than 0.");
+                    else
+                        Restraints.Add(new RestraintModel(expression, target, sigma,
+                            c.Parameters.Count > 3 ? c.Parameters[3].Value.Trim('"') : "restraint_" + c.Line.ToString(CultureInfo.InvariantCulture), c.Line));
+                    break;
+                default:
+                    if (Pelrenia.Basic.ClassList.GetClassInfos(c.ObjectClass).Any(i => i.Parents.Contains("Calculation"))) break;
+                    Unknown(c, o.ObjectClass);
+                    break;
+            }
+        }
+    }
+
+    private Node[]? Profile(ObjectFields c)
+    {
+        if (c.Parameters.Count is not (2 or 7))
+        {
+            AddError(1002, c.Line, c.ObjectClass, $"psVoigt takes U V W P eta0 eta1 eta2, or fwhm eta; the line has {c.Parameters.Count} parameter(s).", 7);
+            return null;
+        }
+        foreach (ObjectFields k in Classed(c))
+            if (NotComputed.Contains(k.ObjectClass)) Alert(k); else Unknown(k, c.ObjectClass);
+        return Params(c);
+    }
+
+    /// <summary>The element of an atom's class word: "Fe", "Fe3+", "O2-" give Fe, Fe, O; empty when it is none.</summary>
+    internal static string ElementOf(string word)
+    {
+        string symbol = new(word.TakeWhile(char.IsLetter).ToArray());
+        if (symbol.Length is 0 or > 2 || !char.IsUpper(symbol[0])) return string.Empty;
+        string rest = word[symbol.Length..];
+        if (rest.Length > 0 && !Regex.IsMatch(rest, @"^\d*[+-]$")) return string.Empty;
+        return AtomicWeight.AtomicInfos.Any(a => a.Symbol == symbol) ? symbol : string.Empty;
+    }
+
+    private static IEnumerable<ObjectFields> Classed(ObjectFields o) => o.Children.Where(c => c.ObjectClass is not null);
+
+    private void Unknown(ObjectFields o, string where)
+    {
+        if (NotComputed.Contains(o.ObjectClass)) Alert(o);
+        else AddError(1001, o.Line, o.ObjectClass, $"Unknown object {o.ObjectClass} in {where}.");
+    }
+
+    private void Alert(ObjectFields o) =>
+        Alerts.Add(new Error { Code = 2001, Line = o.Line, ObjectClass = o.ObjectClass, MessageError = $"{o.ObjectClass} is read but not computed by this engine." });
+
+    private bool Count(ObjectFields o, int min, int max)
+    {
+        if (o.Parameters.Count >= min && o.Parameters.Count <= max) return true;
+        AddError(1002, o.Line, o.ObjectClass, min == max
+            ? $"{o.ObjectClass} takes {min} parameter(s); the line has {o.Parameters.Count}."
+            : $"{o.ObjectClass} takes {min} to {max} parameters; the line has {o.Parameters.Count}.", min);
+        return false;
+    }
+
+    private void AddError(int code, int line, string objectClass, string message, int? hint = null) =>
+        Errors.Add(new Error { Code = code, Line = line, ObjectClass = objectClass, MessageError = message, Hint = hint });
+
+    private Node[] Params(ObjectFields o) => Enumerable.Range(0, o.Parameters.Count).Select(i => Param(o, i) ?? new Node(double.NaN)).ToArray();
+
+    /// <summary>A parameter as a node: a marked number becomes a variable of its own, with its place in the text.</summary>
+    private Node? Param(ObjectFields o, int index)
+    {
+        string token = o.Parameters[index].Value;
+        if (Marked.IsMatch(token))
+            return NumberVariable(null, token, o.Line, 0, out _);
+        return Expression(token, o.Line, index, o.ObjectClass);
+    }
+
+    private Node? Expression(string token, int line, int index, string objectClass)
+    {
+        try
+        {
+            return pools.ReadNode(token, line, index);
+        }
+        catch (Exception ex) when (ex is FormatException or ArgumentException)
+        {
+            AddError(1003, line, objectClass, ex.Message);
+            return null;
+        }
+    }
+
+    private Variable NumberVariable(string? identifier, string token, int line, int after, out NumberSlot? slot)
+    {
+        slot = null;
+        Match m = Marked.Match(token);
+        if (!m.Success)
+        {
+            AddError(1003, line, identifier ?? string.Empty, $"'{token}' is no number.");
+            return null!;
+        }
+        double value = double.Parse(m.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture);
+        char marker = m.Groups[1].Success ? m.Groups[1].Value[0] : ' ';
+        var variable = new Variable(identifier ?? token, value, marker is '@' or '!');
+        if (identifier is null)
+        {
+            variable.SetIndexPool(anonymousKey++);
+            pools.VariablesTryAdd(variable);
+        }
+        if (marker != ' ' && line >= 1 && line <= lines.Length)
+        {
+            string text = lines[line - 1];
+            int from = System.Math.Max(cursor[line], after);
+            int column = text.IndexOf(token, from, StringComparison.Ordinal);
+            if (column >= 0)
+            {
+                cursor[line] = column + token.Length;
+                Slots.Add(slot = new NumberSlot(variable, line - 1, column, token.Length, marker));
+            }
+        }
+        return variable;
+    }
+}

@@ -1,0 +1,412 @@
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Text;
+using BaseLibrary.Numbers;
+using Pelrenia.Math.Nodes;
+using Pelrenia.Objects;
+using Pelrenia.Objects.Atoms;
+using Pelrenia.Results;
+
+namespace Pelrenia.Interpreter;
+
+/// <summary>The refinement, the esds, the text with the refined values and what the callers read.</summary>
+public sealed partial class Interpreter
+{
+    private bool refined;
+
+    /// <summary>
+    /// Damped least squares over the fitted variables: each cycle takes the Jacobian by forward differences,
+    /// solves (JᵀJ + λ·diag JᵀJ) δ = -Jᵀr and keeps the step only when the sum of squares falls, else raises λ.
+    /// </summary>
+    private void Refine(int cycles, bool untilConverged)
+    {
+        Evaluate();
+        lastRun = new LastRunInfo();
+        if (fitted.Count == 0 || !model!.Experimentals.Any(e => e.HasData)) return;
+        double[] r = Residuals();
+        double s = ssr, lambda = 1e-3;
+        double tolerance = System.Math.Max(model.Tolerance, 1e-12);
+        double[][] jacobian = Jacobian(r);
+        for (int cycle = 0; cycle < cycles; cycle++)
+        {
+            if (cancel) { lastRun.CanceledByUser = true; break; }
+            (double[,] a, double[] g) = Normal(jacobian, r);
+            bool accepted = false;
+            double before = s;
+            for (int attempt = 0; attempt < 12 && !accepted; attempt++)
+            {
+                int n = fitted.Count;
+                var m = new double[n, n];
+                for (int i = 0; i < n; i++)
+                    for (int j = 0; j < n; j++)
+                        m[i, j] = a[i, j] + (i == j ? lambda * System.Math.Max(a[i, i], 1e-30) : 0);
+                double[]? delta = Solve(m, g.Select(v => -v).ToArray());
+                if (delta is null) { lambda *= 10; continue; }
+                for (int i = 0; i < n; i++) fitted[i].UpdateDelta(Bounded(fitted[i], delta[i]));
+                double[] trial = ResidualsAtCurrent();
+                double st = trial.Sum(v => v * v);
+                if (st < s && double.IsFinite(st))
+                {
+                    (r, s, accepted) = (trial, st, true);
+                    lambda = System.Math.Max(lambda / 10, 1e-9);
+                }
+                else
+                {
+                    foreach (Variable v in fitted) v.RestoreOldValue();
+                    lambda *= 10;
+                }
+            }
+            Report($"Cycle {cycle + 1}: SSR = {s.ToString("G8", CultureInfo.InvariantCulture)}");
+            if (!accepted) break;
+            jacobian = Jacobian(r);
+            if ((before - s) / System.Math.Max(before, 1e-300) < tolerance && !untilConverged) continue;
+            if ((before - s) / System.Math.Max(before, 1e-300) < System.Math.Max(tolerance, 1e-9)) break;
+        }
+        ResidualsAtCurrent();
+        Evaluate();
+        lastRun.Diverged = !double.IsFinite(ssr);
+        (double[,] final, _) = Normal(Jacobian(Residuals()), Residuals());
+        covariance = Inverse(final) is { } inverse ? Scale(inverse, double.IsFinite(chi2) ? chi2 : 1) : [];
+        Evaluate();
+        refined = true;
+    }
+
+    private double Bounded(Variable v, double delta)
+    {
+        if (!readLimits || model!.Limits.FirstOrDefault(l => ReferenceEquals(l.Variable, v)) is not { Variable: not null } limit) return delta;
+        double next = v.GetValue() + delta;
+        if (limit.Min is { } min && next < min) next = min;
+        if (limit.Max is { } max && next > max) next = max;
+        return next - v.GetValue();
+    }
+
+    private static double Step(Variable v) => System.Math.Max(1e-6, System.Math.Abs(v.GetValue()) * 1e-4);
+
+    private double[][] Jacobian(double[] r)
+    {
+        var j = new double[fitted.Count][];
+        for (int p = 0; p < fitted.Count; p++)
+        {
+            double h = Step(fitted[p]);
+            fitted[p].UpdateDelta(h);
+            double[] rp = ResidualsAtCurrent();
+            fitted[p].RestoreOldValue();
+            j[p] = new double[r.Length];
+            for (int i = 0; i < r.Length; i++) j[p][i] = (rp[i] - r[i]) / h;
+        }
+        ResidualsAtCurrent();
+        return j;
+    }
+
+    private static (double[,] A, double[] G) Normal(double[][] j, double[] r)
+    {
+        int n = j.Length;
+        var a = new double[n, n];
+        var g = new double[n];
+        for (int p = 0; p < n; p++)
+        {
+            for (int q = p; q < n; q++)
+            {
+                double sum = 0;
+                for (int i = 0; i < r.Length; i++) sum += j[p][i] * j[q][i];
+                a[p, q] = a[q, p] = sum;
+            }
+            double gs = 0;
+            for (int i = 0; i < r.Length; i++) gs += j[p][i] * r[i];
+            g[p] = gs;
+        }
+        return (a, g);
+    }
+
+    /// <summary>Gaussian elimination with partial pivoting; null for a singular matrix.</summary>
+    private static double[]? Solve(double[,] m, double[] b)
+    {
+        int n = b.Length;
+        var a = (double[,])m.Clone();
+        var x = (double[])b.Clone();
+        for (int c = 0; c < n; c++)
+        {
+            int pivot = c;
+            for (int i = c + 1; i < n; i++) if (System.Math.Abs(a[i, c]) > System.Math.Abs(a[pivot, c])) pivot = i;
+            if (!(System.Math.Abs(a[pivot, c]) > 1e-300)) return null;
+            if (pivot != c)
+            {
+                for (int k = 0; k < n; k++) (a[c, k], a[pivot, k]) = (a[pivot, k], a[c, k]);
+                (x[c], x[pivot]) = (x[pivot], x[c]);
+            }
+            for (int i = c + 1; i < n; i++)
+            {
+                double f = a[i, c] / a[c, c];
+                for (int k = c; k < n; k++) a[i, k] -= f * a[c, k];
+                x[i] -= f * x[c];
+            }
+        }
+        for (int i = n - 1; i >= 0; i--)
+        {
+            double sum = x[i];
+            for (int k = i + 1; k < n; k++) sum -= a[i, k] * x[k];
+            x[i] = sum / a[i, i];
+        }
+        return x.All(double.IsFinite) ? x : null;
+    }
+
+    private static double[][]? Inverse(double[,] a)
+    {
+        int n = a.GetLength(0);
+        var inverse = new double[n][];
+        for (int c = 0; c < n; c++)
+        {
+            var e = new double[n];
+            e[c] = 1;
+            if (Solve(a, e) is not { } column) return null;
+            for (int i = 0; i < n; i++) (inverse[i] ??= new double[n])[c] = column[i];
+        }
+        return inverse;
+    }
+
+    private static double[][] Scale(double[][] m, double f) => m.Select(row => row.Select(v => v * f).ToArray()).ToArray();
+
+    /// <summary>The esd of a quantity of the model, from the covariance of the fitted variables; NaN before a refinement.</summary>
+    private double Esd(Func<double> quantity)
+    {
+        if (covariance.Length != fitted.Count || fitted.Count == 0) return double.NaN;
+        double at = quantity();
+        var g = new double[fitted.Count];
+        for (int p = 0; p < fitted.Count; p++)
+        {
+            double h = Step(fitted[p]);
+            fitted[p].UpdateDelta(h);
+            model!.Pools.CalculeAllVariables();
+            g[p] = (quantity() - at) / h;
+            fitted[p].RestoreOldValue();
+        }
+        model!.Pools.CalculeAllVariables();
+        double variance = 0;
+        for (int p = 0; p < g.Length; p++)
+            for (int q = 0; q < g.Length; q++) variance += g[p] * covariance[p][q] * g[q];
+        return variance >= 0 ? System.Math.Sqrt(variance) : double.NaN;
+    }
+
+    private NumberESD Number(Func<double> quantity) => new(quantity(), Esd(quantity));
+
+    public IReadOnlyList<Error> GetErrors() { lock (stateLock) return errors.ToArray(); }
+
+    public Queue<Exception> GetExceptions() => exceptions;
+
+    public bool HasPostCalculationExceptionError() => postCalculationException;
+
+    public bool LastCalculationCompleted() => completed;
+
+    public bool IsExperimentalChanged() => experimentalChanged;
+
+    public LastRunInfo? GetLastRunInfo() => lastRun;
+
+    public double GetChi2() => chi2;
+
+    public double GetRwp() => rwp;
+
+    /// <summary>The sum of the squared weighted residuals of the last calculation.</summary>
+    public double GetSsr() => ssr;
+
+    public IReadOnlyList<Error> GetAlerts() => model?.Alerts.ToArray() ?? [];
+
+    public ResultsMain? GetResults() => results;
+
+    public PelreniaChartData GetChartData()
+    {
+        lock (stateLock)
+        {
+            var exps = errors.Count == 0 && model is not null && yc.Length == model.Experimentals.Count ? model.Experimentals : [];
+            double[][][] y = exps.Select(e => e.Y.Select(s => (double[])s.Clone()).ToArray()).ToArray();
+            double[][][] calc = exps.Select((e, i) => yc[i].Select(s => (double[])s.Clone()).ToArray()).ToArray();
+            double[][][] back = exps.Select((e, i) => yb[i].Select(s => s is null ? new double[0] : (double[])s.Clone()).ToArray()).ToArray();
+            double[][][] re = y.Select((e, i) => e.Select((s, k) => s.Select((v, j) => v - calc[i][k][j]).ToArray()).ToArray()).ToArray();
+            return new PelreniaChartData(exps.Select(e => e.X).ToArray(), y, calc, back, re, exps.Select(e => e.Label).ToArray(), experimentalChanged, chi2);
+        }
+    }
+
+    public double[][][] GetExperimentalErrors() =>
+        model?.Experimentals.Select(e => e.Sigma).ToArray() ?? [];
+
+    public double[][][] GetExperimentalWeights() =>
+        model?.Experimentals.Select(e => e.Sigma.Select(s => s.Select(v => 1 / (v * v)).ToArray()).ToArray()).ToArray() ?? [];
+
+    /// <summary>
+    /// The optional curves of the last pass; the four flags ask, in order, for the phase curves (pass '1'),
+    /// the backgrounds ('2'), the reflection ticks ('3') and the processing traces ('4', none computed here).
+    /// </summary>
+    public PelreniaOptionalChartData GetOptionalChartData(bool differenceCurve = false, bool tickTraceCurve = false, bool reflections = false, bool processingTraceCurves = false)
+    {
+        lock (stateLock)
+        {
+            List<ExperimentalModel> exps = errors.Count == 0 && model is not null ? model.Experimentals : [];
+            string[][] phaseLabels = exps.Select(e => e.Phases.Select(p => p.Label).ToArray()).ToArray();
+            if (differenceCurve)
+                return PelreniaOptionalChartData.ForPhases(phaseCurves.Length == exps.Count ? phaseCurves : [], phaseLabels);
+            if (tickTraceCurve)
+                return PelreniaOptionalChartData.ForBackgrounds(yb.Length == exps.Count ? yb.Select(b => new[] { b }).ToArray() : [],
+                    exps.Select(_ => new[] { "Background" }).ToArray());
+            if (reflections)
+            {
+                var main = exps.Select(e => e.Phases.Select(p => p.Reflections.Where(r => r.Lambda == p.Reflections[0].Lambda).ToArray()).ToArray()).ToArray();
+                double zero(int i) => exps[i].Zero?.GetValue() ?? 0;
+                return PelreniaOptionalChartData.ForReflections(
+                    main.Select((e, i) => e.Select(p => p.Select(r => new[] { r.TwoTheta + zero(i), r.D, r.Intensity }).ToArray()).ToArray()).ToArray(),
+                    main.Select(e => e.Select(p => p.Select(r => new[] { r.H, r.K, r.L }).ToArray()).ToArray()).ToArray(),
+                    phaseLabels);
+            }
+            if (processingTraceCurves)
+                return PelreniaOptionalChartData.ForWhite(exps.Select(_ => Array.Empty<double[][]>()).ToArray(), exps.Select(_ => Array.Empty<string>()).ToArray());
+            return new PelreniaOptionalChartData();
+        }
+    }
+
+    /// <summary>The text with the refined values (and their esds in braces) in place of the marked numbers.</summary>
+    public string GetSinText()
+    {
+        lock (stateLock)
+        {
+            if (!refined || model is null) return text;
+            string newLine = text.Contains("\r\n") ? "\r\n" : "\n";
+            string[] lines = text.Split(["\r\n", "\n", "\r"], StringSplitOptions.None);
+            foreach (NumberSlot slot in model.Slots.Where(s => s.Variable.IsFit).OrderByDescending(s => s.Column))
+            {
+                int p = fitted.IndexOf(slot.Variable);
+                double esd = p >= 0 && covariance.Length == fitted.Count ? System.Math.Sqrt(System.Math.Max(covariance[p][p], 0)) : double.NaN;
+                string line = lines[slot.Line];
+                lines[slot.Line] = line[..slot.Column] + slot.Marker + Format(slot.Variable.GetValue(), esd) + line[(slot.Column + slot.Length)..];
+            }
+            return string.Join(newLine, lines);
+        }
+    }
+
+    /// <summary>A value to the precision of its esd (two significant digits of the esd), the esd in braces.</summary>
+    private static string Format(double value, double esd)
+    {
+        if (!(esd > 0) || !double.IsFinite(esd)) return value.ToString("G8", CultureInfo.InvariantCulture);
+        int decimals = System.Math.Clamp(1 - (int)System.Math.Floor(System.Math.Log10(esd)), 0, 12);
+        string format = "F" + decimals.ToString(CultureInfo.InvariantCulture);
+        return value.ToString(format, CultureInfo.InvariantCulture) + "{" + esd.ToString(format, CultureInfo.InvariantCulture) + "}";
+    }
+
+    /// <summary>The results of the current state: merits, and for each phase its scale, weight fraction, cell, atoms and reflections.</summary>
+    private ResultsMain BuildResults()
+    {
+        int points = model!.Experimentals.Where(e => e.HasData).Sum(e => e.X.Sum(s => s.Length));
+        var main = new ResultsMain
+        {
+            WorkName = name ?? string.Empty, Chi2 = chi2, Chi2Pattern = chi2, Rwp = rwp, TotalPoints = points,
+            RExp = Merit((y, c, w) => w * y * y, points - fitted.Count),
+            Rp = RProfile(),
+            RestraintCount = model.Restraints.Count,
+            RestraintWeight = model.RestraintWeight,
+            Experimentals = [],
+        };
+        for (int i = 0; i < model.Experimentals.Count; i++)
+        {
+            ExperimentalModel e = model.Experimentals[i];
+            var experimental = new ResultsExperimental { Label = e.Label, Files = [.. e.Files], Points = e.X.Sum(s => s.Length), index = [i] };
+            var masses = new List<double>();
+            foreach (PhaseModel phase in e.Phases)
+            {
+                var result = new ResultsPhase { Label = phase.Label, Scale = Number(() => phase.Scale!.GetValue()) };
+                double mass = double.NaN;
+                if (phase.Cell is { } cell)
+                {
+                    result.Cell = Cell(cell, out mass);
+                    result.Z = (int)System.Math.Round(cell.Z?.GetValue() ?? 1);
+                    double firstLambda = phase.Reflections.Count > 0 ? phase.Reflections[0].Lambda : double.NaN;
+                    result.Reflections = phase.Reflections.Where(r => r.Lambda == firstLambda).Select(r => new ResultsReflection
+                    {
+                        H = r.H, K = r.K, L = r.L, Multiplicity = r.Multiplicity, Count = 1, Radiation = r.Lambda,
+                        D = new NumberESD(r.D, double.NaN), TwoTheta = new NumberESD(r.TwoTheta, double.NaN),
+                        F = new NumberESD(System.Math.Sqrt(r.F2), double.NaN), F2 = new NumberESD(r.F2, double.NaN),
+                        I = new NumberESD(r.Intensity, double.NaN),
+                    }).ToList();
+                }
+                masses.Add(phase.Cell is null ? double.NaN : mass);
+                experimental.Phases.Add(result);
+            }
+            // Hill-Howard: the weight fraction of a phase goes as S·(ZM)·V.
+            double[] share = e.Phases.Select((p, k) => p.Cell is null ? double.NaN
+                : p.Scale!.GetValue() * masses[k] * Volume(p.Cell)).ToArray();
+            double total = share.Where(double.IsFinite).Sum();
+            for (int k = 0; k < share.Length; k++)
+                if (double.IsFinite(share[k]) && total > 0)
+                {
+                    PhaseModel phase = e.Phases[k];
+                    double mk = masses[k];
+                    experimental.Phases[k].Percentage = Number(() =>
+                    {
+                        double mine = phase.Scale!.GetValue() * mk * Volume(phase.Cell!);
+                        double all = e.Phases.Select((p, j) => p.Cell is null ? 0 : p.Scale!.GetValue() * masses[j] * Volume(p.Cell)).Where(double.IsFinite).Sum();
+                        return 100 * mine / all;
+                    });
+                }
+            main.Experimentals.Add(experimental);
+        }
+        return main;
+    }
+
+    private static double Volume(CellModel cell)
+    {
+        PatternCalculator.ReciprocalMetric(cell.GetLattice(), out double volume);
+        return volume;
+    }
+
+    private ResultsCell Cell(CellModel cell, out double mass)
+    {
+        mass = 0;
+        var result = new ResultsCell
+        {
+            A = Number(() => cell.GetLattice()[0]), B = Number(() => cell.GetLattice()[1]), C = Number(() => cell.GetLattice()[2]),
+            Alpha = Number(() => cell.GetLattice()[3]), Beta = Number(() => cell.GetLattice()[4]), Gamma = Number(() => cell.GetLattice()[5]),
+            Volume = Number(() => Volume(cell)),
+            Lattice = cell.Lattice.ToString(), SGHM = cell.SpaceGroup.HermannMauguin, SGHall = cell.SpaceGroup.Hall, SGNum = cell.SpaceGroup.ITCNumber,
+            SymmetryOperations = cell.Operations.Operations.Select(o => o.ToXyzString()).ToList(),
+        };
+        foreach (AtomModel atom in cell.Atoms)
+        {
+            int multiplicity = PatternCalculator.Positions(cell, atom).Count;
+            double weight = AtomicWeight.AtomicInfos.First(a => a.Symbol == atom.Element).Weigth;
+            mass += multiplicity * atom.Occupancy.GetValue() * weight;
+            result.Atoms.Add(new ResultsAtom
+            {
+                Label = atom.Label, Type = atom.Element, Multiplicity = multiplicity,
+                X = Number(atom.X.GetValue), Y = Number(atom.Y.GetValue), Z = Number(atom.Z.GetValue),
+                Occupation = Number(atom.Occupancy.GetValue), Uiso = atom.Uiso is null ? new NumberESD(0, double.NaN) : Number(atom.Uiso.GetValue),
+            });
+        }
+        double cellMass = mass;
+        // 1 g/mol per Å³ is 1.66054 g/cm³.
+        result.Density = Number(() => cellMass * 1.66053907 / Volume(cell));
+        return result;
+    }
+
+    private double RProfile()
+    {
+        double num = 0, den = 0;
+        for (int i = 0; i < model!.Experimentals.Count; i++)
+        {
+            ExperimentalModel e = model.Experimentals[i];
+            if (!e.HasData) continue;
+            for (int s = 0; s < e.X.Length; s++)
+                for (int k = 0; k < e.X[s].Length; k++) { num += System.Math.Abs(e.Y[s][k] - yc[i][s][k]); den += System.Math.Abs(e.Y[s][k]); }
+        }
+        return den > 0 ? num / den : double.NaN;
+    }
+
+    /// <summary>Rexp = sqrt((N - P) / Σ w y²).</summary>
+    private double Merit(Func<double, double, double, double> term, int freedom)
+    {
+        double sum = 0;
+        for (int i = 0; i < model!.Experimentals.Count; i++)
+        {
+            ExperimentalModel e = model.Experimentals[i];
+            if (!e.HasData) continue;
+            for (int s = 0; s < e.X.Length; s++)
+                for (int k = 0; k < e.X[s].Length; k++) sum += term(e.Y[s][k], yc[i][s][k], 1 / (e.Sigma[s][k] * e.Sigma[s][k]));
+        }
+        return sum > 0 && freedom > 0 ? System.Math.Sqrt(freedom / sum) : double.NaN;
+    }
+}

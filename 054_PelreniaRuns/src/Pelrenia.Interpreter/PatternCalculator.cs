@@ -1,0 +1,263 @@
+using Pelrenia.Crystallography;
+
+namespace Pelrenia.Interpreter;
+
+/// <summary>
+/// The calculated pattern of an experimental: for each phase the reflections from the cell and space group,
+/// |F|² from the atoms, the Lorentz-polarisation, the pseudo-Voigt profile, the zero shift and the scale,
+/// on the Chebyshev background.
+/// </summary>
+internal static class PatternCalculator
+{
+    private const double Deg = System.Math.PI / 180;
+
+    /// <summary>Yc of each segment; the phase curves and the background are filled when asked.</summary>
+    public static double[][] Calculate(ExperimentalModel e, double[][][]? phaseCurves = null, double[][]? background = null)
+    {
+        var yc = new double[e.X.Length][];
+        double zero = e.Zero?.GetValue() ?? 0;
+        (double min, double max) = Range(e);
+        for (int s = 0; s < e.X.Length; s++)
+        {
+            double[] x = e.X[s];
+            yc[s] = new double[x.Length];
+            for (int i = 0; i < x.Length; i++)
+                yc[s][i] = Background(e, x[i], min, max);
+            if (background is not null) background[s] = (double[])yc[s].Clone();
+        }
+        for (int p = 0; p < e.Phases.Count; p++)
+        {
+            PhaseModel phase = e.Phases[p];
+            double scale = phase.Scale?.GetValue() ?? 1;
+            Pelrenia.Math.Nodes.Node[] profile = phase.Profile ?? e.Profile ?? [];
+            var peaks = new List<(double Position, double Area, double Fwhm, double Eta)>();
+            phase.Reflections.Clear();
+            if (phase.Cell is { } cell)
+                foreach (ReflectionState r in Reflections(e, cell, min, max))
+                {
+                    phase.Reflections.Add(r with { Intensity = r.Intensity * scale });
+                    (double fwhm, double eta) = Shape(profile, r.TwoTheta);
+                    peaks.Add((r.TwoTheta + zero, r.Intensity * scale, fwhm, eta));
+                }
+            foreach (var (tt, area, own) in phase.Peaks)
+            {
+                double position = tt.GetValue();
+                (double fwhm, double eta) = Shape(own ?? profile, position);
+                peaks.Add((position + zero, area.GetValue() * scale, fwhm, eta));
+            }
+            for (int s = 0; s < e.X.Length; s++)
+            {
+                double[] x = e.X[s];
+                double[]? curve = phaseCurves is null ? null : phaseCurves[p][s] = new double[x.Length];
+                foreach (var peak in peaks)
+                {
+                    if (!(peak.Fwhm > 0) || double.IsNaN(peak.Area)) continue;
+                    double reach = 25 * peak.Fwhm;
+                    int i = LowerBound(x, peak.Position - reach);
+                    for (; i < x.Length && x[i] <= peak.Position + reach; i++)
+                    {
+                        double v = peak.Area * PseudoVoigt(x[i] - peak.Position, peak.Fwhm, peak.Eta);
+                        yc[s][i] += v;
+                        if (curve is not null) curve[i] += v;
+                    }
+                }
+            }
+        }
+        return yc;
+    }
+
+    /// <summary>The reflections of a cell inside the range, for each wavelength, with their intensities (scale 1).</summary>
+    public static List<ReflectionState> Reflections(ExperimentalModel e, CellModel cell, double min, double max)
+    {
+        var found = new List<ReflectionState>();
+        double[] lattice = cell.GetLattice();
+        double[,] g = ReciprocalMetric(lattice, out double volume);
+        if (!(volume > 0)) return found;
+        double k = MonochromatorFactor(e);
+        double[] s1 = [];
+        foreach (var (lambdaNode, ratioNode) in e.Radiations)
+        {
+            double lambda = lambdaNode.GetValue(), ratio = ratioNode.GetValue();
+            if (!(lambda > 0) || ratio == 0) continue;
+            double dMin = lambda / (2 * System.Math.Sin(System.Math.Min(max + 2, 179) * Deg / 2));
+            EnsureHkl(cell, lattice, dMin);
+            foreach (var (h, kk, l, m) in cell.Hkl)
+            {
+                double inv = h * h * g[0, 0] + kk * kk * g[1, 1] + l * l * g[2, 2] + 2 * (h * kk * g[0, 1] + h * l * g[0, 2] + kk * l * g[1, 2]);
+                double d = 1 / System.Math.Sqrt(inv);
+                double sin = lambda / (2 * d);
+                if (sin >= 1) continue;
+                double tt = 2 * System.Math.Asin(sin) / Deg;
+                if (tt < min - 2 || tt > max + 2) continue;
+                double f2 = F2(cell, h, kk, l, 1 / (2 * d));
+                double theta = tt * Deg / 2;
+                double c2 = System.Math.Cos(2 * theta);
+                double lp = (1 + k * c2 * c2) / ((1 + k) * System.Math.Sin(theta) * System.Math.Sin(theta) * System.Math.Cos(theta));
+                found.Add(new ReflectionState(h, kk, l, m, d, tt, f2, ratio * m * f2 * lp / (volume * volume), lambda));
+            }
+        }
+        return found;
+    }
+
+    /// <summary>|F(hkl)|² from the atoms of the cell, each spread over its distinct equivalent positions.</summary>
+    public static double F2(CellModel cell, int h, int k, int l, double s)
+    {
+        double re = 0, im = 0;
+        foreach (AtomModel atom in cell.Atoms)
+        {
+            double u = atom.Uiso?.GetValue() ?? 0;
+            double f = ScatteringFactors.F(atom.Element, s) * atom.Occupancy.GetValue() * System.Math.Exp(-8 * System.Math.PI * System.Math.PI * u * s * s);
+            foreach (double[] p in Positions(cell, atom))
+            {
+                double phase = 2 * System.Math.PI * (h * p[0] + k * p[1] + l * p[2]);
+                re += f * System.Math.Cos(phase);
+                im += f * System.Math.Sin(phase);
+            }
+        }
+        return re * re + im * im;
+    }
+
+    /// <summary>The distinct positions the space group makes of an atom, inside the cell.</summary>
+    public static List<double[]> Positions(CellModel cell, AtomModel atom)
+    {
+        var found = new List<double[]>();
+        double x = atom.X.GetValue(), y = atom.Y.GetValue(), z = atom.Z.GetValue();
+        foreach (SymmetryOperation op in cell.Operations.Operations)
+        {
+            var (a, b, c) = op.ApplyToPointRaw(x, y, z);
+            double[] p = [Wrap(a), Wrap(b), Wrap(c)];
+            if (!found.Any(q => Near(q[0], p[0]) && Near(q[1], p[1]) && Near(q[2], p[2]))) found.Add(p);
+        }
+        return found;
+    }
+
+    private static double Wrap(double v) => v - System.Math.Floor(v);
+
+    private static bool Near(double a, double b)
+    {
+        double d = System.Math.Abs(a - b);
+        return d < 1e-4 || d > 1 - 1e-4;
+    }
+
+    /// <summary>The unique allowed h k l with d at least dMin and their multiplicities (Friedel pairs merged).</summary>
+    private static void EnsureHkl(CellModel cell, double[] lattice, double dMin)
+    {
+        if (cell.Hkl.Count > 0 && cell.HklDMin <= dMin) return;
+        double reachMin = dMin * 0.97;
+        int hm = (int)(lattice[0] / reachMin) + 1, km = (int)(lattice[1] / reachMin) + 1, lm = (int)(lattice[2] / reachMin) + 1;
+        double[,] g = ReciprocalMetric(lattice, out _);
+        var ops = cell.Operations.Operations;
+        var seen = new HashSet<(int, int, int)>();
+        var list = new List<(int, int, int, int)>();
+        for (int h = -hm; h <= hm; h++)
+            for (int k = -km; k <= km; k++)
+                for (int l = -lm; l <= lm; l++)
+                {
+                    if ((h, k, l) == (0, 0, 0) || seen.Contains((h, k, l))) continue;
+                    double inv = h * h * g[0, 0] + k * k * g[1, 1] + l * l * g[2, 2] + 2 * (h * k * g[0, 1] + h * l * g[0, 2] + k * l * g[1, 2]);
+                    if (1 / System.Math.Sqrt(inv) < reachMin) continue;
+                    var orbit = new HashSet<(int, int, int)>();
+                    bool absent = false;
+                    foreach (SymmetryOperation op in ops)
+                    {
+                        // h' = h·R: the reflection the operation's rotation carries h into.
+                        int a = h * op.R(0, 0) + k * op.R(1, 0) + l * op.R(2, 0);
+                        int b = h * op.R(0, 1) + k * op.R(1, 1) + l * op.R(2, 1);
+                        int c = h * op.R(0, 2) + k * op.R(1, 2) + l * op.R(2, 2);
+                        orbit.Add((a, b, c));
+                        orbit.Add((-a, -b, -c));
+                        if ((a, b, c) == (h, k, l))
+                        {
+                            double t = h * op.T(0) + k * op.T(1) + l * op.T(2);
+                            if (System.Math.Abs(t - System.Math.Round(t)) > 1e-6) absent = true;
+                        }
+                    }
+                    seen.UnionWith(orbit);
+                    if (absent) continue;
+                    var best = orbit.Max();
+                    list.Add((best.Item1, best.Item2, best.Item3, orbit.Count));
+                }
+        cell.Hkl = list;
+        cell.HklDMin = reachMin;
+    }
+
+    /// <summary>The reciprocal metric tensor G* of a, b, c, α, β, γ and the cell volume.</summary>
+    public static double[,] ReciprocalMetric(double[] p, out double volume)
+    {
+        double ca = System.Math.Cos(p[3] * Deg), cb = System.Math.Cos(p[4] * Deg), cg = System.Math.Cos(p[5] * Deg);
+        double[,] g =
+        {
+            { p[0] * p[0], p[0] * p[1] * cg, p[0] * p[2] * cb },
+            { p[0] * p[1] * cg, p[1] * p[1], p[1] * p[2] * ca },
+            { p[0] * p[2] * cb, p[1] * p[2] * ca, p[2] * p[2] },
+        };
+        double det = g[0, 0] * (g[1, 1] * g[2, 2] - g[1, 2] * g[2, 1]) - g[0, 1] * (g[1, 0] * g[2, 2] - g[1, 2] * g[2, 0]) + g[0, 2] * (g[1, 0] * g[2, 1] - g[1, 1] * g[2, 0]);
+        volume = det > 0 ? System.Math.Sqrt(det) : double.NaN;
+        var inv = new double[3, 3];
+        for (int i = 0; i < 3; i++)
+            for (int j = 0; j < 3; j++)
+            {
+                int i1 = (j + 1) % 3, i2 = (j + 2) % 3, j1 = (i + 1) % 3, j2 = (i + 2) % 3;
+                inv[i, j] = (g[i1, j1] * g[i2, j2] - g[i1, j2] * g[i2, j1]) / det;
+            }
+        return inv;
+    }
+
+    private static double MonochromatorFactor(ExperimentalModel e)
+    {
+        double c = System.Math.Cos((e.MonochromatorTwoTheta?.GetValue() ?? 0) * Deg);
+        return c * c;
+    }
+
+    /// <summary>FWHM (degrees) and Lorentzian fraction of a psVoigt at 2θ.</summary>
+    private static (double Fwhm, double Eta) Shape(Pelrenia.Math.Nodes.Node[] p, double tt)
+    {
+        if (p.Length == 2) return (p[0].GetValue(), System.Math.Clamp(p[1].GetValue(), 0, 1));
+        if (p.Length < 7) return (0.1, 0.5);
+        double theta = tt * Deg / 2, tan = System.Math.Tan(theta), cos = System.Math.Cos(theta);
+        double h2 = p[0].GetValue() * tan * tan + p[1].GetValue() * tan + p[2].GetValue() + p[3].GetValue() / (cos * cos);
+        double eta = p[4].GetValue() + p[5].GetValue() * tt + p[6].GetValue() * tt * tt;
+        return (System.Math.Sqrt(System.Math.Max(h2, 1e-12)), System.Math.Clamp(eta, 0, 1));
+    }
+
+    /// <summary>The pseudo-Voigt of unit area at a distance dx from its centre.</summary>
+    private static double PseudoVoigt(double dx, double fwhm, double eta)
+    {
+        double q = dx * dx / (fwhm * fwhm);
+        double lorentz = 2 / (System.Math.PI * fwhm) / (1 + 4 * q);
+        double gauss = 2 * System.Math.Sqrt(System.Math.Log(2) / System.Math.PI) / fwhm * System.Math.Exp(-4 * System.Math.Log(2) * q);
+        return eta * lorentz + (1 - eta) * gauss;
+    }
+
+    public static double Background(ExperimentalModel e, double x, double min, double max)
+    {
+        if (e.Chebyshev.Length == 0) return 0;
+        double t = max > min ? 2 * (x - min) / (max - min) - 1 : 0;
+        double t0 = 1, t1 = t, sum = e.Chebyshev[0].GetValue();
+        for (int i = 1; i < e.Chebyshev.Length; i++)
+        {
+            sum += e.Chebyshev[i].GetValue() * t1;
+            (t0, t1) = (t1, 2 * t * t1 - t0);
+        }
+        return sum;
+    }
+
+    public static (double Min, double Max) Range(ExperimentalModel e)
+    {
+        double min = double.PositiveInfinity, max = double.NegativeInfinity;
+        foreach (double[] x in e.X)
+            if (x.Length > 0) { min = System.Math.Min(min, x[0]); max = System.Math.Max(max, x[^1]); }
+        return double.IsInfinity(min) ? (0, 0) : (min, max);
+    }
+
+    private static int LowerBound(double[] x, double value)
+    {
+        int lo = 0, hi = x.Length;
+        while (lo < hi)
+        {
+            int mid = (lo + hi) / 2;
+            if (x[mid] < value) lo = mid + 1; else hi = mid;
+        }
+        return lo;
+    }
+}

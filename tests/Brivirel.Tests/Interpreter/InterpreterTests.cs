@@ -1,0 +1,103 @@
+using System.Globalization;
+using Pelrenia.Interpreter;
+
+namespace Brivirel.Tests.Interpreter;
+
+public sealed class InterpreterTests : IDisposable
+{
+    private const double TrueA = 5.4309, TrueScale = 1000.0;
+    private readonly string folder = Directory.CreateTempSubdirectory("interpreter").FullName;
+
+    public void Dispose() => Directory.Delete(folder, true);
+
+    private static string Inscription(string source, string a, string scale, string background = "1000") => string.Join("\n",
+        "// silicon, Cu Kα1",
+        $"Experimental \"{source}\"",
+        "\tRadiation 1.5406 1",
+        "\tMonochromatorTwoTheta 0",
+        "\tpsVoigt 0 0 0.01 0 0.5 0 0",
+        $"\tChebyshev {background}",
+        source == "truth" ? "\tInterval 20 80 0.02" : "\tZero 0",
+        "\tPhase \"Si\"",
+        $"\t\tScale {scale}",
+        $"\t\tCell \"F d -3 m:2\" {a}",
+        "\t\t\tSi 1/8 1/8 1/8 1 0.005");
+
+    /// <summary>Writes the pattern of the true model, with a counting-sized ripple, as data.xy, through an Interval run.</summary>
+    private async Task WriteDataAsync()
+    {
+        var truth = new global::Pelrenia.Interpreter.Interpreter();
+        truth.SetWorkFolder(folder, "truth");
+        await truth.ExecuteTaskAsync('I', Inscription("truth", TrueA.ToString(CultureInfo.InvariantCulture), TrueScale.ToString(CultureInfo.InvariantCulture)));
+        Assert.Empty(truth.GetErrors());
+        var chart = truth.GetChartData();
+        File.WriteAllLines(Path.Combine(folder, "data.xy"), chart.X[0][0].Select((x, i) =>
+            FormattableString.Invariant($"{x} {chart.Yc[0][0][i] + System.Math.Sqrt(chart.Yc[0][0][i]) * System.Math.Sin(i * 1.7)}")));
+    }
+
+    [Fact]
+    public async Task Interpret_gives_the_allowed_reflections_at_their_d_spacings()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('I', Inscription("data.xy", "5.4309", "1000"));
+        Assert.Empty(interpreter.GetErrors());
+        await interpreter.ExecuteTaskAsync('0');
+        var phase = interpreter.GetResults()!.Experimentals[0].Phases[0];
+        var reflections = phase.Reflections.Select(r => (r.H!.Value, r.K!.Value, r.L!.Value)).ToList();
+        Assert.Contains((1, 1, 1), reflections);
+        Assert.Contains((2, 2, 0), reflections);
+        Assert.DoesNotContain(reflections, r => r is (2, 0, 0) or (1, 1, 0) or (1, 0, 0) or (2, 1, 0));
+        var r111 = phase.Reflections.Single(r => (r.H, r.K, r.L) == (1, 1, 1));
+        Assert.Equal(8, r111.Multiplicity);
+        Assert.Equal(TrueA / System.Math.Sqrt(3), r111.D.Value, 6);
+        Assert.Equal(28.44, r111.TwoTheta.Value, 1);
+        Assert.True(interpreter.GetRwp() < 0.05);
+        Assert.Equal(100, phase.Percentage.Value, 6);
+        Assert.Equal(2.33, phase.Cell.Density.Value, 2);
+    }
+
+    [Fact]
+    public async Task Marathon_refines_a_perturbed_cell_and_scale_back_and_writes_them_into_the_text()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('I', Inscription("data.xy", "@5.428", "@850", "@800"));
+        double before = interpreter.GetRwp();
+        await interpreter.ExecuteTaskAsync('M', null);
+        Assert.Empty(interpreter.GetErrors());
+        Assert.True(interpreter.GetRwp() < before / 5 && interpreter.GetRwp() < 0.05, $"Rwp {before} -> {interpreter.GetRwp()}");
+        await interpreter.ExecuteTaskAsync('0');
+        var phase = interpreter.GetResults()!.Experimentals[0].Phases[0];
+        Assert.Equal(TrueA, phase.Cell.A.Value, 4);
+        Assert.Equal(TrueScale, phase.Scale.Value, 0);
+        string text = interpreter.GetSinText();
+        Assert.Matches(@"Cell ""F d -3 m:2"" @5\.430\d+\{0\.0000\d+\}", text);
+        Assert.Matches(@"Scale @\d+(\.\d+)?\{\d+(\.\d+)?\}", text);
+    }
+
+    [Fact]
+    public async Task An_error_in_the_text_is_reported_with_its_line()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        string text = Inscription("truth", "5.43 5.43", "1").Replace("Chebyshev 1000", "Chebishev 1000");
+        await interpreter.ExecuteTaskAsync('I', text);
+        var errors = interpreter.GetErrors();
+        Assert.Contains(errors, e => e.Line == 6 && e.Code == 1001);
+        Assert.Contains(errors, e => e.Line == 10 && e.Code == 1002 && e.ErrorToString().StartsWith("Line 10 |"));
+        Assert.Empty(interpreter.GetChartData().X);
+    }
+
+    [Fact]
+    public void The_scattering_factors_give_the_electron_count_at_zero_angle()
+    {
+        foreach (string element in ScatteringFactors.Elements)
+        {
+            int z = global::Pelrenia.Objects.Atoms.AtomicWeight.AtomicInfos.First(a => a.Symbol == element).AtomicNumber;
+            Assert.True(System.Math.Abs(ScatteringFactors.F(element, 0) - z) < 0.06, element);
+        }
+    }
+}
