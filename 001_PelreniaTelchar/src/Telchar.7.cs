@@ -1,6 +1,6 @@
 using Pelrenia.Analysis;
 using Pelrenia.Objects;
-using Pelrenia.Services.WaveletPeakDetectionServices;
+using static Pelrenia.Services.WaveletPeakDetectionServices;
 namespace Pelrenia.Telchar;
 
 public sealed partial class Telchar : ITelchar

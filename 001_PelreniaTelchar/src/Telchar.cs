@@ -3,13 +3,12 @@ using BaseLibrary.DependencyInjection;
 using Pelrenia.Analysis;
 using Pelrenia.Objects;
 
-using Pelrenia.Objects.ObjectHandling;
 
 namespace Pelrenia.Telchar
 {
     public sealed partial class Telchar : ITelchar
     {
-        private readonly Interpreter interpreter;
+        private readonly Pelrenia.Interpreter.Interpreter interpreter;
         private readonly IPelreniaTextServices textServices;
 
         /// <summary>
@@ -137,7 +136,7 @@ namespace Pelrenia.Telchar
             // Services resolved from the container take precedence, with local defaults when none
             // are registered.
             spreadAnalyzer = Locator.ConstantContainer.Resolve<IStartingPointSpreadAnalyzer>() ?? new StartingPointSpreadAnalyzer();
-            interpreter = new Interpreter();
+            interpreter = new Pelrenia.Interpreter.Interpreter();
             interpreter.SetFunctionLimitReader(true);
             // Progress from the interpreter is discarded here, and steps are reported through
             // TelcharMessage instead.

@@ -1,4 +1,3 @@
-using Pelrenia.Basic.Progress;
 using Pelrenia.Results;
 
 namespace Pelrenia.Telchar

@@ -2,7 +2,6 @@ using System.Text.RegularExpressions;
 using Pelrenia.ProcessCodeBasic;
 using Pelrenia.Basic;
 using Pelrenia.Crystallography;
-using Pelrenia.Results.Microstructure;
 using Pelrenia.Math;
 using Pelrenia.Objects;
 using Pelrenia.Objects.Crystallography;

@@ -62,5 +62,5 @@ public sealed record TelcharRunOptions(
     /// <summary>
     /// Optional hook receiving the <see cref="Interpreter"/>; null in normal operation.
     /// </summary>
-    public Action<Interpreter>? ConfigureInterpreter { get; init; }
+    public Action<Pelrenia.Interpreter.Interpreter>? ConfigureInterpreter { get; init; }
 }

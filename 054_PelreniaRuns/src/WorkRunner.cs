@@ -3,7 +3,7 @@ using Pelrenia.Analysis;
 using BaseLibrary;
 using Pelrenia.Basic;
 using Pelrenia.Objects;
-using Pelrenia.Objects.Exceptions;
+using Pelrenia.Interpreter;
 using Pelrenia.Results;
 using Pelrenia.Telchar;
 using Pelrenia.Workspace;
@@ -46,8 +46,8 @@ public sealed partial class WorkRunner : IWorkRunner
         this.temperatureStore = temperatureStore ?? new MeasurementTemperatureStore();
         this.temperatureApplier = temperatureApplier ?? new MeasurementTemperatureApplier();
 
-        Interpreter = interpreter ?? new Interpreter();
-        (Interpreter as Interpreter)?.SetFunctionLimitReader(false);
+        Interpreter = interpreter ?? new Pelrenia.Interpreter.Interpreter();
+        (Interpreter as Pelrenia.Interpreter.Interpreter)?.SetFunctionLimitReader(false);
         if (terminal is not null)
             Interpreter.SetProgressNotification(terminal);
         this.telchar = telchar;

@@ -14,8 +14,15 @@ internal sealed class ExperimentalModel
     public Node? MonochromatorTwoTheta;
     public Node[]? Profile;
     public Node[] Chebyshev = [];
+    /// <summary>A power series in 2θ (about the middle of the range when CenteredInMiddle is true).</summary>
+    public Node[] Polynomial = [];
+    public bool PolynomialCentered;
+    /// <summary>A curve sqrt(U tan²θ + V tanθ + W + P/cos²θ) over 2θ, as a Data paragraph fits FWHMs with.</summary>
+    public Node[]? Caglioti;
     public Node? Zero;
     public Node[]? Interval;
+    /// <summary>The file an Interval writes the calculated pattern to (its fourth parameter), or null.</summary>
+    public string? IntervalFile;
     public List<PhaseModel> Phases = [];
     /// <summary>The points, one segment per data file (or one for an Interval).</summary>
     public double[][] X = [], Y = [], Sigma = [];
@@ -29,6 +36,8 @@ internal sealed class PhaseModel
     public Node? Scale;
     public CellModel? Cell;
     public Node[]? Profile;
+    /// <summary>The phase's own source lines; empty: the experimental's.</summary>
+    public List<(Node Lambda, Node Ratio)> Radiations = [];
     public List<(Node TwoTheta, Node Intensity, Node[]? Profile)> Peaks = [];
     /// <summary>The reflections of the last calculation, one list per wavelength (the first is the main line's).</summary>
     public List<ReflectionState> Reflections = [];

@@ -13,15 +13,19 @@ namespace Pelrenia.Interpreter;
 /// the lines indented under an object are its children:
 /// <code>
 /// a = @5.43                              // a variable (@ or ! refined, # or plain fixed)
-/// Experimental "data.xy" ["more.xy"]     // or Data "file": the pattern(s), one segment a file
+/// Experimental "data.xy" ["more.xy"]     // or Data "file": the pattern(s), one segment a file; Simulation: none
 ///     Radiation lambda ratio             // one line per wavelength (Lambda lambda: ratio 1)
 ///     MonochromatorTwoTheta deg          // Lorentz-polarisation
 ///     psVoigt U V W P eta0 eta1 eta2     // FWHM² = U tan²θ + V tanθ + W + P/cos²θ, η = eta0 + eta1·2θ + eta2·(2θ)²
+///     psVoigt U V W P X Y                // Thompson-Cox-Hastings: Lorentzian FWHM = X tanθ + Y/cosθ
 ///     Chebyshev c0 c1 ...                // background
+///     Polynomial c0 c1 ...               // background as a power series (child CenteredInMiddle true)
+///     CagliotiFWHM U V W [P]             // the curve sqrt(U tan²θ + V tanθ + W + P/cos²θ), to fit FWHM data
 ///     Zero z                             // 2θ zero shift
-///     Interval from to step              // the grid when there is no data file
+///     Interval from to step ["out.xy"]   // the grid when there is no data file (the pattern written to out.xy)
 ///     Phase "label"
 ///         Scale s
+///         Radiation lambda ratio         // the phase's own source
 ///         psVoigt ...                    // the phase's own profile
 ///         ReflectionXI twoTheta area     // a single peak (child psVoigt fwhm eta)
 ///         Cell "space group" a [b c angles as the lattice system takes them]
@@ -39,6 +43,7 @@ internal sealed class InscriptionReader
     {
         "Uanis", "Nox", "Circle", "Split", "Filter", "EquatorialDivergence", "AxialDivergence", "AxialDivergenceFull",
         "ReceivingSlitWidth", "TubeTails", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
+        "LorentzWavelength", "PsvoigtWavelength",
     };
 
     private static readonly Regex Marked = new(@"^([@!#])?([-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?)(\{[^}]*\})?$", RegexOptions.Compiled);
@@ -104,6 +109,7 @@ internal sealed class InscriptionReader
             {
                 case "experimental":
                 case "data":
+                case "simulation":
                     ReadExperimental(o);
                     break;
                 case "calculation":
@@ -129,7 +135,7 @@ internal sealed class InscriptionReader
             switch (c.ObjectClass.ToLowerInvariant())
             {
                 case "radiation":
-                    if (Count(c, 1, 2)) e.Radiations.Add((Param(c, 0)!, c.Parameters.Count > 1 ? Param(c, 1)! : new Node(1)));
+                    Radiation(c, e.Radiations);
                     break;
                 case "lambda":
                     if (Count(c, 1, 1)) e.Radiations.Add((Param(c, 0)!, new Node(1)));
@@ -143,11 +149,24 @@ internal sealed class InscriptionReader
                 case "chebyshev":
                     if (Count(c, 1, 40)) e.Chebyshev = Params(c);
                     break;
+                case "polynomial":
+                    if (!Count(c, 1, 40)) break;
+                    e.Polynomial = Params(c);
+                    foreach (ObjectFields k in Classed(c))
+                        if (k.ObjectClass.Equals("CenteredInMiddle", StringComparison.OrdinalIgnoreCase) && Count(k, 1, 1))
+                            e.PolynomialCentered = k.Parameters[0].Value.Equals("true", StringComparison.OrdinalIgnoreCase);
+                        else Unknown(k, c.ObjectClass);
+                    break;
+                case "cagliotifwhm":
+                    if (Count(c, 3, 4)) e.Caglioti = Params(c);
+                    break;
                 case "zero":
                     if (Count(c, 1, 1)) e.Zero = Param(c, 0);
                     break;
                 case "interval":
-                    if (Count(c, 3, 3)) e.Interval = Params(c);
+                    if (!Count(c, 3, 4)) break;
+                    e.Interval = Enumerable.Range(0, 3).Select(i => Param(c, i) ?? new Node(double.NaN)).ToArray();
+                    if (c.Parameters.Count == 4) e.IntervalFile = c.Parameters[3].Value.Trim('"');
                     break;
                 case "phase":
                     e.Phases.Add(ReadPhase(c));
@@ -157,7 +176,9 @@ internal sealed class InscriptionReader
                     break;
             }
         }
-        if (e.Radiations.Count == 0 && e.Phases.Any(p => p.Cell is not null))
+        if (e.Profile is null && e.Phases.Any(p => p.Profile is null && (p.Cell is not null || p.Peaks.Any(k => k.Profile is null))))
+            Alerts.Add(new Error { Code = 2002, Line = o.Line, ObjectClass = o.ObjectClass, MessageError = "No psVoigt is written: the peaks take psVoigt " + string.Join(" ", PatternCalculator.DefaultProfile.Select(v => v.ToString(CultureInfo.InvariantCulture))) + "." });
+        if (e.Radiations.Count == 0 && e.Phases.Any(p => p.Cell is not null && p.Radiations.Count == 0))
             AddError(1010, o.Line, o.ObjectClass, "The paragraph has no Radiation: a Cell needs the wavelength.");
         Experimentals.Add(e);
     }
@@ -174,6 +195,9 @@ internal sealed class InscriptionReader
                     break;
                 case "psvoigt":
                     phase.Profile = Profile(c);
+                    break;
+                case "radiation":
+                    Radiation(c, phase.Radiations);
                     break;
                 case "reflectionxi":
                     if (Count(c, 2, 2))
@@ -291,11 +315,18 @@ internal sealed class InscriptionReader
         }
     }
 
+    private void Radiation(ObjectFields c, List<(Node Lambda, Node Ratio)> radiations)
+    {
+        if (!Count(c, 1, 2)) return;
+        radiations.Add((Param(c, 0)!, c.Parameters.Count > 1 ? Param(c, 1)! : new Node(1)));
+        foreach (ObjectFields k in Classed(c)) Unknown(k, c.ObjectClass);
+    }
+
     private Node[]? Profile(ObjectFields c)
     {
-        if (c.Parameters.Count is not (2 or 7))
+        if (c.Parameters.Count is not (2 or 6 or 7))
         {
-            AddError(1002, c.Line, c.ObjectClass, $"psVoigt takes U V W P eta0 eta1 eta2, or fwhm eta; the line has {c.Parameters.Count} parameter(s).", 7);
+            AddError(1002, c.Line, c.ObjectClass, $"psVoigt takes U V W P eta0 eta1 eta2, U V W P X Y, or fwhm eta; the line has {c.Parameters.Count} parameter(s).", 7);
             return null;
         }
         foreach (ObjectFields k in Classed(c))

@@ -248,7 +248,7 @@ public sealed partial class Interpreter
                     exps.Select(_ => new[] { "Background" }).ToArray());
             if (reflections)
             {
-                var main = exps.Select(e => e.Phases.Select(p => p.Reflections.Where(r => r.Lambda == p.Reflections[0].Lambda).ToArray()).ToArray()).ToArray();
+                var main = exps.Select(e => e.Phases.Select(p => p.Reflections.Where(r => r.Lambda == MainLambda(e, p)).ToArray()).ToArray()).ToArray();
                 double zero(int i) => exps[i].Zero?.GetValue() ?? 0;
                 return PelreniaOptionalChartData.ForReflections(
                     main.Select((e, i) => e.Select(p => p.Select(r => new[] { r.TwoTheta + zero(i), r.D, r.Intensity }).ToArray()).ToArray()).ToArray(),
@@ -315,8 +315,7 @@ public sealed partial class Interpreter
                 {
                     result.Cell = Cell(cell, out mass);
                     result.Z = (int)System.Math.Round(cell.Z?.GetValue() ?? 1);
-                    double firstLambda = phase.Reflections.Count > 0 ? phase.Reflections[0].Lambda : double.NaN;
-                    result.Reflections = phase.Reflections.Where(r => r.Lambda == firstLambda).Select(r => new ResultsReflection
+                    result.Reflections = phase.Reflections.Where(r => r.Lambda == MainLambda(e, phase)).Select(r => new ResultsReflection
                     {
                         H = r.H, K = r.K, L = r.L, Multiplicity = r.Multiplicity, Count = 1, Radiation = r.Lambda,
                         D = new NumberESD(r.D, double.NaN), TwoTheta = new NumberESD(r.TwoTheta, double.NaN),
@@ -347,6 +346,10 @@ public sealed partial class Interpreter
         }
         return main;
     }
+
+    /// <summary>The wavelength of the first source line of a phase (its own, else its experimental's).</summary>
+    private static double MainLambda(ExperimentalModel e, PhaseModel phase) =>
+        (phase.Radiations.Count > 0 ? phase.Radiations : e.Radiations) is { Count: > 0 } lines ? lines[0].Lambda.GetValue() : double.NaN;
 
     private static double Volume(CellModel cell)
     {

@@ -79,6 +79,7 @@ public sealed partial class Interpreter : IInterpreter
             case '1': case '2': case '3': case '4': Evaluate(true); break;
             default: Evaluate(); break;
         }
+        WriteIntervalFiles();
         completed = true;
         Report($"{Name(pass)}: χ² = {chi2.ToString("G6", CultureInfo.InvariantCulture)}, Rwp = {(rwp * 100).ToString("F3", CultureInfo.InvariantCulture)} %");
     }
@@ -86,6 +87,15 @@ public sealed partial class Interpreter : IInterpreter
     private static string Name(char pass) => pass switch { 'S' => "Step", 'W' => "Walk", 'M' => "Marathon", '0' => "Results", _ => "Interpret" };
 
     private void Report(string message) => progress?.Report(new PelreniaProgressArgument { Terminal = message });
+
+    /// <summary>Writes the calculated pattern of each Interval that names a file, into the work folder.</summary>
+    private void WriteIntervalFiles()
+    {
+        for (int i = 0; i < model!.Experimentals.Count; i++)
+            if (model.Experimentals[i] is { IntervalFile: { } file, HasData: false } e && e.X.Length > 0)
+                File.WriteAllLines(folder is null ? file : Path.Combine(folder, file), e.X[0].Select((x, k) =>
+                    x.ToString("R", CultureInfo.InvariantCulture) + " " + yc[i][0][k].ToString("R", CultureInfo.InvariantCulture)));
+    }
 
     /// <summary>Reads the text and its data; false when it has errors.</summary>
     private bool Read(string inscription)

@@ -33,7 +33,7 @@ internal static class PatternCalculator
             var peaks = new List<(double Position, double Area, double Fwhm, double Eta)>();
             phase.Reflections.Clear();
             if (phase.Cell is { } cell)
-                foreach (ReflectionState r in Reflections(e, cell, min, max))
+                foreach (ReflectionState r in Reflections(e, cell, min, max, phase.Radiations.Count > 0 ? phase.Radiations : null))
                 {
                     phase.Reflections.Add(r with { Intensity = r.Intensity * scale });
                     (double fwhm, double eta) = Shape(profile, r.TwoTheta);
@@ -67,7 +67,8 @@ internal static class PatternCalculator
     }
 
     /// <summary>The reflections of a cell inside the range, for each wavelength, with their intensities (scale 1).</summary>
-    public static List<ReflectionState> Reflections(ExperimentalModel e, CellModel cell, double min, double max)
+    public static List<ReflectionState> Reflections(ExperimentalModel e, CellModel cell, double min, double max,
+        List<(Pelrenia.Math.Nodes.Node Lambda, Pelrenia.Math.Nodes.Node Ratio)>? radiations = null)
     {
         var found = new List<ReflectionState>();
         double[] lattice = cell.GetLattice();
@@ -75,7 +76,7 @@ internal static class PatternCalculator
         if (!(volume > 0)) return found;
         double k = MonochromatorFactor(e);
         double[] s1 = [];
-        foreach (var (lambdaNode, ratioNode) in e.Radiations)
+        foreach (var (lambdaNode, ratioNode) in radiations ?? e.Radiations)
         {
             double lambda = lambdaNode.GetValue(), ratio = ratioNode.GetValue();
             if (!(lambda > 0) || ratio == 0) continue;
@@ -96,6 +97,7 @@ internal static class PatternCalculator
                 found.Add(new ReflectionState(h, kk, l, m, d, tt, f2, ratio * m * f2 * lp / (volume * volume), lambda));
             }
         }
+        found.Sort((a, b) => a.TwoTheta.CompareTo(b.TwoTheta));
         return found;
     }
 
@@ -209,15 +211,27 @@ internal static class PatternCalculator
         return c * c;
     }
 
-    /// <summary>FWHM (degrees) and Lorentzian fraction of a psVoigt at 2θ.</summary>
-    private static (double Fwhm, double Eta) Shape(Pelrenia.Math.Nodes.Node[] p, double tt)
+    /// <summary>The psVoigt the language takes when a phase and its experimental write none (the seed the program writes).</summary>
+    internal static readonly double[] DefaultProfile = [0.0001, 0, 0.02, 0, 0.5, 0, 0];
+
+    /// <summary>
+    /// FWHM (degrees) and Lorentzian fraction of a psVoigt at 2θ: fwhm eta; U V W P X Y (Thompson-Cox-Hastings,
+    /// Gaussian H² = U tan²θ + V tanθ + W + P/cos²θ, Lorentzian H = X tanθ + Y/cosθ); or U V W P eta0 eta1 eta2.
+    /// </summary>
+    private static (double Fwhm, double Eta) Shape(Pelrenia.Math.Nodes.Node[] nodes, double tt)
     {
-        if (p.Length == 2) return (p[0].GetValue(), System.Math.Clamp(p[1].GetValue(), 0, 1));
-        if (p.Length < 7) return (0.1, 0.5);
+        double[] p = nodes.Length == 0 ? DefaultProfile : nodes.Select(n => n.GetValue()).ToArray();
+        if (p.Length == 2) return (p[0], System.Math.Clamp(p[1], 0, 1));
         double theta = tt * Deg / 2, tan = System.Math.Tan(theta), cos = System.Math.Cos(theta);
-        double h2 = p[0].GetValue() * tan * tan + p[1].GetValue() * tan + p[2].GetValue() + p[3].GetValue() / (cos * cos);
-        double eta = p[4].GetValue() + p[5].GetValue() * tt + p[6].GetValue() * tt * tt;
-        return (System.Math.Sqrt(System.Math.Max(h2, 1e-12)), System.Math.Clamp(eta, 0, 1));
+        double h2 = p[0] * tan * tan + p[1] * tan + p[2] + p[3] / (cos * cos);
+        double hg = System.Math.Sqrt(System.Math.Max(h2, 1e-12));
+        if (p.Length == 7)
+            return (hg, System.Math.Clamp(p[4] + p[5] * tt + p[6] * tt * tt, 0, 1));
+        double hl = System.Math.Max(p[4] * tan + p[5] / cos, 0);
+        double h = System.Math.Pow(System.Math.Pow(hg, 5) + 2.69269 * System.Math.Pow(hg, 4) * hl + 2.42843 * System.Math.Pow(hg, 3) * hl * hl
+            + 4.47163 * hg * hg * System.Math.Pow(hl, 3) + 0.07842 * hg * System.Math.Pow(hl, 4) + System.Math.Pow(hl, 5), 0.2);
+        double q = hl / h;
+        return (h, System.Math.Clamp(1.36603 * q - 0.47719 * q * q + 0.11116 * q * q * q, 0, 1));
     }
 
     /// <summary>The pseudo-Voigt of unit area at a distance dx from its centre.</summary>
@@ -229,15 +243,32 @@ internal static class PatternCalculator
         return eta * lorentz + (1 - eta) * gauss;
     }
 
+    /// <summary>The Chebyshev and Polynomial backgrounds and the CagliotiFWHM curve at x.</summary>
     public static double Background(ExperimentalModel e, double x, double min, double max)
     {
-        if (e.Chebyshev.Length == 0) return 0;
-        double t = max > min ? 2 * (x - min) / (max - min) - 1 : 0;
-        double t0 = 1, t1 = t, sum = e.Chebyshev[0].GetValue();
-        for (int i = 1; i < e.Chebyshev.Length; i++)
+        double sum = 0;
+        if (e.Chebyshev.Length > 0)
         {
-            sum += e.Chebyshev[i].GetValue() * t1;
-            (t0, t1) = (t1, 2 * t * t1 - t0);
+            double t = max > min ? 2 * (x - min) / (max - min) - 1 : 0;
+            double t0 = 1, t1 = t;
+            sum += e.Chebyshev[0].GetValue();
+            for (int i = 1; i < e.Chebyshev.Length; i++)
+            {
+                sum += e.Chebyshev[i].GetValue() * t1;
+                (t0, t1) = (t1, 2 * t * t1 - t0);
+            }
+        }
+        double u = e.PolynomialCentered ? x - (min + max) / 2 : x, power = 1;
+        foreach (Pelrenia.Math.Nodes.Node c in e.Polynomial)
+        {
+            sum += c.GetValue() * power;
+            power *= u;
+        }
+        if (e.Caglioti is { } k)
+        {
+            double theta = x * Deg / 2, tan = System.Math.Tan(theta), cos = System.Math.Cos(theta);
+            double h2 = k[0].GetValue() * tan * tan + k[1].GetValue() * tan + k[2].GetValue() + (k.Length > 3 ? k[3].GetValue() / (cos * cos) : 0);
+            sum += System.Math.Sqrt(System.Math.Max(h2, 0));
         }
         return sum;
     }

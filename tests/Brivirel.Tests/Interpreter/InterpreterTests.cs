@@ -92,6 +92,33 @@ public sealed class InterpreterTests : IDisposable
     }
 
     [Fact]
+    public async Task The_simulator_profile_fit_and_fwhm_texts_are_read_and_computed()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('I', "Experimental \"simulator\"\n\tRadiation 1.540562 1\n\tRadiation 1.544390 0.5\n\tMonochromatorTwoTheta 0\n"
+            + "\tpsVoigt 0.0001 0 0.02 0 0.5 0 0\n\tChebyshev 0\n\tInterval 10.0 90.0 0.02\n\tPhase \"Simulator\"\n\t\tScale 1.0\n\t\t// Iron\n"
+            + "\t\tCell \"I m -3 m\" 2.8665\n\t\t\tZ 2\n\t\t\tFe 0 0 0 1 0.003\n");
+        Assert.Empty(interpreter.GetErrors());
+        await interpreter.ExecuteTaskAsync('3');
+        var ticks = interpreter.GetOptionalChartData(reflections: true);
+        Assert.Equal(["110", "200", "211"], ticks.ReflectionMillers[0][0].Select(m => $"{m[0]}{m[1]}{m[2]}"));
+
+        await interpreter.ExecuteTaskAsync('I', "Experimental \"none\"\n\tRadiation 1.5406 1\n\tCircle 0 0 0\n\tChebyshev 50.0\n\tInterval 10 90 0.02 \"fit.xy\"\n"
+            + "\tPhase \"Profile Fit\"\n\t\tReflectionXI 28.4 1000.0\n\t\t\tpsVoigt 0.1 0.5\n\t\t\t\tSplit 0\n");
+        Assert.Empty(interpreter.GetErrors());
+        Assert.Equal([3, 9], interpreter.GetAlerts().Select(a => a.Line));
+        var written = File.ReadAllLines(Path.Combine(folder, "fit.xy"));
+        Assert.Equal(4001, written.Length);
+        Assert.Equal(28.4, double.Parse(written[920].Split(' ')[0], CultureInfo.InvariantCulture), 9);
+        Assert.Equal(50 + 1000 * (0.5 * 2 / (System.Math.PI * 0.1) + 0.5 * 2 * System.Math.Sqrt(System.Math.Log(2) / System.Math.PI) / 0.1),
+            double.Parse(written[920].Split(' ')[1], CultureInfo.InvariantCulture), 6);
+
+        await interpreter.ExecuteTaskAsync('I', "Data \"fit.xy\"\n\tCagliotiFWHM 0.01 0 0.02 0\n");
+        Assert.Empty(interpreter.GetErrors());
+    }
+
+    [Fact]
     public void The_scattering_factors_give_the_electron_count_at_zero_angle()
     {
         foreach (string element in ScatteringFactors.Elements)
