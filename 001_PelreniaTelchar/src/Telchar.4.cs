@@ -278,7 +278,7 @@ namespace Pelrenia.Telchar
             double[] allX = FlattenAll(chartData.X);
             double[] allY = FlattenAll(chartData.Y);
             double[] allYc = FlattenAll(chartData.Yc);
-            int n = Math.Min(allX.Length, Math.Min(allY.Length, allYc.Length));
+            int n = System.Math.Min(allX.Length, System.Math.Min(allY.Length, allYc.Length));
             // Fewer than 8 points is too few for peak detection and residual analysis, so no
             // asymmetry is reported.
             if (n < 8)
@@ -337,7 +337,7 @@ namespace Pelrenia.Telchar
 
             // Example: SSR 1200 and reduced χ² 1.5 give 800 degrees of freedom. With 40 refined
             // parameters that is 840 points.
-            return (int)Math.Round(ssr / reducedChi2) + TelcharTextTools.CountRefined(textServices, text);
+            return (int)System.Math.Round(ssr / reducedChi2) + TelcharTextTools.CountRefined(textServices, text);
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ public sealed partial class Telchar : ITelchar
         // The χ² band for calling a parameter start-dependent is 4 reduced-χ² units spread over
         // the degrees of freedom; with 200 degrees of freedom it is 0.02, or 2% of the best. Zero
         // or negative degrees of freedom count as one.
-        var spreadTolerance = 4d / Math.Max(1, degreesOfFreedom);
+        var spreadTolerance = 4d / System.Math.Max(1, degreesOfFreedom);
 
         p?.Report(TelcharMessage.Phase("Restart", Invariant($"{count} restart(s) from the final state, refined parameters perturbed by up to {restartPerturbation.EsdMultiple:0.###} esd (seed 0x{restartPerturbation.SeedFor(1):X})"), true));
 
@@ -168,7 +168,7 @@ public sealed partial class Telchar : ITelchar
             var lines = perturbed.Split('\n');
             // Only lines that differ from the final text count as edited, and lines past the
             // shorter of the two texts are never considered.
-            var edited = new HashSet<int>(Enumerable.Range(0, Math.Min(lines.Length, finalLines.Length)).Where(l => lines[l] != finalLines[l]));
+            var edited = new HashSet<int>(Enumerable.Range(0, System.Math.Min(lines.Length, finalLines.Length)).Where(l => lines[l] != finalLines[l]));
             // Errors report 1-based lines, so they are shifted to 0-based before being matched
             // against the edited set.
             var failing = Errors.Select(e => e.Line - 1).Distinct().Where(edited.Contains).ToList();

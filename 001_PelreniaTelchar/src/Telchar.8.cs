@@ -397,10 +397,10 @@ public sealed partial class Telchar : ITelchar
         }
 
         // nearest refined parameters first: a hidden coupling is most likely on neighbouring lines
-        others.Sort((a, b) => Math.Abs(a.Item1 - seedLine).CompareTo(Math.Abs(b.Item1 - seedLine)));
+        others.Sort((a, b) => System.Math.Abs(a.Item1 - seedLine).CompareTo(System.Math.Abs(b.Item1 - seedLine)));
         var probes = new List<(int, int)> { seed };
         probes.AddRange(others);
-        int probeCount = Math.Min(probes.Count, MaxAblationProbes);
+        int probeCount = System.Math.Min(probes.Count, MaxAblationProbes);
         for (int probe = 0; probe < probeCount; probe++)
         {
             cancellationToken.ThrowIfCancellationRequested();

@@ -522,7 +522,7 @@ namespace Pelrenia.Telchar
         internal static string DescribeReleaseLine(int parameterIndex, string entryKeyword, int line, double derivative, int refinedCount, int estimate, double chi2, bool fixedByRecovery)
         {
             return FormattableString.Invariant(
-                $"freed parameter {parameterIndex} of '{entryKeyword}' (line {line}) [worst-fit criterion {Math.Abs(derivative):G4}]{(fixedByRecovery ? "; the function-limit recovery then fixed it as a literal" : string.Empty)} | {refinedCount} of ~{estimate} parameter(s) (χ²={chi2:0.###})");
+                $"freed parameter {parameterIndex} of '{entryKeyword}' (line {line}) [worst-fit criterion {System.Math.Abs(derivative):G4}]{(fixedByRecovery ? "; the function-limit recovery then fixed it as a literal" : string.Empty)} | {refinedCount} of ~{estimate} parameter(s) (χ²={chi2:0.###})");
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ internal static class TelcharCorrectionOrder
 
             // The SSR left without this contribution, relative to the joint fit's, as a
             // square-root ratio.
-            double magnitude = withoutFailed ? double.PositiveInfinity : Math.Sqrt(Math.Max(c.SsrWithout, 0.0) / ssrJoint);
+            double magnitude = withoutFailed ? double.PositiveInfinity : System.Math.Sqrt(System.Math.Max(c.SsrWithout, 0.0) / ssrJoint);
 
             // Relative χ² gain of the joint fit over the state without this contribution; a
             // failed state without it counts as a full gain.
@@ -135,6 +135,6 @@ internal static class TelcharCorrectionOrder
     {
         // The floor of two keeps the charge positive, since 0 or 1 points would give ln n ≤ 0.
         // With 1000 points each parameter costs about 6.91.
-        return deltaChi2 - parameterCount * Math.Log(Math.Max(points, 2));
+        return deltaChi2 - parameterCount * System.Math.Log(System.Math.Max(points, 2));
     }
 }

@@ -325,7 +325,7 @@ internal static class TelcharPreferredOrientationTools
 
 		// The shortest of the three arrays sets the range, so unequal lengths never index past any
 		// of them.
-		var n = Math.Min(x.Length, Math.Min(y.Length, yc.Length));
+		var n = System.Math.Min(x.Length, System.Math.Min(y.Length, yc.Length));
 		if (n < 3) return misfits;
 
 		var phaseIndex = 0;
@@ -356,12 +356,12 @@ internal static class TelcharPreferredOrientationTools
 
 					// Example: residual 30 over modelled 100 gives z = 30/√100 = 3 and a relative
 					// miss of 0.3; both thresholds must be met.
-					var signedSigma = signed.Residual / Math.Sqrt(signed.Modelled);
+					var signedSigma = signed.Residual / System.Math.Sqrt(signed.Modelled);
 					var signedRelative = signed.Residual / signed.Modelled;
-					if (Math.Abs(signedSigma) < sigmaThreshold) continue;
-					if (Math.Abs(signedRelative) < relativeThreshold) continue;
+					if (System.Math.Abs(signedSigma) < sigmaThreshold) continue;
+					if (System.Math.Abs(signedRelative) < relativeThreshold) continue;
 
-					var absolute = Math.Abs(signedSigma);
+					var absolute = System.Math.Abs(signedSigma);
 					pooled += absolute;
 
 					// Strictly greater, so ties keep the earlier peak. A phase is kept only when
@@ -371,8 +371,8 @@ internal static class TelcharPreferredOrientationTools
 						worstAbs = absolute;
 						worstPosition = peak[0];
 					}
-					if (Math.Abs(signedRelative) > worstSigmaAbsolute)
-						worstSigmaAbsolute = Math.Abs(signedRelative);
+					if (System.Math.Abs(signedRelative) > worstSigmaAbsolute)
+						worstSigmaAbsolute = System.Math.Abs(signedRelative);
 					// A relative miss of exactly 0 counts as negative; it can pass the filters
 					// only when relativeThreshold is not positive.
 					if (signedRelative > 0) sawPositive = true;

@@ -283,7 +283,7 @@ namespace Pelrenia.Telchar
             foreach (ParameterSpan ps in services.EnumerateParameterSpans(ref sin)) {
                 // The count is the highest span order plus one. Gaps in the orders still count as
                 // parameters: orders 0 and 3 give a count of 4.
-                counts[ps.Line] = Math.Max(counts.TryGetValue(ps.Line, out int c) ? c : 0, ps.Order + 1);
+                counts[ps.Line] = System.Math.Max(counts.TryGetValue(ps.Line, out int c) ? c : 0, ps.Order + 1);
             }
 
             // Count from enumerated number tokens (covers bare data values that have no
@@ -476,7 +476,7 @@ namespace Pelrenia.Telchar
                 if (v.Index >= 0 && v.Index < n && v.Length > 0) {
                     // The excluded range is inclusive and clipped to the text, matching
                     // IsInExcludedRange's inclusive test.
-                    excluded.Add((v.Index, Math.Min(v.Index + v.Length - 1, n - 1)));
+                    excluded.Add((v.Index, System.Math.Min(v.Index + v.Length - 1, n - 1)));
                 }
                 if (!TryLocateExplicitValue(services, sin, v, out int start, out int end)) {
                     continue;
@@ -502,7 +502,7 @@ namespace Pelrenia.Telchar
                 return false; // equation variables resolve elsewhere; never adjustable as a value
             }
 
-            int rangeEnd = Math.Min(v.Index + v.Length - 1, n - 1);
+            int rangeEnd = System.Math.Min(v.Index + v.Length - 1, n - 1);
             // Only the first '=' from the declaration start counts, and it must fall inside the
             // declaration's own range.
             int eq = sin.IndexOf('=', v.Index);
@@ -786,7 +786,7 @@ namespace Pelrenia.Telchar
             }
             // The first slot is always kept. For example, five tokens with removeCount 3 keep
             // tokens 0 and 1, and the span from after token 1 to the end of token 4 becomes " 0".
-            int first = Math.Max(1, onLine.Count - removeCount);
+            int first = System.Math.Max(1, onLine.Count - removeCount);
             if (first >= onLine.Count) {
                 // Reached only when onLine.Count - removeCount < 1 and onLine.Count is 1, which
                 // the check above already returns on. This check is a guard.
@@ -1102,7 +1102,7 @@ namespace Pelrenia.Telchar
             }
             // For example, 2.0 moves by 0.1, while 0.001 moves by the 1e-4 floor, since 5% would
             // be only 5e-5.
-            double step = Math.Max(Math.Abs(value) * 0.05, 1e-4); // 5 percent of the value, at least 1e-4
+            double step = System.Math.Max(System.Math.Abs(value) * 0.05, 1e-4); // 5 percent of the value, at least 1e-4
             return action switch {
                 ParameterProblemAction.NudgeDown => value - step,
                 ParameterProblemAction.NudgeUp => value + step,

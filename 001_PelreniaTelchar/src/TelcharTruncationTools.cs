@@ -144,7 +144,7 @@ namespace Pelrenia.Telchar
         {
             if (reference == null || less == null) return 0.0;
 
-            int len = Math.Min(reference.Length, less.Length);
+            int len = System.Math.Min(reference.Length, less.Length);
             // Starting at 0 means points where less exceeds reference never count, and the result
             // is never negative.
             double worst = 0.0;
@@ -258,8 +258,8 @@ namespace Pelrenia.Telchar
             // The change is measured against the larger magnitude: moving 0.001 to 0.0006 is
             // 0.0004 / 0.001 = 0.4. A change below minRelativeChange, two zero values or a NaN
             // target give None with the current value.
-            double scale = Math.Max(Math.Abs(current), Math.Abs(target));
-            bool changes = scale > 0.0 && Math.Abs(current - target) / scale >= minRelativeChange;
+            double scale = System.Math.Max(System.Math.Abs(current), System.Math.Abs(target));
+            bool changes = scale > 0.0 && System.Math.Abs(current - target) / scale >= minRelativeChange;
             return changes
                 ? new KnobDecision(direction, target)
                 : new KnobDecision(TruncationDirection.None, current);
@@ -280,8 +280,8 @@ namespace Pelrenia.Telchar
             // q is clamped to [0, 1], and the value is interpolated linearly between neighbours.
             // For example, four points with q 0.25 sit at position 0.75.
             double position = Clamp(q, 0.0, 1.0) * (sorted.Length - 1);
-            int lower = (int)Math.Floor(position);
-            int upper = (int)Math.Ceiling(position);
+            int lower = (int)System.Math.Floor(position);
+            int upper = (int)System.Math.Ceiling(position);
             double fraction = position - lower;
             return sorted[lower] + (sorted[upper] - sorted[lower]) * fraction;
         }

@@ -170,7 +170,7 @@ public sealed partial class WorkRunner : IWorkRunner
         int residualErrors = errors.Count - (Interpreter.HasPostCalculationExceptionError() && errors.Count > 0 ? 1 : 0);
         var stage = internalExceptions == 0
             ? WorkRunExceptionStage.None
-            : completed ? WorkRunExceptionStage.PostCalculation : WorkRunExceptionStage.Solver;
+            : completed ? WorkRunExceptionStage.AfterCalculation : WorkRunExceptionStage.Calculation;
 
         bool experimentalChanged = Interpreter.IsExperimentalChanged();
         var run = Interpreter.GetLastRunInfo();
@@ -260,16 +260,16 @@ public sealed partial class WorkRunner : IWorkRunner
                 return resultsCache;
 
             // Errors are checked again because the interpreter state may have changed since the
-            // flag was set; an empty outcome marked as cached is returned instead of running the
+            // flag was set; an empty outcome marked unavailable is returned instead of running the
             // pass.
             if (!resultsPossible || Interpreter.GetErrors().Count != 0)
-                return new WorkResultsOutcome(null, [], Cached: true);
+                return new WorkResultsOutcome(null, [], Unavailable: true);
 
             var (results, exceptions) = await RunResultsPassAsync().ConfigureAwait(false);
             // A switch made during the results pass would otherwise cache results of the old work
             // under the new one; the uncached empty answer lets the caller ask again.
             if (HasPendingWork)
-                return new WorkResultsOutcome(null, [], Cached: true);
+                return new WorkResultsOutcome(null, [], Unavailable: true);
 
             resultsCache = new WorkResultsOutcome(results, exceptions, false);
             return resultsCache;

@@ -20,6 +20,8 @@ internal sealed class ExperimentalModel
     /// <summary>A curve sqrt(U tan²θ + V tanθ + W + P/cos²θ) over 2θ, as a Data paragraph fits FWHMs with.</summary>
     public Node[]? Caglioti;
     public Node? Zero;
+    /// <summary>The measurement temperature (K) the Temperature object declares.</summary>
+    public Node? Temperature;
     public Node[]? Interval;
     /// <summary>The file an Interval writes the calculated pattern to (its fourth parameter), or null.</summary>
     public string? IntervalFile;
@@ -95,6 +97,9 @@ internal sealed class AtomModel
     public int Line;
     public Node X = null!, Y = null!, Z = null!, Occupancy = null!;
     public Node? Uiso;
+    /// <summary>U11 U22 U33 U12 U13 U23 (Å²); null for an isotropic atom.</summary>
+    public Node[]? Uanis;
+    public int UanisLine;
 }
 
 /// <summary>A reflection as the last calculation placed it.</summary>
@@ -102,6 +107,9 @@ internal sealed record ReflectionState(int H, int K, int L, int Multiplicity, do
 
 /// <summary>A restraint of the Calculation paragraph: ((expression - target) / sigma)².</summary>
 internal sealed record RestraintModel(Node Expression, Node Target, Node Sigma, string Label, int Line);
+
+/// <summary>A parameter with a physical range: where it stands (line 1-based, its order among the line's parameters).</summary>
+internal sealed record RangeCheck(Node Node, string ObjectClass, int Line, int Index, double Min, double Max, string What);
 
 /// <summary>A marked number of the text that the refinement may change: where it stands, to write it back.</summary>
 internal sealed record NumberSlot(Variable Variable, int Line, int Column, int Length, char Marker);

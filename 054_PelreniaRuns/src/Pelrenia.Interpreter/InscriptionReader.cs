@@ -22,6 +22,7 @@ namespace Pelrenia.Interpreter;
 ///     Polynomial c0 c1 ...               // background as a power series (child CenteredInMiddle true)
 ///     CagliotiFWHM U V W [P]             // the curve sqrt(U tan²θ + V tanθ + W + P/cos²θ), to fit FWHM data
 ///     Zero z                             // 2θ zero shift
+///     Temperature kelvin                 // the measurement temperature
 ///     Interval from to step ["out.xy"]   // the grid when there is no data file (the pattern written to out.xy)
 ///     Phase "label"
 ///         Scale s
@@ -31,17 +32,21 @@ namespace Pelrenia.Interpreter;
 ///         Cell "space group" a [b c angles as the lattice system takes them]
 ///             Z n
 ///             Element ["label"] x y z occupancy [Uiso]
+///                 Uanis U11 U22 U33 U12 U13 U23
+///             Site ["label"] x y z occupancy [Uiso]   // one position shared by the elements under it
+///                 Element fraction                     // e.g. Fe (fFe = 0.6), then Mg (1 - fFe)
 /// Calculation
 ///     Cycles n | Tolerance t | Restraint expression target sigma [label] | (other settings)
 /// </code>
-/// Parameters are numbers, variable names or expressions; an esd written in braces after a number is skipped.
+/// Parameters are numbers, variable names or expressions; an esd written in braces after a number is skipped;
+/// <c>(name = value)</c> declares a variable where it stands.
 /// </summary>
 internal sealed class InscriptionReader
 {
     /// <summary>Objects of the language this engine reads but does not compute; each one found gives an alert.</summary>
     private static readonly HashSet<string> NotComputed = new(StringComparer.OrdinalIgnoreCase)
     {
-        "Uanis", "Nox", "Circle", "Split", "Filter", "EquatorialDivergence", "AxialDivergence", "AxialDivergenceFull",
+        "Nox", "Circle", "Split", "Filter", "EquatorialDivergence", "AxialDivergence", "AxialDivergenceFull",
         "ReceivingSlitWidth", "TubeTails", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
         "LorentzWavelength", "PsvoigtWavelength",
     };
@@ -49,6 +54,8 @@ internal sealed class InscriptionReader
     private static readonly Regex Marked = new(@"^([@!#])?([-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?)(\{[^}]*\})?$", RegexOptions.Compiled);
 
     private readonly Pools pools = new();
+    private readonly Dictionary<string, Variable> implicitVariables = new(StringComparer.Ordinal);
+    private static readonly Regex Implicit = new(@"^\(\s*([A-Za-z_]\w*)\s*=\s*(.+?)\s*\)$", RegexOptions.Compiled);
     private readonly string[] lines;
     private readonly int[] cursor;
     private int anonymousKey = 100000;
@@ -58,6 +65,9 @@ internal sealed class InscriptionReader
     public List<ExperimentalModel> Experimentals { get; } = [];
     public List<RestraintModel> Restraints { get; } = [];
     public List<NumberSlot> Slots { get; } = [];
+    public List<RangeCheck> Checks { get; } = [];
+    /// <summary>The offset in the text where each line starts.</summary>
+    public int[] LineStarts { get; }
     public List<(Variable Variable, double? Min, double? Max)> Limits { get; } = [];
     public int Cycles { get; private set; } = 15;
     public double Tolerance { get; private set; } = 1e-9;
@@ -68,6 +78,13 @@ internal sealed class InscriptionReader
     {
         lines = text.Split(["\r\n", "\n", "\r"], StringSplitOptions.None);
         cursor = new int[lines.Length + 1];
+        LineStarts = new int[lines.Length];
+        for (int i = 0, offset = 0; i < lines.Length; i++)
+        {
+            LineStarts[i] = offset;
+            offset += lines[i].Length;
+            if (offset < text.Length) offset += text[offset] == '\r' && offset + 1 < text.Length && text[offset + 1] == '\n' ? 2 : 1;
+        }
     }
 
     public void Read(string text)
@@ -103,6 +120,7 @@ internal sealed class InscriptionReader
             }
         }
 
+        ReadImplicitVariables(ref key);
         foreach (ObjectFields o in services.GetObjects(ref text, pools).Where(o => o.ObjectClass is not null))
         {
             switch (o.ObjectClass.ToLowerInvariant())
@@ -122,6 +140,33 @@ internal sealed class InscriptionReader
         }
         if (Errors.Count == 0 && Experimentals.Count == 0)
             AddError(1008, 0, string.Empty, "The text has no Experimental paragraph.");
+    }
+
+    /// <summary>
+    /// The variables a parameter declares where it stands, <c>(name = value)</c>, in text order, so a later
+    /// parameter may name them (<c>Fe (fFe = 0.6)</c> then <c>Mg (1 - fFe)</c>).
+    /// </summary>
+    private void ReadImplicitVariables(ref int key)
+    {
+        for (int i = 0; i < lines.Length; i++)
+        {
+            string line = lines[i];
+            int comment = line.IndexOf("//", StringComparison.Ordinal);
+            string content = comment < 0 ? line : line[..comment];
+            foreach (Match m in Regex.Matches(content, @"\(\s*([A-Za-z_]\w*)\s*=\s*([^()]+?)\s*\)"))
+            {
+                string identifier = m.Groups[1].Value, value = m.Groups[2].Value;
+                if (implicitVariables.ContainsKey(identifier)) continue;
+                Variable? variable;
+                if (Marked.IsMatch(value))
+                    variable = NumberVariable(identifier, value, i + 1, m.Groups[2].Index, out _);
+                else
+                    variable = Expression(value, i + 1, 0, identifier) is { } expression ? new Variable(identifier, expression) : null;
+                if (variable is null) continue;
+                variable.SetIndexPool(key++);
+                if (pools.VariablesTryAdd(variable)) implicitVariables[identifier] = variable;
+            }
+        }
     }
 
     private void ReadExperimental(ObjectFields o)
@@ -160,6 +205,9 @@ internal sealed class InscriptionReader
                 case "cagliotifwhm":
                     if (Count(c, 3, 4)) e.Caglioti = Params(c);
                     break;
+                case "temperature":
+                    if (Count(c, 1, 1)) e.Temperature = Param(c, 0);
+                    break;
                 case "zero":
                     if (Count(c, 1, 1)) e.Zero = Param(c, 0);
                     break;
@@ -191,7 +239,7 @@ internal sealed class InscriptionReader
             switch (c.ObjectClass.ToLowerInvariant())
             {
                 case "scale":
-                    if (Count(c, 1, 1)) phase.Scale = Param(c, 0);
+                    if (Count(c, 1, 1)) phase.Scale = Checked(Param(c, 0), c, 0, 0, double.PositiveInfinity, "scale");
                     break;
                 case "psvoigt":
                     phase.Profile = Profile(c);
@@ -240,7 +288,9 @@ internal sealed class InscriptionReader
             AddError(1002, o.Line, o.ObjectClass, $"A {sg.Lattice} cell takes {count} lattice parameter(s); the line has {o.Parameters.Count - 1}.", count);
             return null;
         }
-        cell.Parameters = Enumerable.Range(1, count).Select(i => Param(o, i)!).ToArray();
+        cell.Parameters = Enumerable.Range(1, count).Select(i => Checked(Param(o, i), o, i, 1e-6,
+            i <= System.Math.Min(count, 3) && !(sg.Lattice == Symbols.Lattice.Rhombohedral && i == 2) && !(sg.Lattice == Symbols.Lattice.Monoclinic && i == 4) ? double.PositiveInfinity : 180,
+            "lattice parameter")!).ToArray();
         foreach (ObjectFields c in Classed(o))
         {
             if (c.ObjectClass.Equals("Z", StringComparison.OrdinalIgnoreCase))
@@ -248,37 +298,89 @@ internal sealed class InscriptionReader
                 if (Count(c, 1, 1)) cell.Z = Param(c, 0);
                 continue;
             }
-            string element = ElementOf(c.ObjectClass);
-            if (element.Length == 0)
+            if (c.ObjectClass.Equals("Site", StringComparison.OrdinalIgnoreCase))
             {
-                Unknown(c, o.ObjectClass);
+                ReadSite(c, cell);
                 continue;
             }
-            if (!ScatteringFactors.Has(element))
-            {
-                AddError(1006, c.Line, c.ObjectClass, $"No X-ray scattering factor for the element {element}.");
-                continue;
-            }
-            int first = c.Parameters.Count > 0 && c.Parameters[0].Type == NodeType.Text ? 1 : 0;
-            int n = c.Parameters.Count - first;
-            if (n is < 4 or > 5)
-            {
-                AddError(1002, c.Line, c.ObjectClass, $"An atom takes x y z occupancy [Uiso]; the line has {n} parameter(s).", 5);
-                continue;
-            }
+            string element = Element(c);
+            if (element.Length == 0) continue;
+            if (Position(c) is not { } position) continue;
             var atom = new AtomModel
             {
-                Element = element, Line = c.Line,
-                Label = first == 1 ? c.Parameters[0].Value.Trim('"') : c.ObjectClass,
-                X = Param(c, first)!, Y = Param(c, first + 1)!, Z = Param(c, first + 2)!, Occupancy = Param(c, first + 3)!,
-                Uiso = n == 5 ? Param(c, first + 4) : null,
+                Element = element, Line = c.Line, Label = position.Label ?? c.ObjectClass,
+                X = position.X, Y = position.Y, Z = position.Z, Occupancy = position.Occupancy, Uiso = position.Uiso,
             };
             foreach (ObjectFields k in Classed(c))
-                if (!NotComputed.Contains(k.ObjectClass)) Unknown(k, c.ObjectClass);
-                else Alert(k);
+                if (k.ObjectClass.Equals("Uanis", StringComparison.OrdinalIgnoreCase)) (atom.Uanis, atom.UanisLine) = (Uanis(k), k.Line);
+                else Unknown(k, c.ObjectClass);
             cell.Atoms.Add(atom);
         }
         return cell;
+    }
+
+    /// <summary>The element of an atom line's class word; empty (with an error) when it names none the engine knows.</summary>
+    private string Element(ObjectFields c)
+    {
+        string element = ElementOf(c.ObjectClass);
+        if (element.Length == 0)
+            Unknown(c, "Cell");
+        else if (!ScatteringFactors.Has(element))
+        {
+            AddError(1006, c.Line, c.ObjectClass, $"No X-ray scattering factor for the element {element}.");
+            return string.Empty;
+        }
+        return element;
+    }
+
+    /// <summary>["label"] x y z occupancy [Uiso] of an atom or Site line.</summary>
+    private (string? Label, Node X, Node Y, Node Z, Node Occupancy, Node? Uiso)? Position(ObjectFields c)
+    {
+        int first = c.Parameters.Count > 0 && c.Parameters[0].Type == NodeType.Text ? 1 : 0;
+        int n = c.Parameters.Count - first;
+        if (n is < 4 or > 5)
+        {
+            AddError(1002, c.Line, c.ObjectClass, $"{c.ObjectClass} takes [\"label\"] x y z occupancy [Uiso]; the line has {n} parameter(s).", 5);
+            return null;
+        }
+        Node?[] p = Enumerable.Range(first, n).Select(i => Param(c, i)).ToArray();
+        if (p.Any(v => v is null)) return null;
+        Checked(p[3], c, first + 3, 0, 1, "occupancy");
+        if (n == 5) Checked(p[4], c, first + 4, 0, double.PositiveInfinity, "Uiso");
+        return (first == 1 ? c.Parameters[0].Value.Trim('"') : null, p[0]!, p[1]!, p[2]!, p[3]!, n == 5 ? p[4] : null);
+    }
+
+    /// <summary>A Site: one position shared by the elements under it, each with its fraction of the Site's occupancy.</summary>
+    private void ReadSite(ObjectFields c, CellModel cell)
+    {
+        if (Position(c) is not { } site) return;
+        Node[]? uanis = null;
+        int uanisLine = 0;
+        var members = new List<(string Element, ObjectFields Line, Node Fraction)>();
+        foreach (ObjectFields k in Classed(c))
+        {
+            if (k.ObjectClass.Equals("Uanis", StringComparison.OrdinalIgnoreCase)) { (uanis, uanisLine) = (Uanis(k), k.Line); continue; }
+            string element = Element(k);
+            if (element.Length == 0 || !Count(k, 1, 1) || Param(k, 0) is not { } fraction) continue;
+            members.Add((element, k, fraction));
+        }
+        if (members.Count == 0)
+            AddError(1002, c.Line, c.ObjectClass, "A Site needs its elements on the lines under it.");
+        foreach (var (element, line, fraction) in members)
+            cell.Atoms.Add(new AtomModel
+            {
+                Element = element, Line = line.Line, Label = (site.Label ?? "Site") + " " + element,
+                X = site.X, Y = site.Y, Z = site.Z, Occupancy = new Node("*", site.Occupancy, fraction), Uiso = site.Uiso, Uanis = uanis, UanisLine = uanisLine,
+            });
+    }
+
+    private Node[]? Uanis(ObjectFields k) => Count(k, 6, 6) ? Params(k) : null;
+
+    /// <summary>Notes the physical range of a parameter, for the parameter problems of a calculation.</summary>
+    private Node? Checked(Node? node, ObjectFields o, int index, double min, double max, string what)
+    {
+        if (node is not null) Checks.Add(new RangeCheck(node, o.ObjectClass, o.Line, index, min, max, what));
+        return node;
     }
 
     private void ReadCalculation(ObjectFields o)
@@ -373,6 +475,8 @@ internal sealed class InscriptionReader
     private Node? Param(ObjectFields o, int index)
     {
         string token = o.Parameters[index].Value;
+        if (Implicit.Match(token) is { Success: true } declared && implicitVariables.TryGetValue(declared.Groups[1].Value, out Variable? named))
+            return named;
         if (Marked.IsMatch(token))
             return NumberVariable(null, token, o.Line, 0, out _);
         return Expression(token, o.Line, index, o.ObjectClass);

@@ -306,6 +306,12 @@ public sealed partial class Interpreter
         {
             ExperimentalModel e = model.Experimentals[i];
             var experimental = new ResultsExperimental { Label = e.Label, Files = [.. e.Files], Points = e.X.Sum(s => s.Length), index = [i] };
+            if (e.Temperature is { } temperature)
+            {
+                experimental.MeasurementTemperatureK = temperature.GetValue();
+                experimental.MeasurementTemperatureEsd = Esd(temperature.GetValue);
+                experimental.MeasurementTemperatureSource = MeasurementTemperatureSource.Pelrenia;
+            }
             var masses = new List<double>();
             foreach (PhaseModel phase in e.Phases)
             {
@@ -378,6 +384,7 @@ public sealed partial class Interpreter
                 Label = atom.Label, Type = atom.Element, Multiplicity = multiplicity,
                 X = Number(atom.X.GetValue), Y = Number(atom.Y.GetValue), Z = Number(atom.Z.GetValue),
                 Occupation = Number(atom.Occupancy.GetValue), Uiso = atom.Uiso is null ? new NumberESD(0, double.NaN) : Number(atom.Uiso.GetValue),
+                Uanis = atom.Uanis?.Select(n => n.GetValue()).ToArray(),
             });
         }
         double cellMass = mass;

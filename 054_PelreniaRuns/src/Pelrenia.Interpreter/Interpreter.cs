@@ -77,6 +77,7 @@ public sealed partial class Interpreter : IInterpreter
             case 'M': Refine(200, true); break;
             case '0': Evaluate(); results = BuildResults(); break;
             case '1': case '2': case '3': case '4': Evaluate(true); break;
+            case 'D': Evaluate(); ComputeImpact(); break;
             default: Evaluate(); break;
         }
         WriteIntervalFiles();
@@ -202,7 +203,7 @@ public sealed partial class Interpreter : IInterpreter
             ExperimentalModel e = exps[i];
             yb[i] = new double[e.X.Length][];
             phaseCurves[i] = curves ? e.Phases.Select(_ => new double[e.X.Length][]).ToArray() : [];
-            yc[i] = PatternCalculator.Calculate(e, curves ? phaseCurves[i] : null, yb[i]);
+            yc[i] = PatternCalculator.Calculate(e, curves ? phaseCurves[i] : null, yb[i], Parallelism);
         }
         double[] r = Residuals();
         ssr = r.Sum(v => v * v);
@@ -242,7 +243,7 @@ public sealed partial class Interpreter : IInterpreter
     {
         model!.Pools.CalculeAllVariables();
         for (int i = 0; i < model.Experimentals.Count; i++)
-            yc[i] = PatternCalculator.Calculate(model.Experimentals[i]);
+            yc[i] = PatternCalculator.Calculate(model.Experimentals[i], parallel: Parallelism);
         return Residuals();
     }
 }

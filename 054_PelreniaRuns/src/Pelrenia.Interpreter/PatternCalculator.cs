@@ -12,7 +12,7 @@ internal static class PatternCalculator
     private const double Deg = System.Math.PI / 180;
 
     /// <summary>Yc of each segment; the phase curves and the background are filled when asked.</summary>
-    public static double[][] Calculate(ExperimentalModel e, double[][][]? phaseCurves = null, double[][]? background = null)
+    public static double[][] Calculate(ExperimentalModel e, double[][][]? phaseCurves = null, double[][]? background = null, ParallelOptions? parallel = null)
     {
         var yc = new double[e.X.Length][];
         double zero = e.Zero?.GetValue() ?? 0;
@@ -33,7 +33,7 @@ internal static class PatternCalculator
             var peaks = new List<(double Position, double Area, double Fwhm, double Eta)>();
             phase.Reflections.Clear();
             if (phase.Cell is { } cell)
-                foreach (ReflectionState r in Reflections(e, cell, min, max, phase.Radiations.Count > 0 ? phase.Radiations : null))
+                foreach (ReflectionState r in Reflections(e, cell, min, max, phase.Radiations.Count > 0 ? phase.Radiations : null, parallel))
                 {
                     phase.Reflections.Add(r with { Intensity = r.Intensity * scale });
                     (double fwhm, double eta) = Shape(profile, r.TwoTheta);
@@ -68,7 +68,7 @@ internal static class PatternCalculator
 
     /// <summary>The reflections of a cell inside the range, for each wavelength, with their intensities (scale 1).</summary>
     public static List<ReflectionState> Reflections(ExperimentalModel e, CellModel cell, double min, double max,
-        List<(Pelrenia.Math.Nodes.Node Lambda, Pelrenia.Math.Nodes.Node Ratio)>? radiations = null)
+        List<(Pelrenia.Math.Nodes.Node Lambda, Pelrenia.Math.Nodes.Node Ratio)>? radiations = null, ParallelOptions? parallel = null)
     {
         var found = new List<ReflectionState>();
         double[] lattice = cell.GetLattice();
@@ -82,6 +82,7 @@ internal static class PatternCalculator
             if (!(lambda > 0) || ratio == 0) continue;
             double dMin = lambda / (2 * System.Math.Sin(System.Math.Min(max + 2, 179) * Deg / 2));
             EnsureHkl(cell, lattice, dMin);
+            var inRange = new List<(int H, int K, int L, int M, double D, double TwoTheta)>();
             foreach (var (h, kk, l, m) in cell.Hkl)
             {
                 double inv = h * h * g[0, 0] + kk * kk * g[1, 1] + l * l * g[2, 2] + 2 * (h * kk * g[0, 1] + h * l * g[0, 2] + kk * l * g[1, 2]);
@@ -89,12 +90,17 @@ internal static class PatternCalculator
                 double sin = lambda / (2 * d);
                 if (sin >= 1) continue;
                 double tt = 2 * System.Math.Asin(sin) / Deg;
-                if (tt < min - 2 || tt > max + 2) continue;
-                double f2 = F2(cell, h, kk, l, 1 / (2 * d));
+                if (tt >= min - 2 && tt <= max + 2) inRange.Add((h, kk, l, m, d, tt));
+            }
+            var f2 = new double[inRange.Count];
+            Parallel.For(0, inRange.Count, parallel ?? new ParallelOptions(), i => f2[i] = F2(cell, inRange[i].H, inRange[i].K, inRange[i].L, 1 / (2 * inRange[i].D)));
+            for (int i = 0; i < inRange.Count; i++)
+            {
+                var (h, kk, l, m, d, tt) = inRange[i];
                 double theta = tt * Deg / 2;
                 double c2 = System.Math.Cos(2 * theta);
                 double lp = (1 + k * c2 * c2) / ((1 + k) * System.Math.Sin(theta) * System.Math.Sin(theta) * System.Math.Cos(theta));
-                found.Add(new ReflectionState(h, kk, l, m, d, tt, f2, ratio * m * f2 * lp / (volume * volume), lambda));
+                found.Add(new ReflectionState(h, kk, l, m, d, tt, f2[i], ratio * m * f2[i] * lp / (volume * volume), lambda));
             }
         }
         found.Sort((a, b) => a.TwoTheta.CompareTo(b.TwoTheta));
@@ -105,30 +111,49 @@ internal static class PatternCalculator
     public static double F2(CellModel cell, int h, int k, int l, double s)
     {
         double re = 0, im = 0;
+        double[,] g = ReciprocalMetric(cell.GetLattice(), out _);
         foreach (AtomModel atom in cell.Atoms)
         {
             double u = atom.Uiso?.GetValue() ?? 0;
-            double f = ScatteringFactors.F(atom.Element, s) * atom.Occupancy.GetValue() * System.Math.Exp(-8 * System.Math.PI * System.Math.PI * u * s * s);
-            foreach (double[] p in Positions(cell, atom))
+            double f = ScatteringFactors.F(atom.Element, s) * atom.Occupancy.GetValue();
+            double[]? uanis = atom.Uanis?.Select(n => n.GetValue()).ToArray();
+            foreach (var (p, op) in Sites(cell, atom))
             {
                 double phase = 2 * System.Math.PI * (h * p[0] + k * p[1] + l * p[2]);
-                re += f * System.Math.Cos(phase);
-                im += f * System.Math.Sin(phase);
+                double t;
+                if (uanis is null)
+                    t = System.Math.Exp(-8 * System.Math.PI * System.Math.PI * u * s * s);
+                else
+                {
+                    // The position R·x + t carries the displacements of x turned by R: T(h) there is T0(h·R).
+                    double a = h * op.R(0, 0) + k * op.R(1, 0) + l * op.R(2, 0);
+                    double b = h * op.R(0, 1) + k * op.R(1, 1) + l * op.R(2, 1);
+                    double c = h * op.R(0, 2) + k * op.R(1, 2) + l * op.R(2, 2);
+                    double sa = System.Math.Sqrt(g[0, 0]), sb = System.Math.Sqrt(g[1, 1]), sc = System.Math.Sqrt(g[2, 2]);
+                    double q = uanis[0] * a * a * sa * sa + uanis[1] * b * b * sb * sb + uanis[2] * c * c * sc * sc
+                        + 2 * (uanis[3] * a * b * sa * sb + uanis[4] * a * c * sa * sc + uanis[5] * b * c * sb * sc);
+                    t = System.Math.Exp(-2 * System.Math.PI * System.Math.PI * q);
+                }
+                re += f * t * System.Math.Cos(phase);
+                im += f * t * System.Math.Sin(phase);
             }
         }
         return re * re + im * im;
     }
 
     /// <summary>The distinct positions the space group makes of an atom, inside the cell.</summary>
-    public static List<double[]> Positions(CellModel cell, AtomModel atom)
+    public static List<double[]> Positions(CellModel cell, AtomModel atom) => Sites(cell, atom).Select(p => p.Position).ToList();
+
+    /// <summary>The distinct positions of an atom with the operation that makes each.</summary>
+    private static List<(double[] Position, SymmetryOperation Operation)> Sites(CellModel cell, AtomModel atom)
     {
-        var found = new List<double[]>();
+        var found = new List<(double[], SymmetryOperation)>();
         double x = atom.X.GetValue(), y = atom.Y.GetValue(), z = atom.Z.GetValue();
         foreach (SymmetryOperation op in cell.Operations.Operations)
         {
             var (a, b, c) = op.ApplyToPointRaw(x, y, z);
             double[] p = [Wrap(a), Wrap(b), Wrap(c)];
-            if (!found.Any(q => Near(q[0], p[0]) && Near(q[1], p[1]) && Near(q[2], p[2]))) found.Add(p);
+            if (!found.Any(q => Near(q.Item1[0], p[0]) && Near(q.Item1[1], p[1]) && Near(q.Item1[2], p[2]))) found.Add((p, op));
         }
         return found;
     }

@@ -15,6 +15,13 @@ public sealed record PelreniaChartData(
     bool ExperimentalChanged,
     double Chi2)
 {
+    /// <summary>A copy whose arrays the engine's next pass cannot change.</summary>
+    public PelreniaChartData Snapshot()
+    {
+        static double[][][] Copy(double[][][] a) => a.Select(e => e.Select(s => (double[])s.Clone()).ToArray()).ToArray();
+        return this with { X = Copy(X), Y = Copy(Y), Yc = Copy(Yc), Yb = Copy(Yb), Re = Copy(Re), Labels = Labels.ToArray() };
+    }
+
     /// <summary>The five curve arrays alone.</summary>
     public void Deconstruct(out double[][][] x, out double[][][] y, out double[][][] yc, out double[][][] yb, out double[][][] re)
         => (x, y, yc, yb, re) = (X, Y, Yc, Yb, Re);

@@ -118,6 +118,29 @@ public sealed class InterpreterTests : IDisposable
         Assert.Empty(interpreter.GetErrors());
     }
 
+    /// <summary>A cell as the CIF import writes it: a mixed Site with a fraction declared in place, an anisotropic atom.</summary>
+    [Fact]
+    public async Task A_site_with_in_place_fractions_and_an_isotropic_uanis_read_like_their_plain_forms()
+    {
+        static string Cell(string chlorine, string chlorineChild) => string.Join("\n",
+            "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 20 80 0.05", "\tPhase \"salt\"", "\t\tScale 1",
+            "\t\tCell \"F m -3 m\" 5.64", "\t\t\tSite \"M\" 0 0 0 1 0.01", "\t\t\t\tNa (fNa = 0.25)", "\t\t\t\tK (1 - fNa)",
+            chlorine, chlorineChild);
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', Cell("\t\t\tCl 1/2 1/2 1/2 1.2", "\t\t\t\tUanis 0.02 0.02 0.02 0 0 0"));
+        Assert.Empty(interpreter.GetErrors());
+        var anisotropic = interpreter.GetResults()!.Experimentals[0].Phases[0];
+        Assert.Equal([0.25, 0.75, 1.2], anisotropic.Cell.Atoms.Select(a => a.Occupation.Value));
+        var problem = Assert.Single(interpreter.GetParameterProblems());
+        Assert.Equal((10, 3, global::Pelrenia.Objects.ParameterProblemAction.Decrease), (problem.Line, problem.IndexInLine, problem.Action));
+
+        await interpreter.ExecuteTaskAsync('0', Cell("\t\t\tCl 1/2 1/2 1/2 1.2 0.02", ""));
+        var isotropic = interpreter.GetResults()!.Experimentals[0].Phases[0];
+        Assert.Equal(isotropic.Reflections.Select(r => r.F2.Value), anisotropic.Reflections.Select(r => r.F2.Value), (a, b) => System.Math.Abs(a - b) < 1e-9 * a);
+        Assert.Contains(isotropic.Reflections, r => (r.H, r.K, r.L) == (1, 1, 1) && r.F2.Value > 1);
+    }
+
     [Fact]
     public void The_scattering_factors_give_the_electron_count_at_zero_angle()
     {
