@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.LiveCharts;
 using ReactiveUI.SourceGenerators;
@@ -70,6 +71,33 @@ namespace Brivirel.ViewModels.Diffractogram
         public void SetResetDefaultColorsCommand(Action action)
         {
             ResetDefaultColorsCommand = ReactiveCommand.Create(action);
+        }
+
+        /// <summary>
+        /// A copy of the display choices (not the series nor the command), for Cancel to restore.
+        /// </summary>
+        public DiffractogramSettingsViewModel CloneThis()
+        {
+            var clone = new DiffractogramSettingsViewModel();
+            CopyTo(clone);
+            return clone;
+        }
+
+        /// <summary>
+        /// Writes the display choices into target; its subscriptions see each change.
+        /// </summary>
+        public void CopyTo(DiffractogramSettingsViewModel target)
+        {
+            target.IsAutoYZoom = IsAutoYZoom;
+            target.IsAnimated = IsAnimated;
+            target.ShowScrollChart = ShowScrollChart;
+            target.ShowCoordinates = ShowCoordinates;
+            target.ShowPhases = ShowPhases;
+            target.PhasesAsArea = PhasesAsArea;
+            target.ShowBackgrounds = ShowBackgrounds;
+            target.ShowReflections = ShowReflections;
+            target.ShowWhite = ShowWhite;
+            target.SubtractBackground = SubtractBackground;
         }
 
     }
