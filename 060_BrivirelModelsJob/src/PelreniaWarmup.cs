@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
-using Pelrenia;
+using Pelrenia.Interpreter;
 using Brivirel.Models.Basic;
 
 namespace Brivirel.Models.Job;

@@ -93,7 +93,8 @@ internal static class PatternCalculator
                 if (tt >= min - 2 && tt <= max + 2) inRange.Add((h, kk, l, m, d, tt));
             }
             var f2 = new double[inRange.Count];
-            Parallel.For(0, inRange.Count, parallel ?? new ParallelOptions(), i => f2[i] = F2(cell, inRange[i].H, inRange[i].K, inRange[i].L, 1 / (2 * inRange[i].D)));
+            var sites = cell.Atoms.Select(a => Sites(cell, a)).ToArray();
+            Parallel.For(0, inRange.Count, parallel ?? new ParallelOptions(), i => f2[i] = F2(cell, sites, g, inRange[i].H, inRange[i].K, inRange[i].L, 1 / (2 * inRange[i].D)));
             for (int i = 0; i < inRange.Count; i++)
             {
                 var (h, kk, l, m, d, tt) = inRange[i];
@@ -108,16 +109,16 @@ internal static class PatternCalculator
     }
 
     /// <summary>|F(hkl)|² from the atoms of the cell, each spread over its distinct equivalent positions.</summary>
-    public static double F2(CellModel cell, int h, int k, int l, double s)
+    private static double F2(CellModel cell, List<(double[] Position, SymmetryOperation Operation)>[] sites, double[,] g, int h, int k, int l, double s)
     {
         double re = 0, im = 0;
-        double[,] g = ReciprocalMetric(cell.GetLattice(), out _);
-        foreach (AtomModel atom in cell.Atoms)
+        for (int j = 0; j < cell.Atoms.Count; j++)
         {
+            AtomModel atom = cell.Atoms[j];
             double u = atom.Uiso?.GetValue() ?? 0;
             double f = ScatteringFactors.F(atom.Element, s) * atom.Occupancy.GetValue();
             double[]? uanis = atom.Uanis?.Select(n => n.GetValue()).ToArray();
-            foreach (var (p, op) in Sites(cell, atom))
+            foreach (var (p, op) in sites[j])
             {
                 double phase = 2 * System.Math.PI * (h * p[0] + k * p[1] + l * p[2]);
                 double t;
