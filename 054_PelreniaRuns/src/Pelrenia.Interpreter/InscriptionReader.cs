@@ -96,7 +96,8 @@ internal sealed class InscriptionReader
             Variable variable;
             if (declared.Value is not null)
             {
-                variable = NumberVariable(declared.Identifier, declared.Value, declared.Line, declared.Identifier.Length, out _);
+                int equals = declared.Line >= 1 && declared.Line <= lines.Length ? lines[declared.Line - 1].IndexOf('=') + 1 : 0;
+                variable = NumberVariable(declared.Identifier, declared.Value, declared.Line, equals, out _);
                 if (variable is null) continue;
             }
             else
@@ -401,8 +402,8 @@ internal sealed class InscriptionReader
                 case "restraint":
                     if (!Count(c, 3, 4)) break;
                     Node? expression = Expression(c.Parameters[0].Value.Trim('"'), c.Line, 0, c.ObjectClass);
-                    Node? sigma = Param(c, 2);
-                    if (expression is null || sigma is null || Param(c, 1) is not { } target) break;
+                    Node? target = Param(c, 1), sigma = Param(c, 2);
+                    if (expression is null || sigma is null || target is null) break;
                     if (!(sigma.GetValue() > 0))
                         AddError(1003, c.Line, c.ObjectClass, "The sigma of a restraint must be more than 0.");
                     else
@@ -478,7 +479,7 @@ internal sealed class InscriptionReader
         if (Implicit.Match(token) is { Success: true } declared && implicitVariables.TryGetValue(declared.Groups[1].Value, out Variable? named))
             return named;
         if (Marked.IsMatch(token))
-            return NumberVariable(null, token, o.Line, 0, out _);
+            return NumberVariable(null, token, o.Line, -1, out _);
         return Expression(token, o.Line, index, o.ObjectClass);
     }
 
@@ -514,12 +515,12 @@ internal sealed class InscriptionReader
         }
         if (marker != ' ' && line >= 1 && line <= lines.Length)
         {
+            // A parameter is looked for after the one read before it on its line; a declaration at its own place.
             string text = lines[line - 1];
-            int from = System.Math.Max(cursor[line], after);
-            int column = text.IndexOf(token, from, StringComparison.Ordinal);
+            int column = text.IndexOf(token, after >= 0 ? after : cursor[line], StringComparison.Ordinal);
             if (column >= 0)
             {
-                cursor[line] = column + token.Length;
+                if (after < 0) cursor[line] = column + token.Length;
                 Slots.Add(slot = new NumberSlot(variable, line - 1, column, token.Length, marker));
             }
         }

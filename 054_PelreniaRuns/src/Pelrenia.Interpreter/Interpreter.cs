@@ -51,7 +51,6 @@ public sealed partial class Interpreter : IInterpreter
     {
         lock (stateLock)
         {
-            cancel = false;
             try { Execute(pass, inscription); }
             catch (Exception ex)
             {
@@ -59,6 +58,8 @@ public sealed partial class Interpreter : IInterpreter
                 postCalculationException = completed;
                 errors.Add(new Error { Code = 9000, MessageError = ex.Message, ObjectClass = ex.GetType().Name });
             }
+            // A cancel asked for before the pass began still stops it; it ends with the pass.
+            finally { cancel = false; }
         }
     });
 

@@ -64,7 +64,7 @@ public sealed class InterpreterTests : IDisposable
         await WriteDataAsync();
         var interpreter = new global::Pelrenia.Interpreter.Interpreter();
         interpreter.SetWorkFolder(folder, "work");
-        await interpreter.ExecuteTaskAsync('I', Inscription("data.xy", "@5.428", "@850", "@800"));
+        await interpreter.ExecuteTaskAsync('I', "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800"));
         double before = interpreter.GetRwp();
         await interpreter.ExecuteTaskAsync('M', null);
         Assert.Empty(interpreter.GetErrors());
@@ -74,7 +74,7 @@ public sealed class InterpreterTests : IDisposable
         Assert.Equal(TrueA, phase.Cell.A.Value, 4);
         Assert.Equal(TrueScale, phase.Scale.Value, 0);
         string text = interpreter.GetSinText();
-        Assert.Matches(@"Cell ""F d -3 m:2"" @5\.430\d+\{0\.0000\d+\}", text);
+        Assert.Matches(@"^a = @5\.430\d+\{0\.0000\d+\}\n", text);
         Assert.Matches(@"Scale @\d+(\.\d+)?\{\d+(\.\d+)?\}", text);
     }
 
