@@ -12,6 +12,15 @@ internal sealed class ExperimentalModel
     /// <summary>Wavelength (Å) and relative intensity of each line of the source.</summary>
     public List<(Node Lambda, Node Ratio)> Radiations = [];
     public Node? MonochromatorTwoTheta;
+    /// <summary>cos 2θ of the monochromator (the Monochromator object), instead of its angle.</summary>
+    public Node? MonochromatorCosine;
+    /// <summary>The polarized fraction of the beam (Polarization; 0 for a tube).</summary>
+    public Node? Polarization;
+    /// <summary>A variable divergence slit (constant irradiated length): intensities go as sin θ.</summary>
+    public bool VariableSlit;
+    /// <summary>Measured backgrounds (BackgroundFile), sorted by 2θ, added as they are.</summary>
+    public List<(double[] X, double[] Y)> BackgroundFiles = [];
+    public List<(string File, int Line)> BackgroundFileNames = [];
     public Node[]? Profile;
     public Node[] Chebyshev = [];
     /// <summary>A power series in 2θ (about the middle of the range when CenteredInMiddle is true).</summary>

@@ -15,7 +15,10 @@ namespace Pelrenia.Interpreter;
 /// a = @5.43                              // a variable (@ or ! refined, # or plain fixed)
 /// Experimental "data.xy" ["more.xy"]     // or Data "file": the pattern(s), one segment a file; Simulation: none
 ///     Radiation lambda ratio             // one line per wavelength (Lambda lambda: ratio 1)
-///     MonochromatorTwoTheta deg          // Lorentz-polarisation
+///     MonochromatorTwoTheta deg          // Lorentz-polarisation (or Monochromator cos2θ)
+///     Polarization fraction              // the polarized fraction of the beam (0: tube)
+///     VariableSlit true                  // constant irradiated length: intensities × sin θ
+///     BackgroundFile "bg.xy"             // a measured background
 ///     psVoigt U V W P eta0 eta1 eta2     // FWHM² = U tan²θ + V tanθ + W + P/cos²θ, η = eta0 + eta1·2θ + eta2·(2θ)²
 ///     psVoigt U V W P X Y                // Thompson-Cox-Hastings: Lorentzian FWHM = X tanθ + Y/cosθ
 ///     Chebyshev c0 c1 ...                // background
@@ -48,7 +51,7 @@ internal sealed class InscriptionReader
     {
         "Nox", "Circle", "Split", "Filter", "EquatorialDivergence", "AxialDivergence", "AxialDivergenceFull",
         "ReceivingSlitWidth", "TubeTails", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
-        "LorentzWavelength", "PsvoigtWavelength",
+        "LorentzWavelength", "PsvoigtWavelength", "IncidentAngle", "Capillary", "SpecimenThickness",
     };
 
     private static readonly Regex Marked = new(@"^([@!#])?([-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?)(\{[^}]*\})?$", RegexOptions.Compiled);
@@ -188,6 +191,18 @@ internal sealed class InscriptionReader
                     break;
                 case "monochromatortwotheta":
                     if (Count(c, 1, 1)) e.MonochromatorTwoTheta = Param(c, 0);
+                    break;
+                case "monochromator":
+                    if (Count(c, 1, 1)) e.MonochromatorCosine = Param(c, 0);
+                    break;
+                case "polarization":
+                    if (Count(c, 1, 1)) e.Polarization = Checked(Param(c, 0), c, 0, 0, 1, "polarized fraction");
+                    break;
+                case "variableslit":
+                    if (Count(c, 1, 1)) e.VariableSlit = c.Parameters[0].Value.Equals("true", StringComparison.OrdinalIgnoreCase);
+                    break;
+                case "backgroundfile":
+                    if (Count(c, 1, 1)) e.BackgroundFileNames.Add((c.Parameters[0].Value.Trim('"'), c.Line));
                     break;
                 case "psvoigt":
                     e.Profile = Profile(c);

@@ -162,6 +162,13 @@ public sealed partial class Interpreter : IInterpreter
             }
             else e.HasData = true;
             e.X = [.. x]; e.Y = [.. y]; e.Sigma = [.. sigma];
+            foreach (var (file, line) in e.BackgroundFileNames)
+            {
+                var (bx, by, _) = DataFile(file) is { } path ? ReadData(path) : ([], [], []);
+                if (bx.Length == 0)
+                    errors.Add(new Error { Code = 1005, Line = line, ObjectClass = "BackgroundFile", MessageError = $"The background file \"{file}\" is not in the work folder or holds no points." });
+                else e.BackgroundFiles.Add((bx, by));
+            }
         }
     }
 

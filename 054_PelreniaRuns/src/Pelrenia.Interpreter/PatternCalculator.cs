@@ -100,7 +100,10 @@ internal static class PatternCalculator
                 var (h, kk, l, m, d, tt) = inRange[i];
                 double theta = tt * Deg / 2;
                 double c2 = System.Math.Cos(2 * theta);
-                double lp = (1 + k * c2 * c2) / ((1 + k) * System.Math.Sin(theta) * System.Math.Sin(theta) * System.Math.Cos(theta));
+                // Lorentz factor 1/(sin²θ cos θ); the polarisation of the unpolarized part of the beam, the polarized part not reduced.
+                double polarized = e.Polarization?.GetValue() ?? 0;
+                double lp = ((1 - polarized) * (1 + k * c2 * c2) / (1 + k) + polarized) / (System.Math.Sin(theta) * System.Math.Sin(theta) * System.Math.Cos(theta));
+                if (e.VariableSlit) lp *= System.Math.Sin(theta);
                 found.Add(new ReflectionState(h, kk, l, m, d, tt, f2[i], ratio * m * f2[i] * lp / (volume * volume), lambda));
             }
         }
@@ -233,7 +236,7 @@ internal static class PatternCalculator
 
     private static double MonochromatorFactor(ExperimentalModel e)
     {
-        double c = System.Math.Cos((e.MonochromatorTwoTheta?.GetValue() ?? 0) * Deg);
+        double c = e.MonochromatorCosine?.GetValue() ?? System.Math.Cos((e.MonochromatorTwoTheta?.GetValue() ?? 0) * Deg);
         return c * c;
     }
 
@@ -289,6 +292,11 @@ internal static class PatternCalculator
         {
             sum += c.GetValue() * power;
             power *= u;
+        }
+        foreach (var (bx, by) in e.BackgroundFiles)
+        {
+            int i = LowerBound(bx, x);
+            sum += i <= 0 ? by[0] : i >= bx.Length ? by[^1] : by[i - 1] + (by[i] - by[i - 1]) * (x - bx[i - 1]) / (bx[i] - bx[i - 1]);
         }
         if (e.Caglioti is { } k)
         {

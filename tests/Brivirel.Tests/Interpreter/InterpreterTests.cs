@@ -116,6 +116,8 @@ public sealed class InterpreterTests : IDisposable
 
         await interpreter.ExecuteTaskAsync('I', "Data \"fit.xy\"\n\tCagliotiFWHM 0.01 0 0.02 0\n");
         Assert.Empty(interpreter.GetErrors());
+        await interpreter.ExecuteTaskAsync('I', "Data \"fit.xy\"\n\tBackgroundFile \"fit.xy\"\n");
+        Assert.Equal(0, interpreter.GetRwp(), 12);
     }
 
     /// <summary>A cell as the CIF import writes it: a mixed Site with a fraction declared in place, an anisotropic atom.</summary>
