@@ -26,6 +26,8 @@ internal sealed class ExperimentalModel
     /// <summary>A power series in 2θ (about the middle of the range when CenteredInMiddle is true).</summary>
     public Node[] Polynomial = [];
     public bool PolynomialCentered;
+    /// <summary>Σ c_k cos(k·x) on 2θ as written.</summary>
+    public Node[] CosineFourier = [];
     /// <summary>A curve sqrt(U tan²θ + V tanθ + W + P/cos²θ) over 2θ, as a Data paragraph fits FWHMs with.</summary>
     public Node[]? Caglioti;
     public Node? Zero;

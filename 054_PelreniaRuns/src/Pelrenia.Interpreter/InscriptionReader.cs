@@ -22,7 +22,8 @@ namespace Pelrenia.Interpreter;
 ///     psVoigt U V W P eta0 eta1 eta2     // FWHM² = U tan²θ + V tanθ + W + P/cos²θ, η = eta0 + eta1·2θ + eta2·(2θ)²
 ///     psVoigt U V W P X Y                // Thompson-Cox-Hastings: Lorentzian FWHM = X tanθ + Y/cosθ
 ///     Chebyshev c0 c1 ...                // background
-///     Polynomial c0 c1 ...               // background as a power series (child CenteredInMiddle true)
+///     Polynomial c0 c1 ...               // background as a power series (child CenteredInMiddle true: of 2θ mapped onto [-1, 1])
+///     CosineFourier c0 c1 ...            // background Σ c_k cos(k·2θ)
 ///     CagliotiFWHM U V W [P]             // the curve sqrt(U tan²θ + V tanθ + W + P/cos²θ), to fit FWHM data
 ///     Zero z                             // 2θ zero shift
 ///     Temperature kelvin                 // the measurement temperature
@@ -217,6 +218,9 @@ internal sealed class InscriptionReader
                         if (k.ObjectClass.Equals("CenteredInMiddle", StringComparison.OrdinalIgnoreCase) && Count(k, 1, 1))
                             e.PolynomialCentered = k.Parameters[0].Value.Equals("true", StringComparison.OrdinalIgnoreCase);
                         else Unknown(k, c.ObjectClass);
+                    break;
+                case "cosinefourier":
+                    if (Count(c, 1, 40)) e.CosineFourier = Params(c);
                     break;
                 case "cagliotifwhm":
                     if (Count(c, 3, 4)) e.Caglioti = Params(c);

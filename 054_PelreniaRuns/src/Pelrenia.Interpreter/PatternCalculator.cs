@@ -272,7 +272,7 @@ internal static class PatternCalculator
         return eta * lorentz + (1 - eta) * gauss;
     }
 
-    /// <summary>The Chebyshev and Polynomial backgrounds and the CagliotiFWHM curve at x.</summary>
+    /// <summary>The Chebyshev, Polynomial, CosineFourier and measured backgrounds and the CagliotiFWHM curve at x.</summary>
     public static double Background(ExperimentalModel e, double x, double min, double max)
     {
         double sum = 0;
@@ -287,12 +287,15 @@ internal static class PatternCalculator
                 (t0, t1) = (t1, 2 * t * t1 - t0);
             }
         }
-        double u = e.PolynomialCentered ? x - (min + max) / 2 : x, power = 1;
+        // Centred in the middle: on 2θ mapped onto [-1, 1] as Chebyshev is, else on 2θ itself.
+        double u = e.PolynomialCentered ? (max > min ? (2 * x - max - min) / (max - min) : 0) : x, power = 1;
         foreach (Pelrenia.Math.Nodes.Node c in e.Polynomial)
         {
             sum += c.GetValue() * power;
             power *= u;
         }
+        for (int i = 0; i < e.CosineFourier.Length; i++)
+            sum += e.CosineFourier[i].GetValue() * System.Math.Cos(i * x);
         foreach (var (bx, by) in e.BackgroundFiles)
         {
             int i = LowerBound(bx, x);
