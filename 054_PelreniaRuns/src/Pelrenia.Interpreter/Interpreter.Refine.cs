@@ -1,6 +1,4 @@
-using System.Collections.ObjectModel;
 using System.Globalization;
-using System.Text;
 using BaseLibrary.Numbers;
 using Pelrenia.Math.Nodes;
 using Pelrenia.Objects;

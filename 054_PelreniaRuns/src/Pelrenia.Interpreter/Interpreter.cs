@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Text;
 using Pelrenia.Math.Nodes;
 using Pelrenia.Objects;
 using Pelrenia.Results;
