@@ -319,13 +319,21 @@ public sealed partial class Interpreter
                 {
                     result.Cell = Cell(cell, out mass);
                     result.Z = (int)System.Math.Round(cell.Z?.GetValue() ?? 1);
-                    result.Reflections = phase.Reflections.Where(r => r.Lambda == MainLambda(e, phase)).Select(r => new ResultsReflection
+                    double[] observed = e.HasData ? PatternCalculator.ObservedIntensities(e, phase, yc[i], yb[i]) : new double[phase.Reflections.Count];
+                    result.Reflections = phase.Reflections.Select((r, k) => (r, k)).Where(p => p.r.Lambda == MainLambda(e, phase)).Select(p => new ResultsReflection
                     {
-                        H = r.H, K = r.K, L = r.L, Multiplicity = r.Multiplicity, Count = 1, Radiation = r.Lambda,
-                        D = new NumberESD(r.D, double.NaN), TwoTheta = new NumberESD(r.TwoTheta, double.NaN),
-                        F = new NumberESD(System.Math.Sqrt(r.F2), double.NaN), F2 = new NumberESD(r.F2, double.NaN),
-                        I = new NumberESD(r.Intensity, double.NaN),
+                        H = p.r.H, K = p.r.K, L = p.r.L, Multiplicity = p.r.Multiplicity, Count = 1, Radiation = p.r.Lambda,
+                        D = new NumberESD(p.r.D, double.NaN), TwoTheta = new NumberESD(p.r.TwoTheta, double.NaN),
+                        F = new NumberESD(System.Math.Sqrt(p.r.F2), double.NaN), F2 = new NumberESD(p.r.F2, double.NaN),
+                        I = new NumberESD(p.r.Intensity, double.NaN),
+                        IObs = e.HasData ? observed[p.k] : double.NaN,
                     }).ToList();
+                    if (e.HasData && observed.Sum() > 0)
+                    {
+                        // R-Bragg over every line of the source: Σ|Iobs - Icalc| / Σ Iobs.
+                        result.RBragg = phase.Reflections.Select((r, k) => System.Math.Abs(observed[k] - r.Intensity)).Sum() / observed.Sum();
+                        result.ReflectionsInRBragg = phase.Reflections.Count;
+                    }
                 }
                 masses.Add(phase.Cell is null ? double.NaN : mass);
                 experimental.Phases.Add(result);

@@ -66,6 +66,34 @@ internal static class PatternCalculator
         return yc;
     }
 
+    /// <summary>
+    /// Each reflection's observed intensity by Rietveld's partition: its calculated profile share of the
+    /// observed counts above the background, Σ a·φ(x)·Δx·(y - yb)/(yc - yb); aligned with phase.Reflections.
+    /// </summary>
+    public static double[] ObservedIntensities(ExperimentalModel e, PhaseModel phase, double[][] yc, double[][] yb)
+    {
+        double zero = e.Zero?.GetValue() ?? 0;
+        Pelrenia.Math.Nodes.Node[] profile = phase.Profile ?? e.Profile ?? [];
+        var observed = new double[phase.Reflections.Count];
+        for (int k = 0; k < observed.Length; k++)
+        {
+            ReflectionState r = phase.Reflections[k];
+            (double fwhm, double eta) = Shape(profile, r.TwoTheta);
+            double position = r.TwoTheta + zero, reach = 25 * fwhm;
+            for (int s = 0; s < e.X.Length; s++)
+            {
+                double[] x = e.X[s];
+                for (int i = System.Math.Max(LowerBound(x, position - reach), 1); i < x.Length && x[i] <= position + reach; i++)
+                {
+                    double net = yc[s][i] - yb[s][i];
+                    if (net > 0)
+                        observed[k] += r.Intensity * PseudoVoigt(x[i] - position, fwhm, eta) * (x[i] - x[i - 1]) * (e.Y[s][i] - yb[s][i]) / net;
+                }
+            }
+        }
+        return observed;
+    }
+
     /// <summary>The reflections of a cell inside the range, for each wavelength, with their intensities (scale 1).</summary>
     public static List<ReflectionState> Reflections(ExperimentalModel e, CellModel cell, double min, double max,
         List<(Pelrenia.Math.Nodes.Node Lambda, Pelrenia.Math.Nodes.Node Ratio)>? radiations = null, ParallelOptions? parallel = null)

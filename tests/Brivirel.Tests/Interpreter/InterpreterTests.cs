@@ -56,6 +56,8 @@ public sealed class InterpreterTests : IDisposable
         Assert.True(interpreter.GetRwp() < 0.05);
         Assert.Equal(100, phase.Percentage.Value, 6);
         Assert.Equal(2.33, phase.Cell.Density.Value, 2);
+        Assert.InRange(phase.RBragg, 0, 0.01);
+        Assert.InRange(r111.IObs / r111.I.Value, 0.98, 1.02);
     }
 
     [Fact]
