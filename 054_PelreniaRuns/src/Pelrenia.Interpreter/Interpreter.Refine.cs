@@ -187,7 +187,7 @@ public sealed partial class Interpreter
 
     private NumberESD Number(Func<double> quantity) => new(quantity(), Esd(quantity));
 
-    public IReadOnlyList<Error> GetErrors() { lock (stateLock) return errors.ToArray(); }
+    public IReadOnlyList<Error> GetErrors() => publishedErrors;
 
     public Queue<Exception> GetExceptions() => exceptions;
 

@@ -22,6 +22,8 @@ public sealed partial class Interpreter : IInterpreter
     private string text = string.Empty;
     private InscriptionReader? model;
     private List<Error> errors = [];
+    /// <summary>The errors of the last finished pass, read without waiting for a running one.</summary>
+    private volatile Error[] publishedErrors = [];
     private double[][][] yc = [];
     private double[][][] yb = [];
     private double[][][][] phaseCurves = [];
@@ -58,7 +60,11 @@ public sealed partial class Interpreter : IInterpreter
                 errors.Add(new Error { Code = 9000, MessageError = ex.Message, ObjectClass = ex.GetType().Name });
             }
             // A cancel asked for before the pass began still stops it; it ends with the pass.
-            finally { cancel = false; }
+            finally
+            {
+                cancel = false;
+                publishedErrors = errors.ToArray();
+            }
         }
     });
 
