@@ -233,7 +233,8 @@ internal static class PatternCalculator
                     }
                     seen.UnionWith(orbit);
                     if (absent) continue;
-                    var best = orbit.Max();
+                    // The written form: the most non-negative indices, then the largest.
+                    var best = orbit.OrderByDescending(o => (o.Item1 >= 0 ? 1 : 0) + (o.Item2 >= 0 ? 1 : 0) + (o.Item3 >= 0 ? 1 : 0)).ThenByDescending(o => o).First();
                     list.Add((best.Item1, best.Item2, best.Item3, orbit.Count));
                 }
         cell.Hkl = list;
