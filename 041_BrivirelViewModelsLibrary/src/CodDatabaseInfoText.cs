@@ -57,12 +57,12 @@ internal static class CodDatabaseInfoText
 
         return state switch
                {
-                   CodDatabaseState.NotInstalled                            => $"Not installed{remoteText}",
+                   CodDatabaseState.NoDatabase                              => $"Not installed{remoteText}",
                    CodDatabaseState.UpToDate and var _ when hasLocalVersion => $"Up to date{remoteText}",
                    CodDatabaseState.UpToDate                                => $"Update state unknown: no version file{remoteText}",
-                   CodDatabaseState.UpdateAvailable                         => $"Update available{remoteText}",
+                   CodDatabaseState.IncrementalAvailable                    => $"Update available{remoteText}",
                    CodDatabaseState.CorrectionAvailable                     => $"Correction available: the installed database must be replaced{remoteText}",
-                   CodDatabaseState.RemoteUnknown                           => "Published version unknown: the update server could not be reached",
+                   CodDatabaseState.Offline                                 => "Published version unknown: the update server could not be reached",
                     _                                                        => "Update state unknown"
                };
     }

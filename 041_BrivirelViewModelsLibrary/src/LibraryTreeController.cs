@@ -238,7 +238,7 @@ namespace Brivirel.ViewModels.Library
                 case nameof(WorkInfoBase.Title):
                 // Only these properties affect a row's text or sort order; every other change is
                 // ignored.
-                case nameof(WorkInfoBase.Chi2):
+                case nameof(WorkInfo.Chi2):
                 case nameof(WorkInfoBase.LastModified):
                     break;
                 default:

@@ -56,14 +56,14 @@ namespace Brivirel.ViewModels.Library
         public bool IsExperiment => Model is ExperimentInfo;
         public bool IsWork => Model is WorkInfo;
 
-        [ReactiveProperty] string title = string.Empty;
-        [ReactiveProperty] string countText = string.Empty;
-        [ReactiveProperty] string worksText = string.Empty;
-        [ReactiveProperty] string chi2Text = string.Empty;
-        [ReactiveProperty] string modifiedText = string.Empty;
+        [Reactive] string title = string.Empty;
+        [Reactive] string countText = string.Empty;
+        [Reactive] string worksText = string.Empty;
+        [Reactive] string chi2Text = string.Empty;
+        [Reactive] string modifiedText = string.Empty;
 
-        [ReactiveProperty] bool isActive;
-        [ReactiveProperty] bool isExpanded;
+        [Reactive] bool isActive;
+        [Reactive] bool isExpanded;
 
         public ObservableCollection<LibraryTreeNode> Children { get; } = new ObservableCollection<LibraryTreeNode>();
 

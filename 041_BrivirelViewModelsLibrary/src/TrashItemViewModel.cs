@@ -27,7 +27,7 @@ namespace Brivirel.ViewModels.Library
                 case LibraryTrashKind.Experiment:
                     kind = "Experiment";
                     break;
-                case LibraryTrashKind.DataFile:
+                case LibraryTrashKind.DataFiles:
                     // A data-file entry can hold several files; one file reads "Data file", zero
                     // or more than one read "Data files".
                     kind = item.Files.Count == 1 ? "Data file" : "Data files";
