@@ -26,7 +26,7 @@ namespace Brivirel.ViewModels.Library
             // Failed result from the default library rename counts as not done.
             TitleEdit = new InlineEdit(text => rename != null
                 ? rename(Model, text)
-                : LibraryEntryRename.Title(Model, text) != LibraryRenameResult.Failed);
+                : LibraryEntryRename.Title(Model, text) != LibraryRenameResult.Empty);
 
             // Display fields are filled at creation so a new row never shows empty text before the
             // first update.

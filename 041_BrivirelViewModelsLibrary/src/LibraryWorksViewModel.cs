@@ -20,9 +20,8 @@ using ReactiveUI;
 using ReactiveUI.Binding;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Pelrenia.Objects.ObjectsBase;
 using Pelrenia.Workspace;
-using Unit = System.Reactive.Unit;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 
 namespace Brivirel.ViewModels.Library;
 
@@ -356,7 +355,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
                     ready && string.IsNullOrWhiteSpace(search) &&
                     (entry is not WorkInfoBase ww || !string.IsNullOrWhiteSpace(ww.Title)));
         AddCommand = TrackCommand(ReactiveCommand.CreateFromTask(AddWorkBaseAsync, obsCanAdd));
-        NewWorkCommand = TrackCommand(ReactiveCommand.CreateFromTask(async () => await NewWorkAsync(), obsIsReady));
+        NewWorkCommand = TrackCommand(ReactiveCommand.CreateFromTask(async () => { await NewWorkAsync(); }, obsIsReady));
 
         #endregion AddCommand / NewWorkCommand
 
@@ -461,8 +460,8 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         // split on spaces with empty parts removed. For example, "quartz  run" gives ["QUARTZ",
         // "RUN"].
         IObservable<Func<WorkInfoBase, bool>> obsSearch =
-            obsSearchText
-                .Throttle(TimeSpan.FromMilliseconds(250), RxSchedulers.TaskpoolScheduler)
+            ReactiveUI.Primitives.LinqExtensions.Throttle(obsSearchText,
+                TimeSpan.FromMilliseconds(250), RxSchedulers.TaskpoolScheduler)
                 .DistinctUntilChanged()
                 .Select(x => x?.ToUpper().Split(' ', StringSplitOptions.RemoveEmptyEntries))
                 .Select(SearchFilter);
@@ -486,7 +485,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
 
         // This second pipeline feeds the tree: no words produce null, which clears the tree
         // filter. Otherwise it gets the cache entries that match.
-        RUIDisposables.Add(obsSearchText.Throttle(TimeSpan.FromMilliseconds(250), RxSchedulers.TaskpoolScheduler)
+        RUIDisposables.Add(ReactiveUI.Primitives.LinqExtensions.Throttle(obsSearchText,TimeSpan.FromMilliseconds(250), RxSchedulers.TaskpoolScheduler)
             .DistinctUntilChanged()
             .Select(x => x?.ToUpper().Split(' ', StringSplitOptions.RemoveEmptyEntries))
             .Select(words => words is { Length: > 0 }
@@ -506,7 +505,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         // toReloadAll lets all entries through. A Project or Experiment (or null for home) shows
         // its children. A Work shows its siblings, which are its parent's children.
         IObservable<Func<WorkInfoBase, bool>> obsParams =
-            Observable.Merge(ChangeParent, obsSearchText.Throttle(TimeSpan.FromMilliseconds(250), RxSchedulers.TaskpoolScheduler)
+            Observable.Merge(ChangeParent, ReactiveUI.Primitives.LinqExtensions.Throttle(obsSearchText,TimeSpan.FromMilliseconds(250), RxSchedulers.TaskpoolScheduler)
                     .Select(x => EntrySelected))
                 .ObserveOn(RxSchedulers.TaskpoolScheduler)
                 .Select(x => x as WorkInfoBase)
@@ -710,7 +709,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
             .Where(x => !isOtherFolderChanging)
             .Subscribe(x =>
             {
-                Pool!.SetWorkActive(x?.GetFolder());
+                Pool!.SetWorkActive(x?.GetFolder(), null);
                 ChangeWorkActiveTitle.OnNext(x?.Title);
                 ChangeWorkActiveParents.OnNext(x?.GetAllTreeParent());
             });
@@ -929,7 +928,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         }
         catch (Exception ex)
         {
-            await SendException(ex, isNotified: true);
+            await SendException(ex, notifyUser: true);
         }
         finally
         {
@@ -957,7 +956,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
             }
             // Folders are compared without case. The watcher restarts only for a different folder;
             // the same folder is only paused.
-            if (!string.Equals(libraryEventWatcher.LibraryFolder, folder, StringComparison.OrdinalIgnoreCase)) libraryEventWatcher.Start(folder);
+            if (!string.Equals(libraryEventWatcher.LibraryFolder, folder, StringComparison.OrdinalIgnoreCase)) libraryEventWatcher.Start(folder, true);
             else libraryEventWatcher.Pause();
             // Changes written before the watch started are never delivered as foreign events.
             libraryEventWatcher.SeekToEnd();
@@ -992,7 +991,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
                 // because the reload replaces the whole model anyway.
                 if (needsReload) break;
                 needsReload = _workBusiness.ApplyLibraryEvent(libraryEvent, folderWorks) ==
-                              LibraryEventOutcome.NeedsReload;
+                              LibraryEventOutcome.ReloadRequired;
             }
         }
         catch (Exception ex)
@@ -1033,7 +1032,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         string kind = info is WorkInfo ? "work" : "experiment";
         AddNotification(GOSMessageType.Error,
             $"The folder of the {kind} \"{info.Title}\" could not be opened. It may have been moved or " +
-            $"deleted outside Brivirel. Reload the Library and try again.", AddToHistory: true);
+            $"deleted outside Brivirel. Reload the Library and try again.");
     }
 
     private void Notifier(GOSNotification notification)
@@ -1049,12 +1048,11 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
             notification.Object is Exception ex)
         {
             bool canContinue = (ex as GOSException)?.CanContinue ?? false;
-            this.SendException(ex, message: notification.Message, isNotified: !canContinue);
+            this.SendException(ex, userMessage: notification.Message, notifyUser: !canContinue);
         }
 
 
-        AddNotification(notification.Operation, notification.Message,
-            AddToHistory: true);
+        AddNotification(notification.Operation, notification.Message);
     }
 
     /// <summary>
@@ -1109,8 +1107,8 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
             case LibraryRenameResult.Renamed:
                 ChangeTitleActiveNotifier();
                 return true;
-            case LibraryRenameResult.EmptyName:
-                AddNotification(GOSMessageType.Error, LibraryEntryRename.EmptyNameMessage(entry), AddToHistory: true);
+            case LibraryRenameResult.Empty:
+                AddNotification(GOSMessageType.Error, LibraryEntryRename.EmptyNameMessage(entry));
                 return false;
             default:
                 // Results other than EmptyName count as accepted without refreshing the titles.
@@ -1173,7 +1171,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
             ChangeWorkActive.OnNext(null);
 
         GOSResult result = workInfo.MoveTo(moveTo);
-        AddNotifierFromResult(result);
+        AddNotifierFromResult(result, false);
 
         // Refresh makes the cache re-run the filters for the moved entry, so it leaves the old
         // rows and appears under its new parent.
@@ -1417,7 +1415,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         {
             await SendException(ex, userMessage:
                 $"The {noun} could not be created. Check that the Library folder is available, then try again.",
-                isNotified: true);
+                notifyUser: true);
             return;
         }
 
@@ -1456,7 +1454,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         catch (Exception ex)
         {
             await SendException(ex,
-                userMessage: "The New work window could not be opened. Try again.", isNotified: true);
+                userMessage: "The New work window could not be opened. Try again.", notifyUser: true);
             return null;
         }
 
@@ -1474,13 +1472,13 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         {
             await SendException(ex,
                 userMessage: "The work could not be created. Check that the Library folder is available, then try again.",
-                isNotified: true);
+                notifyUser: true);
             return null;
         }
 
         await OpenWorkAsync(work);
 
-        var files = (dialogViewModel.Files ?? new List<string>()).ToArray();
+        var files = (dialogViewModel.Files ?? new ObservableCollection<string>()).ToArray();
         // The files are handed on only when the new Work really became active. The switch
         // confirmation can decline it while a run is in progress.
         if (ReferenceEquals(WorkActive, work))
@@ -1505,13 +1503,13 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
                     Tuple.Create(new List<string> { "XYE", "XY", "X_Y", "DAT" }, "Data file"),
                     Tuple.Create(new List<string> { "CIF" }, "Crystallographic Information File"),
                     Tuple.Create(new List<string> { "*" }, "All files")
-                }, AppState?.LastFolderOpened ?? string.Empty);
+                }, AppState?.LastFolderOpened ?? string.Empty, null);
         }
         catch (Exception ex)
         {
             await SendException(ex,
                 userMessage: "The file chooser could not be opened. Drag the files to the window instead.",
-                isNotified: true);
+                notifyUser: true);
             return null;
         }
     }
@@ -1594,7 +1592,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         {
             await SendException(ex,
                 userMessage: $"The {LibraryTrashText.Noun(kind)} could not be deleted. Try again.",
-                isNotified: true);
+                notifyUser: true);
             return;
         }
 
@@ -1668,7 +1666,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
                 AddNotifierFromResult(result, true);
             }
             else
-                AddNotifierFromResult(result);
+                AddNotifierFromResult(result, false);
         }
         else
         {
@@ -1702,12 +1700,12 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
 
             // The copy can queue exceptions on the source entry instead of throwing. Each queued
             // exception is reported, and the copy is still added.
-            while (workInfo.Exceptions?.Count > 0)
+            while (WorkInfoMethods.Exceptions?.Count > 0)
             {
-                Exception ex = workInfo.Exceptions.Dequeue();
+                Exception ex = WorkInfoMethods.Exceptions.Dequeue();
                 await SendException(ex, userMessage: (workInfo is ProjectInfo ? "Project" :
                     (workInfo is ExperimentInfo ? "Experiment" : "Work")) +
-                    " copy operation could not be completed. Try again.", isNotified: true);
+                    " copy operation could not be completed. Try again.", notifyUser: true);
             }
         }
         catch (BaseLibrary.GOSException ex)
@@ -1715,7 +1713,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
             await SendException(ex, userMessage:
                 (workInfo is ProjectInfo ? "Project" :
                         (workInfo is ExperimentInfo ? "Experiment" : "Work")) +
-                " copy operation could not be completed. Try again.", isNotified: true);
+                " copy operation could not be completed. Try again.", notifyUser: true);
             // A GOSException that allows continuing still adds whatever copy was produced. Any
             // other failure stops here.
             if (!ex.CanContinue) return;
@@ -1725,7 +1723,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
             await SendException(ex, userMessage:
                 (workInfo is ProjectInfo ? "Project" :
                         (workInfo is ExperimentInfo ? "Experiment" : "Work")) +
-                " copy operation could not be completed. Try again.", isNotified: true);
+                " copy operation could not be completed. Try again.", notifyUser: true);
             return;
         }
 
@@ -1780,7 +1778,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
             await SendException(ex, userMessage:
                 (workInfo is ProjectInfo ? "Project" :
                         (workInfo is ExperimentInfo ? "Experiment" : "Work")) +
-                " move operation could not be completed. Try again.", isNotified: true);
+                " move operation could not be completed. Try again.", notifyUser: true);
         }
 
         // Only a returned entry is used as a target. A cancel or a failed interaction leaves
@@ -1806,12 +1804,12 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
                 filesToImport = await OpenFilesDialog([
                     Tuple.Create(new List<string> { "zip" }, "Compressed file"),
                     Tuple.Create(new List<string> { "*" }, "All files")
-                ], AppState!.LastFolderOpened!);
+                ], AppState!.LastFolderOpened!, null);
             }
             catch (Exception ex)
             {
                 await SendException(ex,
-                    userMessage: "The files could not be loaded. Try again.", isNotified: true);
+                    userMessage: "The files could not be loaded. Try again.", notifyUser: true);
             }
         }
 
@@ -1844,7 +1842,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
                 }
                 catch (Exception ex)
                 {
-                    await SendException(ex, userMessage: userExceptionMessage, isNotified: true);
+                    await SendException(ex, userMessage: userExceptionMessage, notifyUser: true);
                     // A failed file is skipped; the finally block still releases its import state
                     // and the next file is tried.
                     continue;
@@ -1866,7 +1864,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
                     }
                     catch (Exception ex)
                     {
-                        await SendException(ex, userMessage: userExceptionMessage, isNotified: true);
+                        await SendException(ex, userMessage: userExceptionMessage, notifyUser: true);
                         continue;
                     }
 
@@ -1882,7 +1880,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
                         }
                         catch (Exception ex)
                         {
-                            await SendException(ex, userMessage: userExceptionMessage, isNotified: true);
+                            await SendException(ex, userMessage: userExceptionMessage, notifyUser: true);
                             continue;
                         }
 
@@ -1956,7 +1954,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         catch (Exception ex)
         {
             await SendException(ex,
-                userMessage: userExceptionMessage, isNotified: true);
+                userMessage: userExceptionMessage, notifyUser: true);
         }
 
         if (string.IsNullOrEmpty(pathToSave)) return;
@@ -1975,7 +1973,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         }
         catch (Exception ex)
         {
-            await SendException(ex, userMessage: userExceptionMessage, isNotified: true);
+            await SendException(ex, userMessage: userExceptionMessage, notifyUser: true);
             return;
         }
 
@@ -2087,7 +2085,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         }
         catch (Exception ex)
         {
-            SendException(ex, isNotified: true);
+            SendException(ex, notifyUser: true);
         }
 
         if (WorkActive is not null)

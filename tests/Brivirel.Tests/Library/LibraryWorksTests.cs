@@ -1,0 +1,143 @@
+using System.Collections.ObjectModel;
+using System.Reactive.Linq;
+using System.Reflection;
+using BaseLibrary;
+using BaseLibrary.DependencyInjection;
+using Brivirel.Business.Library;
+using Brivirel.Models.Basic;
+using Brivirel.Models.HubWorks;
+using Brivirel.Tests.ViewModels;
+using Brivirel.ViewModels.Library;
+using ElmeVex;
+
+namespace Brivirel.Tests.Library;
+
+/// <summary>
+/// Library > Works through LibraryWorksViewModel with the business objects LibraryBootstrappers
+/// registers, over a library in a temporary user folder.
+/// </summary>
+public sealed class LibraryWorksTests : IDisposable
+{
+    readonly string root = Directory.CreateTempSubdirectory("brivirel-library-").FullName;
+    readonly ViewModelServices services = new();
+
+    // As LibraryBootstrappers registers it: the works' models reach their folders through it.
+    public LibraryWorksTests() => Locator.ConstantContainer.RegisterConstant<IWorkStorageService>(new WorkStorageService(new FileServices()));
+
+    public void Dispose() => Directory.Delete(root, true);
+
+    /// <summary>The dialogs the user answers: the New work window gets files and "Create work", file pickers give <see cref="Picked"/>.</summary>
+    public class User : DispatchProxy
+    {
+        public static string[] Picked = [];
+        public static string Saved = "";
+        public static string? NewExperiment;
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            switch (method!.Name)
+            {
+                case nameof(IDialogService.FromViewModelDialog):
+                    if (args![0] is not NewWorkDialogViewModel dialog) return Task.FromResult<bool?>(true);
+                    dialog.AddFiles(Picked);
+                    if (NewExperiment is not null) (dialog.SelectedExperiment, dialog.NewExperimentTitle) = (dialog.Experiments[^1], NewExperiment);
+                    return Task.FromResult<bool?>(true);
+                case nameof(IDialogService.ConfirmDialog): return Task.FromResult<bool?>(true);
+                case nameof(IDialogService.OpenFile): return Task.FromResult(Picked);
+                case nameof(IDialogService.SaveFile): return Task.FromResult(Saved);
+                default: return Task.FromResult<string>(null!);
+            }
+        }
+    }
+
+    /// <summary>What the view model reports as an error; the jobs expect none.</summary>
+    sealed class Errors : List<Exception>, IExceptionServices
+    {
+        public Task SendException(Exception exception, bool keepWhenOffline, string? messageExtra, string? osVersion) { Add(exception); return Task.CompletedTask; }
+        public bool IsConnectedToInternet() => false;
+    }
+    readonly Errors errors = [];
+
+    async Task<LibraryWorksViewModel> Library(string name)
+    {
+        var pool = new PoolBrivirel(new FileServices());
+        pool.SetFolderUser(Directory.CreateDirectory(Path.Combine(root, name)).FullName);
+        Directory.CreateDirectory(pool.FolderWorks!);
+        var codes = new PoolCodeID();
+        codes.SetFolderLibrary(pool.FolderWorks!);
+        var works = new LibraryWorksViewModel([], [], () => Task.CompletedTask, codes,
+            new LibraryWorkBusiness(codes, new FileTXTIO(), new WorkStorageService(new FileServices())),
+            new LibraryWorkExportBusiness(new FileServices(), new TaskQueue(), new TaskQueue()),
+            dialog: DispatchProxy.Create<IDialogService, User>(), exceptionServices: errors,
+            libraryEventWatcher: new LibraryEventWatcher(useFileSystemWatcher: false));
+        await works.SetPool(pool);
+        await works.GetLibrary();
+        return works;
+    }
+
+    // Job 2: a new work from the dialog gets its folder and Properties.xml under a project and an
+    // experiment, becomes the active work and hands its data file on.
+    [Fact]
+    public async Task A_new_work_is_written_opened_and_given_its_data_file()
+    {
+        var works = await Library("A");
+        string data = Path.Combine(root, "quartz.xy");
+        File.WriteAllText(data, "10 100\n10.02 120\n");
+        (User.Picked, User.NewExperiment) = ([data], null);
+        LibraryWorksViewModel.NewWorkResult? created = null;
+        using var _ = works.WorkCreated.Subscribe(x => created = x);
+
+        WorkInfo work = (await works.NewWorkAsync())!;
+        Assert.Empty(errors);
+
+        Assert.True(File.Exists(Path.Combine(work.GetFolder(), "Properties.xml")));
+        Assert.IsType<ExperimentInfo>(work.GetParent());
+        Assert.Equal([data], created!.Files);
+        Assert.Same(work, created.Work);
+    }
+
+    // Job 3: renaming writes the new title and moving carries the folder under the other experiment.
+    [Fact]
+    public async Task A_work_is_renamed_and_moved_to_another_experiment()
+    {
+        var works = await Library("B");
+        (User.Picked, User.NewExperiment) = ([], null);
+        WorkInfo work = (await works.NewWorkAsync())!;
+        User.NewExperiment = "300 K";
+        WorkInfo other = (await works.NewWorkAsync())!;
+        User.NewExperiment = null;
+        var target = (ExperimentInfo)other.GetParent()!;
+        Assert.False(works.Rename(work, " "));
+        Assert.True(works.Rename(work, "Quartz 300 K"));
+
+        Assert.True(await works.MoveToAsync(work, target));
+
+        Assert.Same(target, work.GetParent());
+        Assert.StartsWith(target.GetFolder(), work.GetFolder());
+        Assert.Contains("Quartz 300 K", File.ReadAllText(Path.Combine(work.GetFolder(), "Properties.xml")));
+    }
+
+    // Job 5: the library exported to a zip comes back in another library with its data file, under
+    // the same project.
+    [Fact]
+    public async Task Works_exported_to_zip_are_imported_into_another_library()
+    {
+        var source = await Library("C");
+        string data = Path.Combine(root, "corundum.xy");
+        File.WriteAllText(data, "20 50\n");
+        (User.Picked, User.NewExperiment) = ([], null);
+        WorkInfo work = (await source.NewWorkAsync())!;
+        File.Copy(data, Path.Combine(work.GetFolder(), "corundum.xy"));
+        User.Saved = Path.Combine(root, "library.zip");
+        await source.ExportCommand.Execute();
+        Assert.True(File.Exists(User.Saved));
+
+        var target = await Library("D");
+        User.Picked = [User.Saved];
+        await target.ImportCommand.Execute();
+
+        LibraryTreeNode project = Assert.Single(target.Tree.Roots);
+        Assert.Equal(work.GetParent()!.GetParent()!.Title, project.Title);
+        string copy = Assert.Single(Directory.GetFiles(Path.Combine(root, "D"), "corundum.xy", SearchOption.AllDirectories));
+        Assert.Equal("20 50\n", File.ReadAllText(copy));
+    }
+}
