@@ -17,10 +17,10 @@ namespace Brivirel.ViewModels.Library
     using Brivirel.Models.COD;
     using Brivirel.Models.ToXML;
     using Brivirel.ViewModels.Base;
-    using Pelrenia.CIF;
-    using Pelrenia.Objects;
-    using Pelrenia.SearchMatch;
-    using Pelrenia.SearchMatch.Contracts;
+    using global::Pelrenia.CIF;
+    using global::Pelrenia.Objects;
+    using global::Pelrenia.SearchMatch;
+    using global::Pelrenia.SearchMatch.Contracts;
     using ElmeVex;
     using EvroMex;
     using ReactiveUI;

@@ -18,7 +18,7 @@ using ReactiveUI.Binding;
 using ReactiveUI;
 using Brivirel.Models.Basic;
 using System.Collections.Generic;
-using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -26,7 +26,7 @@ using System.Threading.Tasks;
 
 namespace Brivirel.ViewModels.Library;
 
-public class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCifBatchImporter, ICifToCrystalDatabase
+public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCifBatchImporter, ICifToCrystalDatabase
 {
     #region PRIVATE FIELDS
 
@@ -54,11 +54,11 @@ public class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCifBatchImp
 
     #region PUBLIC FIELDS
 
-    [Reactive] public VirtualCrystalCollection? Crystals { get; private set; }
+    [Reactive] public partial VirtualCrystalCollection? Crystals { get; private set; }
 
-    [Reactive] private long ResultCount { set; get; } = 0;
+    [Reactive] private partial long ResultCount { set; get; } = 0;
 
-    [Reactive] public bool IsEmpty { get; private set; } = true;
+    [Reactive] public partial bool IsEmpty { get; private set; } = true;
 
     protected LibraryMyCrystalToXML? ToXML
     {
@@ -66,24 +66,24 @@ public class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCifBatchImp
         set => ToXMLBase = value;
     }
 
-    [Reactive] public bool IsPropertiesShow { get; set; } = false;
+    [Reactive] public partial bool IsPropertiesShow { get; set; } = false;
 
-    [Reactive] public IReadOnlyList<CrystalToShow>? SelectedCrystals { set; get; }
+    [Reactive] public partial IReadOnlyList<CrystalToShow>? SelectedCrystals { set; get; }
 
-    [Reactive] public int ToSelectCrystalIndex { get; set; }
+    [Reactive] public partial int ToSelectCrystalIndex { get; set; }
 
-    public CrystallographicSearcherViewModel Searcher { get; }
+    public CrystallographicSearcherViewModel Searcher { get; } = new();
 
     public CrystalSortColumn[] SortColumns { get; } = [CrystalSortColumn.Date, CrystalSortColumn.Name];
 
-    [Reactive] public CrystalSortColumn SelectedSortColumn { set; get; } = CrystalSortColumn.Date;
+    [Reactive] public partial CrystalSortColumn SelectedSortColumn { set; get; } = CrystalSortColumn.Date;
 
-    [Reactive] public bool SortDescending { set; get; } = true;
+    [Reactive] public partial bool SortDescending { set; get; } = true;
 
     public bool IsRightPainelLoading => isRightPainelLoading.Value;
     public bool IsDataGridlLoading => isDataGridlLoading.Value;
 
-    [Reactive] public ViewModelBase? RightPanel { private set; get; }
+    [Reactive] public partial ViewModelBase? RightPanel { private set; get; }
 
     public ReactiveCommand<Unit, Unit> AddCommand { get; }
 
@@ -103,9 +103,9 @@ public class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCifBatchImp
 
     public ReactiveCommand<Unit, Unit> AddReflectionsToModelCommand { get; }
 
-    [Reactive] public string AddPhaseToModelTip { private set; get; } = "Add these crystals to the model as phases.";
+    [Reactive] public partial string AddPhaseToModelTip { private set; get; } = "Add these crystals to the model as phases.";
 
-    [Reactive] public string AddReflectionsToModelTip { private set; get; } = "Add the reflection list of this crystal to the model as a phase.";
+    [Reactive] public partial string AddReflectionsToModelTip { private set; get; } = "Add the reflection list of this crystal to the model as a phase.";
 
     public ReactiveCommand<Unit, Unit> ClearFiltersCommand { get; }
 
@@ -115,8 +115,77 @@ public class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCifBatchImp
 
     #region CONSTRUCTOR
 
+    public LibraryMyCrystalsViewModel(
+        ILibraryMyCrystalsBusiness? libraryMyCrystalsBusiness = null,
+        IMyCrystalsDBBusiness? myCrystalsDBBusiness = null,
+        ICrystalServices? crystalServices = null,
+        IPelreniaTextServices? pelreniaTextServices = null,
+        IUIThreadServices? uiThreadServices = null,
+        IModelInsertionHost? modelInsertion = null,
+        ElmeVex.IDialogService? dialog = null)
+        : base(dialog: dialog)
+    {
+        _libraryMyCrystalsBusiness = libraryMyCrystalsBusiness
+            ?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<ILibraryMyCrystalsBusiness>()
+            ?? throw new ArgumentNullException(nameof(libraryMyCrystalsBusiness));
+        _myCrystalsDBBusiness = myCrystalsDBBusiness
+            ?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<IMyCrystalsDBBusiness>()
+            ?? throw new ArgumentNullException(nameof(myCrystalsDBBusiness));
+        _crystalServices = crystalServices
+            ?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<ICrystalServices>()
+            ?? throw new ArgumentNullException(nameof(crystalServices));
+        _pelreniaTextServices = pelreniaTextServices
+            ?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<IPelreniaTextServices>()
+            ?? throw new ArgumentNullException(nameof(pelreniaTextServices));
+        _uiThreadServices = uiThreadServices
+            ?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<IUIThreadServices>()
+            ?? throw new ArgumentNullException(nameof(uiThreadServices));
+        _modelInsertion = modelInsertion!;
+
+        // Progress from both business objects (reading, adding, warnings) arrives through
+        // DBNotifier.
+        _dbNotifier = new Progress<DBCrystalProgressArgument>(DBNotifier);
+        _libraryMyCrystalsBusiness.SetProgressNotification(_dbNotifier);
+        _myCrystalsDBBusiness.SetProgressNotification(_dbNotifier);
+
+        IObservable<bool> hasSelection = this.WhenAnyValue(x => x.SelectedCrystals).Select(x => x is { Count: > 0 });
+        IObservable<bool> hasOne = this.WhenAnyValue(x => x.SelectedCrystals).Select(x => x is { Count: 1 });
+        IObservable<bool> insertionAvailable = ModelInsertionHostAccess.CanInsert(
+            () => ModelInsertionHostAccess.Resolve(_modelInsertion));
+
+        AddCommand = TrackCommand(ReactiveCommand.Create(AddManually));
+        DeleteCommand = TrackCommand(ReactiveCommand.CreateFromTask(DeleteCrystals, hasSelection));
+        ImportCommand = TrackCommand(ReactiveCommand.CreateFromTask(ImportCrystals));
+        ReloadCommand = TrackCommand(ReactiveCommand.Create(LoadCrystalsFromDBToShow));
+        PelreniaTextCommand = TrackCommand(ReactiveCommand.CreateFromTask(PelreniaText, hasSelection));
+        PelreniaTextRefelctionsCommand = TrackCommand(ReactiveCommand.CreateFromTask(PelreniaTextReflections, hasOne));
+        AddPhaseToModelCommand = TrackCommand(ReactiveCommand.CreateFromTask(AddPhaseToModel,
+            hasSelection.CombineLatest(insertionAvailable, (selected, insert) => selected && insert)));
+        AddReflectionsToModelCommand = TrackCommand(ReactiveCommand.CreateFromTask(AddReflectionsToModel,
+            hasOne.CombineLatest(insertionAvailable, (one, insert) => one && insert)));
+        ClearFiltersCommand = ReactiveCommand.Create(Searcher.Clear);
+        SearchCommand = TrackCommand(ReactiveCommand.CreateFromTask(() => ExecuteSearchAsync()));
+        // The searcher's own request (Enter in a filter) runs the same search.
+        Searcher.SearchRequested += () => SearchCommand.ExecuteIfPossible();
+
+        // While insertion is blocked the tips say why.
+        IObservable<string> blocked = ModelInsertionHostAccess.BlockedReason(
+            () => ModelInsertionHostAccess.Resolve(_modelInsertion));
+        RUIDisposables.Add(blocked.Subscribe(reason =>
+        {
+            AddPhaseToModelTip = reason ?? "Add these crystals to the model as phases.";
+            AddReflectionsToModelTip = reason ?? "Add the reflection list of this crystal to the model as a phase.";
+        }));
+    }
+
     protected override void SetInitialValues()
     {
+        // SetInitialValues and ReactiveCreate run from the base constructor, so what they use is
+        // made here, before the constructor body.
+        changeSelectedCrystals = new Subject<IReadOnlyList<CrystalToShow>?>();
+        ChangeIsRightPainelLoading = new Subject<bool>();
+        ChangeIsDataGridlLoading = new Subject<bool>();
+        readerWriterLockRightPanel = new ReaderWriterLockSlim();
         ToXML = new LibraryMyCrystalToXML();
         Searcher.SetAvailableDatabases(["Any"], "Any");
     }

@@ -68,7 +68,7 @@ namespace Brivirel.ViewModels.Library
 
         public ObservableCollection<TrashItemViewModel> Items { get; } = new ObservableCollection<TrashItemViewModel>();
 
-        [ReactiveProperty]
+        [Reactive]
         bool isEmpty = true;
 
         public ReactiveCommand<TrashItemViewModel, Unit> RestoreCommand { get; }

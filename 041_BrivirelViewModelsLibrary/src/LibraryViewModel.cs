@@ -1,4 +1,3 @@
-using Brivirel.ViewModels.Common;
 using Brivirel.ViewModels.Crystals;
 using Brivirel.ViewModels.Works;
 using Brivirel.ViewModels.Base;

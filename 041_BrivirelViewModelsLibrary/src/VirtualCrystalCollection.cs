@@ -18,11 +18,11 @@ namespace Brivirel.ViewModels.Library
         private readonly CrystalSortColumn _sort;
         private readonly bool _descending;
         private readonly BaseLibrary.IUIThreadServices _ui;
-        private readonly Pelrenia.CIF.ICrystalServices _crystalServices;
+        private readonly global::Pelrenia.CIF.ICrystalServices _crystalServices;
 
         public VirtualCrystalCollection(ICrystalsDBBusiness db, CodQuery query, CrystalSortColumn sort,
                                         bool descending, BaseLibrary.IUIThreadServices ui,
-                                        Pelrenia.CIF.ICrystalServices crystalServices, long totalCount)
+                                        global::Pelrenia.CIF.ICrystalServices crystalServices, long totalCount)
             : base(CreatePlaceholder(crystalServices, ui), ui, totalCount)
         {
             // The placeholder was already built from crystalServices and ui before these checks
@@ -41,7 +41,7 @@ namespace Brivirel.ViewModels.Library
         /// The non-null placeholder handed to <see cref="VirtualPagedCollection{TItem}"/>: a
         /// <see cref="CrystalToShow"/> of one zero-valued row.
         /// </remarks>
-        private static CrystalToShow CreatePlaceholder(Pelrenia.CIF.ICrystalServices crystalServices, BaseLibrary.IUIThreadServices ui)
+        private static CrystalToShow CreatePlaceholder(global::Pelrenia.CIF.ICrystalServices crystalServices, BaseLibrary.IUIThreadServices ui)
         {
             // Carrier only — pages arrive via FetchPageAsync. A CrystalToShow of one
             // default row (Id 0).
