@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System;
 using System.IO;
 using System.Reactive.Linq;
@@ -37,7 +38,7 @@ public partial class AboutViewModel : ViewModelBase
     private System.Version brivirelVersion;
     private System.Version pelreniaVersion;
 
-    private ReactiveUI.Binding.Reactive.ObservableAsPropertyHelper<byte[]> background = ReactiveUI.Binding.Reactive.ObservableAsPropertyHelper<byte[]>.Default();
+    private ObservableAsPropertyHelper<byte[]> background = ObservableAsPropertyHelper<byte[]>.Default();
     public byte[] Background => background.Value;
 
     private readonly ISoftwareCitation citation;
@@ -84,7 +85,7 @@ public partial class AboutViewModel : ViewModelBase
         ChangeLogScrollTarget = changeLog ? ChangeLogHeading(brivirelVersion) : null;
     }
 
-    public ReactiveCommand<string, System.Reactive.Unit> HandleLinkClickedCommand { get; }
+    public ReactiveCommand<string, Unit> HandleLinkClickedCommand { get; }
 
     [Reactive]
     public partial string BrivirelApa { get; private set; }
@@ -95,9 +96,9 @@ public partial class AboutViewModel : ViewModelBase
     [Reactive]
     public partial string CitationStatus { get; private set; }
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> CopyBrivirelApaCommand { get; }
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> CopyPelreniaApaCommand { get; }
-    public ReactiveCommand<string, System.Reactive.Unit> SaveCitationCommand { get; }
+    public ReactiveCommand<Unit, Unit> CopyBrivirelApaCommand { get; }
+    public ReactiveCommand<Unit, Unit> CopyPelreniaApaCommand { get; }
+    public ReactiveCommand<string, Unit> SaveCitationCommand { get; }
 
     /// <summary>
     /// Every dependency is optional. A missing one is resolved from the locator, but only the HTTP
@@ -124,7 +125,7 @@ public partial class AboutViewModel : ViewModelBase
         // The colour is projected on the main-thread scheduler because Background is bound by the
         // view.
         this.WhenAnyValue(x => x.SelectedIndex)
-            .ObserveOn(ReactiveUI.Reactive.RxSchedulers.MainThreadScheduler)
+            .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Select(x => x == 1 ? pelreniaColor : brivirelColor)
             .ToProperty(this, x => x.Background, out background);
     }

@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,9 +45,9 @@ public sealed partial class AgentActivityViewModel : ViewModelBase
 
     public string NoticeWorkCode { get; private set; }
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> GoToWorkCommand { get; }
+    public ReactiveCommand<Unit, Unit> GoToWorkCommand { get; }
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> DismissCommand { get; }
+    public ReactiveCommand<Unit, Unit> DismissCommand { get; }
 
     /// <summary>
     /// Run state is updated for every event in the batch before anything else, so run indicators

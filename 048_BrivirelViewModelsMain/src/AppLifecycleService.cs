@@ -1,6 +1,7 @@
 using Brivirel.Models.Basic;
 using Brivirel.Business.Main;
 using Brivirel.Business.COD;
+using BaseLibrary;
 using Brivirel.ViewModels.Base;
 
 namespace Brivirel.ViewModels.Main;
@@ -112,7 +113,7 @@ public sealed class AppLifecycleService
     {
         try
         {
-            await host.ReportExceptionAsync(ex, stepName, father: null, notifyUser);
+            await host.ReportExceptionAsync(ex, stepName, userMessage: null, notifyUser);
         }
         catch
         {
@@ -180,7 +181,7 @@ public sealed class AppLifecycleService
             // The sync state is cleared before the message, so no progress indicator remains on
             // screen behind it.
             host.SetCloudSyncState(false, string.Empty);
-            await host.ReportExceptionAsync(ex, "Cloud sync", father: null, notifyUser: false);
+            await host.ReportExceptionAsync(ex, "Cloud sync", userMessage: null, notifyUser: false);
             await host.AcknowledgeAsync(
                 "An error occurred while synchronizing the Brivirel user folder. " +
                 "Please make sure OneDrive (or your cloud provider) is running, then start Brivirel again. " +
@@ -215,7 +216,7 @@ public sealed class AppLifecycleService
         }
 
         AppUpdateMode updateMode = updatePolicy.GetAppUpdateMode();
-        if (updateMode == AppUpdateMode.Off)
+        if (updateMode == AppUpdateMode.NoUpdates)
         {
             return;
         }
@@ -229,7 +230,7 @@ public sealed class AppLifecycleService
         catch (Exception ex)
         {
             // The update check must never break startup.
-            await host.ReportExceptionAsync(ex, "Update check", father: null, notifyUser: false);
+            await host.ReportExceptionAsync(ex, "Update check", userMessage: null, notifyUser: false);
             return;
         }
 
@@ -271,14 +272,14 @@ public sealed class AppLifecycleService
         CodDatabaseState state = await codDatabase.RefreshAsync();
 
         // A correction is announced once, not after every version the user skips.
-        if (state != CodDatabaseState.Corrected || codCorrectionNotified)
+        if (state != CodDatabaseState.CorrectionAvailable || codCorrectionNotified)
         {
             return;
         }
 
         codCorrectionNotified = true;
         host.Notify(
-            NotificationLevel.Warning,
+            GOSMessageType.Warning,
             CodCorrectionMessage(codDatabase.UpdateNotes));
     }
 
@@ -311,17 +312,17 @@ public sealed class AppLifecycleService
         {
             // A thrown failure is logged without notifying the user; only a false result shows the
             // error notice.
-            await host.ReportExceptionAsync(ex, "Update download", father: null, notifyUser: false);
+            await host.ReportExceptionAsync(ex, "Update download", userMessage: null, notifyUser: false);
             return;
         }
 
         if (downloaded)
         {
-            host.Notify(NotificationLevel.Success, successMessage);
+            host.Notify(GOSMessageType.Success, successMessage);
         }
         else
         {
-            host.Notify(NotificationLevel.Error, "Failed to download the update. Please try again later.");
+            host.Notify(GOSMessageType.Error, "Failed to download the update. Please try again later.");
         }
     }
 }

@@ -23,9 +23,9 @@ public static class CodStatusText
 
         return state switch
         {
-            CodDatabaseState.NoArchive => "COD: not installed",
-            CodDatabaseState.UpdateAvailable => "COD: update available",
-            CodDatabaseState.Corrected => "COD: important correction",
+            CodDatabaseState.NoDatabase => "COD: not installed",
+            CodDatabaseState.IncrementalAvailable => "COD: update available",
+            CodDatabaseState.CorrectionAvailable => "COD: important correction",
             _ => null!
         };
     }
@@ -35,5 +35,5 @@ public static class CodStatusText
     /// seen online is the one case that does.
     /// </summary>
     public static bool NeedsAttention(CodDatabaseState state, bool online) =>
-        online && state == CodDatabaseState.Corrected;
+        online && state == CodDatabaseState.CorrectionAvailable;
 }

@@ -31,11 +31,10 @@ internal static class EditorTextChanges
 
             // Only the first panel may skip the initial signal, because only it can already exist
             // at subscription time.
-            return created.Select((panel, order) =>
+            return Observable.Switch(created.Select((panel, order) =>
                 order == 0 && alreadyBorn
                     ? textChanges(panel)
-                    : textChanges(panel).StartWith(Unit.Default))
-                .Switch();
+                    : textChanges(panel).StartWith(Unit.Default)));
         });
     }
 }

@@ -1,7 +1,6 @@
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
 using ReactiveUI.Binding;
-using ReactiveUI.Primitives;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Agent.Knowledge;
 using System;
@@ -76,11 +75,9 @@ namespace Brivirel.ViewModels.Main
         public IReadOnlyList<HelpSectionItem> Sections { get; }
 
         [Reactive]
-        [MemberNotNull(nameof(field))]
         public partial HelpSectionItem? SelectedSection { get; set; }
 
         [Reactive]
-        [MemberNotNull(nameof(field))]
         public partial string? SectionText { get; private set; }
 
         [Reactive]

@@ -28,7 +28,7 @@ namespace Brivirel.ViewModels.Main
         public HelpViewModel(Func<IAppState?> appState, IHTTPServices? httpServices = null, IEmailSender? emailSender = null,
             IFileServices? fileServices = null, IDialogService? dialog = null, IGOSNotification? notification = null,
             IExceptionServices? exceptionServices = null, ICopyTextClipboard? textClipboard = null) : base(
-                dialog: dialog, notification: notification, exceptionServices: exceptionServices, textClipboard: textClipboard)
+                _dialog: dialog, _notification: notification, exceptionServices: exceptionServices, textClipboard: textClipboard)
         {
             this.appState = appState ?? throw new ArgumentNullException(nameof(appState));
             this.httpServices = httpServices ?? Locator.ConstantContainer.Resolve<IHTTPServices>() ?? throw new ArgumentNullException(nameof(httpServices));
@@ -86,7 +86,7 @@ namespace Brivirel.ViewModels.Main
             }
             catch (Exception ex)
             {
-                await SendException(ex, displayDataResult: true);
+                await SendException(ex, notifyUser: true);
                 return;
             }
             finally
@@ -106,7 +106,7 @@ namespace Brivirel.ViewModels.Main
             {
                 if (!httpServices.IsConnectedToInternet())
                 {
-                    AddNotification(DiagnosticKind.Warning, "[Send Feedback] You don't have internet connection. Try later");
+                    AddNotification(GOSMessageType.Warning, "[Send Feedback] You don't have internet connection. Try later");
                     return;
                 }
 
@@ -121,7 +121,7 @@ namespace Brivirel.ViewModels.Main
 
                 if (string.IsNullOrWhiteSpace(messageVM.Message))
                 {
-                    AddNotification(DiagnosticKind.Warning, "[Send Feedback] The message is empty. Try to write a message");
+                    AddNotification(GOSMessageType.Warning, "[Send Feedback] The message is empty. Try to write a message");
                     return;
                 }
 
@@ -132,13 +132,13 @@ namespace Brivirel.ViewModels.Main
                 {
                     if (string.IsNullOrWhiteSpace(messageVM.SenderEmail))
                     {
-                        AddNotification(DiagnosticKind.Error, "[Send Feedback] To answer your question it is necessary to write your e-mail. The message was not sent");
+                        AddNotification(GOSMessageType.Error, "[Send Feedback] To answer your question it is necessary to write your e-mail. The message was not sent");
                         return;
                     }
 
                     if (httpServices.IsValidEmail(messageVM.SenderEmail) == false)
                     {
-                        AddNotification(DiagnosticKind.Error, $"[Send Feedback] Your written e-mail ({messageVM.SenderEmail}) is not valid. The message was not sent");
+                        AddNotification(GOSMessageType.Error, $"[Send Feedback] Your written e-mail ({messageVM.SenderEmail}) is not valid. The message was not sent");
                         return;
                     }
 
@@ -169,7 +169,7 @@ namespace Brivirel.ViewModels.Main
                 }
                 else
                 {
-                    AddNotification(DiagnosticKind.Success, "[Send Feedback] The message has been sent");
+                    AddNotification(GOSMessageType.Success, "[Send Feedback] The message has been sent");
                     messageVM = null;
                 }
             }
@@ -204,7 +204,7 @@ namespace Brivirel.ViewModels.Main
                 }
                 catch (Exception ex)
                 {
-                    await SendException(ex, displayDataResult: true);
+                    await SendException(ex, notifyUser: true);
                     return;
                 }
             }
@@ -216,7 +216,7 @@ namespace Brivirel.ViewModels.Main
                 }
                 catch (Exception ex)
                 {
-                    await SendException(ex, displayDataResult: true);
+                    await SendException(ex, notifyUser: true);
                     return;
                 }
             }
@@ -228,8 +228,8 @@ namespace Brivirel.ViewModels.Main
             catch (Exception ex)
             {
                 // Unlike a failed copy, a failure to open the file is reported with
-                // displayDataResult false.
-                await SendException(ex, displayDataResult: false);
+                // notifyUser false.
+                await SendException(ex, notifyUser: false);
                 return;
             }
         }
@@ -240,7 +240,7 @@ namespace Brivirel.ViewModels.Main
             // notification instead of a page that fails to load.
             if (!httpServices.IsConnectedToInternet())
             {
-                AddNotification(DiagnosticKind.Error, "[Visit the Brivirel website] You don't have internet connection");
+                AddNotification(GOSMessageType.Error, "[Visit the Brivirel website] You don't have internet connection");
                 return Task.CompletedTask;
             }
 
@@ -252,7 +252,7 @@ namespace Brivirel.ViewModels.Main
         {
             if (!httpServices.IsConnectedToInternet())
             {
-                AddNotification(DiagnosticKind.Error, "[Visit the Brivirel YouTube channel] You don't have internet connection");
+                AddNotification(GOSMessageType.Error, "[Visit the Brivirel YouTube channel] You don't have internet connection");
                 return Task.CompletedTask;
             }
 

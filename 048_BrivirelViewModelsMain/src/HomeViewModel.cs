@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
@@ -191,8 +192,8 @@ public partial class HomeViewModel : ViewModelPageBase
 
         // Observe the library where it changes (LIB-4): the work-file reads go to the
         // background scheduler, the recent works are applied on the UI one.
-        var scheduler0 = scheduler ?? RxSchedulers.MainThreadScheduler;
-        var background = backgroundScheduler ?? RxSchedulers.TaskpoolScheduler;
+        var scheduler0 = scheduler ?? RxSchedulers.MainThreadScheduler.AsScheduler();
+        var background = backgroundScheduler ?? RxSchedulers.TaskpoolScheduler.AsScheduler();
 
         // The download offer follows the COD database (UX-18-38) — nothing without one.
         if (this.codDatabase is not null)
@@ -214,12 +215,11 @@ public partial class HomeViewModel : ViewModelPageBase
         // Each library change starts a fresh read of the Workfiles; Switch drops the result of a
         // read that is overtaken by a newer change, so a slow read never overwrites a newer list.
         // A null library becomes a null list, which Apply shows as still loading.
-        RUIDisposables.Add(host.LibraryWorksChanges
+        RUIDisposables.Add(Observable.Switch(host.LibraryWorksChanges
                                .Select(works => works is null
                                                     ? Observable.Return<IReadOnlyList<RecentWork>?>(null)
                                                     : Observable.Start(() => ReadRecentWorks(works),
-                                                                       background))
-                               .Switch()
+                                                                       background)))
                                .ObserveOn(scheduler0)
                                .Subscribe(Apply, HandleSubscriptionException));
     }
@@ -234,7 +234,7 @@ public partial class HomeViewModel : ViewModelPageBase
         // The offer needs all three: a configured remote, no local copy and no download running.
         // Starting a download therefore hides it, and that also disables the download command.
         ShowDownloadCod = codDatabase.IsConfigured
-                          && codDatabase.State == CodDatabaseState.NotDownloaded
+                          && codDatabase.State == CodDatabaseState.NoDatabase
                           && !codDatabase.IsDownloading;
         DownloadCodText = CodDownloadLabel(codDatabase.Remote);
         // The checklist follows the offer: with it shown there are four steps, numbered so the COD

@@ -2,6 +2,7 @@ namespace Brivirel.ViewModels.Main;
 
 using BaseLibrary.DependencyInjection;
 using Brivirel.Business.Files;
+using BaseLibrary;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Pelrenia;
 
@@ -133,7 +134,7 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
         System.Array.Empty<string>(),
         -1,
         null,
-        Models.Basic.ModelInsertionPreviewPolicy.Default,
+        Models.Basic.ModelInsertionPreviewPolicy.BySetting,
         false,
         "Review the text that goes into the model. You can undo it after the insertion.");
     }
@@ -144,7 +145,7 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
       // Checked before opening the document so a blocked write never forces the target open.
       if (!this.host.CanWriteNow)
       {
-        this.host.Notify(NotificationKind.Warning, this.host.BlockedReasonNow);
+        this.host.Notify(GOSMessageType.Warning, this.host.BlockedReasonNow);
         return null;
       }
       var editor = this.host.Editor;
@@ -153,7 +154,7 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
       string? text = await editor.EnsureWorkDocumentAsync() ? editor.GetDocumentText() : null;
       if (text == null)
       {
-        this.host.Notify(NotificationKind.Error, "The model of the active work could not be opened, so nothing was inserted. Open the Model and try again.");
+        this.host.Notify(GOSMessageType.Error, "The model of the active work could not be opened, so nothing was inserted. Open the Model and try again.");
       }
 
       return text;
@@ -179,15 +180,15 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
       // The producer-declared choice rides the request, so no interaction is guessed from an entry point.
       bool preview = policy switch
       {
-        Models.Basic.ModelInsertionPreviewPolicy.Discreet => false,
-        Models.Basic.ModelInsertionPreviewPolicy.Ask => true,
+        Models.Basic.ModelInsertionPreviewPolicy.Never => false,
+        Models.Basic.ModelInsertionPreviewPolicy.Always => true,
         _ => this.host.GetPreview(action),
       };
       if (preview)
       {
         // The last argument offers "don't ask again" only when the producer did not force the
         // preview.
-        var previewModel = new ModelInsertionPreviewViewModel(body, labels, selected, options, planner, policy != Models.Basic.ModelInsertionPreviewPolicy.Ask);
+        var previewModel = new ModelInsertionPreviewViewModel(body, labels, selected, options, planner, policy != Models.Basic.ModelInsertionPreviewPolicy.Always);
         await previewModel.RefreshAsync();
         // With options the dialog is still shown for a failed plan, because other options may
         // succeed; without them the dialog could only show the failure.
@@ -204,7 +205,7 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
         {
           // Only a Default policy stores the preference; a forced Ask must not silence later
           // previews of the same action.
-          if (previewModel.DontAskAgain && policy == Models.Basic.ModelInsertionPreviewPolicy.Default)
+          if (previewModel.DontAskAgain && policy == Models.Basic.ModelInsertionPreviewPolicy.BySetting)
           {
             this.host.SetPreview(action, false);
           }
@@ -221,7 +222,7 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
 
       if (!plan.Ok)
       {
-        this.host.Notify(NotificationKind.Warning, plan.Reason ?? "Nothing was inserted.");
+        this.host.Notify(GOSMessageType.Warning, plan.Reason ?? "Nothing was inserted.");
         return false;
       }
 
@@ -229,13 +230,13 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
       // without an edit or undo.
       if (plan.NoChange)
       {
-        this.host.Notify(NotificationKind.Information, plan.Summary);
+        this.host.Notify(GOSMessageType.Information, plan.Summary);
         return true;
       }
 
       if (!this.host.CanWriteNow)     // the preview was open for a while
       {
-        this.host.Notify(NotificationKind.Warning, this.host.BlockedReasonNow);
+        this.host.Notify(GOSMessageType.Warning, this.host.BlockedReasonNow);
         return false;
       }
 
@@ -245,7 +246,7 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
       if (!string.Equals(editor.GetDocumentText(), text, System.StringComparison.Ordinal)
         || !editor.ApplyModelEdit(text, plan.Start, plan.Length, plan.Replacement, plan.InsertedLine))
       {
-        this.host.Notify(NotificationKind.Warning, "The model changed while you confirmed, so nothing was inserted. Try again.");
+        this.host.Notify(GOSMessageType.Warning, "The model changed while you confirmed, so nothing was inserted. Try again.");
         return false;
       }
 
@@ -258,11 +259,11 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
 
       // The undo closure keeps this editor, so it targets the document that was edited even if the
       // host's editor changes.
-      this.host.Notify(NotificationKind.Success, plan.Summary, "Undo", () =>
+      this.host.Notify(GOSMessageType.Success, plan.Summary, "Undo", () =>
       {
         if (!editor.TryUndoModelEdit())
         {
-          this.host.Notify(NotificationKind.Warning, "The model changed after the insertion, so Undo was not applied. Use Ctrl+Z in the Model.");
+          this.host.Notify(GOSMessageType.Warning, "The model changed after the insertion, so Undo was not applied. Use Ctrl+Z in the Model.");
         }
       });
       return true;

@@ -1,7 +1,9 @@
 namespace Brivirel.ViewModels.Main;
 
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Collections.Generic;
 using System.Reactive.Linq;
+using BaseLibrary;
 using Brivirel.ViewModels.Base;
 
 /// <summary>
@@ -54,13 +56,13 @@ public sealed partial class NavigationViewModel : ViewModelBase
       // error, and the header states the fact. On a blank title the header says that no work is open.
       title.Subscribe(t => this.WorkHeader = string.IsNullOrWhiteSpace(t) ? "No work open" : $"Work: {t}");
 
-      this.NavigateCommand = ReactiveUI.Reactive.ReactiveCommand.Create<MainPage>(this.Navigate);
+      this.NavigateCommand = ReactiveUI.ReactiveCommand.Create<MainPage>(this.Navigate);
       // A failing navigation is reported through the host instead of ending the command's
       // pipeline.
-      this.NavigateCommand.ThrownExceptions.Subscribe(ex => host.ReportExceptionAsync(ex));
+      this.NavigateCommand.ThrownExceptions.Subscribe(ex => host.ReportExceptionAsync(ex, "[GOS] Navigation", null, true));
     }
 
-    public ReactiveUI.Reactive.ReactiveCommand<MainPage, System.Reactive.Unit> NavigateCommand { get; }
+    public ReactiveUI.ReactiveCommand<MainPage, Unit> NavigateCommand { get; }
 
     public NavigationItemState Data { get; } = new(MainPage.Data);
 
@@ -93,7 +95,7 @@ public sealed partial class NavigationViewModel : ViewModelBase
       // A disabled tab is not shown; its reason is posted as a persistent notice instead.
       if (item is not null && !item.IsEnabled)
       {
-        this.host.Notify(NotificationKind.Information, item.Reason ?? "Open or create a work first", persistent: true);
+        this.host.Notify(GOSMessageType.Information, item.Reason ?? "Open or create a work first", showBalloon: true);
         return;
       }
 
@@ -107,7 +109,7 @@ public sealed partial class NavigationItemState(MainPage page) : ViewModelBase
     public MainPage Page { get; } = page;
 
     [ReactiveUI.SourceGenerators.Reactive]
-    private string tip = AppShortcuts.NavigationTip(page);
+    private string tip = AppShortcuts.NavigationTip(page, null);
 
     [ReactiveUI.SourceGenerators.Reactive]
     private bool isEnabled;

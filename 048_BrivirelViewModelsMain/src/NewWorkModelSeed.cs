@@ -65,7 +65,7 @@ internal static class NewWorkModelSeed
         : ModelInsertionRequest.ForDataFiles(dataFiles) with
         {
           // Seeding is inserted without a preview.
-          Preview = ModelInsertionPreviewPolicy.Discreet,
+          Preview = ModelInsertionPreviewPolicy.Never,
           // Seeding lands while that imported tab is still open; the user should stay there, with its Model refreshed.
           StayOnPage = true,
         };

@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using Brivirel.ViewModels.Base;
@@ -30,7 +31,7 @@ namespace Brivirel.ViewModels.Main
             this.host = host;
             HistoryStrip = historyStrip;
             // Falls back to the UI scheduler; tests pass their own to control the clock.
-            this.scheduler = scheduler ?? RxSchedulers.MainThreadScheduler;
+            this.scheduler = scheduler ?? RxSchedulers.MainThreadScheduler.AsScheduler();
             // Each host stream is required; a null stream would otherwise fail later inside a
             // subscription.
             IObservable<RunEvent> runEvents = host.RunEvents ?? throw new ArgumentNullException(nameof(host.RunEvents));
@@ -45,7 +46,7 @@ namespace Brivirel.ViewModels.Main
             MarathonCommand = Mode('M', canRun);
             TelcharCommand = Mode('T', canRun);
             // Stop is enabled only while a run is in progress, independent of canRun.
-            StopCommand = ReactiveUI.Reactive.ReactiveCommand.CreateFromTask(host.StopAsync, isRunning);
+            StopCommand = ReactiveCommand.CreateFromTask(host.StopAsync, isRunning);
             // Failures are routed to the host so a faulting command never rethrows on the UI
             // thread.
             StopCommand.ThrownExceptions.Subscribe(ex => this.host.ReportExceptionAsync(ex, "[GOS] Run bar Stop"));
@@ -59,57 +60,57 @@ namespace Brivirel.ViewModels.Main
         /// <summary>The record of this project's runs drawn along the bottom of the window. <c>Null</c> only in a test window that needs no history.</summary>
         public RunHistoryStripViewModel? HistoryStrip { get; }
 
-        public ReactiveUI.Reactive.ReactiveCommand<Unit, Unit> InterpretCommand { get; }
-        public ReactiveUI.Reactive.ReactiveCommand<Unit, Unit> StepCommand { get; }
-        public ReactiveUI.Reactive.ReactiveCommand<Unit, Unit> WalkCommand { get; }
-        public ReactiveUI.Reactive.ReactiveCommand<Unit, Unit> MarathonCommand { get; }
-        public ReactiveUI.Reactive.ReactiveCommand<Unit, Unit> TelcharCommand { get; }
-        public ReactiveUI.Reactive.ReactiveCommand<Unit, Unit> StopCommand { get; }
+        public ReactiveCommand<Unit, Unit> InterpretCommand { get; }
+        public ReactiveCommand<Unit, Unit> StepCommand { get; }
+        public ReactiveCommand<Unit, Unit> WalkCommand { get; }
+        public ReactiveCommand<Unit, Unit> MarathonCommand { get; }
+        public ReactiveCommand<Unit, Unit> TelcharCommand { get; }
+        public ReactiveCommand<Unit, Unit> StopCommand { get; }
 
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial string? CurrentMode { get; private set; }
 
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial string? CurrentModeToolTip { get; private set; }
 
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial bool IsRunning { get; private set; }
 
         /// <summary>Whether the host shows the run bar.</summary>
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial bool IsVisible { get; private set; }
 
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial string? WorkTitle { get; private set; }
 
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial double? Chi2 { get; private set; }
 
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial string Chi2Text { get; private set; } = string.Empty;
 
         /// <summary>How χ² moved over the latest update, <see cref="RunTrend"/>.</summary>
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial RunTrend Chi2Trend { get; private set; }
 
         /// <summary>
         /// χ²'s movement as it reads on the bar — an arrow — and empty while no two updates have been compared.
         /// </summary>
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial string Chi2TrendText { get; private set; } = string.Empty;
 
         /// <summary>The number of updates in the current run, zero before any has arrived.</summary>
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial int Updates { get; private set; }
 
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial string UpdatesText { get; private set; } = string.Empty;
 
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial string ElapsedText { get; private set; } = string.Empty;
 
         /// <summary>The AI agent's current run as the readable path of the file it is reading — empty while no agent run is underway.</summary>
-        [ReactiveUI.Reactive.Reactive]
+        [Reactive]
         public partial string AgentRunText { get; private set; } = string.Empty;
 
         public void SetAgentRun(string? readablePath, bool running)
@@ -123,11 +124,11 @@ namespace Brivirel.ViewModels.Main
                     : "AI agent running: " + readablePath;
         }
 
-        private ReactiveUI.Reactive.ReactiveCommand<Unit, Unit> Mode(char mode, IObservable<bool> canRun)
+        private ReactiveCommand<Unit, Unit> Mode(char mode, IObservable<bool> canRun)
         {
             // Each mode command runs the same host entry point with its letter; all five share
             // canRun, so they enable and disable together.
-            ReactiveUI.Reactive.ReactiveCommand<Unit, Unit> command = ReactiveUI.Reactive.ReactiveCommand.Create(() => host.Run(mode), canRun);
+            ReactiveCommand<Unit, Unit> command = ReactiveCommand.Create(() => host.Run(mode), canRun);
             // The mode letter in the tag tells which button failed, e.g. "[GOS] Run bar W".
             command.ThrownExceptions.Subscribe(ex => host.ReportExceptionAsync(ex, "[GOS] Run bar " + mode));
             return command;

@@ -5,6 +5,7 @@ using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using System.Collections.ObjectModel;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -53,7 +54,7 @@ namespace Brivirel.ViewModels.Main;
             IObservable<bool> resultsChanges = host.CanOpenResultsChanges
                                                ?? throw new ArgumentNullException(nameof(host.CanOpenResultsChanges));
             IScheduler read = readScheduler ?? TaskPoolScheduler.Default;
-            IScheduler ui = uiScheduler ?? RxSchedulers.MainThreadScheduler;
+            IScheduler ui = uiScheduler ?? RxSchedulers.MainThreadScheduler.AsScheduler();
             // Opening needs recorded runs and available results; results start as false so the
             // command stays disabled until the host says otherwise, and repeated equal states do
             // not re-raise CanExecute.

@@ -97,7 +97,7 @@ public sealed class RunOrchestrator : IDiffractogramToMain, IChartToMain,
         this.scrubber = scrubber ?? new TelemetryExportScrubber();
         // Live fit frames are rendered on the main thread unless a scheduler is injected, which
         // lets a test drive the gate deterministically.
-        fitLive = new FitLiveGate(RenderFitLiveAsync, fitLiveScheduler ?? RxSchedulers.MainThreadScheduler,
+        fitLive = new FitLiveGate(RenderFitLiveAsync, fitLiveScheduler ?? RxSchedulers.MainThreadScheduler.AsScheduler(),
             FitLiveGate.DefaultMinInterval,
             ex => host.ReportExceptionAsync(ex, "Telchar live Fit update", null, false));
     }

@@ -10,6 +10,7 @@ using Brivirel.ViewModels.Base;
 using System;
 using System.IO;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Disposables.Fluent;
@@ -18,7 +19,6 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.Versioning;
 using System.Threading;
 using System.Threading.Tasks;
-using Brivirel.ViewModels.Base.Interactions;
 using ReactiveUI;
 using ReactiveUI;
 using ReactiveUI.Binding;
@@ -56,48 +56,45 @@ get => base.ToXMLBase as SettingsToXML;
 set => base.ToXMLBase = value;
 }
 
-[ReactiveProperty]
+[Reactive]
 // Persisted theme choice: 0 System, 1 Light, 2 Dark.
 public partial int ThemeIndex { get; set; }
 
-[ReactiveProperty]
+[Reactive]
 public partial bool IsTransparent { get; set; }
 
-[ReactiveProperty]
+[Reactive]
 public partial bool ReduceMotion { get; set; }
 
-[ReactiveProperty]
+[Reactive]
 public partial bool IsAllTransparent { get; set; }
 
-[ReactiveProperty]
+[Reactive]
 public partial double TransparencyLevel { get; set; }
 
-[ReactiveProperty]
-[MemberNotNull(nameof(field))]
+[Reactive]
 public partial string PaneMenuModel { get; set; }
 
-[ReactiveProperty]
+[Reactive]
 public partial bool IsCustomAccent { get; set; }
 
-[ReactiveProperty]
-[MemberNotNull(nameof(field))]
+[Reactive]
 public partial byte[] CustomAccent { get; set; }
 public static readonly byte[] DefaultColorAccent = [0xFF, 0x46, 0x82, 0xB4];
 
-[ReactiveProperty]
-[MemberNotNull(nameof(field))]
+[Reactive]
 public partial byte[] CustomAccentColor { get; set; }
 
-[ReactiveProperty]
+[Reactive]
 public partial bool AllowAgentToManageWorks { get; set; }
 
 private readonly ReactiveCommand<Unit, Unit> verifyTutorialsCommand = null;
 private bool isInitialSetTheme = false;
 
-[ReactiveProperty]
+[Reactive]
 public partial bool IsTitlePage { get; set; }
 
-[ReactiveProperty]
+[Reactive]
 public partial string? LastFolderOpened { get; set; }
 
 private readonly Subject<Unit> keyboardShortcutsRequests = new();
@@ -112,39 +109,38 @@ public string[] PaneMenuList { get; } = ["Auto", "Left", "Top", "Left Compact", 
 public string[] ThemeList { get; } = ["System", "Light", "Dark", "High Contrast"];
 public string[] AppUpdateModeList { get; } =
 ["Always", "Ask before", "Never"];
-[ReactiveProperty]
+[Reactive]
 public partial int AppUpdateModeIndex { get; set; }
 
-[ReactiveProperty]
+[Reactive]
 public partial bool IsTelcharAllowEditModel { get; set; } = true;
 
-[ReactiveProperty]
+[Reactive]
 public partial bool IsTelcharProcessPreferredOrientation { get; set; } = true;
 
-[ReactiveProperty]
+[Reactive]
 public partial bool IsTelcharRunFinalMarathon { get; set; } = true;
 
-[ReactiveProperty]
+[Reactive]
 public partial bool IsTelcharEnforcePhysicalDisplacement { get; set; } = true;
 
-[ReactiveProperty]
+[Reactive]
 public partial bool IsTelcharConvertUisoToUanis { get; set; } = true;
 
-[ReactiveProperty]
+[Reactive]
 public partial bool IsTelemetryEnabled { get; set; } = true;
-[ReactiveProperty]
+[Reactive]
 public partial bool CodDownloadOffered { get; set; }
-[ReactiveProperty]
+[Reactive]
 public partial bool PreviewUseInModel { get; set; } = true;
-[ReactiveProperty]
+[Reactive]
 public partial bool PreviewAddPhaseToModel { get; set; } = true;
-[ReactiveProperty]
+[Reactive]
 public partial bool PreviewApplyToModel { get; set; } = true;
-[ReactiveProperty]
+[Reactive]
 public partial bool FollowAssistant { get; set; }
 
-[ReactiveProperty]
-[MemberNotNull(nameof(field))]
+[Reactive]
 public partial string? RestartNotice { get; private set; }
 
 public ReactiveCommand<Unit, Unit> KeyboardShortcutsCommand { get; }
@@ -207,7 +203,7 @@ ResetConfigCommand = ReactiveCommand.Create(ResetConfig);
 ResetConfigCommand.ThrownExceptions.Subscribe(ex=> { });
 
 verifyTutorialsCommand = TrackCommand(ReactiveCommand.CreateFromTask(
-() => this.tutorials.TutorialFolderVerifyAsync(force: true)));
+() => this.tutorials.TutorialFolderVerifyAsync(rewrite: true)));
 
 this.ResetSettingsCommand = TrackCommand(ReactiveCommand.CreateFromTask(this.ResetSettingsAsync));
 this.RebuildTutorialsCommand = TrackCommand(ReactiveCommand.CreateFromTask(this.RebuildTutorialsAsync));
@@ -275,12 +271,12 @@ private async Task InstallAgentAsync(CancellationToken cancellationToken)
 if (agentSetup == null || !agentSetup.IsInstalled)
 {
 var path = agentSetup?.ExecutablePath ?? @"%LOCALAPPDATA%\PelreniaAgentDev\PelreniaAgent.exe";
-AddNotification(NotificationType.Warning,
+AddNotification(GOSMessageType.Warning,
 $"The Pelrenia agent is not published. Run: dotnet publish Pelrenia/src/Agent/PelreniaAgent/PelreniaAgent.csproj -p:PublishProfile=agentlocal (expected at {path}).");
 return;
 }
 
-AddNotification(NotificationType.Working, "Agent setup started in a console window. Answer its questions there.");
+AddNotification(GOSMessageType.Pending, "Agent setup started in a console window. Answer its questions there.");
 
 var outcome = await agentSetup.RunSetupAsync(
     new AgentSetupRequest(AppState?.FolderLibrary ?? string.Empty, AllowAgentToManageWorks),
@@ -289,14 +285,14 @@ var outcome = await agentSetup.RunSetupAsync(
 // Cancelled is checked before Started, and Started before ExitCode, so an exit code is only
 // reported for a setup that actually ran.
 if (outcome.Cancelled)
-    AddNotification(NotificationType.Warning, "Agent setup was cancelled.");
+    AddNotification(GOSMessageType.Warning, "Agent setup was cancelled.");
 else if (!outcome.Started)
-    AddNotification(NotificationType.Error, $"Agent setup could not start: {outcome.Failure} Command: {outcome.CommandLine}");
+    AddNotification(GOSMessageType.Error, $"Agent setup could not start: {outcome.Failure} Command: {outcome.CommandLine}");
 else if (outcome.ExitCode == 0)
-    AddNotification(NotificationType.Success,
+    AddNotification(GOSMessageType.Success,
         "Agent setup finished. Restart Claude Code to pick up the new registration.");
 else
-    AddNotification(NotificationType.Error, $"Agent setup exited with code {outcome.ExitCode}. Command: {outcome.CommandLine}");
+    AddNotification(GOSMessageType.Error, $"Agent setup exited with code {outcome.ExitCode}. Command: {outcome.CommandLine}");
 }
 
 protected override void SetInitialValues()
@@ -307,7 +303,7 @@ Locator.ConstantContainer.RegisterConstant<IAppState>(Pool);
 ToXML = new SettingsToXML()
 {
 PaneMenuModel = PaneMenuList[(int)AppPaneMenuModel.LeftCompact],
-AppUpdateModeIndex = (int)AppUpdateMode.Always
+AppUpdateModeIndex = (int)AppUpdateMode.Automatic
 };
 }
 
@@ -677,7 +673,7 @@ private async Task RebuildTutorialsAsync()
     if (choice != true)
         return;
 
-    await tutorials.TutorialFolderVerifyAsync(force: true);
+    await tutorials.TutorialFolderVerifyAsync(rewrite: true);
 }
 
 private void ManagerUserFolder()
@@ -731,7 +727,7 @@ private void VerifyBrivirelChangeVersion()
 {
 Pool!.BrivirelVersion = _environment.AppVersion;
 
-var assembly = typeof(Interpreter).Assembly;
+var assembly = typeof(global::Pelrenia.Interpreter.Interpreter).Assembly;
 var name = assembly.GetName();
 Pool!.PelreniaVersion = name.Version;
 
@@ -759,9 +755,9 @@ public AppUpdateMode GetAppUpdateMode() => (AppUpdateMode)NormalizeAppUpdateMode
 
 private int NormalizeAppUpdateModeIndex(int value)
 {
-// Any index outside Always..Never, such as a corrupt saved value of 7 or -1, falls back to Always.
-if (value is < (int)AppUpdateMode.Always or > (int)AppUpdateMode.Never)
-return (int)AppUpdateMode.Always;
+// Any index outside Automatic..NoUpdates, such as a corrupt saved value of 7 or -1, falls back to Always.
+if (value is < (int)AppUpdateMode.Automatic or > (int)AppUpdateMode.NoUpdates)
+return (int)AppUpdateMode.Automatic;
 return value;
 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -9,6 +10,7 @@ using Brivirel.Models.Basic;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using SolteLin;
 
 namespace Brivirel.ViewModels.Main
 {
@@ -49,7 +51,7 @@ namespace Brivirel.ViewModels.Main
             ArgumentNullException.ThrowIfNull(openCod);
 
             // A test can pass its own scheduler, and otherwise updates land on the UI thread.
-            IScheduler schedulerNN = scheduler ?? RxSchedulers.MainThreadScheduler;
+            IScheduler schedulerNN = scheduler ?? RxSchedulers.MainThreadScheduler.AsScheduler();
 
             OpenCodCommand = ReactiveCommand.Create(openCod);
 

@@ -88,6 +88,10 @@ public class FileServicesFile : IFileServicesFile
         }
     }
 
+    // The shell hands the file to its default program on every system (xdg-open, open, the Windows association).
+    public void OpenFile(string path, sbyte os) =>
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path) { UseShellExecute = true })?.Dispose();
+
     public void CopyFileCarefulEncription(string source, string destination, string folderTemp)
     {
         System.IO.Directory.CreateDirectory(folderTemp);

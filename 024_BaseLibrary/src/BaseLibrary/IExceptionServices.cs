@@ -11,6 +11,8 @@ public interface IExceptionServices
     /// </summary>
     Task SendException(System.Exception exception, bool keepWhenOffline, string? messageExtra, string? osVersion);
     bool IsConnectedToInternet();
+    /// <summary>The user's consent: while false nothing is sent.</summary>
+    bool TelemetryEnabled { get; set; }
 }
 
 public interface IExceptionDetailsServices

@@ -45,6 +45,8 @@ public interface IFileServicesFile
     void CopyConserveTime(string source, string destination, bool overwrite, bool onlyIfDifferentDate = false);
     /// <summary>Copies by streams through a temporary file beside the destination, then moves it in place.</summary>
     Task CopyFileSafeLinuxAsync(string source, string destination, bool overwrite);
+    /// <summary>Opens the file with the program the system (signed OS code) associates with it.</summary>
+    void OpenFile(string path, sbyte os);
 }
 
 public interface IFileServicesDirectory
