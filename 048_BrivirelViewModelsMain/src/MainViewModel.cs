@@ -401,8 +401,8 @@ namespace Brivirel.ViewModels.Main
             {
                 ToXML = new MainViewToXML();
                 settingsVM = new SettingsViewModel(manualAndTutorial,
-                    processControlService: processControl,
-                    returnToWork: () => IsClosing());
+                    processControl: processControl,
+                    closeSessionBeforeRestart: () => IsClosing());
                 RUIDisposables.Add(settingsVM.KeyboardShortcutsRequests.Subscribe(_ => ShowHelp(shortcuts: true)));
 
                 Models.Job.PelreniaWarmup.Start();
