@@ -640,6 +640,8 @@ namespace Brivirel.ViewModels.Main
 
         internal void BeginStartupPageRestore(int savedPage)
         {
+            // The program opens on Home; a saved page that can open replaces it.
+            ShowStartupPage(MainPage.Home);
             startupPage = new StartupPageRestorer(savedPage, CanOpenNow, ShowStartupPage);
             startupPage.Offer();
         }

@@ -65,6 +65,9 @@ namespace Brivirel.ViewModels.Main
             // A plain Register gives each resolve its own TaskQueue, unlike the singletons around
             // it.
             Locator.ConstantContainer.Register<ITaskQueue>(() => new TaskQueue());
+            Locator.ConstantContainer.RegisterLazySingleton<IFileServices>(() => new FileServices());
+            // Each resolve gets its own text file manager: one file path per instance.
+            Locator.ConstantContainer.Register<IFileTXTIO>(() => new FileTXTIO());
 
             // The factory resolves IEnvironmentService on first use, and nothing in this method
             // registers that service.
