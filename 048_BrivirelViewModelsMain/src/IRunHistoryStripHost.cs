@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Threading.Tasks;
 using Pelrenia.Runs;
 
