@@ -54,6 +54,7 @@ public sealed class LibraryWorksTests : IDisposable
     {
         public Task SendException(Exception exception, bool keepWhenOffline, string? messageExtra, string? osVersion) { Add(exception); return Task.CompletedTask; }
         public bool IsConnectedToInternet() => false;
+        public bool TelemetryEnabled { get; set; }
     }
     readonly Errors errors = [];
 
