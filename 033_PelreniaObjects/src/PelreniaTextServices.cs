@@ -32,6 +32,40 @@ public interface IPelreniaTextServices
     /// <paramref name="end"/> (inclusive); null when no number is there.
     /// </summary>
     string FitFixNumber(string text, ref int start, ref int end);
+
+    /// <summary>
+    /// The lines from <paramref name="start"/> to <paramref name="end"/> (exclusive; equal for a caret) with
+    /// <c>//</c> put before them, or taken away with <paramref name="isUncomment"/>. The lines' span is returned
+    /// in <paramref name="start"/> and <paramref name="end"/> (inclusive).
+    /// </summary>
+    string Comment(ref string text, ref int start, ref int end, bool isUncomment);
+
+    /// <summary>
+    /// The lines from <paramref name="start"/> to <paramref name="end"/> indented by <paramref name="count"/> tabs
+    /// more, or less with <paramref name="isDecrease"/>; span as in <see cref="Comment"/>. Empty when no line changes.
+    /// </summary>
+    string ChangeIndentation(ref string text, ref int start, ref int end, int count, bool isDecrease);
+
+    /// <summary>
+    /// The text with each line indented by tabs as deep as its object stands; without
+    /// <paramref name="onlyIndentation"/> also the words of each line one space apart and no spaces at line ends.
+    /// </summary>
+    string AdjustFormatting(string text, bool onlyIndentation);
+
+    /// <summary>True when a refined number (<c>@</c>, <c>!</c>) is at the caret (<paramref name="start"/> = <paramref name="end"/>) or in the span.</summary>
+    bool HasFitDecimal(ref string text, int start, int end);
+
+    /// <summary>
+    /// The refined numbers of the span (<paramref name="end"/> inclusive), or the one at the caret, written fixed
+    /// (without marker and esd); the span, widened over the numbers it cuts, is returned. Null when none is there.
+    /// </summary>
+    string FixDecimal(string text, ref int start, ref int end);
+
+    /// <summary>At <paramref name="offset"/>: null for a refined number, true for a fixed one, false for no number.</summary>
+    bool? IsNumber(string text, int offset);
+
+    /// <summary>The cancellation the long text operations watch.</summary>
+    void SetCancelTextOperation(CancelTextOperation cancelTextOperation);
 }
 
 /// <summary>
@@ -209,6 +243,166 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
         end = last;
         return marker is '@' or '!' ? number : "@" + number;
     }
+
+    public string Comment(ref string text, ref int start, ref int end, bool isUncomment)
+    {
+        string[] lines = LinesOf(text, ref start, ref end);
+        for (int i = 0; i < lines.Length; i++)
+        {
+            if (!isUncomment)
+            {
+                lines[i] = "//" + lines[i];
+                continue;
+            }
+            int p = 0;
+            ProcessTextServices.SkipWhiteSpace(ref lines[i], ref p);
+            if (string.CompareOrdinal(lines[i], p, "//", 0, 2) == 0) lines[i] = lines[i].Remove(p, 2);
+        }
+        return string.Join(NewLineOf(text), lines);
+    }
+
+    public string ChangeIndentation(ref string text, ref int start, ref int end, int count, bool isDecrease)
+    {
+        string[] lines = LinesOf(text, ref start, ref end);
+        bool changed = false;
+        for (int i = 0; i < lines.Length; i++)
+        {
+            if (!isDecrease)
+            {
+                if (lines[i].Length == 0) continue;
+                lines[i] = new string('\t', count) + lines[i];
+                changed = true;
+                continue;
+            }
+            // A tab or, for editors that type spaces, four spaces are one level.
+            for (int n = 0; n < count; n++)
+            {
+                int cut = lines[i].StartsWith('\t') ? 1 : lines[i].Length - lines[i].TrimStart(' ').Length;
+                cut = System.Math.Min(cut, 4);
+                if (cut == 0) break;
+                lines[i] = lines[i][cut..];
+                changed = true;
+            }
+        }
+        return changed ? string.Join(NewLineOf(text), lines) : string.Empty;
+    }
+
+    public string AdjustFormatting(string text, bool onlyIndentation)
+    {
+        string[] lines = text.Split(["\r\n", "\n", "\r"], StringSplitOptions.None);
+        // The indentations of the open objects: a line indented deeper than the last one is its child.
+        var open = new Stack<int>();
+        for (int i = 0; i < lines.Length; i++)
+        {
+            if (cancelTextOperation?.IsCancellationRequested == true) return text;
+            string line = lines[i];
+            int indent = 0;
+            while (indent < line.Length && ProcessTextServices.IsWhiteSpace(line[indent])) indent++;
+            if (indent == line.Length)
+            {
+                lines[i] = onlyIndentation ? line : string.Empty;
+                continue;
+            }
+            while (open.Count > 0 && open.Peek() >= indent) open.Pop();
+            string body = line[indent..];
+            int comment = CommentStart(body);
+            string content = (comment < 0 ? body : body[..comment]).Trim();
+            if (!onlyIndentation)
+            {
+                string commentText = comment < 0 ? null : body[comment..].TrimEnd();
+                body = IsVariableDeclaration(content)
+                    ? content[..content.IndexOf('=')].Trim() + " = " + string.Join(' ', Tokens(content[(content.IndexOf('=') + 1)..]))
+                    : string.Join(' ', Tokens(content));
+                if (commentText is not null) body = body.Length == 0 ? commentText : body + " " + commentText;
+            }
+            lines[i] = new string('\t', open.Count) + body;
+            // Comment lines and variable declarations open no object.
+            if (content.Length > 0 && !IsVariableDeclaration(content)) open.Push(indent);
+        }
+        return string.Join(NewLineOf(text), lines);
+    }
+
+    public bool HasFitDecimal(ref string text, int start, int end)
+    {
+        if (start == end) return IsNumber(text, start) is null;
+        for (int i = System.Math.Max(0, start); i < System.Math.Min(end, text.Length); i++)
+            if (text[i] is '@' or '!' && IsNumber(text, i) is null) return true;
+        return false;
+    }
+
+    public string FixDecimal(string text, ref int start, ref int end)
+    {
+        if (start == end)
+        {
+            string one = NumberAt(text, ref start, ref end);
+            return one is null || one[0] == '@' ? null : one;
+        }
+        int first = start, last = end;
+        var numbers = new List<(int Start, int End, string Fixed)>();
+        for (int i = System.Math.Max(0, first); i <= last && i < text.Length; i++)
+        {
+            if (text[i] is not ('@' or '!')) continue;
+            int s = i, e = i;
+            string number = FitFixNumber(text, ref s, ref e);
+            if (number is null || number[0] == '@') continue;
+            numbers.Add((s, e, number));
+            first = System.Math.Min(first, s);
+            last = System.Math.Max(last, e);
+            i = e;
+        }
+        if (numbers.Count == 0) return null;
+        var sb = new StringBuilder();
+        int at = first;
+        foreach (var (s, e, number) in numbers)
+        {
+            sb.Append(text, at, s - at).Append(number);
+            at = e + 1;
+        }
+        sb.Append(text, at, last + 1 - at);
+        start = first;
+        end = last;
+        return sb.ToString();
+    }
+
+    public bool? IsNumber(string text, int offset)
+    {
+        int start = offset, end = offset;
+        string number = NumberAt(text, ref start, ref end);
+        if (number is null) return false;
+        return number[0] == '@' ? true : null;
+    }
+
+    /// <summary><see cref="FitFixNumber"/> at a caret, which may stand just after the number (at the text's end).</summary>
+    private string NumberAt(string text, ref int start, ref int end)
+    {
+        int offset = start;
+        string number = FitFixNumber(text, ref start, ref end);
+        if (number is null && offset > 0)
+        {
+            start = end = offset - 1;
+            number = FitFixNumber(text, ref start, ref end);
+        }
+        return number;
+    }
+
+    private CancelTextOperation cancelTextOperation;
+
+    public void SetCancelTextOperation(CancelTextOperation cancelTextOperation) => this.cancelTextOperation = cancelTextOperation;
+
+    /// <summary>The whole lines from <paramref name="start"/> to <paramref name="end"/> (exclusive unless equal); their span, inclusive, comes back.</summary>
+    private string[] LinesOf(string text, ref int start, ref int end)
+    {
+        int last = end > start ? end - 1 : end;
+        int first = System.Math.Clamp(start, 0, text.Length);
+        ProcessTextServices.GoStartLine(ref text, ref first);
+        last = System.Math.Clamp(last, first, text.Length);
+        while (last < text.Length && !ProcessTextServices.IsEndLineChar(text[last])) last++;
+        start = first;
+        end = last - 1;
+        return text[first..last].Split(["\r\n", "\n", "\r"], StringSplitOptions.None);
+    }
+
+    private static string NewLineOf(string text) => text.Contains("\r\n") ? "\r\n" : text.Contains('\r') ? "\r" : "\n";
 
     /// <summary>The offset of the <c>//</c> that starts the line's comment (not inside quotes); -1 for none.</summary>
     private static int CommentStart(string line)
