@@ -66,6 +66,21 @@ public interface IPelreniaTextServices
 
     /// <summary>The cancellation the long text operations watch.</summary>
     void SetCancelTextOperation(CancelTextOperation cancelTextOperation);
+
+    /// <summary>
+    /// The object that starts on the line of <paramref name="index"/> or after it, with its children; <paramref name="index"/>
+    /// moves to the line after it. The object joins the children of <paramref name="parent"/> when one is given. Null when no object follows.
+    /// </summary>
+    ObjectFields ProcessObject(ref string text, ref int index, ObjectFields parent, IPools pools);
+
+    /// <summary>The variables declared inside parameters, <c>(name = value)</c> or <c>(name = equation)</c>, in text order, each once.</summary>
+    List<VariableFields> ReadVariableImplicit(string text, IPools pools = null);
+
+    /// <summary>
+    /// The text (from <paramref name="lines"/>, or from <paramref name="text"/> when they are empty) with each
+    /// variable declared inside a parameter in one form, <c>(name = value)</c>: a bare <c>name=value</c> parameter is enclosed.
+    /// </summary>
+    string TransformVariableImplicit(string text, List<string> lines);
 }
 
 /// <summary>
@@ -388,6 +403,101 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
     private CancelTextOperation cancelTextOperation;
 
     public void SetCancelTextOperation(CancelTextOperation cancelTextOperation) => this.cancelTextOperation = cancelTextOperation;
+
+    public ObjectFields ProcessObject(ref string text, ref int index, ObjectFields parent, IPools pools)
+    {
+        int start = System.Math.Clamp(index, 0, text.Length);
+        ProcessTextServices.GoStartLine(ref text, ref start);
+        int firstLine = text.AsSpan(0, start).Count('\n') + 1;
+        ObjectFields found = GetObjects(ref text, pools).FirstOrDefault(o => o.ObjectClass is not null && o.Line >= firstLine);
+        if (found is null)
+        {
+            index = text.Length;
+            return null;
+        }
+        int lastLine = found.Line;
+        for (var open = new Stack<ObjectFields>([found]); open.Count > 0;)
+            foreach (ObjectFields child in open.Pop().Children)
+            {
+                lastLine = System.Math.Max(lastLine, child.Line);
+                open.Push(child);
+            }
+        index = LineEndsBefore(text, lastLine);
+        parent?.Children.Add(found);
+        return found;
+    }
+
+    public List<VariableFields> ReadVariableImplicit(string text, IPools pools = null)
+    {
+        var found = new List<VariableFields>();
+        List<string> lines = Methods.GetLineList(text);
+        int offset = 0;
+        for (int i = 0; i < lines.Count; i++)
+        {
+            string line = lines[i];
+            int comment = CommentStart(line);
+            string content = comment < 0 ? line : line[..comment];
+            if (!IsVariableDeclaration(content.Trim()))
+                foreach (System.Text.RegularExpressions.Match m in ImplicitDeclaration.Matches(content))
+                {
+                    string identifier = m.Groups[1].Value, right = m.Groups[2].Value.Trim();
+                    if (found.Any(f => f.Identifier == identifier)) continue;
+                    bool isNumber = TypeOf(right) is NodeType.Number or NodeType.Real;
+                    found.Add(new VariableFields
+                    {
+                        Identifier = identifier,
+                        Line = i + 1,
+                        Index = offset + m.Index,
+                        Length = m.Length,
+                        Value = isNumber ? right : null,
+                        Equation = isNumber ? null : right
+                    });
+                }
+            offset += line.Length + LineEndLength(text, offset + line.Length);
+        }
+        return found;
+    }
+
+    public string TransformVariableImplicit(string text, List<string> lines)
+    {
+        if (lines is not { Count: > 0 }) lines = Methods.GetLineList(text);
+        var written = new List<string>(lines.Count);
+        foreach (string line in lines)
+        {
+            int comment = CommentStart(line);
+            string content = comment < 0 ? line : line[..comment];
+            if (IsVariableDeclaration(content.Trim()))
+            {
+                written.Add(line);
+                continue;
+            }
+            string rewritten = BareDeclaration.Replace(content, m => $"({m.Groups[1].Value} = {m.Groups[2].Value})");
+            rewritten = ImplicitDeclaration.Replace(rewritten, m => $"({m.Groups[1].Value} = {m.Groups[2].Value.Trim()})");
+            written.Add(comment < 0 ? rewritten : rewritten + line[comment..]);
+        }
+        return string.Join(NewLineOf(text), written);
+    }
+
+    /// <summary>A declaration inside a parameter, <c>(name = value)</c>.</summary>
+    private static readonly System.Text.RegularExpressions.Regex ImplicitDeclaration = new(@"\(\s*([A-Za-z_]\w*)\s*=(?!=)\s*([^()=]+?)\s*\)");
+
+    /// <summary>A parameter that is a bare declaration, <c>name=value</c> (not a restriction group, not a comparison).</summary>
+    private static readonly System.Text.RegularExpressions.Regex BareDeclaration = new(@"(?<=^|\s)([A-Za-z_]\w*)=(?![={])([^\s()=""]+)(?=\s|$)");
+
+    private static int LineEndLength(string text, int at) =>
+        at >= text.Length ? 0 : text[at] == '\r' && at + 1 < text.Length && text[at + 1] == '\n' ? 2 : 1;
+
+    /// <summary>The offset where line <paramref name="count"/> + 1 starts, i.e. the characters of the first lines and their ends.</summary>
+    private static int LineEndsBefore(string text, int count)
+    {
+        int offset = 0;
+        for (int line = 0; line < count && offset < text.Length; line++)
+        {
+            while (offset < text.Length && text[offset] is not ('\n' or '\r')) offset++;
+            offset += LineEndLength(text, offset);
+        }
+        return offset;
+    }
 
     /// <summary>The whole lines from <paramref name="start"/> to <paramref name="end"/> (exclusive unless equal); their span, inclusive, comes back.</summary>
     private string[] LinesOf(string text, ref int start, ref int end)

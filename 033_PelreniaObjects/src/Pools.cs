@@ -10,9 +10,23 @@ namespace Pelrenia.Objects;
 public class Pools : IPools, IErrorSink
 {
     private readonly SortedDictionary<int, Variable> variables = [];
-    private readonly List<(int Line, int Code, string ObjectClass, string Message)> errors = [];
+    private readonly List<Error> errors = [];
     private readonly List<(List<Node> Nodes, string Parameter, string ObjectLabel, byte ErrorType)> nodeProblems = [];
     private int[] variableKeys = [];
+    private readonly IPelreniaTextServices pelreniaTextServices;
+
+    public Pools() : this(null)
+    {
+    }
+
+    /// <summary>A pool whose declared variables are read with <paramref name="pelreniaTextServices"/> (the default ones when null).</summary>
+    public Pools(IPelreniaTextServices pelreniaTextServices) =>
+        this.pelreniaTextServices = pelreniaTextServices ?? new PelreniaTextServices();
+
+    /// <summary>The lines of the text the pool reads, for error locations.</summary>
+    public List<string> Lines { get; private set; } = [];
+
+    public void SetLines(List<string> lines) => Lines = lines ?? [];
 
     /// <summary>The pool keys of the variables, in key order (after <see cref="VariablesProcessKeyList"/>).</summary>
     public int[] VariableKeys => variableKeys;
@@ -87,10 +101,14 @@ public class Pools : IPools, IErrorSink
     }
 
     public void ErrorsWrite(int line, int code, string objectClass, string message) =>
-        errors.Add((line, code, objectClass, message));
+        errors.Add(new Error { Line = line, Code = code, ObjectClass = objectClass ?? string.Empty, MessageError = message ?? string.Empty,
+            MessageObject = line >= 1 && line <= Lines.Count ? Lines[line - 1].Trim() : string.Empty });
 
     public void AddErrorNode(int terminalLevel, int line, int code, string objectClass, string message, List<Node> nodes) =>
-        errors.Add((line, code, objectClass, message));
+        ErrorsWrite(line, code, objectClass, message);
+
+    /// <summary>The errors written so far, in order.</summary>
+    public IReadOnlyList<Error> ErrorsRead() => [.. errors];
 
     public int ErrorsCount() => errors.Count;
 
@@ -113,6 +131,41 @@ public class Pools : IPools, IErrorSink
         node.Line = line;
         node.IndexParameter = index;
         return node;
+    }
+
+    /// <summary>
+    /// Reads a declared variable's value (<c>@</c>, <c>!</c> refined, <c>!</c> one by one; plain or <c>#</c> fixed; an esd
+    /// in braces ignored) or its definition. A definition naming a variable not yet there is left unread until
+    /// <see cref="Variable.ProcessDependence"/>, after which it is an error.
+    /// </summary>
+    public void BuildNode(Variable variable)
+    {
+        VariableFields fields = variable.Fields;
+        if (fields is null) return;
+        if (fields.Value is not null)
+        {
+            string number = fields.Value;
+            int brace = number.IndexOf('{');
+            if (brace > 0) number = number[..brace];
+            bool? isNumber = pelreniaTextServices.IsNumber(number, 0);
+            string digits = number.TrimStart('@', '!', '#');
+            if (isNumber == false || !double.TryParse(digits, NumberStyles.Float, CultureInfo.InvariantCulture, out double declared))
+            {
+                ErrorsWrite(fields.Line, 1241, fields.Identifier, $"'{fields.Value}' is no number");
+                return;
+            }
+            variable.Define(declared, isNumber is null);
+            variable.OneByOneFit = number.StartsWith('!');
+            return;
+        }
+        try
+        {
+            variable.Define(ReadNode(fields.Equation ?? string.Empty, fields.Line, -1));
+        }
+        catch (FormatException e)
+        {
+            if (variable.IsDependenceProcessed) ErrorsWrite(fields.Line, 1242, fields.Identifier, e.Message);
+        }
     }
 
     internal Variable FindVariable(string identifier) =>

@@ -26,4 +26,21 @@ public static class DiffractionMethods
     /// <summary>The area of a pseudo-Voigt of that height, width and Lorentzian fraction.</summary>
     public static double psVoigtAreaFromHeight(double height, double fwhm, double eta) =>
         height / psVoigtPeakHeight(fwhm, eta);
+
+    /// <summary>
+    /// The Lorentz-polarization factor of a 2theta position (degrees) for a flat specimen:
+    /// [(1 - Pk) (1 + cos² 2thetaM cos² 2theta) / (1 + cos² 2thetaM) + Pk] / (sin² theta cos theta), with
+    /// 2thetaM the monochromator's angle (0 without one) and Pk the polarized fraction of the beam (0 for a tube).
+    /// </summary>
+    public static double LPFactor(double twoTheta, double monochromator2Theta, double polarization)
+    {
+        double theta = twoTheta * System.Math.PI / 360;
+        double cos2M = System.Math.Pow(System.Math.Cos(monochromator2Theta * System.Math.PI / 180), 2);
+        double cos2 = System.Math.Pow(System.Math.Cos(2 * theta), 2);
+        double polar = (1 - polarization) * (1 + cos2M * cos2) / (1 + cos2M) + polarization;
+        return polar / (System.Math.Pow(System.Math.Sin(theta), 2) * System.Math.Cos(theta));
+    }
+
+    /// <summary>The radius 1/lambda of the Ewald sphere (Å⁻¹ for lambda in Å).</summary>
+    public static double EwaldRadius(double lambda) => 1 / lambda;
 }

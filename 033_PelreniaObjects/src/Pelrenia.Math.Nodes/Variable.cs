@@ -1,3 +1,5 @@
+using Pelrenia.Objects;
+
 namespace Pelrenia.Math.Nodes;
 
 /// <summary>
@@ -27,7 +29,50 @@ public class Variable : Node
         Calculate();
     }
 
+    /// <summary>
+    /// A variable declared in the text, explicitly on its own line or implicitly inside a parameter; its
+    /// value or expression is read by <see cref="Pools.BuildNode"/>.
+    /// </summary>
+    public Variable(VariableFields fields)
+    {
+        Fields = fields;
+        Identifier = fields.Identifier;
+        IndexSinText = fields.Index;
+        Length = fields.Length;
+        value = oldValue = double.NaN;
+    }
+
     public string Identifier { get; }
+
+    /// <summary>The declaration the variable was read from; null for one made in code.</summary>
+    public VariableFields Fields { get; }
+
+    /// <summary>True once every variable of the text exists, so the names of the definition must resolve.</summary>
+    public bool IsDependenceProcessed { get; private set; }
+
+    /// <summary>Drops the definition's expression, to be read again by <see cref="Pools.BuildNode"/>.</summary>
+    public void ClearDependence()
+    {
+        if (Fields?.Equation is not null) expression = null;
+        IsDependenceProcessed = false;
+    }
+
+    /// <summary>Marks that all variables exist: the next reading of the definition reports the names it cannot resolve.</summary>
+    public void ProcessDependence() => IsDependenceProcessed = true;
+
+    /// <summary>Sets a declared value, refined or fixed.</summary>
+    internal void Define(double declared, bool isFit)
+    {
+        value = oldValue = declared;
+        fit = isFit;
+    }
+
+    /// <summary>Sets a declared definition and calculates it.</summary>
+    internal void Define(Node definition)
+    {
+        expression = definition;
+        Calculate();
+    }
 
     /// <summary>The key of the variable in its pool.</summary>
     public int IndexPoolVar { get; private set; }
