@@ -163,7 +163,7 @@ public sealed class FastFallbackConnector
 
         List<IPAddress> ordered = new(addresses.Count);
 
-        for (int index = 0; index < Math.Max(firstFamily.Count, secondFamily.Count); index++)
+        for (int index = 0; index < System.Math.Max(firstFamily.Count, secondFamily.Count); index++)
         {
             if (index < firstFamily.Count)
                 ordered.Add(firstFamily[index]);

@@ -55,7 +55,7 @@ public static class InstrumentExperimentalLines
         // GetValueOrDefault treats a null geometry as the enum's default value, so IncidentAngle
         // is written only for an explicit Gixd match.
         if (s.Geometry.GetValueOrDefault() == DiffractionGeometry.Gixd)
-            lines.Add("IncidentAngle " + Num(Math.Min(s.IncidentAngle, MaxIncidentAngle)) + " // fixed grazing-incidence angle");
+            lines.Add("IncidentAngle " + Num(System.Math.Min(s.IncidentAngle, MaxIncidentAngle)) + " // fixed grazing-incidence angle");
 
         // Capillary and thin film are exclusive; any other sample shape adds no geometry line.
         if (s.Sample.GetValueOrDefault() == DiffractionSample.Capillary)

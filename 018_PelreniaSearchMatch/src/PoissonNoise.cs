@@ -62,7 +62,7 @@ public static class PoissonNoise
 
     private static long Knuth(Random random, double lambda)
     {
-        var expMinusLambda = Math.Exp(-lambda);
+        var expMinusLambda = System.Math.Exp(-lambda);
         var p = random.NextDouble();
         var k = 0L;
         // Multiplying uniforms until the product drops below e^-lambda yields k with Poisson
@@ -78,8 +78,8 @@ public static class PoissonNoise
     // PTRS (Hörmann 1993): transformed-rejection sampler for Poisson, for lambda >= 10.
     private static long Ptrs(Random random, double lambda)
     {
-        var sqrtLambda = Math.Sqrt(lambda);
-        var logLambda = Math.Log(lambda);
+        var sqrtLambda = System.Math.Sqrt(lambda);
+        var logLambda = System.Math.Log(lambda);
         // Hat constants depend only on lambda, so they are computed once per call and reused
         // across rejection rounds.
         var b = 0.931 + (2.53 * sqrtLambda);
@@ -91,10 +91,10 @@ public static class PoissonNoise
         {
             var u = random.NextDouble() - 0.5;
             var v = random.NextDouble();
-            var us = 0.5 - Math.Abs(u);
+            var us = 0.5 - System.Math.Abs(u);
             // Candidate count from the transformed uniform; the +0.43 offset and the a/us term
             // shape the hat around lambda.
-            var k = (long)Math.Floor(((2.0 * a / us + b) * u) + lambda + 0.43);
+            var k = (long)System.Math.Floor(((2.0 * a / us + b) * u) + lambda + 0.43);
             // Squeeze region: most draws are accepted here without evaluating any logarithm.
             if (us >= 0.07 && v <= vrApex)
             {
@@ -112,7 +112,7 @@ public static class PoissonNoise
             }
             // Exact acceptance test: compares the log of the scaled hat value against the log
             // Poisson mass -lambda + k·ln(lambda) - ln(k!).
-            if (Math.Log(v) + Math.Log(invAlpha) - Math.Log((a / (us * us)) + b) <= -lambda + (k * logLambda) - LogFactorial(k))
+            if (System.Math.Log(v) + System.Math.Log(invAlpha) - System.Math.Log((a / (us * us)) + b) <= -lambda + (k * logLambda) - LogFactorial(k))
             {
                 return k;
             }
@@ -128,7 +128,7 @@ public static class PoissonNoise
             var sum = 0.0;
             for (var i = 2L; i <= k; i++)
             {
-                sum += Math.Log(i);
+                sum += System.Math.Log(i);
             }
             return sum;
         }
@@ -136,7 +136,7 @@ public static class PoissonNoise
         var n = (double)k;
         var invN = 1.0 / n;
         // Stirling series truncated after the 1/1260n^5 term.
-        return (n * Math.Log(n)) - n + (0.5 * Math.Log(2.0 * Math.PI * n)) +
+        return (n * System.Math.Log(n)) - n + (0.5 * System.Math.Log(2.0 * System.Math.PI * n)) +
             (invN / 12.0) - (invN * invN * invN / 360.0) + (invN * invN * invN * invN * invN / 1260.0);
     }
 }

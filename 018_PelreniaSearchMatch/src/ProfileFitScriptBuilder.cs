@@ -182,7 +182,7 @@ public static class ProfileFitScriptBuilder
     private static string BuildPeaks(IReadOnlyList<double> positions, IReadOnlyList<double> intensities)
     {
         // One ReflectionXI per reflection.
-        var count = Math.Min(positions.Count, intensities.Count);
+        var count = System.Math.Min(positions.Count, intensities.Count);
         var sb = new System.Text.StringBuilder();
         for (var i = 0; i < count; i++)
         {
@@ -200,7 +200,7 @@ public static class ProfileFitScriptBuilder
         // PerReflection shape: one anonymous psVoigt per reflection, with Split nested inside psVoigt.
         // Each block is seeded with an initial FWHM estimated from the Caglioti polynomial at the
         // reflection's own 2*theta.
-        var count = Math.Min(positions.Count, intensities.Count);
+        var count = System.Math.Min(positions.Count, intensities.Count);
         var sb = new System.Text.StringBuilder();
         for (var i = 0; i < count; i++)
         {
@@ -239,13 +239,13 @@ public static class ProfileFitScriptBuilder
         var d = cagliotiParams.Count > 3 && double.TryParse(cagliotiParams[3], NumberStyles.Float, Inv, out var dd) ? dd : 0d;
         // Converts 2θ in degrees to θ in radians; for example 2θ = 90 gives θ = π/4, tan = 1, cos²
         // = 0.5, so Γ² = A+B+C+2D.
-        var theta = twoTheta * Math.PI / 360d;
-        var tan = Math.Tan(theta);
-        var cos = Math.Cos(theta);
+        var theta = twoTheta * System.Math.PI / 360d;
+        var tan = System.Math.Tan(theta);
+        var cos = System.Math.Cos(theta);
         // The D/cos² term is skipped where cos is near zero to avoid division blow-up.
-        var variance = (a * tan * tan) + (b * tan) + c + (Math.Abs(cos) > 1e-9 ? d / (cos * cos) : 0d);
+        var variance = (a * tan * tan) + (b * tan) + c + (System.Math.Abs(cos) > 1e-9 ? d / (cos * cos) : 0d);
         // A negative Γ² is clamped to 0 before the root, and the result never goes below 0.01.
-        return Math.Max(Math.Sqrt(Math.Max(variance, 0d)), 0.01);
+        return System.Math.Max(System.Math.Sqrt(System.Math.Max(variance, 0d)), 0.01);
     }
 
     /// <summary>

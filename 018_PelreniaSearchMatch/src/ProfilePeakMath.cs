@@ -18,9 +18,9 @@ namespace Pelrenia.SearchMatch
             // θ is half of 2θ and in radians here, unlike EtaAt, which takes θ in degrees. With
             // the default seed (U 0.0001, V 0, W 0.02, P 0) at 2θ = 90°: tan θ = 1, so FWHM² =
             // 0.0001 + 0.02 = 0.0201.
-            var theta = (twoThetaDeg / 2d) * (Math.PI / 180d);
-            var t = Math.Tan(theta);
-            var c = Math.Cos(theta);
+            var theta = (twoThetaDeg / 2d) * (System.Math.PI / 180d);
+            var t = System.Math.Tan(theta);
+            var c = System.Math.Cos(theta);
             // The result is FWHM squared, not FWHM. A negative V or U can drive it below zero, so
             // callers must check its sign before taking a square root.
             return (u * t * t) + (v * t) + w + (p / (c * c));
@@ -137,7 +137,7 @@ namespace Pelrenia.SearchMatch
                       + (coef.Length > 2 ? coef[2] * t * t : 0.0);
             // The clamp keeps η a valid Lorentz fraction, because the quadratic can leave [0, 1]
             // at high or low angles.
-            return Math.Clamp(eta, 0.0, 1.0);
+            return System.Math.Clamp(eta, 0.0, 1.0);
         }
     }
 }

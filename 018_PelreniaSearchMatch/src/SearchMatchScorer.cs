@@ -125,7 +125,7 @@ public static class SearchMatchScorer
 
         // The floor of 1e-6 degrees keeps the propagated tolerance positive, because a zero
         // tolerance would divide by zero in the position term.
-        double tol = Math.Max(1e-6, options.TwoThetaToleranceDeg);
+        double tol = System.Math.Max(1e-6, options.TwoThetaToleranceDeg);
         var tolerance = DTolerance.Build(lambda, tol, dWinMin, dWinMax);
 
         double candidateIntensityMatched = 0.0;
@@ -157,7 +157,7 @@ public static class SearchMatchScorer
             double bestDistance = posTol;
             for (int i = 0; i < experimental.Count; i++)
             {
-                double distance = Math.Abs(experimental[i].D - c.D);
+                double distance = System.Math.Abs(experimental[i].D - c.D);
                 if (distance <= bestDistance)
                 {
                     bestDistance = distance;
@@ -175,7 +175,7 @@ public static class SearchMatchScorer
                 positionWeightedMatched += (1.0 - bestDistance / posTol) * c.Intensity;
                 // Both intensities are normalized to the strongest line, so their difference lies
                 // in [0, 1] in normal use; the clamp below covers anything outside that.
-                double intensityAgreement = 1.0 - Math.Abs(c.Intensity - experimental[bestIndex].Intensity);
+                double intensityAgreement = 1.0 - System.Math.Abs(c.Intensity - experimental[bestIndex].Intensity);
                 if (intensityAgreement < 0.0) intensityAgreement = 0.0;
                 intensityAgreementMatched += intensityAgreement * c.Intensity;
                 // Several candidate reflections may claim the same experimental line, and it is
@@ -215,15 +215,15 @@ public static class SearchMatchScorer
         double intensityAgreement = candidateIntensityMatched > 0.0 ? intensityAgreementMatched / candidateIntensityMatched : 0.0;
         // The penalty is exponential in the unmatched strong intensity. For example, with weight 2
         // and 0.5 unmatched, the factor is e^-1, about 0.37.
-        double missingFactor = Math.Exp(-options.MissingPeakPenaltyWeight * unmatchedStrongIntensity);
+        double missingFactor = System.Math.Exp(-options.MissingPeakPenaltyWeight * unmatchedStrongIntensity);
 
         // The factors multiply, so any factor at zero (for example no matched line, giving zero
         // position agreement) sets the whole score to zero when its weight is positive.
         double score = 100.0
-            * Math.Pow(candidateCoverage, options.CoverageWeight)
-            * Math.Pow(positionAgreement, options.PositionWeight)
-            * Math.Pow(intensityAgreement, options.IntensityWeight)
-            * Math.Pow(experimentalCoverage, options.ExperimentalWeight)
+            * System.Math.Pow(candidateCoverage, options.CoverageWeight)
+            * System.Math.Pow(positionAgreement, options.PositionWeight)
+            * System.Math.Pow(intensityAgreement, options.IntensityWeight)
+            * System.Math.Pow(experimentalCoverage, options.ExperimentalWeight)
             * missingFactor;
 
         // Pow of zero to a zero weight and similar edge cases are cleaned up here so callers never
@@ -263,7 +263,7 @@ public static class SearchMatchScorer
             return SearchMatchLineMatches.Empty;
         }
 
-        var tolerance = DTolerance.Build(lambda, Math.Max(1e-6, options.TwoThetaToleranceDeg), d1a, d1b);
+        var tolerance = DTolerance.Build(lambda, System.Math.Max(1e-6, options.TwoThetaToleranceDeg), d1a, d1b);
 
         var matches = new List<SearchMatchLineMatch>();
         var explained = new bool[experimental.Count];
@@ -277,7 +277,7 @@ public static class SearchMatchScorer
             double bestDistance = posTol;
             for (int i = 0; i < experimental.Count; i++)
             {
-                double distance = Math.Abs(experimental[i].D - c.D);
+                double distance = System.Math.Abs(experimental[i].D - c.D);
                 if (distance <= bestDistance)
                 {
                     bestDistance = distance;
@@ -317,8 +317,8 @@ public static class SearchMatchScorer
         options ??= SearchMatchOptions.Default;
         if (candidate.Count == 0 || lambda <= 0.0 || twoThetaMax <= twoThetaMin) return false;
 
-        double tol = Math.Max(1e-6, options.TwoThetaToleranceDeg);
-        int topN = Math.Max(1, options.RequiredPeakTopN);
+        double tol = System.Math.Max(1e-6, options.TwoThetaToleranceDeg);
+        int topN = System.Math.Max(1, options.RequiredPeakTopN);
 
         // 0) the required angles must lie inside the confirmed range, otherwise they are not
         //    requirements but a misdeclared constant that should break here rather than gate silently.
@@ -333,8 +333,8 @@ public static class SearchMatchScorer
         {
             // Lower 2θ gives larger d, so required minus tol bounds the d interval from above. The
             // clamps keep both angles inside (0°, 180°).
-            double dHigh = DiffractionMethods.CalculeDBragg(Math.Max(1e-6, required - tol), lambda);
-            double dLow = DiffractionMethods.CalculeDBragg(Math.Min(179.999, required + tol), lambda);
+            double dHigh = DiffractionMethods.CalculeDBragg(System.Math.Max(1e-6, required - tol), lambda);
+            double dLow = DiffractionMethods.CalculeDBragg(System.Math.Min(179.999, required + tol), lambda);
 
             bool any = false;
             foreach (var line in candidate)
@@ -354,7 +354,7 @@ public static class SearchMatchScorer
         var observables = GroupObservablePeaksCore(candidate, lambda, twoThetaMin, twoThetaMax, tol);
         // Only the strongest topN resolved observables may explain requirements; observables are
         // already ordered by intensity.
-        int usable = Math.Min(topN, observables.Count);
+        int usable = System.Math.Min(topN, observables.Count);
         var owner = new List<double>?[usable];
         foreach (double required in requiredTwoTheta)
         {
@@ -364,7 +364,7 @@ public static class SearchMatchScorer
                 if (!observables[i].Explains(required, tol)) continue;
                 // An observable already holding a required angle farther than the tolerance
                 // from this one cannot explain this one too.
-                if (owner[i] is not null && owner[i]!.Exists(other => Math.Abs(other - required) > tol)) continue;
+                if (owner[i] is not null && owner[i]!.Exists(other => System.Math.Abs(other - required) > tol)) continue;
                 owner[i] ??= new List<double>();
                 owner[i]!.Add(required);
                 assigned = true;
@@ -383,7 +383,7 @@ public static class SearchMatchScorer
         double tolDeg)
     {
         ArgumentNullException.ThrowIfNull(candidate);
-        return GroupObservablePeaksCore(candidate, lambda, twoThetaMin, twoThetaMax, Math.Max(1e-6, tolDeg))
+        return GroupObservablePeaksCore(candidate, lambda, twoThetaMin, twoThetaMax, System.Math.Max(1e-6, tolDeg))
             .ConvertAll(g => (g.TwoTheta, g.Intensity));
     }
 
@@ -450,11 +450,11 @@ public static class SearchMatchScorer
     {
         public bool Explains(double r, double tol)
         {
-            if (Math.Abs(TwoTheta - r) <= tol) return true;
+            if (System.Math.Abs(TwoTheta - r) <= tol) return true;
             // This range check stops a wide group from claiming a requirement outside its own
             // members plus the tolerance.
             if (r < FirstMember - tol || r > LastMember + tol) return false;
-            foreach (double m in Members) if (Math.Abs(m - r) <= tol) return true;
+            foreach (double m in Members) if (System.Math.Abs(m - r) <= tol) return true;
             return false;
         }
     }
@@ -503,7 +503,7 @@ public static class SearchMatchScorer
             // The window check guarantees dMax > dMin, so neither denominator is zero.
             double d1 = (tolMid - tolMin) / (anchor - dMin);
             double d2 = ((tolMax - tolMid) / (dMax - anchor) - d1) / (dMax - dMin);
-            double floor = 0.5 * Math.Min(tolMin, Math.Min(tolMid, tolMax));
+            double floor = 0.5 * System.Math.Min(tolMin, System.Math.Min(tolMid, tolMax));
             return new DTolerance(dMin, anchor, tolMin, d1, d2, floor > 0.0 ? floor : 1e-6);
         }
 
@@ -513,8 +513,8 @@ public static class SearchMatchScorer
             double oneMinusSq = 1.0 - lOverTwoD * lOverTwoD;
             // Where λ/2d reaches 1 there is no Bragg angle, and cos θ is taken as 0 instead of
             // NaN.
-            double cosTerm = oneMinusSq > 0.0 ? Math.Sqrt(oneMinusSq) : 0.0;
-            return tol2ThetaDeg * Math.PI / 180.0 * d * d * cosTerm / lambda;
+            double cosTerm = oneMinusSq > 0.0 ? System.Math.Sqrt(oneMinusSq) : 0.0;
+            return tol2ThetaDeg * System.Math.PI / 180.0 * d * d * cosTerm / lambda;
         }
     }
 
@@ -530,7 +530,7 @@ public static class SearchMatchScorer
         return experimental
             .OrderByDescending(l => l.Intensity)
             .Take(count)
-            .Select(l => (int)Math.Round(l.D * 1000.0))
+            .Select(l => (int)System.Math.Round(l.D * 1000.0))
             .Where(key => key > 0)
             .Distinct()
             .ToList();

@@ -1,5 +1,7 @@
 using System.Globalization;
 using Pelrenia.Interpreter;
+using Pelrenia.SearchMatch;
+using Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.Tests.Interpreter;
 
@@ -93,32 +95,40 @@ public sealed class InterpreterTests : IDisposable
         Assert.Empty(interpreter.GetChartData().X);
     }
 
+    /// <summary>The texts 018's script builders write: a simulation (as the diffraction simulator assembles it), a search-match
+    /// fit, a per-reflection profile fit with split asymmetry, and the FWHM and baseline fits of a Data file.</summary>
     [Fact]
-    public async Task The_simulator_profile_fit_and_fwhm_texts_are_read_and_computed()
+    public async Task The_search_match_and_profile_fit_scripts_are_read_and_computed()
     {
         var interpreter = new global::Pelrenia.Interpreter.Interpreter();
         interpreter.SetWorkFolder(folder, "work");
-        await interpreter.ExecuteTaskAsync('I', "Experimental \"simulator\"\n\tRadiation 1.540562 1\n\tRadiation 1.544390 0.5\n\tMonochromatorTwoTheta 0\n"
-            + "\tpsVoigt 0.0001 0 0.02 0 0.5 0 0\n\tChebyshev 0\n\tInterval 10.0 90.0 0.02\n\tPhase \"Simulator\"\n\t\tScale 1.0\n\t\t// Iron\n"
-            + "\t\tCell \"I m -3 m\" 2.8665\n\t\t\tZ 2\n\t\t\tFe 0 0 0 1 0.003\n");
+        List<string> lines = [.. ProfileFitScriptBuilder.BuildRadiation(1.540562, 1.544390, 0.5, false).Split('\n'),
+            "MonochromatorTwoTheta 0 // to apply Lorentz correction", SearchMatchPhaseScriptBuilder.DefaultProfileLine, "Chebyshev 0", "Interval 10.0 90.0 0.02 \"iron.xy\""];
+        await interpreter.ExecuteTaskAsync('3', SearchMatchPhaseScriptBuilder.BuildFromLines("simulator", lines,
+            [new SearchMatchPhaseScriptBuilder.PhaseBlock("Simulator", 1, "// Iron\nCell \"I m -3 m\" 2.8665\n\tZ 2\n\tFe 0 0 0 1 0.003")]));
         Assert.Empty(interpreter.GetErrors());
-        await interpreter.ExecuteTaskAsync('3');
         var ticks = interpreter.GetOptionalChartData(reflections: true);
         Assert.Equal(["110", "200", "211"], ticks.ReflectionMillers[0][0].Select(m => $"{m[0]}{m[1]}{m[2]}"));
 
-        await interpreter.ExecuteTaskAsync('I', "Experimental \"none\"\n\tRadiation 1.5406 1\n\tCircle 0 0 0\n\tChebyshev 50.0\n\tInterval 10 90 0.02 \"fit.xy\"\n"
-            + "\tPhase \"Profile Fit\"\n\t\tReflectionXI 28.4 1000.0\n\t\t\tpsVoigt 0.1 0.5\n\t\t\t\tSplit 0\n");
+        await interpreter.ExecuteTaskAsync('M', SearchMatchPhaseScriptBuilder.Build("iron.xy", 1.540562, null, "Chebyshev @1", 0,
+            [new SearchMatchPhaseScriptBuilder.PhaseBlock("Fe", 1, "Cell \"I m -3 m\" 2.8665\n\tFe 0 0 0 1 0.003")], lambda2: 1.544390, tau: 0.5));
         Assert.Empty(interpreter.GetErrors());
-        Assert.Equal([3, 9], interpreter.GetAlerts().Select(a => a.Line));
-        var written = File.ReadAllLines(Path.Combine(folder, "fit.xy"));
-        Assert.Equal(4001, written.Length);
-        Assert.Equal(28.4, double.Parse(written[920].Split(' ')[0], CultureInfo.InvariantCulture), 9);
-        Assert.Equal(50 + 1000 * (0.5 * 2 / (System.Math.PI * 0.1) + 0.5 * 2 * System.Math.Sqrt(System.Math.Log(2) / System.Math.PI) / 0.1),
-            double.Parse(written[920].Split(' ')[1], CultureInfo.InvariantCulture), 6);
+        Assert.True(interpreter.GetRwp() < 1e-4, $"Rwp {interpreter.GetRwp()}");
 
-        await interpreter.ExecuteTaskAsync('I', "Data \"fit.xy\"\n\tCagliotiFWHM 0.01 0 0.02 0\n");
+        string fit = ProfileFitScriptBuilder.Build(new ProfileFitRequest { ProfileShape = ProfileFitProfileShape.PerReflection, Asymmetry = ProfileFitAsymmetryModel.Split },
+            ["iron.xy"], [44.67, 65.02], [1000, 150], 0);
+        await interpreter.ExecuteTaskAsync('I', fit);
         Assert.Empty(interpreter.GetErrors());
-        await interpreter.ExecuteTaskAsync('I', "Data \"fit.xy\"\n\tBackgroundFile \"fit.xy\"\n");
+        Assert.All(interpreter.GetAlerts(), a => Assert.Equal("Split", a.ObjectClass));
+
+        File.WriteAllLines(Path.Combine(folder, "fwhm.xy"), [.. new[] { 30.0, 60, 90, 120 }.Select(x => FormattableString.Invariant($"{x} {0.05 + x / 1000}"))]);
+        foreach (string script in new[] { ProfileFitScriptBuilder.BuildCagliotiScript("fwhm.xy"), ProfileFitScriptBuilder.BuildChebyshevScript("fwhm.xy", 0.1),
+                     ProfileFitScriptBuilder.BuildBackgroundFunctionScript("fwhm.xy", "Polynomial", 0.1), ProfileFitScriptBuilder.BuildBackgroundFunctionScript("fwhm.xy", "CosineFourier", 0.1) })
+        {
+            await interpreter.ExecuteTaskAsync('W', script);
+            Assert.Empty(interpreter.GetErrors());
+        }
+        await interpreter.ExecuteTaskAsync('I', "Data \"iron.xy\"\n\tBackgroundFile \"iron.xy\"\n");
         Assert.Equal(0, interpreter.GetRwp(), 12);
     }
 
