@@ -175,9 +175,9 @@ public static class SearchMatchScorer
                 positionWeightedMatched += (1.0 - bestDistance / posTol) * c.Intensity;
                 // Both intensities are normalized to the strongest line, so their difference lies
                 // in [0, 1] in normal use; the clamp below covers anything outside that.
-                double intensityAgreement = 1.0 - System.Math.Abs(c.Intensity - experimental[bestIndex].Intensity);
-                if (intensityAgreement < 0.0) intensityAgreement = 0.0;
-                intensityAgreementMatched += intensityAgreement * c.Intensity;
+                double agreement = 1.0 - System.Math.Abs(c.Intensity - experimental[bestIndex].Intensity);
+                if (agreement < 0.0) agreement = 0.0;
+                intensityAgreementMatched += agreement * c.Intensity;
                 // Several candidate reflections may claim the same experimental line, and it is
                 // counted only once toward experimental coverage.
                 explainedExperimental[bestIndex] = true;

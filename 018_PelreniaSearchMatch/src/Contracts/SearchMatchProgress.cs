@@ -7,4 +7,4 @@ public readonly record struct SearchMatchProgress(
     long Scanned,
     long Scored,
     /// <summary>Total candidates if known up front; null when streaming.</summary>
-    long? Total);
+    long? Total = null);
