@@ -63,7 +63,7 @@ namespace Pelrenia.CIF
                 return log;
             }
 
-            foreach (var mBlock in blocks)
+            foreach (Match mBlock in blocks)
             {
                 var result = new DBCrystal { CIFFile = cifTextOriginal };
                 string spg1 = null;
@@ -86,7 +86,7 @@ namespace Pelrenia.CIF
                 string db2 = null, db2Code = null;
                 DBReference reference = null;
 
-                foreach (var mMRow in RegExCif.Entry.Matches(mBlock.Value))
+                foreach (Match mMRow in RegExCif.Entry.Matches(mBlock.Value))
                 {
                     string label = ((Capture)mMRow.Groups["Tag"]).Value.ToLowerInvariant();
                     string rawValue = ((Capture)mMRow.Groups["Value"]).Value;
@@ -369,7 +369,7 @@ namespace Pelrenia.CIF
                 // structural one.
                 var cifElements = CifLabelElement.FormulaElements(summaryFormula ?? structuralFormula);
                 List<SymmetryOperation> symops = null;
-                foreach (var loop in loops)
+                foreach (Match loop in loops)
                 {
                     List<DBAtom> lAtoms = GetAtoms(loop);
                     if (lAtoms?.Count > 0)
@@ -1206,7 +1206,7 @@ namespace Pelrenia.CIF
 
         // D and T are not inscription element types; the CIF symbol there is an isotope label.
         // As a type it is the whole isotope, as a label it qualifies a hydrogen the formula actually carries.
-        internal static string HydrogenOfIsotope(string type, bool fromLabel, string chemicalFormula)
+        internal static string HydrogenOfIsotope(string type, bool fromLabel = false, string chemicalFormula = null)
         {
             if (string.IsNullOrWhiteSpace(type))
             {
