@@ -335,6 +335,17 @@ public sealed partial class Interpreter
                         result.ReflectionsInRBragg = phase.Reflections.Count;
                     }
                 }
+                // The single peaks: position, area (times the scale) and width, with their esds.
+                for (int k = 0; k < phase.Peaks.Count; k++)
+                {
+                    var (tt, area, _) = phase.Peaks[k];
+                    int peak = k;
+                    result.Reflections.Add(new ResultsReflection
+                    {
+                        Count = 1, TwoTheta = Number(tt.GetValue), I = Number(() => area.GetValue() * phase.Scale!.GetValue()),
+                        ProfileTotal = new ResultsReflectionProfile { Fwhm = Number(() => PatternCalculator.PeakFwhm(e, phase, peak)) },
+                    });
+                }
                 masses.Add(phase.Cell is null ? double.NaN : mass);
                 experimental.Phases.Add(result);
             }

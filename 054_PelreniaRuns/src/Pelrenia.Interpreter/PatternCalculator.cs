@@ -94,6 +94,10 @@ internal static class PatternCalculator
         return observed;
     }
 
+    /// <summary>FWHM (degrees) of a phase's single peak (ReflectionXI) at its position.</summary>
+    public static double PeakFwhm(ExperimentalModel e, PhaseModel phase, int peak) =>
+        Shape(phase.Peaks[peak].Profile ?? phase.Profile ?? e.Profile ?? [], phase.Peaks[peak].TwoTheta.GetValue()).Fwhm;
+
     /// <summary>The reflections of a cell inside the range, for each wavelength, with their intensities (scale 1).</summary>
     public static List<ReflectionState> Reflections(ExperimentalModel e, CellModel cell, double min, double max,
         List<(Pelrenia.Math.Nodes.Node Lambda, Pelrenia.Math.Nodes.Node Ratio)>? radiations = null, ParallelOptions? parallel = null)

@@ -117,9 +117,13 @@ public sealed class InterpreterTests : IDisposable
 
         string fit = ProfileFitScriptBuilder.Build(new ProfileFitRequest { ProfileShape = ProfileFitProfileShape.PerReflection, Asymmetry = ProfileFitAsymmetryModel.Split },
             ["iron.xy"], [44.67, 65.02], [1000, 150], 0);
-        await interpreter.ExecuteTaskAsync('I', fit);
+        await interpreter.ExecuteTaskAsync('M', fit.Replace("ReflectionXI 44.67 1000.0", "ReflectionXI @44.6 @900.0"));
         Assert.Empty(interpreter.GetErrors());
         Assert.All(interpreter.GetAlerts(), a => Assert.Equal("Split", a.ObjectClass));
+        await interpreter.ExecuteTaskAsync('0');
+        var peak = interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections[0];
+        Assert.Equal(44.67, peak.TwoTheta.Value, 1);
+        Assert.True(peak.ProfileTotal.Fwhm.Value > 0 && peak.I.ESD > 0, $"{peak.ProfileTotal.Fwhm.Value} {peak.I}");
 
         File.WriteAllLines(Path.Combine(folder, "fwhm.xy"), [.. new[] { 30.0, 60, 90, 120 }.Select(x => FormattableString.Invariant($"{x} {0.05 + x / 1000}"))]);
         foreach (string script in new[] { ProfileFitScriptBuilder.BuildCagliotiScript("fwhm.xy"), ProfileFitScriptBuilder.BuildChebyshevScript("fwhm.xy", 0.1),
