@@ -98,6 +98,9 @@ internal static class PatternCalculator
     public static double PeakFwhm(ExperimentalModel e, PhaseModel phase, int peak) =>
         Shape(phase.Peaks[peak].Profile ?? phase.Profile ?? e.Profile ?? [], phase.Peaks[peak].TwoTheta.GetValue()).Fwhm;
 
+    /// <summary>FWHM (degrees) of a phase's reflections at 2θ.</summary>
+    public static double Fwhm(ExperimentalModel e, PhaseModel phase, double twoTheta) => Shape(phase.Profile ?? e.Profile ?? [], twoTheta).Fwhm;
+
     /// <summary>The reflections of a cell inside the range, for each wavelength, with their intensities (scale 1).</summary>
     public static List<ReflectionState> Reflections(ExperimentalModel e, CellModel cell, double min, double max,
         List<(Pelrenia.Math.Nodes.Node Lambda, Pelrenia.Math.Nodes.Node Ratio)>? radiations = null, ParallelOptions? parallel = null)
