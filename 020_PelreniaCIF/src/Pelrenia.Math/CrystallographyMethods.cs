@@ -65,5 +65,53 @@ public static class CrystallographyMethods
     public static double FormalChargeSum(IEnumerable<(double nox, double multiplicity, double occupancy)> terms) =>
         terms.Sum(t => t.nox * t.multiplicity * t.occupancy);
 
+    /// <summary>
+    /// The Cartesian basis of a lattice of metric G: its columns are a, b, c in Å. The setting code fixes the
+    /// orientation: 1 a along x and b in the xy plane; 2 c along z and b in the yz plane; 3 b along y and c in the
+    /// yz plane; 0 (no setting) the zero basis.
+    /// </summary>
+    public static double[,] CartesianBasis(iMatrix metric, byte code)
+    {
+        var basis = new double[3, 3];
+        if (code is < 1 or > 3) return basis;
+        // The lattice vectors in the frame a along x, b in xy.
+        double a = System.Math.Sqrt(metric[0, 0]), b = System.Math.Sqrt(metric[1, 1]), c = System.Math.Sqrt(metric[2, 2]);
+        double ca = metric[1, 2] / (b * c), cb = metric[0, 2] / (a * c), cg = metric[0, 1] / (a * b);
+        double sg = System.Math.Sqrt(1 - cg * cg);
+        double cy = c * (ca - cb * cg) / sg;
+        double[][] v = [[a, 0, 0], [b * cg, b * sg, 0], [c * cb, cy, System.Math.Sqrt(System.Math.Max(0, c * c - c * c * cb * cb - cy * cy))]];
+        // The axis laid along the first target, the one kept in the plane of the first two targets, and the targets.
+        (int first, int second, int toFirst, int toSecond) = code switch { 1 => (0, 1, 0, 1), 2 => (2, 1, 2, 1), _ => (1, 2, 1, 2) };
+        double[] u1 = Unit(v[first]);
+        double q = Dot(v[second], u1);
+        double[] u2 = Unit([v[second][0] - q * u1[0], v[second][1] - q * u1[1], v[second][2] - q * u1[2]]);
+        double[] u3 = [u1[1] * u2[2] - u1[2] * u2[1], u1[2] * u2[0] - u1[0] * u2[2], u1[0] * u2[1] - u1[1] * u2[0]];
+        // The third target completes a right-handed frame: it is u3 when the targets come in cyclic order.
+        int third = 3 - toFirst - toSecond;
+        double sign = (toSecond - toFirst + 3) % 3 == 1 ? 1 : -1;
+        for (int axis = 0; axis < 3; axis++)
+        {
+            basis[toFirst, axis] = Dot(v[axis], u1);
+            basis[toSecond, axis] = Dot(v[axis], u2);
+            basis[third, axis] = sign * Dot(v[axis], u3);
+        }
+        return basis;
+    }
+
+    /// <summary>A point in lattice fractions as Cartesian coordinates (Å) in the basis of <see cref="CartesianBasis"/>.</summary>
+    public static double[] PointFromLatticeToCartesian(double[] point, iMatrix metric, byte code)
+    {
+        double[,] m = CartesianBasis(metric, code);
+        return [.. Enumerable.Range(0, 3).Select(i => m[i, 0] * point[0] + m[i, 1] * point[1] + m[i, 2] * point[2])];
+    }
+
+    private static double Dot(double[] x, double[] y) => x[0] * y[0] + x[1] * y[1] + x[2] * y[2];
+
+    private static double[] Unit(double[] x)
+    {
+        double length = System.Math.Sqrt(Dot(x, x));
+        return [x[0] / length, x[1] / length, x[2] / length];
+    }
+
     private static double Cos(double degrees) => System.Math.Cos(degrees * System.Math.PI / 180);
 }
