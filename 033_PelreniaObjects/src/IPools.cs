@@ -8,6 +8,9 @@ public interface IPools
     /// <summary>The value of a node; NaN when it cannot be evaluated.</summary>
     double EvaluateNode(Node node);
 
+    /// <summary>The lines of the text the pool reads, for error locations.</summary>
+    void SetLines(List<string> lines);
+
     /// <summary>Reads a parameter token of the text into a node.</summary>
     Node ReadNode(string text, int line, int index);
 

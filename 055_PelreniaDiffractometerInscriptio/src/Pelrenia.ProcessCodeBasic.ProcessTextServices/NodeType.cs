@@ -9,6 +9,7 @@ public enum NodeType
     /// <summary>A plain number.</summary>
     Number,
     Numeric = Number,
+    PlainValue = Number,
     /// <summary>A number written with its refinement marker (<c>@</c> or <c>!</c> refined, <c>#</c> fixed).</summary>
     Real,
     /// <summary>A quoted text.</summary>
@@ -21,6 +22,10 @@ public enum NodeType
     ByVariable,
     /// <summary>An expression of other values.</summary>
     ByCalculation,
+    Expression = ByCalculation,
     /// <summary>An expression whose derivative is taken through its variables.</summary>
-    ByCalculationDerivative
+    ByCalculationDerivative,
+    /// <summary>A parenthesised group of values.</summary>
+    List,
+    Tuple = List
 }
