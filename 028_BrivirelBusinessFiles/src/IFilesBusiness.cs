@@ -59,7 +59,7 @@ public interface IFilesBusiness
     /// <summary>
     /// Returns the files that passed, a message, and the crystals read from a CIF file.
     /// </summary>
-    Task<(List<string> validaFiles, string message, List<DBCrystal> crystals)> CIFCellProcess(string file);
+    Task<(List<string> errorList, string resultTxt, List<DBCrystal> crystalList)> CIFCellProcess(string file);
 
     /// <summary>
     /// The locking members manage a list of work files addressed by index.

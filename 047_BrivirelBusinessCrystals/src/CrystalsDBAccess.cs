@@ -285,11 +285,11 @@ namespace Brivirel.Business.Crystals
             return sort switch
             {
                 CrystalSortColumn.Database => Order(q, x => x.Database, descending),
-                CrystalSortColumn.DataBaseCode => Order(q, x => x.DataBaseCode, descending),
-                CrystalSortColumn.MineralAndChemicalName => Order(q, x => x.MineralName ?? x.ChemicalName, descending),
-                CrystalSortColumn.ChemicalFormula => Order(q, x => x.ChemicalFormula, descending),
-                CrystalSortColumn.LatticeIndex => Order(q, x => x.DBCrystallographic != null ? x.DBCrystallographic.LatticeIndex : -1, descending),
-                CrystalSortColumn.SpaceGroupIndex => Order(q, x => x.DBCrystallographic != null ? x.DBCrystallographic.SpaceGroupIndex : -1, descending),
+                CrystalSortColumn.Code => Order(q, x => x.DataBaseCode, descending),
+                CrystalSortColumn.Name => Order(q, x => x.MineralName ?? x.ChemicalName, descending),
+                CrystalSortColumn.Composition => Order(q, x => x.ChemicalFormula, descending),
+                CrystalSortColumn.Lattice => Order(q, x => x.DBCrystallographic != null ? x.DBCrystallographic.LatticeIndex : -1, descending),
+                CrystalSortColumn.SpaceGroup => Order(q, x => x.DBCrystallographic != null ? x.DBCrystallographic.SpaceGroupIndex : -1, descending),
                 _ => Order(q, x => x.DBCrystalId, descending)
             };
         }

@@ -56,11 +56,6 @@ public interface ICrystalsDBBusiness {
     /// <param name="crystAlert">Preparation-alert text per crystal (aligned by index), or <c>null</c>.</param>
     Task AddOrUpdateToDB(IEnumerable<DBCrystal> crystals, string[] cifPaths, string[] crystAlert);
 
-    /// <summary>Outcome of an Add-if-not-exists batch save.</summary>
-    /// <param name="Added">Number of crystals actually written (not already present).</param>
-    /// <param name="SkippedAlreadyExisting">Names of the crystals that were already in the database.</param>
-    public sealed record CrystalsSaveOutcome(int Added, IReadOnlyList<string> SkippedAlreadyExisting);
-
     /// <summary>
     /// Adds the crystal only if it is not already in the database and reports
     /// whether it was skipped.
