@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Runtime.CompilerServices;
@@ -400,8 +401,8 @@ namespace Brivirel.ViewModels.Main
             {
                 ToXML = new MainViewToXML();
                 settingsVM = new SettingsViewModel(manualAndTutorial,
-                    processControlService: processControl,
-                    returnToWork: () => IsClosing());
+                    processControl: processControl,
+                    closeSessionBeforeRestart: () => IsClosing());
                 RUIDisposables.Add(settingsVM.KeyboardShortcutsRequests.Subscribe(_ => ShowHelp(shortcuts: true)));
 
                 Models.Job.PelreniaWarmup.Start();
@@ -639,6 +640,8 @@ namespace Brivirel.ViewModels.Main
 
         internal void BeginStartupPageRestore(int savedPage)
         {
+            // The program opens on Home; a saved page that can open replaces it.
+            ShowStartupPage(MainPage.Home);
             startupPage = new StartupPageRestorer(savedPage, CanOpenNow, ShowStartupPage);
             startupPage.Offer();
         }
