@@ -265,7 +265,7 @@ public class LibraryMyCrystalsBusiness : ILibraryMyCrystalsBusiness {
   private static string? DensityAlert(DBCrystal crystalInfo, ResultsPhase resultPha, double? declaredDensity) {
     ResultsCell? cell = resultPha.Cell;
     // With no computed volume or density there is nothing to compare, so no alert is produced.
-    if (cell?.Volume is null || cell.Density is null) {
+    if (cell is null || !cell.Volume.HasValue || !cell.Density.HasValue) {
       return null;
     }
 
