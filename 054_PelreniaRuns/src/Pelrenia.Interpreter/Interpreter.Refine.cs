@@ -327,6 +327,7 @@ public sealed partial class Interpreter
                         F = new NumberESD(System.Math.Sqrt(p.r.F2), double.NaN), F2 = new NumberESD(p.r.F2, double.NaN),
                         I = new NumberESD(p.r.Intensity, double.NaN),
                         IObs = e.HasData ? observed[p.k] : double.NaN,
+                        ProfileTotal = new ResultsReflectionProfile { Fwhm = new NumberESD(PatternCalculator.Fwhm(e, phase, p.r.TwoTheta), double.NaN) },
                     }).ToList();
                     if (e.HasData && observed.Sum() > 0)
                     {
@@ -334,6 +335,17 @@ public sealed partial class Interpreter
                         result.RBragg = phase.Reflections.Select((r, k) => System.Math.Abs(observed[k] - r.Intensity)).Sum() / observed.Sum();
                         result.ReflectionsInRBragg = phase.Reflections.Count;
                     }
+                }
+                // The single peaks: position, area (times the scale) and width, with their esds.
+                for (int k = 0; k < phase.Peaks.Count; k++)
+                {
+                    var (tt, area, _) = phase.Peaks[k];
+                    int peak = k;
+                    result.Reflections.Add(new ResultsReflection
+                    {
+                        Count = 1, TwoTheta = Number(tt.GetValue), I = Number(() => area.GetValue() * phase.Scale!.GetValue()),
+                        ProfileTotal = new ResultsReflectionProfile { Fwhm = Number(() => PatternCalculator.PeakFwhm(e, phase, peak)) },
+                    });
                 }
                 masses.Add(phase.Cell is null ? double.NaN : mass);
                 experimental.Phases.Add(result);
