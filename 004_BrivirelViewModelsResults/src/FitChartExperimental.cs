@@ -2,7 +2,7 @@ namespace Brivirel.ViewModels.Results;
 
 using System.Collections.ObjectModel;
 using LiveChartsCore.Defaults;
-using Pelrenia.Results;
+using global::Pelrenia.Results;
 
 /// <summary>
 /// One phase of a fitted experimental, with the tick marks of its reflections.

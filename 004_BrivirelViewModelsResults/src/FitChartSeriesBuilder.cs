@@ -3,8 +3,8 @@ namespace Brivirel.ViewModels.Results;
 using System.Collections.ObjectModel;
 using BaseLibrary.Numbers;
 using LiveChartsCore.Defaults;
-using Pelrenia;
-using Pelrenia.Results;
+using global::Pelrenia;
+using global::Pelrenia.Results;
 
 /// <summary>
 /// Extracts every chart set from the chart data and binds each one to the result it came from.

@@ -13,7 +13,7 @@ public interface IRunResultProvider
     /// <summary>
     /// Structral information of the last running
     /// </summary>
-    Pelrenia.PelreniaChartData GetInterpretData();
+    global::Pelrenia.PelreniaChartData GetInterpretData();
 
     /// <summary>
     /// Information about experimental errors of intensities.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SolteLin;
-using SolteLin.Modification.LiveCharts;
 using LiveChartsCore;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.Measure;
@@ -26,7 +25,7 @@ public sealed class LiveChartsReportChartRasterizer : IReportChartRasterizer
         // The registry may return null, in which case a default charts business is built.
         this.charts = charts
                       ?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<IGOSChartsBusiness>()
-                      ?? new GOSChartsBusiness();
+                      ?? new TORRERENChartsBusiness();
     }
 
     public byte[] Render(ResultsReportData data, ReportChart chart, int widthPx)
@@ -38,7 +37,7 @@ public sealed class LiveChartsReportChartRasterizer : IReportChartRasterizer
 
         double scale = TextScale(widthPx);
         int heightPx = HeightFor(chart, widthPx);
-        if (chart.Kind == ReportChartKind.PieChart)
+        if (chart.Kind == ReportChartKind.Pie)
         {
             return charts.RenderPieChartPng(PieSeries(data, chart), string.Empty,
                                             LegendPosition.Right, widthPx, heightPx, scale);
@@ -80,7 +79,7 @@ public sealed class LiveChartsReportChartRasterizer : IReportChartRasterizer
             string name = spec.Label ?? spec.Name;
             switch (spec.Style)
             {
-                case ReportSeriesStyle.Scatter:
+                case ReportSeriesStyle.Markers:
                     series.Add(new ScatterSeries<ObservablePoint>
                     {
                         Name = name,
@@ -114,7 +113,7 @@ public sealed class LiveChartsReportChartRasterizer : IReportChartRasterizer
         }
 
         string[] labels = ReportChartData.ResolveLabels(data, chart, spec);
-        double[] values = ReportChartData.Resolve(data, chart, spec).y;
+        double[] values = ReportChartData.Resolve(data, chart, spec).Y;
         for (int i = 0; i < values.Length; i++)
         {
             // Non-finite values are dropped, so a slice's label is taken by its source index, not

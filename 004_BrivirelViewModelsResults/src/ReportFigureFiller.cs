@@ -64,7 +64,7 @@ public sealed class ReportFigureFiller : IReportFigureFiller
         // A single-letter section number marks an appendix, whose usable page width can differ
         // from the main body.
         bool appendix = section.Number.Length == 1 && char.IsLetter(section.Number[0]);
-        float cm = ReportPageLayout.UsableWidthCm(appendix);
+        double cm = ReportPageLayout.UsableWidthCm(appendix);
         // The width is the page's usable width at 300 dots per inch, so every figure fills its
         // section's text column.
         return ReportPageLayout.PixelsFor(cm, 300);

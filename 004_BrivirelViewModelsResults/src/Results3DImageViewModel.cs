@@ -8,7 +8,7 @@ using BaseLibrary;
 using BaseLibrary.Math;
 using BaseLibrary.Numbers;
 using BaseLibrary.Text;
-using SolteLin.TORRERENChartsBusiness;
+using static SolteLin.TORRERENChartsBusiness;
 using LiveChartsCore;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.Drawing;
@@ -1089,7 +1089,7 @@ namespace Brivirel.ViewModels.Results
             else
             {
                 _chartBusiness.SaveToImageCartesianChart(ExportedSeries(), null, AppState.IsDarkTheme, Description.Label.Text,
-                    this.Axes[0][0].Name, this.Axes[1][0].Name, path, format != null && format == "png" ? FormatImage.Png : FormatImage.Svg, LegendPosition.Hidden, 1600, 1600,
+                    this.Axes[0][0].Name, this.Axes[1][0].Name, path, format != null && format == "png" ? FormatImage.PNG : FormatImage.SVG, LegendPosition.Hidden, 1600, 1600,
                     this.Axes[0][0].MinLimit, this.Axes[0][0].MaxLimit, this.Axes[1][0].MinLimit, this.Axes[1][0].MaxLimit);
                 AddNotification(NotificationType.Information, $"The chart image was saved in '{path}'.", true);
             }

@@ -22,7 +22,7 @@ internal static class Results3DSurfaceBuilder
     {
         System.ArgumentNullException.ThrowIfNull(input);
         MeshItem mesh = SurfaceBuilder.Spherical(
-            Radii(input.Grid), input.N, null, null, id, MeshLighting.Unlit);
+            Radii(input.Grid), input.N, null, null, id, MeshLighting.Headlight);
         // Heights are taken from the built mesh positions, so colouring follows the shape the
         // radii produced.
         return Recolor(mesh, input.Normal, input.Levels, input.LevelColorsHex);

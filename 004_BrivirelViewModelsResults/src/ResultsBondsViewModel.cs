@@ -1,10 +1,12 @@
 using System.Collections.ObjectModel;
 using System.Globalization;
 using DynamicData;
+using ReactiveUI;
 using Brivirel.Models.Results;
 using Brivirel.ViewModels.Results.Structure;
 using Pelrenia.Analysis;
 using Pelrenia.Results;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results;
 
@@ -72,15 +74,15 @@ public partial class ResultsBondsViewModel : ResultsViewModelBase<ResultsPhase>
 
     public string ThermalExplanationText => string.Join(
         "\r\n\r\n",
-        Pelrenia.Results.ResultsThermalAnalysis.Explanation
+        global::Pelrenia.Results.ResultsThermalAnalysis.Explanation
             .Concat(Results?.Cell?.Thermal?.Notes
                 ?? new List<string>()));
 
     [ReactiveUI.SourceGenerators.Reactive]
     public partial bool HasBondSelection { get; private set; }
 
-    public ReactiveUI.Reactive.ReactiveCommand<
-        System.Reactive.Unit, System.Reactive.Unit>
+    public ReactiveCommand<
+        Unit, Unit>
         CopyRestraintCommand { get; }
 
     public void SetBondSelection(
@@ -157,12 +159,12 @@ public partial class ResultsBondsViewModel : ResultsViewModelBase<ResultsPhase>
     [ReactiveUI.SourceGenerators.Reactive]
     public partial bool CanRestoreToDrawing { get; private set; }
 
-    public ReactiveUI.Reactive.ReactiveCommand<
-        System.Reactive.Unit, System.Reactive.Unit>
+    public ReactiveCommand<
+        Unit, Unit>
         DeleteFromDrawingCommand { get; }
 
-    public ReactiveUI.Reactive.ReactiveCommand<
-        System.Reactive.Unit, System.Reactive.Unit>
+    public ReactiveCommand<
+        Unit, Unit>
         RestoreToDrawingCommand { get; }
 
     public IBondDrawingTarget? DrawingTarget
@@ -255,15 +257,15 @@ public partial class ResultsBondsViewModel : ResultsViewModelBase<ResultsPhase>
         // Set before any drawing target exists, so the property is never null for bindings.
         RowsSelectedInDrawing = Array.Empty<int>();
         CopyRestraintCommand = TrackCommand(
-            ReactiveUI.Reactive.ReactiveCommand.CreateFromTask(
+            ReactiveCommand.CreateFromTask(
                 CopyRestraintAsync,
                 this.WhenAnyValue(x => x.HasBondSelection)));
         DeleteFromDrawingCommand = TrackCommand(
-            ReactiveUI.Reactive.ReactiveCommand.Create(
+            ReactiveCommand.Create(
                 () => drawingTarget?.RemoveBondRows(SelectedRows().ToArray()),
                 this.WhenAnyValue(x => x.CanDeleteFromDrawing)));
         RestoreToDrawingCommand = TrackCommand(
-            ReactiveUI.Reactive.ReactiveCommand.Create(
+            ReactiveCommand.Create(
                 () => drawingTarget?.RestoreBondRows(SelectedRows().ToArray()),
                 this.WhenAnyValue(x => x.CanRestoreToDrawing)));
     }

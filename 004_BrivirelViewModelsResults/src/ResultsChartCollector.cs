@@ -64,11 +64,11 @@ public sealed class ResultsChartCollector : IResultsChartCollector
     }
 
     internal static string PatternLabel(
-        Pelrenia.PelreniaChartData chart, IReadOnlyList<ResultsExperimental> experimentals, int e) =>
+        global::Pelrenia.PelreniaChartData chart, IReadOnlyList<ResultsExperimental> experimentals, int e) =>
         ResultsReportDataBuilder.PatternLabel(chart, experimentals, e);
 
     internal static IEnumerable<ReportChart> FitCharts(
-        Pelrenia.PelreniaChartData? chart, Pelrenia.Results.ResultsMain results)
+        global::Pelrenia.PelreniaChartData? chart, global::Pelrenia.Results.ResultsMain results)
     {
         // Without an X axis there is no fit pattern, so no fit charts are produced.
         if (chart?.X is null)

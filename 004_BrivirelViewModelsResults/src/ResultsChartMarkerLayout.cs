@@ -1,5 +1,5 @@
 namespace Brivirel.ViewModels.Results;
-using Pelrenia.Results;
+using global::Pelrenia.Results;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,8 @@
 namespace Brivirel.ViewModels.Results;
 using Brivirel.ViewModels.Base;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Pelrenia.Results;
+using global::Pelrenia.Results;
 using System;
 using System.Collections;
 using System.ComponentModel;

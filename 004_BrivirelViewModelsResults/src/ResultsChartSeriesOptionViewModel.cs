@@ -2,7 +2,7 @@ namespace Brivirel.ViewModels.Results;
 using BaseLibrary;
 using Brivirel.ViewModels.Base;
 using ReactiveUI.SourceGenerators;
-using Pelrenia.Results;
+using global::Pelrenia.Results;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -18,11 +18,9 @@ using ReactiveUI;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia;
-using Pelrenia.Objects.Profiles;
-using Pelrenia.Runs.Results;
-using Pelrenia.Results;
-using Pelrenia.Results.Text;
-using Pelrenia.Workspace;
+using global::Pelrenia.Results;
+using global::Pelrenia.Results.Text;
+using global::Pelrenia.Workspace;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -289,7 +287,7 @@ public sealed partial class ResultsChartViewModel : ResultsViewModelBase<Results
         // burst of edits within 350 ms yields a single recompute.
         argumentAndSelectionChanged = argumentEdits
             .Do(_ => ValidateArguments())
-            .Throttle(ArgumentThrottle, RxSchedulers.TaskpoolScheduler)
+            .Throttle(ArgumentThrottle, System.Reactive.Concurrency.TaskPoolScheduler.Default)
             .Select(_ => true);
 
         // The switch keeps only the newest request: a recompute in flight is superseded when
@@ -720,6 +718,22 @@ public sealed partial class ResultsChartViewModel : ResultsViewModelBase<Results
                          .LastOrDefault(c => c.PhaseLabel == PhaseLabel && c.ChartLabel == Label);
     }
 
+    private static HashSet<string> RestoreSelection(ResultsChartSeriesArgument argument, ResultsChartEntryState? saved)
+    {
+        // The stored keys the chart still offers, at most MaxSelected of them; with none left, the
+        // first curve is shown.
+        var keys = (saved?.SelectedKeys ?? []).Where(k => argument.Options.Any(o => o.Key == k))
+                                              .Distinct()
+                                              .Take(System.Math.Max(1, argument.MaxSelected))
+                                              .ToHashSet();
+        if (keys.Count == 0 && argument.Options.Count > 0)
+        {
+            keys.Add(argument.Options[0].Key);
+        }
+
+        return keys;
+    }
+
     private static double[] RestoreArguments(ResultsChartData data, ResultsChartEntryState? saved, string? choice)
     {
         var numberArguments = data.GetNumberArguments(choice);
@@ -862,7 +876,7 @@ public sealed partial class ResultsChartViewModel : ResultsViewModelBase<Results
             Paint               = new SolidColorPaint(color),
             Padding             = new LiveChartsCore.Drawing.Padding(4),
             HorizontalAlignment = LiveChartsCore.Drawing.Align.Middle,
-            VerticalAlignment   = m.Side == MarkerLabelSide.Outside ? LiveChartsCore.Drawing.Align.Start :
+            VerticalAlignment   = m.Side == MarkerLabelSide.Right ? LiveChartsCore.Drawing.Align.Start :
                                                                       LiveChartsCore.Drawing.Align.Middle,
 
             X        = m.X,
@@ -1131,7 +1145,7 @@ public sealed partial class ResultsChartViewModel : ResultsViewModelBase<Results
                                                 yAxis.Name ?? string.Empty,
                                                 name,
                                                 param as string == "png" ? TORRERENChartsBusiness.FormatImage.PNG :
-                                                                           TORRERENChartsBusiness.FormatImage.JPG,
+                                                                           TORRERENChartsBusiness.FormatImage.SVG,
                                                 allSeries.Count > 1 ? LegendPosition.Right : LegendPosition.Hidden,
                                                 1600,
                                                 1200,

@@ -7,6 +7,7 @@ using EvroMex;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
 using Pelrenia.Results;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
@@ -9,6 +10,8 @@ using LiveChartsCore.Measure;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
 using LiveChartsCore.SkiaSharpView.Painting;
+using LiveChartsCore.SkiaSharpView.Painting.Effects;
+using ReactiveUI;
 using Brivirel.Models.Results;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Chart;
@@ -36,6 +39,21 @@ public sealed partial class ResultsCompositionHistogramViewModel : ViewModelBase
     public ResultsCompositionHistogramViewModel()
         : this(null)
     {
+    }
+
+    internal ResultsCompositionHistogramViewModel(IChartPalette? palette)
+    {
+        this.palette = palette;
+        Fractions = ["Volume fraction", "Mass fraction"];
+        bars = new ColumnSeries<ObservablePoint> { Values = System.Array.Empty<ObservablePoint>(), YToolTipLabelFormatter = PointTooltip };
+        Series = [bars];
+        XAxes = [new Axis { TextSize = 12, NameTextSize = 13 }];
+        YAxes = [new Axis { TextSize = 12, NameTextSize = 13, MinLimit = 0 }];
+        ChartFocus = new ChartFocusViewModel();
+        ChartExport = new ChartExportViewModel(ExportName, ExportCurves, ExportFolder);
+        ApplyPalette();
+        // WhenAnyValue emits the current (empty) selection at once, which draws the empty chart.
+        this.WhenAnyValue(x => x.SelectedFraction).Subscribe(OnFractionChanged);
     }
 
     public ChartFocusViewModel ChartFocus { get; }

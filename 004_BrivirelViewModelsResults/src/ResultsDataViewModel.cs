@@ -141,7 +141,7 @@ public class ResultsDataViewModelBase<T> : ResultsViewModelBase<T> where T : Res
         // All three lists are rebuilt from the new Results on every change; propsLabels supplies
         // the display name, unit and description for each instrument property it knows.
         ResultsObjectsGeneralViewModelMethods.CreatePropertiesViewModelList(this.Properties, this.Results, propsLabels);
-        ResultsObjectsGeneralViewModelMethods.CreateViewModelList(this.Functions, this.Results.Functions, addDescription: true);
+        ResultsObjectsGeneralViewModelMethods.CreateViewModelList(this.Functions, this.Results.Functions);
         ResultsObjectsGeneralViewModelMethods.CreateViewModelList(this.UniqueChildren, this.Results.UniqueChildren, null, null, null, true, true);
     }
 

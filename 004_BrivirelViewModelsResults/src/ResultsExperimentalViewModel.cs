@@ -32,6 +32,7 @@ using Pelrenia.Results.Text;
 using Pelrenia.Runs;
 using Brivirel.Models.Results;
 using SkiaSharp;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results;
 
@@ -204,7 +205,7 @@ public partial class ResultsExperimentalViewModel : ResultsDataViewModelBase<Res
     /// </summary>
     public string MeasurementTemperatureToolTip =>
         Results is not null && Results.MeasurementTemperatureSource == MeasurementTemperatureSource.Pelrenia
-        ? $"Declared in the model: {global::Pelrenia.Results.MeasurementTemperatureSourceText.Describe(Results)}. "
+        ? $"Declared in the model: {(global::Pelrenia.Results.MeasurementTemperatureSourceText.Describe(Results))}. "
             + "Edit it in the Temperature of the Experimental."
         : HelpMeasurementTemperature.Long;
 
@@ -407,7 +408,7 @@ public partial class ResultsExperimentalViewModel : ResultsDataViewModelBase<Res
         ResultsObjectsGeneralViewModelMethods.CreateViewModelList(Radiations, Results!.Radiations, radiationLabels);
         changeHasRadiations.OnNext(Radiations.Count > 0);
 
-        ResultsObjectsGeneralViewModelMethods.CreateViewModelList(Profiles, Results!.Profiles, longNameIsTextImage: true);
+        ResultsObjectsGeneralViewModelMethods.CreateViewModelList(Profiles, Results!.Profiles);
         changeHasProfiles.OnNext(Profiles.Count > 0);
 
         ResultsObjectsGeneralViewModelMethods.CreateViewModelList(ASFUser, Results!.ASFUser);

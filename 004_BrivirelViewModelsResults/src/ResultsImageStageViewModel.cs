@@ -52,13 +52,13 @@ public sealed partial class ResultsImageStageViewModel : ViewModelPageBase
     /// images share data. Off, the comparison is honest, each image on its own scale and
     /// range, nothing shared.
     /// </summary>
-    [ReactiveProperty] private bool lockScales = true;
+    [Reactive] private bool lockScales = true;
 
     /// <summary>
     /// One shared maximum per range group across every image of the whole results task,
     /// instead of sharing only within the compared pair. Changing it re-shares the axes.
     /// </summary>
-    [ReactiveProperty] private bool commonScale;
+    [Reactive] private bool commonScale;
 
     private readonly Dictionary<ResultsPhaseViewModel, Results3DImageViewModel[]> pageImages = new();
     private readonly Dictionary<ResultsPhaseViewModel, IDisposable> pageImageWatch = new();
@@ -69,25 +69,25 @@ public sealed partial class ResultsImageStageViewModel : ViewModelPageBase
     private Results3DImageViewModel? linkedB;
 
     /// <summary>The image in the focus view.</summary>
-    [ReactiveProperty] private Results3DImageViewModel? imageA;
+    [Reactive] private Results3DImageViewModel? imageA;
 
     /// <summary>The second, compared image in the focus view, when comparing.</summary>
-    [ReactiveProperty] private Results3DImageViewModel? imageB;
+    [Reactive] private Results3DImageViewModel? imageB;
 
     /// <summary>The image in the detach window, once one has been detached.</summary>
-    [ReactiveProperty] private Results3DImageViewModel? detachedImage;
+    [Reactive] private Results3DImageViewModel? detachedImage;
 
     /// <summary>True when the toolbar asked the Window to stay up with nothing detached.</summary>
-    [ReactiveProperty] private bool holdWindow;
+    [Reactive] private bool holdWindow;
 
     /// <summary>True while the focus view is up.</summary>
-    [ReactiveProperty] private bool isFocused;
+    [Reactive] private bool isFocused;
 
     /// <summary>True while two images are compared in the focus view.</summary>
-    [ReactiveProperty] private bool isComparing;
+    [Reactive] private bool isComparing;
 
     /// <summary>The stage title: the phase label with the focused image, or with both compared images.</summary>
-    [ReactiveProperty] private string title = string.Empty;
+    [Reactive] private string title = string.Empty;
 
     /// <summary>The chart tray the focus view shows, the focused image's siblings, in page order.</summary>
     public ObservableCollection<Results3DImageViewModel> Tray { get; }

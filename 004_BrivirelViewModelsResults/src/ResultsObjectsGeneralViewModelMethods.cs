@@ -19,18 +19,18 @@ public static class ResultsObjectsGeneralViewModelMethods
     public static void CreateViewModelList(
         this ICollection<ResultsObjectsGeneralViewModel> resultsVM,
         IEnumerable<ResultsObjectsGeneral> results,
-        ResultLabelInfoModel[] paramLabels,
-        ResultLabelInfoModel[] propLabels,
-        ResultLabelInfoModel propLabel,
-        bool showName,
-        bool isLabelHighligthing) =>
+        ResultLabelInfoModel[] paramLabels = null,
+        ResultLabelInfoModel[] propLabels = null,
+        ResultLabelInfoModel propLabel = null,
+        bool showName = true,
+        bool isLabelHighligthing = false) =>
         services.CreateViewModelList(resultsVM, results, paramLabels, propLabels, propLabel, showName, isLabelHighligthing);
 
     public static void CreatePropertiesViewModelList(
         this ICollection<ResultsObjectsGeneralViewModel> resultsVM,
         ResultsObjectsGeneral results,
         ResultLabelInfoModel[] propLabels,
-        bool showName,
-        bool isLabelHighligthing) =>
+        bool showName = true,
+        bool isLabelHighligthing = true) =>
         services.CreatePropertiesViewModelList(resultsVM, results, propLabels, showName, isLabelHighligthing);
 }

@@ -8,7 +8,6 @@ using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Analysis;
 using Pelrenia.Objects.Crystallography;
-using Pelrenia.Objects.Profiles;
 using Pelrenia.Results;
 using System.Collections.ObjectModel;
 using System.Reactive.Concurrency;
@@ -142,8 +141,8 @@ public partial class ResultsPhaseGeneralViewModel : ResultsViewModelBase<Results
     private readonly Subject<bool> changeHasPOrientation = new();
     private readonly ObservableAsPropertyHelper<bool> hasPOrientation = ObservableAsPropertyHelper<bool>.Default();
     public bool HasPOrientation => hasPOrientation.Value;
-    [Reactive] public ResultsCellViewModel CellVM { get; set; } = new();
-    [Reactive] public ResultsCompositionDistributionViewModel CompositionVM { get; set; } = new();
+    [Reactive] public partial ResultsCellViewModel CellVM { get; set; } = new();
+    [Reactive] public partial ResultsCompositionDistributionViewModel CompositionVM { get; set; } = new();
     public bool HasCompositionDistribution => Results?.CompositionDistribution is { };
 
     /// <summary>

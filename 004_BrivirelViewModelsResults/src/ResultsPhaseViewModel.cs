@@ -21,7 +21,7 @@ namespace Brivirel.ViewModels.Results;
 /// <summary>
 /// ViewModel for results of one phase after refinement (e.g. cell parameters, rietveld chart, anisotropic structures, etc.)
 /// </summary>
-public class ResultsPhaseViewModel : ResultsViewModelBase<Pelrenia.Results.ResultsPhase>
+public partial class ResultsPhaseViewModel : ResultsViewModelBase<global::Pelrenia.Results.ResultsPhase>
 {
 	public ReflectionExplorerViewModel ReflectionExplorerVM { get; } = new ReflectionExplorerViewModel();
 
@@ -66,7 +66,7 @@ public class ResultsPhaseViewModel : ResultsViewModelBase<Pelrenia.Results.Resul
 		private set { viewmodels[4] = value; }
 	}
 
-	[Reactive] public bool HasStructure { get; private set; } = false;
+	[Reactive] public partial bool HasStructure { get; private set; }
 	protected override byte TotalViewModels
 	{
 		get
@@ -76,7 +76,7 @@ public class ResultsPhaseViewModel : ResultsViewModelBase<Pelrenia.Results.Resul
 	}
 
 	public string Label => Results == null ? string.Empty : Results.Label;
-	[Reactive] public int SelectedIndexTab { get; set; }
+	[Reactive] public partial int SelectedIndexTab { get; set; }
 
 	public List<Results3DImageViewModel> Results3DImageVM { get; } = new List<Results3DImageViewModel>();
 
@@ -84,12 +84,12 @@ public class ResultsPhaseViewModel : ResultsViewModelBase<Pelrenia.Results.Resul
 	private ObservableAsPropertyHelper<bool> has3DImage;
 	public bool Has3DImage => has3DImage.Value;
 
-	[Reactive] public Results3DImageViewModel? Results3DImageVMSelected { get; set; }
+	[Reactive] public partial Results3DImageViewModel? Results3DImageVMSelected { get; set; }
 
 
 	public List<ResultsChartViewModel> ResultsChartVM { get; } = new List<ResultsChartViewModel>();
-	[Reactive] public bool HasChart { get; private set; } = false;
-	[Reactive] public ResultsChartViewModel? ResultsChartVMSelected { get; set; }
+	[Reactive] public partial bool HasChart { get; private set; }
+	[Reactive] public partial ResultsChartViewModel? ResultsChartVMSelected { get; set; }
 
 	/// <summary>
 	/// Hook for an external provider to attach the shared size distribution sources
@@ -113,9 +113,9 @@ public class ResultsPhaseViewModel : ResultsViewModelBase<Pelrenia.Results.Resul
 	internal Func<Results3DImageViewModel> CreateImage { get; set; } = () => new Results3DImageViewModel(null, null);
 
 
-	[Reactive] public Results3DImageViewModel? ImageOnPage { get; private set; }
-	[Reactive] public bool IsSelectedImageElsewhere { get; private set; } = false;
-	[Reactive] public string? SelectedImageLocationText { get; private set; }
+	[Reactive] public partial Results3DImageViewModel? ImageOnPage { get; private set; }
+	[Reactive] public partial bool IsSelectedImageElsewhere { get; private set; }
+	[Reactive] public partial string? SelectedImageLocationText { get; private set; }
 	public ReactiveCommand<Unit, Unit> BringBackSelectedCommand { get; }
 
 
@@ -161,7 +161,7 @@ public class ResultsPhaseViewModel : ResultsViewModelBase<Pelrenia.Results.Resul
 	/// Opens the reflection explorer with the <paramref name="overlapping"/> reflections and <paramref name="selected"/>
 	/// current, from this phase's crystal cell.
 	/// </summary>
-	public void OpenReflection(IReadOnlyList<Pelrenia.Results.ResultsReflection> overlapping, Pelrenia.Results.ResultsReflection selected)
+	public void OpenReflection(IReadOnlyList<global::Pelrenia.Results.ResultsReflection> overlapping, global::Pelrenia.Results.ResultsReflection selected)
 	{
 		ArgumentNullException.ThrowIfNull(overlapping);
 		ArgumentNullException.ThrowIfNull(selected);
@@ -171,7 +171,7 @@ public class ResultsPhaseViewModel : ResultsViewModelBase<Pelrenia.Results.Resul
 
 		var choices = new List<ReflectionChoice>();
 		int current = 0;
-		foreach (Pelrenia.Results.ResultsReflection r in overlapping)
+		foreach (global::Pelrenia.Results.ResultsReflection r in overlapping)
 		{
 			ReflectionChoice? c = ToChoice(r);
 			if (c is null) continue;
@@ -192,7 +192,7 @@ public class ResultsPhaseViewModel : ResultsViewModelBase<Pelrenia.Results.Resul
 		SelectedIndexTab = 7;
 	}
 
-	private ReflectionChoice? ToChoice(Pelrenia.Results.ResultsReflection r)
+	private ReflectionChoice? ToChoice(global::Pelrenia.Results.ResultsReflection r)
 	{
 		// All three Miller indices are needed to place a reflection.
 		if (r.H is not { } h || r.K is not { } k || r.L is not { } l) return null; // no indices
@@ -232,7 +232,7 @@ public class ResultsPhaseViewModel : ResultsViewModelBase<Pelrenia.Results.Resul
 	/// <summary>
 	/// Mode key per object: equal occurrences of the same image type share one entry (so "+/- 3D" switches both).
 	/// </summary>
-	internal static string ImageModeKey(IReadOnlyList<Pelrenia.Results.Results3DData> images, int index)
+	internal static string ImageModeKey(IReadOnlyList<global::Pelrenia.Results.Results3DData> images, int index)
 	{
 		string? label = images[index]?.Label;
 		// Counts earlier entries with the same label, so for labels A, B, A the keys are "A#1",
@@ -434,7 +434,7 @@ public class ResultsPhaseViewModel : ResultsViewModelBase<Pelrenia.Results.Resul
 	#region structure focus
 
 	public DetachToWindowViewModel StructureWindow { get; } = new DetachToWindowViewModel();
-	[Reactive] public bool StructureFocused { get; set; }
+	[Reactive] public partial bool StructureFocused { get; set; }
 
 	public ReactiveCommand<Unit, Unit> FocusStructureCommand { get; private set; }
 	public ReactiveCommand<Unit, Unit> ExitStructureFocusCommand { get; private set; }

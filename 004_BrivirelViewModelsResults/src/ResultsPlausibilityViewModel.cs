@@ -22,7 +22,7 @@ public partial class ResultsPlausibilityViewModel : ViewModelPageViewInterface
     /// <summary>One-line summary of the findings.</summary>
     [Reactive(SetModifier = AccessModifier.Private)] private string _Summary = "Plausibility analysis not available for this run.";
 
-    public ResultsPlausibilityViewModel() : base(dialogService: null, messageService: null, exceptionService: null, clipboard: null, uiThreadService: null, protectedFolderAdvisor: null, environmentFailureAdvisor: null)
+    public ResultsPlausibilityViewModel() : base(_dialog: null, _notification: null, exceptionServices: null, textClipboard: null, uiThreadServices: null, protectedFolderAdvisor: null, environmentFailureAdvisor: null)
     {
     }
 

@@ -14,6 +14,7 @@ using ReactiveUI.Binding;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Results;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results;
 

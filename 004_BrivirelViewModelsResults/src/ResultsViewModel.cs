@@ -147,7 +147,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
     public ViewModelBase? ResultsVMToShow => resultsVMToShow.Value;
 
     [Reactive]
-    private partial Pelrenia.Results.ResultsMain? ResultsMain { get; set; }
+    private partial global::Pelrenia.Results.ResultsMain? ResultsMain { get; set; }
 
     [Reactive(SetModifier = AccessModifier.Private)]
     private bool resultsPassFailed;
@@ -478,7 +478,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
             .Select(vm => vm is ResultsPhaseViewModel phase
                 ? phase.ResultsReflectionVM.WhenAnyValue(r => r.SelectedTwoTheta)
                     .Select(t => (phase.GetResults(), t))
-                : Observable.Return(((Pelrenia.Results.ResultsPhase?)null, (double?)null)))
+                : Observable.Return(((global::Pelrenia.Results.ResultsPhase?)null, (double?)null)))
             .Switch()
             .Subscribe(x => FitChart.Highlight(x.Item1, x.Item2));
 
@@ -587,7 +587,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
         {
             // Keep the page renderable when the backend fails while the run settles,
             // and give the operator a way forward.
-            await SendException(e, message: "Results could not be loaded. Try again.");
+            await SendException(e, userMessage: "Results could not be loaded. Try again.");
         }
         finally
         {
@@ -1354,7 +1354,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
         }
         catch (Exception e)
         {
-            await SendException(e, message: "Result text could not be written. Try again.");
+            await SendException(e, userMessage: "Result text could not be written. Try again.");
         }
     }
 
@@ -1589,20 +1589,20 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
             // A locked file is the common case: exports overwrite yesterday's report for the same date when
             // Excel or a PDF viewer still holds it open.
             await SendException(e,
-                message: $"The {what} could not be written to \"{Path.GetFileName(path)}\". "
+                userMessage: $"The {what} could not be written to \"{Path.GetFileName(path)}\". "
                      + "The file may be open in another program, such as Excel, Word or a PDF viewer. "
                      + "Close it and export again, or choose another name.");
         }
         catch (UnauthorizedAccessException e)
         {
             await SendException(e,
-                message: $"The {what} could not be written to \"{Path.GetFileName(path)}\". "
+                userMessage: $"The {what} could not be written to \"{Path.GetFileName(path)}\". "
                      + "Brivirel has no permission to write in that folder. Choose another folder and export again.");
         }
         catch (Exception e)
         {
             await SendException(e,
-                message: $"The {what} could not be built from these results. Run the model again and "
+                userMessage: $"The {what} could not be built from these results. Run the model again and "
                      + "export again; if it keeps failing, write the results to a text file instead.");
         }
     }
@@ -1668,7 +1668,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
                 {
                     // A failure on one phase is reported and the loop goes on to the remaining
                     // phases.
-                    await SendException(e, message: "Phase could not be saved to CIF file. Try again.");
+                    await SendException(e, userMessage: "Phase could not be saved to CIF file. Try again.");
                 }
             }
         }

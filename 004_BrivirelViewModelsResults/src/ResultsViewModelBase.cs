@@ -24,7 +24,7 @@ namespace Brivirel.ViewModels.Results
 
     public partial class ResultsViewModelBase<T>
         : ViewModelPageBase where T
-        : Pelrenia.Results.IResults
+        : global::Pelrenia.Results.IResults
     {
         #region Fields -----------------------------------------------------
 
@@ -99,7 +99,10 @@ namespace Brivirel.ViewModels.Results
             // The subscription runs ChangedResults on the thread that set Results, once when
             // subscribed and again on every new value. The empty Subscribe only keeps the pipeline
             // alive so that the Do side effect runs.
-            this.WhenAnyValue(x => x.Results)
+            // Results is protected, which the reflection-based WhenAnyValueUnsafe does not see (it
+            // never emitted), so its change notifications are read from Changed.
+            Observable.Return(Results)
+                .Concat(Changed.Where(e => e.PropertyName == nameof(Results)).Select(_ => Results))
                 .Do(_ => ChangedResults())
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
                 .Subscribe(_ =>
@@ -185,6 +188,15 @@ namespace Brivirel.ViewModels.Results
         // --------------------------------------------
 
         protected virtual void AfterSetResult()
+        {
+        }
+
+        // --------------------------------------------
+        // Method clear results
+        // Empty the view model's own collections before new results are set
+        // --------------------------------------------
+
+        protected virtual void ClearResults()
         {
         }
 

@@ -4,8 +4,8 @@ namespace Brivirel.ViewModels.Results
     using System.Linq;
     using System.Text.Json;
     using Brivirel.Models.Results;
-    using Pelrenia.Analysis;
-    using Pelrenia.Runs;
+    using global::Pelrenia.Analysis;
+    using global::Pelrenia.Runs;
 
     /// <summary>
     /// Turns a run's <see cref="RunAnalysis"/> into the text shown in the

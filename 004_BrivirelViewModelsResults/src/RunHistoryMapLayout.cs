@@ -3,7 +3,7 @@ namespace Brivirel.ViewModels.Results;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pelrenia.Runs;
+using global::Pelrenia.Runs;
 
 /// <summary>
 /// Turns the run log (<see cref="RunHistoryEntry"/> entries, in execution order) into the geometry of the run history map

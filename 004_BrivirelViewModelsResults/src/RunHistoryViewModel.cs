@@ -1,7 +1,7 @@
 namespace Brivirel.ViewModels.Results;
 
 using System.Collections.Generic;
-using Pelrenia.Runs;
+using global::Pelrenia.Runs;
 
 public sealed record RunHistoryRefinedRow(
     string Parameter,

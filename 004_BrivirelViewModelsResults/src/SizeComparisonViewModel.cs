@@ -9,7 +9,6 @@ using Brivirel.Models.Results;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Pelrenia.Objects.Profiles;
 using Pelrenia.Results;
 
 namespace Brivirel.ViewModels.Results;
@@ -291,7 +290,7 @@ public sealed partial class SizeComparisonViewModel : ViewModelBase
             entry.SizeQuantity = quantityChosen || Quantity != SizeQuantity.Native ? Quantity.ToString() : null;
             entry.SizeDirection = Direction;
             entry.ComparedSources = [.. Compared.Select(c => c.Id)];
-            entry.ManualDistributions = [.. Manual.Select(m => m.ToState())];
+            entry.ManualDistributions = [.. Manual.Select(m => m.ToState(null))];
         }
 
         /// <summary>

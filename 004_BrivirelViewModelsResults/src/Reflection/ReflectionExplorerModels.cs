@@ -113,7 +113,7 @@ namespace Brivirel.ViewModels.Results.Reflection
     /// One plane of the stack of the plane at order 1, for the planes page's table.
     /// <c>IsShown</c> is the visibility checkmark the page lets the user flip.
     /// </summary>
-    public sealed partial class PlaneMemberOption : ReactiveUI.Reactive.ReactiveObject
+    public sealed partial class PlaneMemberOption : ReactiveObject
     {
         /// <summary>
         /// The constructor is internal, so rows can only be made inside this assembly. The colour

@@ -13,7 +13,7 @@ namespace Brivirel.ViewModels.Results.Reflection;
 /// <summary>Backs the reciprocal-space panel of a reflection: the reciprocal lattice, the Ewald construction about the beam source C, the powder sphere of radius d* with its Debye-Scherrer ring at 2θ, and a rotation animation of the lattice. The construction comes from the explainer on a background task; the scene is rebuilt on the UI thread when 2θ changes.</summary>
 public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewModels.Base.ViewModelBase
 {
-    private readonly Pelrenia.CIF.IReflectionExplainer explainer;
+    private readonly global::Pelrenia.CIF.IReflectionExplainer explainer;
     internal BaseLibrary.Math.Point3D RotationAxis { get; private set; } = new(0, 0, 1);
     private readonly BaseLibrary.IUIThreadServices? ui;
     private readonly Brivirel.ViewModels.DiffractogramProcessing.LatestWinsGate gate = new();
@@ -35,7 +35,7 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
     /// <summary>Distance (Å⁻¹) within which a point counts as lying on a sphere: the smallest point radius, a tenth of the smallest non-zero d*.</summary>
     internal double Tolerance { get; private set; }
 
-    internal ReflectionReciprocalSpaceViewModel(Pelrenia.CIF.IReflectionExplainer explainer, BaseLibrary.IUIThreadServices? ui)
+    internal ReflectionReciprocalSpaceViewModel(global::Pelrenia.CIF.IReflectionExplainer explainer, BaseLibrary.IUIThreadServices? ui)
     {
         ArgumentNullException.ThrowIfNull(explainer);
         this.explainer = explainer;
@@ -63,7 +63,7 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
     }
 
     /// <summary>The explainer's reciprocal-space construction of the displayed reflection; null when nothing is shown.</summary>
-    [Reactive] public partial Pelrenia.CIF.ReciprocalSpaceView? View { get; private set; }
+    [Reactive] public partial global::Pelrenia.CIF.ReciprocalSpaceView? View { get; private set; }
     [Reactive] public partial Viewer3D.Scene? Scene { get; private set; }
     /// <summary>2θ (degrees) of the powder sphere; changing it rebuilds the construction.</summary>
     [Reactive] public partial double TwoTheta { get; set; }
@@ -150,11 +150,11 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
     }
 
     /// <summary>Radius of the reciprocal sphere to build for the cell at this wavelength, sized for 2000 points; 0 for an invalid wavelength or cell volume.</summary>
-    internal static double DefaultRadius(Pelrenia.Results.ResultsCell cell, double lambda)
+    internal static double DefaultRadius(global::Pelrenia.Results.ResultsCell cell, double lambda)
     {
-        double volume = Pelrenia.Math.CrystallographyMethods.CalculeVolumeCell(cell.A.Value, cell.B.Value, cell.C.Value, cell.Alpha.Value, cell.Beta.Value, cell.Gamma.Value);
+        double volume = global::Pelrenia.Math.CrystallographyMethods.CalculeVolumeCell(cell.A.Value, cell.B.Value, cell.C.Value, cell.Alpha.Value, cell.Beta.Value, cell.Gamma.Value);
         if (!(lambda > 0) || !(volume > 0)) return 0;
-        return Pelrenia.Math.DiffractionMethods.ReciprocalSphereRadius(2000, volume, lambda);
+        return global::Pelrenia.Math.DiffractionMethods.ReciprocalSphereRadius(2000, volume, lambda);
     }
 
     /// <summary>Incident beam direction (unit, from the beam source C towards O) that puts p on the Ewald sphere; (1,0,0) when p is zero or lies beyond 2/λ.</summary>
@@ -186,7 +186,7 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
         return ui.RunOnUIThreadAsync(action);
     }
 
-    private void Apply(Pelrenia.CIF.ReciprocalSpaceView? view, double twoTheta)
+    private void Apply(global::Pelrenia.CIF.ReciprocalSpaceView? view, double twoTheta)
     {
         applying = true;
         try
@@ -224,7 +224,7 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
         return GeometryMethods.Cross(beam, a).Normalize();
     }
 
-    private static BaseLibrary.Math.Point3D Position(Pelrenia.CIF.ReciprocalPoint p) => new(p.X, p.Y, p.Z);
+    private static BaseLibrary.Math.Point3D Position(global::Pelrenia.CIF.ReciprocalPoint p) => new(p.X, p.Y, p.Z);
     private static System.Numerics.Vector3 ToVector(BaseLibrary.Math.Point3D p) => new((float)p.X, (float)p.Y, (float)p.Z);
 
     private void Rebuild(bool frame)
@@ -312,7 +312,7 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
         return new() { Id = s.Id, Pickable = s.Pickable, Center = centre, Radius = s.Radius, Color = s.Dashed ? AbsentColor : s.Color, Dashed = s.Dashed, Halo = halo };
     }
 
-    private static IEnumerable<SceneItem> SelectedItems(Pelrenia.CIF.ReciprocalSpaceView view, ReciprocalPoint selected, System.Numerics.Vector3 at, bool diffracts)
+    private static IEnumerable<SceneItem> SelectedItems(global::Pelrenia.CIF.ReciprocalSpaceView view, ReciprocalPoint selected, System.Numerics.Vector3 at, bool diffracts)
     {
         var radius = (float)view.EwaldRadius;
         if (diffracts && radius > 0)
@@ -328,13 +328,13 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
         yield return Label(pickId, label, string.Create(CultureInfo.InvariantCulture, $"({selected.H} {selected.K} {selected.L})"));
     }
 
-    private static BaseLibrary.Math.Point3D BeamOf(Pelrenia.CIF.ReciprocalSpaceView view)
+    private static BaseLibrary.Math.Point3D BeamOf(global::Pelrenia.CIF.ReciprocalSpaceView view)
         => view.Selected is { } selected ? BeamFor(Position(selected), view.Lambda) : new(1, 0, 0);
 
     internal static readonly System.TimeSpan RotationFrameDuration = System.TimeSpan.FromSeconds(1.0 / 15.0);                                       // 15 frames/s, 2° per frame
 
     /// <summary>The fixed construction: the origin O, the incident beam, the Ewald sphere about C and, when the ring exists, the powder sphere of radius d*, its Debye-Scherrer ring and the cone from C to it.</summary>
-    private IEnumerable<SceneItem> Construction(Pelrenia.CIF.ReciprocalSpaceView view, double rMin)
+    private IEnumerable<SceneItem> Construction(global::Pelrenia.CIF.ReciprocalSpaceView view, double rMin)
     {
         float radius = (float)view.EwaldRadius;
         var centre = ToVector(Beam);
@@ -467,7 +467,7 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
     }
 
     /// <summary>Frames the camera on the scene, looking perpendicular to the plane of the beam and the selected point, with the beam across the view; animated through AnimateCameraTo when requested.</summary>
-    private void Frame(Viewer3D.Scene scene, Pelrenia.CIF.ReciprocalSpaceView view, bool animate)
+    private void Frame(Viewer3D.Scene scene, global::Pelrenia.CIF.ReciprocalSpaceView view, bool animate)
     {
         var beam = ToVector(Beam);
         var up = view.Selected is { } selected ? System.Numerics.Vector3.Cross(beam, ToVector(Position(selected))) : System.Numerics.Vector3.Zero;
@@ -505,5 +505,5 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
     private static readonly Viewer3D.Rgba BeamColor = new(110, 110, 110);                         // incident beam
 
     /// <summary>Inputs of the background rotation build, handed to the worker and not changed afterwards.</summary>
-    private sealed record RotationInput(BaseLibrary.Math.Point3D[] Positions, Viewer3D.SphereItem[] Spheres, bool[] OnShell, int Selected, Pelrenia.CIF.ReciprocalSpaceView View, BaseLibrary.Math.Point3D Beam, BaseLibrary.Math.Point3D Axis, IReadOnlyList<Viewer3D.SceneItem> FixedItems);
+    private sealed record RotationInput(BaseLibrary.Math.Point3D[] Positions, Viewer3D.SphereItem[] Spheres, bool[] OnShell, int Selected, global::Pelrenia.CIF.ReciprocalSpaceView View, BaseLibrary.Math.Point3D Beam, BaseLibrary.Math.Point3D Axis, IReadOnlyList<Viewer3D.SceneItem> FixedItems);
 }

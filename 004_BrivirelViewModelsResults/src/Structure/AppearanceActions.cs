@@ -132,10 +132,10 @@ public sealed record AppearanceColorOption(string Name, Rgba? Color)
 /// <summary>A named appearance preset: its edit and display settings.</summary>
 internal sealed record AppearancePreset(string Name,
                                         Func<CrystalAppearance, CrystalAppearance> Edit,
-                                        int BackgroundIndex,
-                                        int OutlineIndex,
-                                        bool ShowLabels,
-                                        bool PolyhedraStyle)
+                                        int BackgroundIndex = 0,
+                                        int OutlineIndex = 0,
+                                        bool ShowLabels = false,
+                                        bool PolyhedraStyle = false)
 {
     public string Name { get; } = Name;
     public Func<CrystalAppearance, CrystalAppearance> Edit { get; } = Edit;

@@ -38,14 +38,14 @@ internal static class AppearancePresets
     public static IReadOnlyList<AppearancePreset> All { get; } = new[]
     {
         new AppearancePreset("Default",
-            _ => CrystalAppearance.Default, defaultAppearance: true),
+            _ => CrystalAppearance.Default, ShowLabels: true),
         new AppearancePreset("Publication", a => a,
-            background: 1, outline: 2),
+            BackgroundIndex: 1, OutlineIndex: 2),
         new AppearancePreset("Polyhedra only", a => a with { ShowAtoms = false },
-            defaultAppearance: true, showPolyhedra: true),
-        new AppearancePreset("Teaching", a => a with { ColorScheme = AtomColorScheme.Site }, outline: 3, defaultAppearance: true),
+            ShowLabels: true, PolyhedraStyle: true),
+        new AppearancePreset("Teaching", a => a with { ColorScheme = AtomColorScheme.Site }, OutlineIndex: 3, ShowLabels: true),
         new AppearancePreset("Teaching (element)", a => a with { ColorScheme = AtomColorScheme.Element },
-            outline: 3, defaultAppearance: true),
+            OutlineIndex: 3, ShowLabels: true),
     };
 
     /// <summary>The preset applied when the controls are first shown ("Default").</summary>

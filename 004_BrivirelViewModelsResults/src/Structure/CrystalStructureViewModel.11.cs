@@ -3,7 +3,6 @@ using Brivirel.ViewModels.Results.Images;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results.Structure;
 using Brivirel.ViewModels.Works;
-using Pelrenia.Results.CrystalStructure;
 using ReactiveUI;
 using ReactiveUI.Binding;
 using ReactiveUI;

@@ -357,11 +357,11 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
         string.Create(CultureInfo.InvariantCulture, $"The animation is not shown: its frames would hold about {weight:N0} items, and the viewer keeps at most {limit:N0}. Choose a smaller block or fewer frames.");
 
     // The label of the shown frame of the sequence; empty with no sequence shown.
-    [ReactiveProperty] public partial string? SequenceStepText { get; private set; }
+    [Reactive] public partial string? SequenceStepText { get; private set; }
 
     // The distinct labels of the frames of the shown sequence, in frame order; empty with no sequence
     // shown.
-    [ReactiveProperty] public partial IReadOnlyList<string>? SequenceStepTexts { get; private set; }
+    [Reactive] public partial IReadOnlyList<string>? SequenceStepTexts { get; private set; }
 
     // Publishes the step text of the shown frame and the step texts of the shown sequence.
     private void CreateFrames()

@@ -13,7 +13,6 @@ using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Results;
 using Pelrenia.Results.Text;
-using Pelrenia.Results.Samples;
 using Pelrenia.Structure;
 
 namespace Brivirel.ViewModels.Results.Structure;

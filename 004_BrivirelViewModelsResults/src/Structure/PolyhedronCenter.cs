@@ -79,7 +79,7 @@ internal static class PolyhedronDefaultSelection
     /// </summary>
     internal static bool IsMetalOrSemimetal(string element) =>
         Semimetals.Contains(element)
-            || AtomicNumber(element) is { } z && Pelrenia.Objects.Crystallography.MetalElements.IsMetal(z);
+            || AtomicNumber(element) is { } z && global::Pelrenia.Objects.Crystallography.MetalElements.IsMetal(z);
 
     /// <summary>
     /// Whether the type is an anion: by its charge where the type carries one,
@@ -107,9 +107,9 @@ internal static class PolyhedronDefaultSelection
     /// Null or empty symbols short-circuit to null, and lookup is a linear case-insensitive scan of
     /// the atomic tables on every call.
     /// </summary>
-    private static Pelrenia.Objects.Atoms.AtomicWeightInfo? Info(string element) =>
+    private static global::Pelrenia.Objects.Atoms.AtomicWeightInfo? Info(string element) =>
         string.IsNullOrEmpty(element) ? null
-            : Array.Find(Pelrenia.Objects.Atoms.AtomicWeight.AtomicInfos,
+            : Array.Find(global::Pelrenia.Objects.Atoms.AtomicWeight.AtomicInfos,
                          a => string.Equals(a.Symbol, element, StringComparison.OrdinalIgnoreCase));
 
     private static int? AtomicNumber(string element) => Info(element)?.AtomicNumber;

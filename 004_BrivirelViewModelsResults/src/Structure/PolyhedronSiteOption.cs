@@ -1,11 +1,12 @@
 using System.Reactive.Linq;
+using ReactiveUI;
 using ReactiveUI.Binding;
 using ReactiveUI.SourceGenerators;
 
 namespace Brivirel.ViewModels.Results.Structure;
 
 /// <summary>A structural site offered in the polyhedra displayer's site combobox.</summary>
-public sealed partial class PolyhedronSiteOption : ReactiveUI.Reactive.ReactiveObject
+public sealed partial class PolyhedronSiteOption : ReactiveObject
 {
     /// <summary>
     /// The changed callback runs on every later IsShown toggle, including toggles set from code,

@@ -144,7 +144,7 @@ internal static class StructureAppearanceMapper
             ColorScheme = Enum.TryParse(entry.ColorScheme, out AtomColorScheme scheme)
                           && Enum.IsDefined(scheme)
                 ? scheme
-                : AtomColorScheme.CPK,
+                : AtomColorScheme.Element,
             LabelSize = entry.LabelSize is { } size && double.IsFinite(size) && size > 0
                 ? size
                 : null,

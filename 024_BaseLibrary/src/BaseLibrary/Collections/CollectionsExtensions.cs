@@ -38,6 +38,14 @@ public static class CollectionsExtensions
             list.RemoveAt(i);
     }
 
+    /// <summary>Refills the target with the source's elements, in their order.</summary>
+    public static void CloneTo<T>(this IEnumerable<T> source, ICollection<T> target)
+    {
+        target.Clear();
+        foreach (T item in source)
+            target.Add(item);
+    }
+
     public static bool IsNullOrEmpty<T>(this IEnumerable<T>? source) => source is null || !source.Any();
 
     public static bool IsNotNullOrEmpty<T>(this IEnumerable<T>? source) => !source.IsNullOrEmpty();
