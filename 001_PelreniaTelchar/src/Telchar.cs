@@ -3,13 +3,12 @@ using BaseLibrary.DependencyInjection;
 using Pelrenia.Analysis;
 using Pelrenia.Objects;
 
-using Pelrenia.Objects.ObjectHandling;
 
 namespace Pelrenia.Telchar
 {
     public sealed partial class Telchar : ITelchar
     {
-        private readonly Interpreter interpreter;
+        private readonly Pelrenia.Interpreter.Interpreter interpreter;
         private readonly IPelreniaTextServices textServices;
 
         /// <summary>
@@ -137,7 +136,7 @@ namespace Pelrenia.Telchar
             // Services resolved from the container take precedence, with local defaults when none
             // are registered.
             spreadAnalyzer = Locator.ConstantContainer.Resolve<IStartingPointSpreadAnalyzer>() ?? new StartingPointSpreadAnalyzer();
-            interpreter = new Interpreter();
+            interpreter = new Pelrenia.Interpreter.Interpreter();
             interpreter.SetFunctionLimitReader(true);
             // Progress from the interpreter is discarded here, and steps are reported through
             // TelcharMessage instead.
@@ -523,7 +522,7 @@ namespace Pelrenia.Telchar
         internal static string DescribeReleaseLine(int parameterIndex, string entryKeyword, int line, double derivative, int refinedCount, int estimate, double chi2, bool fixedByRecovery)
         {
             return FormattableString.Invariant(
-                $"freed parameter {parameterIndex} of '{entryKeyword}' (line {line}) [worst-fit criterion {Math.Abs(derivative):G4}]{(fixedByRecovery ? "; the function-limit recovery then fixed it as a literal" : string.Empty)} | {refinedCount} of ~{estimate} parameter(s) (χ²={chi2:0.###})");
+                $"freed parameter {parameterIndex} of '{entryKeyword}' (line {line}) [worst-fit criterion {System.Math.Abs(derivative):G4}]{(fixedByRecovery ? "; the function-limit recovery then fixed it as a literal" : string.Empty)} | {refinedCount} of ~{estimate} parameter(s) (χ²={chi2:0.###})");
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace Brivirel.ViewModels.Library
             // Failed result from the default library rename counts as not done.
             TitleEdit = new InlineEdit(text => rename != null
                 ? rename(Model, text)
-                : LibraryEntryRename.Title(Model, text) != LibraryRenameResult.Failed);
+                : LibraryEntryRename.Title(Model, text) != LibraryRenameResult.Empty);
 
             // Display fields are filled at creation so a new row never shows empty text before the
             // first update.
@@ -56,14 +56,14 @@ namespace Brivirel.ViewModels.Library
         public bool IsExperiment => Model is ExperimentInfo;
         public bool IsWork => Model is WorkInfo;
 
-        [ReactiveProperty] string title = string.Empty;
-        [ReactiveProperty] string countText = string.Empty;
-        [ReactiveProperty] string worksText = string.Empty;
-        [ReactiveProperty] string chi2Text = string.Empty;
-        [ReactiveProperty] string modifiedText = string.Empty;
+        [Reactive] string title = string.Empty;
+        [Reactive] string countText = string.Empty;
+        [Reactive] string worksText = string.Empty;
+        [Reactive] string chi2Text = string.Empty;
+        [Reactive] string modifiedText = string.Empty;
 
-        [ReactiveProperty] bool isActive;
-        [ReactiveProperty] bool isExpanded;
+        [Reactive] bool isActive;
+        [Reactive] bool isExpanded;
 
         public ObservableCollection<LibraryTreeNode> Children { get; } = new ObservableCollection<LibraryTreeNode>();
 
