@@ -1,9 +1,6 @@
 using Viewer3D.Crystal;
 using Viewer3D;
 using Pelrenia.Results;
-using Pelrenia.Structure;
-using Pelrenia.Structure.Atoms;
-using Pelrenia.Crystallite;
 using Pelrenia.Math;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
@@ -13,14 +10,11 @@ using System.Reactive.Disposables;
 using Brivirel.ViewModels.Base;
 using Brivirel.Models.Results;
 using BaseLibrary.DependencyInjection;
-using Pelrenia.CIF.Advanced;
-using Pelrenia.CIF.Mechanics;
 using SkiaSharp;
-using Pelrenia.CIF.ReciprocalSpace;
 
 namespace Brivirel.ViewModels.Results.Structure;
 
-public partial class CrystalStructureViewModel : ReactiveObject
+public partial class CrystalStructureViewModel
 {
     /// <summary>
     /// The reactive setters raise PropertyChanged through ReactiveObject, which this partial
