@@ -87,4 +87,23 @@ public class ResultsNodesTests : IClassFixture<ViewModelServices>
         histogram.Clear();
         Assert.False(histogram.HasBars);
     }
+
+    [Fact]
+    public void PlausibilityNodeListsTheRunsFindingsErrorsFirst()
+    {
+        var results = new ResultsMain { Chi2 = 4, Experimentals = [], Datas = [] };
+        RunAnalysis analysis = RunAnalysisBuilder.Build(new RunAnalysisInput(results, null!, null!, Diverged: true),
+                                                        new PlausibilityChecker(), new SerialCorrelationEsdFactor());
+        var node = new ResultsPlausibilityViewModel();
+
+        node.SetAnalysis(analysis);
+
+        Assert.Equal(2.0, analysis.Gof);
+        Assert.Equal("error", node.Findings[0].Severity);
+        Assert.Contains(node.Findings, f => f.Message.Contains("diverged"));
+        Assert.Equal(node.Findings.Count, node.ErrorCount + node.WarningCount);
+
+        node.SetAnalysis(null);
+        Assert.Empty(node.Findings);
+    }
 }
