@@ -2,29 +2,10 @@ using Pelrenia.Objects;
 
 namespace Brivirel.Tests.Pelrenia;
 
-/// <summary>The editor's text commands (comment, indentation, formatting, fixing refined numbers) as the editor calls them.</summary>
+/// <summary>The editor's formatting and number commands' rules (the commands themselves: ViewModels/PelreniaEditorTests).</summary>
 public class EditorTextTests
 {
     private readonly PelreniaTextServices services = new();
-
-    [Fact]
-    public void CommentAndIndentWorkOnWholeLinesAndComeBack()
-    {
-        string text = "Phase a\n\tScale @1.5\nEnd";
-        // A selection from inside the first line to inside the second covers both lines.
-        int start = 3, end = 9;
-        string commented = services.Comment(ref text, ref start, ref end, false);
-        Assert.Equal(("//Phase a\n//\tScale @1.5", 0, 18), (commented, start, end));
-
-        string done = text[..start] + commented + text[(end + 1)..];
-        start = end = 2;
-        Assert.Equal("Phase a", services.Comment(ref done, ref start, ref end, true));
-
-        start = end = 12;
-        Assert.Equal("\t\tScale @1.5", services.ChangeIndentation(ref text, ref start, ref end, 1, false));
-        start = end = 0;
-        Assert.Equal(string.Empty, services.ChangeIndentation(ref text, ref start, ref end, 1, true));
-    }
 
     [Fact]
     public void FormattingIndentsByObjectDepthAndSpacesTheWords()
@@ -32,6 +13,9 @@ public class EditorTextTests
         string text = "Phase   a  // the phase\n      Scale  @1.5\n  a = 2\n    Cell 5 5 5\nEnd   ";
         Assert.Equal("Phase a // the phase\n\tScale @1.5\n\ta = 2\n\tCell 5 5 5\nEnd", services.AdjustFormatting(text, false));
         Assert.Equal("Phase   a  // the phase\n\tScale  @1.5\n\ta = 2\n\tCell 5 5 5\nEnd   ", services.AdjustFormatting(text, true));
+        // Nothing to take away: no change.
+        int start = 0, end = 0;
+        Assert.Equal(string.Empty, services.ChangeIndentation(ref text, ref start, ref end, 1, true));
     }
 
     [Fact]

@@ -1,0 +1,56 @@
+using System.Reactive.Linq;
+using System.Reflection;
+using Brivirel.ViewModels.Pelrenia;
+using Pelrenia.Objects;
+
+namespace Brivirel.Tests.ViewModels;
+
+public class PelreniaEditorTests : IClassFixture<ViewModelServices>
+{
+    /// <summary>The editor's document as plain text.</summary>
+    private sealed class TextDocument(string text) : IAvaloniaEditDocumentBusiness
+    {
+        private Action<string>? changed;
+        public string Text = text;
+        public IObservable<bool> CanUndo => Observable.Return(false);
+        public IObservable<bool> CanRedo => Observable.Return(false);
+        public void SetActions(Action<Exception> throwExceptionAction, Action<string> changedText) => changed = changedText;
+        public LineColumn GetLineColumn(int offSet) => default;
+        public int GetOffset(LineColumn location) => 0;
+        public void Undo() { }
+        public void Redo() { }
+        public void ReplaceText(string text, int start = 0, int length = int.MinValue)
+        {
+            Text = length == int.MinValue ? text : Text.Remove(start, length).Insert(start, text);
+            changed?.Invoke(Text);
+        }
+        public string GetText() => Text;
+        public int GetLength() => Text.Length;
+    }
+
+    // The editor's menu commands on the text: comment the selected lines, indent the caret's line, format the whole text.
+    [Fact]
+    public void CommentIndentAndFormatCommandsEditTheDocument()
+    {
+        var document = new TextDocument("");
+        var vm = new PelreniaEditorViewModel(DispatchProxy.Create<IPelreniaEditorToPelrenia, ViewModelServices.InertProxy>(), document, new PelreniaTextServices());
+        document.ReplaceText("Phase   a\n  Scale @1.5\nEnd");
+        vm.OffSet = 0;
+        vm.SelectionToViewModel = (2, 10);
+
+        vm.CommentCommand.Execute().Subscribe();
+        Assert.Equal("//Phase   a\n//  Scale @1.5\nEnd", document.Text);
+        // The view reselects the commented lines.
+        vm.SelectionToViewModel = (0, 26);
+        vm.UncommentCommand.Execute().Subscribe();
+        Assert.Equal("Phase   a\n  Scale @1.5\nEnd", document.Text);
+
+        vm.SelectionToViewModel = null;
+        vm.OffSet = 12;
+        vm.IncreaseIndentCommand.Execute().Subscribe();
+        Assert.Equal("Phase   a\n\t  Scale @1.5\nEnd", document.Text);
+
+        vm.FormatCommand.Execute().Subscribe();
+        Assert.Equal("Phase a\n\tScale @1.5\nEnd", document.Text);
+    }
+}
