@@ -3,6 +3,8 @@ using Pelrenia.Math;
 using Pelrenia.Math.Nodes;
 using Pelrenia.Objects;
 using Pelrenia.Results;
+using Pelrenia.SearchMatch;
+using Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.Tests.Pelrenia;
 
@@ -48,6 +50,15 @@ public class CellTextTests
         services.CompleteCrystalInfoFromCell(crystals[0], cell, phase);
         Assert.Equal(5, crystals[0].DBReflections.Count);
         Assert.Equal(2.164, cell.CalculeDensity(), 2);
+
+        // Search-match: a pattern of halite's lines (intensities through the Lorentz-polarization factor) finds halite, not a cell 5% larger.
+        SearchMatchLine[] reference = [.. cell.Reflections.Values.Select(r => new SearchMatchLine(r.D, r.F2 * r.Multiplicity))];
+        var peaks = reference.Select(l => (TwoTheta: l.D.Calcule2ThetaBragg(1.5406), l.Intensity)).Select(p => (p.TwoTheta, p.Intensity * DiffractionMethods.LPFactor(p.TwoTheta, 0, 0))).ToList();
+        IReadOnlyList<SearchMatchLine> experimental = SearchMatchScorer.BuildExperimentalLines(peaks, 1.5406);
+        SearchMatchScore found = SearchMatchScorer.Score(experimental, SearchMatchScorer.NormalizeByMaxIntensityDescending(reference), 1.5406, 20, 60);
+        SearchMatchScore larger = SearchMatchScorer.Score(experimental, [.. reference.Select(l => l with { D = l.D * 1.05 })], 1.5406, 20, 60);
+        Assert.Equal(5, found.MatchedLines);
+        Assert.True(found.FigureOfMerit > larger.FigureOfMerit);
     }
 
     [Fact]
