@@ -1,0 +1,157 @@
+using System.Globalization;
+using Pelrenia.Interpreter;
+
+namespace Brivirel.Tests.Interpreter;
+
+public sealed class InterpreterTests : IDisposable
+{
+    private const double TrueA = 5.4309, TrueScale = 1000.0;
+    private readonly string folder = Directory.CreateTempSubdirectory("interpreter").FullName;
+
+    public void Dispose() => Directory.Delete(folder, true);
+
+    private static string Inscription(string source, string a, string scale, string background = "1000") => string.Join("\n",
+        "// silicon, Cu Kα1",
+        $"Experimental \"{source}\"",
+        "\tRadiation 1.5406 1",
+        "\tMonochromatorTwoTheta 0",
+        "\tpsVoigt 0 0 0.01 0 0.5 0 0",
+        $"\tChebyshev {background}",
+        source == "truth" ? "\tInterval 20 80 0.02" : "\tZero 0",
+        "\tPhase \"Si\"",
+        $"\t\tScale {scale}",
+        $"\t\tCell \"F d -3 m:2\" {a}",
+        "\t\t\tSi 1/8 1/8 1/8 1 0.005");
+
+    /// <summary>Writes the pattern of the true model, with a counting-sized ripple, as data.xy, through an Interval run.</summary>
+    private async Task WriteDataAsync()
+    {
+        var truth = new global::Pelrenia.Interpreter.Interpreter();
+        truth.SetWorkFolder(folder, "truth");
+        await truth.ExecuteTaskAsync('I', Inscription("truth", TrueA.ToString(CultureInfo.InvariantCulture), TrueScale.ToString(CultureInfo.InvariantCulture)));
+        Assert.Empty(truth.GetErrors());
+        var chart = truth.GetChartData();
+        File.WriteAllLines(Path.Combine(folder, "data.xy"), chart.X[0][0].Select((x, i) =>
+            FormattableString.Invariant($"{x} {chart.Yc[0][0][i] + System.Math.Sqrt(chart.Yc[0][0][i]) * System.Math.Sin(i * 1.7)}")));
+    }
+
+    [Fact]
+    public async Task Interpret_gives_the_allowed_reflections_at_their_d_spacings()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('I', Inscription("data.xy", "5.4309", "1000"));
+        Assert.Empty(interpreter.GetErrors());
+        await interpreter.ExecuteTaskAsync('0');
+        var phase = interpreter.GetResults()!.Experimentals[0].Phases[0];
+        var reflections = phase.Reflections.Select(r => (r.H!.Value, r.K!.Value, r.L!.Value)).ToList();
+        Assert.Contains((1, 1, 1), reflections);
+        Assert.Contains((2, 2, 0), reflections);
+        Assert.DoesNotContain(reflections, r => r is (2, 0, 0) or (1, 1, 0) or (1, 0, 0) or (2, 1, 0));
+        var r111 = phase.Reflections.Single(r => (r.H, r.K, r.L) == (1, 1, 1));
+        Assert.Equal(8, r111.Multiplicity);
+        Assert.Equal(TrueA / System.Math.Sqrt(3), r111.D.Value, 6);
+        Assert.Equal(28.44, r111.TwoTheta.Value, 1);
+        Assert.True(interpreter.GetRwp() < 0.05);
+        Assert.Equal(100, phase.Percentage.Value, 6);
+        Assert.Equal(2.33, phase.Cell.Density.Value, 2);
+        Assert.InRange(phase.RBragg, 0, 0.01);
+        Assert.InRange(r111.IObs / r111.I.Value, 0.98, 1.02);
+    }
+
+    [Fact]
+    public async Task Marathon_refines_a_perturbed_cell_and_scale_back_and_writes_them_into_the_text()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('I', "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800"));
+        double before = interpreter.GetRwp();
+        await interpreter.ExecuteTaskAsync('M', null);
+        Assert.Empty(interpreter.GetErrors());
+        Assert.True(interpreter.GetRwp() < before / 5 && interpreter.GetRwp() < 0.05, $"Rwp {before} -> {interpreter.GetRwp()}");
+        await interpreter.ExecuteTaskAsync('0');
+        var phase = interpreter.GetResults()!.Experimentals[0].Phases[0];
+        Assert.Equal(TrueA, phase.Cell.A.Value, 4);
+        Assert.Equal(TrueScale, phase.Scale.Value, 0);
+        string text = interpreter.GetSinText();
+        Assert.Matches(@"^a = @5\.430\d+\{0\.0000\d+\}\n", text);
+        Assert.Matches(@"Scale @\d+(\.\d+)?\{\d+(\.\d+)?\}", text);
+    }
+
+    [Fact]
+    public async Task An_error_in_the_text_is_reported_with_its_line()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        string text = Inscription("truth", "5.43 5.43", "1").Replace("Chebyshev 1000", "Chebishev 1000");
+        await interpreter.ExecuteTaskAsync('I', text);
+        var errors = interpreter.GetErrors();
+        Assert.Contains(errors, e => e.Line == 6 && e.Code == 1001);
+        Assert.Contains(errors, e => e.Line == 10 && e.Code == 1002 && e.ErrorToString().StartsWith("Line 10 |"));
+        Assert.Empty(interpreter.GetChartData().X);
+    }
+
+    [Fact]
+    public async Task The_simulator_profile_fit_and_fwhm_texts_are_read_and_computed()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('I', "Experimental \"simulator\"\n\tRadiation 1.540562 1\n\tRadiation 1.544390 0.5\n\tMonochromatorTwoTheta 0\n"
+            + "\tpsVoigt 0.0001 0 0.02 0 0.5 0 0\n\tChebyshev 0\n\tInterval 10.0 90.0 0.02\n\tPhase \"Simulator\"\n\t\tScale 1.0\n\t\t// Iron\n"
+            + "\t\tCell \"I m -3 m\" 2.8665\n\t\t\tZ 2\n\t\t\tFe 0 0 0 1 0.003\n");
+        Assert.Empty(interpreter.GetErrors());
+        await interpreter.ExecuteTaskAsync('3');
+        var ticks = interpreter.GetOptionalChartData(reflections: true);
+        Assert.Equal(["110", "200", "211"], ticks.ReflectionMillers[0][0].Select(m => $"{m[0]}{m[1]}{m[2]}"));
+
+        await interpreter.ExecuteTaskAsync('I', "Experimental \"none\"\n\tRadiation 1.5406 1\n\tCircle 0 0 0\n\tChebyshev 50.0\n\tInterval 10 90 0.02 \"fit.xy\"\n"
+            + "\tPhase \"Profile Fit\"\n\t\tReflectionXI 28.4 1000.0\n\t\t\tpsVoigt 0.1 0.5\n\t\t\t\tSplit 0\n");
+        Assert.Empty(interpreter.GetErrors());
+        Assert.Equal([3, 9], interpreter.GetAlerts().Select(a => a.Line));
+        var written = File.ReadAllLines(Path.Combine(folder, "fit.xy"));
+        Assert.Equal(4001, written.Length);
+        Assert.Equal(28.4, double.Parse(written[920].Split(' ')[0], CultureInfo.InvariantCulture), 9);
+        Assert.Equal(50 + 1000 * (0.5 * 2 / (System.Math.PI * 0.1) + 0.5 * 2 * System.Math.Sqrt(System.Math.Log(2) / System.Math.PI) / 0.1),
+            double.Parse(written[920].Split(' ')[1], CultureInfo.InvariantCulture), 6);
+
+        await interpreter.ExecuteTaskAsync('I', "Data \"fit.xy\"\n\tCagliotiFWHM 0.01 0 0.02 0\n");
+        Assert.Empty(interpreter.GetErrors());
+        await interpreter.ExecuteTaskAsync('I', "Data \"fit.xy\"\n\tBackgroundFile \"fit.xy\"\n");
+        Assert.Equal(0, interpreter.GetRwp(), 12);
+    }
+
+    /// <summary>A cell as the CIF import writes it: a mixed Site with a fraction declared in place, an anisotropic atom.</summary>
+    [Fact]
+    public async Task A_site_with_in_place_fractions_and_an_isotropic_uanis_read_like_their_plain_forms()
+    {
+        static string Cell(string chlorine, string chlorineChild) => string.Join("\n",
+            "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 20 80 0.05", "\tPhase \"salt\"", "\t\tScale 1",
+            "\t\tCell \"F m -3 m\" 5.64", "\t\t\tSite \"M\" 0 0 0 1 0.01", "\t\t\t\tNa (fNa = 0.25)", "\t\t\t\tK (1 - fNa)",
+            chlorine, chlorineChild);
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', Cell("\t\t\tCl 1/2 1/2 1/2 1.2", "\t\t\t\tUanis 0.02 0.02 0.02 0 0 0"));
+        Assert.Empty(interpreter.GetErrors());
+        var anisotropic = interpreter.GetResults()!.Experimentals[0].Phases[0];
+        Assert.Equal([0.25, 0.75, 1.2], anisotropic.Cell.Atoms.Select(a => a.Occupation.Value));
+        var problem = Assert.Single(interpreter.GetParameterProblems());
+        Assert.Equal((10, 3, global::Pelrenia.Objects.ParameterProblemAction.Decrease), (problem.Line, problem.IndexInLine, problem.Action));
+
+        await interpreter.ExecuteTaskAsync('0', Cell("\t\t\tCl 1/2 1/2 1/2 1.2 0.02", ""));
+        var isotropic = interpreter.GetResults()!.Experimentals[0].Phases[0];
+        Assert.Equal(isotropic.Reflections.Select(r => r.F2.Value), anisotropic.Reflections.Select(r => r.F2.Value), (a, b) => System.Math.Abs(a - b) < 1e-9 * a);
+        Assert.Contains(isotropic.Reflections, r => (r.H, r.K, r.L) == (1, 1, 1) && r.F2.Value > 1);
+    }
+
+    [Fact]
+    public void The_scattering_factors_give_the_electron_count_at_zero_angle()
+    {
+        foreach (string element in ScatteringFactors.Elements)
+        {
+            int z = global::Pelrenia.Objects.Atoms.AtomicWeight.AtomicInfos.First(a => a.Symbol == element).AtomicNumber;
+            Assert.True(System.Math.Abs(ScatteringFactors.F(element, 0) - z) < 0.06, element);
+        }
+    }
+}
