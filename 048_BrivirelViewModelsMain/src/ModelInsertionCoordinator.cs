@@ -46,10 +46,10 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
       // Captured by the planner closure below, so each preview refresh starts from the latest
       // regenerated request rather than the original.
       var current = request;  // Regenerate swaps in the generator's new text; the already-open preview keeps the same request
-      var experimentalLabels = request.Kind != Models.Basic.ModelInsertionKind.ExperimentalRecord
+      var experimentalLabels = request.Kind != Models.Basic.ModelInsertionKind.Phases
         ? System.Array.Empty<string>()    // a snippet never reads the model, so nothing is scanned or can fail on a malformed one
         : this.service.ExperimentalLabels(text);
-      string? target = request.Kind == Models.Basic.ModelInsertionKind.ExperimentalRecord
+      string? target = request.Kind == Models.Basic.ModelInsertionKind.Phases
         ? request.DataFiles.FirstOrDefault() : null;
       // Only an experimental record has a target; a null index means the named data file has no
       // Experimental in the model yet.
@@ -128,7 +128,7 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
         Ok: true, Reason: null, NewText: newText, Start: start, Length: length, Replacement: replacement,
         InsertedLine: LineOf(newText, start), NoChange: noChange, Summary: noChange ? noChangeSummary ?? "The model already has these settings." : summary);
       return await this.ExecuteAsync(
-        Models.Basic.ModelInsertionAction.ReplaceText,
+        Models.Basic.ModelInsertionAction.ApplyToModel,
         text,
         _ => System.Threading.Tasks.Task.FromResult(plan),    // the whole text is not bound to one experimental
         System.Array.Empty<string>(),
@@ -271,8 +271,8 @@ public sealed class ModelInsertionCoordinator(IModelInsertionEditorHost host, Bu
 
     private static string Title(Models.Basic.ModelInsertionAction action) => action switch
     {
-      Models.Basic.ModelInsertionAction.ReplaceExperimental => "Use in model",
-      Models.Basic.ModelInsertionAction.AddOrReplacePhase => "Add phase to model",
+      Models.Basic.ModelInsertionAction.UseInModel => "Use in model",
+      Models.Basic.ModelInsertionAction.AddPhaseToModel => "Add phase to model",
       _ => "Apply to model",
     };
 
