@@ -373,7 +373,7 @@ namespace Brivirel.ViewModels.Main
             var container2 = Locator.ConstantContainer;
             // The container registrations happen after run and modelInsertion exist, so any later
             // resolve gets fully built instances.
-            container2.RegisterConstant(run as IWorkSwitchGate);
+            container2.RegisterConstant(run as Library.IWorkSwitchGate);
             container2.RegisterConstant(run as IObjectsReloader);
             container2.RegisterConstant(this as Brivirel.ViewModels.Base.IPelreniaManualOpener);
             container2.RegisterConstant(this as Brivirel.ViewModels.Base.IRunStopper);

@@ -20,6 +20,7 @@ public partial class MainWindowViewModel : ViewModelPageBase
     private readonly Subject<bool> ChangeIsWindowButtonsVisible = new Subject<bool>();
 
     private ObservableAsPropertyHelper<bool> isWindowButtonsVisible = ObservableAsPropertyHelper<bool>.Default();
+    public bool IsWindowButtonsVisible => isWindowButtonsVisible.Value;
 
     public sbyte OS { get; private set; }
     public WindowsVersion WindowsVersion { get; private set; }
@@ -80,8 +81,8 @@ public partial class MainWindowViewModel : ViewModelPageBase
             ToXML.WindowState = x;
         });
 
-        // The property name is passed as a string; it must match the generated
-        // IsWindowButtonsVisible property or bindings will not update.
+        // The property name is passed as a string; it must match the IsWindowButtonsVisible
+        // property or bindings will not update.
         ChangeIsWindowButtonsVisible.ObserveOn(RxSchedulers.MainThreadScheduler).ToProperty(this, "IsWindowButtonsVisible", out isWindowButtonsVisible);
 
         ChangeIsFullScreenOnly.ObserveOn(RxSchedulers.MainThreadScheduler).ToProperty(this, nameof(IsFullScreenOnly), out isFullScreenOnly);

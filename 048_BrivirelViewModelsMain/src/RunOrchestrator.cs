@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using BaseLibrary;
 using Brivirel.Models.Job;
 using Brivirel.ViewModels.Base;
+using Brivirel.ViewModels.Library;
 using Brivirel.ViewModels.LiveCharts;
 using Brivirel.ViewModels.Results;
 using Brivirel.ViewModels.Pelrenia;
