@@ -3,6 +3,7 @@ using System.Reactive;
 using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
+using BaseLibrary;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;
 
@@ -49,7 +50,7 @@ namespace Brivirel.ViewModels.Main
             StopCommand = ReactiveCommand.CreateFromTask(host.StopAsync, isRunning);
             // Failures are routed to the host so a faulting command never rethrows on the UI
             // thread.
-            StopCommand.ThrownExceptions.Subscribe(ex => this.host.ReportExceptionAsync(ex, "[GOS] Run bar Stop"));
+            StopCommand.ThrownExceptions.Subscribe(ex => this.host.ReportExceptionAsync(ex, "[GOS] Run bar Stop", null, true));
 
             isRunning.Subscribe(running => IsRunning = running);
             workTitle.Subscribe(title => WorkTitle = title);
@@ -130,7 +131,7 @@ namespace Brivirel.ViewModels.Main
             // canRun, so they enable and disable together.
             ReactiveCommand<Unit, Unit> command = ReactiveCommand.Create(() => host.Run(mode), canRun);
             // The mode letter in the tag tells which button failed, e.g. "[GOS] Run bar W".
-            command.ThrownExceptions.Subscribe(ex => host.ReportExceptionAsync(ex, "[GOS] Run bar " + mode));
+            command.ThrownExceptions.Subscribe(ex => host.ReportExceptionAsync(ex, "[GOS] Run bar " + mode, null, true));
             return command;
         }
 
@@ -199,7 +200,7 @@ namespace Brivirel.ViewModels.Main
                     // notification, as does any run without a result.
                     if (finished.HasResult && finished.Mode != 'r')
                     {
-                        host.Notify(NotificationSeverity.Information, FinishedMessage(finished), user: true, "Open results", () => host.ShowPage(MainPage.Results));
+                        host.Notify(GOSMessageType.Information, FinishedMessage(finished), showBalloon: true, "Open results", () => host.ShowPage(MainPage.Results));
                     }
                     break;
             }
@@ -237,8 +238,8 @@ namespace Brivirel.ViewModels.Main
             // otherwise it only opens the model page.
             if (failed.Line is int line)
             {
-                host.Notify(NotificationSeverity.Warning,
-                    string.Format(System.Globalization.CultureInfo.InvariantCulture, "Syntax error at line {0}. The model cannot run until it is fixed.", line), user: true,
+                host.Notify(GOSMessageType.Warning,
+                    string.Format(System.Globalization.CultureInfo.InvariantCulture, "Syntax error at line {0}. The model cannot run until it is fixed.", line), showBalloon: true,
                     string.Format(System.Globalization.CultureInfo.InvariantCulture, "Go to line {0}", line), () =>
                     {
                         // The page is shown first so the editor exists before it is asked to move
@@ -249,7 +250,7 @@ namespace Brivirel.ViewModels.Main
             }
             else
             {
-                host.Notify(NotificationSeverity.Warning, "Syntax error in the model. The model cannot run until it is fixed.", user: true,
+                host.Notify(GOSMessageType.Warning, "Syntax error in the model. The model cannot run until it is fixed.", showBalloon: true,
                     "Open model", () => host.ShowPage(MainPage.Model));
             }
         }

@@ -64,7 +64,7 @@ namespace Brivirel.ViewModels.Main;
                                                                      static (runs, results) => runs && results));
 
             OpenCommand = ReactiveCommand.Create(host.OpenHistory, canOpen);
-            subscriptions.Add(OpenCommand.ThrownExceptions.Subscribe(ex => host.ReportExceptionAsync(ex, "[TORREREN] History strip")));
+            subscriptions.Add(OpenCommand.ThrownExceptions.Subscribe(ex => host.ReportExceptionAsync(ex, "[TORREREN] History strip", null, true)));
             subscriptions.Add(modelPageChanges.Subscribe(visible => IsVisible = visible));
             // The tooltip follows the same two inputs as canOpen, so it explains why the command
             // is disabled when it is.
@@ -80,7 +80,7 @@ namespace Brivirel.ViewModels.Main;
             // Each reload snapshots WorkFolder and Store on the calling thread, then reads on the
             // read scheduler; Switch drops the result of an older read once a newer request
             // arrives, so a slow read can never overwrite a fresher one.
-            subscriptions.Add(reloadRequests
+            subscriptions.Add(Observable.Switch(reloadRequests
                                 .Select(_ => (host.WorkFolder, host.Store))
                                 .Select(request =>
                                     Observable.Start(() => Read(request.WorkFolder, request.Store), read)
@@ -90,10 +90,9 @@ namespace Brivirel.ViewModels.Main;
                                                     // empty snapshot so the chain stays alive; without
                                                     // the Catch one failure would end the subscription
                                                     // and no later change would refresh the strip.
-                                                    host.ReportExceptionAsync(ex, "[TORREREN] History strip");
+                                                    host.ReportExceptionAsync(ex, "[TORREREN] History strip", null, true);
                                                     return Observable.Return(Snapshot.Empty);
-                                                }))
-                                .Switch()
+                                                })))
                                 .ObserveOn(ui)
                                 .Subscribe(Apply));
             subscriptions.Add(historyChanges.Subscribe(_ => Reload()));
