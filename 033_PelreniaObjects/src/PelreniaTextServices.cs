@@ -44,7 +44,25 @@ public interface IPelreniaTextServices
     /// The lines from <paramref name="start"/> to <paramref name="end"/> indented by <paramref name="count"/> tabs
     /// more, or less with <paramref name="isDecrease"/>; span as in <see cref="Comment"/>. Empty when no line changes.
     /// </summary>
-    string ChangeIndentation(ref string text, ref int start, ref int end, int count, bool isDecrease);
+    string ChangeIndentation(ref string text, ref int start, ref int end, int count, bool isDecrease = false);
+
+    /// <summary>The text with each line that is not empty indented by <paramref name="count"/> tabs more.</summary>
+    string ChangeIndentation(string text, int count);
+
+    /// <summary>
+    /// <paramref name="newText"/> with each variable it declares (explicitly or inside a parameter) that
+    /// <paramref name="text"/> declares too renamed by <see cref="PelreniaTextServices.UpdateIdentifier"/>, with its uses.
+    /// </summary>
+    string VerifyUniqueIdentifiersAndUpdate(string text, string newText, IPools pools = null);
+
+    /// <summary>The text with a first comment line telling a paste to make its identifiers unique.</summary>
+    string AddFirstLineNeedVerifyIdentifiersToClipBoard(string text);
+
+    /// <summary>True when the text's first line is the one <see cref="AddFirstLineNeedVerifyIdentifiersToClipBoard"/> writes.</summary>
+    bool NeedVerifyIdentifiersFromClipBoard(string text);
+
+    /// <summary>The text without that first line.</summary>
+    string ClearFirstLineNeedVerifyIdentifiers(string text);
 
     /// <summary>
     /// The text with each line indented by tabs as deep as its object stands; without
@@ -276,7 +294,7 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
         return string.Join(NewLineOf(text), lines);
     }
 
-    public string ChangeIndentation(ref string text, ref int start, ref int end, int count, bool isDecrease)
+    public string ChangeIndentation(ref string text, ref int start, ref int end, int count, bool isDecrease = false)
     {
         string[] lines = LinesOf(text, ref start, ref end);
         bool changed = false;
@@ -336,6 +354,45 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
         }
         return string.Join(NewLineOf(text), lines);
     }
+
+    public string ChangeIndentation(string text, int count)
+    {
+        int start = 0, end = text.Length;
+        string indented = ChangeIndentation(ref text, ref start, ref end, count, false);
+        return indented.Length == 0 ? text : indented;
+    }
+
+    public string VerifyUniqueIdentifiersAndUpdate(string text, string newText, IPools pools = null)
+    {
+        List<string> taken = [.. ReadVariableExplicit(text, pools).Concat(ReadVariableImplicit(text, pools)).Select(v => v.Identifier)];
+        List<string> declared = [.. ReadVariableExplicit(newText, pools).Concat(ReadVariableImplicit(newText, pools)).Select(v => v.Identifier).Distinct()];
+        taken.AddRange(declared);
+        foreach (string identifier in declared.Where(i => taken.Count(t => t == i) > 1))
+        {
+            string renamed = UpdateIdentifier(identifier, taken);
+            taken.Add(renamed);
+            var word = new System.Text.RegularExpressions.Regex(@"(?<![\w@!#.])" + System.Text.RegularExpressions.Regex.Escape(identifier) + @"(?!\w)");
+            // Quoted texts and comments keep their words.
+            newText = string.Join(NewLineOf(newText), Methods.GetLineList(newText).Select(line =>
+            {
+                int comment = CommentStart(line);
+                string[] parts = (comment < 0 ? line : line[..comment]).Split('"');
+                for (int k = 0; k < parts.Length; k += 2) parts[k] = word.Replace(parts[k], renamed);
+                return string.Join('"', parts) + (comment < 0 ? string.Empty : line[comment..]);
+            }));
+        }
+        return newText;
+    }
+
+    /// <summary>The first line of a text copied for pasting into another text.</summary>
+    private const string VerifyIdentifiersLine = "// Pelrenia: identifiers to verify";
+
+    public string AddFirstLineNeedVerifyIdentifiersToClipBoard(string text) => VerifyIdentifiersLine + NewLineOf(text) + text;
+
+    public bool NeedVerifyIdentifiersFromClipBoard(string text) => Methods.GetLineList(text)[0].Trim() == VerifyIdentifiersLine;
+
+    public string ClearFirstLineNeedVerifyIdentifiers(string text) =>
+        NeedVerifyIdentifiersFromClipBoard(text) ? string.Join(NewLineOf(text), Methods.GetLineList(text).Skip(1)) : text;
 
     public bool HasFitDecimal(ref string text, int start, int end)
     {

@@ -33,4 +33,16 @@ public class EditorTextTests
         start = end = 14;
         Assert.Null(services.FixDecimal(text, ref start, ref end));
     }
+
+    [Fact]
+    public void APastedPhaseGetsIdentifiersOfItsOwn()
+    {
+        string document = "a = @5.64\nPhase \"NaCl\"\n\tCell \"F m -3 m\" a (occ = 1)";
+        string copied = services.AddFirstLineNeedVerifyIdentifiersToClipBoard(services.ChangeIndentation("a = 4.1 // a\nCell \"a\" a*2 (occ = a)", 1));
+        Assert.True(services.NeedVerifyIdentifiersFromClipBoard(copied));
+
+        string pasted = services.VerifyUniqueIdentifiersAndUpdate(document, services.ClearFirstLineNeedVerifyIdentifiers(copied));
+        Assert.Equal("\ta_0 = 4.1 // a\n\tCell \"a\" a_0*2 (occ_0 = a_0)", pasted);
+        Assert.False(services.NeedVerifyIdentifiersFromClipBoard(pasted));
+    }
 }
