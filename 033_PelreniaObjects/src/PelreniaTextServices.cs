@@ -19,6 +19,9 @@ public interface IPelreniaTextServices
     /// <summary>The text of the objects, the top ones indented by <paramref name="level"/> tabs.</summary>
     string GetPelreniaText(List<ObjectFields> objects, int level = 0);
 
+    /// <summary>True when <paramref name="offset"/> lies inside a quoted text of its line.</summary>
+    bool IsInString(ref string text, int offset);
+
     /// <summary>The first word of the line <paramref name="offset"/> is on; empty for a line without one.</summary>
     string GetFirstWordInLine(ref string text, int offset);
 
@@ -176,6 +179,17 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
         string candidate = identifier;
         for (int n = 0; identifiers.Contains(candidate); n++) candidate = identifier + "_" + n.ToString(CultureInfo.InvariantCulture);
         return candidate;
+    }
+
+    public bool IsInString(ref string text, int offset)
+    {
+        int p = offset;
+        ProcessTextServices.GoStartLine(ref text, ref p);
+        bool quoted = false;
+        for (; p < offset && p < text.Length; p++)
+            if (text[p] == '"') quoted = !quoted;
+            else if (!quoted && text[p] == '/' && p + 1 < text.Length && text[p + 1] == '/') return false;
+        return quoted;
     }
 
     public string GetFirstWordInLine(ref string text, int offset)

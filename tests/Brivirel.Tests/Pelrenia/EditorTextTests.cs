@@ -45,4 +45,16 @@ public class EditorTextTests
         Assert.Equal("\ta_0 = 4.1 // a\n\tCell \"a\" a_0*2 (occ_0 = a_0)", pasted);
         Assert.False(services.NeedVerifyIdentifiersFromClipBoard(pasted));
     }
+
+    [Fact]
+    public void CompletionSeesCommentsQuotesNumbersAndBraces()
+    {
+        string text = "Cell \"a // b\" 3abc 1e5 // note\n\t \nBkg{3} = 1";
+        var p = services.ProcessTextServices;
+        Assert.Equal((true, false, false, true), (services.IsInString(ref text, 9), p.IsInComment(ref text, 9), services.IsInString(ref text, 28), p.IsInComment(ref text, 28)));
+        // "3abc" is a number cut short, "1e5" a whole one.
+        Assert.Equal((14, 21), (p.IndexNumber(ref text, 14, true), p.IndexNumber(ref text, 19, true)));
+        Assert.Equal((true, false), (p.IsLineBlanck(ref text, 31), p.IsLineBlanck(ref text, 0)));
+        Assert.Equal(39, p.IndexBraces(ref text, text.IndexOf('{')));
+    }
 }
