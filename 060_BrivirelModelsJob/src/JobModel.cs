@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia;
+using Pelrenia.Interpreter;
 using Pelrenia.Results;
 using Pelrenia.Telchar;
 
