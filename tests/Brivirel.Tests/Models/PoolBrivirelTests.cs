@@ -4,11 +4,6 @@ using static BaseLibrary.SystemUtility;
 
 namespace Brivirel.Tests.Models;
 
-/// <summary>HOME is the process's: nothing else runs while it is changed.</summary>
-[CollectionDefinition(DisableParallelization = true)]
-public class HomeCollection { }
-
-[Collection(typeof(HomeCollection))]
 public class PoolBrivirelTests : IDisposable
 {
     private readonly string home = Directory.CreateTempSubdirectory("home").FullName;
