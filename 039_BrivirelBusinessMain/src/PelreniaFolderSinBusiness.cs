@@ -6,6 +6,7 @@ using BaseLibrary.Text;
 using Brivirel.Models.Basic;
 using Brivirel.Models.HubWorks;
 using Pelrenia;
+using Pelrenia.Interpreter;
 using System;
 using System.Collections.Generic;
 using System.IO;
