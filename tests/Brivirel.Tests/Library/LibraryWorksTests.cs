@@ -57,14 +57,18 @@ public sealed class LibraryWorksTests : IDisposable
     }
     readonly Errors errors = [];
 
+    PoolBrivirel pool = null!;
+
     async Task<LibraryWorksViewModel> Library(string name)
     {
-        var pool = new PoolBrivirel(new FileServices());
+        pool = new PoolBrivirel(new FileServices());
         pool.SetFolderUser(Directory.CreateDirectory(Path.Combine(root, name)).FullName);
         Directory.CreateDirectory(pool.FolderWorks!);
         var codes = new PoolCodeID();
         codes.SetFolderLibrary(pool.FolderWorks!);
-        var works = new LibraryWorksViewModel([], [], () => Task.CompletedTask, codes,
+        // As LibraryBootstrappers registers it: the view models and the entries read from disk share it.
+        Locator.ConstantContainer.RegisterConstant<IPoolCodeID>(codes);
+        var works = new LibraryWorksViewModel([], [], () => Task.CompletedTask, null,
             new LibraryWorkBusiness(codes, new FileTXTIO(), new WorkStorageService(new FileServices())),
             new LibraryWorkExportBusiness(new FileServices(), new TaskQueue(), new TaskQueue()),
             dialog: DispatchProxy.Create<IDialogService, User>(), exceptionServices: errors,
@@ -139,5 +143,25 @@ public sealed class LibraryWorksTests : IDisposable
         Assert.Equal(work.GetParent()!.GetParent()!.Title, project.Title);
         string copy = Assert.Single(Directory.GetFiles(Path.Combine(root, "D"), "corundum.xy", SearchOption.AllDirectories));
         Assert.Equal("20 50\n", File.ReadAllText(copy));
+    }
+
+    // Jobs 1 and 4: closing the active work clears it from the application state; at the next start
+    // the library read from disk opens it again by its code, as Home's recent works do.
+    [Fact]
+    public async Task The_active_work_is_closed_and_reopened_from_the_library_on_disk()
+    {
+        var works = await Library("E");
+        (User.Picked, User.NewExperiment) = ([], null);
+        WorkInfo work = (await works.NewWorkAsync())!;
+        Assert.Equal(work.GetFolder(), pool.FolderWorkActive);
+
+        await works.CloseWorkCommand.Execute();
+        Assert.Null(works.WorkActive);
+        Assert.Null(pool.FolderWorkActive);
+
+        var next = await Library("E");
+        Assert.True(await next.OpenWorkByCodeAsync(work.CodeID));
+        Assert.Equal((work.Title, work.GetFolder()), (next.WorkActive!.Title, pool.FolderWorkActive));
+        Assert.Empty(errors);
     }
 }
