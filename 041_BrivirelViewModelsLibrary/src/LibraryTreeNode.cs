@@ -23,7 +23,7 @@ namespace Brivirel.ViewModels.Library
             Parent = parent;
 
             // The editor commits through the given rename when there is one; otherwise only a
-            // Failed result from the default library rename counts as not done.
+            // Empty result (a blank title) from the default library rename counts as not done.
             TitleEdit = new InlineEdit(text => rename != null
                 ? rename(Model, text)
                 : LibraryEntryRename.Title(Model, text) != LibraryRenameResult.Empty);
