@@ -25,7 +25,6 @@ using Pelrenia.Math;
 using Pelrenia.Basic;
 using Pelrenia.CIF;
 using Pelrenia.Objects.Atoms;
-using Pelrenia.Search;
 
 namespace Brivirel.ViewModels.Library
 {

@@ -22,7 +22,7 @@ namespace Brivirel.ViewModels.Library
             Model = model;
             Parent = parent;
 
-            // The editor commits through the given rename when there is one; otherwise only a
+            // The editor commits through the given rename when there is one; otherwise only an
             // Empty result (a blank title) from the default library rename counts as not done.
             TitleEdit = new InlineEdit(text => rename != null
                 ? rename(Model, text)
