@@ -6,6 +6,7 @@ namespace BaseLibrary;
 /// </summary>
 public static class GOSMessageType
 {
+    public const byte Information = 0;
     public const byte Success = 1;
     public const byte Warning = 2;
     public const byte Error = 3;
