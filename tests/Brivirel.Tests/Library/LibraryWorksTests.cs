@@ -16,7 +16,7 @@ namespace Brivirel.Tests.Library;
 /// Library > Works through LibraryWorksViewModel with the business objects LibraryBootstrappers
 /// registers, over a library in a temporary user folder.
 /// </summary>
-public sealed class LibraryWorksTests : IDisposable
+public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Tests.Main.MainFixture>
 {
     readonly string root = Directory.CreateTempSubdirectory("brivirel-library-").FullName;
     readonly ViewModelServices services = new();
@@ -54,6 +54,7 @@ public sealed class LibraryWorksTests : IDisposable
     {
         public Task SendException(Exception exception, bool keepWhenOffline, string? messageExtra, string? osVersion) { Add(exception); return Task.CompletedTask; }
         public bool IsConnectedToInternet() => false;
+        public bool TelemetryEnabled { get; set; }
     }
     readonly Errors errors = [];
 
