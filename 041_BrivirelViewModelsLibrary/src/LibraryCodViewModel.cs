@@ -7,7 +7,7 @@ namespace Brivirel.ViewModels.Library
     using System.IO;
     using System.Linq;
     using System.Net.Http;
-    using System.Reactive;
+    using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
     using System.Reactive.Linq;
     using System.Threading;
     using System.Threading.Tasks;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -226,9 +226,9 @@ namespace Brivirel.ViewModels.Library
             // the in-flight flag, and fires only when the crystal is both changed and savable.
             // Skip(1) drops the initial value so opening the page does not save.
             RUIDisposables.Add(this.SubscribeAsyncConcat(
-                this.WhenAnyValueUnsafe(x => x.Crystal.IsChanged,  x => x.Crystal.CanSave,x=>x.Crystal,x=>x.isSendToSave)
-                    .Skip(1)
-                    .Throttle(TimeSpan.FromMilliseconds(5000),RxSchedulers.TaskpoolScheduler)
+                ReactiveUI.Primitives.LinqExtensions.Throttle(this.WhenAnyValueUnsafe(x => x.Crystal.IsChanged,  x => x.Crystal.CanSave,x=>x.Crystal,x=>x.isSendToSave)
+                    .Skip(1),
+                    TimeSpan.FromMilliseconds(5000),RxSchedulers.TaskpoolScheduler)
                     .Where(x=>x.Property1 && x.Property2).Select(x=>x.Property3),async x=>
                 {
                     // Save loop: only one save runs at a time. A trigger that arrives while a save

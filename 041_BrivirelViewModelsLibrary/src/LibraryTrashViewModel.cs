@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
@@ -30,7 +30,7 @@ namespace Brivirel.ViewModels.Library
     {
         #region Constructor
 
-        public LibraryTrashViewModel() : base()
+        public LibraryTrashViewModel() : this(null)
         {
 
         }

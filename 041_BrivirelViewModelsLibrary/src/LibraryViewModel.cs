@@ -52,8 +52,8 @@ public partial class LibraryViewModel : LibraryViewModelBase
     CrystalsVM = new LibraryMyCrystalsViewModel ();
 
     CodVM = new LibraryCodViewModel (
-      codDbAccess: Locator.ConstantContainer.Resolve<Brivirel.Business.COD.ICodDbAccess> (),
-      ui: Locator.ConstantContainer.Resolve<BaseLibrary.IUIThreadServices> (),
+      codDb: Locator.ConstantContainer.Resolve<Brivirel.Business.COD.ICodDbAccess> (),
+      uiThread: Locator.ConstantContainer.Resolve<BaseLibrary.IUIThreadServices> (),
       versionChecker: Locator.ConstantContainer.Resolve<Brivirel.Business.COD.ICodVersionChecker> (),
       connectivity: Locator.ConstantContainer.Resolve<Brivirel.Business.COD.IConnectivityService> ());
     // COD imports are sent to the crystals VM, so CrystalsVM has to exist before this call.
