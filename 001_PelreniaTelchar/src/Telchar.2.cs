@@ -71,11 +71,11 @@ public sealed partial class Telchar : ITelchar {
             // Unless the inscription is already a profile fit, include a Zero correction (only when
             // instrument parameters are refined) and a Displacement in the Experimental paragraph,
             // each followed by a fresh refinement.
-            if (options.AllowEditInscription && !new TelcharRefinementPolicy(textServices, current, refineInstrumentParameters, isLatticeStandard, emitValueToken: false).IsProfileFit) {
+            if (options.AllowEditInscription && !new TelcharRefinementPolicy(textServices, current, refineInstrumentParameters, isLatticeStandard, refineAtomPositions: false).IsProfileFit) {
                 if (refineInstrumentParameters) {
                     // The policy is rebuilt from the current text because each refinement may have
                     // changed it.
-                    if (!new TelcharRefinementPolicy(textServices, current, refineInstrumentParameters, isLatticeStandard, emitValueToken: false).HasZeroInExperimental) {
+                    if (!new TelcharRefinementPolicy(textServices, current, refineInstrumentParameters, isLatticeStandard, refineAtomPositions: false).HasZeroInExperimental) {
                         var withZero = TelcharTextTools.InsertExperimentalChild(current, "Zero @0");
                         // InsertExperimentalChild returns the unchanged text when nothing was
                         // inserted. In that case the step is skipped without re-refining.
@@ -101,7 +101,7 @@ public sealed partial class Telchar : ITelchar {
                 }
                 // This is re-evaluated after the Zero step, because current may now contain the
                 // Zero entry.
-                if (!new TelcharRefinementPolicy(textServices, current, refineInstrumentParameters, isLatticeStandard, emitValueToken: false).HasDisplacementInExperimental) {
+                if (!new TelcharRefinementPolicy(textServices, current, refineInstrumentParameters, isLatticeStandard, refineAtomPositions: false).HasDisplacementInExperimental) {
                     var withDisplacement = TelcharTextTools.InsertExperimentalChild(current, "Displacement @0");
                     if (withDisplacement != current) {
                         if (TelcharTextTools.BothZeroAndDisplacementRefined(withDisplacement)) {
@@ -194,14 +194,14 @@ public sealed partial class Telchar : ITelchar {
             // instrument-refined fit.
             var orientationPhase =
                 options.AllowEditInscription && processPreferredOrientation is true
-                && new TelcharRefinementPolicy(textServices, current, refineInstrumentParameters, isLatticeStandard, emitValueToken: false) is { IsProfileFit: false, HasPhaseWithCellAndAtoms: true };
+                && new TelcharRefinementPolicy(textServices, current, refineInstrumentParameters, isLatticeStandard, refineAtomPositions: false) is { IsProfileFit: false, HasPhaseWithCellAndAtoms: true };
             var asymmetryPhase = options.AllowEditInscription && refineInstrumentParameters;
             // When both reviews apply, try them jointly first; if the joint correction is adopted, the
             // separate reviews are skipped.
             if (orientationPhase & asymmetryPhase) {
                 var joint = await ApplyJointCorrectionsAsync(current, maxSteps, phaseTimer, cancellationToken).ConfigureAwait(false);
-                if (joint.Applied) {
-                    current = joint.Inscription;
+                if (joint.Pending) {
+                    current = joint.Text;
                     // Merit is re-evaluated after every adopted correction, so the next review and
                     // the final tail judge the corrected fit.
                     merit = EvaluateMerit();
@@ -330,7 +330,7 @@ public sealed partial class Telchar : ITelchar {
         if (options.AllowEditInscription) {
             // The structure flags are read before the baseline is inserted. Adding a Chebyshev
             // entry does not add polarization or a monochromator, so the later check still holds.
-            var structure = new TelcharRefinementPolicy(textServices, current, refineInstrumentParameters, isLatticeStandard, emitValueToken: false);
+            var structure = new TelcharRefinementPolicy(textServices, current, refineInstrumentParameters, isLatticeStandard, refineAtomPositions: false);
             if (!structure.HasBaselineFunctionInExperimental) {
                 // The inscription is executed first so that the lowest experimental intensity is
                 // read from loaded data.
@@ -477,7 +477,7 @@ public sealed partial class Telchar : ITelchar {
                 recovered,
                 chi2BeforeMarathon,
                 Chi2);
-            if (marathonOutcome != FinalMarathonOutcome.Kept) {
+            if (marathonOutcome != FinalMarathonOutcome.Keep) {
                 var after = Chi2;
                 var code = Errors.Count > 0 ? Errors[0].Code : 0;
                 var detail = Errors.Count > 0 ? Errors[0].ToString() ?? string.Empty : string.Empty;
@@ -498,7 +498,7 @@ public sealed partial class Telchar : ITelchar {
             // When the Marathon is kept, the health check receives the text as it was before the
             // extra bounding Marathon. Otherwise it receives the reverted pre-Marathon text.
             healthText?.Invoke(
-                marathonOutcome == FinalMarathonOutcome.Kept
+                marathonOutcome == FinalMarathonOutcome.Keep
                     ? beforeConstraints
                     : current);
         } else {

@@ -283,7 +283,7 @@ public sealed partial class Telchar : ITelchar
         var (decision, texts) = await MeasureAsymmetryAttemptsAsync(final, [attempt],
             baseline, baselineSsr, baselineHealth, maxSteps, "Order", progress, cancellationToken).ConfigureAwait(false);
         var circle = decision.Measures[0].Candidate;
-        var splitCandidate = new AsymmetryCandidate("Split", splitK, finalMerit.Chi2, splitSsr);
+        var splitCandidate = new AsymmetryCandidate("Split", splitK, finalMerit.Chi2, splitSsr, null, false);
         // Both candidates are decided against a 1 % threshold.
         var choice = TelcharAsymmetryChoice.Decide(baselineSsr, baseline.Chi2,
             PointsForBic(baselineSsr, baseline.Chi2, text), [splitCandidate, circle],

@@ -11,7 +11,7 @@ namespace Pelrenia.Telchar
 {
     public sealed partial class Telchar : ITelchar
     {
-        private async System.Threading.Tasks.Task<(string Inscription, TelcharMerit Merit)> GrowPreferredOrientationAsync(string text, PhaseBlock phase, TelcharMerit merit, int maxSteps,
+        private async System.Threading.Tasks.Task<(string Text, TelcharMerit Merit)> GrowPreferredOrientationAsync(string text, PhaseBlock phase, TelcharMerit merit, int maxSteps,
                                                                                                                            System.IProgress<TelcharMessage>? progress, CancellationToken cancellationToken)
         {
             int line = TelcharPreferredOrientationTools.FindPOSphericalHarmonicLine(text, phase.LineIndex);
@@ -78,7 +78,7 @@ namespace Pelrenia.Telchar
             return (text, merit);
         }
 
-        private async System.Threading.Tasks.Task<(string? Refined, TelcharMerit? Merit)> RefineForPreferredOrientationAsync(string text, int maxSteps,
+        private async System.Threading.Tasks.Task<(string? Text, TelcharMerit? Merit)> RefineForPreferredOrientationAsync(string text, int maxSteps,
                                                                                                                              System.IProgress<TelcharMessage>? progress, CancellationToken cancellationToken)
         {
             // Clear earlier decisions before refining an edited inscription. Otherwise streaks
@@ -274,7 +274,7 @@ namespace Pelrenia.Telchar
             double baselineSsr = Ssr;
             TelcharStateHealth health = CollectStateHealth(text);
 
-            Pelrenia.Objects.PelreniaChartData chartData = interpreter.GetChartData();
+            Pelrenia.PelreniaChartData chartData = interpreter.GetChartData();
             double[] allX = FlattenAll(chartData.X);
             double[] allY = FlattenAll(chartData.Y);
             double[] allYc = FlattenAll(chartData.Yc);
@@ -488,7 +488,7 @@ namespace Pelrenia.Telchar
             textServices, text,
             refineInstrumentParameters,
             isLatticeStandard,
-            needsMoreResolution: false,  hasSimulationPara: false, needsAbsorption: true);
+            false, false, true);
             if (!pol.HasConvertibleIsotropicAtom)
             {
                 progress?.Report(TelcharMessage.Phase("Uanis", "no isotropic (Uiso) atom to convert — keeping the isotropic model."));

@@ -65,7 +65,7 @@ namespace Pelrenia.Telchar
             KnobDecision cutoff = TelcharTruncationTools.DecideCutoff(sigma, i0max, cutoff0, 3d, 2d, 1d, 1e-06, 0.01, 0.05);
             // The cutoff that will be written is also used for the probes, so the wall and
             // convolution probes see the same cutoff as the final candidate.
-            double probeCutoff = cutoff.Action == TruncationDirection.Keep ? cutoff0 : cutoff.Target;
+            double probeCutoff = cutoff.Action == TruncationDirection.None ? cutoff0 : cutoff.Target;
             string baseForProbe = probeCutoff == cutoff0 ? text : TelcharTruncationTools.SetExperimentalPropertyValue(text, "Cutoff", probeCutoff);
             // A null result means the convolution window needs no declaration. In that case the
             // current effective value is pinned for the wall probes.
@@ -87,7 +87,7 @@ namespace Pelrenia.Telchar
             KnobDecision wall = TelcharTruncationTools.DecideWall(sigma, xmax0Eff, tailMeetsNoise, wallLeftover, 3d, 2d, TruncationProfileXMaxSafety, 1d, xRange, 0.05);
             // With nothing to change, the original is reinterpreted so the interpreter is not left
             // holding the last probe text.
-            if (cutoff.Action == TruncationDirection.Keep && wall.Action == TruncationDirection.Keep && !convDeclare.HasValue)
+            if (cutoff.Action == TruncationDirection.None && wall.Action == TruncationDirection.None && !convDeclare.HasValue)
             {
                 progress?.Report(TelcharMessage.Step2("Truncation",
                     FormattableString.Invariant($"truncation already within the noise — Cutoff step {cutoff0 * i0max:G3} and ProfileXMax leftover {wallLeftover:G3} vs σ {sigma:G3} (no change)."), true));
@@ -96,7 +96,7 @@ namespace Pelrenia.Telchar
             // The edits are applied to the original text, not to the probe text, so the probe-only
             // pins never reach the result.
             string candidate = text;
-            if (cutoff.Action != TruncationDirection.Keep)
+            if (cutoff.Action != TruncationDirection.None)
             {
                 candidate = TelcharTruncationTools.SetExperimentalPropertyValue(candidate, "Cutoff", cutoff.Target);
                 progress?.Report(TelcharMessage.Step2("Truncation",
@@ -118,7 +118,7 @@ namespace Pelrenia.Telchar
             {
                 progress?.Report(TelcharMessage.Step2("Truncation", "ConvolutionXMax not written (FFT convolution channel unused: single profile or analytic psVoigt, or window already adequate)", false));
             }
-            if (wall.Action != TruncationDirection.Keep)
+            if (wall.Action != TruncationDirection.None)
             {
                 candidate = TelcharTruncationTools.SetExperimentalPropertyValue(candidate, "ProfileXMax", wall.Target);
                 progress?.Report(TelcharMessage.Step2("Truncation",
@@ -352,11 +352,11 @@ namespace Pelrenia.Telchar
                 line => policy.AtomHasUiso(line) && !policy.AtomUisoHasModel(line),
                 policy.OccupancyOrder);
             return new TelcharStateHealth(
-                interpreterErrorCount: Errors.Count > 0,
-                parameterProblemCount: interpreter.GetParameterProblems()?.Count ?? 0,
-                implausibleUisoCount: implausibleUiso,
-                nonPositiveDefiniteUanisCount: interpreter.CountNonPositiveDefiniteUanis(),
-                implausibleOccupancyCount: implausibleOccupancy);
+                Errors.Count > 0,
+                interpreter.GetParameterProblems()?.Count ?? 0,
+                implausibleUiso,
+                interpreter.CountNonPositiveDefiniteUanis(),
+                implausibleOccupancy);
         }
 
         internal async Task<TelcharStateHealth> InterpretAndCollectStateHealthAsync(string text,
@@ -439,7 +439,7 @@ namespace Pelrenia.Telchar
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 attempts++;
-                var (decision, refined) = await RefineNextVariableAsync(current, progress, cancellationToken).ConfigureAwait(false);
+                var (decision, refined) = await ReleaseNextParameterAsync(current, progress, cancellationToken).ConfigureAwait(false);
                 current = refined;
                 if (decision.VariableChosen)
                 {
@@ -483,7 +483,7 @@ namespace Pelrenia.Telchar
             {
                 int line = lineNumbers[i];
                 int order = orders[i];
-                if (policy.GetMode(line, order, tokens[i].Marker) != TelcharRefinementMode.None)
+                if (policy.GetMode(line, order, tokens[i].Marker) != RefineMode.Blocked)
                 {
                     count++;
                     // Parameters marked '!' or '@' count as refinable but are reported separately

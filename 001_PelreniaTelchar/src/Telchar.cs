@@ -318,7 +318,7 @@ namespace Pelrenia.Telchar
 
             // A change of direction is tried only when no increase or decrease adjustment was
             // applied in this pass, and only for the first such problem.
-            ParameterProblem changeDirection = problems.FirstOrDefault(p => p.Action == ParameterProblemAction.ChangeDirection);
+            ParameterProblem changeDirection = problems.FirstOrDefault(p => p.Action == ParameterProblemAction.Change);
             if (changeDirection is not null)
             {
                 var (resolvedText, changed) = await ResolveChangeDirectionAsync(current, changeDirection, fixVariables, episode, cancellationToken).ConfigureAwait(false);

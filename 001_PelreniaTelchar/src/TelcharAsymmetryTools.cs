@@ -199,6 +199,9 @@ internal static class TelcharAsymmetryTools
 	}
 
 
+	/// <summary>The lines of a shared Split's correction: the declarations of its shared identifiers, which carry its refined values.</summary>
+	public static IReadOnlyList<int> SharedSplitLines( string sin, System.Collections.Generic.IReadOnlyList<string> identifiers ) => FindVariableDeclarationLines( sin, identifiers );
+
 	/// <summary>
 	/// <c>name = value</c> declaration lines that define any of the given names.
 	/// </summary>
@@ -267,7 +270,7 @@ internal static class TelcharAsymmetryTools
 		string[] lines = sin.Split( TelcharTextTools.DetectNewLine( sin ) );
 		if ( profileLineIndex >= lines.Length ) return -1;
 
-		int profileIndent = TelcharTextTools.ReadIndentAndWord( lines[ profileLineIndex ] ).IndentSize;
+		int profileIndent = TelcharTextTools.ReadIndentAndWord( lines[ profileLineIndex ] ).Indent;
 
 		for ( int i = profileLineIndex + 1; i < lines.Length; i++ ) {
 			var (indentSize, word) = TelcharTextTools.ReadIndentAndWord( lines[ i ] );

@@ -29,11 +29,26 @@ public sealed record TelcharMessage
     /// <summary>Verbatim line: no tag and no time.</summary>
     public bool Raw { get; init; }
 
-    public static TelcharMessage Phase(string step, string detail, bool timed = false)
-        => new() { Level = 1, Step = step, Detail = detail, Timed = timed };
+    /// <summary>Shown only in the verbose log.</summary>
+    public bool Verbose { get; init; }
 
-    public static TelcharMessage Step2(string step, string detail, bool timed = false)
-        => new() { Level = 2, Step = step, Detail = detail, Timed = timed };
+    /// <summary>A minor note, rendered muted.</summary>
+    public bool Soft { get; init; }
+
+    /// <summary>A line to stand out.</summary>
+    public bool Important { get; init; }
+
+    /// <summary>A step about one single parameter.</summary>
+    public bool Individual { get; init; }
+
+    /// <summary>Whether the console keeps the '=' of the detail as written.</summary>
+    public bool PreserveEquals { get; init; } = true;
+
+    public static TelcharMessage Phase(string step, string detail, bool timed = false, bool verbose = false, bool soft = false, bool important = false)
+        => new() { Level = 1, Step = step, Detail = detail, Timed = timed, Verbose = verbose, Soft = soft, Important = important };
+
+    public static TelcharMessage Step2(string step, string detail, bool timed = false, bool soft = false, bool important = false, bool individual = false, bool preserveEquals = true)
+        => new() { Level = 2, Step = step, Detail = detail, Timed = timed, Soft = soft, Important = important, Individual = individual, PreserveEquals = preserveEquals };
 
     /// <summary>A verbatim line such as the iteration divider or the closing cycle verdict.</summary>
     public static TelcharMessage Verbatim(string text)

@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using Pelrenia.ProcessCodeBasic;
+using NodeType = Pelrenia.ProcessCodeBasic.ProcessTextServices.NodeType;
 using Pelrenia.Basic;
 using Pelrenia.Crystallography;
 using Pelrenia.Math;
@@ -299,7 +300,7 @@ internal sealed class TelcharRefinementPolicy
                     // exactly 6.
                     activeRigidScan.Vectors.Add((line, word,
                         spansByLine.GetValueOrDefault(line)?.Count(
-                            s => s.Type != ProcessTextServices.NodeType.String) ?? 0));
+                            s => s.Type != NodeType.String) ?? 0));
                     continue;
                 }
             }
@@ -405,7 +406,7 @@ internal sealed class TelcharRefinementPolicy
                 if (spansByLine.TryGetValue(line, out List<ParameterSpan>? atomSpans) && atomSpans.Count > 0)
                 {
                     ParameterSpan first = atomSpans[0];
-                    if (first.Type == ProcessTextServices.NodeType.String)
+                    if (first.Type == NodeType.String)
                     {
                         atomHasLabel.Add(line);
                         string label = FirstStringParameter(atomSpans, text);
@@ -559,7 +560,7 @@ internal sealed class TelcharRefinementPolicy
                 {
                     // Only plain numeric zero literals count; a marked or linked zero such as @0
                     // fails this parse and stays unblocked.
-                    if (span.Type == ProcessTextServices.NodeType.Numeric && IsZeroLiteral(text, span))
+                    if (span.Type == NodeType.Numeric && IsZeroLiteral(text, span))
                     {
                         blockedUanisComponents.Add((uanisLine, span.Order));
                     }
@@ -927,7 +928,7 @@ internal sealed class TelcharRefinementPolicy
         int count = 0;
         foreach (var span in spans)
         {
-            if (span.Type == ProcessTextServices.NodeType.String)
+            if (span.Type == NodeType.String)
             {
                 continue;
             }
@@ -1014,7 +1015,7 @@ internal sealed class TelcharRefinementPolicy
         if (spans is null) yield break;
         foreach (var span in spans)
         {
-            if (span.Type == ProcessTextServices.NodeType.String && span.Offset >= 0
+            if (span.Type == NodeType.String && span.Offset >= 0
                 && span.Length > 0 && span.Offset + span.Length <= text.Length)
             {
                 yield return text.Substring(span.Offset, span.Length).Trim()
@@ -1028,7 +1029,7 @@ internal sealed class TelcharRefinementPolicy
         if (spans is null) return string.Empty;
         foreach (var span in spans)
         {
-            if (span.Type == ProcessTextServices.NodeType.String && span.Offset >= 0
+            if (span.Type == NodeType.String && span.Offset >= 0
                 && span.Length > 0 && span.Offset + span.Length <= text.Length)
             {
                 return text.Substring(span.Offset, span.Length).Trim()

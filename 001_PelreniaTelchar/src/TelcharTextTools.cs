@@ -1097,15 +1097,15 @@ namespace Pelrenia.Telchar
         {
             if (double.IsNaN(value)) {
                 // A NaN value gives a bare ±1e-4 step from zero, or 0 for any other action.
-                return action == ParameterProblemAction.NudgeDown ? -1e-4
-                     : action == ParameterProblemAction.NudgeUp ? 1e-4 : 0;
+                return action == ParameterProblemAction.Decrease ? -1e-4
+                     : action == ParameterProblemAction.Increase ? 1e-4 : 0;
             }
             // For example, 2.0 moves by 0.1, while 0.001 moves by the 1e-4 floor, since 5% would
             // be only 5e-5.
             double step = System.Math.Max(System.Math.Abs(value) * 0.05, 1e-4); // 5 percent of the value, at least 1e-4
             return action switch {
-                ParameterProblemAction.NudgeDown => value - step,
-                ParameterProblemAction.NudgeUp => value + step,
+                ParameterProblemAction.Decrease => value - step,
+                ParameterProblemAction.Increase => value + step,
                 _ => value,
             };
         }

@@ -31,6 +31,12 @@ internal sealed class ExperimentalModel
     /// <summary>A curve sqrt(U tan²θ + V tanθ + W + P/cos²θ) over 2θ, as a Data paragraph fits FWHMs with.</summary>
     public Node[]? Caglioti;
     public Node? Zero;
+    /// <summary>The sample displacement in fractions of the goniometer radius.</summary>
+    public Node? Displacement;
+
+    /// <summary>The shift of a peak at <paramref name="twoTheta"/> (degrees): the zero plus the displacement's -2 s cos θ.</summary>
+    public double Shift(double twoTheta) =>
+        (Zero?.GetValue() ?? 0) - 2 * (Displacement?.GetValue() ?? 0) * System.Math.Cos(twoTheta * System.Math.PI / 360) * 180 / System.Math.PI;
     /// <summary>The measurement temperature (K) the Temperature object declares.</summary>
     public Node? Temperature;
     public Node[]? Interval;

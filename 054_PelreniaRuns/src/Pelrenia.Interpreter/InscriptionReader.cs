@@ -26,6 +26,7 @@ namespace Pelrenia.Interpreter;
 ///     CosineFourier c0 c1 ...            // background Σ c_k cos(k·2θ)
 ///     CagliotiFWHM U V W [P]             // the curve sqrt(U tan²θ + V tanθ + W + P/cos²θ), to fit FWHM data
 ///     Zero z                             // 2θ zero shift
+///     Displacement s                     // sample displacement in fractions of the goniometer radius: 2θ shifts by -2 s cos θ
 ///     Temperature kelvin                 // the measurement temperature
 ///     Interval from to step ["out.xy"]   // the grid when there is no data file (the pattern written to out.xy)
 ///     Phase "label"
@@ -230,6 +231,9 @@ internal sealed class InscriptionReader
                     break;
                 case "zero":
                     if (Count(c, 1, 1)) e.Zero = Param(c, 0);
+                    break;
+                case "displacement":
+                    if (Count(c, 1, 1)) e.Displacement = Param(c, 0);
                     break;
                 case "interval":
                     if (!Count(c, 3, 4)) break;

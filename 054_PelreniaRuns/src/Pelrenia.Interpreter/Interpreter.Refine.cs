@@ -247,9 +247,8 @@ public sealed partial class Interpreter
             if (reflections)
             {
                 var main = exps.Select(e => e.Phases.Select(p => p.Reflections.Where(r => r.Lambda == MainLambda(e, p)).ToArray()).ToArray()).ToArray();
-                double zero(int i) => exps[i].Zero?.GetValue() ?? 0;
                 return PelreniaOptionalChartData.ForReflections(
-                    main.Select((e, i) => e.Select(p => p.Select(r => new[] { r.TwoTheta + zero(i), r.D, r.Intensity }).ToArray()).ToArray()).ToArray(),
+                    main.Select((e, i) => e.Select(p => p.Select(r => new[] { r.TwoTheta + exps[i].Shift(r.TwoTheta), r.D, r.Intensity }).ToArray()).ToArray()).ToArray(),
                     main.Select(e => e.Select(p => p.Select(r => new[] { r.H, r.K, r.L }).ToArray()).ToArray()).ToArray(),
                     phaseLabels);
             }

@@ -4,7 +4,7 @@ namespace Pelrenia.Interpreter;
 
 /// <summary>
 /// The calculated pattern of an experimental: for each phase the reflections from the cell and space group,
-/// |F|² from the atoms, the Lorentz-polarisation, the pseudo-Voigt profile, the zero shift and the scale,
+/// |F|² from the atoms, the Lorentz-polarisation, the pseudo-Voigt profile, the zero and displacement shifts and the scale,
 /// on the Chebyshev background.
 /// </summary>
 internal static class PatternCalculator
@@ -15,7 +15,6 @@ internal static class PatternCalculator
     public static double[][] Calculate(ExperimentalModel e, double[][][]? phaseCurves = null, double[][]? background = null, ParallelOptions? parallel = null)
     {
         var yc = new double[e.X.Length][];
-        double zero = e.Zero?.GetValue() ?? 0;
         (double min, double max) = Range(e);
         for (int s = 0; s < e.X.Length; s++)
         {
@@ -37,13 +36,13 @@ internal static class PatternCalculator
                 {
                     phase.Reflections.Add(r with { Intensity = r.Intensity * scale });
                     (double fwhm, double eta) = Shape(profile, r.TwoTheta);
-                    peaks.Add((r.TwoTheta + zero, r.Intensity * scale, fwhm, eta));
+                    peaks.Add((r.TwoTheta + e.Shift(r.TwoTheta), r.Intensity * scale, fwhm, eta));
                 }
             foreach (var (tt, area, own) in phase.Peaks)
             {
                 double position = tt.GetValue();
                 (double fwhm, double eta) = Shape(own ?? profile, position);
-                peaks.Add((position + zero, area.GetValue() * scale, fwhm, eta));
+                peaks.Add((position + e.Shift(position), area.GetValue() * scale, fwhm, eta));
             }
             for (int s = 0; s < e.X.Length; s++)
             {
@@ -72,14 +71,13 @@ internal static class PatternCalculator
     /// </summary>
     public static double[] ObservedIntensities(ExperimentalModel e, PhaseModel phase, double[][] yc, double[][] yb)
     {
-        double zero = e.Zero?.GetValue() ?? 0;
         Pelrenia.Math.Nodes.Node[] profile = phase.Profile ?? e.Profile ?? [];
         var observed = new double[phase.Reflections.Count];
         for (int k = 0; k < observed.Length; k++)
         {
             ReflectionState r = phase.Reflections[k];
             (double fwhm, double eta) = Shape(profile, r.TwoTheta);
-            double position = r.TwoTheta + zero, reach = 25 * fwhm;
+            double position = r.TwoTheta + e.Shift(r.TwoTheta), reach = 25 * fwhm;
             for (int s = 0; s < e.X.Length; s++)
             {
                 double[] x = e.X[s];
