@@ -5,7 +5,7 @@ namespace Pelrenia.Objects;
 
 /// <summary>
 /// One parameter of an object line: its line (from 0), its order among the line's parameters (from 0),
-/// its offset and length in the text (a number without its marker and esd) and its kind.
+/// its offset and length in the text (a number with its marker and esd) and its kind.
 /// </summary>
 public readonly record struct ParameterSpan(int Line, int Order, int Offset, int Length, NodeType Type);
 
@@ -24,8 +24,8 @@ public static class PelreniaTextServicesExtensions
     /// <summary>
     /// The parameters of every object line of the text, in text order: the words after the class word,
     /// a quoted text, a parenthesised expression or a braced group being one word; comments and
-    /// variable declarations are skipped. A plain or <c>#</c> number is a constant, a refined one
-    /// (<c>@</c>, <c>!</c>) a real.
+    /// variable declarations are skipped. A plain number is a number, a <c>#</c> one a constant, a
+    /// refined one (<c>@</c>, <c>!</c>) a real.
     /// </summary>
     public static IEnumerable<ParameterSpan> EnumerateParameterSpans(this IPelreniaTextServices services, ref string text)
     {
@@ -72,12 +72,8 @@ public static class PelreniaTextServicesExtensions
                 int brace = word.IndexOf('{');
                 int numberEnd = brace > 0 ? brace : word.Length;
                 if (double.TryParse(word[numberStart..numberEnd], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
-                {
-                    type = word[0] is '@' or '!' ? NodeType.Real : NodeType.ByConstant;
-                    spans.Add(new ParameterSpan(line, k - 1, s + numberStart, numberEnd - numberStart, type));
-                    continue;
-                }
-                type = word.All(ch => char.IsLetterOrDigit(ch) || ch == '_') && char.IsLetter(word[0]) ? NodeType.ByVariable : NodeType.ByCalculation;
+                    type = word[0] is '@' or '!' ? NodeType.Real : word[0] == '#' ? NodeType.ByConstant : NodeType.Number;
+                else type = word.All(ch => char.IsLetterOrDigit(ch) || ch == '_') && char.IsLetter(word[0]) ? NodeType.ByVariable : NodeType.ByCalculation;
             }
             spans.Add(new ParameterSpan(line, k - 1, s, e - s, type));
         }
