@@ -3,7 +3,6 @@ using System.Text;
 using BaseLibrary;
 using BaseLibrary.Numbers;
 using Pelrenia.Math;
-using Pelrenia.SearchMatch.Models;
 using Pelrenia.Telchar;
 using System;
 using System.Collections.Generic;
@@ -14,6 +13,8 @@ using Pelrenia.SearchMatch.Contracts;
 
 namespace Pelrenia.SearchMatch
 {
+    using Interpreter = global::Pelrenia.Interpreter.Interpreter;
+
     /// <summary>
     /// Runs profile fits and phase refinements offline. Owns one interpreter instance, refines the
     /// inscription with Telchar, executes it with action 'I', and extracts the

@@ -8,7 +8,8 @@ using Pelrenia.ProcessCodeBasic;
 using Pelrenia.Telchar;
 using System.Globalization;
 using System.Text;
-using static Pelrenia.ProcessCodeBasic.ProcessTextServices;
+using Pelrenia.ProcessCodeBasic.ProcessTextServices;
+using Interpreter = global::Pelrenia.Interpreter.Interpreter;
 
 /// <summary>Fits the reference profile with Pseudo-Voigt, preserving its split or circle aperture model.</summary>
 public sealed class AnalyticProfileFitter : IAnalyticProfileFitter
