@@ -227,7 +227,7 @@ public sealed partial class Telchar : ITelchar
             edited = TelcharPeakListTools.AppendReflections(edited, peaks);
         var listed = TelcharPeakListTools.ParseReflectionXIs(edited);
         var added = peaks.Select(a => (a.TwoTheta, a.Intensity,
-            listed.Where(l => System.Math.Abs(l.TwoTheta - a.TwoTheta) < 1e-9).Select(l => l.LineIndex).DefaultIfEmpty(-1).First())).ToList();
+            listed.OrderBy(l => System.Math.Abs(l.TwoTheta - a.TwoTheta)).First().LineIndex)).ToList();
         return (removed.Count > 0 || added.Count > 0, edited, removed, added);
     }
 

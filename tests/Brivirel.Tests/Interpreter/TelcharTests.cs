@@ -81,22 +81,23 @@ public sealed class TelcharTests : IDisposable
         Assert.Equal(outcome.Rwp, entry.Rwp);
     }
 
-    /// <summary>The profile fit of the processing window: seeded peaks of an iron pattern refined by Telchar.</summary>
+    /// <summary>The profile fit of the processing window: seeded peaks of an iron pattern refined by Telchar, a missing one added.</summary>
     [Fact]
-    public async Task The_profile_fit_service_refines_seeded_peaks_onto_the_pattern()
+    public async Task The_profile_fit_service_refines_seeded_peaks_and_adds_the_missing_one()
     {
         var truth = new global::Pelrenia.Interpreter.Interpreter();
         truth.SetWorkFolder(folder, "truth");
-        await truth.ExecuteTaskAsync('I', "Experimental \"truth\"\n\tRadiation 1.5406 1\n\tpsVoigt 0 0 0.02 0 0.5 0 0\n\tChebyshev 50\n\tInterval 40 90 0.02\n\tPhase \"Fe\"\n\t\tScale 1\n\t\tCell \"I m -3 m\" 2.8665\n\t\t\tFe 0 0 0 1 0.003");
+        await truth.ExecuteTaskAsync('I', "Experimental \"truth\"\n\tRadiation 1.5406 1\n\tpsVoigt 0 0 0.02 0 0.5 0 0\n\tChebyshev 50\n\tInterval 40 105 0.02\n\tPhase \"Fe\"\n\t\tScale 1\n\t\tCell \"I m -3 m\" 2.8665\n\t\t\tFe 0 0 0 1 0.003");
         var chart = truth.GetChartData();
         File.WriteAllLines(Path.Combine(folder, "iron.xy"), chart.X[0][0].Select((x, i) => FormattableString.Invariant($"{x} {chart.Yc[0][0][i] + System.Math.Sqrt(chart.Yc[0][0][i]) * System.Math.Sin(i * 1.7)}")));
         double top = chart.Yc[0][0].Max();
 
         var fit = await new global::Pelrenia.SearchMatch.ProfileFitService().FitAsync(folder, ["iron.xy"], [44.6, 65.1, 82.4], [top, top / 6, top / 4], [0.15, 0.16, 0.18], 50,
-            new global::Pelrenia.SearchMatch.Contracts.ProfileFitRequest { IsMonochromatic = true, Lambda1 = 1.5406, ReevaluatePeakList = false, MaxRefinementSteps = 30 });
+            new global::Pelrenia.SearchMatch.Contracts.ProfileFitRequest { IsMonochromatic = true, Lambda1 = 1.5406, MaxRefinementSteps = 30 });
 
+        // The peak at 98.95° was not seeded: the review of the peak list adds it from the residual.
         Assert.False(fit.HasErrors, string.Join("; ", fit.Errors));
-        Assert.Equal(44.67, fit.Peaks.OrderBy(p => p.Position).First().Position, 1);
+        Assert.Equal([44.7, 65.0, 82.3, 98.9], fit.Peaks.Select(p => System.Math.Round(p.Position, 1)).Order());
         Assert.True(fit.Chi2 < 1, $"χ² {fit.Chi2}");
     }
 
