@@ -121,12 +121,13 @@ public sealed partial class Telchar : ITelchar
             .Select(pair => correlation.Parameters[pair.J].Line - 1)
             .Where(line => line >= 0)
             .ToHashSet();
+        var counts = TelcharTextTools.ComputeLineParameterCounts(textServices, current);
         var keys = TelcharTextTools.EnumerateNumberTokens(textServices, current)
             .Where(t => t.Marker == '@')
             .Select(t => TelcharTextTools.CountNewlines(current, t.Offset))
             .Where(lines.Contains)
             .Distinct()
-            .SelectMany(line => Enumerable.Range(0, TelcharTextTools.ComputeLineParameterCounts(textServices, current).GetValueOrDefault(line)).Select(order => (line, order)))
+            .SelectMany(line => Enumerable.Range(0, counts.GetValueOrDefault(line)).Select(order => (line, order)))
             .Where(k => !correlationPersistent.Contains(k))
             .ToList();
         if (keys.Count == 0)
