@@ -4,6 +4,7 @@ using NodeType = Pelrenia.ProcessCodeBasic.ProcessTextServices.NodeType;
 using Pelrenia.Basic;
 using Pelrenia.Crystallography;
 using Pelrenia.Math;
+using Pelrenia.Results.Microstructure;
 using Pelrenia.Objects;
 using Pelrenia.Objects.Crystallography;
 
