@@ -152,10 +152,15 @@ public class FileServicesDirectory : IFileServicesDirectory
         return folder.EnumerateFiles("*", topDirectoryOnly ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories).Sum(f => f.Length);
     }
 
+    /// <summary>Empties the folder: its files and subfolders go, the folder itself stays.</summary>
     public void DirectoryClear(string path)
     {
-        if (System.IO.Directory.Exists(path))
-            System.IO.Directory.Delete(path, true);
+        if (!System.IO.Directory.Exists(path))
+            return;
+        foreach (string file in System.IO.Directory.EnumerateFiles(path))
+            System.IO.File.Delete(file);
+        foreach (string folder in System.IO.Directory.EnumerateDirectories(path))
+            System.IO.Directory.Delete(folder, true);
     }
 }
 
