@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using BaseLibrary.Numbers;
 using Pelrenia;
 using Pelrenia.Objects;
 using Pelrenia.ProcessCodeBasic;
@@ -31,7 +30,7 @@ public sealed class ModelInsertionService : IModelInsertionService
     {
 		// The pools are built on this instance's process-text services, so they belong together.
 		textServices = new PelreniaTextServices();
-        this.pools = new Pools(textServices.ProcessTextServices, textServices, new NumberServices(), null, null, null);
+        this.pools = new Pools(textServices);
     }
 
     public IReadOnlyList<string> ExperimentalLabels(string inscription)
@@ -197,7 +196,7 @@ public sealed class ModelInsertionService : IModelInsertionService
             }
             // With no match, removeFrom 0 and removeTo -1 make Splice remove nothing.
             int removeFrom = old?.Line ?? 0;
-            int removeTo = old == null ? -1 : LastContentLine(old.Value);
+            int removeTo = old == null ? -1 : LastContentLine(old);
 
             // Identifiers are made unique against the text without the phase being replaced.
             string horizon = string.Join(newLine, current.Where((_, i) => i + 1 < removeFrom || i + 1 > removeTo));
@@ -430,7 +429,7 @@ public sealed class ModelInsertionService : IModelInsertionService
     /// The data file names an Experimental paragraph declares, unquoted; empty ones are skipped.
     /// </summary>
     private static IEnumerable<string> FileNames(ObjectFields paragraph) =>
-        (paragraph.Parameters ?? new List<(ProcessTextServices.NodeType Type, string Value, int Index)>())
+        (paragraph.Parameters ?? new())
             .Select(p => Unquote(p.Value)).Where(v => v.Length > 0);
 
     private static int? IndexOfFile(List<ObjectFields> paragraphs, string file)
@@ -473,7 +472,7 @@ public sealed class ModelInsertionService : IModelInsertionService
         int last = fields.Line;
         foreach (ObjectFields child in fields.Children ?? new List<ObjectFields>())
         {
-            if (!child.IsBlankLine)
+            if (child.ObjectClass != null || !string.IsNullOrWhiteSpace(child.Comment))
             {
                 last = Math.Max(last, LastContentLine(child));
             }
