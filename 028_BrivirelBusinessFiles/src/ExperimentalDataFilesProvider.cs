@@ -30,7 +30,7 @@ namespace Brivirel.Business.Files
                     continue;
                 }
 
-                if (file.Type != FileWorkType.ExperimentalData)
+                if (file.Type != FileWorkType.Data)
                 {
                     continue;
                 }
@@ -96,7 +96,7 @@ namespace Brivirel.Business.Files
                     continue;
                 }
 
-                if (file.Type != FileWorkType.ExperimentalData)
+                if (file.Type != FileWorkType.Data)
                 {
                     continue;
                 }
