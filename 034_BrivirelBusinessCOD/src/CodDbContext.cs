@@ -102,7 +102,7 @@ public class CodDbContext : DbContext
     }
 
     /// <summary>
-    /// Stamps <c>PRAGMA user_version</c> to the current <see cref="CodEntry.CurrentPeakFormatVersion"/>.
+    /// Stamps <c>PRAGMA user_version</c> to the current <see cref="CodPeakPacking.CurrentFormatVersion"/>.
     /// Called after a fresh create.
     /// NOTE: uses concatenation (not a parameter) — SQLite does not bind parameters to PRAGMA
     /// assignments, so a parameterized version would silently no-op.
@@ -112,7 +112,7 @@ public class CodDbContext : DbContext
         var conn = Database.GetDbConnection();
         if (conn.State != System.Data.ConnectionState.Open) conn.Open();
         using var cmd = conn.CreateCommand();
-        cmd.CommandText = "PRAGMA user_version = " + CodEntry.CurrentPeakFormatVersion.ToString(CultureInfo.InvariantCulture) + ";";
+        cmd.CommandText = "PRAGMA user_version = " + CodPeakPacking.CurrentFormatVersion.ToString(CultureInfo.InvariantCulture) + ";";
         cmd.ExecuteNonQuery();
     }
 
@@ -217,9 +217,9 @@ public class CodDbContext : DbContext
                 .WithOne()
                 .HasForeignKey(r => r.CodEntryFile)
                 .OnDelete(DeleteBehavior.Cascade);
-            e.HasIndex(x => (object)x.A);
-            e.HasIndex(x => (object)x.B);
-            e.HasIndex(x => (object)x.C);
+            e.HasIndex(x => (object)x.CellLengthA);
+            e.HasIndex(x => (object)x.CellLengthB);
+            e.HasIndex(x => (object)x.CellLengthC);
             e.HasIndex(x => (object)x.Vol);
             e.HasIndex(x => (object)x.Year);
             e.HasIndex(x => (object)x.NelCount);

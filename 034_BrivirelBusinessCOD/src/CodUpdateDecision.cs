@@ -17,7 +17,7 @@ public static class CodUpdateDecision
     /// The database's SQLite <c>PRAGMA user_version</c>, or <c>null</c> if it could not be read
     /// (then only the manifests decide).
     /// </param>
-    /// <param name="currentPeakFormatVersion">The version this build expects (<see cref="CodEntry.CurrentPeakFormatVersion"/>).</param>
+    /// <param name="currentPeakFormatVersion">The version this build expects (<see cref="CodPeakPacking.CurrentFormatVersion"/>).</param>
     public static CodDatabaseState Decide(
         bool databasePresent,
         CodVersion? local,

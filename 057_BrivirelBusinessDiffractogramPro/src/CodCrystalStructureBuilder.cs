@@ -26,7 +26,7 @@ public static class CodCrystalStructureBuilder
             return null;
         return new CodStructureEntry(
             entry.File,
-            entry.A, entry.B, entry.C, entry.Alpha, entry.Beta, entry.Gamma,
+            entry.CellLengthA, entry.CellLengthB, entry.CellLengthC, entry.Alpha, entry.Beta, entry.Gamma,
             entry.Z, entry.Vol, entry.Atoms,
             entry.DataBase, entry.Mineral, entry.ChemName, entry.CommonName, entry.Formula,
             entry.SgHall, entry.Sg, entry.SgNumber);
