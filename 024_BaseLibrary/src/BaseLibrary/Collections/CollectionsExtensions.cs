@@ -56,6 +56,13 @@ public static class CollectionsExtensions
     /// <summary>The elements whose key has not appeared before, in their order.</summary>
     public static IEnumerable<T> GetOnlyDistinct<T, TKey>(this IEnumerable<T> source, Func<T, TKey> key) => source.DistinctBy(key);
 
+    /// <summary>Removes the last element (one Remove notification); an empty collection is left as it is.</summary>
+    public static void RemoveLast<T>(this ObservableCollection<T> collection)
+    {
+        if (collection.Count > 0)
+            collection.RemoveAt(collection.Count - 1);
+    }
+
     /// <summary>Sorts the collection in place by the elements' text, moving items so observers see each move.</summary>
     public static void OrderObservableToString<T>(this ObservableCollection<T> collection)
     {
