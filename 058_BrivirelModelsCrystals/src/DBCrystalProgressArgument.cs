@@ -29,6 +29,8 @@ public struct DBCrystalProgressArgument(
         Update = 2,
         AddFromFile = 3,
         Warning = 4,
-        Error = 5
+        Error = 5,
+        DBFinish = 6,
+        Reading = 7
     }
 }
