@@ -391,5 +391,8 @@ public enum FileWorkType
     Other,
     Hidden,
     XML,
-    ZIP
+    ZIP,
+    Binary,
+    AnalysisResult,
+    AnalysisError
 }

@@ -298,11 +298,11 @@ namespace Brivirel.Business.Files
             {
                 return;
             }
-            // While the job folder is being scanned, reserved files are registered with type None,
+            // While the job folder is being scanned, reserved files are registered with type Hidden,
             // so they stay in the list under their names without being parsed or copied.
             if (isGetWorkFiles && IsHiddenReservedWorkFile(Path.GetFileName(file).ToUpper()))
             {
-                AddWorkInfoToFiles(file, FileWorkType.None);
+                AddWorkInfoToFiles(file, FileWorkType.Hidden);
                 return;
             }
             if (fileServices.Check.CheckTextFile(file))
@@ -334,7 +334,7 @@ namespace Brivirel.Business.Files
                     {
                         return;
                     }
-                    if (await ProcessFileToInfo(folderToCopy, file, FileWorkType.TXT))
+                    if (await ProcessFileToInfo(folderToCopy, file, FileWorkType.Text))
                     {
                         return;
                     }
@@ -348,7 +348,7 @@ namespace Brivirel.Business.Files
                 }
                 else if (Path.GetExtension(file).ToUpper() == ".TXT")
                 {
-                    if (await ProcessFileToInfo(folderToCopy, file, FileWorkType.TXT))
+                    if (await ProcessFileToInfo(folderToCopy, file, FileWorkType.Text))
                     {
                         return;
                     }
@@ -383,7 +383,7 @@ namespace Brivirel.Business.Files
                 if (Path.GetExtension(file).ToUpper() != ".TXT")
                 {
                     // import as TXT file regardless of extension
-                    await ProcessFileToInfo(folderToCopy, file, FileWorkType.TXT);
+                    await ProcessFileToInfo(folderToCopy, file, FileWorkType.Text);
                 }
 
                 return;
@@ -395,11 +395,11 @@ namespace Brivirel.Business.Files
             }
             else if (fileServices.Check.CheckZipFile(file))
             {
-                await ProcessFileToInfo(folderToCopy, file, FileWorkType.Zip);
+                await ProcessFileToInfo(folderToCopy, file, FileWorkType.ZIP);
                 return;
             }
 
-            await ProcessFileToInfo(folderToCopy, file, FileWorkType.Undefinied);
+            await ProcessFileToInfo(folderToCopy, file, FileWorkType.Binary);
         }
 
         /// <summary>
@@ -417,7 +417,7 @@ namespace Brivirel.Business.Files
         {
             // The job's own model file is never listed as a work file unless the folder is custom.
             // This returns null, so AddWorkInfoToFiles reports false for it.
-            if (type == FileWorkType.SIN && Path.GetFileName(file).ToUpper() == WorkFileName && !isCustomFolder)
+            if (type == FileWorkType.Pelrenia && Path.GetFileName(file).ToUpper() == WorkFileName && !isCustomFolder)
             {
                 return null; // insist not to add work file if at from work folder 
             }
@@ -454,7 +454,7 @@ namespace Brivirel.Business.Files
         {
             List<FileWorkInfo> dataFiles;
             filesLock.EnterReadLock();
-            try { dataFiles = Files.Where(f => f != null && f.Type == FileWorkType.DataFile).ToList(); }
+            try { dataFiles = Files.Where(f => f != null && f.Type == FileWorkType.Data).ToList(); }
             finally { filesLock.ExitReadLock(); }
 
             bool changed = false;
@@ -549,11 +549,11 @@ namespace Brivirel.Business.Files
 
                 if (!isGetWorkFiles)
                 {
-                    await CopyFileToWorkFolder(folderToCopy, file, FileWorkType.DataFile, null, data: (x, y, stamp));
+                    await CopyFileToWorkFolder(folderToCopy, file, FileWorkType.Data, null, data: (x, y, stamp));
                 }
                 else
                 {
-                    AddWorkInfoToFilesCore(file, FileWorkType.DataFile, x, y, stamp);
+                    AddWorkInfoToFilesCore(file, FileWorkType.Data, x, y, stamp);
                 }
                 return true;
             }
@@ -608,14 +608,14 @@ namespace Brivirel.Business.Files
             var sinTXT = await fileServices.Text.ReadTXTAsync(file);
             List<Pelrenia.Error> errorList = new();
             // errorList is always new and empty at this point, so every text file that reaches
-            // here is accepted as SIN and true is returned.
+            // here is accepted as Pelrenia and true is returned.
             if (errorList == null || errorList.Count == 0)
             {
                 if (!isGetWorkFiles)
                 {
                     if (!isOnlyToClipBoard)
                     {
-                        await CopyFileToWorkFolder(folderToCopy, file, FileWorkType.SIN, null);
+                        await CopyFileToWorkFolder(folderToCopy, file, FileWorkType.Pelrenia, null);
                     }
                     await CopyToClipBoard(sinTXT);
                 }
@@ -623,8 +623,8 @@ namespace Brivirel.Business.Files
                 {
                     // the work model itself is not imported as a work file
                     FileWorkType type = Path.GetFileName(file).ToUpper() == WorkFileName && !isCustomFolder
-                        ? FileWorkType.None
-                        : FileWorkType.SIN;
+                        ? FileWorkType.Hidden
+                        : FileWorkType.Pelrenia;
                     AddWorkInfoToFiles(file, type);
                 }
                 return true;
@@ -653,10 +653,10 @@ namespace Brivirel.Business.Files
             else
             {
                 string upperFileName = Path.GetFileName(file).ToUpper();
-                // During a scan, reserved names get type None. A null type becomes Undefinied.
+                // During a scan, reserved names get type Hidden. A null type becomes Binary.
                 FileWorkType resolvedType = IsHiddenReservedWorkFile(upperFileName)
-                    ? FileWorkType.None
-                    : type.HasValue ? type.Value : FileWorkType.Undefinied;
+                    ? FileWorkType.Hidden
+                    : type.HasValue ? type.Value : FileWorkType.Binary;
                 AddWorkInfoToFiles(file, resolvedType);
                 return true;
             }
@@ -666,11 +666,11 @@ namespace Brivirel.Business.Files
         {
             if (!isGetWorkFiles)
             {
-                return await CopyFileToWorkFolder(folderToCopy, file, FileWorkType.Zip, isOnlyToClipBoard);
+                return await CopyFileToWorkFolder(folderToCopy, file, FileWorkType.ZIP, isOnlyToClipBoard);
             }
             else
             {
-                AddWorkInfoToFiles(file, FileWorkType.Zip);
+                AddWorkInfoToFiles(file, FileWorkType.ZIP);
                 return true;
             }
         }
@@ -689,7 +689,7 @@ namespace Brivirel.Business.Files
                 if (isReplace == null)
                 {
                     string message;
-                    if (type == FileWorkType.SIN && Path.GetFileName(newFilePath).ToUpper() == WorkFileName && !isCustomFolder)
+                    if (type == FileWorkType.Pelrenia && Path.GetFileName(newFilePath).ToUpper() == WorkFileName && !isCustomFolder)
                     {
                         message = "The work already has a model file. Replace it, or keep both with a new name?";
                     }
@@ -838,17 +838,17 @@ namespace Brivirel.Business.Files
             var phases = crystalList
                 .Where(c => c?.DBCrystallographic != null && !string.IsNullOrWhiteSpace(CifMethods.GetCrystalName(c)))
                 .Select(c => new DeclaredPhase(
-                    name: CifMethods.GetCrystalName(c),
-                    chemicalFormula: c.ChemicalFormula,
-                    z: c.DBCrystallographic.Z,
-                    source: "cif:" + Path.GetFileName(cifFile)))
+                    Label: CifMethods.GetCrystalName(c),
+                    Formula: c.ChemicalFormula,
+                    Z: c.DBCrystallographic.Z,
+                    Source: "cif:" + Path.GetFileName(cifFile)))
                 .ToList();
             if (phases.Count == 0)
             {
                 return;
             }
 
-            target.Record(phases, folderToCopy, null);
+            target.Upsert(folderToCopy, phases);
         }
     }
 }
