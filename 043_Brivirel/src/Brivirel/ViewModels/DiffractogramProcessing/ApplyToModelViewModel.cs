@@ -1,4 +1,5 @@
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Brivirel.ViewModels.Base;

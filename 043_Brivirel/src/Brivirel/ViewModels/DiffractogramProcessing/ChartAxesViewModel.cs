@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using LiveChartsCore.Measure;
 using LiveChartsCore.SkiaSharpView;
 using Brivirel.ViewModels.Base;

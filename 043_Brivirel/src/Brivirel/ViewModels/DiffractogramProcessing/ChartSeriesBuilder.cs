@@ -27,7 +27,7 @@ internal static class ChartSeriesBuilder
 
     /// <summary>Resolves the effective palette: the full palette when supplied, else one derived from the experimental color.</summary>
     internal static ChartPalette ResolvePalette(ChartSeriesInput input) =>
-        input.Palette ?? ChartPalette.Default with { Observed = input.ExperimentalColor };
+        input.Palette ?? ChartPalette.Default with { Observed = (uint)input.ExperimentalColor };
 
     /// <summary>
     /// Each Has* check pairs the state flag with the array it needs, so a flag set before its data
@@ -60,11 +60,11 @@ internal static class ChartSeriesBuilder
     /// <summary>Series flags: whether any selected file carries each kind of optional data.</summary>
     internal static SeriesFlags ComputeFlags(IReadOnlyList<DiffractogramProcessingFileViewModel> selected, int peakCount) =>
         new(
-            HasDenoised: selected.Any(HasDenoised),
-            HasBaselineOrCorrected: selected.Any(HasBaseline) || selected.Any(HasCorrected),
-            HasKAlpha: selected.Any(HasKAlpha1) || selected.Any(HasKAlpha2),
-            HasPeaks: peakCount > 0,
-            HasFit: selected.Any(HasFitCalc) || selected.Any(HasFitBackground));
+            Denoised: selected.Any(HasDenoised),
+            Background: selected.Any(HasBaseline) || selected.Any(HasCorrected),
+            KStripped: selected.Any(HasKAlpha1) || selected.Any(HasKAlpha2),
+            Peaks: peakCount > 0,
+            ProfileFit: selected.Any(HasFitCalc) || selected.Any(HasFitBackground));
 
     /// <summary>
     /// Builds all diffractogram series for the given input. The order in which series are added

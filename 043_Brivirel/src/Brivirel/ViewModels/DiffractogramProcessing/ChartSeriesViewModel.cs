@@ -1,4 +1,6 @@
 using System.Collections;
+using ReactiveUI;
+using Brivirel.ViewModels.Base;
 using System.Reactive;
 using System.Reactive.Linq;
 using LiveChartsCore;

@@ -1,5 +1,5 @@
-using Pelrenia.SearchMatch;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch;
+using global::Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
@@ -64,7 +64,7 @@ internal static class ChosenExplanationLine
         {
             // Indexes into experimental, so the unexplained indices must refer to the same list
             // passed to Explain.
-            double twoTheta = Pelrenia.Math.DiffractionMethods.Calcule2ThetaBraggOrNaN(experimental[i].D, lambda);
+            double twoTheta = global::Pelrenia.Math.DiffractionMethods.Calcule2ThetaBraggOrNaN(experimental[i].D, lambda);
             shown.Add(twoTheta.ToString("F2", inv) + "°");
         }
         string list = string.Join(", ", shown);

@@ -7,22 +7,14 @@ using System.Threading.Tasks;
 using BaseLibrary.DependencyInjection;
 using Brivirel.Business.Crystals;
 using Brivirel.Business.DiffractogramProcessing;
-using Brivirel.Businesses;
-using Brivirel.Models.Basic.Services;
 using Brivirel.Models.Crystals;
-using Brivirel.Models.Crystals.Services;
-using Brivirel.Models.Files.Services;
-using Brivirel.Models.COD.Services;
-using Brivirel.IO;
 using Brivirel.Models.DiffractogramProcessing;
-using Brivirel.Models.DiffractogramProcessing.Services;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Tools;
 using CrystalStructure = Brivirel.Models.Crystals.CrystalStructure;
-using Pelrenia.Analysis;
-using Pelrenia.Objects.ObjectsBase;
-using Pelrenia.Results;
-using Pelrenia.SearchMatch;
+using global::Pelrenia.Analysis;
+using global::Pelrenia.Results;
+using global::Pelrenia.SearchMatch;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 

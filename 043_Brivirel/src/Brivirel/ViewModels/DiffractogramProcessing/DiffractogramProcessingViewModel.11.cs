@@ -5,7 +5,7 @@ using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Library;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Pelrenia.Basic;
+using global::Pelrenia.Basic;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 

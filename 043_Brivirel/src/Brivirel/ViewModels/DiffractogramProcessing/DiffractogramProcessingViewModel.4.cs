@@ -19,12 +19,12 @@ using Brivirel.Business.COD;
 using Brivirel.Business.Crystals;
 using Brivirel.Business.DiffractogramProcessing;
 using Brivirel.Business.Files;
-using Pelrenia.Analysis;
-using Pelrenia.CIF;
-using Pelrenia.Math;
-using Pelrenia.Objects.Crystallography;
-using Pelrenia.SearchMatch;
-using Pelrenia.Telchar;
+using global::Pelrenia.Analysis;
+using global::Pelrenia.CIF;
+using global::Pelrenia.Math;
+using global::Pelrenia.Objects.Crystallography;
+using global::Pelrenia.SearchMatch;
+using global::Pelrenia.Telchar;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing
 {
@@ -318,7 +318,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
             }
             else
             {
-               string clipboard = new Pelrenia.Objects.PelreniaTextServices()
+               string clipboard = new global::Pelrenia.Objects.PelreniaTextServices()
                                       .AddFirstLineNeedVerifyIdentifiersToClipBoard(script);
                await CopyToClipBoard(clipboard).ConfigureAwait(false);
                await uiThreadServices.RunOnUIThreadAsync(() =>

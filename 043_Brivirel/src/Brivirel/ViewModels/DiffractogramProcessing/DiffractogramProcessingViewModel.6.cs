@@ -10,7 +10,7 @@ using Brivirel.Models.COD;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.Models.Files;
 using Brivirel.ViewModels.Base;
-using Pelrenia.SearchMatch;
+using global::Pelrenia.SearchMatch;
 using Brivirel.ViewModels.Chart;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;

@@ -14,13 +14,11 @@ using Brivirel.Models.Basic;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Chart;
 using Brivirel.ViewModels.Library;
-using Pelrenia.Basic;
-using Pelrenia.Math.Factors;
-using Pelrenia.Math.Indicators;
-using Pelrenia.SearchMatch;
-using Pelrenia.SearchMatch.Contracts;
-using Pelrenia.Services;
-using Pelrenia.Telchar;
+using global::Pelrenia.Basic;
+using global::Pelrenia.SearchMatch;
+using global::Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.Services;
+using global::Pelrenia.Telchar;
 using SkiaSharp;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;

@@ -15,7 +15,7 @@ using Brivirel.ViewModels.Chart;
 using ReactiveUI;
 using ReactiveUI.Binding;
 using ReactiveUI;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 using SkiaSharp;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;

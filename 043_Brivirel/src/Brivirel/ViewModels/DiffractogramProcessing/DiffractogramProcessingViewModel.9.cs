@@ -6,8 +6,7 @@ using System;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using SkiaSharp;
-using Pelrenia.Analysis;
-using Pelrenia.Objects.ObjectsBase;
+using global::Pelrenia.Analysis;
 using Brivirel.ViewModels.Chart;
 using Brivirel.ViewModels.Base;
 using Brivirel.Models.DiffractogramProcessing;
@@ -38,7 +37,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
 		/// The bound selection values are not read; any change rebuilds the series, rescales Y to
 		/// fit the new data, and flags settings for saving.
 		/// </summary>
-		private void _HandleDataSelection(ReactiveUI.Binding.Reactive.PropertyValues<bool, bool, bool, bool, bool> state)
+		private void _HandleDataSelection(ReactiveUI.Binding.PropertyValues<bool, bool, bool, bool, bool> state)
 		{
 			RebuildSeries();
 			Axes.ApplyAutoYZoom();

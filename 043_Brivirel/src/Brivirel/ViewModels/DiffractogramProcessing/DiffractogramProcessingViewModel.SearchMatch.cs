@@ -5,11 +5,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Brivirel.Business.DiffractogramProcessing;
 using Brivirel.Models.DiffractogramProcessing;
-using Brivirel.Models.COD.Services;
-using Pelrenia.Analysis;
-using Pelrenia.Objects.ObjectsBase;
-using Pelrenia.Results;
-using Pelrenia.SearchMatch;
+using global::Pelrenia.Analysis;
+using global::Pelrenia.Results;
+using global::Pelrenia.SearchMatch;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 

@@ -31,11 +31,10 @@ using ReactiveUI.Binding;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using SkiaSharp;
-using Pelrenia.CIF;
-using Pelrenia.Objects.ObjectsBase;
-using Pelrenia.Objects.Crystallography;
-using Pelrenia.Results;
-using Pelrenia.SearchMatch;
+using global::Pelrenia.CIF;
+using global::Pelrenia.Objects.Crystallography;
+using global::Pelrenia.Results;
+using global::Pelrenia.SearchMatch;
 
 public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase, ISearchMatchHost, IProcessingSeriesHost, IProcessingPipelineHost, IProcessingPersistenceHost, IPeakMarkersHost, IChartAxesHost, ISearchMatchModeHost, ISearchMatchSeedSource, IDenoiseToolHost, IProcessingToolHost, IBackgroundToolHost, IKStripToolHost, IPeakDetectionToolHost, IProfileFitToolHost, ISearchMatchToolHost {
     private readonly IFilesBusiness filesBusiness;

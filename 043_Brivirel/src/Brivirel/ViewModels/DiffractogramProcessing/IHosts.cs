@@ -1,5 +1,5 @@
 using Brivirel.Models.DiffractogramProcessing;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
@@ -12,13 +12,13 @@ internal static class InstrumentExperimentalLines
     /// line building to it; this class only bridges the two type systems.
     /// </summary>
     public static List<string> Build(InstrumentSnapshot s, string profileLine, string backgroundLine, double floor)
-        => Pelrenia.SearchMatch.InstrumentExperimentalLines.Build(Convert(s), profileLine, backgroundLine, floor);
+        => global::Pelrenia.SearchMatch.InstrumentExperimentalLines.Build(Convert(s), profileLine, backgroundLine, floor);
 
     /// <summary>
     /// Positional constructor call: the argument order must track the library record's parameter
     /// order, so a reordered field there compiles silently if types coincide.
     /// </summary>
-    internal static Pelrenia.SearchMatch.InstrumentSnapshot Convert(InstrumentSnapshot s)
+    internal static global::Pelrenia.SearchMatch.InstrumentSnapshot Convert(InstrumentSnapshot s)
         => new(
             s.Lambda1, s.Lambda2, s.Tau, s.IsMonochromatic, s.MonochromatorTwoTheta,
             s.MonochromatorLabel, s.VariableIncidentSlit, Map(s.Geometry), s.IncidentAngle,

@@ -21,7 +21,7 @@ public readonly record struct InstrumentSnapshot(
     /// already started. Missing monochromator, geometry or sample selections become null rather
     /// than failing.
     /// </summary>
-    public static InstrumentSnapshot From(Brivirel.ViewModels.Files.InstrumentalToolViewModel instrument) => new(
+    public static InstrumentSnapshot From(InstrumentalToolViewModel instrument) => new(
         instrument.Lambda1,
         instrument.Lambda2,
         instrument.Tau,

@@ -5,6 +5,7 @@ using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.ViewModels.Base;
@@ -82,7 +83,7 @@ public sealed class PeakDetectionToolViewModel : ViewModelBase
             else host.RunAsync();
         }, runIdleOrBusy);
 
-        StepCommand = ReactiveCommand.Create(() => host.StepAsync(), canRunIdle);
+        StepCommand = ReactiveCommand.Create(() => { host.StepAsync(); }, canRunIdle);
     }
 
     /// <summary>The detection methods selectable in the tool window.</summary>

@@ -8,12 +8,12 @@ using System.Threading.Tasks;
 
 using Brivirel.Business.DiffractogramProcessing;
 
-using Pelrenia.CIF;
-using Pelrenia.Math;
-using Pelrenia.Objects.Crystallography;
-using Pelrenia.Results;
-using Pelrenia.SearchMatch;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.CIF;
+using global::Pelrenia.Math;
+using global::Pelrenia.Objects.Crystallography;
+using global::Pelrenia.Results;
+using global::Pelrenia.SearchMatch;
+using global::Pelrenia.SearchMatch.Contracts;
 
 /// <summary>Estimates a stored phase's intensity scale onto a deconvoluted trace so the phase can be
 ///          subtracted. Runs an interval estimation of the phase through the profile-fit engine, samples

@@ -5,9 +5,9 @@ using Brivirel.Business.Crystals;
 using Brivirel.Business.DiffractogramProcessing;
 using Brivirel.Business.COD;
 using Brivirel.Models.DiffractogramProcessing;
-using Pelrenia.CIF;
-using Pelrenia.SearchMatch;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.CIF;
+using global::Pelrenia.SearchMatch;
+using global::Pelrenia.SearchMatch.Contracts;
 
 /// <summary>
 /// Resolves a peak search-match phase into a <see cref="DBCrystal"/>: the local database through

@@ -12,7 +12,7 @@ using BaseLibrary;
 using ReactiveUI.Binding;
 using Brivirel.Business.DiffractogramProcessing;
 using Brivirel.Models.DiffractogramProcessing;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using Brivirel.Models.Basic;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.Business.DiffractogramProcessing;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
@@ -18,7 +18,7 @@ public sealed class ProcessingPipelineCoordinator
     private readonly IBackgroundService backgroundService;
     private readonly IKAlpha2StripService kstripService;
     private readonly IPeakDetectionService peakDetectionService;
-    private readonly Pelrenia.SearchMatch.IProfileFitService profileFitService;
+    private readonly global::Pelrenia.SearchMatch.IProfileFitService profileFitService;
 
     private readonly DenoiseToolViewModel denoise;
     private readonly BackgroundToolViewModel background;
@@ -41,7 +41,7 @@ public sealed class ProcessingPipelineCoordinator
         IBackgroundService backgroundService,
         IKAlpha2StripService kstripService,
         IPeakDetectionService peakDetectionService,
-        Pelrenia.SearchMatch.IProfileFitService profileFitService,
+        global::Pelrenia.SearchMatch.IProfileFitService profileFitService,
         DenoiseToolViewModel denoise,
         BackgroundToolViewModel background,
         KStripToolViewModel kstrip,
@@ -345,7 +345,7 @@ public sealed class ProcessingPipelineCoordinator
     /// In cascade mode, denoise, baseline, K<sub>α</sub>2-strip and peak detection are computed for
     /// any selected file first.
     /// </summary>
-    public async Task<Pelrenia.SearchMatch.Contracts.ProfileFitResult?> FitProfileAsync(
+    public async Task<global::Pelrenia.SearchMatch.Contracts.ProfileFitResult?> FitProfileAsync(
         List<DiffractogramProcessingFileViewModel> selected,
         string folder,
         bool cascade,
@@ -444,7 +444,7 @@ public sealed class ProcessingPipelineCoordinator
         profileFit.BackgroundFunction = ExtractScriptLine(result.Script, "Chebyshev");
         profileFit.ProfileFunction = ExtractScriptLine(result.Script, "psVoigt");
         profileFit.RefinedPeaks.Clear();
-        foreach (Pelrenia.SearchMatch.Contracts.FittedReflection p in result.Reflections)
+        foreach (global::Pelrenia.SearchMatch.Contracts.FittedReflection p in result.Reflections)
         {
             profileFit.RefinedPeaks.Add(new ProfileFitPeakResult(p.TwoTheta, p.Intensity, p.Fwhm));
         }
@@ -468,7 +468,7 @@ public sealed class ProcessingPipelineCoordinator
             profileFit.ErrorMessage = string.Join("\n", result.Errors);
         }
         profileFit.RefinedPeaks.Clear();
-        foreach (Pelrenia.SearchMatch.Contracts.FittedReflection p in result.Reflections)
+        foreach (global::Pelrenia.SearchMatch.Contracts.FittedReflection p in result.Reflections)
         {
             profileFit.RefinedPeaks.Add(new ProfileFitPeakResult(p.TwoTheta, p.Intensity, p.Fwhm));
         }

@@ -40,12 +40,12 @@ internal static class ProcessingReferences
         "10.1021/ac00205a007");
 
     /// <summary>
-    /// R2R and GR2R share one list; any method not matched here, including values added to the enum
+    /// The two GR2R methods share one list; any method not matched here, including values added to the enum
     /// later, falls through to no references.
     /// </summary>
     public static IReadOnlyList<PaperReference> ForDenoise(DenoiseMethod method) => method switch
     {
-        DenoiseMethod.R2R or DenoiseMethod.GR2R =>
+        DenoiseMethod.Gr2rTrained or DenoiseMethod.Gr2rSelfTrained =>
         [
             new PaperReference(
                 "Pang, Zheng, Quan & Ji (2021), Recorrupted-to-Recorrupted: Unsupervised Deep Learning for Image Denoising, " +
@@ -56,7 +56,7 @@ internal static class ProcessingReferences
                 "Self-Supervised Learning Beyond Gaussian Noise, arXiv:2412.04648",
                 "10.48550/arXiv.2412.04648"),
         ],
-        DenoiseMethod.WaveletUniversal =>
+        DenoiseMethod.Wavelet =>
         [
             new PaperReference(
                 "Donoho & Johnstone (1994), Ideal spatial adaptation by wavelet shrinkage, " +
@@ -83,17 +83,17 @@ internal static class ProcessingReferences
                 "J. Sci. Instrum. 25(7), 254–255",
                 "10.1088/0950-7671/25/7/125"),
         ],
-        KStripMethod.PenalizedLikelihood => [DeRooi2014],
+        KStripMethod.Pclm => [DeRooi2014],
         _ => None,
     };
 
     /// <summary>
     /// Each entry pairs the method's own paper with the smoother or algorithm it builds on, e.g.
-    /// airPLS with the Whittaker smoother.
+    /// arPLS with the Whittaker smoother.
     /// </summary>
     public static IReadOnlyList<PaperReference> ForBackground(BackgroundMethod method) => method switch
     {
-        BackgroundMethod.AirPls =>
+        BackgroundMethod.Arpls =>
         [
             new PaperReference(
                 "Baek, Park, Ahn & Choo (2015), Baseline correction using asymmetrically reweighted penalized least squares smoothing, " +
@@ -114,14 +114,14 @@ internal static class ProcessingReferences
                 "γ-ray spectra, Nucl. Instrum. Methods A 401(1), 113–132",
                 "10.1016/S0168-9002(97)01023-1"),
         ],
-        BackgroundMethod.ModifiedPolynomial =>
+        BackgroundMethod.Polynomial =>
         [
             new PaperReference(
                 "Lieber & Mahadevan-Jansen (2003), Automated Method for Subtraction of Fluorescence from Biological Raman Spectra " +
                 "(ModPoly), Appl. Spectrosc. 57(11), 1363–1367",
                 "10.1366/000370203322554518"),
         ],
-        BackgroundMethod.TotalScattering =>
+        BackgroundMethod.Pdf =>
         [
             new PaperReference(
                 "Egami & Billinge (2012), Structure of Complex Materials, ch. 1 of Underneath the Bragg Peaks: " +
@@ -137,7 +137,7 @@ internal static class ProcessingReferences
     /// </summary>
     public static IReadOnlyList<PaperReference> ForPeakDetection(PeakDetectionMethod method) => method switch
     {
-        PeakDetectionMethod.Cwt =>
+        PeakDetectionMethod.Wavelet =>
         [
             new PaperReference(
                 "Gregoire, Dale & van Dover (2011), A wavelet transform algorithm for peak detection and application to powder " +
@@ -148,7 +148,7 @@ internal static class ProcessingReferences
                 "transform-based pattern matching, Bioinformatics 22(17), 2059–2065",
                 "10.1093/bioinformatics/btl355"),
         ],
-        PeakDetectionMethod.SecondDifferential =>
+        PeakDetectionMethod.Derivative =>
         [
             new PaperReference(
                 "Huang (1988), Precision Peak Determination in X-ray Powder Diffraction, Aust. J. Phys. 41(2), 201–212",
@@ -163,8 +163,8 @@ internal static class ProcessingReferences
     /// Only the pseudo-Voigt profile model carries citations; every other profile model yields an
     /// empty list.
     /// </summary>
-    public static IReadOnlyList<PaperReference> ForProfileFit(Pelrenia.SearchMatch.Contracts.ProfileFitProfileModel model) =>
-        model == Pelrenia.SearchMatch.Contracts.ProfileFitProfileModel.PseudoVoigt
+    public static IReadOnlyList<PaperReference> ForProfileFit(global::Pelrenia.SearchMatch.Contracts.ProfileFitProfileModel model) =>
+        model == global::Pelrenia.SearchMatch.Contracts.ProfileFitProfileModel.PseudoVoigt
             ? [
                 new PaperReference(
                     "Pawley (1981), Unit-cell refinement from powder diffraction scans, J. Appl. Cryst. 14(6), 357–361",

@@ -1,5 +1,5 @@
 using BaseLibrary.Numbers;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 

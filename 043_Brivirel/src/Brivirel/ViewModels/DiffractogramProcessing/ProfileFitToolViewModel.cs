@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using EvroMex;
@@ -10,7 +11,7 @@ using Brivirel.ViewModels.Base;
 using ReactiveUI;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
@@ -62,7 +63,7 @@ public sealed partial class ProfileFitToolViewModel : ViewModelBase
 
         Modes = [
             new ProfileFitModeItem(ProfileFitMode.AutoRefinement, "Auto Refinement"),
-            new ProfileFitModeItem(ProfileFitMode.MyOwnProfileFit, "My Own Profile Fit")
+            new ProfileFitModeItem(ProfileFitMode.CustomScript, "My Own Profile Fit")
         ];
 
         SelectedMode = Modes[0];
@@ -72,8 +73,8 @@ public sealed partial class ProfileFitToolViewModel : ViewModelBase
         this.WhenAnyValue(x => x.SelectedMode)
             .Subscribe(m =>
             {
-                IsAutoRefinement = m is null || m.Mode != ProfileFitMode.MyOwnProfileFit;
-                IsCustomMode = m is not null && m.Mode == ProfileFitMode.MyOwnProfileFit;
+                IsAutoRefinement = m is null || m.Mode != ProfileFitMode.CustomScript;
+                IsCustomMode = m is not null && m.Mode == ProfileFitMode.CustomScript;
             });
 
         Models = [
@@ -94,8 +95,8 @@ public sealed partial class ProfileFitToolViewModel : ViewModelBase
             .Subscribe(m => IsPerReflection = m is not null && m.Shape == ProfileFitProfileShape.PerReflection);
 
         AsymmetryModels = [
-            new ProfileFitAsymmetryItem(ProfileFitAsymmetryModel.Off, "None"),
-            new ProfileFitAsymmetryItem(ProfileFitAsymmetryModel.SplitBase, "Split (faster)"),
+            new ProfileFitAsymmetryItem(ProfileFitAsymmetryModel.None, "None"),
+            new ProfileFitAsymmetryItem(ProfileFitAsymmetryModel.Split, "Split (faster)"),
             new ProfileFitAsymmetryItem(ProfileFitAsymmetryModel.Circle, "Circle (more precise)"),
         ];
         SelectedAsymmetryModel = AsymmetryModels[0];
@@ -120,7 +121,7 @@ public sealed partial class ProfileFitToolViewModel : ViewModelBase
                 host.RunAsync();
         }, canRun);
 
-        StepCommand = ReactiveCommand.Create(() => host.StepAsync(), canStep);
+        StepCommand = ReactiveCommand.Create(() => { host.StepAsync(); }, canStep);
 
         // In custom mode the disabled reason is replaced, since applying always uses the auto
         // refinement fit, never the custom script.
@@ -240,7 +241,7 @@ public sealed partial class ProfileFitToolViewModel : ViewModelBase
         {
             Profile = SelectedModel?.Model ?? ProfileFitProfileModel.PseudoVoigt,
             ProfileShape = SelectedShapeModel?.Shape ?? ProfileFitProfileShape.SharedCaglioti,
-            Asymmetry = SelectedAsymmetryModel?.Model ?? ProfileFitAsymmetryModel.Off,
+            Asymmetry = SelectedAsymmetryModel?.Model ?? ProfileFitAsymmetryModel.None,
             BackgroundOrder = Math.Max(0, (int)Math.Round(BackgroundOrder)),
             Cycles = Math.Max(1, (int)Math.Round(Cycles)),
             RefinePositions = RefinePositions,

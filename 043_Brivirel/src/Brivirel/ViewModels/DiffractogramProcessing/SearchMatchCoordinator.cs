@@ -15,7 +15,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing;
 
 public sealed class SearchMatchCoordinator
 {
-    private readonly Pelrenia.SearchMatch.IProfileFitService profileFitService;
+    private readonly global::Pelrenia.SearchMatch.IProfileFitService profileFitService;
     private readonly ISearchMatchService searchMatchService;
     private readonly PhaseStructureResolver phaseStructures;
     private readonly PhaseScaleEstimator phaseScale;
@@ -55,7 +55,7 @@ public sealed class SearchMatchCoordinator
     internal double[] EtaCoef { get; set; }
 
     public SearchMatchCoordinator(
-        Pelrenia.SearchMatch.IProfileFitService profileFitService,
+        global::Pelrenia.SearchMatch.IProfileFitService profileFitService,
         ISearchMatchService searchMatchService,
         PhaseStructureResolver phaseStructures,
         PhaseScaleEstimator phaseScale,
@@ -268,7 +268,7 @@ public sealed class SearchMatchCoordinator
                 // that height is turned back into a pseudo-Voigt area for the search list.
                 residual = Math.Max(0d, PeakLineGeometry.NearestSampleValue(x, residualKα1, t));
                 area = hasFwhm
-                    ? Pelrenia.Math.DiffractionMethods.psVoigtAreaFromHeight(residual, fwhm, eta)
+                    ? global::Pelrenia.Math.DiffractionMethods.psVoigtAreaFromHeight(residual, fwhm, eta)
                     : residual;
             }
             else
@@ -277,7 +277,7 @@ public sealed class SearchMatchCoordinator
                 // With no residual, the stored value is treated as an area and turned into a
                 // height through the pseudo-Voigt height per unit area at this FWHM and eta.
                 // Without a usable FWHM, the value is used unchanged as the height.
-                residual = hasFwhm ? peakHeight * Pelrenia.Math.DiffractionMethods.psVoigtPeakHeight(fwhm, eta) : peakHeight;
+                residual = hasFwhm ? peakHeight * global::Pelrenia.Math.DiffractionMethods.psVoigtPeakHeight(fwhm, eta) : peakHeight;
             }
             px[j] = t;
             ph[j] = residual;
@@ -470,7 +470,7 @@ public sealed class SearchMatchCoordinator
         var profileLine = RefinedProfileLine ?? profileLine0;
         var backgroundLine = RefinedBackgroundLine ?? backgroundLine0;
 
-        var textServices = new Pelrenia.Objects.PelreniaTextServices();
+        var textServices = new global::Pelrenia.Objects.PelreniaTextServices();
         dbPaths.EnsureMyCrystals();
         var phaseBlocks = new List<SearchMatchPhaseScriptBuilder.PhaseBlock>(chosen.Count);
         // The estimates run against a private copy of the measured intensities. Each phase's
@@ -482,7 +482,7 @@ public sealed class SearchMatchCoordinator
         var imported = 0;
         var fallback = new List<(string Name, int EntryId, string Reason)>();
         var downloadFailed = false;
-        var declared = new List<Pelrenia.Analysis.DeclaredPhase>(chosen.Count);
+        var declared = new List<global::Pelrenia.Analysis.DeclaredPhase>(chosen.Count);
         foreach (var phase in chosen)
         {
             ct.ThrowIfCancellationRequested();
@@ -510,7 +510,7 @@ public sealed class SearchMatchCoordinator
                 }
             }
 
-            var saved = Pelrenia.CIF.CifMethods.WriteCellSin(crystal, true);
+            var saved = global::Pelrenia.CIF.CifMethods.WriteCellSin(crystal, true);
             if (string.IsNullOrWhiteSpace(saved))
             {
                 skipped++;
@@ -538,12 +538,12 @@ public sealed class SearchMatchCoordinator
             {
                 Notice = structure.FallbackReason is null
                     ? null
-                    : Pelrenia.SearchMatch.CodFallbackNotice.InscriptionComment(phaseName, phase.EntryId, structure.FallbackReason),
+                    : global::Pelrenia.SearchMatch.CodFallbackNotice.InscriptionComment(phaseName, phase.EntryId, structure.FallbackReason),
             });
             if (structure.FallbackReason is not null)
             {
                 fallback.Add((phaseName, phase.EntryId, structure.FallbackReason));
-                if (structure.CifOutcome is { } outcome && Pelrenia.SearchMatch.CodCifDownloadMessage.IsNetwork(outcome)) downloadFailed = true;
+                if (structure.CifOutcome is { } outcome && global::Pelrenia.SearchMatch.CodCifDownloadMessage.IsNetwork(outcome)) downloadFailed = true;
             }
 
             declared.Add(SearchMatchDeclaredPhases.From(phase, phaseName, crystal));
@@ -639,9 +639,9 @@ public sealed class SearchMatchCoordinator
         };
     }
 
-    private Pelrenia.SearchMatch.Contracts.SearchMatchOptions SearchOptions()
+    private global::Pelrenia.SearchMatch.Contracts.SearchMatchOptions SearchOptions()
     {
-        return new Pelrenia.SearchMatch.Contracts.SearchMatchOptions
+        return new global::Pelrenia.SearchMatch.Contracts.SearchMatchOptions
         {
             RequiredPeakTopN = searchMatch.RequiredPeakTopN,
         };
@@ -704,7 +704,7 @@ public sealed class SearchMatchCoordinator
         var max = x.Length != 0 ? x[^1] : 180d;
         if (max < min) (min, max) = (max, min);
 
-        var lines = new List<IReadOnlyList<Pelrenia.SearchMatch.Contracts.SearchMatchLine>>(searchMatch.Chosen.Count);
+        var lines = new List<IReadOnlyList<global::Pelrenia.SearchMatch.Contracts.SearchMatchLine>>(searchMatch.Chosen.Count);
         foreach (var phase in searchMatch.Chosen) lines.Add(phase.Lines);
 
         return ChosenExplanationLine.Build(
@@ -860,7 +860,7 @@ public sealed class SearchMatchCoordinator
         /// <summary>
         /// The declared phases established by this build's chosen phases.
         /// </summary>
-        public IReadOnlyList<Pelrenia.Analysis.DeclaredPhase> Declared { get; init; } = Array.Empty<Pelrenia.Analysis.DeclaredPhase>();
+        public IReadOnlyList<global::Pelrenia.Analysis.DeclaredPhase> Declared { get; init; } = Array.Empty<global::Pelrenia.Analysis.DeclaredPhase>();
 
         /// <summary>
         /// The experimental .dat file name.

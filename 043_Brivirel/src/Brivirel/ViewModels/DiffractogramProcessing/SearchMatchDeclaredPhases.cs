@@ -4,18 +4,18 @@ using Brivirel.Business.DiffractogramProcessing;
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
 /// <summary>
-/// The phase declarations the phase-informed Search Match pass needs (Pelrenia.Analysis's
+/// The phase declarations the phase-informed Search Match pass needs (global::Pelrenia.Analysis's
 /// <see cref="Pelrenia.Analysis.DeclaredPhase"/>), built from a chosen phase: its formula and Z
 /// from the loaded crystal.
 /// </summary>
 internal static class SearchMatchDeclaredPhases
 {
     /// <summary>The declaration for one phase; <paramref name="label"/> is the view's phase label.</summary>
-    internal static Pelrenia.Analysis.DeclaredPhase From(Models.DiffractogramProcessing.SearchMatchPhase phase, string label, Pelrenia.CIF.DBCrystal crystal)
+    internal static global::Pelrenia.Analysis.DeclaredPhase From(Models.DiffractogramProcessing.SearchMatchPhase phase, string label, global::Pelrenia.CIF.DBCrystal crystal)
     {
         // A crystal with no crystallographic data declares Z as 0.
         var z = crystal.DBCrystallographic?.Z ?? 0;
-        return new Pelrenia.Analysis.DeclaredPhase(label, crystal.ChemicalFormula, z, Source(phase));
+        return new global::Pelrenia.Analysis.DeclaredPhase(label, crystal.ChemicalFormula, z, Source(phase));
     }
 
     /// <summary>

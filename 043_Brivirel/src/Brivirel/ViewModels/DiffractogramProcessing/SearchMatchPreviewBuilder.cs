@@ -7,9 +7,9 @@ using System.Threading.Tasks;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
 using Brivirel.Business.DiffractogramProcessing;
-using Pelrenia.SearchMatch;
-using Pelrenia.SearchMatch.Contracts;
-using Pelrenia.Math;
+using global::Pelrenia.SearchMatch;
+using global::Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.Math;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 

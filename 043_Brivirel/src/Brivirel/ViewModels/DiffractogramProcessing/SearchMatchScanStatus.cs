@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 using BaseLibrary;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;

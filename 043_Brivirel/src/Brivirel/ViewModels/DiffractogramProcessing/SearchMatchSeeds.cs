@@ -5,9 +5,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Brivirel.Business.DiffractogramProcessing;
 using Brivirel.Models.DiffractogramProcessing;
-using Pelrenia.Math;
-using Pelrenia.SearchMatch;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.Math;
+using global::Pelrenia.SearchMatch;
+using global::Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
@@ -14,16 +15,16 @@ using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Library;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Pelrenia.Math;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.Math;
+using global::Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
 public sealed partial class SearchMatchToolViewModel : ViewModelBase, IDisposable
 {
     private readonly ISearchMatchToolHost host;
-    private readonly global::ReactiveUI.Binding.Reactive.ObservableAsPropertyHelper<bool> structureTogglesEnabled;
-    private readonly global::ReactiveUI.Binding.Reactive.ObservableAsPropertyHelper<bool> thresholdEnabled;
+    private readonly global::ReactiveUI.Binding.ObservableAsPropertyHelper<bool> structureTogglesEnabled;
+    private readonly global::ReactiveUI.Binding.ObservableAsPropertyHelper<bool> thresholdEnabled;
     private bool suspendRequiredChanged;
 
     [Reactive] private double structureFactorThreshold = 0.05;
@@ -94,10 +95,10 @@ public sealed partial class SearchMatchToolViewModel : ViewModelBase, IDisposabl
         // default is the second item, the Rietveld with the peak threshold.
         FitModes = new[]
         {
-            new SearchMatchFitModeItem(SearchMatchFitMode.RIETVELD, "Rietveld", true),
-            new SearchMatchFitModeItem(SearchMatchFitMode.PROFILE_WITH_QUALITY_FUNCTION, "Rietveld (peak threshold)", true),
-            new SearchMatchFitModeItem(SearchMatchFitMode.PROFILE_SEARCH, "Profile fit (only Scale)", true),
-            new SearchMatchFitModeItem(SearchMatchFitMode.PEAK_EXTRACTION_AND_MATCH, "Peak height match (no refine)", true),
+            new SearchMatchFitModeItem(SearchMatchFitMode.RietveldComplete, "Rietveld", true),
+            new SearchMatchFitModeItem(SearchMatchFitMode.RietveldThresholdPeaks, "Rietveld (peak threshold)", true),
+            new SearchMatchFitModeItem(SearchMatchFitMode.ProfileFitOnlyScale, "Profile fit (only Scale)", true),
+            new SearchMatchFitModeItem(SearchMatchFitMode.PeakHeightMatch, "Peak height match (no refine)", true),
         };
         // Index 1 is the peak-threshold Rietveld; RestoreDefaults uses the same index, so both
         // must change together.
@@ -121,13 +122,13 @@ public sealed partial class SearchMatchToolViewModel : ViewModelBase, IDisposabl
         // Lattice and Uiso refinement only make sense for the two Rietveld modes; other modes
         // refine no structure.
         structureTogglesEnabled = this.WhenAnyValue(x => x.SelectedFitMode)
-            .Select(m => m?.Mode is SearchMatchFitMode.RIETVELD or SearchMatchFitMode.PROFILE_WITH_QUALITY_FUNCTION)
+            .Select(m => m?.Mode is SearchMatchFitMode.RietveldComplete or SearchMatchFitMode.RietveldThresholdPeaks)
             .ToProperty(this, x => x.StructureTogglesEnabled);
         thresholdEnabled = this.WhenAnyValue(x => x.SelectedFitMode)
             .Select(m => m?.Mode is
-                SearchMatchFitMode.PROFILE_WITH_QUALITY_FUNCTION
-                or SearchMatchFitMode.PROFILE_SEARCH
-                or SearchMatchFitMode.PEAK_EXTRACTION_AND_MATCH)
+                SearchMatchFitMode.RietveldThresholdPeaks
+                or SearchMatchFitMode.ProfileFitOnlyScale
+                or SearchMatchFitMode.PeakHeightMatch)
             .ToProperty(this, x => x.ThresholdEnabled);
     }
 
@@ -268,7 +269,7 @@ public sealed partial class SearchMatchToolViewModel : ViewModelBase, IDisposabl
         {
             foreach (SearchMatchLine line in phase.Lines)
             {
-                double tt = Pelrenia.Math.DiffractionMethods.Calcule2ThetaBragg(line.D, lambda);
+                double tt = global::Pelrenia.Math.DiffractionMethods.Calcule2ThetaBragg(line.D, lambda);
                 // A line whose d cannot be reached at this wavelength gives NaN and would never
                 // match a peak, so it is left out.
                 if (!double.IsNaN(tt))
@@ -404,7 +405,7 @@ public sealed partial class SearchMatchToolViewModel : ViewModelBase, IDisposabl
 
     /// <summary>The lattice d of a two-theta position at the current wavelength.</summary>
     private double DOf(double twoTheta) =>
-        Pelrenia.Math.DiffractionMethods.CalculeDBragg(twoTheta, PeakLambda);
+        global::Pelrenia.Math.DiffractionMethods.CalculeDBragg(twoTheta, PeakLambda);
 
     public void SetCandidates(IReadOnlyList<SearchMatchPhase>? phases)
     {

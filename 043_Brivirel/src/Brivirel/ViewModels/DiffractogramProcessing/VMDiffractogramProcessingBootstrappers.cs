@@ -1,9 +1,9 @@
 using BaseLibrary.DependencyInjection;
 using Brivirel.Business.DiffractogramProcessing;
 using Brivirel.Models.Basic;
-using Pelrenia.Services;
-using Pelrenia.SearchMatch;
-using Pelrenia.Telchar;
+using global::Pelrenia.Services;
+using global::Pelrenia.SearchMatch;
+using global::Pelrenia.Telchar;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
