@@ -10,20 +10,13 @@ using Brivirel.Business.DiffractogramProcessing;
 using Brivirel.Models.Crystals;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.ViewModels.Base;
-using Brivirel.ViewModels.Tools;
-using CrystalStructure = Brivirel.Models.Crystals.CrystalStructure;
 using global::Pelrenia.Analysis;
 using global::Pelrenia.Results;
 using global::Pelrenia.SearchMatch;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
-public sealed partial class DiffractogramProcessingViewModel(
-	ICrystalsServices crystals,
-	IDiffractogramProcessingServices processing,
-	ICodToCifConversionService codToCifConversion,
-	ICodCrystalsServices codCrystals,
-	ICodFileService codFileService)
+public sealed partial class DiffractogramProcessingViewModel
     : ViewModelPageBase,
       ISearchMatchHost,
       IProcessingSeriesHost,

@@ -30,7 +30,6 @@ using ReactiveUI;
 using ReactiveUI;
 using BaseLibrary.Collections;
 using global::Pelrenia.Objects.Crystallography;
-using Telchar_Object = Pelrenia.Telchar.Telchar_Object;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Library;
 using ReactiveUI.Binding;

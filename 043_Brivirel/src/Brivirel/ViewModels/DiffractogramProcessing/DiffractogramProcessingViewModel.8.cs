@@ -229,7 +229,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     string ISearchMatchHost.ChebyshevFunction => Background.ChebyshevFunction;
 
-    void ISearchMatchHost.SetPeaks(IReadOnlyList<(double Position, double Intensity, double Fwhm)> peaks) => SearchMatch.SetPeaks(peaks);
+    void ISearchMatchHost.SetPeaks(IReadOnlyList<(double angle, double intensity, double width)> peaks) => SearchMatch.SetPeaks(peaks);
 
     void ISearchMatchHost.ClearPreview() => ClearPreview();
 
@@ -257,7 +257,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     bool IChartAxesHost.IsSearchMatchMode => SearchMatchMode.IsSearchMatchMode;
 
-    IEnumerable<(double[] X, double[] Y)> IChartAxesHost.VisibleCurves() => VisibleCurvesForAutoY();
+    IEnumerable<(double[] x, double[] y)> IChartAxesHost.VisibleCurves() => VisibleCurvesForAutoY();
 
     double[]? IChartAxesHost.SharedRangeX => SelectedFileWithPeaks()?.X;
 
@@ -277,7 +277,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     PeakDetectionRequest ISearchMatchSeedSource.PeakRequest() => PeakDetection.ToRequest();
 
-    IReadOnlyList<(double Position, double Intensity, double Fwhm)> ISearchMatchSeedSource.SearchMatchPeaks()
+    IReadOnlyList<(double angle, double intensity, double width)>? ISearchMatchSeedSource.SearchMatchPeaks()
         => [.. SearchMatch.Peaks.Select(p => (p.Position, p.Intensity, p.Fwhm))];
 
     ProfileFitRequest ISearchMatchSeedSource.ProfileRequest()

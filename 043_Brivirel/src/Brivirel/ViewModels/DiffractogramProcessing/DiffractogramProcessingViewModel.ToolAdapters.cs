@@ -1,5 +1,4 @@
 using Brivirel.Models.DiffractogramProcessing;
-using Brivirel.ViewModels.Tools;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 

@@ -58,10 +58,8 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
     private readonly ProcessingPersistenceService persistence;
     private readonly CompositeDisposable persistenceDisposables = [];
     private readonly CompositeDisposable itemSubscriptions = [];
-    private string? loadedFolder;
     private bool isLoading;
     private bool isResetRevalidating;
-    private bool isVisible;
     private int colorCounter;
     /// <summary>
     /// Each long-running operation owns its own token source, so cancelling denoise, search-match
@@ -148,22 +146,6 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             : "processing";
     }
 
-    public ObservableCollection<DiffractogramProcessingFileViewModel> Files { get; }
-    public ChartSeriesViewModel Curves { get; }
-    public CustomBackgroundPointsViewModel BackgroundPoints { get; }
-    public PeakMarkersViewModel PeakMarkers { get; }
-    public SearchMatchModeViewModel SearchMatchMode { get; }
-    public ChartAxesViewModel Axes { get; }
-    public ChartFocusViewModel ChartFocus { get; }
-    public ChartExportViewModel ChartExport { get; }
-    public ChartExportViewModel PreviewChartExport { get; }
-    public DenoiseToolViewModel Denoise { get; }
-    public BackgroundToolViewModel Background { get; }
-    public KStripToolViewModel KStrip { get; }
-    public PeakDetectionToolViewModel PeakDetection { get; }
-    public ProfileFitToolViewModel ProfileFit { get; }
-    public SearchMatchToolViewModel SearchMatch { get; }
-    public InstrumentalToolViewModel Instrument { get; }
     /// <summary>
     /// The instrument panel counts as visible until the helper has been created, so bindings read
     /// before construction completes see true.
@@ -231,7 +213,6 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     public IPelreniaInscriptionWriter InscriptionWriter { get; set; }
     public IModelInsertionHost? ModelInsertion => modelInsertion;
-    public ApplyToModelViewModel ApplyInstrument { get; }
 
     private readonly ReactiveCommand<Unit, Unit> resetProcessingCommand;
     private IModelInsertionHost? modelInsertion;
