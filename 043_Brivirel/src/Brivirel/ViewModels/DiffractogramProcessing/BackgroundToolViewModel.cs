@@ -16,41 +16,6 @@ using System.Threading.Tasks;
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
 /// <summary>
-/// One background method, shown in the combo box together with its references.
-/// </summary>
-public sealed class BackgroundMethodItem
-{
-    public BackgroundMethodItem(BackgroundMethod method, string name, string description, IReadOnlyList<PaperReference> references)
-    {
-        Method = method;
-        Name = name;
-        Description = description;
-        References = references;
-    }
-
-    public BackgroundMethod Method { get; }
-
-    public string Name { get; }
-
-    public string Description { get; }
-
-    public IReadOnlyList<PaperReference> References { get; }
-}
-
-public sealed class CustomFunctionItem
-{
-    public CustomFunctionItem(CustomBackgroundFunction function, string name)
-    {
-        Function = function;
-        Name = name;
-    }
-
-    public CustomBackgroundFunction Function { get; }
-
-    public string Name { get; }
-}
-
-/// <summary>
 /// Background estimation workspace of the diffractogram processing module.
 /// </summary>
 public sealed partial class BackgroundToolViewModel : ViewModelBase

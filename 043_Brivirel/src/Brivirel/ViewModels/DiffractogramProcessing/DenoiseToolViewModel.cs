@@ -16,7 +16,7 @@ public sealed class DenoiseToolViewModel : ViewModelBase
     private readonly BehaviorSubject<DenoiseMethodItem?> _selectedMethodChanged;
     private readonly BehaviorSubject<bool> _sessionAvailable = new BehaviorSubject<bool>(false);
     private bool _embeddedAvailable;
-    private WaveletDenoiseFamily _family = WaveletDenoiseFamily.Coif;
+    private WaveletDenoiseFamily _family = WaveletDenoiseFamily.Coiflet;
     private int _order = 5;
     private DenoiseMethodItem? _selectedMethod;
     private int _gr2rMonteCarloSamples = 5;
@@ -323,7 +323,7 @@ public sealed class DenoiseToolViewModel : ViewModelBase
         SelectedMethod = Methods[3];
         // Family is set before Order so that 5 is clamped against the Coif range rather than the
         // previous family's range.
-        Family = WaveletDenoiseFamily.Coif;
+        Family = WaveletDenoiseFamily.Coiflet;
         Order = 5;
         Levels = 3;
         ThresholdMode = WaveletThresholdMode.Soft;

@@ -72,7 +72,7 @@ public sealed class EntryCardController
 		Requested = phase;
 		// Stays null when the store is absent or the lookup finds nothing.
 		CrystalInfoCardViewModel card = null;
-		if (phase.Source == SearchMatchSource.Local)
+		if (phase.Source == SearchMatchSource.MyCrystals)
 		{
 			// Fetch the complete record and build the card from it.
 			if (myCrystals is not null && await myCrystals.GetDBCrystalComplete(phase.EntryId).ConfigureAwait(false) is { } crystal)

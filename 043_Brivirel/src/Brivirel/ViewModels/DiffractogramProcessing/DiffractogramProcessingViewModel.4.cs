@@ -1,3 +1,4 @@
+using BaseLibrary;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -130,7 +131,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
          }
          catch(Exception ex)
          {
-            await SendException(ex, "Search Match", "The phase search failed.", internalToo: true);
+            await SendException(ex, "Search Match", "The phase search failed.", notifyUser: true);
             await uiThreadServices.RunOnUIThreadAsync(() =>
                   {
                      stepTracker.Failed(ProcessingStepKind.SearchMatch, "The phase search did not finish.");
@@ -217,7 +218,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
          {
             message += " Check the connection or try another network: on some Wi-Fi networks the COD server cannot be reached.";
          }
-         await uiThreadServices.RunOnUIThreadAsync(() => AddNotification(NotificationType.warning, message)).ConfigureAwait(false);
+         await uiThreadServices.RunOnUIThreadAsync(() => AddNotification(GOSMessageType.Warning, message)).ConfigureAwait(false);
       }
 
       /// <summary>Why instrument setup cannot run yet: an incomplete option set, or an incoherent one.</summary>
@@ -292,7 +293,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
             {
                await uiThreadServices.RunOnUIThreadAsync(() =>
                {
-                  AddNotification(NotificationType.warning,
+                  AddNotification(GOSMessageType.Warning,
                                   "No chosen phase has a complete crystal structure to write the model.");
                }).ConfigureAwait(false);
                return;
@@ -310,7 +311,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
                await RecordDeclaredPhasesAsync(activeWork, build.Declared).ConfigureAwait(false);
                await uiThreadServices.RunOnUIThreadAsync(() =>
                {
-                  AddNotification(NotificationType.success,
+                  AddNotification(GOSMessageType.Success,
                                   skipped > 0
                                      ? $"Model written to the work ({UiText.Count(phaseCount, "phase")}, {imported} imported to My Crystals; {skipped} skipped without structure)."
                                      : $"Model written to the work ({UiText.Count(phaseCount, "phase")}, {imported} imported to My Crystals).");
@@ -323,7 +324,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
                await CopyToClipBoard(clipboard).ConfigureAwait(false);
                await uiThreadServices.RunOnUIThreadAsync(() =>
                {
-                  AddNotification(NotificationType.success,
+                  AddNotification(GOSMessageType.Success,
                                   skipped > 0
                                      ? $"Model copied to the clipboard ({UiText.Count(phaseCount, "phase")}, {imported} imported to My Crystals; {skipped} skipped without structure)."
                                      : $"Model copied to the clipboard ({UiText.Count(phaseCount, "phase")}, {imported} imported to My Crystals).");
@@ -334,7 +335,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
          {
             await uiThreadServices.RunOnUIThreadAsync(() =>
             {
-               AddNotification(NotificationType.success, "Writing the model was cancelled.");
+               AddNotification(GOSMessageType.Success, "Writing the model was cancelled.");
             }).ConfigureAwait(false);
          }
          catch(Exception ex)

@@ -1,3 +1,4 @@
+using BaseLibrary;
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -121,7 +122,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         catch (Exception error)
         {
             await SendException(error, "Diffractogram Processing",
-                "Unable to reload the edited data files.", isReportToThePortal: true);
+                "Unable to reload the edited data files.", notifyUser: true);
         }
     }
 
@@ -259,7 +260,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         catch (Exception error)
         {
             await SendException(error, "Diffractogram Processing",
-                "Unable to load experimental data files.", isReportToThePortal: true);
+                "Unable to load experimental data files.", notifyUser: true);
         }
         finally
         {
@@ -448,7 +449,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         }
 
         // With no function chosen, the fit defaults to a spline.
-        var function = Background.SelectedCustomFunction?.Function ?? CustomBackgroundFunction.Spline;
+        var function = Background.SelectedCustomFunction?.Function ?? CustomBackgroundFunction.Chebyshev;
         var freeForm = function == CustomBackgroundFunction.FreeForm;
         if (freeForm && string.IsNullOrWhiteSpace(Background.CustomInscription))
         {
@@ -492,7 +493,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
                 Axes.ApplyAutoYZoom();
                 persistence.MarkSettingsDirty();
                 StatusText = "Custom background fit complete.";
-                AddNotification(NotificationLevel.Information,
+                AddNotification(GOSMessageType.Information,
                     freeForm ? "Custom model optimized."
                         : $"{function} fitted to {UiText.Count(pointCount, "background point")}.", true);
             }
@@ -508,13 +509,13 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         {
             stepTracker.Stopped(ProcessingStepKind.Background);
             StatusText = "Operation cancelled.";
-            AddNotification(NotificationLevel.Warning, "Operation cancelled.", true);
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.", true);
         }
         catch (Exception error)
         {
             stepTracker.Failed(ProcessingStepKind.Background, "The custom background fit did not run.");
             await SendException(error, "Custom background fit",
-                "Failed to fit the custom background function.", isReportToThePortal: true);
+                "Failed to fit the custom background function.", notifyUser: true);
         }
         finally
         {
@@ -537,7 +538,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var file = Files.FirstOrDefault(x => x.IsSelected);
         if (file is null)
         {
-            AddNotification(NotificationLevel.Warning, "Select an experimental data file first.", true);
+            AddNotification(GOSMessageType.Warning, "Select an experimental data file first.", true);
             return;
         }
 
@@ -575,18 +576,18 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             Axes.ApplyAutoYZoom();
             persistence.MarkSettingsDirty();
             StatusText = "Auto background points detected.";
-            AddNotification(NotificationLevel.Information,
+            AddNotification(GOSMessageType.Information,
                 "Detected " + UiText.Count(count, "equally spaced background point") + " from the arPLS baseline.", true);
         }
         catch (OperationCanceledException)
         {
             StatusText = "Operation cancelled.";
-            AddNotification(NotificationLevel.Warning, "Operation cancelled.", true);
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.", true);
         }
         catch (Exception error)
         {
             await SendException(error, "Auto background points",
-                "Failed to detect background points.", isReportToThePortal: true);
+                "Failed to detect background points.", notifyUser: true);
         }
         finally
         {
@@ -683,7 +684,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         // number selected.
         var clearedCount = persistence.ClearStageAndDownstream(from);
         stepTracker.ClearFrom(StepOf(from));
-        AddNotification(NotificationLevel.Information,
+        AddNotification(GOSMessageType.Information,
             $"Cleared the {StageList(from)} results of {UiText.Count(clearedCount, "file")}.", true);
     }
 
@@ -751,23 +752,23 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         ApplyLoadedFiles(ReadDataFiles());
         await persistence.ResetToCleanStateAsync();
         stepTracker.ResetAll();
-        AddNotification(NotificationLevel.Information, "The work was reset to a clean initial state.", true);
+        AddNotification(GOSMessageType.Information, "The work was reset to a clean initial state.", true);
     }
 
     private Task RunSelectedDenoiseAsync()
     {
         // With no method chosen, the default is embedded GR2R, which needs an available model.
-        var method = Denoise.SelectedMethod?.Method ?? DenoiseMethod.Gr2r;
-        if (method == DenoiseMethod.Gr2r && !trainedDenoiseService.IsAvailable)
+        var method = Denoise.SelectedMethod?.Method ?? DenoiseMethod.Gr2rTrained;
+        if (method == DenoiseMethod.Gr2rTrained && !trainedDenoiseService.IsAvailable)
         {
-            AddNotification(NotificationLevel.Warning, "No embedded GR2R model is available.", true);
+            AddNotification(GOSMessageType.Warning, "No embedded GR2R model is available.", true);
             return Task.CompletedTask;
         }
 
         // The trained variant needs a model trained in this session, not the embedded one.
         if (method == DenoiseMethod.Gr2rTrained && !trainedDenoiseService.HasSessionModel)
         {
-            AddNotification(NotificationLevel.Warning, "Train a GR2R model on your data first.", true);
+            AddNotification(GOSMessageType.Warning, "Train a GR2R model on your data first.", true);
             return Task.CompletedTask;
         }
 
@@ -788,7 +789,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             .ToList();
         if (patterns.Count == 0)
         {
-            AddNotification(NotificationLevel.Warning, "Select at least one experimental data file to train on.", true);
+            AddNotification(GOSMessageType.Warning, "Select at least one experimental data file to train on.", true);
             return;
         }
 
@@ -815,20 +816,20 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             Denoise.TrainingStatus =
                 $"Trained on {UiText.Count(patterns.Count, "file")}, {UiText.Count(parameters.Epochs, "epoch")}, now used for GR2R denoise.";
             StatusText = "GR2R training complete.";
-            AddNotification(NotificationLevel.Information,
+            AddNotification(GOSMessageType.Information,
                 "GR2R model trained on " + UiText.Count(patterns.Count, "file") + "; now used for denoise.", true);
         }
         catch (OperationCanceledException)
         {
             StatusText = "Training cancelled.";
             Denoise.TrainingStatus = "Training cancelled.";
-            AddNotification(NotificationLevel.Warning, "GR2R training cancelled.", true);
+            AddNotification(GOSMessageType.Warning, "GR2R training cancelled.", true);
         }
         catch (Exception error)
         {
             Denoise.TrainingStatus = "Training failed.";
             await SendException(error, "GR2R training",
-                "Failed to train the GR2R model.", isReportToThePortal: true);
+                "Failed to train the GR2R model.", notifyUser: true);
         }
         finally
         {

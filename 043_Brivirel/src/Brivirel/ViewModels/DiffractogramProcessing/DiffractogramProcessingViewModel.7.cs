@@ -1,3 +1,4 @@
+using BaseLibrary;
 using System.Collections.Concurrent;
 using System.Reactive;
 using BaseLibrary.DependencyInjection;
@@ -103,7 +104,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         persistence.MarkResultsDirty();
         if (!peaksFound)
         {
-            AddNotification(NotificationTypeEnum.Warning, "Peak detection found no peaks to search-match.");
+            AddNotification(GOSMessageType.Warning, "Peak detection found no peaks to search-match.");
         }
 
         return peaksFound;
@@ -138,12 +139,12 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
     {
         // With no selected method the value falls back to 'Auto', so the availability check still
         // applies.
-        var method = Denoise.SelectedMethod?.Method ?? DenoiseMethod.Auto;
+        var method = Denoise.SelectedMethod?.Method ?? DenoiseMethod.Gr2rTrained;
         // The self-trained method is never recomputed from a parameter change. 'Auto' is skipped
         // while the trained service is unavailable, because it could otherwise settle on a
         // different method than the one that produced the stored data.
-        if (method == DenoiseMethod.GR2RTrained
-            || (method == DenoiseMethod.Auto && !trainedDenoiseService.IsAvailable))
+        if (method == DenoiseMethod.Gr2rSelfTrained
+            || (method == DenoiseMethod.Gr2rTrained && !trainedDenoiseService.IsAvailable))
         {
             return Task.CompletedTask;
         }
@@ -218,7 +219,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         if (string.IsNullOrWhiteSpace(workFolder))
         {
             AddNotification(
-                NotificationTypeEnum.Warning,
+                GOSMessageType.Warning,
                 "No active work folder. Open a data file first.");
             return;
         }
@@ -226,7 +227,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var script = ProfileFit.CustomScript ?? string.Empty;
         if (string.IsNullOrWhiteSpace(script))
         {
-            AddNotification(NotificationTypeEnum.Warning, "Paste a Profile Fit model first.");
+            AddNotification(GOSMessageType.Warning, "Paste a Profile Fit model first.");
             return;
         }
 
@@ -279,14 +280,14 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var selected = Files.Where(f => f.IsSelected).ToList();
         if (selected.Count == 0)
         {
-            AddNotification(NotificationTypeEnum.Warning, "Select at least one experimental data file to process.");
+            AddNotification(GOSMessageType.Warning, "Select at least one experimental data file to process.");
             return;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder for the profile fit.");
+            AddNotification(GOSMessageType.Warning, "No active work folder for the profile fit.");
             return;
         }
 
@@ -309,7 +310,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             if (result is null)
             {
                 stepTracker.Failed(ProcessingStepKind.ProfileFit, "No peaks to fit.");
-                AddNotification(NotificationTypeEnum.Warning, "No peaks to fit. Run peak detection first.");
+                AddNotification(GOSMessageType.Warning, "No peaks to fit. Run peak detection first.");
                 return;
             }
 
@@ -322,13 +323,13 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             if (result.HasErrors)
             {
                 AddNotification(
-                    NotificationTypeEnum.Warning,
+                    GOSMessageType.Warning,
                     $"Profile fit reported {UiText.Count(result.Errors.Count, "error")}.");
             }
             else
             {
                 AddNotification(
-                    NotificationTypeEnum.Info,
+                    GOSMessageType.Information,
                     $"Profile fit complete for {UiText.Count(selected.Count, "file")}.",
                     true);
             }
@@ -337,7 +338,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         {
             stepTracker.Stopped(ProcessingStepKind.ProfileFit);
             StatusText = "Operation cancelled.";
-            AddNotification(NotificationTypeEnum.Warning, "Operation cancelled.");
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.");
         }
         catch (Exception exception)
         {
@@ -367,7 +368,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             await CopyToClipBoard(built.Script);
             StatusText = "Model copied.";
             AddNotification(
-                NotificationTypeEnum.Info,
+                GOSMessageType.Information,
                 $"Model for {UiText.Count(built.PeakCount, "peak")} copied to the clipboard.");
         });
     }
@@ -381,14 +382,14 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var selected = Files.Where(f => f.IsSelected).ToList();
         if (selected.Count == 0)
         {
-            AddNotification(NotificationTypeEnum.Warning, "Select at least one experimental data file.");
+            AddNotification(GOSMessageType.Warning, "Select at least one experimental data file.");
             return null;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder for the model.");
+            AddNotification(GOSMessageType.Warning, "No active work folder for the model.");
             return null;
         }
 
@@ -405,7 +406,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             var built = await pipeline.BuildPeakInscriptionAsync(selected, workFolder, progress, token);
             if (built is null)
             {
-                AddNotification(NotificationTypeEnum.Warning, "No detected peaks to export. Run peak detection first.");
+                AddNotification(GOSMessageType.Warning, "No detected peaks to export. Run peak detection first.");
                 return null;
             }
 
@@ -415,7 +416,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         catch (OperationCanceledException)
         {
             StatusText = "Operation cancelled.";
-            AddNotification(NotificationTypeEnum.Warning, "Operation cancelled.");
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.");
             return null;
         }
         catch (Exception exception)
@@ -505,14 +506,14 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var file = SelectedWithBackground().FirstOrDefault();
         if (file is null)
         {
-            AddNotification(NotificationTypeEnum.Warning, "No extracted baseline. Run the Background tool first.");
+            AddNotification(GOSMessageType.Warning, "No extracted baseline. Run the Background tool first.");
             return false;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder for the BackgroundFile.");
+            AddNotification(GOSMessageType.Warning, "No active work folder for the BackgroundFile.");
             return false;
         }
 
@@ -641,21 +642,21 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var selected = SelectedWithBackground();
         if (selected.Count == 0)
         {
-            AddNotification(NotificationTypeEnum.Warning, "No extracted baseline to save. Run the Background tool first.");
+            AddNotification(GOSMessageType.Warning, "No extracted baseline to save. Run the Background tool first.");
             return;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder to save the baseline.");
+            AddNotification(GOSMessageType.Warning, "No active work folder to save the baseline.");
             return;
         }
 
         try
         {
             var saved = await pipeline.SaveBaselinesAsync(selected, workFolder);
-            AddNotification(NotificationTypeEnum.Info, $"Saved {UiText.Count(saved.Count, "baseline file")} to the work folder.");
+            AddNotification(GOSMessageType.Information, $"Saved {UiText.Count(saved.Count, "baseline file")} to the work folder.");
         }
         catch (Exception exception)
         {
@@ -669,14 +670,14 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var selected = SelectedWithBackground();
         if (selected.Count == 0)
         {
-            AddNotification(NotificationTypeEnum.Warning, "No extracted baseline. Run the Background tool first.");
+            AddNotification(GOSMessageType.Warning, "No extracted baseline. Run the Background tool first.");
             return;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder for the BackgroundFile.");
+            AddNotification(GOSMessageType.Warning, "No active work folder for the BackgroundFile.");
             return;
         }
 
@@ -687,7 +688,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             // The lines are joined with "\n" in the order the save returned the names. With no
             // names saved, an empty string is copied.
             await CopyToClipBoard(string.Join("\n", fileNames.Select(n => $"BackgroundFile \"{n}\"")));
-            AddNotification(NotificationTypeEnum.Info, $"{UiText.Count(fileNames.Count, "BackgroundFile line")} copied to the clipboard.");
+            AddNotification(GOSMessageType.Information, $"{UiText.Count(fileNames.Count, "BackgroundFile line")} copied to the clipboard.");
         }
         catch (Exception exception)
         {
@@ -707,14 +708,14 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var file = SelectedWithBackground().FirstOrDefault();
         if (file is null)
         {
-            AddNotification(NotificationTypeEnum.Warning, "No extracted baseline. Run the Background tool first.");
+            AddNotification(GOSMessageType.Warning, "No extracted baseline. Run the Background tool first.");
             return;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder for the Chebyshev fit.");
+            AddNotification(GOSMessageType.Warning, "No active work folder for the Chebyshev fit.");
             return;
         }
 
@@ -734,17 +735,17 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             if (result.Success && !string.IsNullOrWhiteSpace(result.Function))
             {
                 StatusText = "Chebyshev fit complete.";
-                AddNotification(NotificationTypeEnum.Info, "Chebyshev function fitted to the baseline.");
+                AddNotification(GOSMessageType.Information, "Chebyshev function fitted to the baseline.");
             }
             else
             {
-                AddNotification(NotificationTypeEnum.Warning, result.Message ?? "Chebyshev fit failed.");
+                AddNotification(GOSMessageType.Warning, result.Message ?? "Chebyshev fit failed.");
             }
         }
         catch (OperationCanceledException)
         {
             StatusText = "Operation cancelled.";
-            AddNotification(NotificationTypeEnum.Warning, "Operation cancelled.");
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.");
         }
         catch (Exception exception)
         {
@@ -763,7 +764,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         DenoiseMethod.Wavelet => "Wavelet denoise",
         DenoiseMethod.PenalizedLikelihood => "Penalized-likelihood denoise",
         DenoiseMethod.SavitzkyGolay => "Savitzky-Golay denoise",
-        DenoiseMethod.GR2RTrained => "GR2R (self-trained) denoise",
+        DenoiseMethod.Gr2rSelfTrained => "GR2R (self-trained) denoise",
         _ => "GR2R denoise",
     };
 }

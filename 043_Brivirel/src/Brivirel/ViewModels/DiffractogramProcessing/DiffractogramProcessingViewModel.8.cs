@@ -1,3 +1,4 @@
+using BaseLibrary;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -68,7 +69,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         // flag, the step tracker or the token source are touched, so nothing has to be unwound.
         if (selected.Count == 0)
         {
-            AddNotification(NotificationType.Warning, "Select at least one experimental data file to process.", autoDismiss: true);
+            AddNotification(GOSMessageType.Warning, "Select at least one experimental data file to process.", notifyUser: true);
             return PerFileRunOutcome.NothingSelected;
         }
 
@@ -118,7 +119,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
                     // A failure in one file is reported and counted but does not stop the
                     // remaining files; the run still ends with the "complete" notification.
                     failedFiles++;
-                    await SendException(ex, toolName, $"Failed to process {file.DisplayName}.", autoDismiss: true);
+                    await SendException(ex, toolName, $"Failed to process {file.DisplayName}.", notifyUser: true);
                     outcome = PerFileRunOutcome.CompletedWithFailures;
                 }
             }
@@ -135,7 +136,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             }
 
             StatusText = $"{toolName} complete.";
-            AddNotification(NotificationType.Information, $"{toolName} complete for {UiText.Count(selected.Count, "file")}.", autoDismiss: true);
+            AddNotification(GOSMessageType.Information, $"{toolName} complete for {UiText.Count(selected.Count, "file")}.", notifyUser: true);
         }
         catch (OperationCanceledException)
         {
@@ -143,7 +144,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             // from processOne; the lane is marked stopped rather than failed.
             stepTracker.Stopped(step);
             StatusText = "Operation cancelled.";
-            AddNotification(NotificationType.Warning, "Operation cancelled.", autoDismiss: true);
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.", notifyUser: true);
             outcome = PerFileRunOutcome.Cancelled;
         }
         finally
@@ -472,7 +473,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         {
             // The returned task is not awaited, so only exceptions thrown synchronously while
             // starting the report are swallowed here.
-            SendException(ex, "Write model", "Unable to write the model.", autoDismiss: true);
+            SendException(ex, "Write model", "Unable to write the model.", notifyUser: true);
         }
         catch
         {
@@ -483,7 +484,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
     {
         try
         {
-            SendException(ex, "Search Match", "Unable to enter the Search Match mode.", autoDismiss: true);
+            SendException(ex, "Search Match", "Unable to enter the Search Match mode.", notifyUser: true);
         }
         catch
         {
@@ -494,7 +495,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
     {
         try
         {
-            SendException(ex, "Apply to model", "Unable to apply the chosen phases to the model.", autoDismiss: true);
+            SendException(ex, "Apply to model", "Unable to apply the chosen phases to the model.", notifyUser: true);
         }
         catch
         {

@@ -1,3 +1,4 @@
+using BaseLibrary;
 using _Basic = Brivirel.Models.Basic;
 using _Files = Brivirel.Models.Files;
 using _COD = Brivirel.Models.COD;
@@ -23,7 +24,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
 		{
 			try
 			{
-				SendException(ex, "Apply to model", "Unable to apply the result to the model.", isImportantNotification: true);
+				SendException(ex, "Apply to model", "Unable to apply the result to the model.", notifyUser: true);
 			}
 			catch
 			{
@@ -94,11 +95,11 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
 		}
 		private void _OnNothingImported()
 		{
-			AddNotification(NotificationType.Warning, "No chosen phase has a complete crystal structure, so nothing was applied to the model.", true);
+			AddNotification(GOSMessageType.Warning, "No chosen phase has a complete crystal structure, so nothing was applied to the model.", true);
 		}
 		private void _OnApplyCancelled()
 		{
-			AddNotification(NotificationType.Info, "Applying the phases to the model was cancelled.", true);
+			AddNotification(GOSMessageType.Information, "Applying the phases to the model was cancelled.", true);
 		}
 		/// <summary>
 		/// Clears both flags together so the screen never stays busy after writing ends.

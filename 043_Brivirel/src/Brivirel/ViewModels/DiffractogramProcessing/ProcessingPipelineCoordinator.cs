@@ -728,7 +728,7 @@ public sealed class ProcessingPipelineCoordinator
 
         // The wavelet method reports FWHMs with its peaks; for every other method they are
         // estimated here.
-        if (request.Method != PeakDetectionMethod.WaveletTransform && n > 0)
+        if (request.Method != PeakDetectionMethod.Wavelet && n > 0)
         {
             // Estimated widths replace the detector's values entirely for non-wavelet methods.
             // With zero peaks the call is skipped.
@@ -905,7 +905,7 @@ public sealed class ProcessingPipelineCoordinator
     {
         switch (method)
         {
-            case DenoiseMethod.L0:
+            case DenoiseMethod.Wavelet:
             {
                 var r = await denoiseService.DenoiseAsync(
                     f.X, f.Y, f.DisplayName, denoise.ToRequest(), progress, ct);
@@ -925,7 +925,7 @@ public sealed class ProcessingPipelineCoordinator
                     denoise.SavitzkyGolayPolynomialOrder, progress, ct);
                 return r.Y;
             }
-            case DenoiseMethod.Gr2rTrainedCustom:
+            case DenoiseMethod.Gr2rSelfTrained:
             {
                 // The custom GR2R model must have been trained in this session first. Otherwise
                 // the run stops with a message telling the user what to do.

@@ -499,7 +499,7 @@ public sealed class SearchMatchCoordinator
             PhaseStructureResolver.SetUisoAll(crystal.DBCrystallographic, 0.01);
 
             // Imports the structure into the user's crystal database unless it came from there.
-            if (myCrystals is not null && phase.Source != SearchMatchSource.MyEntries)
+            if (myCrystals is not null && phase.Source != SearchMatchSource.MyCrystals)
             {
                 // An import failure is reported but does not stop the build. The phase is still
                 // added to the script.
