@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 
@@ -97,7 +98,7 @@ public sealed partial class BackgroundToolViewModel : ViewModelBase
             }
         }, canRun);
 
-        StepCommand = ReactiveCommand.Create(() => host.StepAsync(), canRunIdle);
+        StepCommand = ReactiveCommand.Create(() => { host.StepAsync(); }, canRunIdle);
 
         // Only offered once a baseline has been extracted (any method).
         SaveBaselineCommand = ReactiveCommand.CreateFromTask(() => host.SaveBaselineAsync(), canUseBaseline);

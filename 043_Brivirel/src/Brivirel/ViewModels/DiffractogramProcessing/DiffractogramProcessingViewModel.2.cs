@@ -142,6 +142,6 @@ public sealed partial class DiffractogramProcessingViewModel
         // flag.
         var hasMatches = SearchMatch.Candidates.Count > 0 || SearchMatch.Chosen.Count > 0;
 
-        stepTracker.MarkLoaded(hasDenoised, hasBackground, hasKStripped, hasPeaks, hasFit, hasMatches);
+        stepTracker.MarkLoaded([hasDenoised, hasBackground, hasKStripped, hasPeaks, hasFit, hasMatches]);
     }
 }

@@ -74,7 +74,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
 
             // Any answer other than an explicit "Search anyway", including closing the dialog,
             // cancels the search.
-            if(question != null && await NamedConfirmDialog(question, b1: "Search anyway", b2: "Cancel") != true)
+            if(question != null && await NamedConfirmDialog(question, confirm: "Search anyway", keep: "Cancel") != true)
             {
                await uiThreadServices.RunOnUIThreadAsync(() => SearchMatch.StatusText = "Search canceled.");
                return;
@@ -255,9 +255,9 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
             ? false
             : await ThreeChoiceDialog(
                "The model of this work (Workfile.sin) will be replaced by the generated model. Do you want to continue?",
-               b1: "Yes",
-               b2: "Only copy to clipboard",
-               b3: "Cancel");
+               primary: "Yes",
+               secondary: "Only copy to clipboard",
+               close: "Cancel");
 
          // null = dialog closed: nothing is written.
          if(writeToWork == null)

@@ -127,20 +127,20 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             ProcessingStepKind.Peaks,
             (file, progress, token) => pipeline.RunPeakDetectionAsync(
                 file, cascade: false, progress, token),
-            guard: file => file.HasPeaks);
+            include: file => file.HasPeaks);
     }
 
     // Recompute the denoising on the files that already carry denoised data, after a
     // denoise parameter change. The self-trained method is never re-run silently, and
-    // 'Auto' is left alone while the trained network is unavailable. Files without
+    // 'Gr2rTrained' is left alone while the trained network is unavailable. Files without
     // denoised data keep their raw signal — only the ones a denoise has already reached
     // are touched.
     private Task RecomputeSelectedDenoiseAsync()
     {
-        // With no selected method the value falls back to 'Auto', so the availability check still
+        // With no selected method the value falls back to 'Gr2rTrained', so the availability check still
         // applies.
         var method = Denoise.SelectedMethod?.Method ?? DenoiseMethod.Gr2rTrained;
-        // The self-trained method is never recomputed from a parameter change. 'Auto' is skipped
+        // The self-trained method is never recomputed from a parameter change. 'Gr2rTrained' is skipped
         // while the trained service is unavailable, because it could otherwise settle on a
         // different method than the one that produced the stored data.
         if (method == DenoiseMethod.Gr2rSelfTrained
@@ -159,7 +159,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             DenoiseToolName(method),
             ProcessingStepKind.Denoise,
             (file, progress, token) => pipeline.RunDenoiseAsync(file, method, progress, token),
-            guard: file => file.HasDenoised);
+            include: file => file.HasDenoised);
     }
 
     // Recompute the polynomial baseline on the files that already carry a fit. The
@@ -184,7 +184,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             "Background extraction",
             ProcessingStepKind.Background,
             (file, progress, token) => pipeline.RunBackgroundAsync(file, cascade: false, progress, token),
-            guard: file => file.HasBackground);
+            include: file => file.HasBackground);
     }
 
     // Recompute the Kα2 strip on the files that already carry a strip, without
@@ -203,7 +203,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             "Kα2 strip",
             ProcessingStepKind.KAlpha2,
             (file, progress, token) => pipeline.RunKStripAsync(file, cascade: false, progress, token),
-            guard: file => file.HasKStripped);
+            include: file => file.HasKStripped);
     }
 
     private Task RunSelectedProfileFitAsync() => ExecuteProfileFitAsync(cascade: true);

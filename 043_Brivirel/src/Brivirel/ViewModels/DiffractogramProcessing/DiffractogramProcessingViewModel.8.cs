@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
@@ -69,7 +70,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         // flag, the step tracker or the token source are touched, so nothing has to be unwound.
         if (selected.Count == 0)
         {
-            AddNotification(GOSMessageType.Warning, "Select at least one experimental data file to process.", notifyUser: true);
+            AddNotification(GOSMessageType.Warning, "Select at least one experimental data file to process.", showBallon: true);
             return PerFileRunOutcome.NothingSelected;
         }
 
@@ -136,7 +137,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             }
 
             StatusText = $"{toolName} complete.";
-            AddNotification(GOSMessageType.Information, $"{toolName} complete for {UiText.Count(selected.Count, "file")}.", notifyUser: true);
+            AddNotification(GOSMessageType.Information, $"{toolName} complete for {UiText.Count(selected.Count, "file")}.", showBallon: true);
         }
         catch (OperationCanceledException)
         {
@@ -144,7 +145,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             // from processOne; the lane is marked stopped rather than failed.
             stepTracker.Stopped(step);
             StatusText = "Operation cancelled.";
-            AddNotification(GOSMessageType.Warning, "Operation cancelled.", notifyUser: true);
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.", showBallon: true);
             outcome = PerFileRunOutcome.Cancelled;
         }
         finally

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -203,6 +204,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
     public bool PeakHeightFromData => PeakDetection.PeakHeightFromData;
 
     [Reactive] public partial bool IsWritingInscription { get; private set; }
+    public ReactiveCommand<Unit, Unit> CancelDenoiseCommand { get; }
     public ReactiveCommand<Unit, Unit> CancelInscriptionCommand { get; }
     public ReactiveCommand<Unit, Unit> ResetProcessingCommand { get; }
     public ReactiveCommand<Unit, Unit> ClearDenoiseCommand { get; }

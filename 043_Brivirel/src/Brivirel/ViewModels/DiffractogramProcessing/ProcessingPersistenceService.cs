@@ -283,7 +283,7 @@ public sealed class ProcessingPersistenceService : IDisposable
             GeometryLabel = instrument.SelectedGeometry?.Label,
             IncidentAngle = instrument.IncidentAngle,
 
-            DenoiseMethod = denoise.SelectedMethod?.Method ?? DenoiseMethod.NONE,
+            DenoiseMethod = denoise.SelectedMethod?.Method ?? DenoiseMethod.Gr2rTrained,
             WaveletFamily = denoise.Family,
             WaveletOrder = denoise.Order,
             WaveletLevels = denoise.Levels,

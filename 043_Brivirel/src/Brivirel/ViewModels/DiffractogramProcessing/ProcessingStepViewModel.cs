@@ -1,4 +1,5 @@
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Windows.Input;
 using Brivirel.ViewModels.Base;
 using ReactiveUI;

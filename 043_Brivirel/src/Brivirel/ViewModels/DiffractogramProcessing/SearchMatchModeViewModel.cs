@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System;
 using System.Threading.Tasks;
 using System.Reactive.Linq;
@@ -52,7 +53,7 @@ public sealed partial class SearchMatchModeViewModel : ViewModelBase
             writeable);
         this.CloseEntryCardCommand = ReactiveCommand.Create(() => this.ClearCard());
         // With no insertion host given, it is resolved on demand rather than at construction.
-        modelInsertion ??= () => ModelInsertionHostAccess.Resolve();
+        modelInsertion ??= () => ModelInsertionHostAccess.Resolve(null);
         var blocked = ModelInsertionHostAccess.BlockedReason(modelInsertion);
         var canInsert = ModelInsertionHostAccess.CanInsert(modelInsertion);
         // Apply needs the write gate plus an insertion host that can take the phases.
@@ -126,13 +127,13 @@ public sealed partial class SearchMatchModeViewModel : ViewModelBase
 
     [Reactive] public CrystalInfoCardViewModel EntryCard { get; private set; }
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> WritePelreniaInscriptionCommand { get; }
+    public ReactiveCommand<Unit, Unit> WritePelreniaInscriptionCommand { get; }
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> CloseEntryCardCommand { get; }
+    public ReactiveCommand<Unit, Unit> CloseEntryCardCommand { get; }
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> ToggleModeCommand { get; }
+    public ReactiveCommand<Unit, Unit> ToggleModeCommand { get; }
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> ApplyToModelCommand { get; }
+    public ReactiveCommand<Unit, Unit> ApplyToModelCommand { get; }
 
     /// <summary>
     /// Load the phase's entry and open its crystal-information card (COD or My Crystals).
