@@ -422,14 +422,14 @@ public sealed partial class InstrumentalToolViewModel : ViewModelBase
         var info = SelectedMonochromator?.Info;
         // A zero or negative d-spacing has no Bragg angle, so the method returns null instead of
         // dividing by it.
-        if (info is null || info.Value.D <= 0)
+        if (info is null || info.D <= 0)
         {
             return null;
         }
 
         // Bragg's law gives sin θ = λ / 2d. For example, λ = 1.5406 Å and d = 3.35 Å give sin θ ≈
         // 0.2299, θ ≈ 13.29°, and 2θ ≈ 26.58°.
-        var sinT = Lambda1 / (2 * info.Value.D);
+        var sinT = Lambda1 / (2 * info.D);
         // The negated comparison also rejects NaN. A value of 1 or more means the wavelength is
         // too long to be reflected by this plane.
         if (!(sinT > 0) || sinT >= 1)
