@@ -64,7 +64,7 @@ internal static class ChosenExplanationLine
         {
             // Indexes into experimental, so the unexplained indices must refer to the same list
             // passed to Explain.
-            double twoTheta = global::Pelrenia.Math.DiffractionMethods.Calcule2ThetaBraggOrNaN(experimental[i].D, lambda);
+            double twoTheta = global::Pelrenia.Math.DiffractionMethods.Calcule2ThetaBragg(experimental[i].D, lambda);
             shown.Add(twoTheta.ToString("F2", inv) + "°");
         }
         string list = string.Join(", ", shown);
