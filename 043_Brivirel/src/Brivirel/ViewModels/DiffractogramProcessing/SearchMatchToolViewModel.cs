@@ -156,7 +156,7 @@ public sealed partial class SearchMatchToolViewModel : ViewModelBase, IDisposabl
     [Reactive] public partial SearchMatchPhase? SelectedCandidate { get; set; }
     [Reactive] public partial SearchMatchPhase? SelectedChosen { get; set; }
 
-    [Reactive] public partial string ChosenExplanationText { get; private set; } =
+    [Reactive] public partial string ChosenExplanationText { get; internal set; } =
         "Choose phases from the candidates to see which observed peaks they explain.";
 
     public string ChosenExplanationTooltip =>
