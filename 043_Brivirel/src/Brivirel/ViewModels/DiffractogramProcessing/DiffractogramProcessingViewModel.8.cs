@@ -1,8 +1,10 @@
+using BaseLibrary;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
@@ -15,7 +17,7 @@ using Brivirel.ViewModels.Chart;
 using ReactiveUI;
 using ReactiveUI.Binding;
 using ReactiveUI;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 using SkiaSharp;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
@@ -68,7 +70,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         // flag, the step tracker or the token source are touched, so nothing has to be unwound.
         if (selected.Count == 0)
         {
-            AddNotification(NotificationType.Warning, "Select at least one experimental data file to process.", autoDismiss: true);
+            AddNotification(GOSMessageType.Warning, "Select at least one experimental data file to process.", showBallon: true);
             return PerFileRunOutcome.NothingSelected;
         }
 
@@ -118,7 +120,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
                     // A failure in one file is reported and counted but does not stop the
                     // remaining files; the run still ends with the "complete" notification.
                     failedFiles++;
-                    await SendException(ex, toolName, $"Failed to process {file.DisplayName}.", autoDismiss: true);
+                    await SendException(ex, toolName, $"Failed to process {file.DisplayName}.", notifyUser: true);
                     outcome = PerFileRunOutcome.CompletedWithFailures;
                 }
             }
@@ -135,7 +137,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             }
 
             StatusText = $"{toolName} complete.";
-            AddNotification(NotificationType.Information, $"{toolName} complete for {UiText.Count(selected.Count, "file")}.", autoDismiss: true);
+            AddNotification(GOSMessageType.Information, $"{toolName} complete for {UiText.Count(selected.Count, "file")}.", showBallon: true);
         }
         catch (OperationCanceledException)
         {
@@ -143,7 +145,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             // from processOne; the lane is marked stopped rather than failed.
             stepTracker.Stopped(step);
             StatusText = "Operation cancelled.";
-            AddNotification(NotificationType.Warning, "Operation cancelled.", autoDismiss: true);
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.", showBallon: true);
             outcome = PerFileRunOutcome.Cancelled;
         }
         finally
@@ -229,7 +231,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     string ISearchMatchHost.ChebyshevFunction => Background.ChebyshevFunction;
 
-    void ISearchMatchHost.SetPeaks(IReadOnlyList<(double Position, double Intensity, double Fwhm)> peaks) => SearchMatch.SetPeaks(peaks);
+    void ISearchMatchHost.SetPeaks(IReadOnlyList<(double angle, double intensity, double width)> peaks) => SearchMatch.SetPeaks(peaks);
 
     void ISearchMatchHost.ClearPreview() => ClearPreview();
 
@@ -257,7 +259,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     bool IChartAxesHost.IsSearchMatchMode => SearchMatchMode.IsSearchMatchMode;
 
-    IEnumerable<(double[] X, double[] Y)> IChartAxesHost.VisibleCurves() => VisibleCurvesForAutoY();
+    IEnumerable<(double[] x, double[] y)> IChartAxesHost.VisibleCurves() => VisibleCurvesForAutoY();
 
     double[]? IChartAxesHost.SharedRangeX => SelectedFileWithPeaks()?.X;
 
@@ -277,7 +279,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     PeakDetectionRequest ISearchMatchSeedSource.PeakRequest() => PeakDetection.ToRequest();
 
-    IReadOnlyList<(double Position, double Intensity, double Fwhm)> ISearchMatchSeedSource.SearchMatchPeaks()
+    IReadOnlyList<(double angle, double intensity, double width)>? ISearchMatchSeedSource.SearchMatchPeaks()
         => [.. SearchMatch.Peaks.Select(p => (p.Position, p.Intensity, p.Fwhm))];
 
     ProfileFitRequest ISearchMatchSeedSource.ProfileRequest()
@@ -472,7 +474,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         {
             // The returned task is not awaited, so only exceptions thrown synchronously while
             // starting the report are swallowed here.
-            SendException(ex, "Write model", "Unable to write the model.", autoDismiss: true);
+            SendException(ex, "Write model", "Unable to write the model.", notifyUser: true);
         }
         catch
         {
@@ -483,7 +485,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
     {
         try
         {
-            SendException(ex, "Search Match", "Unable to enter the Search Match mode.", autoDismiss: true);
+            SendException(ex, "Search Match", "Unable to enter the Search Match mode.", notifyUser: true);
         }
         catch
         {
@@ -494,7 +496,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
     {
         try
         {
-            SendException(ex, "Apply to model", "Unable to apply the chosen phases to the model.", autoDismiss: true);
+            SendException(ex, "Apply to model", "Unable to apply the chosen phases to the model.", notifyUser: true);
         }
         catch
         {

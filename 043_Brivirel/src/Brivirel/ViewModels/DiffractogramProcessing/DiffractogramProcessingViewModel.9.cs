@@ -1,3 +1,4 @@
+using BaseLibrary;
 using _Basic = Brivirel.Models.Basic;
 using _Files = Brivirel.Models.Files;
 using _COD = Brivirel.Models.COD;
@@ -6,8 +7,7 @@ using System;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using SkiaSharp;
-using Pelrenia.Analysis;
-using Pelrenia.Objects.ObjectsBase;
+using global::Pelrenia.Analysis;
 using Brivirel.ViewModels.Chart;
 using Brivirel.ViewModels.Base;
 using Brivirel.Models.DiffractogramProcessing;
@@ -24,7 +24,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
 		{
 			try
 			{
-				SendException(ex, "Apply to model", "Unable to apply the result to the model.", isImportantNotification: true);
+				SendException(ex, "Apply to model", "Unable to apply the result to the model.", notifyUser: true);
 			}
 			catch
 			{
@@ -38,7 +38,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
 		/// The bound selection values are not read; any change rebuilds the series, rescales Y to
 		/// fit the new data, and flags settings for saving.
 		/// </summary>
-		private void _HandleDataSelection(ReactiveUI.Binding.Reactive.PropertyValues<bool, bool, bool, bool, bool> state)
+		private void _HandleDataSelection(ReactiveUI.Binding.PropertyValues<bool, bool, bool, bool, bool> state)
 		{
 			RebuildSeries();
 			Axes.ApplyAutoYZoom();
@@ -95,11 +95,11 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
 		}
 		private void _OnNothingImported()
 		{
-			AddNotification(NotificationType.Warning, "No chosen phase has a complete crystal structure, so nothing was applied to the model.", true);
+			AddNotification(GOSMessageType.Warning, "No chosen phase has a complete crystal structure, so nothing was applied to the model.", true);
 		}
 		private void _OnApplyCancelled()
 		{
-			AddNotification(NotificationType.Info, "Applying the phases to the model was cancelled.", true);
+			AddNotification(GOSMessageType.Information, "Applying the phases to the model was cancelled.", true);
 		}
 		/// <summary>
 		/// Clears both flags together so the screen never stays busy after writing ends.

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using Brivirel.Models.Basic;
 using Brivirel.Models.DiffractogramProcessing;
 using Brivirel.Business.DiffractogramProcessing;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
@@ -18,7 +18,7 @@ public sealed class ProcessingPipelineCoordinator
     private readonly IBackgroundService backgroundService;
     private readonly IKAlpha2StripService kstripService;
     private readonly IPeakDetectionService peakDetectionService;
-    private readonly Pelrenia.SearchMatch.IProfileFitService profileFitService;
+    private readonly global::Pelrenia.SearchMatch.IProfileFitService profileFitService;
 
     private readonly DenoiseToolViewModel denoise;
     private readonly BackgroundToolViewModel background;
@@ -41,7 +41,7 @@ public sealed class ProcessingPipelineCoordinator
         IBackgroundService backgroundService,
         IKAlpha2StripService kstripService,
         IPeakDetectionService peakDetectionService,
-        Pelrenia.SearchMatch.IProfileFitService profileFitService,
+        global::Pelrenia.SearchMatch.IProfileFitService profileFitService,
         DenoiseToolViewModel denoise,
         BackgroundToolViewModel background,
         KStripToolViewModel kstrip,
@@ -345,7 +345,7 @@ public sealed class ProcessingPipelineCoordinator
     /// In cascade mode, denoise, baseline, K<sub>α</sub>2-strip and peak detection are computed for
     /// any selected file first.
     /// </summary>
-    public async Task<Pelrenia.SearchMatch.Contracts.ProfileFitResult?> FitProfileAsync(
+    public async Task<global::Pelrenia.SearchMatch.Contracts.ProfileFitResult?> FitProfileAsync(
         List<DiffractogramProcessingFileViewModel> selected,
         string folder,
         bool cascade,
@@ -444,7 +444,7 @@ public sealed class ProcessingPipelineCoordinator
         profileFit.BackgroundFunction = ExtractScriptLine(result.Script, "Chebyshev");
         profileFit.ProfileFunction = ExtractScriptLine(result.Script, "psVoigt");
         profileFit.RefinedPeaks.Clear();
-        foreach (Pelrenia.SearchMatch.Contracts.FittedReflection p in result.Reflections)
+        foreach (global::Pelrenia.SearchMatch.Contracts.FittedReflection p in result.Reflections)
         {
             profileFit.RefinedPeaks.Add(new ProfileFitPeakResult(p.TwoTheta, p.Intensity, p.Fwhm));
         }
@@ -468,7 +468,7 @@ public sealed class ProcessingPipelineCoordinator
             profileFit.ErrorMessage = string.Join("\n", result.Errors);
         }
         profileFit.RefinedPeaks.Clear();
-        foreach (Pelrenia.SearchMatch.Contracts.FittedReflection p in result.Reflections)
+        foreach (global::Pelrenia.SearchMatch.Contracts.FittedReflection p in result.Reflections)
         {
             profileFit.RefinedPeaks.Add(new ProfileFitPeakResult(p.TwoTheta, p.Intensity, p.Fwhm));
         }
@@ -728,7 +728,7 @@ public sealed class ProcessingPipelineCoordinator
 
         // The wavelet method reports FWHMs with its peaks; for every other method they are
         // estimated here.
-        if (request.Method != PeakDetectionMethod.WaveletTransform && n > 0)
+        if (request.Method != PeakDetectionMethod.Wavelet && n > 0)
         {
             // Estimated widths replace the detector's values entirely for non-wavelet methods.
             // With zero peaks the call is skipped.
@@ -905,7 +905,7 @@ public sealed class ProcessingPipelineCoordinator
     {
         switch (method)
         {
-            case DenoiseMethod.L0:
+            case DenoiseMethod.Wavelet:
             {
                 var r = await denoiseService.DenoiseAsync(
                     f.X, f.Y, f.DisplayName, denoise.ToRequest(), progress, ct);
@@ -925,7 +925,7 @@ public sealed class ProcessingPipelineCoordinator
                     denoise.SavitzkyGolayPolynomialOrder, progress, ct);
                 return r.Y;
             }
-            case DenoiseMethod.Gr2rTrainedCustom:
+            case DenoiseMethod.Gr2rSelfTrained:
             {
                 // The custom GR2R model must have been trained in this session first. Otherwise
                 // the run stops with a message telling the user what to do.
