@@ -1,3 +1,4 @@
+using BaseLibrary;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,12 +20,12 @@ using Brivirel.Business.COD;
 using Brivirel.Business.Crystals;
 using Brivirel.Business.DiffractogramProcessing;
 using Brivirel.Business.Files;
-using Pelrenia.Analysis;
-using Pelrenia.CIF;
-using Pelrenia.Math;
-using Pelrenia.Objects.Crystallography;
-using Pelrenia.SearchMatch;
-using Pelrenia.Telchar;
+using global::Pelrenia.Analysis;
+using global::Pelrenia.CIF;
+using global::Pelrenia.Math;
+using global::Pelrenia.Objects.Crystallography;
+using global::Pelrenia.SearchMatch;
+using global::Pelrenia.Telchar;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing
 {
@@ -73,7 +74,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
 
             // Any answer other than an explicit "Search anyway", including closing the dialog,
             // cancels the search.
-            if(question != null && await NamedConfirmDialog(question, b1: "Search anyway", b2: "Cancel") != true)
+            if(question != null && await NamedConfirmDialog(question, confirm: "Search anyway", keep: "Cancel") != true)
             {
                await uiThreadServices.RunOnUIThreadAsync(() => SearchMatch.StatusText = "Search canceled.");
                return;
@@ -130,7 +131,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
          }
          catch(Exception ex)
          {
-            await SendException(ex, "Search Match", "The phase search failed.", internalToo: true);
+            await SendException(ex, "Search Match", "The phase search failed.", notifyUser: true);
             await uiThreadServices.RunOnUIThreadAsync(() =>
                   {
                      stepTracker.Failed(ProcessingStepKind.SearchMatch, "The phase search did not finish.");
@@ -217,7 +218,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
          {
             message += " Check the connection or try another network: on some Wi-Fi networks the COD server cannot be reached.";
          }
-         await uiThreadServices.RunOnUIThreadAsync(() => AddNotification(NotificationType.warning, message)).ConfigureAwait(false);
+         await uiThreadServices.RunOnUIThreadAsync(() => AddNotification(GOSMessageType.Warning, message)).ConfigureAwait(false);
       }
 
       /// <summary>Why instrument setup cannot run yet: an incomplete option set, or an incoherent one.</summary>
@@ -254,9 +255,9 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
             ? false
             : await ThreeChoiceDialog(
                "The model of this work (Workfile.sin) will be replaced by the generated model. Do you want to continue?",
-               b1: "Yes",
-               b2: "Only copy to clipboard",
-               b3: "Cancel");
+               primary: "Yes",
+               secondary: "Only copy to clipboard",
+               close: "Cancel");
 
          // null = dialog closed: nothing is written.
          if(writeToWork == null)
@@ -292,7 +293,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
             {
                await uiThreadServices.RunOnUIThreadAsync(() =>
                {
-                  AddNotification(NotificationType.warning,
+                  AddNotification(GOSMessageType.Warning,
                                   "No chosen phase has a complete crystal structure to write the model.");
                }).ConfigureAwait(false);
                return;
@@ -310,7 +311,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
                await RecordDeclaredPhasesAsync(activeWork, build.Declared).ConfigureAwait(false);
                await uiThreadServices.RunOnUIThreadAsync(() =>
                {
-                  AddNotification(NotificationType.success,
+                  AddNotification(GOSMessageType.Success,
                                   skipped > 0
                                      ? $"Model written to the work ({UiText.Count(phaseCount, "phase")}, {imported} imported to My Crystals; {skipped} skipped without structure)."
                                      : $"Model written to the work ({UiText.Count(phaseCount, "phase")}, {imported} imported to My Crystals).");
@@ -318,12 +319,12 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
             }
             else
             {
-               string clipboard = new Pelrenia.Objects.PelreniaTextServices()
+               string clipboard = new global::Pelrenia.Objects.PelreniaTextServices()
                                       .AddFirstLineNeedVerifyIdentifiersToClipBoard(script);
                await CopyToClipBoard(clipboard).ConfigureAwait(false);
                await uiThreadServices.RunOnUIThreadAsync(() =>
                {
-                  AddNotification(NotificationType.success,
+                  AddNotification(GOSMessageType.Success,
                                   skipped > 0
                                      ? $"Model copied to the clipboard ({UiText.Count(phaseCount, "phase")}, {imported} imported to My Crystals; {skipped} skipped without structure)."
                                      : $"Model copied to the clipboard ({UiText.Count(phaseCount, "phase")}, {imported} imported to My Crystals).");
@@ -334,7 +335,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
          {
             await uiThreadServices.RunOnUIThreadAsync(() =>
             {
-               AddNotification(NotificationType.success, "Writing the model was cancelled.");
+               AddNotification(GOSMessageType.Success, "Writing the model was cancelled.");
             }).ConfigureAwait(false);
          }
          catch(Exception ex)

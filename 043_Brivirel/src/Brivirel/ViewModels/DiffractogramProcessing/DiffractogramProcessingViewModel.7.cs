@@ -1,3 +1,4 @@
+using BaseLibrary;
 using System.Collections.Concurrent;
 using System.Reactive;
 using BaseLibrary.DependencyInjection;
@@ -14,13 +15,11 @@ using Brivirel.Models.Basic;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Chart;
 using Brivirel.ViewModels.Library;
-using Pelrenia.Basic;
-using Pelrenia.Math.Factors;
-using Pelrenia.Math.Indicators;
-using Pelrenia.SearchMatch;
-using Pelrenia.SearchMatch.Contracts;
-using Pelrenia.Services;
-using Pelrenia.Telchar;
+using global::Pelrenia.Basic;
+using global::Pelrenia.SearchMatch;
+using global::Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.Services;
+using global::Pelrenia.Telchar;
 using SkiaSharp;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
@@ -105,7 +104,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         persistence.MarkResultsDirty();
         if (!peaksFound)
         {
-            AddNotification(NotificationTypeEnum.Warning, "Peak detection found no peaks to search-match.");
+            AddNotification(GOSMessageType.Warning, "Peak detection found no peaks to search-match.");
         }
 
         return peaksFound;
@@ -128,24 +127,24 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             ProcessingStepKind.Peaks,
             (file, progress, token) => pipeline.RunPeakDetectionAsync(
                 file, cascade: false, progress, token),
-            guard: file => file.HasPeaks);
+            include: file => file.HasPeaks);
     }
 
     // Recompute the denoising on the files that already carry denoised data, after a
     // denoise parameter change. The self-trained method is never re-run silently, and
-    // 'Auto' is left alone while the trained network is unavailable. Files without
+    // 'Gr2rTrained' is left alone while the trained network is unavailable. Files without
     // denoised data keep their raw signal — only the ones a denoise has already reached
     // are touched.
     private Task RecomputeSelectedDenoiseAsync()
     {
-        // With no selected method the value falls back to 'Auto', so the availability check still
+        // With no selected method the value falls back to 'Gr2rTrained', so the availability check still
         // applies.
-        var method = Denoise.SelectedMethod?.Method ?? DenoiseMethod.Auto;
-        // The self-trained method is never recomputed from a parameter change. 'Auto' is skipped
+        var method = Denoise.SelectedMethod?.Method ?? DenoiseMethod.Gr2rTrained;
+        // The self-trained method is never recomputed from a parameter change. 'Gr2rTrained' is skipped
         // while the trained service is unavailable, because it could otherwise settle on a
         // different method than the one that produced the stored data.
-        if (method == DenoiseMethod.GR2RTrained
-            || (method == DenoiseMethod.Auto && !trainedDenoiseService.IsAvailable))
+        if (method == DenoiseMethod.Gr2rSelfTrained
+            || (method == DenoiseMethod.Gr2rTrained && !trainedDenoiseService.IsAvailable))
         {
             return Task.CompletedTask;
         }
@@ -160,7 +159,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             DenoiseToolName(method),
             ProcessingStepKind.Denoise,
             (file, progress, token) => pipeline.RunDenoiseAsync(file, method, progress, token),
-            guard: file => file.HasDenoised);
+            include: file => file.HasDenoised);
     }
 
     // Recompute the polynomial baseline on the files that already carry a fit. The
@@ -185,7 +184,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             "Background extraction",
             ProcessingStepKind.Background,
             (file, progress, token) => pipeline.RunBackgroundAsync(file, cascade: false, progress, token),
-            guard: file => file.HasBackground);
+            include: file => file.HasBackground);
     }
 
     // Recompute the Kα2 strip on the files that already carry a strip, without
@@ -204,7 +203,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             "Kα2 strip",
             ProcessingStepKind.KAlpha2,
             (file, progress, token) => pipeline.RunKStripAsync(file, cascade: false, progress, token),
-            guard: file => file.HasKStripped);
+            include: file => file.HasKStripped);
     }
 
     private Task RunSelectedProfileFitAsync() => ExecuteProfileFitAsync(cascade: true);
@@ -220,7 +219,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         if (string.IsNullOrWhiteSpace(workFolder))
         {
             AddNotification(
-                NotificationTypeEnum.Warning,
+                GOSMessageType.Warning,
                 "No active work folder. Open a data file first.");
             return;
         }
@@ -228,7 +227,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var script = ProfileFit.CustomScript ?? string.Empty;
         if (string.IsNullOrWhiteSpace(script))
         {
-            AddNotification(NotificationTypeEnum.Warning, "Paste a Profile Fit model first.");
+            AddNotification(GOSMessageType.Warning, "Paste a Profile Fit model first.");
             return;
         }
 
@@ -281,14 +280,14 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var selected = Files.Where(f => f.IsSelected).ToList();
         if (selected.Count == 0)
         {
-            AddNotification(NotificationTypeEnum.Warning, "Select at least one experimental data file to process.");
+            AddNotification(GOSMessageType.Warning, "Select at least one experimental data file to process.");
             return;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder for the profile fit.");
+            AddNotification(GOSMessageType.Warning, "No active work folder for the profile fit.");
             return;
         }
 
@@ -311,7 +310,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             if (result is null)
             {
                 stepTracker.Failed(ProcessingStepKind.ProfileFit, "No peaks to fit.");
-                AddNotification(NotificationTypeEnum.Warning, "No peaks to fit. Run peak detection first.");
+                AddNotification(GOSMessageType.Warning, "No peaks to fit. Run peak detection first.");
                 return;
             }
 
@@ -324,13 +323,13 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             if (result.HasErrors)
             {
                 AddNotification(
-                    NotificationTypeEnum.Warning,
+                    GOSMessageType.Warning,
                     $"Profile fit reported {UiText.Count(result.Errors.Count, "error")}.");
             }
             else
             {
                 AddNotification(
-                    NotificationTypeEnum.Info,
+                    GOSMessageType.Information,
                     $"Profile fit complete for {UiText.Count(selected.Count, "file")}.",
                     true);
             }
@@ -339,7 +338,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         {
             stepTracker.Stopped(ProcessingStepKind.ProfileFit);
             StatusText = "Operation cancelled.";
-            AddNotification(NotificationTypeEnum.Warning, "Operation cancelled.");
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.");
         }
         catch (Exception exception)
         {
@@ -369,7 +368,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             await CopyToClipBoard(built.Script);
             StatusText = "Model copied.";
             AddNotification(
-                NotificationTypeEnum.Info,
+                GOSMessageType.Information,
                 $"Model for {UiText.Count(built.PeakCount, "peak")} copied to the clipboard.");
         });
     }
@@ -383,14 +382,14 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var selected = Files.Where(f => f.IsSelected).ToList();
         if (selected.Count == 0)
         {
-            AddNotification(NotificationTypeEnum.Warning, "Select at least one experimental data file.");
+            AddNotification(GOSMessageType.Warning, "Select at least one experimental data file.");
             return null;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder for the model.");
+            AddNotification(GOSMessageType.Warning, "No active work folder for the model.");
             return null;
         }
 
@@ -407,7 +406,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             var built = await pipeline.BuildPeakInscriptionAsync(selected, workFolder, progress, token);
             if (built is null)
             {
-                AddNotification(NotificationTypeEnum.Warning, "No detected peaks to export. Run peak detection first.");
+                AddNotification(GOSMessageType.Warning, "No detected peaks to export. Run peak detection first.");
                 return null;
             }
 
@@ -417,7 +416,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         catch (OperationCanceledException)
         {
             StatusText = "Operation cancelled.";
-            AddNotification(NotificationTypeEnum.Warning, "Operation cancelled.");
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.");
             return null;
         }
         catch (Exception exception)
@@ -507,14 +506,14 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var file = SelectedWithBackground().FirstOrDefault();
         if (file is null)
         {
-            AddNotification(NotificationTypeEnum.Warning, "No extracted baseline. Run the Background tool first.");
+            AddNotification(GOSMessageType.Warning, "No extracted baseline. Run the Background tool first.");
             return false;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder for the BackgroundFile.");
+            AddNotification(GOSMessageType.Warning, "No active work folder for the BackgroundFile.");
             return false;
         }
 
@@ -643,21 +642,21 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var selected = SelectedWithBackground();
         if (selected.Count == 0)
         {
-            AddNotification(NotificationTypeEnum.Warning, "No extracted baseline to save. Run the Background tool first.");
+            AddNotification(GOSMessageType.Warning, "No extracted baseline to save. Run the Background tool first.");
             return;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder to save the baseline.");
+            AddNotification(GOSMessageType.Warning, "No active work folder to save the baseline.");
             return;
         }
 
         try
         {
             var saved = await pipeline.SaveBaselinesAsync(selected, workFolder);
-            AddNotification(NotificationTypeEnum.Info, $"Saved {UiText.Count(saved.Count, "baseline file")} to the work folder.");
+            AddNotification(GOSMessageType.Information, $"Saved {UiText.Count(saved.Count, "baseline file")} to the work folder.");
         }
         catch (Exception exception)
         {
@@ -671,14 +670,14 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var selected = SelectedWithBackground();
         if (selected.Count == 0)
         {
-            AddNotification(NotificationTypeEnum.Warning, "No extracted baseline. Run the Background tool first.");
+            AddNotification(GOSMessageType.Warning, "No extracted baseline. Run the Background tool first.");
             return;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder for the BackgroundFile.");
+            AddNotification(GOSMessageType.Warning, "No active work folder for the BackgroundFile.");
             return;
         }
 
@@ -689,7 +688,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             // The lines are joined with "\n" in the order the save returned the names. With no
             // names saved, an empty string is copied.
             await CopyToClipBoard(string.Join("\n", fileNames.Select(n => $"BackgroundFile \"{n}\"")));
-            AddNotification(NotificationTypeEnum.Info, $"{UiText.Count(fileNames.Count, "BackgroundFile line")} copied to the clipboard.");
+            AddNotification(GOSMessageType.Information, $"{UiText.Count(fileNames.Count, "BackgroundFile line")} copied to the clipboard.");
         }
         catch (Exception exception)
         {
@@ -709,14 +708,14 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         var file = SelectedWithBackground().FirstOrDefault();
         if (file is null)
         {
-            AddNotification(NotificationTypeEnum.Warning, "No extracted baseline. Run the Background tool first.");
+            AddNotification(GOSMessageType.Warning, "No extracted baseline. Run the Background tool first.");
             return;
         }
 
         var workFolder = ActiveWorkFolder;
         if (string.IsNullOrWhiteSpace(workFolder))
         {
-            AddNotification(NotificationTypeEnum.Warning, "No active work folder for the Chebyshev fit.");
+            AddNotification(GOSMessageType.Warning, "No active work folder for the Chebyshev fit.");
             return;
         }
 
@@ -736,17 +735,17 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             if (result.Success && !string.IsNullOrWhiteSpace(result.Function))
             {
                 StatusText = "Chebyshev fit complete.";
-                AddNotification(NotificationTypeEnum.Info, "Chebyshev function fitted to the baseline.");
+                AddNotification(GOSMessageType.Information, "Chebyshev function fitted to the baseline.");
             }
             else
             {
-                AddNotification(NotificationTypeEnum.Warning, result.Message ?? "Chebyshev fit failed.");
+                AddNotification(GOSMessageType.Warning, result.Message ?? "Chebyshev fit failed.");
             }
         }
         catch (OperationCanceledException)
         {
             StatusText = "Operation cancelled.";
-            AddNotification(NotificationTypeEnum.Warning, "Operation cancelled.");
+            AddNotification(GOSMessageType.Warning, "Operation cancelled.");
         }
         catch (Exception exception)
         {
@@ -765,7 +764,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         DenoiseMethod.Wavelet => "Wavelet denoise",
         DenoiseMethod.PenalizedLikelihood => "Penalized-likelihood denoise",
         DenoiseMethod.SavitzkyGolay => "Savitzky-Golay denoise",
-        DenoiseMethod.GR2RTrained => "GR2R (self-trained) denoise",
+        DenoiseMethod.Gr2rSelfTrained => "GR2R (self-trained) denoise",
         _ => "GR2R denoise",
     };
 }

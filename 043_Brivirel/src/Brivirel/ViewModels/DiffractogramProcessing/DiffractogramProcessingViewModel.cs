@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -31,11 +32,10 @@ using ReactiveUI.Binding;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using SkiaSharp;
-using Pelrenia.CIF;
-using Pelrenia.Objects.ObjectsBase;
-using Pelrenia.Objects.Crystallography;
-using Pelrenia.Results;
-using Pelrenia.SearchMatch;
+using global::Pelrenia.CIF;
+using global::Pelrenia.Objects.Crystallography;
+using global::Pelrenia.Results;
+using global::Pelrenia.SearchMatch;
 
 public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase, ISearchMatchHost, IProcessingSeriesHost, IProcessingPipelineHost, IProcessingPersistenceHost, IPeakMarkersHost, IChartAxesHost, ISearchMatchModeHost, ISearchMatchSeedSource, IDenoiseToolHost, IProcessingToolHost, IBackgroundToolHost, IKStripToolHost, IPeakDetectionToolHost, IProfileFitToolHost, ISearchMatchToolHost {
     private readonly IFilesBusiness filesBusiness;
@@ -59,10 +59,8 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
     private readonly ProcessingPersistenceService persistence;
     private readonly CompositeDisposable persistenceDisposables = [];
     private readonly CompositeDisposable itemSubscriptions = [];
-    private string? loadedFolder;
     private bool isLoading;
     private bool isResetRevalidating;
-    private bool isVisible;
     private int colorCounter;
     /// <summary>
     /// Each long-running operation owns its own token source, so cancelling denoise, search-match
@@ -149,22 +147,6 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             : "processing";
     }
 
-    public ObservableCollection<DiffractogramProcessingFileViewModel> Files { get; }
-    public ChartSeriesViewModel Curves { get; }
-    public CustomBackgroundPointsViewModel BackgroundPoints { get; }
-    public PeakMarkersViewModel PeakMarkers { get; }
-    public SearchMatchModeViewModel SearchMatchMode { get; }
-    public ChartAxesViewModel Axes { get; }
-    public ChartFocusViewModel ChartFocus { get; }
-    public ChartExportViewModel ChartExport { get; }
-    public ChartExportViewModel PreviewChartExport { get; }
-    public DenoiseToolViewModel Denoise { get; }
-    public BackgroundToolViewModel Background { get; }
-    public KStripToolViewModel KStrip { get; }
-    public PeakDetectionToolViewModel PeakDetection { get; }
-    public ProfileFitToolViewModel ProfileFit { get; }
-    public SearchMatchToolViewModel SearchMatch { get; }
-    public InstrumentalToolViewModel Instrument { get; }
     /// <summary>
     /// The instrument panel counts as visible until the helper has been created, so bindings read
     /// before construction completes see true.
@@ -222,6 +204,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
     public bool PeakHeightFromData => PeakDetection.PeakHeightFromData;
 
     [Reactive] public partial bool IsWritingInscription { get; private set; }
+    public ReactiveCommand<Unit, Unit> CancelDenoiseCommand { get; }
     public ReactiveCommand<Unit, Unit> CancelInscriptionCommand { get; }
     public ReactiveCommand<Unit, Unit> ResetProcessingCommand { get; }
     public ReactiveCommand<Unit, Unit> ClearDenoiseCommand { get; }
@@ -232,7 +215,6 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     public IPelreniaInscriptionWriter InscriptionWriter { get; set; }
     public IModelInsertionHost? ModelInsertion => modelInsertion;
-    public ApplyToModelViewModel ApplyInstrument { get; }
 
     private readonly ReactiveCommand<Unit, Unit> resetProcessingCommand;
     private IModelInsertionHost? modelInsertion;
