@@ -1,7 +1,7 @@
 namespace Brivirel.ViewModels.Tools.CrystalDefects;
 
 using System.Collections.Generic;
-using Pelrenia.Objects.Crystallography.Defects;
+using global::Pelrenia.Objects.Crystallography.Defects;
 
 /// <summary>
 /// A defect type that can be built into a crystal, together with its size presets.

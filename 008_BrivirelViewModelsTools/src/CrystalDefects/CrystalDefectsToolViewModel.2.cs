@@ -58,7 +58,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
 		this.reader = reader ?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<ICellInscriptionReader>();
 		this.generator = generator
 			?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<ICrystalDefectGenerator>()
-			?? new CrystalDefectGenerator(BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<Pelrenia.Objects.Crystallography.IVoidAnalysisService>());
+			?? new CrystalDefectGenerator(BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<global::Pelrenia.Objects.Crystallography.IVoidAnalysisService>());
 
 		// The animator is resolved from the generator, so the generator must be assigned first.
 		animator = ResolveAnimator(animationGenerator, this.generator);

@@ -19,7 +19,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, Res
          IsBuildingAnimation = true;
          AnimationBusyText = CrystalDefectsStudioText.BuildingAnimationText;
       }).ConfigureAwait(false);
-      Pelrenia.CIF.CellInscriptionResult? read = null;
+      global::Pelrenia.CIF.CellInscriptionResult? read = null;
       DefectAnimation? result = null;
       DefectAnimation? compared = null;
       string? failure = null;
@@ -50,13 +50,13 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, Res
                FreeSurfaces = true,
                PeierlsValleys = true
             };
-            (bool Ran, (Pelrenia.CIF.CellInscriptionResult Read, DefectAnimation? Animation, DefectAnimation? Reference) Generated) run
+            (bool Ran, (global::Pelrenia.CIF.CellInscriptionResult Read, DefectAnimation? Animation, DefectAnimation? Reference) Generated) run
                 = await engineGate.RunAsync(() => ticket == Volatile.Read(ref generation) && !token.IsCancellationRequested, () =>
                 {
                    // Reading and both generations run inside the engine gate, which skips the work
                    // when the ticket is already stale or the token has fired.
-                   Pelrenia.CIF.CellInscriptionResult reading = reader.Read(request.Text);
-                   Pelrenia.Results.ResultsCell? cell = reading?.Success == true ? reading.Cell : null;
+                   global::Pelrenia.CIF.CellInscriptionResult reading = reader.Read(request.Text);
+                   global::Pelrenia.Results.ResultsCell? cell = reading?.Success == true ? reading.Cell : null;
                    if (cell is null)
                    {
                       return (reading, null, null);

@@ -5,22 +5,22 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using ReactiveUI.Binding;
 using ReactiveUI.SourceGenerators;
-using Pelrenia.Objects.Crystallography.Defects;
+using global::Pelrenia.Objects.Crystallography.Defects;
 
 public sealed partial class CrystalDefectsToolViewModel
 {
     private void ShowAnimationResult(
-        Pelrenia.CIF.CellInscriptionResult? read, DefectAnimation? result, DefectAnimation? compared,
+        global::Pelrenia.CIF.CellInscriptionResult? read, DefectAnimation? result, DefectAnimation? compared,
         DefectFrames? frames, DefectFrames? comparedFrames, DefectSceneOptions options,
         DefectRequest request, string? failure, bool alongGlidePlane)
     {
         Diagnostics.Clear();
         if (failure != null)
         {
-            Diagnostics.Add(new Pelrenia.CIF.CellDiagnostic(0, 0, failure));
+            Diagnostics.Add(new global::Pelrenia.CIF.CellDiagnostic(0, 0, failure));
         }
 
-        foreach (Pelrenia.CIF.CellDiagnostic diagnostic in read?.Diagnostics ?? [])
+        foreach (global::Pelrenia.CIF.CellDiagnostic diagnostic in read?.Diagnostics ?? [])
         {
             Diagnostics.Add(diagnostic);
         }

@@ -1,6 +1,6 @@
 namespace Brivirel.ViewModels.Tools.CrystalDefects;
 
-using Pelrenia.Objects.Crystallography.Defects;
+using global::Pelrenia.Objects.Crystallography.Defects;
 
 /// <summary>
 /// An immutable snapshot of the crystal defects tool's "Edit defect" group: the defect kind

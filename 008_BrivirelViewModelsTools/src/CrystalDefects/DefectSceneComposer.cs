@@ -1459,7 +1459,7 @@ internal static partial class DefectSceneComposer
         if (block.Cell is not { } c)
             return Indices(n);
         var fractional = Fractional(c, block.LatticeCode, n);
-        var g = Pelrenia.Math.CrystallographyMethods.Metric(c.A, c.B, c.C, c.Alpha, c.Beta, c.Gamma);
+        var g = global::Pelrenia.Math.CrystallographyMethods.Metric(c.A, c.B, c.C, c.Alpha, c.Beta, c.Gamma);
         return Indices(new DefectVector(
             g[0, 0] * fractional.X + g[0, 1] * fractional.Y + g[0, 2] * fractional.Z,
             g[1, 0] * fractional.X + g[1, 1] * fractional.Y + g[1, 2] * fractional.Z,

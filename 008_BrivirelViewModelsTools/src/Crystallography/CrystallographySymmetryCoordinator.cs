@@ -101,7 +101,7 @@ public sealed class CrystallographySymmetryCoordinator {
 
     private static string? Enantiomorph(SpaceGroupReport report) =>
         report.Identification.EnantiomorphIndex is int other
-            ? Pelrenia.Crystallography.SpaceGroupIdentification.For(other).ShortSymbol : null;
+            ? global::Pelrenia.Crystallography.SpaceGroupIdentification.For(other).ShortSymbol : null;
 }
 
 /// <summary>Shared immutable state for the symmetry pages.</summary>

@@ -172,7 +172,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       {
          // An index outside the engine table gives number 0, which matches no type, so the box
          // shows none.
-         int number = snapshot.SpaceGroupIndex >= 0 && snapshot.SpaceGroupIndex < Pelrenia.Crystallography.Symbols.SpaceGroups.Length ? Pelrenia.Crystallography.Symbols.SpaceGroups[snapshot.SpaceGroupIndex].ITCNumber : 0;
+         int number = snapshot.SpaceGroupIndex >= 0 && snapshot.SpaceGroupIndex < global::Pelrenia.Crystallography.Symbols.SpaceGroups.Length ? global::Pelrenia.Crystallography.Symbols.SpaceGroups[snapshot.SpaceGroupIndex].ITCNumber : 0;
 
          // A query offers no primitive cell.
          List<SettingChoice> items = [];
@@ -228,8 +228,8 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          try
          {
             // Choosing the type already shown writes nothing.
-            if (shownSymmetry is { } shown && shown.SpaceGroupIndex >= 0 && shown.SpaceGroupIndex < Pelrenia.Crystallography.Symbols.SpaceGroups.Length
-               && Pelrenia.Crystallography.Symbols.SpaceGroups[shown.SpaceGroupIndex].ITCNumber == type.Number)
+            if (shownSymmetry is { } shown && shown.SpaceGroupIndex >= 0 && shown.SpaceGroupIndex < global::Pelrenia.Crystallography.Symbols.SpaceGroups.Length
+               && global::Pelrenia.Crystallography.Symbols.SpaceGroups[shown.SpaceGroupIndex].ITCNumber == type.Number)
                return;
 
             await WriteQueryAsync(SpaceGroupQueryResolver.QuerySymbol(type.Index), "Space group " + type.Display).ConfigureAwait(false);

@@ -46,7 +46,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       internal const string TransformedSuffix = ", transformed to ";
       public const double DefaultTwoTheta = 30;
 
-      private readonly Pelrenia.CIF.ICellInscriptionReader? reader;
+      private readonly global::Pelrenia.CIF.ICellInscriptionReader? reader;
       private readonly ICrystalPresetCatalog catalog;
       private readonly CrystalEntrySources sources;
       private readonly ICrystallographyStatePersistenceService persistence;
@@ -145,13 +145,13 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       /// </summary>
       private IReadOnlyList<int[]> Aliases()
       {
-         List<Pelrenia.Results.ResultsBondDistance> engine = Result?.Cell?.BondDistances ?? [];
+         List<global::Pelrenia.Results.ResultsBondDistance> engine = Result?.Cell?.BondDistances ?? [];
          // Rows are grouped by central and neighbor labels, their engine sites and distance, so
          // every row of one bond acts together.
          return Brivirel.ViewModels.Results.Structure.BondRowAliases.Groups([.. BondRows.Select(r => (r.Bond.Central, Site(r.Row, central: true), r.Bond.Neighbor, Site(r.Row, central: false), r.Bond.Distance))]);
 
          // A row index outside the engine's bond list gets site -1 instead of throwing.
-         int Site(int row, bool central) => row >= 0 && row < engine.Count && engine[row] is Pelrenia.Results.ResultsBondDistance bond ? central ? bond.CentralSiteIndex : bond.NeighborSiteIndex : -1;
+         int Site(int row, bool central) => row >= 0 && row < engine.Count && engine[row] is global::Pelrenia.Results.ResultsBondDistance bond ? central ? bond.CentralSiteIndex : bond.NeighborSiteIndex : -1;
       }
 
       /// <summary>
@@ -202,7 +202,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 
       [Reactive] public partial double? DeclaredDensity { get; private set; }
 
-      [Reactive] public partial Pelrenia.CIF.CellInscriptionResult? Result { get; private set; }
+      [Reactive] public partial global::Pelrenia.CIF.CellInscriptionResult? Result { get; private set; }
 
       [Reactive] public partial CrystallographyInfo? Info { get; private set; }
 
@@ -553,7 +553,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          System.Threading.Volatile.Write(ref lastStarted, request);
 
          int ticket = System.Threading.Interlocked.Increment(ref generation);
-         Pelrenia.CIF.CellInscriptionOptions options = new()
+         global::Pelrenia.CIF.CellInscriptionOptions options = new()
          {
             Lambda = (radiation ?? RadiationOption.Default).Lambda,
             PowderPackingFraction = fraction > 0 && fraction <= 1 ? fraction : 1,
@@ -568,7 +568,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       /// <summary>
       /// Reads the Cell off the UI thread through the engine gate, then shows the result unless a newer read started.
       /// </summary>
-      private async System.Threading.Tasks.Task ReadAsync(int ticket, string text, Pelrenia.CIF.CellInscriptionOptions options)
+      private async System.Threading.Tasks.Task ReadAsync(int ticket, string text, global::Pelrenia.CIF.CellInscriptionOptions options)
       {
          // A space group symbol is shown as a query instead of a Cell.
          if (SpaceGroupQueryResolver.TryParse(text, out string symbol))
@@ -585,7 +585,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
             return;
          }
 
-         Pelrenia.CIF.CellInscriptionResult? result = null;
+         global::Pelrenia.CIF.CellInscriptionResult? result = null;
          string? failure = null;
 
          if (reader is null)
@@ -595,7 +595,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          else try
          {
             // The engine gate runs one job at a time; a read no longer current is skipped.
-            (bool ran, Pelrenia.CIF.CellInscriptionResult read) = await engineGate.RunAsync(() => ticket == System.Threading.Volatile.Read(ref generation), () => reader.Read(text, options)).ConfigureAwait(false);
+            (bool ran, global::Pelrenia.CIF.CellInscriptionResult read) = await engineGate.RunAsync(() => ticket == System.Threading.Volatile.Read(ref generation), () => reader.Read(text, options)).ConfigureAwait(false);
 
             if (!ran)
                return;
@@ -618,7 +618,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          }).ConfigureAwait(false);
       }
 
-      private void ShowResult(Pelrenia.CIF.CellInscriptionResult? result, string? failure, string readText)
+      private void ShowResult(global::Pelrenia.CIF.CellInscriptionResult? result, string? failure, string readText)
       {
          Diagnostics.Clear();
 

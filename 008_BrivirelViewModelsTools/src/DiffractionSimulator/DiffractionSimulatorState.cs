@@ -1,4 +1,4 @@
-using Pelrenia.Basic.RadiationList;
+using static Pelrenia.Basic.RadiationList;
 
 namespace Brivirel.ViewModels.Tools.DiffractionSimulator
 {

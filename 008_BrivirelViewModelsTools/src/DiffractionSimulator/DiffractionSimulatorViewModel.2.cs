@@ -7,7 +7,7 @@ using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results.Structure;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Pelrenia.Basic.RadiationList;
+using static Pelrenia.Basic.RadiationList;
 using Pelrenia.CIF;
 using Pelrenia.Model.CIF.Crystallography;
 using Pelrenia.SearchMatch;

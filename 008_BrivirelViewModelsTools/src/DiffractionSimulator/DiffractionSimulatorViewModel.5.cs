@@ -13,7 +13,7 @@ using System.Numerics;
 using System.Reactive;
 using System.Reactive.Linq;
 using Brivirel.Business.Crystals.Presets;
-using Pelrenia.Basic.RadiationList;
+using static Pelrenia.Basic.RadiationList;
 using Pelrenia.CIF;
 using Pelrenia.SearchMatch;
 

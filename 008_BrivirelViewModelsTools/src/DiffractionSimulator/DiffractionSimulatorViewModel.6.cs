@@ -37,7 +37,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     /// equality compares all four, so the same A–B pair with different P or Q counts as a different
     /// selection.
     /// </summary>
-    internal sealed record SelectedBond(Pelrenia.CIF.AtomRef A, Pelrenia.CIF.AtomRef B, Pelrenia.CIF.AtomRef? P, Pelrenia.CIF.AtomRef? Q);
+    internal sealed record SelectedBond(global::Pelrenia.CIF.AtomRef A, global::Pelrenia.CIF.AtomRef B, global::Pelrenia.CIF.AtomRef? P, global::Pelrenia.CIF.AtomRef? Q);
 
     /// <summary>
     /// A crystal structure being dragged to a new bond length (work-order §17C slice 32). The
@@ -51,9 +51,9 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     /// </summary>
     internal sealed record GeometryDrag(
         SimulatorTool Tool,
-        Pelrenia.CIF.AtomRef Fixed,
-        Pelrenia.CIF.AtomRef Moving,
-        IReadOnlyList<Pelrenia.CIF.AtomRef> Group,
+        global::Pelrenia.CIF.AtomRef Fixed,
+        global::Pelrenia.CIF.AtomRef Moving,
+        IReadOnlyList<global::Pelrenia.CIF.AtomRef> Group,
         CrystalCell Cell,
         Vector3 Normal,
         Vector3 Anchor,
@@ -72,7 +72,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     /// With a reference-identity comparer, refreshes rebuilt a row with equal but distinct
     /// constants and threw the memo away one by one.
     /// </summary>
-    private sealed class MicrostructureComparer : System.Collections.Generic.IEqualityComparer<Pelrenia.SearchMatch.SimulationMicrostructure>
+    private sealed class MicrostructureComparer : System.Collections.Generic.IEqualityComparer<global::Pelrenia.SearchMatch.SimulationMicrostructure>
     {
         /// <summary>
         /// The comparer holds no state, so one shared instance serves every comparison.
@@ -85,7 +85,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
         /// have the same Tau and the same Uvw components in order. No other field of the
         /// microstructure takes part.
         /// </summary>
-        public bool Equals(Pelrenia.SearchMatch.SimulationMicrostructure? x, Pelrenia.SearchMatch.SimulationMicrostructure? y)
+        public bool Equals(global::Pelrenia.SearchMatch.SimulationMicrostructure? x, global::Pelrenia.SearchMatch.SimulationMicrostructure? y)
             => x is null || y is null
                ? x is null && y is null
                : x.SizeA == y.SizeA && x.SizeEta == y.SizeEta
@@ -99,6 +99,6 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
         /// Equals on every entry; hash codes stay consistent with Equals even though only some
         /// fields are compared.
         /// </summary>
-        public int GetHashCode(Pelrenia.SearchMatch.SimulationMicrostructure obj) => 0;
+        public int GetHashCode(global::Pelrenia.SearchMatch.SimulationMicrostructure obj) => 0;
     }
 }

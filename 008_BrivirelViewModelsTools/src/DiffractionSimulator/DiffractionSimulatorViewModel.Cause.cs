@@ -7,7 +7,7 @@ using System.Reactive.Subjects;
 using Brivirel.ViewModels.Results.Structure;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Pelrenia.Basic.RadiationList;
+using static Pelrenia.Basic.RadiationList;
 using Pelrenia.CIF;
 using Pelrenia.SearchMatch;
 using Viewer3D;

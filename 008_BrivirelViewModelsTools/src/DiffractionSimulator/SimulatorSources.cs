@@ -110,15 +110,15 @@ internal static class SimulatorSources
 
     internal static string? CellFromCif(string? cifText)
     {
-        var structures = new List<Pelrenia.CIF.DBCrystal>();
-        IList<string> errors = Pelrenia.CIF.CifMethods.GetCrystalInfoFromCIF(cifText, structures);
+        var structures = new List<global::Pelrenia.CIF.DBCrystal>();
+        IList<string> errors = global::Pelrenia.CIF.CifMethods.GetCrystalInfoFromCIF(cifText, structures);
 
         // A parse that reports any error, finds no structure, or gives a first structure without
         // atoms yields no cell; only the first structure is used.
         if (errors.Count > 0 || structures.Count == 0 || structures[0].DBCrystallographic?.DBAtoms is null or { Count: 0 })
             return null;
 
-        string? cell = Pelrenia.CIF.CifMethods.WriteCellSin(structures[0], useST: true);
+        string? cell = global::Pelrenia.CIF.CifMethods.WriteCellSin(structures[0], useST: true);
 
         return string.IsNullOrWhiteSpace(cell) ? null : cell;
     }

@@ -848,7 +848,7 @@ public sealed class DiffractometerToolViewModel : ToolViewModelBase
     /// it, so a change of either invalidates a fit.
     /// </summary>
     internal static string AnalyticSignature(DiffractometerSetup setup, string fpaText) =>
-        fpaText + '\n' + (Pelrenia.Diffractometer.Inscription.ReferenceSimulationBuilder
+        fpaText + '\n' + (global::Pelrenia.Diffractometer.Inscription.ReferenceSimulationBuilder
                               .EmissionBandwidth(setup) is { } width
             ? width.ToString("R", CultureInfo.InvariantCulture)
             : string.Empty);

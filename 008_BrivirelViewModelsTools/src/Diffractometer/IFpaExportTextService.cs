@@ -5,5 +5,5 @@ namespace Brivirel.ViewModels.Tools.Diffractometer;
 /// </summary>
 public interface IFpaExportTextService
 {
-    string Write(Pelrenia.Diffractometer.FpaExport export);
+    string Write(global::Pelrenia.Diffractometer.FpaExport export);
 }

@@ -5,12 +5,12 @@ namespace Brivirel.ViewModels.Tools.Diffractometer;
 /// </summary>
 public interface IInscriptionTextService
 {
-    string Write(Pelrenia.Diffractometer.DiffractometerSetup setup);
+    string Write(global::Pelrenia.Diffractometer.DiffractometerSetup setup);
 
-    string WriteAnalytic(Pelrenia.Diffractometer.DiffractometerSetup setup, Pelrenia.Diffractometer.Inscription.AnalyticProfileValues values);
+    string WriteAnalytic(global::Pelrenia.Diffractometer.DiffractometerSetup setup, global::Pelrenia.Diffractometer.Inscription.AnalyticProfileValues values);
 
     /// <summary>
     /// The comment is written along with the instrument description.
     /// </summary>
-    string WriteInstrument(Pelrenia.Diffractometer.DiffractometerSetup setup, string comment);
+    string WriteInstrument(global::Pelrenia.Diffractometer.DiffractometerSetup setup, string comment);
 }

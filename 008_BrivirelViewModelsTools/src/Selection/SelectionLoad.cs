@@ -111,12 +111,11 @@ namespace Brivirel.ViewModels.Tools.Selection
 			var channel = new Channel( isSettled, applyAsync );
 
 			// The current value is skipped; from the first real choice on: drop nulls and quiet writes, throttle, then load, switching to the newest.
-			IDisposable subscription = choices
+			IDisposable subscription = Observable.Switch( choices
 				.Skip( 1 )
 				.Where( c => c is not null && !IsQuiet )
 				.Throttle( Delay, scheduler )
-				.Select( _ => Observable.FromAsync( () => LoadAsync( channel ) ) )
-				.Switch()
+				.Select( _ => Observable.FromAsync( () => LoadAsync( channel ) ) ) )
 				.Subscribe();
 
 			// Kept twice: the caller may drop one watch early, and Dispose ends all remaining

@@ -10,7 +10,7 @@ using Brivirel.ViewModels.Base;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using SkiaSharp;
-using Pelrenia.Diffractometer;
+using global::Pelrenia.Diffractometer;
 
 /// <summary>
 /// The view model behind one chart of the scanning window: a LiveCharts chart

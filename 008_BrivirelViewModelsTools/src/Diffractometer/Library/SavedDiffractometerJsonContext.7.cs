@@ -12,7 +12,7 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.Library
   using System.Text.Json.Serialization;
   using System.Text.Json.Serialization.Metadata;
   using Brivirel.ViewModels.Tools.Diffractometer.Options;
-  using Pelrenia.Diffractometer;
+  using global::Pelrenia.Diffractometer;
 
   internal sealed partial class SavedDiffractometerJsonContext : JsonSerializerContext, IJsonTypeInfoResolver
   {

@@ -2,7 +2,7 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
 
 using System.Text.Json.Serialization;
 using Brivirel.ViewModels.Tools.Diffractometer.SwitchEngine;
-using Pelrenia.Diffractometer;
+using global::Pelrenia.Diffractometer;
 
 /// <summary>Source-генератор сериализации настроек диффрактометра (AOT-friendly).</summary>
 [JsonSerializable(typeof(DiffractometerOptionsState))]

@@ -1,6 +1,6 @@
 namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
 
-using Pelrenia.Diffractometer;
+using global::Pelrenia.Diffractometer;
 using System.Text.Json.Serialization;
 
 [JsonSourceGenerationOptions(WriteIndented = true, UseStringEnumConverter = true, NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals, Converters = [typeof(GoniometerModeNameConverter)])]

@@ -11,12 +11,12 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
 public sealed record DivergenceSlitOptions
 {
     // Library defaults as a knowledgebase — Pelrenia holds the records.
-    private static readonly Pelrenia.Diffractometer.FixedDivergenceSlit Fixed = new();
+    private static readonly global::Pelrenia.Diffractometer.FixedDivergenceSlit Fixed = new();
     /// <summary>
     /// One shared default instance per kind supplies initial values, so every new record starts
     /// from the library's numbers.
     /// </summary>
-    private static readonly Pelrenia.Diffractometer.AutomaticDivergenceSlit Automatic = new();
+    private static readonly global::Pelrenia.Diffractometer.AutomaticDivergenceSlit Automatic = new();
 
     /// <summary>
     /// Switching Kind keeps the other kind's values in the record; only the active kind's members

@@ -8,7 +8,7 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
 public sealed record FilterOptions
 {
     // Library default as a knowledgebase — Pelrenia holds the records.
-    private static readonly Pelrenia.Diffractometer.KBetaFilter Library = new();
+    private static readonly global::Pelrenia.Diffractometer.KBetaFilter Library = new();
 
     /// <summary>
     /// Off by default; material, thickness and both attenuation coefficients start from the

@@ -9,7 +9,7 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
 public sealed partial class IncidentOpticsOptionsViewModel :
     OptionsGroupViewModelBase
 {
-    public IncidentOpticsOptionsViewModel(Pelrenia.Diffractometer.IDiffractometerCalculator calculator)
+    public IncidentOpticsOptionsViewModel(global::Pelrenia.Diffractometer.IDiffractometerCalculator calculator)
     {
         // One defaults instance seeds both children and the flat properties, so every part starts
         // from the same values.

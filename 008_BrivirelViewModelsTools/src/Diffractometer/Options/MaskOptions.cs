@@ -9,7 +9,7 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
 public sealed record MaskOptions
 {
     // Library default as knowledgebase — Pelrenia holds the records.
-    private static readonly Pelrenia.Diffractometer.BeamMask Library = new();
+    private static readonly global::Pelrenia.Diffractometer.BeamMask Library = new();
 
     /// <summary>
     /// Off by default, while the width and distance still carry the library values ready for when

@@ -110,8 +110,8 @@ public sealed class SchematicOptionsViewModel : ViewModelBase
         => layout == SchematicLayout.DetectorFace && !hasAreaDetector ? SchematicLayout.Both : layout;
 
     /// <summary>Whether the omega angle is drawn for the selected goniometer mode.</summary>
-    public static bool DrawsOmega(Pelrenia.Diffractometer.GoniometerMode mode)
-        => mode != Pelrenia.Diffractometer.GoniometerMode.OmegaClock;
+    public static bool DrawsOmega(global::Pelrenia.Diffractometer.GoniometerMode mode)
+        => mode != global::Pelrenia.Diffractometer.GoniometerMode.OmegaClock;
 
     /// <summary>
     /// Whether the Chi orientation angle, rather than Theta/2Theta, is mapped onto the faces.

@@ -11,7 +11,7 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
 public sealed record SollerOptions
 {
     // Library defaults as a knowledgebase — Pelrenia holds the records.
-    private static readonly Pelrenia.Diffractometer.SollerSlit Library = new();
+    private static readonly global::Pelrenia.Diffractometer.SollerSlit Library = new();
 
     /// <summary>
     /// ApertureDeg and SpacingMm are both always stored; ByBlades alone decides which one is used.

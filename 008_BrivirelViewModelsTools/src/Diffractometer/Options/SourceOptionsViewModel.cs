@@ -372,7 +372,7 @@ public sealed partial class SourceOptionsViewModel : OptionsGroupViewModelBase
     {
         // Os padrões dos campos das linhas características vêm da tabela do anodo
         // escolhido; anodos fora da tabela mantêm os padrões atuais.
-        Pelrenia.Diffractometer.Wavelengths linha = wavelengthTable.Find(Anode);
+        global::Pelrenia.Diffractometer.Wavelengths linha = wavelengthTable.Find(Anode);
         if (linha is null)
         {
             return;

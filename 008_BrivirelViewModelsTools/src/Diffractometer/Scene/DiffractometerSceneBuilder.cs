@@ -59,7 +59,7 @@ internal static partial class DiffractometerSceneBuilder
         ArgumentNullException.ThrowIfNull(setup);
         ArgumentNullException.ThrowIfNull(point);
 
-        (double qx, double qz) = Pelrenia.Math.DiffractionMethods.ScatteringVector(point.TwoThetaDeg, point.OmegaDeg,
+        (double qx, double qz) = global::Pelrenia.Math.DiffractionMethods.ScatteringVector(point.TwoThetaDeg, point.OmegaDeg,
             lambda);
         double modulus = System.Math.Sqrt(qx * qx + qz * qz);
         // A zero or non-finite |Q| gives no direction to divide by, so the scene is returned
