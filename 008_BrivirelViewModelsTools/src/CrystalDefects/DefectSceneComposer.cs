@@ -562,7 +562,7 @@ internal static partial class DefectSceneComposer
         ArgumentNullException.ThrowIfNull(request);
         switch (request.Kind)
         {
-            case DefectKind.Substitution or DefectKind.SubstitutionalDislocation:
+            case DefectKind.SubstitutionalLarger or DefectKind.SubstitutionalSmaller:
                 // The host element is the first atom that is not a defect; a block with only
                 // defect atoms gives null, and then no radius unless the table holds null.
                 var element = block.Atoms.FirstOrDefault(a => a.Class != DefectAtomClass.SubstitutionalDefect)?.Element;
@@ -744,7 +744,7 @@ internal static partial class DefectSceneComposer
         var appearance = CrystalAppearance.Default with
         {
             ShowCell = false,
-            ColorScheme = options.ColorMode == DefectColorMode.Element ? AtomColorScheme.Cpk : AtomColorScheme.Plain,
+            ColorScheme = options.ColorMode == DefectColorMode.Element ? AtomColorScheme.Element : AtomColorScheme.Group,
             ByGroup = byGroup.ToImmutable(),
             ByAtom = byAtom.ToImmutable(),
         };
@@ -880,6 +880,23 @@ internal static partial class DefectSceneComposer
         return atoms.Count == 0 ? Array.Empty<ColorLegendEntry>()
             : ArrowLegend(block, atoms.Select(k => SignOf(block, block.Atoms[k])),
                 LargestDisplacement(block, options.DisplacementPart), options.DisplacementPart);
+    }
+    /// <summary>The key of the arrows: one entry per sign drawn, then the scale of the longest arrow.</summary>
+    private static IReadOnlyList<ColorLegendEntry> ArrowLegend(DefectBlock block, IEnumerable<ArrowSign> signs, double largest,
+        DefectDisplacementPart part)
+    {
+        // As SignOf reads it: each atom's dilatation in a dislocation, the block's relaxation volume otherwise.
+        var measure = block.Burgers != null ? "local dilatation" : "relaxation volume";
+        var drawn = signs.ToHashSet();
+        var entries = new List<ColorLegendEntry>();
+        if (drawn.Contains(ArrowSign.Compression))
+            entries.Add(new ColorLegendEntry($"Displacement, {measure} < 0", LowColor));
+        if (drawn.Contains(ArrowSign.Expansion))
+            entries.Add(new ColorLegendEntry($"Displacement, {measure} > 0", HighColor));
+        if (drawn.Contains(ArrowSign.Shear))
+            entries.Add(new ColorLegendEntry($"Displacement, {measure} zero (shear)", ShearColor));
+        entries.Add(new ColorLegendEntry($"Longest arrow: |u| = {G(largest)} Å ({part.ToString().ToLowerInvariant()})", ShearColor));
+        return entries;
     }
     /// <summary>The key of the arrows of several blocks drawn to one scale, counting every block's arrows.</summary>
     public static IReadOnlyList<ColorLegendEntry> ArrowLegend(IReadOnlyList<DefectBlock> blocks,
