@@ -41,7 +41,7 @@ public sealed partial class DataAcquisitionViewModel : ViewModelBase
     private SimulatedPattern? pattern;
     private SimulatedPattern? sequencePattern;
     private double lambda;
-    private AnodeMaterial anode = AnodeMaterial.Molybdenum;
+    private AnodeMaterial anode = AnodeMaterial.Mo;
     private bool hasKAlpha2;
     private CancellationTokenSource? buildCancel;
     private bool openPlayer, playRequested;
@@ -222,7 +222,7 @@ public sealed partial class DataAcquisitionViewModel : ViewModelBase
     /// <summary>The running build, for tests to await.</summary>
     internal Task? BuildTask { get; private set; }
 
-    public void Show(SimulatedPattern pattern, double lambda, AnodeMaterial anode = AnodeMaterial.Molybdenum,
+    public void Show(SimulatedPattern pattern, double lambda, AnodeMaterial anode = AnodeMaterial.Mo,
         bool hasKAlpha2 = false, string? phase = null)
     {
         ArgumentNullException.ThrowIfNull(pattern);
