@@ -12,7 +12,7 @@ using BaseLibrary;
 using ReactiveUI.Binding;
 using Brivirel.Business.DiffractogramProcessing;
 using Brivirel.Models.DiffractogramProcessing;
-using Pelrenia.SearchMatch.Contracts;
+using global::Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.ViewModels.DiffractogramProcessing;
 
@@ -283,7 +283,7 @@ public sealed class ProcessingPersistenceService : IDisposable
             GeometryLabel = instrument.SelectedGeometry?.Label,
             IncidentAngle = instrument.IncidentAngle,
 
-            DenoiseMethod = denoise.SelectedMethod?.Method ?? DenoiseMethod.NONE,
+            DenoiseMethod = denoise.SelectedMethod?.Method ?? DenoiseMethod.Gr2rTrained,
             WaveletFamily = denoise.Family,
             WaveletOrder = denoise.Order,
             WaveletLevels = denoise.Levels,
@@ -295,25 +295,25 @@ public sealed class ProcessingPersistenceService : IDisposable
             SavitzkyGolayPolynomialOrder = denoise.SavitzkyGolayPolynomialOrder,
             Gr2rMonteCarloSamples = denoise.Gr2rMonteCarloSamples,
 
-            BackgroundMethod = background.SelectedMethod?.Method ?? BackgroundMethod.NONE,
+            BackgroundMethod = background.SelectedMethod?.Method ?? BackgroundMethod.Arpls,
             BackgroundArplsLambdaExponent = background.ArplsLambdaExponent,
             BackgroundSnipWindow = background.SnipMaxHalfWindow,
             BackgroundPolynomialDegree = background.PolynomialDegree,
             BackgroundRCut = background.RCut,
             BackgroundUseLorch = background.UseLorchWindow,
             BackgroundChebyshevFunction = background.ChebyshevFunction,
-            BackgroundCustomFunction = background.SelectedCustomFunction?.Function ?? CustomBackgroundFunction.GAUSSIAN,
+            BackgroundCustomFunction = background.SelectedCustomFunction?.Function ?? CustomBackgroundFunction.Chebyshev,
             BackgroundCustomPointsX = [.. customBg.Items.Select(p => p.Position)],
             BackgroundCustomPointsY = [.. customBg.Items.Select(p => p.Intensity)],
             BackgroundCustomFunctionText = background.CustomFunctionText,
             BackgroundCustomAutoPointCount = background.AutoPointCount,
             BackgroundCustomInscription = background.CustomInscription,
 
-            KStripMethod = kstrip.SelectedMethod?.Method ?? KStripMethod.STRIP,
+            KStripMethod = kstrip.SelectedMethod?.Method ?? KStripMethod.Pclm,
             KStripAutoPenalty = kstrip.AutoPenalty,
             KStripPenalty = kstrip.Penalty,
 
-            PeakMethod = peakDetection.SelectedMethod?.Method ?? PeakDetectionMethod.FILTER_BASED,
+            PeakMethod = peakDetection.SelectedMethod?.Method ?? PeakDetectionMethod.Wavelet,
             ScaleRatio = peakDetection.ScaleRatio,
             NoiseThresholdFactor = peakDetection.NoiseThresholdFactor,
             RidgeGapFactor = peakDetection.RidgeGapFactor,
@@ -322,11 +322,11 @@ public sealed class ProcessingPersistenceService : IDisposable
             NoiseFactor = peakDetection.NoiseFactor,
             DetectOverlaps = peakDetection.DetectOverlaps,
 
-            ProfileFitMode = profileFit.SelectedMode?.Mode ?? ProfileFitMode.PeakShape,
+            ProfileFitMode = profileFit.SelectedMode?.Mode ?? ProfileFitMode.AutoRefinement,
             ProfileCustomScript = profileFit.CustomScript,
-            ProfileModel = profileFit.SelectedModel?.Model ?? ProfileFitProfileModel.ACTPsVoigt,
-            ProfileShapeModel = profileFit.SelectedShapeModel?.Shape ?? ProfileFitProfileShape.PsVoigt,
-            ProfileAsymmetryModel = profileFit.SelectedAsymmetryModel?.Model ?? ProfileFitAsymmetryModel.Finger,
+            ProfileModel = profileFit.SelectedModel?.Model ?? ProfileFitProfileModel.PseudoVoigt,
+            ProfileShapeModel = profileFit.SelectedShapeModel?.Shape ?? ProfileFitProfileShape.SharedCaglioti,
+            ProfileAsymmetryModel = profileFit.SelectedAsymmetryModel?.Model ?? ProfileFitAsymmetryModel.None,
             ProfileBackgroundOrder = profileFit.BackgroundOrder,
             ProfileCycles = profileFit.Cycles,
             ProfileRefinePositions = profileFit.RefinePositions,
@@ -334,7 +334,7 @@ public sealed class ProcessingPersistenceService : IDisposable
             SearchMatchSearchCod = searchMatch.SearchCod,
             SearchMatchSearchMyCrystals = searchMatch.SearchMyCrystals,
             SearchMatchFitMode = searchMatch.SelectedFitMode?.Mode
-                ?? SearchMatchFitMode.CorrectedWithBackgroundOnly,
+                ?? SearchMatchFitMode.RietveldThresholdPeaks,
             SearchMatchRefineProfile = searchMatch.RefineProfile,
             SearchMatchRefineLattice = searchMatch.RefineLatticeParameters,
             SearchMatchRefineUiso = searchMatch.RefineUiso,
