@@ -253,7 +253,7 @@ public sealed class DiffractometerChartsViewModel : ViewModelBase
         IlluminatedFraction.Show(result);
         AutomaticSlit.Show(result, setup.IncidentOptics.DivergenceSlit is AutomaticDivergenceSlit);
         Penetration.Show(result);
-        PeakShifts.Show(result, setup.Goniometer.Mode == GoniometerMode.Bragg);
+        PeakShifts.Show(result, setup.Goniometer.Mode == GoniometerMode.BraggBrentanoSymmetric);
         EstimatedWidth.Show(result);
         Polarization.Show(result);
 

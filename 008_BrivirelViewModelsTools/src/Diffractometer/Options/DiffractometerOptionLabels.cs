@@ -14,10 +14,10 @@ public static class DiffractometerOptionLabels
         // so a caption is never null or empty.
         return mode switch
         {
-            GoniometerMode.BraggBrentano => "Bragg-Brentano (symmetric)",
+            GoniometerMode.BraggBrentanoSymmetric => "Bragg-Brentano (symmetric)",
             GoniometerMode.Asymmetric => "Asymmetric (fixed incidence)",
             GoniometerMode.SeemannBohlin => "Seemann-Bohlin",
-            GoniometerMode.Parallel => "Parallel beam",
+            GoniometerMode.ParallelBeam => "Parallel beam",
             _ => mode.ToString(),
         };
     }
@@ -91,7 +91,7 @@ public static class DiffractometerOptionLabels
         // Each tube kind needs its own arm here; otherwise the list shows the raw enum name.
         return kind switch
         {
-            TubeKind.Sealed => "Sealed tube",
+            TubeKind.SealedTube => "Sealed tube",
             TubeKind.RotatingAnode => "Rotating anode",
             TubeKind.Microfocus => "Microfocus",
             TubeKind.LiquidMetalJet => "Liquid metal jet",
@@ -126,8 +126,8 @@ public static class DiffractometerOptionLabels
     {
         return mode switch
         {
-            LinearDetectorScanMode.Continuous => "Continuous scan",
-            LinearDetectorScanMode.Step => "Step scan",
+            LinearDetectorScanMode.ContinuousScan => "Continuous scan",
+            LinearDetectorScanMode.StepScan => "Step scan",
             _ => mode.ToString(),
         };
     }

@@ -16,7 +16,7 @@ public sealed record GoniometerOptions
     /// <summary>Initializes a state with its defaults.</summary>
     public GoniometerOptions()
     {
-        Mode = GoniometerMode.BraggBrentano;
+        Mode = GoniometerMode.BraggBrentanoSymmetric;
         // The default radius is passed through the explanatory XML round trip, so it already
         // carries that format's rounding and a restored value compares equal to the default.
         PrimaryRadiusMm = ExplanatoryXmlDefaults.RoundTripDistance(

@@ -69,7 +69,7 @@ public abstract partial class OptionsGroupViewModelBase : ViewModelBase
         // Warnings are always listed; an error is listed only when no field in this group has its
         // key, so every error ends up either on a field or in the footer, never in both.
         listed.AddRange(issues.Where(issue => !issue.IsError || !ShowsOnAField(issue.Field)));
-        ListedIssues = new Base.ObservableCollectionExtended<GroupIssue>(listed);
+        ListedIssues = new DynamicData.Binding.ObservableCollectionExtended<GroupIssue>(listed);
     }
 
     /// <summary>

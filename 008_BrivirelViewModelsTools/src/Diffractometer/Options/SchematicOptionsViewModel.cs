@@ -120,9 +120,9 @@ public sealed class SchematicOptionsViewModel : ViewModelBase
     {
         // True only for Chi. Every other FrontMapQuantity reads as false.
         get => FrontMapQuantity == FrontMapQuantity.Chi;
-        // Clearing the flag always selects ThetaTwoTheta, so any other quantity is replaced rather
+        // Clearing the flag always selects TwoTheta, so any other quantity is replaced rather
         // than kept.
-        set => FrontMapQuantity = value ? FrontMapQuantity.Chi : FrontMapQuantity.ThetaTwoTheta;
+        set => FrontMapQuantity = value ? FrontMapQuantity.Chi : FrontMapQuantity.TwoTheta;
     }
 
     /// <summary>
