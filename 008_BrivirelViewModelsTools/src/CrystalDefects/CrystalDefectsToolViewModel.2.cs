@@ -21,7 +21,6 @@ using ReactiveUI.Binding;
 using ReactiveUI;
 using SkiaSharp;
 using Pelrenia.CIF;
-using Pelrenia.Objects.ObjectsBase;
 using Pelrenia.Objects.Crystallography;
 using Pelrenia.Objects.Crystallography.Defects;
 using Pelrenia.Results;

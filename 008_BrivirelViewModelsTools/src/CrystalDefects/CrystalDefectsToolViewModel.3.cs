@@ -6,7 +6,6 @@ using Brivirel.Business.Crystals;
 using Brivirel.Business.Crystals.Presets;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Library;
-using Brivirel.ViewModels.Library.CrystalInput;
 using Brivirel.ViewModels.Results.Structure;
 using ReactiveUI;
 using Pelrenia.Objects.Crystallography;
