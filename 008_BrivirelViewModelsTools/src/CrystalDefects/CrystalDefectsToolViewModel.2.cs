@@ -21,7 +21,6 @@ using ReactiveUI.Binding;
 using ReactiveUI;
 using SkiaSharp;
 using Pelrenia.CIF;
-using Pelrenia.Objects.ObjectsBase;
 using Pelrenia.Objects.Crystallography;
 using Pelrenia.Objects.Crystallography.Defects;
 using Pelrenia.Results;
@@ -58,7 +57,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
 		this.reader = reader ?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<ICellInscriptionReader>();
 		this.generator = generator
 			?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<ICrystalDefectGenerator>()
-			?? new CrystalDefectGenerator(BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<Pelrenia.Objects.Crystallography.IVoidAnalysisService>());
+			?? new CrystalDefectGenerator(BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<global::Pelrenia.Objects.Crystallography.IVoidAnalysisService>());
 
 		// The animator is resolved from the generator, so the generator must be assigned first.
 		animator = ResolveAnimator(animationGenerator, this.generator);
