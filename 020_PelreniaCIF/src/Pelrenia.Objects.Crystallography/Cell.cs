@@ -117,13 +117,16 @@ public class Cell
                     double d = D(h, k, l);
                     if (d < dMin || d > dMax) continue;
                     var (equivalents, multiplicity) = Lattice.GetListHKL([h, k, l], laue);
+                    // The form is shown by its member of largest indices: 111 rather than -1-1-1.
+                    (int H, int K, int L) shown = (h, k, l);
                     foreach (int[] e in equivalents)
-                    {
-                        seen.Add((e[0], e[1], e[2]));
-                        seen.Add((-e[0], -e[1], -e[2]));
-                    }
+                        foreach ((int, int, int) member in new[] { (e[0], e[1], e[2]), (-e[0], -e[1], -e[2]) })
+                        {
+                            seen.Add(member);
+                            if (member.CompareTo(shown) > 0) shown = member;
+                        }
                     if (IsAbsent(operations, h, k, l)) continue;
-                    found.Add(new ReflectionHKL(h, k, l, d, multiplicity) { F2 = F2(h, k, l, d) });
+                    found.Add(new ReflectionHKL(shown.H, shown.K, shown.L, d, multiplicity) { F2 = F2(h, k, l, d) });
                 }
         int key = 0;
         foreach (ReflectionHKL r in found.OrderByDescending(r => r.D).ThenByDescending(r => r.H).ThenByDescending(r => r.K).ThenByDescending(r => r.L))

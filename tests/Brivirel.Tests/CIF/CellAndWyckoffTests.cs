@@ -36,8 +36,7 @@ public class CellAndWyckoffTests
 
         List<ReflectionHKL> reflections = [.. cell.Reflections.Values];
         // F-centring leaves only h, k, l all even or all odd: 111, 200, 220, 311, 222, 400, 331, 420.
-        Assert.Equal(["111", "200", "220", "311", "222", "400", "331", "420"],
-            reflections.Select(r => string.Concat(new[] { r.H, r.K, r.L }.Select(System.Math.Abs).OrderDescending())));
+        Assert.Equal(["111", "200", "220", "311", "222", "400", "331", "420"], reflections.Select(r => $"{r.H}{r.K}{r.L}"));
         Assert.Equal([8, 6, 12, 24, 8, 6, 24, 24], reflections.Select(r => r.Multiplicity));
         Assert.Equal(2.82, reflections[1].D, 6);
         // Na and Cl scatter in phase for even reflections, against each other for odd ones.
