@@ -408,13 +408,13 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
         }
     }
 
-    /// <summary>Whether the kind is a line defect (dislocation or disclination).</summary>
+    /// <summary>Whether the kind is a line defect (edge or screw dislocation).</summary>
     private static bool IsDislocation(DefectKind kind)
-        => kind == DefectKind.Dislocation || kind == DefectKind.Disclination;
+        => kind == DefectKind.EdgeDislocation || kind == DefectKind.ScrewDislocation;
 
     /// <summary>Whether the kind is a point defect.</summary>
     private static bool IsPointKind(DefectKind kind)
-        => kind < DefectKind.Dislocation;
+        => kind < DefectKind.EdgeDislocation;
 
     private CrystalPreset FindPreset(string key)
         => catalog.ToolListing.Concat(catalog.VoidPresets).Concat(catalog.All).FirstOrDefault(p => p.Key == key);
@@ -498,7 +498,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     private DefectRequest RequestOf(DefectEntry entry)
     {
         var kind = entry.Item.Kind;
-        bool isSubstitutional = kind == DefectKind.SubstitutionalLarge || kind == DefectKind.SubstitutionalSmall;
+        bool isSubstitutional = kind == DefectKind.SubstitutionalLarger || kind == DefectKind.SubstitutionalSmaller;
         var request = new DefectRequest(kind)
         {
             BlockCells = BlockCells,
@@ -511,7 +511,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
                 ? entry.SubstitutionalElement.Trim() : null,
             InterstitialElement = string.IsNullOrWhiteSpace(entry.InterstitialElement)
                 ? "C" : entry.InterstitialElement.Trim(),
-            VoidKind = kind == DefectKind.VoidDefect ? entry.VoidKind : null,
+            VoidKind = kind == DefectKind.Interstitial ? entry.VoidKind : null,
             RelaxVacancy = RelaxVacancy,
             RelaxNeighbours = RelaxVacancy,
         };

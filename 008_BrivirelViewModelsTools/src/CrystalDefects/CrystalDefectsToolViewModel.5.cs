@@ -341,16 +341,16 @@ namespace Brivirel.ViewModels.Tools.CrystalDefects {
                 LookAtMechanism();
             }));
         }
-        internal static bool AlongGlidePlane(DefectAnimationKind mechanism) => mechanism is DefectAnimationKind.RigidSlip or DefectAnimationKind.EdgeDislocation
-            or DefectAnimationKind.ScrewDislocation or DefectAnimationKind.StackingFaultDissolution or DefectAnimationKind.KolbelPolVoidSweep;
+        internal static bool AlongGlidePlane(DefectAnimationKind mechanism) => mechanism is DefectAnimationKind.RigidSlip or DefectAnimationKind.EdgeGlide
+            or DefectAnimationKind.ScrewGlide or DefectAnimationKind.StackingFaultDissolution or DefectAnimationKind.KolbelPolVoidSweep;
         /// <summary>
         /// The frame count is kept between 2 and 240, so 1 becomes 2 and 500 becomes 240.
         /// </summary>
         private static int ClampFrames(int frames) => Math.Clamp(frames, 2, 240);
         internal static string MechanismCaption(DefectAnimationKind mechanism) => mechanism switch {
             DefectAnimationKind.RigidSlip => "Rigid slip",
-            DefectAnimationKind.EdgeDislocation => "Edge dislocation glide",
-            DefectAnimationKind.ScrewDislocation => "Screw dislocation glide",
+            DefectAnimationKind.EdgeGlide => "Edge dislocation glide",
+            DefectAnimationKind.ScrewGlide => "Screw dislocation glide",
             _ => CrystalDefectCatalog.OfMechanism(mechanism).Name
         };
         /// <summary>

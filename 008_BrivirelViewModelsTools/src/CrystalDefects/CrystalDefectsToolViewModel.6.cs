@@ -46,9 +46,9 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     {
         AlongBurgersUnavailableReason = mechanism switch
         {
-            DefectAnimationKind.Migration or DefectAnimationKind.DiagonalMigration => AlongBurgersPointText,
+            DefectAnimationKind.VacancyMigration or DefectAnimationKind.InterstitialMigration => AlongBurgersPointText,
             DefectAnimationKind.RigidSlip => AlongBurgersRigidSlipText,
-            DefectAnimationKind.Twin => AlongBurgersTwinText,
+            DefectAnimationKind.TwinShear => AlongBurgersTwinText,
             DefectAnimationKind.Dissociation when DissociationStage == DissociationStage.Twin => AlongBurgersTwinText,
             not null => null,
             _ => pointKind ? AlongBurgersPointText
@@ -102,13 +102,13 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     {
         IsAnnihilation = item.Mechanism == DefectAnimationKind.Annihilation;
         IsDissociation = item.Mechanism == DefectAnimationKind.Dissociation;
-        IsMigration = item.Mechanism is DefectAnimationKind.Migration or DefectAnimationKind.DiagonalMigration;
-        IsLowAngleBoundary = item.Mechanism == DefectAnimationKind.LowAngleBoundary;
+        IsMigration = item.Mechanism is DefectAnimationKind.VacancyMigration or DefectAnimationKind.InterstitialMigration;
+        IsLowAngleBoundary = item.Mechanism == DefectAnimationKind.LowAngleWall;
         CanShowDistortionArrows = item.Mechanism switch
         {
             // The diagonal jump drags three planes: there is no two-component displacement to arrow.
-            DefectAnimationKind.DiagonalMigration => false,
-            DefectAnimationKind.Twin => true,
+            DefectAnimationKind.InterstitialMigration => false,
+            DefectAnimationKind.TwinShear => true,
             _ => HasField,
         };
         UpdateShearStressAvailability(item.Mechanism);
@@ -128,7 +128,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     private void UpdateShearStressAvailability(DefectAnimationKind? mechanism)
     {
         // Depends on DissociationStage as well, so it must be re-evaluated when the stage changes.
-        CanColorByShearStress = mechanism != DefectAnimationKind.Twin
+        CanColorByShearStress = mechanism != DefectAnimationKind.TwinShear
             && (mechanism != DefectAnimationKind.Dissociation || DissociationStage != DissociationStage.Twin);
         ShearStressUnavailableReason = CanColorByShearStress ? null : ShearStressUnavailableText;
         // Colour mode 4 is the shear stress colouring.
@@ -152,12 +152,12 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
             Stage = DissociationStage,
             TwinLayers = Math.Clamp(TwinLayers, 3, 8)
         },
-        DefectAnimationKind.Migration or DefectAnimationKind.DiagonalMigration => request with
+        DefectAnimationKind.VacancyMigration or DefectAnimationKind.InterstitialMigration => request with
         {
             Jumps = Math.Clamp(MigrationJumps, 1, 20),
             Seed = MigrationSeed
         },
-        DefectAnimationKind.LowAngleBoundary => request with
+        DefectAnimationKind.LowAngleWall => request with
         {
             BoundaryAngleDegrees = ClampBoundaryAngle(BoundaryAngle),
             Dislocations = Math.Clamp(BoundaryDislocations, 2, 9),

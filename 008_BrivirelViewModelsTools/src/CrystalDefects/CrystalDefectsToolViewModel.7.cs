@@ -75,12 +75,12 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
         // never carries a site, void site or core position.
         bool isPoint = entry.Item.Mechanism is null && IsPointKind(kind);
         bool isDislocation = entry.Item.Mechanism is null && IsDislocation(kind);
-        bool isCore = entry.Item.Mechanism is null && kind == DefectKind.DislocationCore;
+        bool isCore = entry.Item.Mechanism is null && kind is DefectKind.EdgeDislocation or DefectKind.ScrewDislocation;
 
         return request with
         {
-            Site = isPoint && (kind is DefectKind.Vacancy or DefectKind.Substitution or DefectKind.Antisite
-                or DefectKind.SplitInterstitial)
+            Site = isPoint && (kind is DefectKind.Vacancy or DefectKind.SubstitutionalLarger or DefectKind.SubstitutionalSmaller
+                or DefectKind.SelfInterstitial)
                 ? entry.Site : null,
             VoidSite = isPoint && kind == DefectKind.Interstitial ? entry.VoidSite : null,
             CorePosition = isDislocation ? entry.Core : null,
