@@ -1,7 +1,6 @@
 namespace Pelrenia.Diffractometer.Inscription;
 using Math = System.Math;
 
-using BaseLibrary.Numbers;
 using Pelrenia;
 using Pelrenia.Objects;
 using Pelrenia.ProcessCodeBasic;
@@ -122,9 +121,7 @@ public sealed class AnalyticProfileFitter : IAnalyticProfileFitter
 
     private Pools NewPools()
     {
-        NumberServices numberServices = new();
-        return new Pools(textServices.ProcessTextServices, textServices,
-            numberServices, null, null, null);
+        return new Pools(textServices);
     }
 
     private static Interpreter NewInterpreter(string folder)
@@ -138,10 +135,7 @@ public sealed class AnalyticProfileFitter : IAnalyticProfileFitter
 
     private static async Task ExecuteAsync(Interpreter interpreter, string text,
         CancellationToken cancellationToken)
-        => await Task.Run(
-            () => _ = interpreter.Execute(text, ExecuteFlags.CountSteps, 0,
-                (p, q) => { if (p != null) interpreter.AddError(p, q); return true; }),
-            cancellationToken).ConfigureAwait(false);
+        => await interpreter.ExecuteTaskAsync('0', text).WaitAsync(cancellationToken).ConfigureAwait(false);
 
     // --- numeric solving ------------------------------------------------------------
 
@@ -359,7 +353,7 @@ public sealed class AnalyticProfileFitter : IAnalyticProfileFitter
         };
         List<ObjectFields> objects = new InscriptionWriter(textServices, pools)
             .BuildAnalyticObjects(instrument, new AnalyticProfileValues(guess,
-                AsymmetryCorrection.None));
+                AsymmetryCorrection.None, []));
         // A Chebyshev background with one refinable term that starts at 10. This matches the flat
         // 10-count background that HalfHeightWidth assumes.
         objects.Add(new ObjectFields(pools, "Chebyshev",

@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Collections.Generic;
 using System.Reactive;
 using System.Threading.Tasks;

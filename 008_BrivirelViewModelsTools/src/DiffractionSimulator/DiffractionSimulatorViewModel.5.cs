@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 #nullable enable
 using System;
 using System.Collections.Generic;

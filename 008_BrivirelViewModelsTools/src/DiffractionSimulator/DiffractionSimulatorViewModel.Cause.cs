@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Globalization;
 using System.Numerics;
 using System.Reactive;

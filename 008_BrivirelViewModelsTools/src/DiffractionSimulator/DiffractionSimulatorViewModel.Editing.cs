@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using BaseLibrary;
 using ElmeVex;
 using EvroMex;

@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;

@@ -6,6 +6,7 @@ using Brivirel.ViewModels.Base;
 using ReactiveUI;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using global::Pelrenia.Diffractometer;
 using global::Pelrenia.Diffractometer.Inscription;
 using global::Pelrenia.Telchar;

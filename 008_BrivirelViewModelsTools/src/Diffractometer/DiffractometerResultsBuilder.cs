@@ -471,6 +471,9 @@ namespace Brivirel.ViewModels.Tools.Diffractometer
 			table.Add("2θ covered by one frame", frames.FrameCoverageDeg, Deg);
 		}
 
+		/// <summary>A circular sample is the one whose illumination carries its shortest illuminated chord.</summary>
+		private static bool IsCircular(IlluminationResult? illumination) => illumination?.ShortestIlluminatedChordMm is not null;
+
 		/// <summary>
 		/// Any value not listed here, including one added to the enum later, reads as "no optic".
 		/// </summary>
@@ -478,9 +481,9 @@ namespace Brivirel.ViewModels.Tools.Diffractometer
 		{
 			TransmissionBeamDefinition.Focusing => "focusing optic",
 			TransmissionBeamDefinition.Synchrotron => "synchrotron beam",
-			TransmissionBeamDefinition.FixedMirror => "parallel-beam mirror",
-			TransmissionBeamDefinition.Pinhole => "pinhole collimator",
-			TransmissionBeamDefinition.FixedDivergenceSlit => "fixed divergence slit",
+			TransmissionBeamDefinition.Mirror => "parallel-beam mirror",
+			TransmissionBeamDefinition.Collimator => "pinhole collimator",
+			TransmissionBeamDefinition.DivergenceSlit => "fixed divergence slit",
 			_ => "no optic",
 		};
 

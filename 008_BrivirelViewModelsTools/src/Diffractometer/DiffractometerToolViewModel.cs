@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,7 +34,7 @@ namespace Brivirel.ViewModels.Tools.Diffractometer;
 /// Options are validated on every change, the scan is recalculated in the background and the options
 /// are saved to the settings folder.
 /// </summary>
-public sealed class DiffractometerToolViewModel : ToolViewModelBase
+public sealed partial class DiffractometerToolViewModel : ToolViewModelBase
 {
     /// <summary>
     /// The Geometry field a point the library refuses is reported against.
@@ -273,25 +274,25 @@ public sealed class DiffractometerToolViewModel : ToolViewModelBase
     /// </summary>
     public AnalyticProfileViewModel AnalyticProfile { get; }
 
-    [Reactive] public bool IsAnimating { get; private set; }
-    [Reactive] public PointSnapshot? CurrentPoint { get; private set; }
-    [Reactive] public DiffractometerScene? EquatorialScene { get; private set; } = DiffractometerScene.Empty;
-    [Reactive] public DiffractometerScene? AxialScene { get; private set; } = DiffractometerScene.Empty;
+    [Reactive] public partial bool IsAnimating { get; private set; }
+    [Reactive] public partial PointSnapshot? CurrentPoint { get; private set; }
+    [Reactive] public partial DiffractometerScene? EquatorialScene { get; private set; } = DiffractometerScene.Empty;
+    [Reactive] public partial DiffractometerScene? AxialScene { get; private set; } = DiffractometerScene.Empty;
 
     /// <summary>Whether the detector has a face — area or image plate — and so a further elevation of the schematic.</summary>
-    [Reactive] public bool HasAreaDetector { get; private set; }
+    [Reactive] public partial bool HasAreaDetector { get; private set; }
 
-    [Reactive] public DiffractometerScene? DetectorFrontScene { get; private set; } = DiffractometerScene.Empty;
-    [Reactive] public ScanSnapshot? CurrentScan { get; private set; }
+    [Reactive] public partial DiffractometerScene? DetectorFrontScene { get; private set; } = DiffractometerScene.Empty;
+    [Reactive] public partial ScanSnapshot? CurrentScan { get; private set; }
 
     /// <summary>Every current issue that names no option group.</summary>
-    [Reactive] public IReadOnlyList<GroupIssue> GeneralIssues { get; private set; } =
+    [Reactive] public partial IReadOnlyList<GroupIssue> GeneralIssues { get; private set; } =
         new List<GroupIssue>();
 
-    [Reactive] public bool HasErrors { get; private set; }
-    [Reactive] public bool IsCalculating { get; private set; }
-    [Reactive] public string FpaText { get; private set; } = string.Empty;
-    [Reactive] public string InscriptionText { get; private set; } = string.Empty;
+    [Reactive] public partial bool HasErrors { get; private set; }
+    [Reactive] public partial bool IsCalculating { get; private set; }
+    [Reactive] public partial string FpaText { get; private set; } = string.Empty;
+    [Reactive] public partial string InscriptionText { get; private set; } = string.Empty;
 
     /// <summary>Restores every option to its default.</summary>
     public ReactiveCommand<Unit, Unit> ResetCommand { get; }
@@ -303,7 +304,7 @@ public sealed class DiffractometerToolViewModel : ToolViewModelBase
     /// The diffractometer's identity in the tool's own head: brand, model and tag of the library
     /// entry, the chosen Experimental and the figure's export scale.
     /// </summary>
-    [Reactive] public string HeaderSummary { get; private set; } = string.Empty;
+    [Reactive] public partial string HeaderSummary { get; private set; } = string.Empty;
 
     /// <summary>
     /// What <see cref="HeaderSummary"/> reads, pure so the composition is verified without an
@@ -1063,19 +1064,19 @@ public sealed class DiffractometerToolViewModel : ToolViewModelBase
     /// <summary>The charts detached to a second window.</summary>
     public DetachToWindowViewModel ChartsWindow { get; } = new();
 
-    [Reactive] public DiffractometerArea FocusedArea { get; private set; } =
+    [Reactive] public partial DiffractometerArea FocusedArea { get; private set; } =
         DiffractometerArea.None;
-    [Reactive] public bool IsSchematicFocused { get; private set; }
-    [Reactive] public bool IsChartsFocused { get; private set; }
+    [Reactive] public partial bool IsSchematicFocused { get; private set; }
+    [Reactive] public partial bool IsChartsFocused { get; private set; }
 
     /// <summary>
     /// Which layout the schematic shows, and from it which planes are drawn.
     /// </summary>
-    [Reactive] public SchematicLayout ShownLayout { get; private set; } = SchematicLayout.Default;
+    [Reactive] public partial SchematicLayout ShownLayout { get; private set; } = SchematicLayout.Both;
 
-    [Reactive] public bool ShowsEquatorialPlane { get; private set; } = true;
-    [Reactive] public bool ShowsAxialPlane { get; private set; } = true;
-    [Reactive] public bool ShowsDetectorFacePlane { get; private set; }
+    [Reactive] public partial bool ShowsEquatorialPlane { get; private set; } = true;
+    [Reactive] public partial bool ShowsAxialPlane { get; private set; } = true;
+    [Reactive] public partial bool ShowsDetectorFacePlane { get; private set; }
 
     /// <summary>
     /// The schematic's layout as an index, for a selector bound without a converter. An index that
@@ -1098,12 +1099,12 @@ public sealed class DiffractometerToolViewModel : ToolViewModelBase
     /// Whether the schematic draws the incidence angle ω. Not drawn when the sample has no surface,
     /// as with a capillary.
     /// </summary>
-    [Reactive] public bool IsOmegaAngleDrawn { get; private set; }
+    [Reactive] public partial bool IsOmegaAngleDrawn { get; private set; }
 
     /// <summary>
     /// The ω switch's hover text, published together with whether the angle is drawn.
     /// </summary>
-    [Reactive] public string OmegaAngleTip { get; private set; } = string.Empty;
+    [Reactive] public partial string OmegaAngleTip { get; private set; } = string.Empty;
 
     public ReactiveCommand<DiffractometerArea, Unit> FocusCommand { get; private set; } = null!;
     public ReactiveCommand<Unit, Unit> ExitFocusCommand { get; private set; } = null!;
@@ -1173,14 +1174,14 @@ public sealed class DiffractometerToolViewModel : ToolViewModelBase
     private void ShowLayout(SchematicLayout shown)
     {
         ShownLayout = shown;
-        ShowsEquatorialPlane = shown is SchematicLayout.Default or SchematicLayout.Equatorial;
-        ShowsAxialPlane = shown is SchematicLayout.Default or SchematicLayout.Axial;
+        ShowsEquatorialPlane = shown is SchematicLayout.Both or SchematicLayout.Equatorial;
+        ShowsAxialPlane = shown is SchematicLayout.Both or SchematicLayout.Axial;
         // The detector face plane shows only with an area detector, in the default or the face
         // layout.
         ShowsDetectorFacePlane = HasAreaDetector
-                                 && shown is SchematicLayout.Default or SchematicLayout.DetectorFace;
+                                 && shown is SchematicLayout.Both or SchematicLayout.DetectorFace;
         // The index is derived from ShownLayout, so its change is raised by hand.
-        RaisePropertyChanged(nameof(SchematicLayoutIndex));
+        this.RaisePropertyChanged(nameof(SchematicLayoutIndex));
     }
 
     /// <summary>

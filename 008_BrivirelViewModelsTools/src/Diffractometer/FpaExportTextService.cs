@@ -1,4 +1,3 @@
-using BaseLibrary.Numbers;
 using Pelrenia;
 using Pelrenia.Diffractometer;
 using Pelrenia.Diffractometer.Inscription;
@@ -25,7 +24,7 @@ public sealed class FpaExportTextService : IFpaExportTextService
         PelreniaTextServices textServices = new();
         // The writer gets its own pools built from the same text services; nothing else holds
         // them, which is why every write goes through the gate.
-        writer = new FpaInscriptionWriter(textServices, new Pools(textServices.ProcessTextServices, textServices, new NumberServices()));
+        writer = new FpaInscriptionWriter(textServices, new Pools(textServices));
     }
 
     /// <inheritdoc />

@@ -1,4 +1,3 @@
-using BaseLibrary.Numbers;
 using Pelrenia;
 using Pelrenia.Diffractometer;
 using Pelrenia.Diffractometer.Inscription;
@@ -33,7 +32,7 @@ public sealed class FpaInscriptionMergeService : IFpaInscriptionMergeService
 
         PelreniaTextServices textServices = new();
         // The merger owns these pools alone, so every call into it below is taken under the gate.
-        merger = new FpaInscriptionMerger(textServices, new Pools(textServices.ProcessTextServices, textServices, new NumberServices()));
+        merger = new FpaInscriptionMerger(textServices, new Pools(textServices));
     }
 
     /// <inheritdoc />

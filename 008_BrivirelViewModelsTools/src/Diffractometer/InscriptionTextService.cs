@@ -1,4 +1,3 @@
-using BaseLibrary.Numbers;
 using Pelrenia;
 using Pelrenia.Diffractometer;
 using Pelrenia.Diffractometer.Inscription;
@@ -41,7 +40,7 @@ public sealed class InscriptionTextService : IInscriptionTextService
         text = new PelreniaTextServices();
         // The writer and the trivia below share these pools, so both must be used under the same
         // gate.
-        pools = new Pools(text.ProcessTextServices, text, new NumberServices());
+        pools = new Pools(text);
         writer = new InscriptionWriter(text, pools);
     }
 

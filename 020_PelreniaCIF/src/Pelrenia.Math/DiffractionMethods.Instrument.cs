@@ -157,4 +157,17 @@ public static partial class DiffractionMethods
     /// </summary>
     public static double Displacement(double twoThetaDeg, double displacementOverRadius) =>
         -2 * displacementOverRadius * System.Math.Cos(twoThetaDeg * System.Math.PI / 360) * 180 / System.Math.PI;
+
+    /// <summary>
+    /// The scattering vector Q = k_f - k_i (Å⁻¹ for lambda in Å) in the diffraction plane, x along the sample surface
+    /// toward the detector and z along its normal: the beam comes in at omega to the surface and leaves at 2theta - omega.
+    /// </summary>
+    public static (double Qx, double Qz) ScatteringVector(double twoThetaDeg, double omegaDeg, double lambda)
+    {
+        double k = 2 * System.Math.PI / lambda, omega = omegaDeg * System.Math.PI / 180, exit = (twoThetaDeg - omegaDeg) * System.Math.PI / 180;
+        return (k * (System.Math.Cos(exit) - System.Math.Cos(omega)), k * (System.Math.Sin(exit) + System.Math.Sin(omega)));
+    }
+
+    /// <summary>Tilt psi = omega - theta (degrees) of the scattering vector from the sample normal, positive toward the detector.</summary>
+    public static double PsiDeg(double twoThetaDeg, double omegaDeg) => omegaDeg - twoThetaDeg / 2;
 }

@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results;
 using Brivirel.ViewModels.Tools.Diffractometer.Scene;

@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -105,6 +106,23 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.ActiveWork
             ImportFromWorkCommand = ReactiveCommand.Create(ImportFromWork,
                                                            chosen.Select(selected => canImport && selected));
             Status = string.Empty;
+        }
+
+        /// <summary>While shown, the paragraph list follows the active work: it is read again once the text
+        /// has been unchanged for <see cref="ReadDelay"/> (on the UI thread when one is given). Hidden, the
+        /// pending read stops.</summary>
+        public void SetShown(bool shown)
+        {
+            reading?.Dispose();
+            reading = null;
+            if (!shown || host is null)
+                return;
+            RefreshReporting();
+            reading = host.InscriptionChanges.Throttle(ReadDelay, readScheduler).Subscribe(_ =>
+            {
+                if (ui is null) RefreshReporting();
+                else ui.RunOnUIThread(RefreshReporting);
+            });
         }
 
         /// <summary>Refreshes without opening the editor, reporting an error through

@@ -78,7 +78,7 @@ public sealed class DiffractometerChartsViewModel : ViewModelBase
 
         // The wider, translucent curve is added first, so the illuminated length is drawn over it
         // and stays visible where the two match.
-        IlluminatedLength.AddCurve("On the sample", Green.WithAlpha(153), s => s.IlluminatedOnSampleMm, strokeThickness: 5);
+        IlluminatedLength.AddCurve("On the sample", Green.WithAlpha(153), s => s.IlluminatedOnSampleMm, thickness: 5);
         IlluminatedLength.AddCurve("Illuminated length", Blue, s => s.IlluminatedLengthMm);
 
         // The guides of this chart are filled in when a scan is drawn.

@@ -84,7 +84,7 @@ public sealed partial class ToolChartViewModel : ViewModelBase
     /// The first and last 2θ of the scan; VerticalAt draws the marker only inside it, bounds
     /// included.
     /// </summary>
-    internal (double Min, double Max)? Span { get; private set; }
+    internal (double From, double To)? Span { get; private set; }
 
     /// <summary>The vertical drawing-2θ marker of this chart.</summary>
     internal LineSeries<ObservablePoint> Marker => marker;
@@ -111,6 +111,40 @@ public sealed partial class ToolChartViewModel : ViewModelBase
         LineSeries<ObservablePoint> guide = ScanChartSeriesBuilder.Guide(name, color);
         series.Add(guide);
         return guide;
+    }
+
+    /// <summary>
+    /// Draws the curves of a scan when <paramref name="isShown"/>, hides the chart otherwise. The value
+    /// axis covers the finite values of the curves and <paramref name="include"/> (a guide's value), widened
+    /// when flat; the marker follows the new ranges.
+    /// </summary>
+    internal void Show(DiffractometerScanResult result, bool isShown = true, double? include = null)
+    {
+        ArgumentNullException.ThrowIfNull(result);
+        IsVisible = isShown;
+        if (!isShown)
+        {
+            return;
+        }
+
+        List<IReadOnlyList<double>> values = [];
+        foreach (Curve curve in curves)
+        {
+            double[] curveValues = curve.Values(result);
+            values.Add(curveValues);
+            curve.Series.Values = ScanChartSeriesBuilder.Points(result.TwoThetaDeg, curveValues);
+        }
+
+        if (include is { } value)
+        {
+            values.Add([value]);
+        }
+
+        ValueRange = Widen(ScanChartSeriesBuilder.Range(values));
+        Span = result.TwoThetaDeg.Length > 0 ? (result.TwoThetaDeg[0], result.TwoThetaDeg[^1]) : null;
+        YAxes[0].MinLimit = ValueRange?.Min;
+        YAxes[0].MaxLimit = ValueRange?.Max;
+        RefreshMarker();
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using BaseLibrary;
 using BaseLibrary.DependencyInjection;
 using ElmeVex;
@@ -17,7 +18,7 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.Figure;
 /// drawing on screen. It carries no graphics of its own: the view holds
 /// the figure and this model decides what is exported.
 /// </summary>
-public sealed class DiffractometerFigureViewModel : ViewModelBase
+public sealed partial class DiffractometerFigureViewModel : ViewModelBase
 {
     /// <summary>The initial raster multiplier.</summary>
     public const double DefaultExportScale = 2d;
@@ -75,7 +76,7 @@ public sealed class DiffractometerFigureViewModel : ViewModelBase
     /// <summary>Gets or sets which view is exported. Zero to two; any other
     /// value falls back to the equatorial view.</summary>
     [Reactive]
-    public int ExportViewIndex{ get; set; }
+    public partial int ExportViewIndex{ get; set; }
 
     /// <summary>The named view being exported; the equatorial one when
     /// the index is not a valid one.</summary>
@@ -87,15 +88,15 @@ public sealed class DiffractometerFigureViewModel : ViewModelBase
     /// <summary>Gets or sets whether the markings and dimension lines are
     /// exported as well.</summary>
     [Reactive]
-    public bool ExportWithDimensions{ get; set; } = true;
+    public partial bool ExportWithDimensions{ get; set; } = true;
 
     /// <summary>Gets or sets whether the export is light ink on dark paper.</summary>
     [Reactive]
-    public bool ExportDark{ get; set; }
+    public partial bool ExportDark{ get; set; }
 
     /// <summary>Gets or sets the PNG multiplier.</summary>
     [Reactive]
-    public double ExportScale{ get; set; } = DefaultExportScale;
+    public partial double ExportScale{ get; set; } = DefaultExportScale;
 
     /// <summary>The fields behind the options the dialog offers.</summary>
     public FormFieldSet Fields{ get; } = new()
@@ -106,7 +107,7 @@ public sealed class DiffractometerFigureViewModel : ViewModelBase
     /// <summary>Gets or sets the last thing this view said about its export.
     /// Empty until there is something to say.</summary>
     [Reactive]
-    public string Status{ get; [MemberNotNull(nameof(Status))] private set; } = string.Empty;
+    public partial string Status{ get; [MemberNotNull(nameof(Status))] private set; } = string.Empty;
 
     /// <summary>Rasterises a prepared export to PNG bytes.</summary>
     /// <remarks>Supplied by the view; it depends on the rasteriser.</remarks>

@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
@@ -132,9 +133,9 @@ public sealed partial class DiffractometerLibraryViewModel : ViewModelBase
                           (folder, model) => !string.IsNullOrWhiteSpace(folder)
                                              && !string.IsNullOrWhiteSpace(model));
 
-        SaveCommand = ReactiveCommand.CreateFromTask(delegate { return SaveAsync(asNew: false); },
+        SaveCommand = ReactiveCommand.CreateFromTask(() => SaveAsync(asNew: false),
                                                      hasFolder);
-        SaveAsCommand = ReactiveCommand.CreateFromTask(delegate { return SaveAsync(asNew: true); },
+        SaveAsCommand = ReactiveCommand.CreateFromTask(() => SaveAsync(asNew: true),
                                                        hasFolder);
 
         var selectedListing = this

@@ -13,17 +13,17 @@ public sealed record CollimatorOptions
     private static readonly Collimator Library = new ();
     
 
-    public required bool IsOn { get; init; }
+    public bool IsOn { get; init; }
 
-    public required double DiameterMm { get; init; }
+    public double DiameterMm { get; init; } = Library.DiameterMm;
 
-    public required double LengthMm { get; init; }
+    public double LengthMm { get; init; } = Library.LengthMm;
 
 
     /// <summary>
     /// DistanceToAxisMm is still required when this is false.
     /// </summary>
-    public required bool HasDistance { get; init; }
+    public bool HasDistance { get; init; } = Library.DistanceToAxisMm is not null;
 
-    public required double DistanceToAxisMm { get; init; }
+    public double DistanceToAxisMm { get; init; } = Library.DistanceToAxisMm ?? DiffractometerOptionSeeds.CollimatorDistanceMm;
 }

@@ -87,4 +87,16 @@ internal static class DiffractometerOptionSeeds
     /// <summary>Wavelength of the default synchrotron energy.</summary>
     public static double SynchrotronWavelengthA { get; } = new DiffractometerCalculator()
         .EnergyKeVToWavelengthA(SynchrotronEnergyKeV);
+
+    /// <summary>Anode of a default tube.</summary>
+    public static AnodeMaterial DefaultAnode { get; } = new TubeSource().Anode;
+
+    /// <summary>KAlpha2 wavelength, Å, for a line switched on (the default radiation's).</summary>
+    public static double DefaultKAlpha2 { get; } = DefaultLines.KAlpha2A ?? DefaultLines.KAlpha1A;
+
+    /// <summary>Intensity ratio of a line switched on, to KAlpha1 (the default radiation's KAlpha2 ratio, 0.5 without one).</summary>
+    public static double DefaultKAlphaRatio { get; } = DefaultLines.KAlpha2Ratio ?? 0.5;
+
+    /// <summary>KBeta wavelength, Å, for a line switched on (the default radiation's).</summary>
+    public static double DefaultKBeta { get; } = DefaultLines.KBetaA ?? DefaultLines.KAlpha1A;
 }

@@ -39,7 +39,8 @@ internal static class DiffractometerSetupBuilder
 
     /// <summary>Whether the fixed-omega value applies to the given goniometer mode.</summary>
     public static bool UsesFixedOmega(GoniometerMode mode, bool hasFixedOmega) =>
-        mode is GoniometerMode.Omega or GoniometerMode.TwoTheta_Omega || mode is GoniometerMode.TwoThtheta_Phi && hasFixedOmega;
+        mode is GoniometerMode.Asymmetric or GoniometerMode.SeemannBohlin
+        || mode is GoniometerMode.ParallelBeam or GoniometerMode.TransmissionFlatPlate && hasFixedOmega;
 
     /// <summary>
     /// Any mode that IsReflectionMode rejects is replaced by the default Goniometer's mode, so the

@@ -32,5 +32,5 @@ public sealed record FilterOptions
     /// Holds the library value even while HasDistance is false, so turning the distance on starts
     /// from that default.
     /// </summary>
-    public double DistanceToAxisMm { get; init; } = Library.DistanceToAxisMm;
+    public double DistanceToAxisMm { get; init; } = Library.DistanceToAxisMm ?? DiffractometerOptionSeeds.FilterDistanceMm;
 }

@@ -17,20 +17,16 @@ public sealed record GoniometerOptions
     public GoniometerOptions()
     {
         Mode = GoniometerMode.BraggBrentanoSymmetric;
-        // The default radius is passed through the explanatory XML round trip, so it already
-        // carries that format's rounding and a restored value compares equal to the default.
-        PrimaryRadiusMm = ExplanatoryXmlDefaults.RoundTripDistance(
-            ExplanatoryXmlTags.ThetaThetaPrimaryRadius, Library.PrimaryRadiusMm);
+        PrimaryRadiusMm = Library.PrimaryRadiusMm;
         // The secondary radius is off by default but still seeded, so switching it on starts from
         // a sensible value.
         HasSecondaryRadius = false;
-        SecondaryRadiusMm = ExplanatoryXmlDefaults.RoundTripDistance(
-            ExplanatoryXmlTags.ThetaThetaSecondaryRadius, Library.SecondaryRadiusMm);
+        SecondaryRadiusMm = Library.EffectiveSecondaryRadiusMm;
         // The fixed incidence angle starts off and is seeded with 10 degrees for when it is
         // switched on.
         HasFixedOmega = false;
         FixedOmegaDeg = DiffractometerOptionSeeds.FixedOmegaDeg;
-        TwoThetaDeg = ExplanatoryXmlDefaults.RoundTripDirection(ExplanatoryXmlTags.TwoThetaAxis);
+        TwoThetaDeg = DiffractometerOptionSeeds.TwoThetaDeg;
     }
 
     /// <summary>Scan geometry.</summary>

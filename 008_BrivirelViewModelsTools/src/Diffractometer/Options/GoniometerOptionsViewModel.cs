@@ -68,10 +68,11 @@ public sealed partial class GoniometerOptionsViewModel : OptionsGroupViewModelBa
 
     private void UpdateOmegaRules()
     {
-        // X and Y always need a fixed omega and Theta lets the user choose. The remaining modes
-        // leave both flags false.
-        IsFixedOmegaRequired = Mode is GoniometerMode.X or GoniometerMode.Y;
-        IsFixedOmegaOptional = Mode == GoniometerMode.Theta;
+        // Asymmetric and Seemann-Bohlin always need a fixed omega; parallel beam and the transmission
+        // plate let the user choose (the engine otherwise takes theta, or the symmetric transmission omega).
+        // The remaining modes leave both flags false.
+        IsFixedOmegaRequired = Mode is GoniometerMode.Asymmetric or GoniometerMode.SeemannBohlin;
+        IsFixedOmegaOptional = Mode is GoniometerMode.ParallelBeam or GoniometerMode.TransmissionFlatPlate;
         UsesFixedOmega = DiffractometerSetupBuilder.UsesFixedOmega(Mode, HasFixedOmega);
     }
 }

@@ -12,15 +12,15 @@ public sealed record IncidentAntiScatterSlitOptions
     private static readonly IncidentAntiScatterSlit Library = new ();
     
 
-    public required bool IsOn { get; init; }
+    public bool IsOn { get; init; }
 
     /// <summary>
     /// Aperture is an angle in degrees, not a width in mm.
     /// </summary>
-    public required double ApertureDeg { get; init; }
+    public double ApertureDeg { get; init; } = Library.ApertureDeg;
 
 
-    public required bool HasDistance { get; init; }
+    public bool HasDistance { get; init; } = Library.DistanceToAxisMm is not null;
 
-    public required double DistanceToAxisMm { get; init; }
+    public double DistanceToAxisMm { get; init; } = Library.DistanceToAxisMm ?? DiffractometerOptionSeeds.IncidentAntiScatterSlitDistanceMm;
 }

@@ -22,10 +22,10 @@ public sealed partial class IncidentOpticsOptionsViewModel :
         Soller = new SollerOptionsViewModel(
             calculator,
             defaults.Soller,
-            includeSecondary: false);
+            diffractedArm: false);
         Monochromator = new MonochromatorOptionsViewModel(
             defaults.Monochromator,
-            includeCrystal: false);
+            diffractedArm: false);
 
         // Apply runs before the subscription below, so loading the defaults happens while nothing
         // in this class is yet listening.

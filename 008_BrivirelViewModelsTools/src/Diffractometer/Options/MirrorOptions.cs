@@ -14,17 +14,17 @@ public sealed record MirrorOptions
     private static readonly ParallelBeamMirror Library = new ();
 
 
-    public required bool IsOn { get; init; }
+    public bool IsOn { get; init; }
 
-    public required double ExitWidthMm { get; init; }
+    public double ExitWidthMm { get; init; } = Library.ExitWidthMm;
 
 
     /// <summary>
     /// Divergence left in the beam after the mirror, in degrees.
     /// </summary>
-    public required double ResidualDivergenceDeg { get; init; }
+    public double ResidualDivergenceDeg { get; init; } = Library.ResidualDivergenceDeg;
 
-    public required bool HasDistance { get; init; }
+    public bool HasDistance { get; init; } = Library.DistanceToAxisMm is not null;
 
-    public required double DistanceToAxisMm { get; init; }
+    public double DistanceToAxisMm { get; init; } = Library.DistanceToAxisMm ?? DiffractometerOptionSeeds.MirrorDistanceMm;
 }

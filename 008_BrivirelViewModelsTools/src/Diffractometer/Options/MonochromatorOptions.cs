@@ -14,23 +14,23 @@ public sealed record MonochromatorOptions
     /// </summary>
     private static readonly Monochromator Library = new ();
 
-    public required bool IsOn { get; init; }
+    public bool IsOn { get; init; }
 
     /// <summary>Monochromator crystal name</summary>
     public string Crystal { get; init; } = Library.Crystal;
 
 
-    public required double DSpacingA { get; init; }
+    public double DSpacingA { get; init; } = Library.DSpacingA ?? double.NaN;
 
     /// <summary>
     /// When true, the crystal angle is given by TwoThetaDeg; both values are required on every
     /// instance.
     /// </summary>
-    public required bool ByTwoTheta { get; init; }
+    public bool ByTwoTheta { get; init; } = Library.TwoThetaDeg is not null;
 
-    public required double TwoThetaDeg { get; init; }
+    public double TwoThetaDeg { get; init; } = Library.TwoThetaDeg ?? DiffractometerOptionSeeds.MonochromatorTwoThetaDeg;
 
-    public required bool HasDistance { get; init; }
+    public bool HasDistance { get; init; } = Library.DistanceToAxisMm is not null;
 
-    public required double DistanceToAxisMm { get; init; }
+    public double DistanceToAxisMm { get; init; } = Library.DistanceToAxisMm ?? DiffractometerOptionSeeds.IncidentMonochromatorDistanceMm;
 }

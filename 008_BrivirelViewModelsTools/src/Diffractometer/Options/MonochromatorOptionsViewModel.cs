@@ -27,8 +27,8 @@ public sealed partial class MonochromatorOptionsViewModel : OptionsGroupViewMode
         // The arm flag picks which field catalogue scope drives the editable fields; the options
         // record is the same for both arms.
         Fields = DiffractometerFieldCatalog.Create(diffractedArm
-            ? DiffractometerFieldScope.DiffractedBeamMonochromator
-            : DiffractometerFieldScope.MonochromatorMainTab);
+            ? DiffractometerFieldScope.DiffractedMonochromator
+            : DiffractometerFieldScope.IncidentMonochromator);
         // Initial state is applied before the crystal subscription exists, so the incoming
         // d-spacing is kept as given.
         Apply(initial);
@@ -82,6 +82,6 @@ public sealed partial class MonochromatorOptionsViewModel : OptionsGroupViewMode
         if (IsApplying) return;
         if (DiffractometerOptionLists.MonochromatorPresets
                 .FirstOrDefault(p => p.Crystal == Crystal) is { } preset)
-            DSpacingA = preset.DSpacingA;
+            DSpacingA = preset.DSpacingA ?? DSpacingA;
     }
 }

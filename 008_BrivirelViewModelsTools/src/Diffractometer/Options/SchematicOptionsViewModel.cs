@@ -111,7 +111,7 @@ public sealed class SchematicOptionsViewModel : ViewModelBase
 
     /// <summary>Whether the omega angle is drawn for the selected goniometer mode.</summary>
     public static bool DrawsOmega(global::Pelrenia.Diffractometer.GoniometerMode mode)
-        => mode != global::Pelrenia.Diffractometer.GoniometerMode.OmegaClock;
+        => mode != global::Pelrenia.Diffractometer.GoniometerMode.TransmissionCapillary;
 
     /// <summary>
     /// Whether the Chi orientation angle, rather than Theta/2Theta, is mapped onto the faces.

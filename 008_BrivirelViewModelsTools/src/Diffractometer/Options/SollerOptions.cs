@@ -21,17 +21,17 @@ public sealed record SollerOptions
     public bool ByBlades { get; init; }
 
     /// <summary>The band's total angle — visible only under <see cref="ByBlades"/> false.</summary>
-    public double ApertureDeg { get; init; } = Library.ApertureDeg;
+    public double ApertureDeg { get; init; } = Library.ApertureDeg ?? DiffractometerOptionSeeds.SollerApertureDeg;
 
     /// <summary>Outer-edge to outer-edge blade pitch — visible only under <see cref="ByBlades"/> true.</summary>
-    public double SpacingMm { get; init; } = Library.SpacingMm;
+    public double SpacingMm { get; init; } = Library.SpacingMm ?? DiffractometerOptionSeeds.SollerSpacingMm;
 
     /// <summary>Length of the tube between each pair of blades.</summary>
-    public double LengthMm { get; init; } = Library.LengthMm;
+    public double LengthMm { get; init; } = Library.LengthMm ?? DiffractometerOptionSeeds.SollerLengthMm;
 
     /// <summary>The stage distance choice: false → "At sample" (the slit lives ON
     /// the sample, 0 SD); true → Pelrenia's required <c>DistanceToAxisMm</c> below.</summary>
     public bool HasDistance { get; init; }
     /// <summary>Distância do solar slit ao eixo de difração de Bragg — read only under <see cref="HasDistance"/>.</summary>
-    public double DistanceToAxisMm { get; init; } = Library.DistanceToAxisMm;
+    public double DistanceToAxisMm { get; init; } = Library.DistanceToAxisMm ?? DiffractometerOptionSeeds.IncidentSollerDistanceMm;
 }

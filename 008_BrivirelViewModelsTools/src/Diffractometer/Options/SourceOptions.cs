@@ -28,32 +28,28 @@ public sealed record SourceOptions
 	// Tube branch (and microfocus/laboratory).
 	public TubeKind TubeKind { get; init; }
 
-	public AnodeMaterial Anode { get; init; } = DiffractometerOptionSeeds.DefaultAnode;
+	public AnodeMaterial Anode { get; init; } = Tube.Anode;
 
 	public FocusShape Focus { get; init; } = Tube.Focus;
 	public double FocusWidthMm { get; init; } = Tube.FocusWidthMm;
 	public double FocusLengthMm { get; init; } = Tube.FocusLengthMm;
-	/// <summary>
-	/// The library angle is stored in angle units; dividing by one degree turns it into a plain
-	/// number of degrees for editing.
-	/// </summary>
-	public double TakeOffAngleDeg { get; init; } = Tube.TakeOffAngle / 1d.Degree();
+	public double TakeOffAngleDeg { get; init; } = Tube.TakeOffAngleDeg;
 
-	public bool HasManualWavelengths { get; init; } = Tube.HasManualWavelengths;
-	public double KAlpha1A { get; init; } = Lines.KAlpha1.Number;
-	public bool HasKAlpha2 { get; init; } = Lines.KAlpha2 is not null;
+	public bool HasManualWavelengths { get; init; } = Tube.ManualWavelengths is not null;
+	public double KAlpha1A { get; init; } = Lines.KAlpha1A;
+	public bool HasKAlpha2 { get; init; } = Lines.KAlpha2A is not null;
 	/// <summary>
 	/// With no KAlpha2 line the seed wavelength is kept, so switching HasKAlpha2 on later starts
 	/// from a usable value instead of zero.
 	/// </summary>
-	public double KAlpha2A { get; init; } = (Lines.KAlpha2 ?? DiffractometerOptionSeeds.DefaultKAlpha2).Number;
-	public double KAlpha2Ratio { get; init; } = Lines.KAlpha2 is null ? DiffractometerOptionSeeds.DefaultKAlphaRatio : Lines.KAlphaRatio;
-	public bool HasKBeta { get; init; } = Lines.KBeta is not null;
-	public double KBetaA { get; init; } = (Lines.KBeta ?? DiffractometerOptionSeeds.DefaultKBeta).Number;
+	public double KAlpha2A { get; init; } = Lines.KAlpha2A ?? DiffractometerOptionSeeds.DefaultKAlpha2;
+	public double KAlpha2Ratio { get; init; } = Lines.KAlpha2Ratio ?? DiffractometerOptionSeeds.DefaultKAlphaRatio;
+	public bool HasKBeta { get; init; } = Lines.KBetaA is not null;
+	public double KBetaA { get; init; } = Lines.KBetaA ?? DiffractometerOptionSeeds.DefaultKBeta;
 	/// <summary>
 	/// An absent KBeta line takes the seed KAlpha ratio, not a KBeta-specific one.
 	/// </summary>
-	public double KBetaRatio { get; init; } = Lines.KBeta is null ? DiffractometerOptionSeeds.DefaultKAlphaRatio : Lines.KBetaRatio;
+	public double KBetaRatio { get; init; } = Lines.KBetaRatio ?? DiffractometerOptionSeeds.DefaultKAlphaRatio;
 
 	public bool HasTubeBandwidth { get; init; } = Tube.RelativeBandwidth is not null;
 	/// <summary>
@@ -64,22 +60,19 @@ public sealed record SourceOptions
 	/// <summary>
 	/// Tails count as present if either side is set, so one flag drives both tail fields.
 	/// </summary>
-	public bool HasTails { get; init; } = Tube.LeftTail is not null || Tube.RightTail is not null;
-	public double LeftTailMm { get; init; } = Tube.LeftTail?.Millimeter() ?? -1.4;
-	public double RightTailMm { get; init; } = Tube.RightTail?.Millimeter() ?? 2.0;
-	public double TailRelativeHeight { get; init; } = Tube.TailRelativeHeight;
+	public bool HasTails { get; init; } = Tube.Tails is not null;
+	public double LeftTailMm { get; init; } = Tube.Tails?.LeftTailMm ?? -1.4;
+	public double RightTailMm { get; init; } = Tube.Tails?.RightTailMm ?? 2.0;
+	public double TailRelativeHeight { get; init; } = Tube.Tails?.RelativeHeight ?? DiffractometerOptionSeeds.TailRelativeHeight;
 
 	// Synchrotron branch.
 	public bool SynchrotronByEnergy { get; init; }
-	public double EnergyKeV { get; init; } = Synchrotron.Energy / 1.KiloElectronVolt();
-	/// <summary>
-	/// Nanometres divided by 0.1 give ångströms, e.g. 0.15406 nm becomes 1.5406 Å.
-	/// </summary>
-	public double WavelengthA { get; init; } = Synchrotron.KAlpha1 .NanoMeter() / 0.1;
-	public double BeamHorizontalMm { get; init; } = Synchrotron.BeamHorizontal / 1d.Millimeter();
-	public double BeamVerticalMm { get; init; } = Synchrotron.BeamVertical / 1d.Millimeter();
-	public double DivergenceHorizontalDeg { get; init; } = Synchrotron.HorizontalDivergence / 1d.Degree();
-	public double DivergenceVerticalDeg { get; init; } = Synchrotron.VerticalDivergence / 1d.Degree();
+	public double EnergyKeV { get; init; } = Synchrotron.EnergyKeV ?? DiffractometerOptionSeeds.SynchrotronEnergyKeV;
+	public double WavelengthA { get; init; } = Synchrotron.WavelengthA ?? DiffractometerOptionSeeds.SynchrotronWavelengthA;
+	public double BeamHorizontalMm { get; init; } = Synchrotron.BeamHorizontalMm;
+	public double BeamVerticalMm { get; init; } = Synchrotron.BeamVerticalMm;
+	public double DivergenceHorizontalDeg { get; init; } = Synchrotron.DivergenceHorizontalDeg;
+	public double DivergenceVerticalDeg { get; init; } = Synchrotron.DivergenceVerticalDeg;
 	public double SynchrotronRelativeBandwidth { get; init; } = Synchrotron.RelativeBandwidth;
 	public double LinearPolarizationFraction { get; init; } = Synchrotron.LinearPolarizationFraction;
 

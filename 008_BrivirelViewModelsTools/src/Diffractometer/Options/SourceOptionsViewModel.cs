@@ -391,6 +391,27 @@ public sealed partial class SourceOptionsViewModel : OptionsGroupViewModelBase
     }
 
     /// <summary>
+    /// The characteristic lines take the chosen anode's table values (with the same fallbacks as
+    /// <see cref="UseAnodeDefaults"/>); an anode missing from the table keeps the current values.
+    /// </summary>
+    private void UseAnodeLines()
+    {
+        global::Pelrenia.Diffractometer.Wavelengths lines = wavelengthTable.Find(Anode);
+        if (lines is null)
+        {
+            return;
+        }
+
+        KAlpha1A = lines.KAlpha1A;
+        HasKAlpha2 = lines.KAlpha2A is not null;
+        KAlpha2A = lines.KAlpha2A ?? lines.KAlpha1A;
+        KAlpha2Ratio = lines.KAlpha2Ratio ?? 0;
+        HasKBeta = lines.KBetaA is not null;
+        KBetaA = lines.KBetaA ?? lines.KAlpha1A;
+        KBetaRatio = lines.KBetaRatio ?? 0;
+    }
+
+    /// <summary>
     /// The wavelength follows the energy only in energy-driven synchrotron mode.
     /// </summary>
     private void FollowEnergy()

@@ -19,6 +19,9 @@ public sealed record DiffractometerScene(IReadOnlyList<ScenePrimitive> Primitive
     /// <summary><c>true</c> when the drawing is at true scale (no angle exaggeration applied).</summary>
     public bool IsTrueScale => AngleFactor == 1.0;
 
+    /// <summary>A drawing with nothing in it, at true scale.</summary>
+    public static DiffractometerScene Empty { get; } = new([], default, 1.0, []);
+
     /// <summary>The topmost primitive whose pick envelope contains the scene point, or <c>null</c> on empty space.</summary>
     public ScenePrimitive? HitTest(ScenePoint pointMm, double toleranceMm) => SchematicHitTestMath.Hit(this, pointMm, toleranceMm);
 

@@ -94,7 +94,7 @@ internal static partial class DiffractometerSceneBuilder
 
         string tooltip =
             $"Q = k_f − k_i, |Q| = {modulus.ToString("0.000", CultureInfo.InvariantCulture)} Å⁻¹, " +
-            $"ψ = {Pelrenia.Math.DiffractionMethods.PsiDeg(point.TwoThetaDeg, point.OmegaDeg).ToString("0.00", CultureInfo.InvariantCulture)}°";
+            $"ψ = {(global::Pelrenia.Math.DiffractionMethods.PsiDeg(point.TwoThetaDeg, point.OmegaDeg).ToString("0.00", CultureInfo.InvariantCulture))}°";
 
         // The primitives are copied before anything is added, so the scene passed in keeps its own
         // list and stays unchanged.
@@ -1570,7 +1570,7 @@ internal static partial class DiffractometerSceneBuilder
             {
                 string tooltip = RingTooltip("Debye ring", ring);
                 foreach (IReadOnlyList<ScenePoint> segment in ring.Segments)
-                    Primitives.Add(new ScenePolyline("Detector.Area.Ring", OptionGroup.Detector, SceneRole.Guide, tooltip, segment, isDashed: true));
+                    Primitives.Add(new ScenePolyline("Detector.Area.Ring", OptionGroup.Detector, SceneRole.Guide, tooltip, segment, IsDashed: true));
 
                 // The ring of the current point is labelled by its own label instead.
                 if (current is { Segments.Count: > 0 } && System.Math.Abs(current.TwoThetaDeg - ring.TwoThetaDeg) < 1e-9)
@@ -1768,7 +1768,7 @@ internal static partial class DiffractometerSceneBuilder
             {
                 TransmissionBeamKind.Parallel when Setup.IncidentOptics.Mirror is { } mirror
                     => System.Math.Min(Place(mirror.DistanceToAxisMm, 0.75, R1), R1),
-                TransmissionBeamKind.Focussed => FocusingDistance,
+                TransmissionBeamKind.Convergent => FocusingDistance,
                 _ => R1,
             };
 
@@ -1823,7 +1823,7 @@ internal static partial class DiffractometerSceneBuilder
         private double BeamHalfAt(double x) => kind switch
         {
             TransmissionBeamKind.Divergent => beamHalf * (R1 + x) / R1,
-            TransmissionBeamKind.Focussed when IsPositive(convergenceDistance) =>
+            TransmissionBeamKind.Convergent when IsPositive(convergenceDistance) =>
                 beamHalf * (convergenceDistance - x) / convergenceDistance,
             _ => beamHalf,
         };
@@ -1831,7 +1831,7 @@ internal static partial class DiffractometerSceneBuilder
         /// <summary>The point the beam through <paramref name="target"/> is drawn from.</summary>
         private ScenePoint RayStart(ScenePoint target)
         {
-            if (kind == TransmissionBeamKind.Focussed && IsPositive(convergenceDistance) &&
+            if (kind == TransmissionBeamKind.Convergent && IsPositive(convergenceDistance) &&
                 target.X < convergenceDistance)
             {
                 // The ray through the focus and the target, drawn back to the start of the beam.
@@ -1852,14 +1852,14 @@ internal static partial class DiffractometerSceneBuilder
         {
             var sample = new ScenePoint(0d, 0d);
             Primitives.Add(new SceneCircle("Goniometer.Circle", OptionGroup.Geometry, SceneRole.Guide,
-                "Goniometer circle: R1 = " + SceneNumberFormat.Mm(R1), sample, R1, isDashed: true));
+                "Goniometer circle: R1 = " + SceneNumberFormat.Mm(R1), sample, R1, IsDashed: true));
             double secondary = Setup.Goniometer.EffectiveSecondaryRadiusMm;
             // The secondary circle is drawn only when it differs from R1, so a single circle is
             // not drawn twice.
             if (IsPositive(secondary) && secondary != R1)
             {
                 Primitives.Add(new SceneCircle("Goniometer.Circle", OptionGroup.Geometry, SceneRole.Guide,
-                    "Secondary circle: R2 = " + SceneNumberFormat.Mm(secondary), sample, secondary, isDashed: true));
+                    "Secondary circle: R2 = " + SceneNumberFormat.Mm(secondary), sample, secondary, IsDashed: true));
             }
         }
 
@@ -1872,7 +1872,7 @@ internal static partial class DiffractometerSceneBuilder
             {
                 TransmissionBeamKind.Parallel => "parallel",
                 TransmissionBeamKind.Divergent => "divergent",
-                TransmissionBeamKind.Focussed => "convergent, focused " + SceneNumberFormat.Mm(convergenceDistance) + " past the axis",
+                TransmissionBeamKind.Convergent => "convergent, focused " + SceneNumberFormat.Mm(convergenceDistance) + " past the axis",
                 _ => "undefined",
             };
             return $"Incident beam ({form}, set by {DefinitionText(beam.DefinedBy)}): {SceneNumberFormat.Mm(beam.EquatorialWidthMm)} wide at the axis, " +
@@ -1881,10 +1881,10 @@ internal static partial class DiffractometerSceneBuilder
 
         private static string DefinitionText(TransmissionBeamDefinition definition) => definition switch
         {
-            TransmissionBeamDefinition.OpticsFocussed => "the focusing optic",
-            TransmissionBeamDefinition.BeamStructure => "the synchrotron beam",
-            TransmissionBeamDefinition.CollimatingMirror => "the mirror",
-            TransmissionBeamDefinition.ApertureCollimator => "the collimator",
+            TransmissionBeamDefinition.Focusing => "the focusing optic",
+            TransmissionBeamDefinition.Synchrotron => "the synchrotron beam",
+            TransmissionBeamDefinition.Mirror => "the mirror",
+            TransmissionBeamDefinition.Collimator => "the collimator",
             TransmissionBeamDefinition.DivergenceSlit => "the divergence slit",
             _ => "no optics",
         };
@@ -1975,7 +1975,7 @@ internal static partial class DiffractometerSceneBuilder
                     Line("IncidentOptics.Beam", OptionGroup.IncidentOptics, SceneRole.Beam, tooltip, RayStart(meets), meets);
             }
 
-            if (kind == TransmissionBeamKind.Focussed && IsPositive(convergenceDistance))
+            if (kind == TransmissionBeamKind.Convergent && IsPositive(convergenceDistance))
                 AddConvergence(low, high);
         }
 
@@ -1988,7 +1988,7 @@ internal static partial class DiffractometerSceneBuilder
 
             // A focussed beam has its own width at the optic; the others keep the width they have
             // at the axis.
-            double half = kind == TransmissionBeamKind.Focussed ? BeamHalfAt(-start) : beamHalf;
+            double half = kind == TransmissionBeamKind.Convergent ? BeamHalfAt(-start) : beamHalf;
             var source = sourceArm.At(R1, 0d);
             Polygon("IncidentOptics.Beam", OptionGroup.IncidentOptics, SceneRole.Beam, tooltip,
                 [source, new ScenePoint(-start, half), new ScenePoint(-start, -half)]);
@@ -2297,10 +2297,10 @@ internal static partial class DiffractometerSceneBuilder
                 double at = Place(collimator.DistanceToAxisMm, 0.3, R1);
                 // The collimator never reaches past the source, but is always at least one unit
                 // long, even when it starts near R1.
-                double to = System.Math.Min(at + (IsPositive(collimator.LengthMm) ? collimator.LengthMm!.Value : 20d * Unit), System.Math.Max(R1, at + Unit));
+                double to = System.Math.Min(at + (IsPositive(collimator.LengthMm) ? collimator.LengthMm : 20d * Unit), System.Math.Max(R1, at + Unit));
                 // The walls stand 0.6 units outside the bore, so a missing diameter still leaves a
                 // visible channel.
-                double half = (IsPositive(collimator.DiameterMm) ? Factor * collimator.DiameterMm!.Value / 2d : 0d) + 0.6d * Unit;
+                double half = (IsPositive(collimator.DiameterMm) ? Factor * collimator.DiameterMm / 2d : 0d) + 0.6d * Unit;
                 var collimatorDivergence = Point.Source.CollimatorDivergenceDeg;
                 string tooltip = $"Collimator: {SceneNumberFormat.Mm(collimator.DiameterMm)} bore, {SceneNumberFormat.Mm(collimator.LengthMm)} long" + (collimatorDivergence is { } slope ? ", divergence " + SceneNumberFormat.Deg(slope) : string.Empty) + Position(collimator.DistanceToAxisMm);
                 Box("IncidentOptics.Collimator", OptionGroup.IncidentOptics, SceneRole.Outline, tooltip, sourceArm, at, to, half, half + Unit);
@@ -2402,6 +2402,28 @@ internal static partial class DiffractometerSceneBuilder
             detector = DetectorArm.At(R2, 0d);
         }
 
+        public DiffractometerScene Build()
+        {
+            // Beams first, the sample and its illuminated part over them, then the optics, the
+            // dimensions, the angles and the overflow label on top.
+            AddGuides();
+            AddIncidentBeam();
+            AddDiffractedBeam();
+            AddCentralRays();
+            AddSample();
+            AddIllumination();
+            AddSource();
+            AddIncidentOptics();
+            AddDiffractedOptics();
+            AddDetector();
+            AddDimensions();
+            AddAngles();
+            AddOverflowLabel();
+
+            var bounds = new SceneBounds(-1.3 * Radius, Bottom, 1.3 * Radius, 1.3 * Radius);
+            return new DiffractometerScene(Primitives, bounds, Factor, []);
+        }
+
         /// <summary>The middle of the source body.</summary>
         private ScenePoint SourceGrip => sourceArm.At(R1 + 7d * Unit, 0d);
 
@@ -2424,12 +2446,12 @@ internal static partial class DiffractometerSceneBuilder
         {
             var sample = new ScenePoint(0d, 0d);
             Primitives.Add(new SceneCircle("Goniometer.Circle", OptionGroup.Geometry, SceneRole.Guide,
-                "Goniometer circle: R1 = " + SceneNumberFormat.Mm(R1), sample, R1, isDashed: true));
+                "Goniometer circle: R1 = " + SceneNumberFormat.Mm(R1), sample, R1, IsDashed: true));
             double secondary = Setup.Goniometer.EffectiveSecondaryRadiusMm;
             if (IsPositive(secondary) && secondary != R1)
             {
                 Primitives.Add(new SceneCircle("Goniometer.Circle", OptionGroup.Geometry, SceneRole.Guide,
-                    "Secondary circle: R2 = " + SceneNumberFormat.Mm(secondary), sample, secondary, isDashed: true));
+                    "Secondary circle: R2 = " + SceneNumberFormat.Mm(secondary), sample, secondary, IsDashed: true));
             }
 
             if (Point.Focusing is not { } focusing)
@@ -2439,7 +2461,7 @@ internal static partial class DiffractometerSceneBuilder
             {
                 Primitives.Add(new SceneCircle("Goniometer.FocusingCircle", OptionGroup.Geometry, SceneRole.Guide,
                     "Focusing circle: radius " + SceneNumberFormat.Mm(focusing.FocusingCircleRadiusMm),
-                    new ScenePoint(0d, focusing.FocusingCircleRadiusMm), focusing.FocusingCircleRadiusMm, isDashed: true));
+                    new ScenePoint(0d, focusing.FocusingCircleRadiusMm), focusing.FocusingCircleRadiusMm, IsDashed: true));
             }
 
             if (IsPositive(focusing.DiffractedFocusDistanceMm))
@@ -2796,9 +2818,9 @@ internal static partial class DiffractometerSceneBuilder
             if (optics.Collimator is { } collimator)
             {
                 double at = Place(collimator.DistanceToAxisMm, 0.3, r1);
-                double length = IsPositive(collimator.LengthMm) ? collimator.LengthMm!.Value : 20d * Unit;
+                double length = IsPositive(collimator.LengthMm) ? collimator.LengthMm : 20d * Unit;
                 double to = System.Math.Min(at + length, System.Math.Max(r1, at + Unit));
-                double half = (IsPositive(collimator.DiameterMm) ? Factor * collimator.DiameterMm!.Value / 2d : 0d) + 0.6 * Unit;
+                double half = (IsPositive(collimator.DiameterMm) ? Factor * collimator.DiameterMm / 2d : 0d) + 0.6 * Unit;
                 var collimatorDivergence = Point.Source.CollimatorDivergenceDeg;
                 string tooltip = $"Collimator: {SceneNumberFormat.Mm(collimator.DiameterMm)} bore, {SceneNumberFormat.Mm(collimator.LengthMm)} long" + (collimatorDivergence is { } slope ? ", divergence " + SceneNumberFormat.Deg(slope) : string.Empty) + Position(collimator.DistanceToAxisMm);
                 Box("IncidentOptics.Collimator", OptionGroup.IncidentOptics, SceneRole.Outline, tooltip, sourceArm, at, to, half, half + Unit);

@@ -380,7 +380,7 @@ internal static class SceneSvgWriter
 			: palette.Outline;
 
 	private static bool IsDiffractedSide(OptionGroup group)
-		=> group is OptionGroup.DiffractedBeam or OptionGroup.ScatteredBeam;
+		=> group is OptionGroup.DiffractedOptics or OptionGroup.Detector;
 
 	private static string Points(IReadOnlyList<ScenePoint> points, Frame frame)
 		=> string.Join(' ', points.Select(point => Number(frame.X(point)) + "," + Number(frame.Y(point))));

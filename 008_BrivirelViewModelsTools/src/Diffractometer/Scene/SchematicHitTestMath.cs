@@ -40,10 +40,10 @@ switch (primitive)
 case ScenePolygon polygon:
 {
 var outlineDistance = DistanceToOutline(polygon.Points, point);
-// Decoration polygons never claim the click as a stroke;
+// Beam, overflow and illuminated polygons (the translucent areas) never claim the click as a stroke;
 // a near miss or an inside point only makes them the
 // fill fallback, so geometry beneath still wins.
-if (polygon.Role is not (SceneRole.Decoration or SceneRole.DecorationStroke or SceneRole.CurvedDetector) &&
+if (polygon.Role is not (SceneRole.Beam or SceneRole.Overflow or SceneRole.Illuminated) &&
 outlineDistance <= tolerance)
 {
 Closer(polygon, outlineDistance);
