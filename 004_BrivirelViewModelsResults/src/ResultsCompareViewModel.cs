@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -50,7 +51,7 @@ public class ResultsCompareViewModel: ViewModelPageViewInterface
     )
     : base(null, null, null, null, null, null, null)
     {
-        GainMap = new ResultsGainMapViewModel(gainMapService);
+        GainMap = new ResultsGainMapViewModel(gainMapService, null);
 
         // Services not passed in are resolved from the container, so the parameters exist mainly
         // to allow other implementations to be supplied.
@@ -197,13 +198,13 @@ public class ResultsCompareViewModel: ViewModelPageViewInterface
     {
         get;
         set => this.RaiseAndSetIfChanged(ref field, value);
-    } = ObservationCount.Chips;
+    } = ObservationCount.Effective;
 
     /// <summary>The offered counts, the default first.</summary>
     public ObservationCount[] ObservationOptions { get; } =
     [
-        ObservationCount.Chips,
-        ObservationCount.Histograms,
+        ObservationCount.Effective,
+        ObservationCount.Reflections,
         ObservationCount.Points
     ];
 

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Text;
 using BaseLibrary.DependencyInjection;
@@ -421,8 +422,8 @@ public sealed partial class ResultsGainMapViewModel : ViewModelBase
 
     internal static string RegionName(GainRegionKind kind) => kind switch
     {
-        GainRegionKind.PeakCore => "Peak core",
-        GainRegionKind.InterPeakWindow => "Between phases",
+        GainRegionKind.Core => "Peak core",
+        GainRegionKind.Between => "Between phases",
         _ => "Rest",
     };
 

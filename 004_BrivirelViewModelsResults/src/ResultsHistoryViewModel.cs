@@ -4,9 +4,9 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
-using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using ElmeVex;
@@ -17,10 +17,12 @@ using Brivirel.ViewModels.Chart;
 using Pelrenia.Runs;
 using Brivirel.ViewModels.Works;
 using ReactiveUI;
-using ReactiveUI.Binding;
 using ReactiveUI;
 
 namespace Brivirel.ViewModels.Results;
+
+// Inside the namespace, so its Switch is found before the one ReactiveUI.Binding brings in globally.
+using System.Reactive.Linq;
 
 /// <summary>
 /// One page per work: what was done and what came of it. The map is drawn once —
@@ -157,7 +159,7 @@ public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
         PinEdit = new InlineEdit(ApplyPin);
         BranchEdit = new InlineEdit(ApplyBranchName);
 
-        var scheduler = uiScheduler ?? RxSchedulers.MainThreadScheduler;
+        var scheduler = uiScheduler ?? RxSchedulers.MainThreadScheduler.AsScheduler();
         // Each reload captures the folder and store at request time, so the read and the snapshot
         // it yields belong to the same folder even if the host is re-pointed before the read
         // finishes.
@@ -223,7 +225,7 @@ public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
         commandErrors.Add(CompareWithCurrentCommand.ThrownExceptions.Subscribe(ex => SendException(ex)));
         commandErrors.Add(PinCommand.ThrownExceptions.Subscribe(ex => SendException(ex)));
         // Renaming a branch is offered only in Tree mode, where branch lanes are drawn.
-        RenameBranchCommand = ReactiveCommand.Create(() => BeginBranchRenameOfSelected(),
+        RenameBranchCommand = ReactiveCommand.Create(() => { BeginBranchRenameOfSelected(); },
             this.WhenAnyValue(
                 x => x.SelectedPoint, x => x.Mode,
                 (sel, m) => sel is not null && m == RunHistoryMapMode.Tree && host?.Store is not null));
@@ -407,7 +409,7 @@ public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
             var text = await Observable.Start(() => ReadSavedText(store, work, hash), readScheduler);
             if (text is null)
             {
-                host.Notify(TextProgramMessageType.ErrorMessage, $"The model saved by run {number} could not be read. "
+                host.Notify((byte)BaseLibrary.GOSMessageType.Error, $"The model saved by run {number} could not be read. "
                     + "Its file in the work folder is missing or in use. Close any program using the work folder and try again.");
                 return;
             }
@@ -422,7 +424,7 @@ public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
                 var reset = store.SetHead(work, entry.Number);
                 if (!reset.Ok)
                 {
-                    host.Notify(TextProgramMessageType.ErrorMessage, $"The editor has the model of run {number}, but the run history could not record it: {reset.Error} "
+                    host.Notify((byte)BaseLibrary.GOSMessageType.Error, $"The editor has the model of run {number}, but the run history could not record it: {reset.Error} "
                         + "The next run will be drawn after the previous current model.");
                 }
                 // The reload runs even when SetHead failed, so the page shows the head the store
@@ -482,7 +484,7 @@ public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
             : store.RenamePin(work, entry.Number, pin);
         if (!result.Ok)
         {
-            host.Notify(TextProgramMessageType.ErrorMessage,
+            host.Notify((byte)BaseLibrary.GOSMessageType.Error,
                 $"The pin of run {entry.Number.ToString(System.Globalization.CultureInfo.InvariantCulture)} could not be saved: {result.Error} "
                 + "Close any program using the work folder and try again.");
             return false;
@@ -550,7 +552,7 @@ public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
         var result = store.RenameBranch(work, key, trimmed);
         if (!result.Ok)
         {
-            host.Notify(TextProgramMessageType.ErrorMessage,
+            host.Notify((byte)BaseLibrary.GOSMessageType.Error,
                 $"The name of the branch could not be saved: {result.Error} Close any program using the work folder and try again.");
             return false;
         }

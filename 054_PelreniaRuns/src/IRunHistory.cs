@@ -104,9 +104,8 @@ public sealed class RunHistoryRecorder : IRunHistoryRecorder
             // info가 없으면 EngineVersion·Warnings·SourceRunId·DurationMs는 null.
             EngineVersion: info?.EngineVersion,
             Warnings: info?.Warnings,
-            EditsSummary: EditSummary(pending),
+            EditSummary: EditSummary(pending),
             SourceRunId: info?.SourceRunId,
-            RecipeDetail: null,
             DurationMs: info?.DurationMs));
     }
 
@@ -135,7 +134,7 @@ public sealed class RunHistoryRecorder : IRunHistoryRecorder
         {
             // The diff compares the parent's saved output with this run's input, so the summary
             // shows edits made between runs, not what the engine changed.
-            return diff.Compare(before, pending.InputText, path: null).Summary;
+            return diff.Compare(before, pending.InputText).Summary;
         }
         catch (Exception)
         {

@@ -62,7 +62,7 @@ public sealed partial class InscriptionDiff : IInscriptionDiff
             var runs=(item.Value.Parameters??new()).OrderBy(p=>p.Index).ToList();
             for(int i=0;i<runs.Count;i++)
             {
-                var read=ReadParameter(runs[i].Text);
+                var read=ReadParameter(runs[i].Value);
                 if(read.Number is double number)
                     result.Add(new InscriptionParameter($"{path}#{i+1}",number,read.Esd,
                         read.CorrectedEsd,read.Refinable));
@@ -78,8 +78,7 @@ public sealed partial class InscriptionDiff : IInscriptionDiff
     {
         // Fresh pools are built on every parse, so no line state carries over between the two
         // documents being compared.
-        var pools=new Pools(textServices.ProcessTextServices,textServices,
-            new BaseLibrary.Numbers.NumberServices());
+        var pools=new Pools(textServices);
         pools.SetLines(Methods.GetLineList(text));
         return textServices.GetObjects(ref text,pools);
     }
@@ -139,14 +138,14 @@ public sealed partial class InscriptionDiff : IInscriptionDiff
         for(int i=0;i<count;i++)
         {
             string label=$"{path}#{i+1}";
-            var oldValue=ReadParameter(oldRuns[i].Text);
-            var currentValue=ReadParameter(currentRuns[i].Text);
+            var oldValue=ReadParameter(oldRuns[i].Value);
+            var currentValue=ReadParameter(currentRuns[i].Value);
             // A switch between fixed and refined is reported only when both sides hold a number,
             // so a parameter that turns from text into a number is not counted as unfixed.
             if(oldValue.Refinable!=currentValue.Refinable
                 && oldValue.Number is not null && currentValue.Number is not null)
                 structure.Add(new InscriptionStructureChange(currentValue.Refinable
-                    ? InscriptionChangeKind.Unfixed : InscriptionChangeKind.Fixed,label,
+                    ? InscriptionChangeKind.Freed : InscriptionChangeKind.Fixed,label,
                     ParameterLabel(current,i,currentRuns.Count)
                         +(currentValue.Refinable ? " free" : " fixed")));
             // Only numeric parameters whose values differ produce a value change; equal values,
@@ -201,8 +200,8 @@ public sealed partial class InscriptionDiff : IInscriptionDiff
         {
             // The name is the first text node in index order, trimmed of whitespace and then of
             // surrounding quotes.
-            if(runStruct.NodeType==ProcessTextServices.NodeType.ttText)
-                return runStruct.Text.Trim().Trim('"');
+            if(runStruct.Type==Pelrenia.ProcessCodeBasic.ProcessTextServices.NodeType.ttText)
+                return runStruct.Value.Trim().Trim('"');
         }
         return null;
     }

@@ -56,7 +56,7 @@ public sealed record InscriptionDiffResult(
     /// <summary>True when an added, removed or renamed structure change names a
     /// Phase key, matched on the last segment of its path.</summary>
     public bool ChangesPhaseSet => Structure.Any(c =>
-        c.Kind is InscriptionChangeKind.Added or InscriptionChangeKind.Removed or InscriptionChangeKind.Renamed
+        c.Kind is InscriptionChangeKind.Added or InscriptionChangeKind.Removed
         && IsPhaseKey(c.Path[(c.Path.LastIndexOf('/') + 1)..]));
 
     /// <summary>

@@ -23,14 +23,13 @@ public static class RunHistorySummaryFactory
         ModelSummary summary = ModelSummaryFactory.Summary(results, Usable(chart), refined, rho);
 
         return new RunHistorySummary(
-            R: Finite(results.RExp),                                  // the fit's own figure, never recomputed
-            Parameters: refined,
+            Rexp: Finite(results.RExp),                                  // the fit's own figure, never recomputed
+            RefinedParameters: refined,
             Points: summary.Points,
             Reflections: summary.Reflections,
-            Rho: Finite(rho),
-            Fingerprint: string.IsNullOrEmpty(summary.DataFingerprint) ? null : summary.DataFingerprint,
-            DurbinWatson: Finite(experimental?.DurbinWatson ?? double.NaN),  // null when the fit supplied none
-            Seconds: null);                                            // no run timer — see the type summary
+            SerialRho: Finite(rho),
+            DataFingerprint: string.IsNullOrEmpty(summary.DataFingerprint) ? null : summary.DataFingerprint,
+            DurbinWatson: Finite(experimental?.DurbinWatson ?? double.NaN));  // null when the fit supplied none
     }
 
     /// <summary>
