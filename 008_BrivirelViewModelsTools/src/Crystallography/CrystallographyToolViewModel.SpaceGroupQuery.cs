@@ -176,7 +176,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 
          // A query offers no primitive cell.
          List<SettingChoice> items = [];
-         items.AddRange(snapshot.Settings.Where(o => !snapshot.IsQuery || o.Kind != SettingOptionKind.Primitive).Select(o => new SettingChoice(o, SettingDisplay(o))));
+         items.AddRange(snapshot.Settings.Where(o => !snapshot.IsQuery || o.Kind != SettingOptionKind.PrimitiveCell).Select(o => new SettingChoice(o, SettingDisplay(o))));
 
          System.Collections.Generic.IReadOnlyList<SettingChoice> choices = items;
          // The box is filled quietly, so showing a snapshot loads nothing.
@@ -201,7 +201,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       /// </summary>
       internal static string SettingDisplay(SettingOption option)
       {
-         if (option.Kind == SettingOptionKind.Primitive)
+         if (option.Kind == SettingOptionKind.PrimitiveCell)
             return "Primitive cell";
 
          return string.IsNullOrWhiteSpace(option.Description)
@@ -255,7 +255,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
                {
                   // Only a setting of a query has a symbol to write; any other kind gives null and
                   // puts the box back.
-                  string? symbol = choice.Option.Kind == SettingOptionKind.Setting ? SpaceGroupQueryResolver.QuerySymbol(choice.Option.Index) : null;
+                  string? symbol = choice.Option.Kind == SettingOptionKind.TableSetting ? SpaceGroupQueryResolver.QuerySymbol(choice.Option.Index) : null;
 
                   await WriteQueryAsync(symbol, "Space group " + choice.Option.NumberSymbol + " " + choice.Option.Symbol).ConfigureAwait(false);
                }

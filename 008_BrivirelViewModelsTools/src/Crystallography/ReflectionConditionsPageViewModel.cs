@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reactive;
+using ReactiveUI;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -35,6 +36,35 @@ public sealed partial class ReflectionConditionsPageViewModel : SymmetryPageView
 
 	private int checkGeneration;
 	private int listGeneration;
+
+	public ReflectionConditionsPageViewModel(ISpaceGroupExplorer? explorer, CrystallographyEngineGate gate,
+		IUIThreadServices ui, System.Reactive.Concurrency.IScheduler? scheduler = null, EvroMex.ICopyTextClipboard? clipboard = null)
+		: base(clipboard)
+	{
+		ArgumentNullException.ThrowIfNull(gate);
+		ArgumentNullException.ThrowIfNull(ui);
+		this.explorer = explorer;
+		this.gate = gate;
+		this.ui = ui;
+		General = [];
+		Special = [];
+		Reflections = [];
+		CheckText = string.Empty;
+		ListText = NeedsStructureText;
+		Radiations = RadiationOption.All;
+		SelectedRadiation = RadiationOption.Default;
+		TwoThetaMax = DefaultTwoThetaMax;
+		// Listing by hand needs a structure shown (not a query) and an explorer.
+		ListCommand = ReactiveCommand.CreateFromTask(() => StartList(),
+			this.WhenAnyValue(x => x.HasData, x => x.IsQuery, (hasData, query) => hasData && !query && explorer is not null));
+		// Each typed index marks the reflection again once a snapshot is shown.
+		this.WhenAnyValue(x => x.H, x => x.K, x => x.L, (h, k, l) => (h, k, l)).Skip(1).Where(_ => HasData)
+			.Subscribe(_ => StartCheck());
+		// The limit and the radiation list the table again once they have been quiet for ListDelay.
+		this.WhenAnyValue(x => x.TwoThetaMax, x => x.SelectedRadiation, (max, radiation) => (max, radiation)).Skip(1).Where(_ => HasData)
+			.Throttle(ListDelay, scheduler ?? System.Reactive.Concurrency.Scheduler.Default)
+			.Subscribe(_ => StartList());
+	}
 
 	/// <summary>Space-group-wide conditions, with their origins.</summary>
 	[Reactive(SetModifier = AccessModifier.Private)]
@@ -98,7 +128,7 @@ public sealed partial class ReflectionConditionsPageViewModel : SymmetryPageView
 	{
 		List<ConditionRow> general = [];
 		general.AddRange(snapshot.Report.GeneralConditions.Select(c => Row("General", c)));
-		General = new WrappedList<ConditionRow>(general);
+		General = general.AsReadOnly();
 
 		List<ConditionRow> special = [];
 		special.AddRange(snapshot.Report.Positions.SelectMany(p =>
@@ -111,7 +141,7 @@ public sealed partial class ReflectionConditionsPageViewModel : SymmetryPageView
 				+ (labels.Count > 0 ? " (" + string.Join(", ", labels) + ")" : string.Empty);
 			return p.SpecialConditions.Select(c => Row(scope, c));
 		}));
-		Special = new WrappedList<ConditionRow>(special);
+		Special = special.AsReadOnly();
 
 		StartCheck();
 		if (snapshot.IsQuery)
@@ -131,8 +161,8 @@ public sealed partial class ReflectionConditionsPageViewModel : SymmetryPageView
 
 	internal override string TableText() =>
 		SymmetryTable.Build(
-			new WrappedArray<string>(["h", "k", "l", "d (Å)", "2θ (°)", "Multiplicity", "|F|²", "Mark", "Reason"]),
-			Reflections.Select<ReflectionListRow, IReadOnlyList<string>>(r => new WrappedArray<string>(
+			Array.AsReadOnly<string>(["h", "k", "l", "d (Å)", "2θ (°)", "Multiplicity", "|F|²", "Mark", "Reason"]),
+			Reflections.Select<ReflectionListRow, IReadOnlyList<string>>(r => Array.AsReadOnly<string>(
 				[.. r.Hkl.Split(' '), r.D, r.TwoTheta, r.Multiplicity, r.F2, r.Mark, r.Reason])));
 
 	private static ConditionRow Row(string scope, ReflectionConditionReport c) =>
@@ -286,7 +316,7 @@ public sealed partial class ReflectionConditionsPageViewModel : SymmetryPageView
 			SymmetryTable.F(r.F2, 2),
 			r.Status,
 			r.Reason)));
-		Reflections = new WrappedList<ReflectionListRow>(rows);
+		Reflections = rows.AsReadOnly();
 
 		// The counts are taken over the shown rows, so the summary always matches the table.
 		int absences = Reflections.Count(r => r.IsSystematicAbsence);

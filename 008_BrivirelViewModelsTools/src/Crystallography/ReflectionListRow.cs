@@ -19,10 +19,10 @@ public sealed record ReflectionListRow(
     /// True where the reflection is absent by the cell or by the occupied sites.
     /// </summary>
     public bool IsSystematicAbsence =>
-        Status is ReflectionStatus.SystematicAbsence or ReflectionStatus.SystematicAbsenceOfSites;
+        Status is ReflectionStatus.AbsentGeneral or ReflectionStatus.AbsentSpecial;
 
     /// <summary>True where the structure factor modulus is nil by construction.</summary>
-    public bool IsZeroByStructure => Status is ReflectionStatus.ZeroByStructure;
+    public bool IsZeroByStructure => Status is ReflectionStatus.Weak;
 
     /// <summary>The verdict on the reflection as text.</summary>
     public string Mark => ReflectionMarks.Text(Status);

@@ -21,9 +21,9 @@ public static class ReflectionMarks
     /// <summary>The verdict text for the given status.</summary>
     public static string Text(ReflectionStatus status) => status switch
     {
-        ReflectionStatus.SystematicAbsence => SystematicAbsence,
-        ReflectionStatus.SystematicAbsenceOfSites => SystematicAbsenceOfSites,
-        ReflectionStatus.ZeroByStructure => ZeroByStructure,
+        ReflectionStatus.AbsentGeneral => SystematicAbsence,
+        ReflectionStatus.AbsentSpecial => SystematicAbsenceOfSites,
+        ReflectionStatus.Weak => ZeroByStructure,
         _ => Allowed,
     };
 }

@@ -1,10 +1,12 @@
 using System.Linq;
-using System.Reactive;
+using ReactiveUI;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI.SourceGenerators;
 using BaseLibrary;
+using EvroMex;
 using Pelrenia.CIF;
 using Pelrenia.Crystallography;
 
@@ -87,7 +89,7 @@ public sealed partial class SettingTransformationsPageViewModel : SymmetryPageVi
     {
         var rows = new List<SettingRow>();
         rows.AddRange(snapshot.Settings.Select(o => new SettingRow(o,
-            o.Kind == SettingOptionKind.Primitive ? "Primitive cell" : o.Symbol, SymmetryTable.Sentence(o.Description),
+            o.Kind == SettingOptionKind.PrimitiveCell ? "Primitive cell" : o.Symbol, SymmetryTable.Sentence(o.Description),
             o.TransformationText, o.IsCurrent)));
         Options = [.. rows];
         // Bumping the generation drops any preview still running for the previous structure, so
@@ -154,7 +156,7 @@ public sealed partial class SettingTransformationsPageViewModel : SymmetryPageVi
             return null;
         }
         // The primitive row maps to its own target; every other row goes by its table index.
-        return option.Option.Kind == SettingOptionKind.Primitive
+        return option.Option.Kind == SettingOptionKind.PrimitiveCell
             ? SettingTarget.ToPrimitive() : SettingTarget.ToSetting(option.Option.Index);
     }
 

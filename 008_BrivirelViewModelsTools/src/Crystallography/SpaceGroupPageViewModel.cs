@@ -1,3 +1,5 @@
+using EvroMex;
+using Pelrenia.CIF;
 using System.Linq;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Crystallography;

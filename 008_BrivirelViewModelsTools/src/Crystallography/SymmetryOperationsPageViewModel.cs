@@ -1,3 +1,4 @@
+using Pelrenia.Crystallography;
 namespace Brivirel.ViewModels.Tools.Crystallography;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using ReactiveUI;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using Brivirel.ViewModels.Base;
 
 namespace Brivirel.ViewModels.Tools.Crystallography;

@@ -27,7 +27,7 @@ internal static class SymmetryTable
     }
 
     /// <summary>Fixed-point number.</summary>
-    public static string F(double value, int digits)
+    public static string F(double value, int digits = 5)
     {
         return CrystallographyInfoBuilder.F(value, digits);
     }

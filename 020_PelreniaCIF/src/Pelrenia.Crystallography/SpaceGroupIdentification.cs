@@ -21,6 +21,23 @@ public sealed record SpaceGroupIdentification(
     char CenteringLetter,
     IReadOnlyList<double[]> CenteringVectors)
 {
+    /// <summary>
+    /// The catalogue index of the first setting of the enantiomorphic partner (the group of the mirror-image
+    /// screw axes, e.g. P4₁ and P4₃); null for a group that forms no such pair.
+    /// </summary>
+    public int? EnantiomorphIndex
+    {
+        get
+        {
+            int partner = Array.IndexOf(EnantiomorphPairs, Number) is int at and >= 0 ? EnantiomorphPairs[at ^ 1] : 0;
+            int index = partner == 0 ? -1 : Array.FindIndex(Symbols.SpaceGroups, g => g.ITCNumber == partner);
+            return index >= 0 ? index : null;
+        }
+    }
+
+    /// <summary>The eleven enantiomorphic pairs of space-group types, each pair side by side.</summary>
+    private static readonly int[] EnantiomorphPairs = [76, 78, 91, 95, 92, 96, 144, 145, 151, 153, 152, 154, 169, 170, 171, 172, 178, 179, 180, 181, 212, 213];
+
     /// <summary>The identification of the catalogue setting at <paramref name="index"/>.</summary>
     public static SpaceGroupIdentification For(int index)
     {
