@@ -4,6 +4,8 @@ using Pelrenia.Results;
 
 namespace Pelrenia.SearchMatch;
 
+using Interpreter = global::Pelrenia.Interpreter.Interpreter;
+
 /// <summary>
 /// Simulates the powder diffraction pattern of a structure — the forward counterpart to
 /// search-match, which is the inverse of this.

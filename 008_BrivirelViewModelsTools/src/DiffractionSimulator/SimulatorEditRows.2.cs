@@ -60,9 +60,9 @@ public static class SimulatorOptionLabels
     public static string Of(StructureDistortionKind kind) => kind switch
     {
         StructureDistortionKind.None => "None",
-        StructureDistortionKind.Isotropic => "Isotropic scale",
-        StructureDistortionKind.Axial => "Axial along [uvw]",
-        StructureDistortionKind.Shear => "Shear in plane (hkl)",
+        StructureDistortionKind.IsotropicScale => "Isotropic scale",
+        StructureDistortionKind.AxialAlongAxis => "Axial along [uvw]",
+        StructureDistortionKind.ShearInPlane => "Shear in plane (hkl)",
         _ => kind.ToString()
     };
 

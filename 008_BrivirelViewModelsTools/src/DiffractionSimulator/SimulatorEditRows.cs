@@ -102,7 +102,7 @@ public sealed partial class SimulatorOccupantViewModel : Brivirel.ViewModels.Bas
     [ReactiveUI.SourceGenerators.Reactive]
     public partial bool CanRemove { get; private set; }
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> RemoveCommand { get; }
+    public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> RemoveCommand { get; }
 
     internal void Show(string element, double occupancy, bool canRemove, IReadOnlyList<string> elements)
     {

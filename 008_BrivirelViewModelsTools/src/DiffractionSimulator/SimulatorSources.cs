@@ -118,7 +118,7 @@ internal static class SimulatorSources
         if (errors.Count > 0 || structures.Count == 0 || structures[0].DBCrystallographic?.DBAtoms is null or { Count: 0 })
             return null;
 
-        string? cell = global::Pelrenia.CIF.CifMethods.WriteCellSin(structures[0], useST: true);
+        string? cell = global::Pelrenia.CIF.CifMethods.WriteCellSin(structures[0], useWyckPostion: true);
 
         return string.IsNullOrWhiteSpace(cell) ? null : cell;
     }
