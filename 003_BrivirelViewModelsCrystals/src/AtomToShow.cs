@@ -831,6 +831,26 @@ public class AtomToShow : ValidatableObservableModel
         return dBAtom;
     }
 
+    /// <summary>
+    /// The Wyckoff site the atom is pinned to (its letter), which the properties page keeps across a
+    /// change of the space group's Wyckoff list.
+    /// </summary>
+    public string GetFocusTarget() => WyckUI;
+
+    /// <summary>
+    /// Puts a letter from <see cref="GetFocusTarget"/> back as the atom's site without moving the
+    /// atom; nothing happens when it stands already.
+    /// </summary>
+    public void SetFocusTarget(string letter)
+    {
+        if (WyckUI == letter)
+            return;
+
+        isWyckoffLetterProcess = true;
+        WyckUI = letter;
+        isWyckoffLetterProcess = false;
+    }
+
     public void SetWyckoffList(WyckoffInfo[]? wyckoffInfos, bool processWyck)
     {
         this.wyckoffInfos = wyckoffInfos;

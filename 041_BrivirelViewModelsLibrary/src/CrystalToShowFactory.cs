@@ -2,6 +2,7 @@ using BaseLibrary;
 using BaseLibrary.DependencyInjection;
 using Brivirel.Models.Crystals;
 using Brivirel.ViewModels.Crystals;
+using CrystalToShow = Brivirel.ViewModels.Crystals.CrystalToShow; // the view-model crystal (ITrackedCrystal), not Brivirel.Models.Crystals.CrystalToShow
 using Pelrenia.CIF;
 using Pelrenia.Workspace;
 

@@ -13,6 +13,7 @@ using Pelrenia.Objects.Crystallography;
 using Pelrenia.Results;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Crystals;
+using CrystalToShow = Brivirel.ViewModels.Crystals.CrystalToShow; // the view-model crystal (ITrackedCrystal), not Brivirel.Models.Crystals.CrystalToShow
 using ReactiveUI;
 using ReactiveUI.Binding;
 using ReactiveUI;
@@ -74,9 +75,9 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
 
     public CrystallographicSearcherViewModel Searcher { get; } = new();
 
-    public CrystalSortColumn[] SortColumns { get; } = [CrystalSortColumn.Date, CrystalSortColumn.Name];
+    public CrystalSortColumn[] SortColumns { get; } = [CrystalSortColumn.Id, CrystalSortColumn.Name];
 
-    [Reactive] public partial CrystalSortColumn SelectedSortColumn { set; get; } = CrystalSortColumn.Date;
+    [Reactive] public partial CrystalSortColumn SelectedSortColumn { set; get; } = CrystalSortColumn.Id;
 
     [Reactive] public partial bool SortDescending { set; get; } = true;
 
@@ -222,7 +223,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
 
         // re-query live when the sort changes
         this.WhenAnyValue(x => x.SelectedSortColumn, x => x.SortDescending).Skip(1)
-            .Subscribe(_ => _ = ExecuteSearchAsync(false, false));
+            .Subscribe(sort => _ = ExecuteSearchAsync(false, false));
     }
 
     protected override async Task AfterSetPool()
@@ -495,7 +496,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
                     new Tuple<List<string>, string>(["CIF"], "Crystallographic Information File"),
                     new Tuple<List<string>, string>(["*"], "All files")
                 ],
-                AppState?.LastFolderOpened);
+                AppState?.LastFolderOpened, null);
         }
         catch (Exception e)
         {
@@ -707,7 +708,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
         var result = await VerifyAndLoadCrystalographicInf(selectedCrystalLocal);
         if (!result.Success)
         {
-            AddNotifierFromResult(result);
+            AddNotifierFromResult(result, false);
             return null;
         }
         var dbcrystal = selectedCrystalLocal.GetDBCrystal();
@@ -775,8 +776,8 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
         // are nested one level deeper, at 3; otherwise the reflections sit at depth 2 under the
         // phase.
         if (vm.SelectedType is string t && t == "ReflectionHKL")
-            pelreniaText += _pelreniaTextServices.ChangeIndentation(dbcrystal.DBCrystallographic.WriteCellSinFirstLine(), 2, true) + "\r\n";
-        pelreniaText += _pelreniaTextServices.ChangeIndentation(reflections, (vm.SelectedType is string t1 && t1 == "ReflectionHKL") ? 3 : 2, true);
+            pelreniaText += _pelreniaTextServices.ChangeIndentation(CifMethods.WriteCellSinFirstLine(dbcrystal.DBCrystallographic), 2) + "\r\n";
+        pelreniaText += _pelreniaTextServices.ChangeIndentation(reflections, (vm.SelectedType is string t1 && t1 == "ReflectionHKL") ? 3 : 2);
         return (pelreniaText, 0, null);
     }
 
@@ -1013,7 +1014,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
                 await SendDBCrystalToSave(false, requery);
 
                 //copy what was saved during complete to the DBCrystal on the panel
-                crystalToShow.GetDBCrystal()?.ApplySavedComputedValues(crystal);
+                if (crystalToShow.GetDBCrystal() is { } live) DBCrystalsMethods.ApplySavedComputedValues(live, crystal);
             }
             catch (Exception e)
             {

@@ -93,7 +93,7 @@ namespace Brivirel.ViewModels.Library
             // The trash is read off the UI thread; expired items are left out because they are
             // about to be purged.
             IReadOnlyList<LibraryTrashItem> all =
-                await Task.Run(() => trash.EnumerateTrash(includeExpired: false));
+                await Task.Run(() => trash.List().Where(x => x.ByAgent || x.DeletedAtUtc >= clock.GetUtcNow().UtcDateTime - TimeSpan.FromDays(30)).ToList());
 
             // Items is only touched after the await, on the calling context, so the bound
             // collection is not changed from the worker thread.
@@ -129,10 +129,10 @@ namespace Brivirel.ViewModels.Library
                 return;
             LibraryTrashItem item = row.Item;
 
-            TORRERENResult result;
+            GOSResult result;
             // Data files go through the files layer when it is available; without it they fall
             // back to the plain trash restore.
-            if (item.Kind==LibraryTrashKind.DataFile && filesBusiness != null)
+            if (item.Kind==LibraryTrashKind.DataFiles && filesBusiness != null)
                 result = await Task.Run(() => filesBusiness.RestoreFromTrash(trash, item));
             else
                 result = await Task.Run(() => trash.Restore(item));
@@ -141,18 +141,18 @@ namespace Brivirel.ViewModels.Library
             // again.
             if (!result.Success)
             {
-                AddNotifierFromResult(result);
+                AddNotifierFromResult(result, false);
                 return;
             }
 
             // The row is removed locally instead of reloading the whole trash.
             Items.Remove(row);
             IsEmpty = Items.Count == 0;
-            AddNotification(eNotificationType.Info, "\"" + item.Title + "\" was restored.", true);
+            AddNotification(0, "\"" + item.Title + "\" was restored.", true);
 
             // A restored data file does not change the project tree, so only other kinds trigger a
             // library reload; no reload happens when none was set.
-            if (item.Kind != LibraryTrashKind.DataFile && reloadLibrary != null)
+            if (item.Kind != LibraryTrashKind.DataFiles && reloadLibrary != null)
                 await reloadLibrary();
         }
 
@@ -167,10 +167,10 @@ namespace Brivirel.ViewModels.Library
             if (confirm!=true)
                 return;
 
-            TORRERENResult result = await Task.Run(() => trash.DeletePermanently(row.Item));
+            GOSResult result = await Task.Run(() => trash.DeletePermanently(row.Item));
             if (!result.Success)
             {
-                AddNotifierFromResult(result);
+                AddNotifierFromResult(result, false);
                 return;
             }
 

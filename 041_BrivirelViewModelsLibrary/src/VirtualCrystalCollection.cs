@@ -2,6 +2,7 @@ using Brivirel.Business.Crystals;
 using Brivirel.Models.COD;
 using Brivirel.Models.Crystals;
 using Brivirel.ViewModels.Crystals;
+using CrystalToShow = Brivirel.ViewModels.Crystals.CrystalToShow; // the view-model crystal (ITrackedCrystal), not Brivirel.Models.Crystals.CrystalToShow
 using Pelrenia.CIF;
 
 namespace Brivirel.ViewModels.Library
