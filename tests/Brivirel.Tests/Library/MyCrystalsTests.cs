@@ -1,0 +1,96 @@
+using System.Reactive.Linq;
+using System.Reflection;
+using BaseLibrary;
+using BaseLibrary.DependencyInjection;
+using Brivirel.Business.Crystals;
+using Brivirel.Business.Library;
+using Brivirel.Models.Basic;
+using Brivirel.Models.Crystals;
+using Brivirel.Tests.ViewModels;
+using Brivirel.ViewModels.Crystals;
+using Brivirel.ViewModels.Library;
+using ElmeVex;
+using Pelrenia.CIF;
+using Pelrenia.Objects;
+
+namespace Brivirel.Tests.Library;
+
+/// <summary>Jobs 8 and 9: Library > My Crystals through LibraryMyCrystalsViewModel with the business objects LibraryBootstrappers registers.</summary>
+public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.Main.MainFixture>
+{
+    readonly string root = Directory.CreateTempSubdirectory("brivirel-mycrystalsvm-").FullName;
+    readonly ViewModelServices services = new();
+    public void Dispose() { Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools(); Directory.Delete(root, true); }
+
+    const string Corundum = """
+        data_corundum
+        _chemical_name_mineral Corundum
+        _chemical_formula_sum 'Al2 O3'
+        _cell_length_a 4.7589(2)
+        _cell_length_b 4.7589(2)
+        _cell_length_c 12.991(1)
+        _cell_angle_alpha 90
+        _cell_angle_beta 90
+        _cell_angle_gamma 120
+        _symmetry_space_group_name_H-M 'R -3 c'
+        _symmetry_Int_Tables_number 167
+        loop_
+        _atom_site_label
+        _atom_site_type_symbol
+        _atom_site_fract_x
+        _atom_site_fract_y
+        _atom_site_fract_z
+        _atom_site_occupancy
+        _atom_site_U_iso_or_equiv
+        Al1 Al3+ 0 0 0.35216 1 0.0030
+        O1 O2- 0.30624 0 0.25 1 0.0033
+        """;
+
+    /// <summary>The file picker gives the CIF, every confirmation says yes.</summary>
+    public class User : DispatchProxy
+    {
+        public static string[] Picked = [];
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
+        {
+            nameof(IDialogService.OpenFile) => Task.FromResult(Picked),
+            nameof(IDialogService.ConfirmDialog) => Task.FromResult<bool?>(true),
+            _ => method.ReturnType == typeof(Task) ? Task.CompletedTask : null,
+        };
+    }
+
+    static async Task Until(Func<bool> done)
+    {
+        for (int i = 0; i < 200 && !done(); i++) await Task.Delay(25);
+        Assert.True(done());
+    }
+
+    [Fact]
+    public async Task A_cif_is_imported_listed_and_deleted()
+    {
+        ICrystalServices crystals = new CrystalServices();
+        Locator.ConstantContainer.RegisterConstant<ICrystalServices>(crystals);
+        Locator.ConstantContainer.RegisterConstant<ICrystalsDBAccess>(new CrystalsDBAccess());
+        Locator.ConstantContainer.RegisterConstant<ITrackedCrystalFactory>(new CrystalToShowFactory(crystals, Locator.ConstantContainer.Resolve<IUIThreadServices>()));
+        PoolBrivirel pool = new(new FileServices());
+        pool.SetFolderUser(root);
+        string cif = Path.Combine(root, "corundum.cif");
+        File.WriteAllText(cif, Corundum);
+
+        LibraryMyCrystalsViewModel vm = new(new LibraryMyCrystalsBusiness(), new MyCrystalDBBusiness(), crystals, new PelreniaTextServices(),
+            dialog: DispatchProxy.Create<IDialogService, User>());
+        await vm.SetPool(pool);
+        await Until(() => vm.Crystals is not null);
+        Assert.Empty(vm.Crystals!);
+
+        User.Picked = [cif];
+        await vm.ImportCommand.Execute();
+        await Until(() => vm.Crystals?.Count == 1 && vm.Crystals[0].DBCrystalId > 0);
+        var row = vm.Crystals![0];
+        Assert.Equal(("Corundum", "Al2 O3"), (row.MineralName, row.ChemicalFormula));
+
+        vm.SelectedCrystals = [row];
+        await vm.DeleteCommand.Execute();
+        await Until(() => vm.Crystals?.Count == 0);
+        Assert.True(vm.IsEmpty);
+    }
+}
