@@ -8,10 +8,12 @@ using Brivirel.Models.Basic;
 using Brivirel.Models.Crystals;
 using Brivirel.Tests.ViewModels;
 using Brivirel.ViewModels.Crystals;
+using CrystalToShow = Brivirel.ViewModels.Crystals.CrystalToShow;
 using Brivirel.ViewModels.Library;
 using ElmeVex;
 using Pelrenia.CIF;
 using Pelrenia.Objects;
+using Pelrenia.Objects.Atoms;
 
 namespace Brivirel.Tests.Library;
 
@@ -92,5 +94,23 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         await vm.DeleteCommand.Execute();
         await Until(() => vm.Crystals?.Count == 0);
         Assert.True(vm.IsEmpty);
+    }
+
+    // Job 9, atoms: turning a site anisotropic gives the U terms of its Uiso on the cell (hexagonal: U12 = U11/2,
+    // U13 = U23 = 0), and turning it back gives the equivalent Uiso of the edited terms.
+    [Fact]
+    public void An_atom_turned_anisotropic_and_back_converts_its_displacement_on_the_cell()
+    {
+        List<DBCrystal> read = [];
+        CifMethods.GetCrystalInfoFromCIF(Corundum, read);
+        Locator.ConstantContainer.RegisterConstant<IWyckoffServices>(new WyckoffServices());
+        var crystal = new CrystalToShow(read[0], 0, new CrystalServices(), Locator.ConstantContainer.Resolve<IUIThreadServices>());
+        var al = crystal.Atoms.First(a => a.LabelUI == "Al1");
+
+        al.IsAnisotropicUI = true;
+        Assert.Equal((0.0030, 0.0030, 0.0030, 0.0015, 0.0, 0.0), (al.U11UI, al.U22UI, al.U33UI, Math.Round(al.U12UI, 10), Math.Round(al.U13UI, 10), Math.Round(al.U23UI, 10)));
+        al.U33UI = 0.0060;
+        al.IsAnisotropicUI = false;
+        Assert.Equal(0.0040, al.UisoUI, 10); // (U11 + U22 + U33)/3 on hexagonal axes
     }
 }
