@@ -16,18 +16,19 @@ public sealed record SampleOptions
     /// </summary>
     private static readonly FlatSample Flat = new();
 
-    public FlatSampleShape Shape { get; init; }
-    public double LengthMm { get; init; }
-    public double AxialWidthMm { get; init; }
-    public double DiameterMm { get; init; }
-    public bool HasThickness { get; init; }
-    public double ThicknessMm { get; init; }
-    public SampleAttenuationKind Attenuation { get; init; }
-    public double MuPerMm { get; init; }
-    public double MassAttenuationCm2PerG { get; init; }
-    public double DensityGPerCm3 { get; init; }
-    public double HeightDisplacementMm { get; init; }
-    public double TiltDeg { get; init; }
-    public double HolderCavityDepthMm { get; init; }
-    public double PenetrationFraction { get; init; }
+    public FlatSampleShape Shape { get; init; } = Flat.Shape;
+    public double LengthMm { get; init; } = Flat.LengthMm;
+    public double AxialWidthMm { get; init; } = Flat.AxialWidthMm;
+    public double DiameterMm { get; init; } = Flat.DiameterMm;
+    public bool HasThickness { get; init; } = Flat.ThicknessMm is not null;
+    public double ThicknessMm { get; init; } = Flat.ThicknessMm ?? DiffractometerOptionSeeds.SampleThicknessMm;
+    public SampleAttenuationKind Attenuation { get; init; } = Flat.MuPerMm is not null ? SampleAttenuationKind.Linear
+        : Flat.MassAttenuationCm2PerG is not null ? SampleAttenuationKind.MassAndDensity : SampleAttenuationKind.None;
+    public double MuPerMm { get; init; } = Flat.MuPerMm ?? DiffractometerOptionSeeds.SampleMuPerMm;
+    public double MassAttenuationCm2PerG { get; init; } = Flat.MassAttenuationCm2PerG ?? DiffractometerOptionSeeds.SampleMassAttenuationCm2PerG;
+    public double DensityGPerCm3 { get; init; } = Flat.DensityGPerCm3 ?? DiffractometerOptionSeeds.SampleDensityGPerCm3;
+    public double HeightDisplacementMm { get; init; } = Flat.HeightDisplacementMm;
+    public double TiltDeg { get; init; } = Flat.TiltDeg;
+    public double HolderCavityDepthMm { get; init; } = Flat.HolderCavityDepthMm;
+    public double PenetrationFraction { get; init; } = new DiffractometerSetup().PenetrationFraction;
 }
