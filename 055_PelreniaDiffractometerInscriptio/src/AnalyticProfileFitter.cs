@@ -78,7 +78,7 @@ public sealed class AnalyticProfileFitter : IAnalyticProfileFitter
         // The first interpreter error is reported, and the reference warnings are added after it.
         if (interpreter.GetErrors().Count > 0)
             return Failed(reference, "The reference pattern could not be calculated: "
-                + interpreter.GetErrors()[0]);
+                + interpreter.GetErrors()[0].ErrorToString());
         string dataPath = Path.Combine(folder, "reference.xy");
         (double[] x, double[] y) = ReadData(dataPath);
         // A missing file and a file with no parsable line both come back empty.

@@ -37,6 +37,56 @@ public static class ClassList
             new DeclarationInfo([P(ParameterType.Decimal, "expression"), P(ParameterType.Decimal, "target"), P(ParameterType.Decimal, "sigma")]),
             new DeclarationInfo([P(ParameterType.Decimal, "expression"), P(ParameterType.Decimal, "target"), P(ParameterType.Decimal, "sigma"), P(ParameterType.String, "label")]),
         ]),
+
+        // The instrument (fundamental-parameters) objects a diffractometer export writes: the source lines and the beam's
+        // polarization and filter under the Experimental; the profile and sample aberrations, lengths over the radius and
+        // angles in degrees, under the Phase.
+        new("Radiation", ["Experimental"], false, true,
+        [
+            new DeclarationInfo([P(ParameterType.Decimal, "lambda")]),
+            new DeclarationInfo([P(ParameterType.Decimal, "lambda"), P(ParameterType.Decimal, "intensity")]),
+        ]),
+        new("MonochromatorTwoTheta", ["Experimental"], false, false, [new DeclarationInfo([P(ParameterType.Decimal, "twotheta")])]),
+        new("Polarization", ["Experimental"], false, false, [new DeclarationInfo([P(ParameterType.Decimal, "polarization")])]),
+        new("Filter", ["Experimental"], false, true,
+        [
+            new DeclarationInfo([P(ParameterType.String, "element"), P(ParameterType.Decimal, "thickness")]),
+            new DeclarationInfo([P(ParameterType.String, "element"), P(ParameterType.Decimal, "thickness"), P(ParameterType.Decimal, "stepintensity")]),
+        ]),
+        new("TubeTails", ["Phase"], false, false,
+            [new DeclarationInfo([P(ParameterType.Decimal, "sourcewidth"), P(ParameterType.Decimal, "lefttail"), P(ParameterType.Decimal, "righttail"), P(ParameterType.Decimal, "tailheight")])]),
+        new("TargetWidth", ["Phase"], false, false, [new DeclarationInfo([P(ParameterType.Decimal, "wtar")])]),
+        new("EquatorialDivergence", ["Phase"], false, false,
+        [
+            new DeclarationInfo([P(ParameterType.Decimal, "alphadiv")]),
+            new DeclarationInfo([P(ParameterType.Decimal, "alphadiv"), P(ParameterType.Decimal, "lsample")]),
+        ]),
+        new("LPSDContinuousScan", ["Phase"], false, false,
+        [
+            new DeclarationInfo([P(ParameterType.Decimal, "alphadiv"), P(ParameterType.Decimal, "viewangle")]),
+            new DeclarationInfo([P(ParameterType.Decimal, "alphadiv"), P(ParameterType.Decimal, "viewangle"), P(ParameterType.Decimal, "lsample")]),
+        ]),
+        new("LPSDDefocusing", ["Phase"], false, false,
+        [
+            new DeclarationInfo([P(ParameterType.Decimal, "alphadiv"), P(ParameterType.Decimal, "viewangle"), P(ParameterType.Decimal, "innerangle")]),
+            new DeclarationInfo([P(ParameterType.Decimal, "alphadiv"), P(ParameterType.Decimal, "viewangle"), P(ParameterType.Decimal, "innerangle"), P(ParameterType.Decimal, "lsample")]),
+        ]),
+        new("ReceivingSlitWidth", ["Phase"], false, false, [new DeclarationInfo([P(ParameterType.Decimal, "wslitrec")])]),
+        new("AxialDivergence", ["Phase"], false, false, [new DeclarationInfo([P(ParameterType.Decimal, "lAxial")])]),
+        new("AxialDivergenceFull", ["Phase"], false, false,
+            [new DeclarationInfo([P(ParameterType.Decimal, "lx"), P(ParameterType.Decimal, "ls"), P(ParameterType.Decimal, "lr"), P(ParameterType.Decimal, "alphaI"), P(ParameterType.Decimal, "alphaD")])]),
+        new("Transparency", ["Phase"], false, false,
+        [
+            new DeclarationInfo([P(ParameterType.Decimal, "mu")]),
+            new DeclarationInfo([P(ParameterType.Decimal, "mu"), P(ParameterType.Decimal, "radius"), P(ParameterType.Decimal, "thickness")]),
+        ]),
+        new("Tilt", ["Phase"], false, false, [new DeclarationInfo([P(ParameterType.Decimal, "delt")])]),
+        new("Defocusing", ["Phase"], false, false, [new DeclarationInfo([P(ParameterType.Decimal, "delR")])]),
+        new("Capillary", ["Phase"], false, false,
+        [
+            new DeclarationInfo([P(ParameterType.Decimal, "mur")]),
+            new DeclarationInfo([P(ParameterType.Decimal, "mur"), P(ParameterType.Decimal, "displ"), P(ParameterType.Decimal, "dispv")]),
+        ]),
     ];
 
     /// <summary>The first class of that name (ignoring case); null when the language has none.</summary>

@@ -54,6 +54,7 @@ internal sealed class InscriptionReader
         "Nox", "Circle", "Split", "Filter", "EquatorialDivergence", "AxialDivergence", "AxialDivergenceFull",
         "ReceivingSlitWidth", "TubeTails", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
         "LorentzWavelength", "PsvoigtWavelength", "IncidentAngle", "Capillary", "SpecimenThickness",
+        "TargetWidth", "LPSDContinuousScan", "LPSDDefocusing", "Transparency", "Tilt", "Defocusing",
     };
 
     private static readonly Regex Marked = new(@"^([@!#])?([-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?)(\{[^}]*\})?$", RegexOptions.Compiled);
