@@ -118,7 +118,7 @@ public sealed class CartesianChartImageSource : IChartImageSource
         }
 
         // The snapshot is built from the live chart view, so the export matches what is rendered.
-        var snapshot = new LiveChartsCore.SkiaSharpView.SKCharts.SKCartesianChart((IChartView)chart)
+        var snapshot = new LiveChartsCore.SkiaSharpView.SKCharts.SKCartesianChart((ICartesianChartView)chart)
         {
             Width = (int)Math.Round(size.Width),
             Height = (int)Math.Round(size.Height),

@@ -298,7 +298,6 @@ public sealed class RunHistoryMarker : Control
                 return geometry;
             }
 
-            case RunHistoryShape.Diffractogram:
             // Any shape value without its own case, including values outside the declared members,
             // draws as a circle.
             default:

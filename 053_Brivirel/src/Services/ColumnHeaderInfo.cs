@@ -6,12 +6,12 @@ public sealed class ColumnHeaderInfo
     /// <summary>
     /// The title may be empty but not null, while the tooltip must contain visible text.
     /// </summary>
-    public ColumnHeaderInfo(string title, string tooltip)
+    public ColumnHeaderInfo(string Title, string Text)
     {
-        ArgumentNullException.ThrowIfNull(title);
-        ArgumentException.ThrowIfNullOrWhiteSpace(tooltip);
-        Title = title;
-        Tooltip = tooltip;
+        ArgumentNullException.ThrowIfNull(Title);
+        ArgumentException.ThrowIfNullOrWhiteSpace(Text);
+        this.Title = Title;
+        Tooltip = Text;
     }
 
     public string Title { get; }

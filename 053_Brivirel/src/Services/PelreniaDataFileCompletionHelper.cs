@@ -43,7 +43,7 @@ public class PelreniaDataFileCompletionHelper(IPelreniaTextServices pelreniaText
          // At the end of the text the caret is one past the last index, so the line-start scan
          // begins at the last character.
          int lineStartRef = lineStart >= text.Length ? text.Length - 1 : lineStart;
-         _pts.GoStartLine(ref text, ref lineStartRef, false);
+         _pts.GoStartLine(ref text, ref lineStartRef);
          lineStart = lineStartRef;
       }
 

@@ -107,7 +107,7 @@ namespace Brivirel.Services
                 DocumentLine line = document.GetLineByNumber(lineNumber);
                 // Blank lines neither open nor close blocks, so a gap inside a body keeps the fold
                 // running through it.
-                if (line.Length == 0 || _processTextServices.IsLineBlanck(ref text, line.Offset, false))
+                if (line.Length == 0 || _processTextServices.IsLineBlanck(ref text, line.Offset))
                 {
                     continue;
                 }

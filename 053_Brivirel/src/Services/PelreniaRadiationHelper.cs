@@ -43,7 +43,7 @@ namespace Brivirel.Services
                 if (i > 0 && !_pts.IsEndLineChar(text[Math.Min(i - 1, text.Length - 1)]))
                 {
                     int startPos = Math.Min(i, text.Length - 1);
-                    _pts.GoStartLine(ref text, ref startPos, false);
+                    _pts.GoStartLine(ref text, ref startPos);
                     i = startPos;
                 }
 
@@ -78,7 +78,7 @@ namespace Brivirel.Services
                 // parent's indent.
                 while (sib < text.Length)
                 {
-                    if (_pts.IsLineBlanck(ref text, sib, true))
+                    if (_pts.IsLineBlanck(ref text, sib))
                     {
                         sib = NextLine(text, sib);
                         continue;
@@ -153,7 +153,7 @@ namespace Brivirel.Services
                 if (i > 0 && !_pts.IsEndLineChar(text[Math.Min(i - 1, text.Length - 1)]))
                 {
                     int startPos = Math.Min(i, text.Length - 1);
-                    _pts.GoStartLine(ref text, ref startPos, false);
+                    _pts.GoStartLine(ref text, ref startPos);
                     i = startPos;
                 }
 
@@ -191,7 +191,7 @@ namespace Brivirel.Services
                 int sib = NextLine(text, parentLine);
                 while (sib < text.Length)
                 {
-                    if (_pts.IsLineBlanck(ref text, sib, true))
+                    if (_pts.IsLineBlanck(ref text, sib))
                     {
                         sib = NextLine(text, sib);
                         continue;
@@ -265,14 +265,14 @@ namespace Brivirel.Services
             }
 
             int i = lineStart;
-            _pts.SkipWhiteSpace(ref text, ref i, true);
+            _pts.SkipWhiteSpace(ref text, ref i);
 
             while (i < text.Length && char.IsLetter(text[i]))
             {
                 i++;
             }
 
-            _pts.SkipWhiteSpace(ref text, ref i, true);
+            _pts.SkipWhiteSpace(ref text, ref i);
             SkipFitMarker(text, ref i);
 
             if (!TryReadNumber(text, ref i, out lambda))
@@ -282,7 +282,7 @@ namespace Brivirel.Services
 
             SkipBraces(text, ref i);
 
-            _pts.SkipWhiteSpace(ref text, ref i, true);
+            _pts.SkipWhiteSpace(ref text, ref i);
             if (i >= text.Length || _pts.IsEndLineChar(text[i]) || text[i] == '/')
             {
                 // A wavelength without an intensity still counts as a success, with hasIntensity
@@ -329,7 +329,7 @@ namespace Brivirel.Services
         {
             if (i < text.Length && text[i] == '{')
             {
-                int braceEnd = _pts.IndexBraces(ref text, i, true);
+                int braceEnd = _pts.IndexBraces(ref text, i);
                 if (braceEnd >= 0)
                 {
                     i = braceEnd + 1;
@@ -383,9 +383,9 @@ namespace Brivirel.Services
                 }
 
                 int lineStart = pos;
-                _pts.GoStartLine(ref text, ref lineStart, false);
+                _pts.GoStartLine(ref text, ref lineStart);
 
-                if (_pts.IsLineBlanck(ref text, lineStart, true))
+                if (_pts.IsLineBlanck(ref text, lineStart))
                 {
                     pos = lineStart - 1;
                     continue;

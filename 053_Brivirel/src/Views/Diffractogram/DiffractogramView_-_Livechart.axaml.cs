@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 using System.Reactive.Linq;
 using Avalonia;
 using Avalonia.Automation;
@@ -142,7 +143,7 @@ namespace Brivirel.Views.Diffractogram {
                 ownerWindow: () => TopLevel.GetTopLevel(this) as Window
             );
             chartWindowSubscription = model.ChartWindow.WhenAnyValue(x => x.IsDetached)
-                .ObserveOn(ReactiveUI.Reactive.RxSchedulers.MainThreadScheduler)
+                .ObserveOn(RxSchedulers.MainThreadScheduler)
                 .Subscribe(OnChartWindowChanged);
         }
         private void OnChartWindowChanged(bool detached) {

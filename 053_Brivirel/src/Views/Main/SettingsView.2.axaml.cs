@@ -1,6 +1,5 @@
 using Avalonia.Markup.Xaml;
 using Brivirel.CustomControls;
-using Brivirel.Resources;
 using Brivirel.ViewModels.Main;
 
 namespace Brivirel.Views.Main;

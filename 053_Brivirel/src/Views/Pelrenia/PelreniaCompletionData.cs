@@ -48,7 +48,7 @@ internal sealed class PelreniaCompletionData : ICompletionData
     /// <summary>
     /// Объявления выбранного класса в рамке описания.
     /// </summary>
-    public object? DeclarationContent => CreateDeclarationContent(ClassInfo);
+    public Control DeclarationContent => CreateDeclarationContent(ClassInfo);
 
     public IImage? Image => null;
 

@@ -127,7 +127,7 @@ internal static class PelreniaCompletionPresenter
       };
 
    private static readonly HashSet<string> _atomSymbols =
-      new(Atoms.TypeSF, StringComparer.OrdinalIgnoreCase);
+      new(global::Pelrenia.Objects.Atoms.XrayScattering.Infos.Select(i => i.atom), StringComparer.OrdinalIgnoreCase);
 
    private const string AtomSymbolPlaceholder = "AtomSymbol";
    private const string SiteBlock = "Site";

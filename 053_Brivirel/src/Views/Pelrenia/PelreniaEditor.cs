@@ -18,7 +18,6 @@ using AvaloniaEdit.Indentation.CSharp;
 using AvaloniaEdit.Rendering;
 using BaseLibrary.Text;
 using Brivirel.CustomControls;
-using Brivirel.Models.Basic.Pelrenia;
 using Brivirel.ViewModels.Pelrenia;
 using Pelrenia.Basic;
 using AvaloniaEdit.Highlighting;

@@ -19,7 +19,6 @@ using Brivirel.Models.Basic;
 using Brivirel.Services;
 using Brivirel.ViewModels.Pelrenia;
 using Pelrenia.Basic;
-using Pelrenia.Knowledge;
 using Pelrenia.Workspace;
 using TextMateSharp.Grammars;
 using TextMateSharp.Registry;

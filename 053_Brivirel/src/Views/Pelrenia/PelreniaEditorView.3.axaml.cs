@@ -54,8 +54,8 @@ namespace Brivirel.Views.Pelrenia
 
 			return fileNames
 				.Select(name => (insideOpenQuote
-					? new PelreniaValueCompletionData(name, name + "\"", onCompleted, addTrailingSpace: false, descriptionFactory: descriptionFactory)
-					: new PelreniaValueCompletionData(name, "\"" + name + "\"", onCompleted, addTrailingSpace: true, descriptionFactory: descriptionFactory)) as ICompletionData)
+					? new PelreniaValueCompletionData(name, name + "\"", onCompleted, allowLeadingSpace: false, descriptionContentFactory: descriptionFactory)
+					: new PelreniaValueCompletionData(name, "\"" + name + "\"", onCompleted, allowLeadingSpace: true, descriptionContentFactory: descriptionFactory)) as ICompletionData)
 				.ToArray();
 		}
 

@@ -27,6 +27,7 @@ internal sealed partial class PelreniaEngineErrorTooltipProvider : IDisposable
     private Point _lastPointerPos;
     private bool _disposed;
 
+    private Popup? _popup;
     private TextBlock? _popupText;
 
     public PelreniaEngineErrorTooltipProvider(AvaloniaEdit.Rendering.TextView textView, PelreniaEngineErrorRenderer renderer)

@@ -201,7 +201,7 @@ internal sealed class PelreniaFirstWordTooltipProvider : IDisposable
             Child = border
         };
 
-        ((ISetLogicalParent)_popup).SetParent(_textView.GetVisualRoot() as ILogical);
+        ((ISetLogicalParent)_popup).SetParent(TopLevel.GetTopLevel(_textView));
 
         // The theme is read once when the popup is built, so a later theme change is not reflected
         // in its brushes.

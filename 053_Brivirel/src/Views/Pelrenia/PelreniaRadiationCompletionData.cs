@@ -52,7 +52,8 @@ internal sealed partial class PelreniaRadiationCompletionData : ICompletionData
         // G10 with invariant culture keeps up to ten significant digits and a period decimal
         // separator for the script parser.
         var lambdaStr = info.Lambda.ToString("G10", CultureInfo.InvariantCulture);
-        var esdStr = Brivirel.Services.PelreniaRadiationHelper.FormatEsd(info.EsdLambda);
+        // RadiationList gives no uncertainty for its wavelengths, so the esd written is 0.
+        var esdStr = Brivirel.Services.PelreniaRadiationHelper.FormatEsd(0.0);
         var intStr = Brivirel.Services.PelreniaRadiationHelper.FormatIntensity(info.Intensity);
         // Doubled braces emit literal braces, so the result reads like "1.5406{±esd} intensity //
         // Kalpha1(Cu)".
