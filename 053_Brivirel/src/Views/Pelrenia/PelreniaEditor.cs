@@ -85,7 +85,7 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
     {
         // The base handler gets the first chance; any non-null result means the request is already
         // answered and the editor-specific codes are not checked.
-        object? result = await HandleBaseRequestFromViewModelAsync(type, parameters);
+        object? result = await base.InteractionInvoke(type, parameters);
         if (result != null)
         {
             return result;

@@ -132,7 +132,7 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
 
     private void ChangeThemeEditor(int theme)
     {
-        _textMateInstallation?.SetTheme(_registryOptions.LoadTheme((ThemeName)theme));
+        _textMateInstallation?.SetTheme(_registryOptions.LoadTheme((TextMate.Models.ThemeName)theme));
     }
 
     private void InstallHighlight()
@@ -328,14 +328,14 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
     private void HandleEditorControlShortcut(KeyEventArgs e)
     {
         // A Ctrl+K chord counts only while the time since the last Ctrl+K is under timeToHotKey.
-        // Resetting tK to zero ends the chord, so a later second key falls back to its single-key
+        // Resetting lastHotKeyTime to zero ends the chord, so a later second key falls back to its single-key
         // meaning.
-        bool timeToKey2 = BrivirelStatic.SW.Elapsed - tK < timeToHotKey;
+        bool timeToKey2 = BrivirelStatic.SW.Elapsed - lastHotKeyTime < timeToHotKey;
 
         switch (e.Key)
         {
             case Key.K:
-                tK = BrivirelStatic.SW.Elapsed;
+                lastHotKeyTime = BrivirelStatic.SW.Elapsed;
                 e.Handled = true;
                 break;
 
@@ -347,14 +347,14 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
                 }
                 // C resets the chord whether or not it fired, so Ctrl+K followed much later by
                 // Ctrl+C cannot trigger Comment. U, A and L reset it only when they fire.
-                tK = TimeSpan.Zero;
+                lastHotKeyTime = TimeSpan.Zero;
                 break;
 
             case Key.U:
                 if (timeToKey2)
                 {
                     Execute(vm?.UncommentCommand);
-                    tK = TimeSpan.Zero;
+                    lastHotKeyTime = TimeSpan.Zero;
                     e.Handled = true;
                 }
                 break;
@@ -363,7 +363,7 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
                 // Ctrl+K then Ctrl+D runs Format. A lone Ctrl+D runs FitFixDecimal. The chord is
                 // cleared either way.
                 Execute(timeToKey2 ? vm?.FormatCommand : vm?.FitFixDecimalCommand);
-                tK = TimeSpan.Zero;
+                lastHotKeyTime = TimeSpan.Zero;
                 e.Handled = true;
                 break;
 
@@ -371,7 +371,7 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
                 if (timeToKey2)
                 {
                     Execute(vm?.FixAllDecimalCommand);
-                    tK = TimeSpan.Zero;
+                    lastHotKeyTime = TimeSpan.Zero;
                     e.Handled = true;
                 }
                 break;
@@ -380,13 +380,13 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
                 if (timeToKey2)
                 {
                     Execute(vm?.FixDecimalInLineCommand);
-                    tK = TimeSpan.Zero;
+                    lastHotKeyTime = TimeSpan.Zero;
                     e.Handled = true;
                 }
                 break;
 
             case Key.V:
-                PasteAsync();
+                _ = PasteFromClipboardAsync();
                 e.Handled = true;
                 break;
 
@@ -485,6 +485,21 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
         // before the character is inserted.
         if (!PelreniaCodeCompletionContextHelper.IsIdentifierChar(e.Text[0]))
             _completionPopup!.RequestComplete(e);
+    }
+
+    /// <summary>
+    /// After a character is typed: an identifier character opens or refilters the keyword list
+    /// (a value list filters itself on the caret move), and on a DataFile line the filename list
+    /// follows the token being typed.
+    /// </summary>
+    private void TextArea_TextEntered(object? sender, TextInputEventArgs e)
+    {
+        if (string.IsNullOrEmpty(e.Text) || CompletionIsValue0)
+            return;
+
+        if (PelreniaCodeCompletionContextHelper.IsIdentifierChar(e.Text[0]))
+            ShowOrUpdateCompletion();
+        TryShowDataFileCompletionWhileTyping();
     }
 
     /// <summary>
@@ -745,8 +760,8 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
                     string intensityLabel = PelreniaRadiationHelper.FormatIntensity(minIntensity);
                     var peakCompletionItems = new ICompletionData[]
                     {
-                        new PelreniaValueCompletionData(intensityLabel, intensityLabel, insertAction: null,
-                            value0Only: true, declarationContent: () => entry.DeclarationContent)
+                        new PelreniaValueCompletionData(intensityLabel, intensityLabel, onCompleted: null,
+                            descriptionContentFactory: () => entry.DeclarationContent)
                     };
                     TryShowValueLikeCompletion(entry, peakCompletionItems, currentLine);
                     return;
@@ -850,8 +865,8 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
         {
             var declaration = pair.Declaration;
             // Each declaration is captured per item, and its content is built only when requested.
-            return new PelreniaValueCompletionData(pair.Value, pair.Value, insertAction: null, value0Only: true,
-                declarationContent: () => PelreniaCompletionData.CreateDeclarationContent(declaration));
+            return new PelreniaValueCompletionData(pair.Value, pair.Value, onCompleted: null,
+                descriptionContentFactory: () => PelreniaCompletionData.CreateDeclarationContent(declaration));
         }).ToArray();
 
         TryShowValueLikeCompletion(entry, items, currentLine);
@@ -869,7 +884,7 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
         if (filtered.Count == 0)
             return;
 
-        var items = BuildDataFileItems(filtered, entry, value0Only: false);
+        var items = BuildDataFileItems(filtered, entry);
         TryShowValueLikeCompletion(entry, items, currentLine);
     }
 }

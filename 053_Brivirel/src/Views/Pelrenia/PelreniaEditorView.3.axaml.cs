@@ -586,7 +586,7 @@ namespace Brivirel.Views.Pelrenia
 		/// </summary>
 		private async Task PasteClipboardAsync()
 		{
-			await PasteAsync();
+			await PasteFromClipboardAsync();
 		}
 
 		/// <summary>

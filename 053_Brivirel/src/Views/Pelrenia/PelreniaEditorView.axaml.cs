@@ -71,6 +71,7 @@ namespace Brivirel.Views.Pelrenia
 
         private PelreniaCompletionPopup _completionPopup;
         private string _value0ShownKey;
+        private Popup? _declarationTooltip;
         private string _declarationTooltipKey;
         private bool _declarationTooltipSuppressed;
 
@@ -191,7 +192,7 @@ namespace Brivirel.Views.Pelrenia
             btCopy.Command = copyCommand;
             mfCopy.Command = copyCommand;
 
-            var pasteCommand = ReactiveCommand.Create(async () => await PasteAsync());
+            var pasteCommand = ReactiveCommand.Create(async () => await PasteFromClipboardAsync());
             btPaste.Command = pasteCommand;
             mfPaste.Command = pasteCommand;
 
