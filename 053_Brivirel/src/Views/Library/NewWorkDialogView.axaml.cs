@@ -1,3 +1,4 @@
+using Avalonia;
 using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Controls;

@@ -255,11 +255,11 @@ private static Control NotDrawnCell()
   // changes, so an old row cannot toggle this cell. StartWith gives the current IsDrawn at once;
   // any property change on the row recomputes it. A null row hides the cell.
   cell.Bind(Avalonia.Visual.IsVisibleProperty,
-    row.Select(r=>r==null
+    System.Reactive.Linq.Observable.Switch(row.Select(r=>r==null
       ?Observable.Return(false)
       :Observable.FromEventPattern<System.ComponentModel.PropertyChangedEventHandler,System.ComponentModel.PropertyChangedEventArgs>(h=>r.PropertyChanged+=h,h=>r.PropertyChanged-=h)
         .Select(_=>!r.IsDrawn)
-        .StartWith(!r.IsDrawn)).Switch());
+        .StartWith(!r.IsDrawn))));
 
   return cell;
 }

@@ -2,7 +2,7 @@ using Avalonia.Controls;
 using Brivirel.CustomControls;
 using Brivirel.ViewModels.Chart;
 using Brivirel.ViewModels.Results;
-using Pelrenia.Workspace.Windows;
+
 using System;
 using System.Collections.Generic;
 using System.Linq;

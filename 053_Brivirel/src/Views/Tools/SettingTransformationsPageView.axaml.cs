@@ -19,8 +19,8 @@ public partial class SettingTransformationsPageView: UserControl
 				// is off, or when the command cannot run.
 				if(DataContext is SettingTransformationsPageViewModel viewModel
 				   && viewModel.UseFreeTransformation
-				   && viewModel.CommitFreeTransformationCommand.CanExecute(null))
-					viewModel.CommitFreeTransformationCommand.Execute(null);
+				   && ((System.Windows.Input.ICommand)viewModel.CommitFreeTransformationCommand).CanExecute(null))
+					((System.Windows.Input.ICommand)viewModel.CommitFreeTransformationCommand).Execute(null);
 			};
 	}
 }
