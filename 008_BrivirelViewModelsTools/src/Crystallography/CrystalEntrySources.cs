@@ -180,7 +180,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 				return Array.Empty<CrystalEntry>();
 			}
 			var rows = await Task.Run(() => myCrystals.SearchPageAsync(query, 0, PageSize,
-				CrystalSortColumn.MineralName, false), ct).ConfigureAwait(false);
+				CrystalSortColumn.Name, false), ct).ConfigureAwait(false);
 			var result = new List<CrystalEntry>();
 			result.AddRange(rows.Select(r =>
 				new CrystalEntry(CrystalSourceKind.MyCrystals, r.DBCrystalId,
@@ -218,7 +218,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 			// returned without it.
 			double? density = CifMethods.TryGetDeclaredDensity(crystal.CIFFile, out double computed)
 				? computed : (double?)null;
-			return new LoadedCrystal(CifMethods.WriteCellSin(crystal), density,
+			return new LoadedCrystal(CifMethods.WriteCellSin(crystal, false), density,
 				"My Crystals: " + entry.Title, null);
 		}
 

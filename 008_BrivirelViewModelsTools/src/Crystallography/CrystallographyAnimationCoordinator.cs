@@ -56,7 +56,7 @@ public sealed class CrystallographyAnimationCoordinator
             SceneSequence sequence = ObjSequenceReader.ReadFolder(folder, FileFrameDuration, objOptions, 4_000_000L, ct);
             return Task.FromResult(Opened(sequence, $"folder '{caption}'", []));
         }
-        catch (ObjReadException tooFew) when (tooFew.Reason == ObjReadError.NeedsTwoFiles)
+        catch (ObjReadException tooFew) when (tooFew.Reason == ObjReadError.TooFewFrames)
         {
             return Task.FromResult(Refused(NotOpened + string.Create(CultureInfo.InvariantCulture, $"the folder '{caption}' has {tooFew.Count} OBJ {(tooFew.Count == 1 ? "file" : "files")}, and an animation needs at least two. Choose a folder with two or more numbered OBJ files.")));
         }
@@ -156,9 +156,9 @@ public sealed class CrystallographyAnimationCoordinator
         {
             return Refused(prologue + refused.Reason switch
             {
-                TrajectoryReadError.TooLarge => string.Create(CultureInfo.InvariantCulture, $"the file is larger than {refused.Limit / (1024.00 * 1024.00):0.#} MB, the most the viewer reads. Write fewer frames to the file and open it again."),
-                TrajectoryReadError.NoFrames => "the file has no frame with atoms. Open a file with at least one frame.",
-                TrajectoryReadError.TooManyAtomsInFrame => string.Create(CultureInfo.InvariantCulture, $"a frame has {refused.Count:N0} atoms, and the viewer reads at most {refused.Limit:N0} per frame. Write a smaller part of the system and open it again."),
+                TrajectoryReadError.FileTooLarge => string.Create(CultureInfo.InvariantCulture, $"the file is larger than {refused.Limit / (1024.00 * 1024.00):0.#} MB, the most the viewer reads. Write fewer frames to the file and open it again."),
+                TrajectoryReadError.Empty => "the file has no frame with atoms. Open a file with at least one frame.",
+                TrajectoryReadError.TooManyAtoms => string.Create(CultureInfo.InvariantCulture, $"a frame has {refused.Count:N0} atoms, and the viewer reads at most {refused.Limit:N0} per frame. Write a smaller part of the system and open it again."),
                 _ => string.Create(CultureInfo.InvariantCulture, $"line {refused.Line} is not valid {(kind == FileKind.Axsf ? "AXSF" : "XYZ")}. Fix that line, or write the file again from the program that made it.")
             });
         }
@@ -331,16 +331,9 @@ public sealed class CrystallographyAnimationCoordinator
                                                  .Where(p => index[p.Center] >= 0 && p.Vertices.All(v => index[v.Atom] >= 0))
                                                  .Select(p =>
                                                          {
-                                                             CrystalPolyhedron shifted = p with { Center = index[p.Center] };
                                                              List<PolyhedronVertex> vertices = [];
-                                                             vertices.AddRange(p.Vertices.Select(v =>
-                                                                                                 {
-                                                                                                     PolyhedronVertex vertex = v;
-                                                                                                     vertex.Atom = index[v.Atom];
-                                                                                                     return vertex;
-                                                                                                 }));
-                                                             shifted.Vertices = new BCollection<PolyhedronVertex>(vertices);
-                                                             return shifted;
+                                                             vertices.AddRange(p.Vertices.Select(v => v with { Atom = index[v.Atom] }));
+                                                             return p with { Center = index[p.Center], Vertices = vertices };
                                                          })
                                                  .ToArray();
 

@@ -38,7 +38,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       /// <summary>
       /// Loads the Cell of the model of the active work.
       /// </summary>
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> LoadFromActiveWorkCommand { get; private set; } = null!;
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> LoadFromActiveWorkCommand { get; private set; } = null!;
 
       private void CreateActiveWork()
       {
@@ -135,7 +135,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          SetSelectionQuietly(null, null);
          settledWorkCell = cell;
          SetWorkChoiceQuietly(cells, cell);
-         ApplyPresetView(CrystalPresetView.Powder);
+         ApplyPresetView(CrystalPresetView.Default);
          Notice = null;
          // asLoaded makes this text the baseline IsEdited compares against, restores hidden bonds
          // and closes any mesh.

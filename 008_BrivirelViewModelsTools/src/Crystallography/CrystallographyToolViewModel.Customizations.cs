@@ -61,17 +61,17 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       /// <summary>
       /// Searches the checked databases in the background, with the filters and the free text of the search box.
       /// </summary>
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> SearchCommand { get; private set; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, System.Reactive.Unit> SearchCommand { get; private set; }
 
       /// <summary>
       /// Stops the search in progress; the list keeps what it showed before.
       /// </summary>
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> StopSearchCommand { get; private set; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> StopSearchCommand { get; private set; }
 
       /// <summary>
       /// Clears the filters and the search box, and the list with them.
       /// </summary>
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> ClearSearchCommand { get; private set; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> ClearSearchCommand { get; private set; }
 
       private void CreateSearch()
       {
@@ -310,7 +310,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 
             ClearWorkChoice();
 
-            ApplyPresetView(CrystalPresetView.Powder);
+            ApplyPresetView(CrystalPresetView.Default);
             Notice = loaded.Notice;
             SetText(loaded.CellText, entry.Kind, loaded.SourceLabel, loaded.DeclaredDensity, asLoaded: true);
          }).ConfigureAwait(false);

@@ -28,8 +28,8 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 
       [Reactive] public partial bool StructureFocused { get; set; }
 
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> FocusStructureCommand { get; }
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> ExitStructureFocusCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> FocusStructureCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> ExitStructureFocusCommand { get; }
 
       public SpaceGroupPageViewModel SpaceGroupPage { get; }
 
@@ -44,25 +44,25 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       /// <summary>
       /// Shows a triangle mesh from an OBJ file the user picks in place of the structure.
       /// </summary>
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> OpenModelCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> OpenModelCommand { get; }
 
       /// <summary>
       /// Stops the model or animation being read.
       /// </summary>
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> CancelModelCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> CancelModelCommand { get; }
 
       /// <summary>
       /// Closes the model and shows the structure again.
       /// </summary>
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> CloseModelCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> CloseModelCommand { get; }
 
       /// <summary>
       /// True while a model or an animation is being read.
       /// </summary>
       [Reactive] public partial bool IsReadingModel { get; private set; }
 
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> OpenAnimationCommand { get; }
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> OpenAnimationFolderCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> OpenAnimationCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> OpenAnimationFolderCommand { get; }
       [Reactive] public partial string? ReadingModelText { get; private set; }
       internal System.Threading.Tasks.Task AnimationTask { get; private set; } = System.Threading.Tasks.Task.CompletedTask;
       internal CrystallographyAnimationCoordinator AnimationReader => animation;
@@ -76,8 +76,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       /// The tip the Open button shows: what it reads, and how large a mesh may be.
       /// </summary>
       public string OpenModelTip => System.FormattableString.Invariant(
-         $"Show a triangle mesh from a Wavefront OBJ file in place of the structure, with the colors of its .mtl file. At most " +
-         $"{objOptions.MaxTriangles:N0} triangles.");
+         $"Show a triangle mesh from a Wavefront OBJ file in place of the structure, with the colors of its .mtl file. At most {Viewer3D.ObjReadOptions.Default.MaxTriangles:N0} triangles.");
 
       public const string ModelShownEditingTip = "Editing is off while a 3D model is shown. Use Back to structure to edit.";
       public const string OpenAnimationTip = "Open an animation in place of the structure: an XYZ or extended XYZ trajectory (.xyz, .extxyz), " +

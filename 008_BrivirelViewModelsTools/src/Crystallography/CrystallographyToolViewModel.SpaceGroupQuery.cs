@@ -94,11 +94,11 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       {
          // Quiet changes are filtered out, Throttle waits until the box settles, and Switch drops
          // the task of an earlier choice.
-         disposables.Add(Observable.Skip(this.WhenAnyValue(x => x.SelectedSpaceGroupType), 1).Where(t => t is not null && !selection.IsQuiet).Throttle(SelectionDelay, scheduler)
-            .Select(t => Observable.FromAsync(() => SpaceGroupChoiceTask = ChooseSpaceGroupTypeAsync(t!))).Switch().Subscribe());
+         disposables.Add(Observable.Switch(Observable.Skip(this.WhenAnyValue(x => x.SelectedSpaceGroupType), 1).Where(t => t is not null && !selection.IsQuiet).Throttle(SelectionDelay, scheduler)
+            .Select(t => Observable.FromAsync(() => SpaceGroupChoiceTask = ChooseSpaceGroupTypeAsync(t!)))).Subscribe());
 
-         disposables.Add(Observable.Skip(this.WhenAnyValue(x => x.SelectedSetting), 1).Where(s => s is not null && !selection.IsQuiet).Throttle(SelectionDelay, scheduler)
-            .Select(s => Observable.FromAsync(() => SpaceGroupChoiceTask = ChooseSettingAsync(s!))).Switch().Subscribe());
+         disposables.Add(Observable.Switch(Observable.Skip(this.WhenAnyValue(x => x.SelectedSetting), 1).Where(s => s is not null && !selection.IsQuiet).Throttle(SelectionDelay, scheduler)
+            .Select(s => Observable.FromAsync(() => SpaceGroupChoiceTask = ChooseSettingAsync(s!)))).Subscribe());
       }
 
       /// <summary>
@@ -113,7 +113,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       private void ShowSpaceGroupQuery(string symbol, string readText)
       {
          Diagnostics.Clear();
-         pendingView = CrystalPresetView.Powder;
+         pendingView = CrystalPresetView.Default;
 
          int group = SpaceGroupQueryResolver.Resolve(symbol);
          // A negative index means the symbol is not known.
@@ -300,7 +300,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
             settledEntry = null;
             SetSelectionQuietly(null, null);
             ClearWorkChoice();
-            ApplyPresetView(CrystalPresetView.Powder);
+            ApplyPresetView(CrystalPresetView.Default);
             Notice = null;
             SetText("Cell \"" + symbol + "\"", CrystalSourceKind.SpaceGroup, label, null, asLoaded: true);
          }).ConfigureAwait(false);

@@ -110,12 +110,12 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       /// <summary>
       /// Removes the selected engine rows from the structure drawn.
       /// </summary>
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> DeleteFromDrawingCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> DeleteFromDrawingCommand { get; }
 
       /// <summary>
       /// Brings the selected engine rows back into the structure drawn.
       /// </summary>
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> RestoreToDrawingCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> RestoreToDrawingCommand { get; }
 
       /// <summary>
       /// Receives the rows selected in the bond list from its code behind; a view model never reaches into a view.
@@ -222,18 +222,18 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       /// </summary>
       internal System.Threading.Tasks.Task SymmetryTask => symmetry.UpdateTask;
 
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> LoadPresetCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> LoadPresetCommand { get; }
 
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> SearchMyCrystalsCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> SearchMyCrystalsCommand { get; }
 
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> SearchCodCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> SearchCodCommand { get; }
 
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> LoadEntryCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> LoadEntryCommand { get; }
 
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> ResetCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> ResetCommand { get; }
 
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> RestoreDefaultViewCommand { get; }
-      public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> CopyInscriptionCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> RestoreDefaultViewCommand { get; }
+      public ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid> CopyInscriptionCommand { get; }
 
       /// <summary>
       /// The last model read, awaited by the tests.
@@ -513,8 +513,8 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       {
          // Typed text is never marked edited; any other source is edited once the text differs
          // from the text loaded.
-         IsEdited = Source is not CrystalSourceKind.Typed && !string.Equals(CellText, loadedText, StringComparison.Ordinal);
-         SourceCaption = Source is CrystalSourceKind.Typed ? "Source: typed in the editor" : IsEdited ? "Source: " + SourceLabel + " (edited)" : "Source: " + SourceLabel;
+         IsEdited = Source is not CrystalSourceKind.Editor && !string.Equals(CellText, loadedText, StringComparison.Ordinal);
+         SourceCaption = Source is CrystalSourceKind.Editor ? "Source: typed in the editor" : IsEdited ? "Source: " + SourceLabel + " (edited)" : "Source: " + SourceLabel;
       }
 
       /// <summary>
@@ -625,7 +625,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          // The view is taken and reset to Powder before any result is read, so a failed read also
          // uses up the pending view.
          CrystalPresetView view = pendingView;
-         pendingView = CrystalPresetView.Powder;
+         pendingView = CrystalPresetView.Default;
 
          // A Cell leaves the symmetry query, and a failed read leaves it too.
          LeaveSpaceGroupQuery();
@@ -760,7 +760,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       {
          // No prompt when the text is unedited and not typed, when typed text is blank, or when
          // there is no dialog service.
-         if ((!IsEdited && !(Source == CrystalSourceKind.Typed && !string.IsNullOrWhiteSpace(CellText))) || dialog is null)
+         if ((!IsEdited && !(Source == CrystalSourceKind.Editor && !string.IsNullOrWhiteSpace(CellText))) || dialog is null)
             return true;
 
          return await dialog.ConfirmDialog("The text in the editor was changed by hand. Replace it?", "Replace", "Cancel").ConfigureAwait(false) is true;
@@ -983,8 +983,8 @@ namespace Brivirel.ViewModels.Tools.Crystallography
             Viewer3D.ObjReadError.TooManyTriangles => prefix + System.FormattableString.Invariant($"it has {refused.Count:N0} triangles, and the viewer draws at most {refused.Limit:N0}. Simplify the mesh in the program that made it and open it again."),
             Viewer3D.ObjReadError.TooManyVertices => prefix + System.FormattableString.Invariant($"it has {refused.Count:N0} vertices, and the viewer reads at most {refused.Limit:N0}. Simplify the mesh in the program that made it and open it again."),
             Viewer3D.ObjReadError.FileTooLarge => prefix + System.FormattableString.Invariant($"the file is larger than {refused.Limit / 1.048576e6:0.#} MB, the most the viewer reads. Simplify the mesh and open it again."),
-            Viewer3D.ObjReadError.NoFaces => prefix + "the file has no faces to draw. Open a file with at least one face line (f).",
-            Viewer3D.ObjReadError.UnknownVertex => prefix + System.FormattableString.Invariant($"line {refused.Line} refers to a vertex that is not defined before it. Fix that line, or export the model again."),
+            Viewer3D.ObjReadError.Empty => prefix + "the file has no faces to draw. Open a file with at least one face line (f).",
+            Viewer3D.ObjReadError.IndexOutOfRange => prefix + System.FormattableString.Invariant($"line {refused.Line} refers to a vertex that is not defined before it. Fix that line, or export the model again."),
             _ => prefix + System.FormattableString.Invariant($"line {refused.Line} is not valid OBJ. Fix that line, or export the model again.")
          };
       }
