@@ -71,6 +71,89 @@ internal static class AppearanceActions
         return count;
     }
 
+    /// <summary>Applies <paramref name="action"/> to the clicked things: atoms by their image, atom, element or
+    /// site; polyhedra and bonds by their own rules. <paramref name="color"/> and <paramref name="value"/> carry
+    /// the colour and the number the colour, opacity and bond length actions set.</summary>
+    internal static CrystalAppearance Apply(CrystalAppearance app, CrystalStructure structure, List<CrystalItemInfo> targets,
+        AppearanceAction action, Rgba? color, double? value)
+    {
+        List<CrystalItemInfo> atoms = targets.Where(t => t.Kind == CrystalItemKind.Atom && (uint)t.AtomIndex < (uint)structure.Atoms.Count).ToList();
+        List<int> atomIndices = atoms.Select(t => t.AtomIndex).Distinct().ToList();
+        List<string> elements = atomIndices.Select(i => CrystalAppearance.ElementKey(structure.Atoms[i])).Distinct().ToList();
+        List<int> sites = atomIndices.Select(i => structure.Atoms[i].SiteIndex).Where(s => s >= 0).Distinct().ToList();
+        List<int> polyhedra = targets.Where(t => t.PolyhedronIndex >= 0).Select(t => t.PolyhedronIndex).Distinct().ToList();
+        List<int> bonds = targets.Where(t => t.Kind == CrystalItemKind.Bond && t.BondIndex >= 0).Select(t => t.BondIndex).Distinct().ToList();
+        double? length = value is { } v && double.IsFinite(v) && v >= 0 ? v : null;
+        double? opacity = value is { } o && double.IsFinite(o) ? Math.Clamp(o, 0, 1) : null;
+
+        return action switch
+        {
+            AppearanceAction.HideImage => app with { ByImage = Edit(app.ByImage, atoms.Select(Image), s => s with { Visible = false }) },
+            AppearanceAction.HideAtom => app with { ByAtom = Edit(app.ByAtom, atomIndices, s => s with { Visible = false }) },
+            AppearanceAction.HideElement => app with { ByElement = Edit(app.ByElement, elements, s => s with { Visible = false }) },
+            AppearanceAction.HideSite => app with { BySite = Edit(app.BySite, sites, s => s with { Visible = false }) },
+            // Every atom hidden by default and every rule's visibility cleared, the chosen sites shown.
+            AppearanceAction.ShowOnlySite when sites.Count > 0 => app with
+            {
+                AtomDefault = app.AtomDefault with { Visible = false },
+                ByElement = Edit(app.ByElement, app.ByElement.Keys.ToList(), s => s with { Visible = null }),
+                BySite = Edit(Edit(app.BySite, app.BySite.Keys.ToList(), s => s with { Visible = null }), sites, s => s with { Visible = true }),
+                ByAtom = Edit(app.ByAtom, app.ByAtom.Keys.ToList(), s => s with { Visible = null }),
+                ByImage = Edit(app.ByImage, app.ByImage.Keys.ToList(), s => s with { Visible = null }),
+            },
+            AppearanceAction.Isolate => Isolate(app, structure, atoms),
+            AppearanceAction.HidePolyhedron => app with { ByPolyhedron = Edit(app.ByPolyhedron, polyhedra, s => s with { Visible = false }) },
+            AppearanceAction.FacesOnly => app with { ByPolyhedron = Edit(app.ByPolyhedron, polyhedra, s => s with { ShowFaces = true, ShowEdges = false }) },
+            AppearanceAction.EdgesOnly => app with { ByPolyhedron = Edit(app.ByPolyhedron, polyhedra, s => s with { ShowFaces = false, ShowEdges = true }) },
+            AppearanceAction.SetColor when color is not null => app with
+            {
+                ByAtom = Edit(app.ByAtom, atomIndices, s => s with { Color = color }),
+                ByPolyhedron = Edit(app.ByPolyhedron, polyhedra, s => s with { FaceColor = color }),
+                ByBond = Edit(app.ByBond, bonds, s => s with { Color = color }),
+            },
+            AppearanceAction.SetOpacity when opacity is not null => app with
+            {
+                ByAtom = Edit(app.ByAtom, atomIndices, s => s with { Opacity = opacity }),
+                ByPolyhedron = Edit(app.ByPolyhedron, polyhedra, s => s with { FaceOpacity = opacity }),
+                ByBond = Edit(app.ByBond, bonds, s => s with { Opacity = opacity }),
+            },
+            AppearanceAction.ResetColor => app with
+            {
+                ByAtom = Edit(app.ByAtom, atomIndices, s => s with { Color = null }),
+                ByPolyhedron = Edit(app.ByPolyhedron, polyhedra, s => s with { FaceColor = null }),
+                ByBond = Edit(app.ByBond, bonds, s => s with { Color = null }),
+            },
+            AppearanceAction.HideSelection => app with
+            {
+                ByImage = Edit(app.ByImage, atoms.Select(Image), s => s with { Visible = false }),
+                ByPolyhedron = Edit(app.ByPolyhedron, polyhedra, s => s with { Visible = false }),
+                RemovedBonds = Union(app.RemovedBonds, BondClasses(structure, bonds)),
+            },
+            // Every visibility rule cleared: the convention decides again what shows.
+            AppearanceAction.ShowAll => app with
+            {
+                AtomDefault = app.AtomDefault with { Visible = null },
+                ByElement = Edit(app.ByElement, app.ByElement.Keys.ToList(), s => s with { Visible = null }),
+                BySite = Edit(app.BySite, app.BySite.Keys.ToList(), s => s with { Visible = null }),
+                ByAtom = Edit(app.ByAtom, app.ByAtom.Keys.ToList(), s => s with { Visible = null }),
+                ByImage = Edit(app.ByImage, app.ByImage.Keys.ToList(), s => s with { Visible = null }),
+                ByPolyhedron = Edit(app.ByPolyhedron, app.ByPolyhedron.Keys.ToList(), s => s with { Visible = null }),
+            },
+            // A bond length limit of zero leaves the atoms without bonds.
+            AppearanceAction.NoBondsSite => app with { BySite = Edit(app.BySite, sites, s => s with { MaxBondLength = 0 }) },
+            AppearanceAction.NoBondsElement => app with { ByElement = Edit(app.ByElement, elements, s => s with { MaxBondLength = 0 }) },
+            AppearanceAction.AutomaticBonds => app with
+            {
+                BySite = Edit(app.BySite, sites, s => s with { MaxBondLength = null }),
+                ByElement = Edit(app.ByElement, elements, s => s with { MaxBondLength = null }),
+            },
+            AppearanceAction.SetMaxBondLength when length is not null => app with { BySite = Edit(app.BySite, sites, s => s with { MaxBondLength = length }) },
+            AppearanceAction.RemoveBonds => app with { RemovedBonds = Union(app.RemovedBonds, BondClasses(structure, bonds)) },
+            AppearanceAction.RestoreBonds => app with { RemovedBonds = ImmutableHashSet<int>.Empty },
+            _ => app,
+        };
+    }
+
     /// <summary>The set union; the set itself is returned when every key is already present.</summary>
     private static ImmutableHashSet<int> Union(ImmutableHashSet<int> set, IReadOnlySet<int> add) =>
         add.All(set.Contains) ? set : set.Union(add);

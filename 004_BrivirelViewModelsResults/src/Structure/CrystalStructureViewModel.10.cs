@@ -298,12 +298,12 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
 
     private CrystalAppearance ApplyColorSchemeLock(CrystalAppearance appearance)
     {
-        if (!LockColorScheme || appearance.ColorScheme == AtomColorScheme.Locked)
+        if (!LockColorScheme || appearance.ColorScheme == AtomColorScheme.Element)
         {
             return appearance;
         }
 
-        return appearance with { ColorScheme = AtomColorScheme.Locked };
+        return appearance with { ColorScheme = AtomColorScheme.Element };
     }
 
     private void RunNamedAction(string name)

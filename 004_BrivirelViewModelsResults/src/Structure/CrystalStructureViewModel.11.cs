@@ -1,5 +1,4 @@
 using Brivirel.ViewModels;
-using Brivirel.ViewModels.Results.Images;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results.Structure;
 using Brivirel.ViewModels.Works;
@@ -9,9 +8,7 @@ using ReactiveUI;
 using BaseLibrary.Collections;
 using BaseLibrary.Numbers;
 using Brivirel.Business.Results;
-using Brivirel.Business.Results.CrystalStructure;
 using Brivirel.Models.Results;
-using Brivirel.Models.Results.CrystalStructure;
 using Viewer3D;
 using Viewer3D.Crystal;
 using Pelrenia.Results;
@@ -35,7 +32,7 @@ namespace Brivirel.ViewModels.Results.Structure
         private void ApplyLabelMode(int i)
             => appearance.Apply(a => a with
             {
-                LabelMode = Enum.IsDefined((LabelMode)i) ? (LabelMode)i : LabelMode.None
+                AtomDefault = a.AtomDefault with { LabelText = i <= 0 || !Enum.IsDefined(typeof(AtomLabelText), i) ? null : (AtomLabelText)i }
             });
         private bool IsSizeChangeFromUser(double _) => !syncingAppearance;
         private void ApplyLabelSize(double size)
@@ -67,7 +64,7 @@ namespace Brivirel.ViewModels.Results.Structure
         private void LookAlongAStar() => LookAlong(c => c.AStar, c => c.CVector);
         private void LookAlongBStar() => LookAlong(c => c.BStar, c => c.CVector);
         private void LookAlongCStar() => LookAlong(c => c.CStar, c => c.BVector);
-        private Task SaveScreenPngAsync() => SavePngAsync(1);
+        private Task SaveScreenPngAsync() => SavePngAsync(1, string.Empty);
         /// <summary>
         /// Publication images render at three times screen scale.
         /// </summary>

@@ -14,18 +14,6 @@ namespace Brivirel.ViewModels.Results.Structure;
 public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawingTarget
 {
     /// <summary>
-    /// Holds the pieces of one rendered scene together as a unit; record equality compares all five
-    /// members, including the selection key string.
-    /// </summary>
-    private sealed record SceneParts(
-        CrystalScene CrystalScene,
-        Scene Scene,
-        SceneInput Input,
-        SceneSequence Sequence,
-        string RelaxationSelectionKey)
-    { }
-
-    /// <summary>
     /// Снимок всех вариантов вида. Сопоставление по равенству: хранится
     /// копия значений, а не живая ссылка.
     /// </summary>

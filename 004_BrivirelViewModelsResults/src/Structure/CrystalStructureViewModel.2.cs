@@ -1,11 +1,9 @@
 using BaseLibrary.DependencyInjection;
 using BaseLibrary.Text;
 using Brivirel.Business.Results;
-using Brivirel.Business.Results.Runs;
 using Brivirel.Models.Basic;
 using Brivirel.Models.Results;
 using Brivirel.ViewModels.Base;
-using Brivirel.ViewModels.Results.Import;
 using ReactiveUI;
 using Viewer3D;
 using Viewer3D.Crystal;
@@ -13,8 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Threading.Tasks;
-using Brivirel.Models.Results.Runs;
 using Pelrenia.Math;
 using Pelrenia.Results;
 
@@ -453,57 +451,12 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     internal bool AppearanceCameFromStore { get; private set; }
 
     /// <summary>
-    /// Reports progress in FramesNotice before the await, then replaces it with the outcome. Every
-    /// outcome, including a thrown exception, goes through Notify, so the notice never stays stuck
-    /// on the progress text.
-    /// </summary>
-    private async Task SaveFramesAsync() {
-        // Set first so the bound notice shows work in progress while the export runs. Notify later
-        // overwrites it with the final message.
-        FramesNotice = "Saving frames...";
-
-        try {
-            // The export is awaited here, so any exception it raises surfaces in the catch below
-            // rather than escaping the command.
-            SaveFramesResult result = await FileExportServices.SaveFrames(System.Text.Encoding.UTF8);
-
-            // Only Ok counts as success. NothingSelected and Stopped get their own wording, and
-            // any other or future result value falls through to the generic failure text.
-            switch(result) {
-                case SaveFramesResult.NothingSelected:
-                    Notify("No frame to save", false);
-
-                    break;
-                case SaveFramesResult.Stopped:
-                    Notify("Save aborted", false);
-
-                    break;
-                case SaveFramesResult.Ok:
-                    Notify("Frames saved", true);
-
-                    break;
-                // Catches any result value not listed above, so a new enum member still produces a
-                // failure notice rather than no notice at all.
-                default:
-                    Notify("Frames not saved", false);
-
-                    break;
-            }
-        } catch(Exception e) {
-            // The exception message is prefixed and then shortened with ShortDescription(70) so a
-            // long message still fits the notice area. The exception is not rethrown, so a failed
-            // save is reported only through the notice and the notification.
-            Notify(("Frames not saved: " + e.Message).ShortDescription(70), false);
-        }
-    }
-
-    /// <summary>
     /// Single exit point for frame-save feedback. It keeps the on-view FramesNotice and the
     /// notification log in agreement, because both always receive the same text. The ok flag is
     /// passed through to AddNotification unchanged.
     /// </summary>
     private void Notify(string text, bool ok) {
         FramesNotice = text;
-        AddNotification(NotificationTopic.DebugInformation, text, ok);
+        AddNotification((byte)BaseLibrary.GOSMessageType.Information, text, ok);
     }
 }

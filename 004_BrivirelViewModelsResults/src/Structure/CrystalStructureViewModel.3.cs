@@ -404,14 +404,14 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
         }
         // Atom opacity is clamped to the range 0.2 to 1, unlike polyhedron faces. An unknown field
         // writes the style back unchanged.
-        var write = field switch
+        Func<AtomStyle, AtomStyle> write = field switch
         {
             nameof(row.IsShown) => (AtomStyle s) => s with { Visible = row.IsShown },
             nameof(row.Color) => s => s with { Color = row.Color },
             "ResetColor" => s => s with { Color = null },
             nameof(row.Opacity) => s => s with { Opacity = Math.Clamp(row.Opacity, 0.2, 1) },
             nameof(row.RadiusScale) => s => s with { RadiusScale = row.RadiusScale },
-            nameof(row.MaxBondLength) => s => s with { MaxBondLength = row.MaxBondLength },
+            nameof(row.MaxBondLength) => s => s with { MaxBondLength = (double?)row.MaxBondLength },
             _ => (AtomStyle s) => s,
         };
         // Site rows write into BySite and element rows into ByElement. SetItem adds the key or

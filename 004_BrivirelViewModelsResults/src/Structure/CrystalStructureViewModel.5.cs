@@ -1,3 +1,4 @@
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,12 +53,12 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// True for both thermal styles, so ellipsoid options apply whether or not polyhedra are also
     /// drawn.
     /// </summary>
-    public bool IsThermalStyle => this.Style is CrystalStyle.Thermal or CrystalStyle.ThermalPolyhedra;
+    public bool IsThermalStyle => this.Style is CrystalStyle.ThermalEllipsoids or CrystalStyle.PolyhedraWithEllipsoids;
 
     /// <summary>
     /// True for both polyhedron styles, including the combined thermal one.
     /// </summary>
-    public bool IsPolyhedraStyle => this.Style is CrystalStyle.Polyhedra or CrystalStyle.ThermalPolyhedra;
+    public bool IsPolyhedraStyle => this.Style is CrystalStyle.Polyhedra or CrystalStyle.PolyhedraWithEllipsoids;
 
     /// <summary>The polyhedron site choices.</summary>
     [Reactive] public partial IReadOnlyList<PolyhedronSiteOption> PolyhedronSites { get; private set; } = Array.Empty<PolyhedronSiteOption>();
@@ -129,25 +130,25 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// Commands are assigned after construction; the null-forgiving initialiser means they are null
     /// until then.
     /// </summary>
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> LookAlongACommand { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> LookAlongACommand { get; private set; } = null!;
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> LookAlongBCommand { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> LookAlongBCommand { get; private set; } = null!;
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> LookAlongCCommand { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> LookAlongCCommand { get; private set; } = null!;
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> LookAlongAStarCommand { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> LookAlongAStarCommand { get; private set; } = null!;
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> LookAlongBStarCommand { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> LookAlongBStarCommand { get; private set; } = null!;
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> LookAlongCStarCommand { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> LookAlongCStarCommand { get; private set; } = null!;
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> SavePngCommand { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> SavePngCommand { get; private set; } = null!;
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> SavePublicationPngCommand { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> SavePublicationPngCommand { get; private set; } = null!;
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> CopyPngCommand { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> CopyPngCommand { get; private set; } = null!;
 
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> CenterOnSelectedAtomCommand { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> CenterOnSelectedAtomCommand { get; private set; } = null!;
 
     /// <summary>
     /// Receives a scale factor and returns the encoded PNG bytes; the export commands depend on it

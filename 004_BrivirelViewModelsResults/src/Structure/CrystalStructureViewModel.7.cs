@@ -417,7 +417,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
         // The lists are copied into arrays here, so later changes to the caller's lists do not
         // reach the remembered frames.
         framesRequest = new FramesRequest(frames.ToArray(), appearances.ToArray(),
-            stepTexts is not null ? stepTexts.ToArray() : null, durations, SequenceRepeat.Shown);
+            stepTexts is not null ? stepTexts.ToArray() : null, durations, Repeats[Math.Clamp(RepeatIndex, 0, Repeats.Length - 1)]);
 
         // A false isNew leaves the flag as it was, so an earlier request to begin anew still holds
         // until the frames are published.

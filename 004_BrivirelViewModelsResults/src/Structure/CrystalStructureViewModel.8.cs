@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Numerics;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using Viewer3D;
 using Viewer3D.Crystal;
 using BaseLibrary;
@@ -13,7 +14,6 @@ using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Results;
 using Pelrenia.Results.Text;
-using Pelrenia.Structure;
 
 namespace Brivirel.ViewModels.Results.Structure;
 
@@ -31,7 +31,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// </summary>
     public void DragItem(int itemId, Ray worldRay, CrystalDragPhase phase)
     {
-        if (phase == CrystalDragPhase.Begin)
+        if (phase == CrystalDragPhase.Start)
             draggedItem = crystalScene?.Lookup(itemId);
         // The item captured at Begin takes priority, so a ray that leaves the item's geometry
         // during Move or End still drags the same item. Lookup is only the fallback when no Begin
@@ -140,7 +140,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     private static (double A, double B, double C) Fraction((CrystalItemInfo Item, CrystalAtom Atom) a)
         => (a.Atom.X + a.Item.Offset.A, a.Atom.Y + a.Item.Offset.B, a.Atom.Z + a.Item.Offset.C);
     private static SceneItem[] ThemeLabels(SceneItem[] items)
-        => items.Select(i => i with { Color = new Rgba(1.0f, 0.9f, 0.2f, 1.0f) }).ToArray();
+        => items.Select(i => i is LabelItem l ? new LabelItem { Id = l.Id, Pickable = l.Pickable, Position = l.Position, Text = l.Text, Size = l.Size, Offset = l.Offset, Color = new Rgba(255, 230, 51) } : i).ToArray();
 
     private void ComposeScenes()
     {
@@ -234,6 +234,8 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     internal int MaxCost { get; set; }
     /// <summary>The estimated cost below which a build is small enough to do synchronously.</summary>
     internal int SyncBuildCost { get; set; } = DefaultSyncBuildCost;
+    // A tenth of the atoms a scene may hold: builds this small finish quickly enough on the UI thread.
+    private const int DefaultSyncBuildCost = CrystalSceneOptions.MaxAtoms / 10;
     /// <summary>The UI thread to deliver back to; the container's unless a test supplies one.</summary>
     internal BaseLibrary.IUIThreadServices UIThread { get; set; }
     [Reactive]

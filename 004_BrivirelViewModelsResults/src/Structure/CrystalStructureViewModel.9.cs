@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.Globalization;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Text.Json;
@@ -17,7 +18,6 @@ using Brivirel.Business.Reporting;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.LiveCharts;
 using BaseLibrary.Text;
-using Pelrenia.Objects.Profiles;
 using Brivirel.Business.Results;
 using Pelrenia.CIF;
 using Pelrenia.Math;
@@ -210,7 +210,7 @@ namespace Brivirel.ViewModels.Results.Structure
 				{
 					Style = Style, RepeatA = request.RepeatA, RepeatB = request.RepeatB, RepeatC = request.RepeatC, MaxCost = MaxCost,
 					ShowBoundaryAtoms = ShowBoundaryAtoms, CompleteCoordination = CompleteCoordination,
-					Clip = IsFiniteBlock ? CrystalClip.FiniteBlock : IsSphereRegion ? CrystalClip.SphereRegion : CrystalClip.None,
+					Clip = IsFiniteBlock ? CrystalClip.Finite : IsSphereRegion ? CrystalClip.Sphere : CrystalClip.Cell,
 					SphereCenter = new FractionalPoint(CenterFraction(SphereCenterX), CenterFraction(SphereCenterY), CenterFraction(SphereCenterZ)),
 					SphereRadius = request.SphereRadius,
 					MaxBondLength = limit, IncludeLabels = true,

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -28,7 +29,7 @@ namespace Brivirel.ViewModels.Results.Structure;
 public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawingTarget
 {
     /// The repeat modes, in <see cref="RepeatIndex"/> order.
-    private static readonly SequenceRepeat[] Repeats = [SequenceRepeat.None, SequenceRepeat.Reverse, SequenceRepeat.Forward];
+    private static readonly SequenceRepeat[] Repeats = [SequenceRepeat.Once, SequenceRepeat.PingPong, SequenceRepeat.Loop];
 
     private static readonly Rgba VoidColor;
 

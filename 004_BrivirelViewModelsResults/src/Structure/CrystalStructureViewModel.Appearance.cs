@@ -23,8 +23,8 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
 		appearance.Changed = OnAppearanceChanged;
 		// With the scheme locked, any drawing that asks for another scheme is turned back to
 		// uniform before it is kept.
-		appearance.Constraint = a => LockColorScheme && a.ColorScheme != AtomColorScheme.Uniform
-			? a with { ColorScheme = AtomColorScheme.Uniform }
+		appearance.Constraint = a => LockColorScheme && a.ColorScheme != AtomColorScheme.Element
+			? a with { ColorScheme = AtomColorScheme.Element }
 			: a;
 
 		// Commands that act on the selection are dim - and will not run - while
@@ -43,7 +43,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
 			if (option?.Color is { } color)
 				RunAction(AppearanceAction.SetColor, color);
 			else
-				RunAction(AppearanceAction.Restore);
+				RunAction(AppearanceAction.ResetColor);
 		}, selected));
 		OpacityCommand = TrackCommand(ReactiveCommand.Create<string>(text =>
 		{

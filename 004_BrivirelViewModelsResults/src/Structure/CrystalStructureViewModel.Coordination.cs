@@ -4,12 +4,13 @@ using System.Collections.Immutable;
 using System.Globalization;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using System.Numerics;
 using ReactiveUI;
+using Pelrenia.Math.Polyhedra;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Math;
-using Pelrenia.Math.Polyhedra;
 using Viewer3D;
 using Viewer3D.Crystal;
 
@@ -79,10 +80,10 @@ namespace Brivirel.ViewModels.Results.Structure
             // Skip(1) drops the value WhenAnyValue gives on subscribe, so only real changes redraw
             // the bonds.
             RUIDisposables.Add(this.WhenAnyValue(x => x.ShowBondLengths, x => x.ShowBondAngles).Skip(1)
-                .Subscribe(_ => NotifyBondThreadChanged()));
+                .Subscribe(_ => RefreshCoordinationSphere()));
 
             RUIDisposables.Add(this.WhenAnyValue(x => x.HoveredAngle).Skip(1)
-                .Subscribe(_ => NotifyBondThreadChanged()));
+                .Subscribe(_ => UpdateHoveredAngle()));
         }
 
         private void Escape()
@@ -366,10 +367,10 @@ namespace Brivirel.ViewModels.Results.Structure
             // the centre and its shell.
             CrystalSceneOptions options = new()
             {
-                Style = warmMotion ? CrystalStyle.WarmMotion : CrystalStyle.BallStick,
+                Style = warmMotion ? CrystalStyle.ThermalEllipsoids : CrystalStyle.BallAndStick,
                 RepeatA = 1, RepeatB = 1, RepeatC = 1,
                 MaxCost = MaxCost,
-                Clip = CrystalClip.AdjacentOnly,
+                Clip = CrystalClip.Finite,
                 MaxBondLength = null,
                 IncludeLabels = true,
                 BallScale = double.IsFinite(BallScale) && BallScale > 0 ? BallScale : 0.4,

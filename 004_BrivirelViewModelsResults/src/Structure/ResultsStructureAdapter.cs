@@ -521,7 +521,7 @@ internal static partial class ResultsStructureAdapter
         string atom = entry is null
             ? ElementOf(valence.Ion?.Split(',')[0])
             : entry.Rows.GroupBy(r => ElementOf(r.Type), StringComparer.OrdinalIgnoreCase)
-                .OrderByDescending(g => g.Sum(r => r.Occupation is { } occupation && double.IsFinite(occupation) ? Math.Max(occupation, 0) : 1)).First().Key;
+                .OrderByDescending(g => g.Sum(r => r.Occupation is { HasValue: true } occupation && double.IsFinite(occupation.Value) ? Math.Max(occupation.Value, 0) : 1)).First().Key;
         // The anion check looks at every reported bond whose central label is one of the
         // statement's labels, not only at the chosen entry.
         bool hasAnionBond = bonds.Any(b => b is not null && valence.Labels.Contains(b.CentralLabel, StringComparer.Ordinal) && PolyhedronDefaultSelection.IsAnion(b.NeighborType));

@@ -10,8 +10,8 @@ namespace Brivirel.ViewModels.Results.Structure;
 public sealed record PolyhedronSite(
     string Label,
     IReadOnlyList<int> Polyhedra,
-    string Reason,
-    bool ShownByDefault)
+    string Reason = null,
+    bool ShownByDefault = true)
 {
     /// <summary>
     /// Re-declared so the positional parameter has a get-only property; with-expressions still copy

@@ -3,7 +3,11 @@ using System.Globalization;
 namespace Pelrenia.Objects.Atoms;
 
 /// <summary>An element: symbol, atomic number and standard atomic weight (g/mol).</summary>
-public sealed record AtomicWeightInfo(string Symbol, int AtomicNumber, double Weigth);
+public sealed record AtomicWeightInfo(string Symbol, int AtomicNumber, double Weigth)
+{
+    /// <summary>The Pauling electronegativity; NaN for an element with none.</summary>
+    public double Eletronegativity => FormulaElectronegativityOrderer.Electronegativity.GetValueOrDefault(Symbol, double.NaN);
+}
 
 /// <summary>
 /// The elements by atomic number, with the IUPAC standard atomic weights (conventional values);

@@ -23,7 +23,7 @@ public static class FormulaElectronegativityOrderer
         "Pa 1.5 U 1.38 Np 1.36 Pu 1.28 Am 1.3 Cm 1.3 Bk 1.3 Cf 1.3 Es 1.3 Fm 1.3 " +
         "Md 1.3 No 1.3 Lr 1.3";
 
-    private static readonly Dictionary<string, double> Electronegativity = Build();
+    internal static readonly Dictionary<string, double> Electronegativity = Build();
 
     private static readonly Regex Part = new(@"^(?:[A-Z][a-z]?(?:\d+(?:\.\d+)?)?)+$", RegexOptions.Compiled);
     private static readonly Regex Token = new(@"(?<sym>[A-Z][a-z]?)(?<cnt>\d+(?:\.\d+)?)?", RegexOptions.Compiled);
