@@ -172,7 +172,7 @@ public class FileServicesName : IFileServicesName
     {
         name = Path.GetFileNameWithoutExtension(filePath);
         folder = Path.GetDirectoryName(filePath) ?? string.Empty;
-        extension = Path.GetExtension(filePath);
+        extension = Path.GetExtension(filePath).TrimStart('.');
     }
 
     public string CutCharacterFileForbiden(string name, bool strict) => FileMethods.CutCharacterFileForbiden(name, strict);

@@ -69,7 +69,7 @@ public interface IFileServicesName
     /// "name{separator}n.ext").
     /// </summary>
     string FileNameAvailable(string filePath, char? separator = null);
-    /// <summary>Splits a path into name (without extension), folder and extension (with the dot).</summary>
+    /// <summary>Splits a path into name (without extension), folder and extension (without the dot).</summary>
     void InfoFromFilePath(ref string filePath, ref string name, ref string folder, ref string extension);
     /// <summary>
     /// Removes the characters a file name cannot carry; strict also removes every character that is
