@@ -14,6 +14,7 @@ using Pelrenia.Results;
 using Pelrenia.Runs;
 using Pelrenia.Telchar;
 using Pelrenia.Workspace;
+using Pelrenia.Interpreter;
 
 namespace Brivirel.Business.Main;
 
@@ -250,7 +251,7 @@ public class JobRunner : IJobRunner
 		var decision = persistence.Decide(facts);
 		var advice = historyOutcome?.Alerts.Select(a => a.ErrorToString()).ToArray();
 
-		var info = new RunHistoryRunInfo(EngineVersion, advice, notes: null, durationMs: historyDurationMs);
+		var info = new RunHistoryRunInfo(EngineVersion, advice, DurationMs: historyDurationMs);
 
 		var recorder = runHistory;
 

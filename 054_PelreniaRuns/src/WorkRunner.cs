@@ -182,8 +182,9 @@ public sealed partial class WorkRunner : IWorkRunner
 
         bool resultsPossiblhis = errors.Count == 0 && internalExceptions == 0 && WorkRunModes.ProducesResults(request.Mode);
         // This stored flag lets a later GetResultsAsync run the results pass on demand after a run
-        // that did not harvest results.
+        // that did not harvest results; the results cached from an earlier run no longer hold.
         resultsPossible = resultsPossiblhis;
+        resultsCache = null;
         double rwp = resultsPossiblhis ? Interpreter.GetRwp() : double.NaN;
 
         // The chart is still read when the solver completed and only post-calculation code threw,

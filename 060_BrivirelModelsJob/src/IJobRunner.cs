@@ -37,7 +37,7 @@ public interface IJobRunner
     /// Returns a queue, so callers read exceptions in the order they were queued.
     /// </summary>
     public Queue<Exception> GetException();
-    public WorkRunExceptionStage? LastExceptionStage { get; }
+    public WorkRunExceptionStage LastExceptionStage { get; }
     public IReadOnlyList<Error> GetErrors();
     public string GetSinText();
     public double GetChi2();

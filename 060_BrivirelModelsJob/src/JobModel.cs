@@ -175,7 +175,7 @@ public class JobModel : ReactiveObject
         {
             throw;
         }
-        return interpreter.GetOptionalChartData(phases: true);
+        return interpreter.GetOptionalChartData(differenceCurve: true);
     }
 
     /// <summary>
@@ -191,7 +191,7 @@ public class JobModel : ReactiveObject
         {
             throw;
         }
-        return interpreter.GetOptionalChartData(backgrounds: true);
+        return interpreter.GetOptionalChartData(tickTraceCurve: true);
     }
 
     /// <summary>

@@ -1,0 +1,51 @@
+using Brivirel.Business.Main;
+
+namespace Brivirel.Tests.Main;
+
+/// <summary>A work's Workfile.sin run as the program runs it: through the JobRunner the factory builds.</summary>
+public sealed class JobRunnerTests : IDisposable
+{
+    private readonly string folder = Directory.CreateTempSubdirectory("jobrunner").FullName;
+
+    public void Dispose() => Directory.Delete(folder, true);
+
+    private static string Inscription(string source, string a, string scale, string background) => string.Join("\n",
+        $"Experimental \"{source}\"",
+        "\tRadiation 1.5406 1",
+        "\tMonochromatorTwoTheta 0",
+        "\tpsVoigt 0 0 0.01 0 0.5 0 0",
+        $"\tChebyshev {background}",
+        source == "truth" ? "\tInterval 20 80 0.02" : "\tZero 0",
+        "\tPhase \"Si\"",
+        $"\t\tScale {scale}",
+        $"\t\tCell \"F d -3 m:2\" {a}",
+        "\t\t\tSi 1/8 1/8 1/8 1 0.005");
+
+    // Job: Run (Marathon) refines a perturbed silicon work: the refined text comes back and Rwp drops.
+    [Fact]
+    public async Task A_Workfile_run_through_JobRunner_refines_the_work_and_gives_its_results()
+    {
+        var truth = new global::Pelrenia.Interpreter.Interpreter();
+        truth.SetWorkFolder(folder, "truth");
+        await truth.ExecuteTaskAsync('I', Inscription("truth", "5.4309", "1000", "1000"));
+        var chart = truth.GetChartData();
+        File.WriteAllLines(Path.Combine(folder, "data.xy"), chart.X[0][0].Select((x, i) =>
+            FormattableString.Invariant($"{x} {chart.Yc[0][0][i] + System.Math.Sqrt(chart.Yc[0][0][i]) * System.Math.Sin(i * 1.7)}")));
+        File.WriteAllText(Path.Combine(folder, "Workfile.sin"), "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800"));
+
+        var terminal = new List<string>();
+        var job = new JobRunnerFactory().Create(p => terminal.Add(p.Terminal));
+        job.SetWork(folder, "work");
+        string text = File.ReadAllText(Path.Combine(folder, "Workfile.sin"));
+        await job.RunInterpret('I', text);
+        double before = (await job.GetResults())!.Rwp;
+        await job.RunInterpret('M', text);
+
+        Assert.Empty(job.GetErrors());
+        Assert.False(job.IsRunning);
+        var results = (await job.GetResults())!;
+        Assert.True(results.Rwp < before / 5, $"Rwp {before} -> {results.Rwp}");
+        Assert.Equal(5.4309, results.Experimentals[0].Phases[0].Cell.A.Value, 3);
+        Assert.StartsWith("a = @5.430", job.GetSinText());
+    }
+}
