@@ -454,7 +454,7 @@ public sealed class OpenXmlReportDocxRenderer : IReportDocxRenderer
         private void AddStyles()
         {
             var part = main.AddNewPart<StyleDefinitionsPart>();
-            part.Styles = new Styles(
+            part.Styles = new DocumentFormat.OpenXml.Wordprocessing.Styles(
                 new DocDefaults(
                     new RunPropertiesDefault(
                         new RunPropertiesBaseStyle(

@@ -209,6 +209,20 @@ namespace Brivirel.Services
             }
         }
 
+        // The header names the build and the machine once per log file, before its first entry.
+        private void AppendHeader(StringBuilder sb)
+        {
+            sb.AppendLine("==== Brivirel startup exception log");
+            sb.Append("Version: ").AppendLine(SafeGet(() => typeof(StartupExceptionLog).Assembly.GetName().Version?.ToString()));
+            sb.Append("Commit: ").AppendLine(SafeGet(ReadCommit));
+            sb.Append("Started: ").AppendLine(this.startedAt.ToString("yyyy-MM-dd HH:mm:ss"));
+            sb.Append("Process: ").AppendLine(this.processId.ToString());
+            sb.Append("OS: ").AppendLine(SafeGet(() => System.Runtime.InteropServices.RuntimeInformation.OSDescription));
+            sb.Append("Runtime: ").AppendLine(SafeGet(() => System.Runtime.InteropServices.RuntimeInformation.FrameworkDescription));
+            sb.Append("Command line: ").AppendLine(SafeGet(() => Environment.CommandLine));
+            sb.AppendLine();
+        }
+
         internal static string BuildFileName(string prefix, DateTime at, int processId)
         {
             return $"{prefix}{at:yyyyMMdd-HHmmss}-{processId}.log";

@@ -50,7 +50,7 @@ namespace Brivirel.Services
         /// <exception cref="ArgumentNullException">
         /// Thrown when <paramref name="styles"/> is null.
         /// </exception>
-        public static void Apply(Styles styles, bool opaque)
+        public static void Apply(Avalonia.Styling.Styles styles, bool opaque)
         {
             ArgumentNullException.ThrowIfNull(styles);
 

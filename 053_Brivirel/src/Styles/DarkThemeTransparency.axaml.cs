@@ -16,7 +16,7 @@ namespace Brivirel.Styles
         public DarkThemeTransparency()
         {
             // Loads the axaml resources that set the transparent content brush.
-            InitializeComponent();
+            Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Brivirel.Styles
         public DarkThemeTransparencyOnlyPanel()
         {
             // Loads the axaml resources that set the opaque content panel brush.
-            InitializeComponent();
+            Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
         }
 
         /// <summary>
