@@ -12,8 +12,8 @@ public sealed class HttpCodDatabaseSource : ICodDatabaseSource
     public const string ManifestUrl = "https://downloads.example/app/cod-version.json";
     public const string DatabaseUrl = "https://downloads.example/app/cod.db.gz";
 
-    private readonly string _manifestUrl = ManifestUrl;
-    private readonly string _databaseUrl = DatabaseUrl;
+    private readonly string _manifestUrl = BaseLibrary.HostAddress.Resolve(ManifestUrl);
+    private readonly string _databaseUrl = BaseLibrary.HostAddress.Resolve(DatabaseUrl);
 
     public HttpCodDatabaseSource()
     {

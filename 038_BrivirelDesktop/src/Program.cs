@@ -64,7 +64,7 @@ internal class Program
 
         // Register UI dependencies
         Locator.ConstantContainer.RegisterConstant<IMotionPreferenceService>(new WindowsMotionPreferenceService());
-        Locator.ConstantContainer.RegisterSingleton<IUpdateService>(new UpdateService(UpdateConfig.PublicUrl));
+        Locator.ConstantContainer.RegisterSingleton<IUpdateService>(new UpdateService(BaseLibrary.HostAddress.Resolve(UpdateConfig.PublicUrl)));
 
         try
         {

@@ -19,10 +19,10 @@ public class PelreniaManualFromAzureBlobBusiness : IPelreniaManualBusiness
     private const int SharingViolation = unchecked((int)0x80070020);
     private const int LockViolation = unchecked((int)0x80070021);
 
-    private static readonly string manualVersionOnline = 
-        "https://files.example/pelrenia/pelrenia_manual_version.txt";
-    private static readonly string manualOnline = 
-        "https://files.example/pelrenia/Pelrenia%20manual.pdf";
+    private static readonly string manualVersionOnline = HostAddress.Resolve(
+        "https://files.example/pelrenia/pelrenia_manual_version.txt");
+    private static readonly string manualOnline = HostAddress.Resolve(
+        "https://files.example/pelrenia/Pelrenia%20manual.pdf");
     private static readonly string manualFileName = 
         "Pelrenia manual.pdf";
     private static readonly string lastTimeFileName = 

@@ -68,7 +68,7 @@ public class ExceptionServicesAzure(string key, string[] mine) : IExceptionServi
     {
         try
         {
-            string endpoint = Part(key, "IngestionEndpoint") ?? throw new FormatException("The connection string names no IngestionEndpoint.");
+            string endpoint = HostAddress.Resolve(Part(key, "IngestionEndpoint") ?? throw new FormatException("The connection string names no IngestionEndpoint."));
             using var response = await Client.PostAsJsonAsync(new Uri(new Uri(endpoint), "v2/track"), new JsonArray([.. items.Select(i => i.DeepClone())]));
             response.EnsureSuccessStatusCode();
             return true;
