@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Threading;
 
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 
@@ -69,7 +70,7 @@ namespace Brivirel {
             CustomControls.Motion.InstallToast();
 
             // Pré-carrega o theme antes de qualquer página montar.
-            FindResource("Theme");
+            this.FindResource("Theme");
 
             // The last ViewLocator found among the data templates is kept; it is used to reset
             // cached views when the window is rebuilt.
