@@ -102,7 +102,7 @@ public sealed class BackgroundService : IBackgroundService
 				BackgroundMethod.Arpls => Pelrenia.Services.BackgroundMethod.Arpls,
 				BackgroundMethod.Snip => Pelrenia.Services.BackgroundMethod.Snip,
 				BackgroundMethod.Polynomial => Pelrenia.Services.BackgroundMethod.Polynomial,
-				_ => Pelrenia.Services.BackgroundMethod.AbrahamsDft,
+				_ => Pelrenia.Services.BackgroundMethod.Pdf,
 			},
 			ArplsLambda = request.ArplsLambda,
 			SnipMaxHalfWindow = request.SnipMaxHalfWindow,
@@ -331,7 +331,7 @@ public sealed class BackgroundService : IBackgroundService
 		File.WriteAllText(path, BuildTwoColumn(x, y));
 		try
 		{
-			string script = ProfileFitScriptBuilder.BuildBackgroundFunctionScript(
+			string script = Pelrenia.SearchMatch.ProfileFitScriptBuilder.BuildBackgroundFunctionScript(
 				fileName, functionName, initialAmplitude);
 			ITelchar runner = telchar ?? (telchar = new Telchar());
 			runner.SetWorkFolder(workFolder, functionName + " background");

@@ -59,16 +59,16 @@ public sealed class DiffractogramDenoiseService : IDiffractogramDenoiseService
 		string baseName = string.IsNullOrWhiteSpace(label) ? "pattern" : label;
 		progress?.Report("Wavelet denoising \"" + baseName + "\"…");
 		// Any family not listed explicitly, the default value among them, maps to Daubechies.
-		Pelrenia.Math.WaveletFamily family = request.Family switch
+		BaseLibrary.Math.WaveletFamily family = request.Family switch
 		{
-			WaveletDenoiseFamily.Haar => Pelrenia.Math.WaveletFamily.Haar,
-			WaveletDenoiseFamily.Symlet => Pelrenia.Math.WaveletFamily.Symlet,
-			WaveletDenoiseFamily.Coiflet => Pelrenia.Math.WaveletFamily.Coiflet,
-			_ => Pelrenia.Math.WaveletFamily.Daubechies,
+			WaveletDenoiseFamily.Haar => BaseLibrary.Math.WaveletFamily.Haar,
+			WaveletDenoiseFamily.Symlet => BaseLibrary.Math.WaveletFamily.Symlet,
+			WaveletDenoiseFamily.Coiflet => BaseLibrary.Math.WaveletFamily.Coiflet,
+			_ => BaseLibrary.Math.WaveletFamily.Daubechies,
 		};
 		// Every threshold mode other than Hard is treated as Soft.
-		Pelrenia.Math.ThresholdMode thresholdMode = request.ThresholdMode == WaveletThresholdMode.Hard
-			? Pelrenia.Math.ThresholdMode.Hard : Pelrenia.Math.ThresholdMode.Soft;
+		BaseLibrary.Math.ThresholdMode thresholdMode = request.ThresholdMode == WaveletThresholdMode.Hard
+			? BaseLibrary.Math.ThresholdMode.Hard : BaseLibrary.Math.ThresholdMode.Soft;
 		// The requested order is passed through WaveletDenoiseOrders.Clamp, so the value used may
 		// differ from the one stored in the request.
 		int order = WaveletDenoiseOrders.Clamp(request.Family, request.Order);

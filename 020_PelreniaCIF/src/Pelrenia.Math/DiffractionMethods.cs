@@ -1,7 +1,7 @@
 namespace Pelrenia.Math;
 
 /// <summary>Relations of powder diffraction geometry.</summary>
-public static class DiffractionMethods
+public static partial class DiffractionMethods
 {
     /// <summary>The interplanar spacing d = lambda / (2 sin theta) of a 2theta position (degrees).</summary>
     public static double CalculeDBragg(double twoTheta, double lambda) =>
