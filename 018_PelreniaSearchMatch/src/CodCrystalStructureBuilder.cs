@@ -155,7 +155,7 @@ public static class CodCrystalStructureBuilder
     /// </summary>
     private static string SymbolOf(int atomicNumber)
     {
-        Objects.Atoms.AtomicInfo[] infos = Objects.Atoms.AtomicWeight.AtomicInfos;
+        Objects.Atoms.AtomicWeightInfo[] infos = Objects.Atoms.AtomicWeight.AtomicInfos;
         // Atomic number Z sits at index Z-1. For example, 1 maps to infos[0] and 0 gives an empty
         // string.
         return atomicNumber >= 1 && atomicNumber <= infos.Length ? infos[atomicNumber - 1].Symbol : string.Empty;

@@ -5,7 +5,7 @@ using LiveChartsCore;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
-using Brivirel.Models.Diffractogram;
+using Brivirel.ViewModels.LiveCharts;
 
 namespace Brivirel.Business.Diffractogram
 {
@@ -20,7 +20,7 @@ namespace Brivirel.Business.Diffractogram
         {
             // An injected helper wins; otherwise the container's registration, and a new instance
             // only if that resolves to null.
-            _chartsBusiness = chartsBusiness  ?? Locator.ConstantContainer.Resolve<IGOSChartsBusiness>() ?? new GOSChartsBusiness();
+            _chartsBusiness = chartsBusiness  ?? Locator.ConstantContainer.Resolve<IGOSChartsBusiness>() ?? new TORRERENChartsBusiness();
         }
         public ObservableCollection<ISeries> TransformObservableReflectionToObservablePointSeries(ObservableCollection<ISeries> series)
         {

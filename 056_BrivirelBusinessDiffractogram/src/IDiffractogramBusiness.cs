@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
-using Brivirel.Models.Diffractogram;
+using Brivirel.ViewModels.LiveCharts;
 
 namespace Brivirel.Business.Diffractogram
 {

@@ -50,6 +50,32 @@ public static class BackgroundFunctionEvaluator
     }
 
     /// <summary>
+    /// Finds, in free-form inscription text, the first line whose command name is a background
+    /// function family (Chebyshev, Polynomial or CosineFourier, in any case) and reads its coefficients.
+    /// </summary>
+    /// <returns><see langword="false"/> when no line names a family or the line carries no coefficient.</returns>
+    public static bool TryDetectFunction(string? text, out CustomBackgroundFunction function, out double[] coefficients)
+    {
+        function = CustomBackgroundFunction.Chebyshev;
+        coefficients = Array.Empty<double>();
+        if (string.IsNullOrWhiteSpace(text)) return false;
+        foreach (string line in text.Split('\n'))
+        {
+            string[] tokens = line.Trim().Split((char[]?)null, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (tokens.Length == 0 || !char.IsLetter(tokens[0][0])
+                || !Enum.TryParse(tokens[0], true, out function)
+                || function == CustomBackgroundFunction.FreeForm)
+                continue;
+            double[]? parsed = ParseCoefficients(line);
+            if (parsed == null) return false;
+            coefficients = parsed;
+            return true;
+        }
+        function = CustomBackgroundFunction.Chebyshev;
+        return false;
+    }
+
+    /// <summary>
     /// Evaluates the function's series <c>Σ cₖ Pₖ(x)</c> on <paramref name="x"/>; for the
     /// polynomial families the grid is first mapped from <c>[xMin, xMax]</c> onto <c>[-1, 1]</c>,
     /// the cosine/Fourier family uses it as it is.

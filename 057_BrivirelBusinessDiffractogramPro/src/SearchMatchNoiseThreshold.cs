@@ -37,7 +37,7 @@ public static class SearchMatchNoiseThreshold
         !double.IsFinite(fwhm) || fwhm <= 0 ? area : area * DiffractionMethods.psVoigtPeakHeight(fwhm, eta);
 
     /// <summary>Indices into <paramref name="peaks"/> of the peaks that are kept, in input order.</summary>
-    public static int[] KeptIndices(IReadOnlyList<(double TwoTheta, double Area)> peaks, double sigma, double factor, double eta)
+    public static int[] KeptIndices(IReadOnlyList<(double Area, double Fwhm)> peaks, double sigma, double factor, double eta = 0.5)
     {
         var kept = new List<int>(peaks.Count);
         // When the threshold is not applicable, every peak is kept.
@@ -45,8 +45,8 @@ public static class SearchMatchNoiseThreshold
         double cut = factor * sigma;
         for (int i = 0; i < peaks.Count; i++)
         {
-            var (t, a) = peaks[i];
-            if (!threshold || !double.IsFinite(a) || a <= 0 || HeightFromArea(t, a, eta) >= cut)
+            var (a, fwhm) = peaks[i];
+            if (!threshold || !double.IsFinite(a) || a <= 0 || HeightFromArea(a, fwhm, eta) >= cut)
                 kept.Add(i);
         }
         return kept.ToArray();

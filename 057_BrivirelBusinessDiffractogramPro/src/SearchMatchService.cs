@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Brivirel.Business.COD;
 using Brivirel.Business.Crystals;
 using Brivirel.Models.COD;
+using CodPeak = Brivirel.Models.COD.CodPeak;
 using Brivirel.Models.DiffractogramProcessing;
 using BaseLibrary.DependencyInjection;
 using Pelrenia.CIF;

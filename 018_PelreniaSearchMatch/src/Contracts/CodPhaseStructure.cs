@@ -3,16 +3,6 @@ using Pelrenia.CIF;
 namespace Pelrenia.SearchMatch.Contracts
 {
     /// <summary>
-    /// Where a phase's structure came from.
-    /// </summary>
-    public enum CodStructureOrigin { Cod, QuantisedDatabase, PDFDatabase, NonFccStub }
-
-    /// <summary>
-    /// The outcome of a <c>cod.cif</c> fetch.
-    /// </summary>
-    public enum CodCifOutcome { Success, Transport, ExternalServiceFailure }
-
-    /// <summary>
     /// The result of a <c>cod.cif</c> fetch: the raw CIF text and the fetch outcome.
     /// </summary>
     public sealed record CodCifResult(string CifText,
@@ -26,7 +16,7 @@ namespace Pelrenia.SearchMatch.Contracts
     /// A phase's structure for simulation, with its origin and the fallback reason.
     /// </summary>
     public sealed record CodPhaseStructure(DBCrystal Crystal,
-        CodStructureOrigin Origin, string FallbackReason)
+        CodStructureOrigin Origin, string? FallbackReason = null)
     {
         /// <summary>
         /// Only QuantisedDatabase counts as a fallback; PDFDatabase and NonFccStub origins report

@@ -76,7 +76,7 @@ public sealed partial class DiffractogramProcessingViewModel
 		{
 			var built = await searchMatchCoordinator.BuildInscriptionAsync(
 				measured, phases, umweg, fullProfile,
-				fallback => NotifyDatabaseFallbackAsync(fallback, false), token)
+				ex => SendException(ex, "Apply to model", "Unable to import a chosen phase into My Crystals."), token)
 				.ConfigureAwait(false);
 			// Cancellation requested during the build counts as cancelled even when the build
 			// returned a result.
@@ -96,7 +96,7 @@ public sealed partial class DiffractogramProcessingViewModel
 			// the user's answer; declining returns false with nothing recorded.
 			var request = built.ToModelInsertionRequest();
 			var confirmed = await uiThreadServices.RunOnUIThreadAsync(
-					() => insertion.ConfirmAsync(request))
+					() => insertion.InsertAsync(request))
 				.ConfigureAwait(false);
 			if (!await confirmed.ConfigureAwait(false))
 				return false;

@@ -351,7 +351,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             .Skip(1)
             .Throttle(TimeSpan.FromMilliseconds(600), TaskPoolScheduler.Default)
             .Where(_ => SearchMatchMode.IsSearchMatchMode && SearchMatch.Chosen.Count > 0
-                        && SearchMatch.SelectedFitMode?.Mode is SearchMatchFitMode.Constrained or SearchMatchFitMode.Free)
+                        && SearchMatch.SelectedFitMode?.Mode is SearchMatchFitMode.RietveldThresholdPeaks or SearchMatchFitMode.ProfileFitOnlyScale)
             .Subscribe(_ => uiThreadServices.RunOnUIThreadAsync(RequestSearchMatchParameterRecompute));
         CancelDenoiseCommand = ReactiveCommand.Create(CancelDenoise, isBusy);
         CancelInscriptionCommand = ReactiveCommand.Create(

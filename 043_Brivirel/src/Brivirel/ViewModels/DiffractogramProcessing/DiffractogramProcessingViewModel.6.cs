@@ -766,7 +766,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         }
 
         // The trained variant needs a model trained in this session, not the embedded one.
-        if (method == DenoiseMethod.Gr2rTrained && !trainedDenoiseService.HasSessionModel)
+        if (method == DenoiseMethod.Gr2rSelfTrained && !trainedDenoiseService.HasSessionModel)
         {
             AddNotification(GOSMessageType.Warning, "Train a GR2R model on your data first.", true);
             return Task.CompletedTask;

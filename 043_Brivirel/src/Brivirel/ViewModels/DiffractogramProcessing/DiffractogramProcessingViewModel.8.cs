@@ -446,7 +446,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     private bool ShouldRecomputeOnParameterChange(double value)
         => SearchMatchMode.IsSearchMatchMode && SearchMatch.Chosen.Count > 0
-           && SearchMatch.SelectedFitMode?.Mode is SearchMatchFitMode.Lattice or SearchMatchFitMode.Profile;
+           && SearchMatch.SelectedFitMode?.Mode is SearchMatchFitMode.RietveldComplete or SearchMatchFitMode.RietveldThresholdPeaks;
 
     private void OnSearchMatchParameterThrottled(double value)
         => uiThreadServices.RunOnUIThreadAsync(RequestSearchMatchParameterRecompute);
@@ -566,7 +566,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
                 persistence.HasRestoredChosenPhases = false;
                 // The task is not awaited; the auto-Y zoom below runs before the recompute
                 // finishes.
-                RecomputeSearchMatchRoundsAsync(rebuildEntries: true);
+                RecomputeSearchMatchRoundsAsync(true);
             }
             else
             {

@@ -13,7 +13,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing;
 
 public sealed partial class DiffractogramProcessingViewModel
 {
-	private async Task RecomputeSearchMatchRoundsAsync(bool createMissingStages)
+	private async Task RecomputeSearchMatchRoundsAsync(bool createMissingStages = true)
 	{
 		// The ticket is taken before cancelling the previous run, so a newer call makes this one
 		// stale and only the newest clears busy.

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Brivirel.Business.DiffractogramProcessing;
+using SearchMatchPhaseScriptBuilder = Brivirel.Business.DiffractogramProcessing.SearchMatchPhaseScriptBuilder;
 
 using global::Pelrenia.CIF;
 using global::Pelrenia.Math;

@@ -3,6 +3,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing;
 using BaseLibrary.DependencyInjection;
 using Brivirel.Business.Crystals;
 using Brivirel.Business.DiffractogramProcessing;
+using CodCrystalStructureBuilder = Brivirel.Business.DiffractogramProcessing.CodCrystalStructureBuilder;
 using Brivirel.Business.COD;
 using Brivirel.Models.DiffractogramProcessing;
 using global::Pelrenia.CIF;
@@ -104,7 +105,7 @@ public sealed class PhaseStructureResolver
             ct.ThrowIfCancellationRequested();
             var crystal = await myCrystals.GetDBCrystalComplete(phase.EntryId).ConfigureAwait(false);
             // Local crystals carry no fallback reason and no CIF outcome.
-            return crystal is null ? null : new PhaseStructure(crystal, CodStructureOrigin.Local, null);
+            return crystal is null ? null : new PhaseStructure(crystal, CodStructureOrigin.OriginalCif, null);
         }
 
         // Resolves the COD match entry from the COD database by entry id.

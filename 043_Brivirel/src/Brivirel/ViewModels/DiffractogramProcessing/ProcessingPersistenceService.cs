@@ -789,27 +789,27 @@ public sealed class ProcessingPersistenceService : IDisposable
 
         foreach (DiffractogramProcessingFileViewModel file in targets)
         {
-            if ((int)from <= (int)ProcessingStage.Initial)
+            if ((int)from <= (int)ProcessingStage.Denoise)
             {
                 file.DenoisedY = null;
                 file.HasDenoised = false;
             }
 
-            if ((int)from <= (int)ProcessingStage.Denoise)
+            if ((int)from <= (int)ProcessingStage.Background)
             {
                 file.BackgroundY = null;
                 file.CorrectedY = null;
                 file.HasBackground = false;
             }
 
-            if ((int)from <= (int)ProcessingStage.Background)
+            if ((int)from <= (int)ProcessingStage.KStrip)
             {
                 file.KAlpha1Y = null;
                 file.KAlpha2Y = null;
                 file.HasKStripped = false;
             }
 
-            if ((int)from <= (int)ProcessingStage.KStrip)
+            if ((int)from <= (int)ProcessingStage.Peaks)
             {
                 file.Peaks = null;
                 file.PeakX = null;
@@ -832,7 +832,7 @@ public sealed class ProcessingPersistenceService : IDisposable
 
         // The fitted background function text is part of the settings, so clearing it here is why
         // settings are also marked dirty below.
-        if ((int)from <= (int)ProcessingStage.Denoise)
+        if ((int)from <= (int)ProcessingStage.Background)
         {
             background.ChebyshevFunction = null;
             background.CustomFunctionText = null;
@@ -841,7 +841,7 @@ public sealed class ProcessingPersistenceService : IDisposable
         }
 
         // Peak markers are shared across files, so they are cleared once, not per file.
-        if ((int)from <= (int)ProcessingStage.KStrip)
+        if ((int)from <= (int)ProcessingStage.Peaks)
         {
             peaks.Clear();
         }
@@ -860,7 +860,7 @@ public sealed class ProcessingPersistenceService : IDisposable
         // Results are marked dirty so the cleared stages are saved after the throttle delay. If
         // WorkFolder is blank, this does nothing.
         MarkResultsDirty();
-        if ((int)from <= (int)ProcessingStage.Denoise)
+        if ((int)from <= (int)ProcessingStage.Background)
         {
             MarkSettingsDirty();
         }

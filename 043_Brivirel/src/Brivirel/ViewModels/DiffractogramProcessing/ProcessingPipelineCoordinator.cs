@@ -872,11 +872,11 @@ public sealed class ProcessingPipelineCoordinator
             return series;
         }
 
-        // Strip components always use the rolling-ball method, whatever the tool's own background
+        // Strip components always use the arPLS method, whatever the tool's own background
         // method is. ArplsLambda is 10 raised to the exponent, so exponent 5 gives 100000.
         var bgReq = new BackgroundRequest
         {
-            Method = BackgroundMethod.RollingBall,
+            Method = BackgroundMethod.Arpls,
             Wavelength = instrument.Lambda1,
             ArplsLambda = Math.Pow(10.0, background.ArplsLambdaExponent),
         };

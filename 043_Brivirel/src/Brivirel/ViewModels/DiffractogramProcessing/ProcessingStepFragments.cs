@@ -51,7 +51,7 @@ internal static class ProcessingStepFragments
     public static string Instrument(InstrumentSnapshot s)
     {
         // Filters on the first word only, so a class name followed by arguments still matches.
-        IEnumerable<string> lines = InstrumentExperimentalLines.Build(s)
+        IEnumerable<string> lines = InstrumentExperimentalLines.Build(s, null, null, 0)
             .Where(l => InstrumentClasses.Contains(FirstWord(l)));
         return string.Join('\n', lines);
     }

@@ -363,7 +363,7 @@ public sealed class SearchMatchCoordinator
 
         var sub = PeakHeightSubtraction.Subtract(
             detectedPeaks, phaseLines, lambda, min, max,
-            relativeThreshold: relativeThreshold);
+            global::Pelrenia.SearchMatch.Contracts.SearchMatchOptions.Default.TwoThetaToleranceDeg, relativeThreshold);
 
         var px = new double[n];
         var ph = new double[n];
@@ -503,7 +503,7 @@ public sealed class SearchMatchCoordinator
             {
                 // An import failure is reported but does not stop the build. The phase is still
                 // added to the script.
-                try { imported += (await myCrystals.AddIfNotExistsToDB(crystal).ConfigureAwait(false)).Added; }
+                try { imported += (await myCrystals.AddIfNotExistsToDB(crystal, null, null).ConfigureAwait(false)).Added; }
                 catch (Exception ex)
                 {
                     await reportImportError(ex).ConfigureAwait(false);
@@ -567,6 +567,80 @@ public sealed class SearchMatchCoordinator
     }
 
     /// <summary>
+    /// Recomputes the rounds of the chosen phases against the measured file: the missing stages
+    /// (Chebyshev background, Kα₂ elimination) are run first when <paramref name="createMissingStages"/>,
+    /// else the recompute stops. Peak-height match subtracts the phases' peaks; the Rietveld and profile
+    /// modes refine the chosen phases over the whole pattern, keep the refined profile, background and
+    /// model curve, and then subtract the phases' peaks with the refined profile. True when the rounds
+    /// were recomputed (the residual is then searched again).
+    /// </summary>
+    public async Task<bool> RecomputeRoundsAsync(
+        DiffractogramProcessingFileViewModel measured,
+        List<SearchMatchPhase> chosen,
+        string workFolder,
+        Func<string, DiffractogramProcessingFileViewModel, CancellationToken, Task<string>> ensureBackgroundChebyshev,
+        Func<DiffractogramProcessingFileViewModel, IProgress<string>, CancellationToken, Task<double[]>> ensureKAlpha1,
+        CancellationToken ct,
+        bool createMissingStages)
+    {
+        var mode = searchMatch.SelectedFitMode?.Mode ?? SearchMatchFitMode.RietveldThresholdPeaks;
+        var missing = MissingStageForRecompute(measured, chosen.Count, mode,
+            !string.IsNullOrWhiteSpace(host.ChebyshevFunction), instrument.IsMonochromatic);
+        if (missing is not null)
+        {
+            if (!createMissingStages)
+            {
+                await uiThread.RunOnUIThreadAsync(() => searchMatch.StatusText = missing + " is needed before the chosen phases are refined.").ConfigureAwait(false);
+                return false;
+            }
+            var progress = new Progress<string>(_ => { });
+            if (string.IsNullOrWhiteSpace(host.ChebyshevFunction) && (measured.BackgroundY?.Length ?? 0) == 0)
+                await ensureBackgroundChebyshev(workFolder, measured, ct).ConfigureAwait(false);
+            if (!instrument.IsMonochromatic && measured.KAlpha1Y is null)
+                await ensureKAlpha1(measured, progress, ct).ConfigureAwait(false);
+        }
+        ct.ThrowIfCancellationRequested();
+
+        var (seedProfile, _) = await seeds.EnsureProfileAsync(measured, workFolder, ct).ConfigureAwait(false);
+        double[] refinedX = null, refinedY = null;
+        if (chosen.Count > 0 && mode != SearchMatchFitMode.PeakHeightMatch)
+        {
+            var expFileName = "searchmatch.xy";
+            var build = await BuildInscriptionAsync(measured, chosen, expFileName, workFolder, _ => Task.CompletedTask, ct).ConfigureAwait(false);
+            if (build is not null)
+            {
+                await WriteXyFileAsync(Path.Combine(workFolder, expFileName), measured.X, measured.Y, ct).ConfigureAwait(false);
+                var fit = await profileFitService.RefineAsync(workFolder, build.Script,
+                    refineInstrumentParameters: searchMatch.RefineProfile, processPreferredOrientation: false,
+                    allowEditInscription: true, maxSteps: 20, isLatticeStandard: !searchMatch.RefineLatticeParameters,
+                    profileInExperimental: true, refineU: searchMatch.RefineUiso,
+                    profileFitOnlyScale: mode == SearchMatchFitMode.ProfileFitOnlyScale, cancellationToken: ct).ConfigureAwait(false);
+                if (!fit.HasErrors)
+                {
+                    RefinedProfileLine = global::Pelrenia.SearchMatch.SearchMatchSimulationBuilder.ExtractProfileLine(fit.Script) ?? RefinedProfileLine;
+                    RefinedBackgroundLine = global::Pelrenia.SearchMatch.SearchMatchSimulationBuilder.ExtractBackgroundLine(fit.Script) ?? RefinedBackgroundLine;
+                    var data = fit.Datasets.LastOrDefault(d => d.X.Length > 0);
+                    refinedX = data?.X;
+                    refinedY = data?.YCalc;
+                }
+            }
+        }
+
+        await RecomputePeakHeightMatchAsync(measured, measured.X, chosen, RefinedProfileLine ?? seedProfile, EtaCoef, instrument.Lambda1,
+            searchMatch.StructureFactorThreshold, workFolder, ct).ConfigureAwait(false);
+        if (refinedX is not null)
+        {
+            await uiThread.RunOnUIThreadAsync(() =>
+            {
+                ModelX = refinedX;
+                ModelY = refinedY;
+                host.RebuildSeries();
+            }).ConfigureAwait(false);
+        }
+        return true;
+    }
+
+    /// <summary>
     /// The stage that has to run before a recompute, or null when none is missing.
     /// </summary>
     internal static string MissingStageForRecompute(
@@ -579,7 +653,7 @@ public sealed class SearchMatchCoordinator
         // Nothing is missing when no phase is chosen or the mode only measures. Otherwise a
         // background is needed unless a Chebyshev background is used, and Kα₂ elimination is
         // needed unless the instrument is monochromatic.
-        if (chosenCount == 0 || mode == SearchMatchFitMode.Measure) return null;
+        if (chosenCount == 0 || mode == SearchMatchFitMode.PeakHeightMatch) return null;
         if (!hasChebyshev && (file.BackgroundY?.Length ?? 0) == 0) return "Background";
         if (!isMonochromatic && file.KAlpha1Y is null) return "Kα2 elimination";
 

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
 using Brivirel.Business.DiffractogramProcessing;
+using SearchMatchSimulationBuilder = Brivirel.Business.DiffractogramProcessing.SearchMatchSimulationBuilder;
 using global::Pelrenia.SearchMatch;
 using global::Pelrenia.SearchMatch.Contracts;
 using global::Pelrenia.Math;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Brivirel.Business.DiffractogramProcessing;
+using SearchMatchSimulationBuilder = Brivirel.Business.DiffractogramProcessing.SearchMatchSimulationBuilder;
 using Brivirel.Models.DiffractogramProcessing;
 using global::Pelrenia.Math;
 using global::Pelrenia.SearchMatch;
@@ -162,7 +163,7 @@ public sealed class SearchMatchSeeds
             // the previous seed intact.
             string inscription = await profileFitService
                 .BuildInscriptionAsync(workFolder, ["preview.xy"], twot.ToArray(), height.ToArray(),
-                    fwhm.ToArray(), yMin, seedRequest, ct: ct).ConfigureAwait(false);
+                    fwhm.ToArray(), yMin, seedRequest, cancellationToken: ct).ConfigureAwait(false);
             seededProfileLine = SearchMatchSimulationBuilder.ExtractProfileLine(inscription);
             seededBackgroundLine = SearchMatchSimulationBuilder.ExtractBackgroundLine(inscription);
             seededProfileFile = file;
