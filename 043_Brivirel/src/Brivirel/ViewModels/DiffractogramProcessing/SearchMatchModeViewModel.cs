@@ -112,20 +112,20 @@ public sealed partial class SearchMatchModeViewModel : ViewModelBase
         }
     }
 
-    [Reactive] public bool IsSearchMatchMode { get; set; }
-    [Reactive] public bool CanSearchMatch { get; internal set; }
-    [Reactive] public bool CanWriteInscription { get; internal set; }
+    [Reactive] public partial bool IsSearchMatchMode { get; set; }
+    [Reactive] public partial bool CanSearchMatch { get; internal set; }
+    [Reactive] public partial bool CanWriteInscription { get; internal set; }
 
     /// <summary>True once the chosen phases were written to the model's Experimental.</summary>
-    [Reactive] public bool IsApplied { get; internal set; }
+    [Reactive] public partial bool IsApplied { get; internal set; }
 
     /// <summary>
     /// The reason the apply gate is blocked, spelled out for the tooltip, or the ready prompt
     /// when the command can run.
     /// </summary>
-    [Reactive] public string ApplyToModelTip { get; private set; }
+    [Reactive] public partial string ApplyToModelTip { get; private set; }
 
-    [Reactive] public CrystalInfoCardViewModel EntryCard { get; private set; }
+    [Reactive] public partial CrystalInfoCardViewModel EntryCard { get; private set; }
 
     public ReactiveCommand<Unit, Unit> WritePelreniaInscriptionCommand { get; }
 

@@ -17,16 +17,16 @@ public sealed partial class SearchMatchPeakViewModel : ReactiveObject
         this.Fwhm = fwhm;
     }
 
-    [Reactive] public double Position { get; set; }
+    [Reactive] public partial double Position { get; set; }
 
-    [Reactive] public double Intensity { get; set; }
+    [Reactive] public partial double Intensity { get; set; }
 
-    [Reactive] public double Fwhm { get; set; }
+    [Reactive] public partial double Fwhm { get; set; }
 
-    [Reactive] public bool IsRequired { get; set; }
+    [Reactive] public partial bool IsRequired { get; set; }
 
     /// <summary>
     /// NaN marks "not yet computed", as distinct from a real d-spacing of 0.
     /// </summary>
-    [Reactive] public double D { get; set; } = double.NaN;
+    [Reactive] public partial double D { get; set; } = double.NaN;
 }
