@@ -1,0 +1,28 @@
+using Brivirel.Business.DiffractogramProcessing;
+using Brivirel.Models.DiffractogramProcessing;
+
+namespace Brivirel.Tests.Processing;
+
+// GR2R denoise trained on the user's own data: Gr2rTrainerService -> Gr2rTrainedDenoiseService (the page's "train on my data").
+public class Gr2rTrainingTests
+{
+    [Fact]
+    public async Task A_model_trained_on_noisy_patterns_lowers_their_noise()
+    {
+        var rng = new Random(2);
+        double Gauss() => Math.Sqrt(-2 * Math.Log(1 - rng.NextDouble())) * Math.Cos(2 * Math.PI * rng.NextDouble());
+        var clean = Enumerable.Range(0, 1024).Select(i => 200 + 800 * Math.Exp(-0.5 * Math.Pow((i % 256 - 128) / 6.0, 2))).ToArray();
+        var noisy = clean.Select(m => m + Math.Sqrt(m) * Gauss()).ToArray();
+
+        var model = await new Gr2rTrainerService().TrainAsync([noisy], new Gr2rTrainParameters
+        {
+            Epochs = 40, Depth = 3, Width = 8, Kernel = 7, Window = 128, Stride = 32, UseNll = false, LearningRate = 3e-3,
+        }, null, TestContext.Current.CancellationToken);
+        var service = new Gr2rTrainedDenoiseService();
+        service.UseTrainedModel(model);
+        var denoised = await service.DenoiseAsync(noisy, true, 8, null, TestContext.Current.CancellationToken);
+
+        double Rms(double[] y) => Math.Sqrt(y.Zip(clean, (a, b) => (a - b) * (a - b)).Average());
+        Assert.True(Rms(denoised) < 0.8 * Rms(noisy), $"{Rms(denoised)} vs {Rms(noisy)}");
+    }
+}
