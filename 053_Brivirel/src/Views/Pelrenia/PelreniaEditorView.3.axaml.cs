@@ -54,8 +54,8 @@ namespace Brivirel.Views.Pelrenia
 
 			return fileNames
 				.Select(name => (insideOpenQuote
-					? new PelreniaValueCompletionData(name, name + "\"", onCompleted, addTrailingSpace: false, descriptionFactory: descriptionFactory)
-					: new PelreniaValueCompletionData(name, "\"" + name + "\"", onCompleted, addTrailingSpace: true, descriptionFactory: descriptionFactory)) as ICompletionData)
+					? new PelreniaValueCompletionData(name, name + "\"", onCompleted, allowLeadingSpace: false, descriptionContentFactory: descriptionFactory)
+					: new PelreniaValueCompletionData(name, "\"" + name + "\"", onCompleted, allowLeadingSpace: true, descriptionContentFactory: descriptionFactory)) as ICompletionData)
 				.ToArray();
 		}
 
@@ -586,7 +586,7 @@ namespace Brivirel.Views.Pelrenia
 		/// </summary>
 		private async Task PasteClipboardAsync()
 		{
-			await PasteAsync();
+			await PasteFromClipboardAsync();
 		}
 
 		/// <summary>
