@@ -1,3 +1,4 @@
+using Brivirel.Business.Crystals.Defects;
 using System.Reactive;
 using System.Reactive.Linq;
 using Brivirel.ViewModels.Base;

@@ -172,7 +172,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     {
         switch (phase)
         {
-            case CrystalDragPhase.Begin:
+            case CrystalDragPhase.Start:
                 // A new gesture first clears whatever an unfinished earlier drag left behind.
                 CancelDrag();
                 dragging = true;
@@ -188,7 +188,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
                 }
                 break;
 
-            case CrystalDragPhase.Commit:
+            case CrystalDragPhase.End:
                 if (dragging)
                 {
                     Aim(origin, direction);

@@ -1,5 +1,6 @@
 namespace Brivirel.ViewModels.Tools.CrystalDefects;
 
+using Brivirel.Business.Crystals.Defects;
 using System.Numerics;
 using System.Reactive.Linq;
 using ReactiveUI;

@@ -4,6 +4,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using Brivirel.Business.Crystals.Defects;
 using Brivirel.Business.Crystals.Presets;
 using Brivirel.Models.Basic;
 using Brivirel.ViewModels.DiffractogramProcessing;
@@ -212,7 +213,15 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     /// </summary>
     public const string CustomFaultMetal = "Custom";
 
-    private static readonly IReadOnlyList<FaultMetalChoice> FaultMetalChoices;
+    private static readonly IReadOnlyList<FaultMetalChoice> FaultMetalChoices =
+        [.. StackingFaultMaterials.All.Select(m => new FaultMetalChoice(m.Key, m.Name)), new FaultMetalChoice(CustomFaultMetal, CustomFaultMetal)];
+
+    // The backing fields of the hand-written properties (notices, focus, placement, circuit and core settings).
+    private string btj, btk;
+    private string? bsf, bud, buj;
+    private bool btl, btm, bse, bsj, bue, buf, bug, buh, bui;
+    private double bsg;
+    private int bsh, bsi;
 
     private bool applyingFaultMetal;
     private int faultHeight;
