@@ -61,4 +61,21 @@ public class CrystallographySymmetryTests
         Assert.All(settings.Options, o => Assert.NotEmpty(o.Transformation));
         Assert.Equal("a,b,c;0,0,0", Assert.Single(settings.Options, o => o.IsCurrent).Transformation);
     }
+
+    // The reflection check of the conditions page: atoms only on 2a of P21/c (0,0,0 and 0,1/2,1/2) cancel every
+    // reflection with k+l odd; an atom in the general position 4e gives it back.
+    [Fact]
+    public void SpecialPositionsAloneMakeAReflectionAbsent()
+    {
+        var explorer = new SpaceGroupExplorer(null);
+        int index = Array.FindIndex(SpaceGroups, g => g.ITCNumber == 14);
+        var onA = new AtomWyckoffSite("Fe1", ["Fe"], 0, 0, 0, 'a', 2, "-1");
+        var general = new AtomWyckoffSite("O1", ["O"], 0.12, 0.27, 0.38, 'e', 4, "1");
+
+        ReflectionCheck check = explorer.Check(index, 0, 1, 2, [onA]);
+        Assert.Equal(ReflectionStatus.AbsentSpecial, check.Status);
+        Assert.Contains("k+l = 2n", check.Reason);
+        Assert.Equal(ReflectionStatus.Allowed, explorer.Check(index, 0, 1, 2, [onA, general]).Status);
+        Assert.Equal(ReflectionStatus.AbsentGeneral, explorer.Check(index, 1, 0, 1, [onA, general]).Status);
+    }
 }
