@@ -229,6 +229,7 @@ public sealed class SpaceGroupExplorer : ISpaceGroupExplorer
     {
         int firstSet = group.Operations.Count / System.Math.Max(1, group.CenteringVectors.Count);
         var triplets = new List<string>();
+        var taken = new List<(string Matrix, double[] Offset)>();
         foreach (SymmetryOperation op in group.Operations.Take(firstSet))
         {
             var m = new double[3, 3];
@@ -242,8 +243,11 @@ public sealed class SpaceGroupExplorer : ISpaceGroupExplorer
                     for (int k = 0; k < 3; k++) m[i, k] += op.R(i, j) * w.Matrix[j, k];
                 }
             }
-            string triplet = Triplet(m, o);
-            if (!triplets.Contains(triplet)) triplets.Add(triplet);
+            // One point of the orbit per centring set: an image that a centring translation carries onto one listed is the same.
+            string key = string.Join(",", m.Cast<double>().Select(v => System.Math.Round(v, 6)));
+            if (taken.Any(t => t.Matrix == key && group.CenteringVectors.Any(c => Same(t.Offset, [o[0] + c[0], o[1] + c[1], o[2] + c[2]])))) continue;
+            taken.Add((key, o));
+            triplets.Add(Triplet(m, o));
         }
         return triplets;
     }
@@ -354,7 +358,8 @@ public sealed class SpaceGroupExplorer : ISpaceGroupExplorer
 
     /// <summary>
     /// The transformation (P, origin) that carries one setting of a group into another: small integer bases first,
-    /// and the rhombohedral/hexagonal axes, with the origin shift that then matches the operations.
+    /// then the rhombohedral/hexagonal axes and the tetragonal C/F cells (a-b, a+b, c), with the origin shift that
+    /// then matches the operations.
     /// </summary>
     private static (double[,]? P, double[]? Origin) FindTransformation(SpaceGroupOperations from, SpaceGroupOperations to)
     {
@@ -363,7 +368,8 @@ public sealed class SpaceGroupExplorer : ISpaceGroupExplorer
             .Select(n => new double[,] { { Digit(n, 0), Digit(n, 1), Digit(n, 2) }, { Digit(n, 3), Digit(n, 4), Digit(n, 5) }, { Digit(n, 6), Digit(n, 7), Digit(n, 8) } })
             .Where(p => System.Math.Abs(SettingTransformation.Determinant(p) - 1) < Tolerance)
             .OrderBy(p => Enumerable.Range(0, 9).Count(i => p[i / 3, i % 3] != (i / 3 == i % 3 ? 1 : 0)))
-            .Concat([new double[,] { { 1, 0, 1 }, { -1, 1, 1 }, { 0, -1, 1 } }, new double[,] { { 2 / 3.0, -1 / 3.0, -1 / 3.0 }, { 1 / 3.0, 1 / 3.0, -2 / 3.0 }, { 1 / 3.0, 1 / 3.0, 1 / 3.0 } }]);
+            .Concat([new double[,] { { 1, 0, 1 }, { -1, 1, 1 }, { 0, -1, 1 } }, new double[,] { { 2 / 3.0, -1 / 3.0, -1 / 3.0 }, { 1 / 3.0, 1 / 3.0, -2 / 3.0 }, { 1 / 3.0, 1 / 3.0, 1 / 3.0 } },
+                     new double[,] { { 1, 1, 0 }, { -1, 1, 0 }, { 0, 0, 1 } }, new double[,] { { 0.5, 0.5, 0 }, { -0.5, 0.5, 0 }, { 0, 0, 1 } }]);
         foreach (double[,] p in candidates)
         {
             double[,] q = SettingTransformation.Inverse(p);
