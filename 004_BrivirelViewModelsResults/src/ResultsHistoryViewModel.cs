@@ -31,7 +31,7 @@ using System.Reactive.Linq;
 /// construction; what the page shows is the persisted history, read once on
 /// activation and refreshed only by an event. No calculation runs off an event.
 /// </summary>
-public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
+public sealed partial class ResultsHistoryViewModel : ViewModelPageViewInterface
 {
     private readonly IRunHistoryHost? host;
     private readonly IResultFormatting formatting;
@@ -58,33 +58,33 @@ public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
     public ObservableCollection<RunHistoryMapCut> Cuts { get; } = [];
     public ObservableCollection<RunHistoryMapTick> Ticks { get; } = [];
 
-    [Reactive] public RunHistoryMapMode Mode { get; set; } = RunHistoryMapMode.QualityMap;
+    [Reactive] public partial RunHistoryMapMode Mode { get; set; }
 
-    [Reactive] public bool CurrentPathOnly { get; set; }
+    [Reactive] public partial bool CurrentPathOnly { get; set; }
 
-    [Reactive] public RunHistoryPointViewModel? SelectedPoint { get; set; }
+    [Reactive] public partial RunHistoryPointViewModel? SelectedPoint { get; set; }
 
-    [Reactive] public bool IsEmpty { get; private set; } = true;
+    [Reactive] public partial bool IsEmpty { get; private set; }
 
-    [Reactive] public string Subtitle { get; private set; } = "No runs yet";
+    [Reactive] public partial string Subtitle { get; private set; }
 
-    [Reactive] public double MapWidth { get; private set; }
+    [Reactive] public partial double MapWidth { get; private set; }
 
-    [Reactive] public double MapHeight { get; private set; }
+    [Reactive] public partial double MapHeight { get; private set; }
 
-    [Reactive] public double? NotAvailableY { get; private set; }
+    [Reactive] public partial double? NotAvailableY { get; private set; }
 
-    [Reactive] public double PlotTop { get; private set; }
+    [Reactive] public partial double PlotTop { get; private set; }
 
-    [Reactive] public double PlotBottom { get; private set; }
+    [Reactive] public partial double PlotBottom { get; private set; }
 
-    [Reactive] public string? Banner { get; private set; }
+    [Reactive] public partial string? Banner { get; private set; }
 
-    [Reactive] public RunHistoryDetail? Detail { get; private set; }
+    [Reactive] public partial RunHistoryDetail? Detail { get; private set; }
 
     public ReactiveCommand<Unit, Unit> CopyTableCommand { get; }
 
-    [Reactive] public string? RestoreDisabledReason { get; private set; }
+    [Reactive] public partial string? RestoreDisabledReason { get; private set; }
 
     /// <summary>
     /// What will happen to the runs that come next. Always present, because the
@@ -92,18 +92,18 @@ public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
     /// the disabled reasons say why an action is not possible, this one says what
     /// happens when it is.
     /// </summary>
-    [Reactive] public string? RestoreWarning { get; private set; }
+    [Reactive] public partial string? RestoreWarning { get; private set; }
 
     /// <summary>
     /// What the model will be, in words. Present whenever Restore is possible, so
     /// the button is never the only description of a consequence that depends on
     /// the runs after it.
     /// </summary>
-    [Reactive] public string? RestoreNote { get; private set; }
+    [Reactive] public partial string? RestoreNote { get; private set; }
 
-    [Reactive] public string? CompareDisabledReason { get; private set; }
+    [Reactive] public partial string? CompareDisabledReason { get; private set; }
 
-    [Reactive] public string? PinCaption { get; private set; }
+    [Reactive] public partial string? PinCaption { get; private set; }
     public ReactiveCommand<Unit, Unit> RestoreCommand { get; }
 
     public ReactiveCommand<Unit, Unit> CompareWithCurrentCommand { get; }
@@ -114,7 +114,7 @@ public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
 
     public InlineEdit BranchEdit { get; }
 
-    [Reactive] public int? EditingBranchKey { get; private set; }
+    [Reactive] public partial int? EditingBranchKey { get; private set; }
 
     public ReactiveCommand<Unit, Unit> RenameBranchCommand { get; }
     public bool IsQualityMapMode
@@ -150,6 +150,9 @@ public sealed class ResultsHistoryViewModel : ViewModelPageViewInterface
     public ResultsHistoryViewModel(IRunHistoryHost? historyHost = null, IResultFormatting? resultFormatting = null, IScheduler? readScheduler = null, IScheduler? uiScheduler = null, IDialogService? dialogService = null, IInscriptionDiff? inscriptionDiff = null, EvroMex.ICopyTextClipboard? textClipboard = null, Action<RefinementModelSnapshot>? compareWithCurrentAction = null, Func<RefinementModelSnapshot?>? currentResultSnapshot = null)
         : base(dialogService, textClipboard: textClipboard)
     {
+        Mode = RunHistoryMapMode.QualityMap;
+        IsEmpty = true;
+        Subtitle = "No runs yet";
         host = historyHost;
         compareWithCurrent = compareWithCurrentAction;
         currentResult = currentResultSnapshot;

@@ -16,4 +16,7 @@ public sealed class ResultsVariable
 
     /// <summary>The equation that defines it; empty for a value.</summary>
     public string Attribution { get; set; }
+
+    /// <summary>Whether it is declared in line, as <c>(name = value)</c> in a parameter, rather than as its own variable.</summary>
+    public bool IsImplicit { get; set; }
 }
