@@ -18,7 +18,6 @@ using AvaloniaEdit.Indentation.CSharp;
 using AvaloniaEdit.Rendering;
 using BaseLibrary.Text;
 using Brivirel.CustomControls;
-using Brivirel.Models.Basic.Pelrenia;
 using Brivirel.ViewModels.Pelrenia;
 using Pelrenia.Basic;
 using AvaloniaEdit.Highlighting;
@@ -86,7 +85,7 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
     {
         // The base handler gets the first chance; any non-null result means the request is already
         // answered and the editor-specific codes are not checked.
-        object? result = await HandleBaseRequestFromViewModelAsync(type, parameters);
+        object? result = await base.InteractionInvoke(type, parameters);
         if (result != null)
         {
             return result;
