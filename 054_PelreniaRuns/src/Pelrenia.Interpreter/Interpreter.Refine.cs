@@ -277,13 +277,13 @@ public sealed partial class Interpreter
         }
     }
 
-    /// <summary>A value to the precision of its esd (two significant digits of the esd), the esd in braces.</summary>
+    /// <summary>A value to the precision of its esd (two significant digits of the esd), the esd in braces after ± (as the editor writes it and the run history reads it).</summary>
     private static string Format(double value, double esd)
     {
         if (!(esd > 0) || !double.IsFinite(esd)) return value.ToString("G8", CultureInfo.InvariantCulture);
         int decimals = System.Math.Clamp(1 - (int)System.Math.Floor(System.Math.Log10(esd)), 0, 12);
         string format = "F" + decimals.ToString(CultureInfo.InvariantCulture);
-        return value.ToString(format, CultureInfo.InvariantCulture) + "{" + esd.ToString(format, CultureInfo.InvariantCulture) + "}";
+        return value.ToString(format, CultureInfo.InvariantCulture) + "{±" + esd.ToString(format, CultureInfo.InvariantCulture) + "}";
     }
 
     /// <summary>The results of the current state: merits, and for each phase its scale, weight fraction, cell, atoms and reflections.</summary>

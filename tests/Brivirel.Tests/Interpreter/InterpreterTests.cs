@@ -78,8 +78,8 @@ public sealed class InterpreterTests : IDisposable
         Assert.Equal(TrueA, phase.Cell.A.Value, 4);
         Assert.Equal(TrueScale, phase.Scale.Value, 0);
         string text = interpreter.GetSinText();
-        Assert.Matches(@"^a = @5\.430\d+\{0\.0000\d+\}\n", text);
-        Assert.Matches(@"Scale @\d+(\.\d+)?\{\d+(\.\d+)?\}", text);
+        Assert.Matches(@"^a = @5\.430\d+\{±0\.0000\d+\}\n", text);
+        Assert.Matches(@"Scale @\d+(\.\d+)?\{±\d+(\.\d+)?\}", text);
     }
 
     [Fact]
