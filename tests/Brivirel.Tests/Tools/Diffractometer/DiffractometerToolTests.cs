@@ -21,6 +21,11 @@ public class DiffractometerToolTests
             Assert.Equal(60, tool.CurrentPoint!.Point.TwoThetaDeg, 9);
             Assert.Equal(30, tool.CurrentPoint.Point.OmegaDeg, 9);
             Assert.Contains(tool.EquatorialScene!.Primitives, p => p.Key == "Sample");
+
+            // The scan runs in the background and ends in the instrument's FPA inscription.
+            for (int i = 0; i < 200 && tool.InscriptionText.Length == 0; i++)
+                Thread.Sleep(50);
+            Assert.Contains("EquatorialDivergence 0.5", tool.InscriptionText);
         }
         finally
         {
