@@ -4,8 +4,8 @@ namespace ValriMex.GR2R.Network;
 
 /// <summary>
 /// A GR2R (generalized recorrupted-to-recorrupted) denoiser over a DnCNN 1D network: the pattern
-/// (counts) is recorrupted with Poisson-scaled Gaussian noise of strength Alpha, passed through the
-/// network, and the outputs of the Monte Carlo samples are averaged.
+/// (counts) is recorrupted with Poisson-scaled Gaussian noise of strength Alpha, divided by its mean count,
+/// passed through the network, and the outputs of the Monte Carlo samples are averaged and scaled back.
 /// </summary>
 public sealed class Gr2rNetworkDenoiser
 {
@@ -22,18 +22,21 @@ public sealed class Gr2rNetworkDenoiser
         var mean = new double[n];
         var input = new float[n];
         var rng = new Random(seed);
-        double alpha = Weights.Alpha;
+        double alpha = Weights.Alpha, scale = Scale(counts);
         int k = System.Math.Max(samples, 1);
         for (int s = 0; s < k; s++)
         {
             for (int i = 0; i < n; i++)
-                input[i] = (float)(k == 1 ? counts[i] : counts[i] + System.Math.Sqrt(alpha * System.Math.Max(counts[i], 1)) * Gaussian(rng));
+                input[i] = (float)((k == 1 ? counts[i] : counts[i] + System.Math.Sqrt(alpha * System.Math.Max(counts[i], 1)) * Gaussian(rng)) / scale);
             float[] output = network.Forward(input);
             for (int i = 0; i < n; i++)
-                mean[i] += output[i] / k;
+                mean[i] += output[i] * scale / k;
         }
         return mean;
     }
+
+    /// <summary>The intensity unit the network works in: the pattern's mean count (at least 1).</summary>
+    internal static double Scale(double[] counts) => counts.Length == 0 ? 1 : System.Math.Max(counts.Average(), 1);
 
     internal static double Gaussian(Random rng) =>
         System.Math.Sqrt(-2 * System.Math.Log(1 - rng.NextDouble())) * System.Math.Cos(2 * System.Math.PI * rng.NextDouble());

@@ -36,14 +36,16 @@ public static class PureGr2rTrainer
     {
         var rng = options.Seed is int seed ? new Random(seed) : new Random();
         int window = System.Math.Max(options.Window, 1), stride = System.Math.Max(options.Stride, 1);
-        var patches = new List<double[]>();
+        // Each patch keeps its pattern's scale (Gr2rNetworkDenoiser.Scale): the network sees counts divided by it.
+        var patches = new List<(double[] Y, double Scale)>();
         foreach (var pattern in patterns)
         {
             if (pattern is null || pattern.Count == 0) continue;
             double[] y = pattern.ToArray();
-            if (y.Length <= window) { patches.Add(y); continue; }
+            double scale = Gr2rNetworkDenoiser.Scale(y);
+            if (y.Length <= window) { patches.Add((y, scale)); continue; }
             for (int start = 0; start + window <= y.Length; start += stride)
-                patches.Add(y[start..(start + window)]);
+                patches.Add((y[start..(start + window)], scale));
         }
         patches = patches.OrderBy(_ => rng.Next()).ToList();
         int nVal = (int)(patches.Count * options.ValidationFraction);
@@ -73,15 +75,16 @@ public static class PureGr2rTrainer
         return validation.Count > 0 && options.Patience > 0 && bestLoss < double.PositiveInfinity ? best : weights;
     }
 
-    private static (float[] Input, float[] Target) Recorrupt(double[] y, double alpha, Random rng)
+    private static (float[] Input, float[] Target) Recorrupt((double[] Y, double Scale) patch, double alpha, Random rng)
     {
+        var (y, scale) = patch;
         var input = new float[y.Length];
         var target = new float[y.Length];
         for (int i = 0; i < y.Length; i++)
         {
             double z = Gr2rNetworkDenoiser.Gaussian(rng), sigma = System.Math.Sqrt(System.Math.Max(y[i], 1));
-            input[i] = (float)(y[i] + System.Math.Sqrt(alpha) * sigma * z);
-            target[i] = (float)(y[i] - sigma / System.Math.Sqrt(alpha) * z);
+            input[i] = (float)((y[i] + System.Math.Sqrt(alpha) * sigma * z) / scale);
+            target[i] = (float)((y[i] - sigma / System.Math.Sqrt(alpha) * z) / scale);
         }
         return (input, target);
     }

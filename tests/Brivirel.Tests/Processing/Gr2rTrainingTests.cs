@@ -16,13 +16,13 @@ public class Gr2rTrainingTests
 
         var model = await new Gr2rTrainerService().TrainAsync([noisy], new Gr2rTrainParameters
         {
-            Epochs = 40, Depth = 3, Width = 8, Kernel = 7, Window = 128, Stride = 32, UseNll = false, LearningRate = 3e-3,
+            Epochs = 80, Depth = 3, Width = 8, Kernel = 7, Window = 128, Stride = 32, LearningRate = 3e-3,
         }, null, TestContext.Current.CancellationToken);
         var service = new Gr2rTrainedDenoiseService();
         service.UseTrainedModel(model);
         var denoised = await service.DenoiseAsync(noisy, true, 8, null, TestContext.Current.CancellationToken);
 
         double Rms(double[] y) => Math.Sqrt(y.Zip(clean, (a, b) => (a - b) * (a - b)).Average());
-        Assert.True(Rms(denoised) < 0.8 * Rms(noisy), $"{Rms(denoised)} vs {Rms(noisy)}");
+        Assert.True(Rms(denoised) < 0.6 * Rms(noisy), $"{Rms(denoised)} vs {Rms(noisy)}");
     }
 }
