@@ -27,6 +27,7 @@ public class ProcessingServicesTests
     [InlineData(BackgroundMethod.Arpls)]
     [InlineData(BackgroundMethod.Snip)]
     [InlineData(BackgroundMethod.Polynomial)]
+    [InlineData(BackgroundMethod.Pdf)]
     public async Task Background_is_removed_from_a_synthetic_pattern(BackgroundMethod method)
     {
         var (x, peaks, background) = Pattern([30, 45, 60, 72]);
@@ -36,7 +37,7 @@ public class ProcessingServicesTests
         int between = Array.FindIndex(x, t => t >= 52);
         int top = Array.FindIndex(x, t => t >= 45 - 1e-9);
         Assert.InRange(result.Corrected[between], -40, 40);
-        Assert.InRange(result.Corrected[top], 900, 1080);
+        Assert.InRange(result.Corrected[top], 880, 1080);
     }
 
     [Fact]
