@@ -8,7 +8,7 @@ namespace Pelrenia.SearchMatch;
 public interface ICodCifSource
 {
     /// <summary>
-    /// Resolves a COD entry; inspect <see cref="CodCifResult.Status"/>.
+    /// Resolves a COD entry; inspect <see cref="CodCifResult.Outcome"/>.
     /// </summary>
     Task<CodCifResult> TryGetAsync(int codId, CancellationToken cancellationToken = default);
 

@@ -19,7 +19,7 @@ namespace Pelrenia.SearchMatch.Contracts
         CodStructureOrigin Origin, string? FallbackReason = null)
     {
         /// <summary>
-        /// Only QuantisedDatabase counts as a fallback; PDFDatabase and NonFccStub origins report
+        /// Only QuantisedDatabase counts as a fallback; the other origins report
         /// false even when FallbackReason is set.
         /// </summary>
         public bool IsFallback => Origin == CodStructureOrigin.QuantisedDatabase;
