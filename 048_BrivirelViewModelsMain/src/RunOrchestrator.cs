@@ -16,6 +16,7 @@ using Brivirel.ViewModels.LiveCharts;
 using Brivirel.ViewModels.Results;
 using Brivirel.ViewModels.Pelrenia;
 using ReactiveUI;
+using ReactiveUI.Primitives.Concurrency;
 using Pelrenia;
 using Pelrenia.Results;
 using Pelrenia.Runs;
@@ -263,7 +264,7 @@ public sealed class RunOrchestrator : IDiffractogramToMain, IChartToMain,
                     host.ReportExceptionAsync(ex, "[GOS] From Pelrenia", null, false);
                     // The engine failed without producing exceptions or a
                     // diagnostic of its own.
-                    host.Notify(MessageType.Error,
+                    host.Notify(GOSMessageType.Error,
                         "The run stopped unexpectedly. An internal error occurred in the engine. It does not point to a line of your model. The model keeps the last accepted values. Copy the details and send them with Help > Send feedback.",
                         true);
                     host.Terminal.AddRunFailure(InternalFailure(mode, "The run stopped unexpectedly.",
@@ -325,16 +326,16 @@ public sealed class RunOrchestrator : IDiffractogramToMain, IChartToMain,
                             host.ReportExceptionAsync(current, "[GOS] From Pelrenia", null, false);
                         }
 
-                        // Outside the recoverable stages the engine fault ends
-                        // the run; in those stages what was produced is still drawn.
+                        // Outside the recoverable stages (after the calculation, in the results
+                        // pass) the engine fault ends the run; in those stages what was produced is still drawn.
                         var stage = job.LastExceptionStage;
                         // Outside these two stages the run ends here: no text is applied and no
                         // chart is redrawn, though history and RunFinished still run in the
                         // finally blocks.
-                        if (stage != WorkRunExceptionStage.InscriptionError
-                            && stage != WorkRunExceptionStage.ObservationFileError)
+                        if (stage != WorkRunExceptionStage.AfterCalculation
+                            && stage != WorkRunExceptionStage.Results)
                         {
-                            host.Notify(MessageType.Error,
+                            host.Notify(GOSMessageType.Error,
                                 "The run stopped unexpectedly. An internal error occurred in the engine. It does not point to a line of your model. The model keeps the last accepted values. Copy the details and send them with Help > Send feedback.",
                                 false);
                             foreach (var current in exceptions)
@@ -348,7 +349,7 @@ public sealed class RunOrchestrator : IDiffractogramToMain, IChartToMain,
                             }
                             return;
                         }
-                        host.Notify(MessageType.Error,
+                        host.Notify(GOSMessageType.Error,
                             "The results could not be generated. An internal error occurred while writing them. Run again; if it repeats, copy the details and send them with Help > Send feedback.",
                             false);
                         foreach (var current in exceptions)
@@ -688,7 +689,7 @@ public sealed class RunOrchestrator : IDiffractogramToMain, IChartToMain,
             return;
         }
 
-        host.Notify(MessageType.Warning,
+        host.Notify(GOSMessageType.Warning,
             "The run was not recorded in the run history of the work. The history files in the work folder could not be written. The model and the results are not affected; check that the work folder can be written.",
             false);
     }
@@ -701,7 +702,7 @@ public sealed class RunOrchestrator : IDiffractogramToMain, IChartToMain,
         char? mode, string what, string why, string next,
         string? modelState, Exception exception)
     {
-        var notice = new RunFailureNotice(MessageType.Error, what, why, next);
+        var notice = new RunFailureNotice(GOSMessageType.Error, what, why, next);
         var details = RunFailureDetails.Build(new RunFailureContext(
             host.FailureEnvironment, DateTimeOffset.Now, mode, null, notice, modelState,
             exception), scrubber);
@@ -737,7 +738,7 @@ public sealed class RunOrchestrator : IDiffractogramToMain, IChartToMain,
                 {
                     host.ReportExceptionAsync(current, "[GOS] From Pelrenia", null, false);
                 }
-                host.Notify(MessageType.Error,
+                host.Notify(GOSMessageType.Error,
                     "The results could not be generated. An internal error occurred while writing them. Run again; if it repeats, copy the details and send them with Help > Send feedback.",
                     false);
                 foreach (var current in ex.Exceptions)
@@ -779,8 +780,8 @@ public sealed class RunOrchestrator : IDiffractogramToMain, IChartToMain,
         return job != null
             && (job.GetErrors().Count == 0
                 || job.LastExceptionStage is
-                    WorkRunExceptionStage.InscriptionError
-                    or WorkRunExceptionStage.ObservationFileError);
+                    WorkRunExceptionStage.AfterCalculation
+                    or WorkRunExceptionStage.Results);
     }
 
     // The latest result, for the main's chart part.
