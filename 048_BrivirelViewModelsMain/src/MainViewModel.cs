@@ -836,7 +836,7 @@ namespace Brivirel.ViewModels.Main
         string? Tools.IActiveWorkInscriptionHost.PeekActiveInscription()
             => pelreniaSlot.Created?.PelreniaEditorVM.GetDocumentText();
 
-        IObservable<Unit> Tools.IActiveWorkInscriptionHost.InscriptionChanges =>
+        IObservable<System.Reactive.Unit> Tools.IActiveWorkInscriptionHost.InscriptionChanges =>
             EditorTextChanges.Of(pelreniaSlot.CreatedChanges, () => pelreniaSlot.Created is not null,
                 panel => panel.PelreniaEditorVM.DocumentTextChanges.Select(
                     _ => System.Reactive.Unit.Default));
@@ -1002,7 +1002,7 @@ namespace Brivirel.ViewModels.Main
         void IFollowAgentHost.AgentRunInWork(string workFolder, bool running)
             => HistorySignals.AgentRun(workFolder, running);
 
-        IObservable<Unit> Results.IRunHistoryHost.HistoryChanges => HistorySignals.Changes;
+        IObservable<System.Reactive.Unit> Results.IRunHistoryHost.HistoryChanges => HistorySignals.Changes;
 
         IObservable<string?> Results.IRunHistoryHost.RestoreBlockedReasonChanges
             => HistorySignals.RestoreBlockedReason(((IModelInsertionEditorHost)this).BlockedReasonChanges);
