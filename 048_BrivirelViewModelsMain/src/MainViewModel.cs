@@ -282,7 +282,7 @@ namespace Brivirel.ViewModels.Main
             pelreniaSlot = Slot("Model", () => new Pelrenia.PelreniaViewModel(run));
             diffractogramSlot = Slot("Fit", () => new Diffractogram.DiffractogramViewModel(run));
             resultsSlot = Slot("Results",
-                () => new Results.ResultsViewModel(run, runHistory: this));
+                () => new Results.ResultsViewModel(run, historyHost: this));
             filesSlot = Slot("Data",
                 () => new Files.FilesViewModel((LibraryVM
                     ?? throw new InvalidOperationException(
@@ -812,7 +812,7 @@ namespace Brivirel.ViewModels.Main
             => AddNotification(severity, message);
 
         void IManualAndTutorialHost.NotifyFromResult(GOSResult result)
-            => AddNotifierFromResult(result);
+            => AddNotifierFromResult(result, false);
 
         Task IManualAndTutorialHost.ReportExceptionAsync(Exception ex, string? messageExtra, string? userMessage,
             bool notifyUser) => SendException(ex, messageExtra, userMessage, notifyUser);
@@ -957,7 +957,7 @@ namespace Brivirel.ViewModels.Main
         private string? historyWorkFolder;
 
         private RunHistoryHostSignals HistorySignals =>
-            historySignals ??= new RunHistoryHostSignals(run.Events, run.ResultsRead, RxSchedulers.MainThreadScheduler);
+            historySignals ??= new RunHistoryHostSignals(run.Events, run.ResultsRead, RxSchedulers.MainThreadScheduler.AsScheduler());
 
         IObservable<bool> Brivirel.ViewModels.Base.IRunStopper.IsRunningChanges =>
             this.WhenAnyValue(x => x.IsRunning);
@@ -1026,7 +1026,7 @@ namespace Brivirel.ViewModels.Main
         IObservable<bool> IRunHistoryStripHost.IsModelPageChanges =>
             this.WhenAnyValue(x => x.Content).Select(content => content is Pelrenia.PelreniaViewModel);
 
-        IObservable<Unit> IRunHistoryStripHost.HistoryChanges => HistorySignals.Changes;
+        IObservable<Unit> IRunHistoryStripHost.HistoryChanges => HistorySignals.Changes.Select(_ => Unit.Default);
 
         // Shared with the Results button itself, rather than restating "a past run without a result
         // has nothing to show" in a second place that could forget it.
@@ -1278,8 +1278,8 @@ namespace Brivirel.ViewModels.Main
         // False until the panel is created, then the panel's own fact.
         private static IObservable<bool> PanelFact<T>(PanelSlot<T> slot,
             Func<T, IObservable<bool>> fact) where T : ViewModelPageBase
-            => slot.CreatedChanges.Select(fact)
-                .Switch().StartWith(false).DistinctUntilChanged();
+            => Observable.Switch(slot.CreatedChanges.Select(fact))
+                .StartWith(false).DistinctUntilChanged();
 
         #endregion
 
