@@ -889,7 +889,7 @@ namespace Brivirel.ViewModels.Library
                 cts.Token.ThrowIfCancellationRequested();
                 phases = [.. crystals.Select(c => new PhaseFragment(
                     CifMethods.GetCrystalName(c),
-                    CrystalPelreniaTextBuilder.Append(string.Empty, c, useIndentation: true, pelreniaTextServices)))];
+                    CrystalPelreniaTextBuilder.Append(string.Empty, c, isFirstOfSelection: true, pelreniaTextServices)))];
                 ImportStatus = string.Empty;
             }
             catch (OperationCanceledException)
@@ -1011,13 +1011,13 @@ namespace Brivirel.ViewModels.Library
             {
                 if (entries.Count == 1)
                     singleTarget = await base.SaveFileDialog(
-                        fileTypeSuggestions:
+                        extension:
                         [
                             new(new List<string> { "cif" }, "CIF file"),
                             new(new List<string> { "*" }, "All files"),
                         ],
-                        initialFileName: $"{entries[0].File}.cif",
-                        initialDirectory: base.AppState?.LastFolderOpened);
+                        initialFile: $"{entries[0].File}.cif",
+                        initialFolder: base.AppState?.LastFolderOpened);
                 else
                     folder = await base.SelectFolderDialog(base.AppState?.LastFolderOpened);
             }
@@ -1172,7 +1172,7 @@ namespace Brivirel.ViewModels.Library
         {
             try
             {
-                await base.SendException(ex, message: ex.Message);
+                await base.SendException(ex, userMessage: ex.Message);
             }
             catch
             {
