@@ -204,6 +204,11 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
         {
             ToXML!.IsPropertiesShow = x;
         });
+        // The loading flags exist before the panel stream starts: its first value arrives on subscription and reads them.
+        ChangeIsDataGridlLoading.ObserveOn(RxSchedulers.MainThreadScheduler)
+           .ToProperty(this, nameof(IsDataGridlLoading), out isDataGridlLoading);
+        ChangeIsRightPainelLoading.ObserveOn(RxSchedulers.MainThreadScheduler)
+          .ToProperty(this, nameof(IsRightPainelLoading), out isRightPainelLoading);
         // A selection change reaches the panel only while properties are shown; otherwise null is
         // sent so the panel closes. changeSelectedCrystals pushes a selection directly, as
         // AddManually does, without changing SelectedCrystals.
@@ -215,11 +220,6 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
         RUIDisposables.Add(SubscribeAsyncConcat(showSelected, ChangeRigthPanel));
         RUIDisposables.Add(this.WhenAnyValue(x => x.ToSelectCrystalIndex).ObserveOn(RxSchedulers.MainThreadScheduler).Subscribe(x =>
             InteractionInvoke?.Invoke('S', x)));
-
-        ChangeIsDataGridlLoading.ObserveOn(RxSchedulers.MainThreadScheduler)
-           .ToProperty(this, nameof(IsDataGridlLoading), out isDataGridlLoading);
-        ChangeIsRightPainelLoading.ObserveOn(RxSchedulers.MainThreadScheduler)
-          .ToProperty(this, nameof(IsRightPainelLoading), out isRightPainelLoading);
 
         // re-query live when the sort changes
         this.WhenAnyValue(x => x.SelectedSortColumn, x => x.SortDescending).Skip(1)

@@ -60,6 +60,14 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         };
     }
 
+    /// <summary>What the view model reports as an error; the jobs expect none.</summary>
+    sealed class Errors : List<Exception>, IExceptionServices
+    {
+        public Task SendException(Exception exception, bool keepWhenOffline, string? messageExtra, string? osVersion) { Add(exception); return Task.CompletedTask; }
+        public bool IsConnectedToInternet() => false;
+        public bool TelemetryEnabled { get; set; }
+    }
+
     static async Task Until(Func<bool> done)
     {
         for (int i = 0; i < 200 && !done(); i++) await Task.Delay(25);
@@ -73,6 +81,8 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         Locator.ConstantContainer.RegisterConstant<ICrystalServices>(crystals);
         Locator.ConstantContainer.RegisterConstant<ICrystalsDBAccess>(new CrystalsDBAccess());
         Locator.ConstantContainer.RegisterConstant<ITrackedCrystalFactory>(new CrystalToShowFactory(crystals, Locator.ConstantContainer.Resolve<IUIThreadServices>()));
+        Errors errors = [];
+        Locator.ConstantContainer.RegisterConstant<IExceptionServices>(errors);
         PoolBrivirel pool = new(new FileServices());
         pool.SetFolderUser(root);
         string cif = Path.Combine(root, "corundum.cif");
@@ -94,6 +104,7 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         await vm.DeleteCommand.Execute();
         await Until(() => vm.Crystals?.Count == 0);
         Assert.True(vm.IsEmpty);
+        Assert.Empty(errors);
     }
 
     // Job 9, atoms: turning a site anisotropic gives the U terms of its Uiso on the cell (hexagonal: U12 = U11/2,
