@@ -80,6 +80,7 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         ICrystalServices crystals = new CrystalServices();
         Locator.ConstantContainer.RegisterConstant<ICrystalServices>(crystals);
         Locator.ConstantContainer.RegisterConstant<ICrystalsDBAccess>(new CrystalsDBAccess());
+        Locator.ConstantContainer.RegisterConstant<ICrystalSymmetrySource>(new CrystalSymmetrySource());
         Locator.ConstantContainer.RegisterConstant<ITrackedCrystalFactory>(new CrystalToShowFactory(crystals, Locator.ConstantContainer.Resolve<IUIThreadServices>()));
         Errors errors = [];
         Locator.ConstantContainer.RegisterConstant<IExceptionServices>(errors);
