@@ -6,10 +6,13 @@ using Brivirel.Business.COD;
 using Brivirel.Models.COD;
 using Brivirel.Tests.ViewModels;
 using Brivirel.ViewModels.Library;
+using EvroMex;
+using Pelrenia.SearchMatch;
+using Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.Tests.Library;
 
-/// <summary>Jobs 11 and 12: Library > COD through LibraryCodViewModel; the download server hands out a cod.db the test makes.</summary>
+/// <summary>Jobs 11 to 13: Library > COD through LibraryCodViewModel; the download server hands out a cod.db the test makes.</summary>
 public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Main.MainFixture>
 {
     readonly string folder = Directory.CreateTempSubdirectory("brivirel-codpage-").FullName;
@@ -69,5 +72,61 @@ public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Mai
         vm.Searcher.FilterMineral = "quartz";
         await vm.SearchCommand.Execute();
         Assert.Equal(1, vm.ResultCount);
+    }
+
+    /// <summary>The COD CIF server: every entry is corundum.</summary>
+    sealed class CifServer : ICodCifSource
+    {
+        public Task<CodCifResult> TryGetAsync(int codId, CancellationToken cancellationToken = default) => Task.FromResult(new CodCifResult("""
+            data_corundum
+            _chemical_name_mineral Corundum
+            _chemical_formula_sum 'Al2 O3'
+            _cell_length_a 4.7589
+            _cell_length_b 4.7589
+            _cell_length_c 12.991
+            _cell_angle_alpha 90
+            _cell_angle_beta 90
+            _cell_angle_gamma 120
+            _symmetry_space_group_name_H-M 'R -3 c'
+            loop_
+            _atom_site_label
+            _atom_site_type_symbol
+            _atom_site_fract_x
+            _atom_site_fract_y
+            _atom_site_fract_z
+            Al1 Al 0 0 0.35216
+            O1 O 0.30624 0 0.25
+            """, CodCifOutcome.Fetched));
+    }
+
+    sealed class Online : IConnectivityService { public bool IsConnected => true; public event EventHandler ConnectivityChanged { add { } remove { } } }
+
+    sealed class Clipboard : ICopyTextClipboard
+    {
+        public string Text = "";
+        public void SetTopLevel(object topLevel) { }
+        public Task CopyToClipBoard(string message) { Text = message; return Task.CompletedTask; }
+        public Task<string> CopyFromClipBoard() => Task.FromResult(Text);
+        public Task<bool> IsTextInClipBoard() => Task.FromResult(Text.Length > 0);
+    }
+
+    // Job 13: a selected entry's CIF comes from the COD server and is copied as a Pelrenia phase.
+    [Fact]
+    public async Task A_selected_entry_is_copied_as_pelrenia_text()
+    {
+        string db = Path.Combine(folder, "cod.db");
+        File.WriteAllBytes(db + ".gz", GzippedDatabase());
+        using (var gz = new GZipStream(File.OpenRead(db + ".gz"), CompressionMode.Decompress)) using (var file = File.Create(db)) gz.CopyTo(file);
+        CodDbAccess access = new();
+        Clipboard clipboard = new();
+        LibraryCodViewModel vm = new(access, Locator.ConstantContainer.Resolve<IUIThreadServices>(), new CodVersionChecker(), new Online(),
+            codDatabase: new CodDatabaseService(access, new CodVersionChecker(), new Server([])), textClipboard: clipboard, cifSource: new CifServer());
+        vm.SetDbFilePath(db);
+        vm.SetSelectedEntries([await access.GetByIdAsync(9008536)]);
+
+        await vm.CopyPelreniaTextCommand.Execute();
+
+        Assert.Contains("Phase \"Corundum\"", clipboard.Text);
+        Assert.Contains("Al1", clipboard.Text);
     }
 }
