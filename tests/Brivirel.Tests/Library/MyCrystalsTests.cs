@@ -7,6 +7,7 @@ using Brivirel.Business.Library;
 using Brivirel.Models.Basic;
 using Brivirel.Models.Crystals;
 using Brivirel.Tests.ViewModels;
+using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Crystals;
 using CrystalToShow = Brivirel.ViewModels.Crystals.CrystalToShow;
 using Brivirel.ViewModels.Library;
@@ -17,7 +18,7 @@ using Pelrenia.Objects.Atoms;
 
 namespace Brivirel.Tests.Library;
 
-/// <summary>Jobs 8 and 9: Library > My Crystals through LibraryMyCrystalsViewModel with the business objects LibraryBootstrappers registers.</summary>
+/// <summary>Jobs 8 to 10: Library > My Crystals through LibraryMyCrystalsViewModel with the business objects LibraryBootstrappers registers.</summary>
 public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.Main.MainFixture>
 {
     readonly string root = Directory.CreateTempSubdirectory("brivirel-mycrystalsvm-").FullName;
@@ -68,6 +69,16 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         public bool TelemetryEnabled { get; set; }
     }
 
+    /// <summary>The model page taking the phases (ModelInsertionCoordinator in the program).</summary>
+    sealed class Model : IModelInsertionHost
+    {
+        public readonly List<ModelInsertionRequest> Requests = [];
+        public IObservable<bool> CanInsertChanges => Observable.Return(true);
+        public IObservable<string> BlockedReasonChanges => Observable.Return<string>(null!);
+        public Task<bool> InsertAsync(ModelInsertionRequest request, ModelInsertionPreviewOptions? options = null) { Requests.Add(request); return Task.FromResult(true); }
+        public Task<bool> ApplyFullTextAsync(string newText, string summary, string? noChangeSummary = null) => Task.FromResult(false);
+    }
+
     static async Task Until(Func<bool> done)
     {
         for (int i = 0; i < 200 && !done(); i++) await Task.Delay(25);
@@ -75,7 +86,7 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
     }
 
     [Fact]
-    public async Task A_cif_is_imported_listed_and_deleted()
+    public async Task A_cif_is_imported_listed_put_in_the_model_and_deleted()
     {
         ICrystalServices crystals = new CrystalServices();
         Locator.ConstantContainer.RegisterConstant<ICrystalServices>(crystals);
@@ -84,13 +95,14 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         Locator.ConstantContainer.RegisterConstant<ITrackedCrystalFactory>(new CrystalToShowFactory(crystals, Locator.ConstantContainer.Resolve<IUIThreadServices>()));
         Errors errors = [];
         Locator.ConstantContainer.RegisterConstant<IExceptionServices>(errors);
+        Model model = new();
         PoolBrivirel pool = new(new FileServices());
         pool.SetFolderUser(root);
         string cif = Path.Combine(root, "corundum.cif");
         File.WriteAllText(cif, Corundum);
 
         LibraryMyCrystalsViewModel vm = new(new LibraryMyCrystalsBusiness(), new MyCrystalDBBusiness(), crystals, new PelreniaTextServices(),
-            dialog: DispatchProxy.Create<IDialogService, User>());
+            modelInsertion: model, dialog: DispatchProxy.Create<IDialogService, User>());
         await vm.SetPool(pool);
         await Until(() => vm.Crystals is not null);
         Assert.Empty(vm.Crystals!);
@@ -102,6 +114,11 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         Assert.Equal(("Corundum", "Al2 O3"), (row.MineralName, row.ChemicalFormula));
 
         vm.SelectedCrystals = [row];
+        await vm.AddPhaseToModelCommand.Execute();
+        PhaseFragment phase = Assert.Single(Assert.Single(model.Requests).Phases);
+        Assert.Contains("Phase \"Corundum\"", phase.Text);
+        Assert.Contains("Al1", phase.Text);
+
         await vm.DeleteCommand.Execute();
         await Until(() => vm.Crystals?.Count == 0);
         Assert.True(vm.IsEmpty);
