@@ -243,6 +243,8 @@ namespace Brivirel.Business.COD
         /// </summary>
         public async Task<CodEntry> GetByIdAsync(int codId, CancellationToken ct = default)
         {
+            // Null without a database, as the interface promises; opening a context would create an empty file.
+            if (!IsDatabaseAvailable()) return null;
             await using var db = OpenContext();
             // SingleOrDefault throws if more than one row shares this File value, so File is
             // relied on to be unique. A missing id yields null.

@@ -22,6 +22,10 @@ public sealed class CodSearchTests : IDisposable
     public async Task Search_filters_by_formula_elements_and_retraction_and_search_match_ranks_by_keys()
     {
         string path = Path.Combine(folder, "cod.db");
+        CodDbAccess cod = new();
+        cod.SetDbFilePath(path);
+        Assert.Null(await cod.GetByIdAsync(1)); // no database yet: none is made by asking
+        Assert.False(File.Exists(path));
         using (CodDbContext db = new(path))
         {
             // Fe is Z 26 (bit 25), O is Z 8 (bit 7), Si is Z 14 (bit 13).
@@ -34,8 +38,6 @@ public sealed class CodSearchTests : IDisposable
             db.SaveChanges();
         }
 
-        CodDbAccess cod = new();
-        cod.SetDbFilePath(path);
         Assert.Equal([1], (await cod.SearchAsync(new CodQuery { Formula = "O3Fe2" })).Select(e => e.File));
         Assert.Equal([1, 3], (await cod.SearchAsync(new CodQuery { Formula = "Fe2O3", ExcludeRetracted = false })).Select(e => e.File));
         Assert.Equal([2], (await cod.SearchAsync(new CodQuery { ElementsMustInclude = ["O"], ElementsMustExclude = ["Fe"] })).Select(e => e.File));
