@@ -92,6 +92,7 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         Locator.ConstantContainer.RegisterConstant<ICrystalServices>(crystals);
         Locator.ConstantContainer.RegisterConstant<ICrystalsDBAccess>(new CrystalsDBAccess());
         Locator.ConstantContainer.RegisterConstant<ICrystalSymmetrySource>(new CrystalSymmetrySource());
+        Locator.ConstantContainer.RegisterConstant<IWyckoffServices>(new WyckoffServices());
         Locator.ConstantContainer.RegisterConstant<ITrackedCrystalFactory>(new CrystalToShowFactory(crystals, Locator.ConstantContainer.Resolve<IUIThreadServices>()));
         Errors errors = [];
         Locator.ConstantContainer.RegisterConstant<IExceptionServices>(errors);
