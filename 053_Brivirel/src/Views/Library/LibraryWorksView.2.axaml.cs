@@ -4,8 +4,6 @@ using Avalonia.Interactivity;
 using Brivirel.Business.Library;
 using Brivirel.Business.Main;
 using Brivirel.CustomControls;
-using Brivirel.Language.Panels.Library;
-using Brivirel.DependencyInsection;
 using Brivirel.ViewModels.Library;
 using Brivirel.Models.HubWorks;
 using System.Collections.Generic;

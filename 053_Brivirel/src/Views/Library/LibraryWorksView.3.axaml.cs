@@ -18,8 +18,6 @@ using ReactiveUI;
 using ReactiveUI.Avalonia;
 
 using Brivirel.ViewModels.Library;
-using Brivirel.Views.Base;
-using Brivirel.ViewResources;
 using Brivirel.CustomControls;
 
 using FACommandBarSeparator = FluentAvalonia.UI.Controls.FACommandBarSeparator;
