@@ -25,6 +25,7 @@ using ReactiveUI.SourceGenerators;
 using Viewer3D;
 using Pelrenia.Results;
 using SkiaSharp;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results
 {
@@ -34,6 +35,25 @@ namespace Brivirel.ViewModels.Results
 
         private SolteLin.IGOSChartsBusiness _chartBusiness;
         public DrawnLabelVisual Description { get; set; }
+
+        public Results3DImageViewModel(IColorServices? colorServices = null, SolteLin.IGOSChartsBusiness? chartBusiness = null)
+        {
+            this.colorServices = colorServices
+                                 ?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<IColorServices>()
+                                 ?? new ColorServices();
+            _chartBusiness = chartBusiness ?? BaseLibrary.DependencyInjection.Locator.ConstantContainer.Resolve<SolteLin.IGOSChartsBusiness>();
+            Description = new DrawnLabelVisual();
+            Series = [];
+            Axes = [[new Axis()], [new Axis()]];
+            DrawMarginFrame = new DrawMarginFrame();
+
+            // The image's own buttons ask the stage it stands on to focus, detach or take it back.
+            var onStage = this.WhenAnyValue(x => x.StageContext).Select(c => c is not null);
+            FocusCommand = TrackCommand(ReactiveCommand.Create(() => StageContext.Stage.Focus(this, StageContext), onStage));
+            DetachCommand = TrackCommand(ReactiveCommand.Create(() => StageContext.Stage.Detach(this), onStage));
+            BringBackCommand = TrackCommand(ReactiveCommand.Create(() => StageContext.Stage.BringBack(this), this.WhenAnyValue(x => x.IsInWindow)));
+            Create3DCommands();
+        }
 
         [Reactive] public partial string? DescriptionText { get; private set; }
         public ObservableCollection<ISeries> Series { get; set; }
@@ -217,7 +237,7 @@ namespace Brivirel.ViewModels.Results
 
             this.WhenAnyValue(x => x.H, x => x.K, x => x.L)
             .Skip(1)
-            .Throttle(TimeSpan.FromMilliseconds(250), RxSchedulers.TaskpoolScheduler)
+            .Throttle(TimeSpan.FromMilliseconds(250), System.Reactive.Concurrency.TaskPoolScheduler.Default)
             .DistinctUntilChanged()
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Subscribe(_ =>
@@ -354,7 +374,7 @@ namespace Brivirel.ViewModels.Results
             this.WhenAnyValue(x => x.ArgumentValue)
                 .Skip(1)
                 .Where(x => !_argumentFromResults && HasArgument)
-                .Throttle(TimeSpan.FromMilliseconds(3000), RxSchedulers.TaskpoolScheduler)
+                .Throttle(TimeSpan.FromMilliseconds(3000), System.Reactive.Concurrency.TaskPoolScheduler.Default)
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
                 .Subscribe(x =>
                 {
@@ -371,7 +391,7 @@ namespace Brivirel.ViewModels.Results
             this.WhenAnyValue(x => x.AngularResolution)
                 .Skip(1)
                 .Where(_ => !_angularResolutionFromList)
-                .Throttle(TimeSpan.FromMilliseconds(3000), RxSchedulers.TaskpoolScheduler)
+                .Throttle(TimeSpan.FromMilliseconds(3000), System.Reactive.Concurrency.TaskPoolScheduler.Default)
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
                 .Subscribe(x =>
                 {
@@ -389,11 +409,11 @@ namespace Brivirel.ViewModels.Results
             this.WhenAnyValue(x => x.IntensityResolution)
                 .Skip(1)
                 .Where(_ => !_isUpdatingIntensityResolution && !_intensityResolutionFromList)
-                .Throttle(TimeSpan.FromMilliseconds(3000), RxSchedulers.TaskpoolScheduler)
+                .Throttle(TimeSpan.FromMilliseconds(3000), System.Reactive.Concurrency.TaskPoolScheduler.Default)
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
                 .Subscribe(x =>
                 {
-                    var clamped = Math.Clamp(x, IntensityResolutionMin, IntensityResolutionMax);
+                    var clamped = System.Math.Clamp(x, IntensityResolutionMin, IntensityResolutionMax);
                     if (x != clamped)
                     {
                         _isUpdatingIntensityResolution = true;
@@ -1082,16 +1102,16 @@ namespace Brivirel.ViewModels.Results
                     : $"'{pathPoints}'";
 
                 if (!string.IsNullOrWhiteSpace(folders))
-                    AddNotification(NotificationType.Information, $"The chart data was saved in {folders} file{(folders.Contains(" and ") ? "s" : string.Empty)}.", true);
+                    AddNotification(GOSMessageType.Information, $"The chart data was saved in {folders} file{(folders.Contains(" and ") ? "s" : string.Empty)}.", true);
                 else
-                    AddNotification(NotificationType.Information, $"The chart data was not saved.", false);
+                    AddNotification(GOSMessageType.Information, $"The chart data was not saved.", false);
             }
             else
             {
                 _chartBusiness.SaveToImageCartesianChart(ExportedSeries(), null, AppState.IsDarkTheme, Description.Label.Text,
                     this.Axes[0][0].Name, this.Axes[1][0].Name, path, format != null && format == "png" ? FormatImage.PNG : FormatImage.SVG, LegendPosition.Hidden, 1600, 1600,
                     this.Axes[0][0].MinLimit, this.Axes[0][0].MaxLimit, this.Axes[1][0].MinLimit, this.Axes[1][0].MaxLimit);
-                AddNotification(NotificationType.Information, $"The chart image was saved in '{path}'.", true);
+                AddNotification(GOSMessageType.Information, $"The chart image was saved in '{path}'.", true);
             }
         }
 
@@ -1448,7 +1468,7 @@ namespace Brivirel.ViewModels.Results
             catch (Exception)
             {
                 if (Is3DCurrent(requestId, results))
-                    AddNotification(NotificationType.Information, $"The 3D view of '{Label}' could not be built.", false);
+                    AddNotification(GOSMessageType.Information, $"The 3D view of '{Label}' could not be built.", false);
             }
             finally
             {
@@ -1593,7 +1613,7 @@ namespace Brivirel.ViewModels.Results
             var path = ExportFilePath("png");
             if (path == null)
             {
-                AddNotification(NotificationType.Information, "The 3D image was not saved: there is no active work.", false);
+                AddNotification(GOSMessageType.Information, "The 3D image was not saved: there is no active work.", false);
                 return;
             }
 
@@ -1601,11 +1621,11 @@ namespace Brivirel.ViewModels.Results
             var bytes = RenderPng?.Invoke(1600);
             if (bytes is not { Length: > 0 })
             {
-                AddNotification(NotificationType.Information, "The 3D image was not saved.", false);
+                AddNotification(GOSMessageType.Information, "The 3D image was not saved.", false);
                 return;
             }
             await WriteImageFile!(path, bytes);
-            AddNotification(NotificationType.Information, $"The 3D image was saved in '{path}'.", true);
+            AddNotification(GOSMessageType.Information, $"The 3D image was saved in '{path}'.", true);
         }
 
         private async Task Copy3DImageAsync()
@@ -1614,7 +1634,7 @@ namespace Brivirel.ViewModels.Results
             var bytes = RenderPng?.Invoke(1600);
             if (bytes is not { Length: > 0 } || CopyPngToClipboard is not { } copy)
             {
-                AddNotification(NotificationType.Information, "The 3D image was not copied.", false);
+                AddNotification(GOSMessageType.Information, "The 3D image was not copied.", false);
                 return;
             }
             await copy(bytes);

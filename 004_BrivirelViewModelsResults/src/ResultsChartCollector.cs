@@ -95,13 +95,13 @@ public sealed class ResultsChartCollector : IResultsChartCollector
             List<ReportChartSeries> series =
             [
                 new(
-                    "Observed", 0, 1, ReportSeriesStyle.Points, null, ReportSeriesSource.Synthesized,
+                    "Observed", 0, 1, ReportSeriesStyle.Markers, null, ReportSeriesSource.Pattern,
                     Argb(Brivirel.Models.Basic.BrivirelStatic.DiffractogramExperimentalColorLight)),
                 new(
-                    "Calculated", 0, 2, ReportSeriesStyle.Line, null, ReportSeriesSource.Synthesized,
+                    "Calculated", 0, 2, ReportSeriesStyle.Line, null, ReportSeriesSource.Pattern,
                     Argb(palette[1])),
                 new(
-                    "Difference", 0, 3, ReportSeriesStyle.Line, null, ReportSeriesSource.Synthesized,
+                    "Difference", 0, 3, ReportSeriesStyle.Line, null, ReportSeriesSource.Pattern,
                     Argb(palette[0], 190))
             ];
 
@@ -136,13 +136,13 @@ public sealed class ResultsChartCollector : IResultsChartCollector
                 // height is 8% of the pattern's Y span; for example, a span of 5000 gives marks
                 // 400 high.
                 series.Add(new ReportChartSeries(
-                    phase.Label, 2 * p, 2 * p + 1, ReportSeriesStyle.Markers, tickX.Count, ReportSeriesSource.Table,
-                    Argb(ResultsPhaseColors.RgbFor(p)), null, 0.08 * span));
+                    phase.Label, 2 * p, 2 * p + 1, ReportSeriesStyle.Ticks, tickX.Count, ReportSeriesSource.ChartData,
+                    Argb(ResultsPhaseColors.RgbFor(p, false)), null, 0.08 * span));
             }
 
             ReportTable table = Table($"{label}: reflection marks", columns, columnValues);
             yield return new ReportChart(
-                $"fit:{pattern}", ReportChartKind.Line, ReportChartPlacement.PatternBound, pattern, null,
+                $"fit:{pattern}", ReportChartKind.Scatter, ReportChartPlacement.Fit, pattern, null,
                 label,
                 $"Observed, calculated and difference patterns of {label}, with the reflection positions of "
                 + "each phase.",
@@ -192,9 +192,9 @@ public sealed class ResultsChartCollector : IResultsChartCollector
             ],
             rows);
         return new ReportChart(
-            key, ReportChartKind.Pie, ReportChartPlacement.PatternLess, experimental, null, title, caption,
+            key, ReportChartKind.Pie, ReportChartPlacement.Experimental, experimental, null, title, caption,
             table,
-            [new ReportChartSeries(title, 0, 1, ReportSeriesStyle.Line, null, ReportSeriesSource.Table)]);
+            [new ReportChartSeries(title, 0, 1, ReportSeriesStyle.Line, null, ReportSeriesSource.ChartData)]);
     }
 
     private static async Task<List<ReportChart>> PhaseChartsAsync(
@@ -247,7 +247,7 @@ public sealed class ResultsChartCollector : IResultsChartCollector
             string name = curve.Name.Length > 0 ? curve.Name : snapshot.YAxisTitle;
             series.Add(new ReportChartSeries(
                 name, columns.Count, columns.Count + 1, ReportSeriesStyle.Line, curve.X.Count,
-                ReportSeriesSource.Table, curve.Argb));
+                ReportSeriesSource.ChartData, curve.Argb));
             columns.Add(new ReportColumn($"{name}: {snapshot.XAxisTitle}", null, ReportColumnKind.Number));
             columns.Add(new ReportColumn($"{name}: {snapshot.YAxisTitle}", null, ReportColumnKind.Number));
             values.Add(curve.X);
@@ -258,8 +258,8 @@ public sealed class ResultsChartCollector : IResultsChartCollector
         {
             // A mark is a two-point vertical line at mark.X that runs from 0 up to mark.Top.
             series.Add(new ReportChartSeries(
-                mark.Label, columns.Count, columns.Count + 1, ReportSeriesStyle.VerticalLine, 2,
-                ReportSeriesSource.Table, null, mark.Label));
+                mark.Label, columns.Count, columns.Count + 1, ReportSeriesStyle.VerticalMark, 2,
+                ReportSeriesSource.ChartData, null, mark.Label));
             columns.Add(new ReportColumn($"{mark.Label}: {snapshot.XAxisTitle}", null, ReportColumnKind.Number));
             columns.Add(new ReportColumn($"{mark.Label}: {snapshot.YAxisTitle}", null, ReportColumnKind.Number));
             values.Add(new[] { mark.X, mark.X });
@@ -270,7 +270,7 @@ public sealed class ResultsChartCollector : IResultsChartCollector
             ? $"{snapshot.Title} of {phase} ({snapshot.Details})."
             : $"{snapshot.Title} of {phase}.";
         return new ReportChart(
-            key, ReportChartKind.Line, ReportChartPlacement.PhaseBound, experimental, phase, snapshot.Title,
+            key, ReportChartKind.Scatter, ReportChartPlacement.Phase, experimental, phase, snapshot.Title,
             caption,
             Table(snapshot.Title, columns, values), series,
             new ReportChartAxis(snapshot.XAxisTitle, snapshot.XMin, snapshot.XMax),

@@ -12,6 +12,7 @@ using Brivirel.ViewModels.Base;
 using ReactiveUI;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results;
 

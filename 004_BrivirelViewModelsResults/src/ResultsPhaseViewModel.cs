@@ -14,6 +14,7 @@ using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results.Reflection;
 using Brivirel.ViewModels.Results.Structure;
 using ReactiveUI;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results;
 
@@ -125,18 +126,17 @@ public partial class ResultsPhaseViewModel : ResultsViewModelBase<global::Pelren
 			.ObserveOn(RxSchedulers.MainThreadScheduler)
 			.ToProperty(this, x => x.Has3DImage, out has3DImage);
 
-		this.WhenAnyValue(x => x.Results3DImageVMSelected)
-			.Select(img => img is not null ? img.WhenAnyValue(i => i.Host).Select(h => (img, h)) : Observable.Return((img: (Results3DImageViewModel?)null, h: ImageHost.Page)))
-			.Switch()
+		Observable.Switch(this.WhenAnyValue(x => x.Results3DImageVMSelected)
+			.Select(img => img is not null ? img.WhenAnyValue(i => i.Host).Select(h => (img, h)) : Observable.Return((img: (Results3DImageViewModel?)null, h: ImageHost.Page))))
 			.Subscribe(s =>
 			{
 				SelectedImageLocationText = s.h switch
 				{
-					ImageHost.Focus or ImageHost.Both => "This image is shown in focus mode.",
+					ImageHost.FocusA or ImageHost.FocusB => "This image is shown in focus mode.",
 					ImageHost.Window => "This image is open in a separate window.",
 					_ => string.Empty,
 				};
-				// Focus, Both and Window all count as elsewhere; only Page puts the image on the
+				// FocusA, FocusB and Window all count as elsewhere; only Page puts the image on the
 				// page.
 				IsSelectedImageElsewhere = s.img is not null && s.h != ImageHost.Page;
 				ImageOnPage = s.h == ImageHost.Page ? s.img : null;
@@ -448,7 +448,7 @@ public partial class ResultsPhaseViewModel : ResultsViewModelBase<global::Pelren
 			// enabled.
 			if (!StructureWindow.IsDetached) StructureFocused = true;
 		}, this.WhenAnyValue(x => x.StructureFocused, x => x.StructureWindow.IsDetached, (focused, detached) => !focused && !detached)));
-		ExitStructureFocusCommand = TrackCommand(ReactiveCommand.Create(() => StructureFocused = false, this.WhenAnyValue(x => x.StructureFocused)));
+		ExitStructureFocusCommand = TrackCommand(ReactiveCommand.Create(() => { StructureFocused = false; }, this.WhenAnyValue(x => x.StructureFocused)));
 
 		// Detaching while focused ends the focus, so the structure is never focused and detached
 		// at once.

@@ -35,6 +35,7 @@ using Pelrenia.Reporting;
 using Pelrenia.Results;
 using Pelrenia.Results.Text;
 using Pelrenia.Workspace;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results;
 
@@ -256,8 +257,8 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
                 ? null
                     : new ResultsHistoryViewModel(
                             historyHost,
-                            restore: run => CompareRunWithCurrent(run),
-                            currentRun: () => OverviewVM?.CompareVM.Current);
+                            compareWithCurrentAction: run => CompareRunWithCurrent(run),
+                            currentResultSnapshot: () => OverviewVM?.CompareVM.Current);
         if (historyHost is not null)
         {
             // The subscription is kept in a field and disposed in IsClosing; the reason is stored
@@ -465,21 +466,19 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
                 _ => ThemeChanged());
 
         // Fold the fit chart while the phase page shows the tab that takes the full space.
-        this.WhenAnyValue(x => x.ResultsVMToShow)
+        Observable.Switch(this.WhenAnyValue(x => x.ResultsVMToShow)
             .Select(vm => vm is ResultsPhaseViewModel phase
                 ? phase.WhenAnyValue(p => p.SelectedIndexTab).Select(i => i == 5)
-                : Observable.Return(false))
-            .Switch()
+                : Observable.Return(false)))
             .DistinctUntilChanged()
             .Subscribe(FitChart.CollapseForImage);
 
         // Highlight the pattern when a reflection row of the phase in view is selected there.
-        this.WhenAnyValue(x => x.ResultsVMToShow)
+        Observable.Switch(this.WhenAnyValue(x => x.ResultsVMToShow)
             .Select(vm => vm is ResultsPhaseViewModel phase
                 ? phase.ResultsReflectionVM.WhenAnyValue(r => r.SelectedTwoTheta)
                     .Select(t => (phase.GetResults(), t))
-                : Observable.Return(((global::Pelrenia.Results.ResultsPhase?)null, (double?)null)))
-            .Switch()
+                : Observable.Return(((global::Pelrenia.Results.ResultsPhase?)null, (double?)null))))
             .Subscribe(x => FitChart.Highlight(x.Item1, x.Item2));
 
         FitChart.ReflectionPicked.Subscribe(OpenPicked);
@@ -732,12 +731,12 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
         // and it is raised even when the republication was skipped.
         if (warning is not null)
         {
-            AddNotification(NotificationType.Warning,
+            AddNotification(GOSMessageType.Warning,
                 FormattableString.Invariant($"Measurement temperature of \"{label}\" saved: {kelvin!.Value:G} K. {warning}"));
         }
         else
         {
-            AddNotification(NotificationType.Success,
+            AddNotification(GOSMessageType.Success,
                 kelvin is { } saved
                     ? FormattableString.Invariant($"Measurement temperature of \"{label}\" saved: {saved:G} K.")
                     : "Measurement temperature of \"" + label + "\" cleared.",
@@ -816,6 +815,24 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
 
         var isDark = AppState?.IsDarkTheme ?? false;
         await uiThreadServices.RunOnUIThreadAsync(() => FitChart.SetData(fit, isDark));
+    }
+
+    /// <summary>
+    /// Closes and drops the cached sub-view-models, so the next tree is built on the new results; the detach the
+    /// image stage reports meanwhile is not the operator closing the window.
+    /// </summary>
+    private void InvalidateSubViewModels()
+    {
+        releasingSubViewModels = true;
+        try
+        {
+            foreach (ViewModelPageBase vm in subViewModels.Values) vm.IsClosing();
+            subViewModels.Clear();
+        }
+        finally
+        {
+            releasingSubViewModels = false;
+        }
     }
 
     private ViewModelPageBase? GetOrCreate(object? result)
@@ -1158,7 +1175,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
         var comparison = OverviewVM?.CompareVM;
         if (comparison is null)
         {
-            AddNotification(NotificationType.Warning,
+            AddNotification(GOSMessageType.Warning,
                 "There is no current result to compare with. Run the model, then compare again.");
             return;
         }
@@ -1316,7 +1333,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
         var folder = AppState?.FolderWorkActive;
         if (string.IsNullOrWhiteSpace(folder))
         {
-            AddNotification(NotificationType.Warning,
+            AddNotification(GOSMessageType.Warning,
                 "There is no open work, so there is no folder to open. Select a work in the Library first.");
             return;
         }
@@ -1326,7 +1343,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
             return;
         }
 
-        AddNotification(NotificationType.Warning,
+        AddNotification(GOSMessageType.Warning,
             "The work folder could not be opened. It may have been moved or deleted outside Brivirel. Select the work again in the Library and try again.");
     }
 
@@ -1350,7 +1367,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
         try
         {
             await fileServices.Text.WriteTXTAsync(pathAvailable, text);
-            AddNotification(NotificationType.Success, $"Results saved to file \"{Path.GetFileName(pathAvailable)}\"");
+            AddNotification(GOSMessageType.Success, $"Results saved to file \"{Path.GetFileName(pathAvailable)}\"");
         }
         catch (Exception e)
         {
@@ -1410,10 +1427,10 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
             Results: results,
             Chart: chart is { X: not null } ? chart : null,
             Analysis: analysis,
-            WorkTitle: title,
-            ExportedAt: DateTimeOffset.Now,
+            WorkName: title,
+            GeneratedAt: DateTimeOffset.Now,
             Versions: ReportVersions(),
-            Citation: citation);
+            SoftwareCitations: citation);
     }
 
     /// <summary>
@@ -1536,7 +1553,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
         catch (Exception)
         {
             // A figure is icing: a failure to gather ANY of them still exports the numbers.
-            AddNotification(NotificationType.Warning,
+            AddNotification(GOSMessageType.Warning,
                 "The charts of the results could not be gathered, so the file is exported without them. "
                 + "The numbers are all there; open each chart in the Results panel to save it as an image.");
             return input;
@@ -1582,7 +1599,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
                 return buffer.ToArray();
             });
             await File.WriteAllBytesAsync(path, bytes);
-            AddNotification(NotificationType.Success, $"Results exported to file \"{Path.GetFileName(path)}\"");
+            AddNotification(GOSMessageType.Success, $"Results exported to file \"{Path.GetFileName(path)}\"");
         }
         catch (IOException e)
         {
@@ -1662,7 +1679,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
                 try
                 {
                     fileServices.Text.WriteTXT(path, cifPhase);
-                    AddNotification(NotificationType.Success, $"Phase saved to file \"{Path.GetFileName(path)}\"");
+                    AddNotification(GOSMessageType.Success, $"Phase saved to file \"{Path.GetFileName(path)}\"");
                 }
                 catch (Exception e)
                 {
@@ -1675,7 +1692,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
 
         if (!hasCrystallographic)
         {
-            AddNotification(NotificationType.Warning, "No phase with complete crystallographic information found.");
+            AddNotification(GOSMessageType.Warning, "No phase with complete crystallographic information found.");
         }
     }
 }

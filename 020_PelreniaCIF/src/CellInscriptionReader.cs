@@ -74,7 +74,7 @@ namespace Pelrenia.CIF
             }
 
             // A fresh pool per call: a reader instance never carries a previous writing's variables.
-            Pools pool = new Pools { BondValenceTablePath = options.BondValenceTablePath };
+            Pools pool = new Pools();
             pool.SetLines(Methods.GetLineList(cellText));
             // Implicit variables are rewritten from the lines of the raw text, and everything
             // after works on the rewritten text.
@@ -144,7 +144,7 @@ namespace Pelrenia.CIF
             if (cell.Lattice == null || !(cell.GetVolume() > 0)) return Fail(of.Line, "The cell has no valid lattice.");
 
             ResultsCell results = new ResultsCell();
-            cell.GetResults(results, carrier, new CarrierPhase(), CoordinationPolyhedraAnalyzer.Default);
+            cell.GetResults(results, carrier, new CarrierPhase());
             diagnostics = Errors(pool);
             if (diagnostics != null && diagnostics.Count > 0) return new CellInscriptionResult { Diagnostics = diagnostics };
 
@@ -268,11 +268,11 @@ namespace Pelrenia.CIF
                 {
                     foreach (SiteElement element in atom.Elements)
                     {
-                        if (infos.TryGetValue(element.AtomicNumber, out AtomInfo elementInfo)) element.SetASF(elementInfo, false);
+                        if (infos.TryGetValue(element.AtomicNumber, out AtomInfo elementInfo)) element.SetASF(elementInfo);
                     }
                     continue;
                 }
-                if (infos.TryGetValue((int)atom.ScateringFactor.Item2, out AtomInfo info)) atom.SetASF(info, false);
+                if (infos.TryGetValue((int)atom.ScateringFactor.Item2, out AtomInfo info)) atom.SetASF(info);
             }
         }
 
@@ -314,7 +314,7 @@ namespace Pelrenia.CIF
 
         private static List<CellReflection> Reflections(Cell cell)
         {
-            OrderedRefMap<ReflectionHKL> reflections = cell.Reflections;
+            SortedDictionary<int, ReflectionHKL> reflections = cell.Reflections;
             if (reflections == null || reflections.Count == 0) return new List<CellReflection>();
             // User-created reflections are left out; the rest go from the largest d down, and ties
             // follow h, k, l.

@@ -43,7 +43,7 @@ namespace Pelrenia.CIF
 				? new Lazy<ICellModelSource>(() => new CellInscriptionReader(null, null, null))
 				: new Lazy<ICellModelSource>(reader);
 			this.explorer = explorer == null
-				? new Lazy<ISpaceGroupExplorer>(() => new SpaceGroupExplorer(null, null))
+				? new Lazy<ISpaceGroupExplorer>(() => new SpaceGroupExplorer(new CellInscriptionReader()))
 				: new Lazy<ISpaceGroupExplorer>(explorer);
 		}
 
@@ -398,8 +398,8 @@ namespace Pelrenia.CIF
 				// over all positions; this loop repeats that order so coordinates[n] lines up with
 				// library[n]. Changing either order pairs terms with the wrong positions.
 				for (int e = 0; e < (atom.IsSite ? atom.Elements.Count : 1); e++)
-					foreach (Pelrenia.Math.Matrix.iMatrix position in atom.AllPositions)
-						coordinates.Add(new[] { position[0, 0], position[1, 0], position[2, 0] });
+					foreach (double[] position in atom.Positions)
+						coordinates.Add(new[] { position[0], position[1], position[2] });
 			}
 
 			List<Term> terms = new List<Term>(library.Length);

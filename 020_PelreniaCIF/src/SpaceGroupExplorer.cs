@@ -340,6 +340,19 @@ public sealed class SpaceGroupExplorer : ISpaceGroupExplorer
         return re * re + im * im < 1e-8 * orbit.Count * orbit.Count;
     }
 
+    /// <summary>The orbit of a reflection: the distinct (hkl)·R over the rotation parts R of the group's operations.</summary>
+    public static List<(int H, int K, int L)> Orbit(SpaceGroupOperations group, int h, int k, int l)
+    {
+        var orbit = new List<(int H, int K, int L)>();
+        foreach (SymmetryOperation op in group.Operations)
+        {
+            (int, int, int) image = (h * op.R(0, 0) + k * op.R(1, 0) + l * op.R(2, 0),
+                h * op.R(0, 1) + k * op.R(1, 1) + l * op.R(2, 1), h * op.R(0, 2) + k * op.R(1, 2) + l * op.R(2, 2));
+            if (!orbit.Contains(image)) orbit.Add(image);
+        }
+        return orbit;
+    }
+
     private static List<double[]> Orbit(SpaceGroupOperations group, double[] point)
     {
         var orbit = new List<double[]>();

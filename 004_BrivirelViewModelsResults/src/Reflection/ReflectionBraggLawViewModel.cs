@@ -10,6 +10,7 @@ using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Math;
 using Viewer3D;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results.Reflection;
 

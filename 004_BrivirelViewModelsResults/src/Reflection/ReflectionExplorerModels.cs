@@ -1,4 +1,5 @@
 using Pelrenia.CIF;
+using ReactiveUI;
 using Pelrenia.Results;
 using Viewer3D;
 

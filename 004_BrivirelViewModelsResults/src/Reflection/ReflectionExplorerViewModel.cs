@@ -19,6 +19,7 @@ using ReactiveUI;
 using Pelrenia.CIF;
 using Viewer3D;
 using Viewer3D.Crystal;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results.Reflection;
 
@@ -153,7 +154,7 @@ public sealed partial class ReflectionExplorerViewModel : ViewModelBase
                 ViewsFocused = true;
             }
         }, ViewsWindow.WhenAnyValue(x => x.IsDetached).Select(detached => !detached));
-        ExitFocusCommand = ReactiveCommand.Create(() => ViewsFocused = false, this.WhenAnyValue(x => x.ViewsFocused));
+        ExitFocusCommand = ReactiveCommand.Create(() => { ViewsFocused = false; }, this.WhenAnyValue(x => x.ViewsFocused));
         // Detaching the Views window ends the focus state.
         ViewsWindow.WhenAnyValue(x => x.IsDetached)
             .Where(detached => detached && ViewsFocused)
@@ -783,7 +784,7 @@ public sealed partial class ReflectionExplorerViewModel : ViewModelBase
             var half = member.Color with { A = 70 };
             var hit = member.Color with { A = 160 };
             items.AddRange(PlaneFamilyShapes.Build(mNormal, d, member.Set.FirstPlane, member.Set.LastPlane,
-                box, half, isActive ? PlaneIndex : null, hit, id: -1_000_000 + m * 10000));
+                box, half, isActive ? PlaneIndex : null, hit, idBase: -1_000_000 + m * 10000));
             if (isActive)
             {
                 // The normal as an arrow from the shown plane, in the member's
@@ -826,7 +827,7 @@ public sealed partial class ReflectionExplorerViewModel : ViewModelBase
         PlanesStructure.ShowStructure(scene, lts.Describer, planesBase);
         if (structureStart is not null)
         {
-            PlanesStructure.TakeDisplayChoicesFrom(structureStart, forceIdentity: !PlanesStructure.AppearanceCameFromStore);
+            PlanesStructure.TakeDisplayChoicesFrom(structureStart, withBackground: !PlanesStructure.AppearanceCameFromStore);
             planesStarted = true;
             planesStart = null;
         }
@@ -862,7 +863,7 @@ public sealed partial class ReflectionExplorerViewModel : ViewModelBase
         }, GroupAppearance);
         var offset = normal * (PlaneIndex * d);
         // Everything further than ±0.1 d from the shown plane is cut away.
-        var fragments = SceneSlice.Apply(built.Scene, offset, normal, 0.1f * d, SliceMode.Exclusive, 60);
+        var fragments = SceneSlice.Apply(built.Scene, offset, normal, 0.1f * d, SliceMode.Hide, 60);
         // The plane's section through the block's cells, in grey.
         var planeItems = new List<SceneItem>(fragments.Items);
         planeItems.AddRange(PlaneFamilyShapes.GridSection(normal, PlaneIndex * d,
@@ -939,7 +940,7 @@ public sealed partial class ReflectionExplorerViewModel : ViewModelBase
         };
         var built = sceneBuilder.Build(extended, new CrystalSceneOptions
         {
-            Clip = CrystalClip.ConvexPolygon,
+            Clip = CrystalClip.Finite,
             IncludeLabels = false,
         }, GroupAppearance);
         var id = -1_030_000;
@@ -1251,13 +1252,13 @@ public sealed partial class ReflectionExplorerViewModel : ViewModelBase
         }
 
         var status = string.Create(CultureInfo.InvariantCulture, $"({e.H} {e.K} {e.L}): {SpacingLabel(e.D)}, 2θ Bragg = {e.TwoTheta:F3}°, |F| = {e.FAbs:F3}, {PhaseText(e)}, multiplicity {e.Multiplicity}.");
-        return e.Status == ReflectionStatus.Resolved ? status : status + " " + Capitalize(e.Reason) + ".";
+        return e.Status == ReflectionStatus.Allowed ? status : status + " " + Capitalize(e.Reason) + ".";
     }
 
     private static string PhaseText(ReflectionExplanation e)
     {
-        var modulus = e.Status is ReflectionStatus.ForbiddenByCentringOrGlide or ReflectionStatus.ForbiddenNoContributions;
-        var modulusText = e.Status == ReflectionStatus.ZeroStructureFactor ? " (F ≈ 0)" : string.Empty;
+        var modulus = e.Status is ReflectionStatus.AbsentGeneral or ReflectionStatus.AbsentSpecial;
+        var modulusText = e.Status == ReflectionStatus.Weak ? " (F ≈ 0)" : string.Empty;
         return modulus || !e.PhaseDefined
             ? "phase of F undefined" + (modulusText.Length > 0 ? modulusText : " (|F| = 0)")
             : string.Create(CultureInfo.InvariantCulture, $"phase of F = {e.PhaseDegrees:F1}°{modulusText}");

@@ -7,6 +7,7 @@ using ReactiveUI;
 using Pelrenia.CIF;
 using Pelrenia.Math;
 using Viewer3D;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Results.Reflection;
 
@@ -90,7 +91,7 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
     [Reactive] public partial int LastFrameIndex { get; private set; }
     /// <summary>Empty when the animation is available; otherwise why it is not.</summary>
     [Reactive] public partial string RotationText { get; private set; } = string.Empty;
-    public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> PlayCommand { get; }
+    public ReactiveCommand<Unit, Unit> PlayCommand { get; }
     /// <summary>Whether motion is allowed; when it returns false the animation does not start playing on its own.</summary>
     public Func<bool>? MotionEnabled { get; set; }
     /// <summary>Animates the camera to the given state when the view is reframed. Null: the state is set immediately.</summary>

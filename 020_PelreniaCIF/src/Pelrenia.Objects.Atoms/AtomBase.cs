@@ -57,6 +57,15 @@ public class AtomBase
 
     public List<SiteElement> Elements { get; } = [];
 
+    /// <summary>The International Tables scattering factor of the type (<see cref="XrayScattering.Infos"/>); Item2 is the atomic number.</summary>
+    public (string atom, int atomicNumber, int charge, double[] a, double[] b, double c) ScateringFactor =>
+        XrayScattering.Infos.FirstOrDefault(i => string.Equals(i.atom, AtomMethods.TryCorrectAtomName(Type) ?? Type, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>The element as a scatterer (weight, mass attenuation); null until <see cref="SetASF"/>.</summary>
+    public AtomInfo ASF { get; private set; }
+
+    public void SetASF(AtomInfo info) => ASF = info;
+
     /// <summary>Reads the node values and places the positions under the group's operations.</summary>
     internal void Calculate(SpaceGroupOperations operations, SpaceGroupInfo group)
     {
@@ -109,4 +118,11 @@ public class SiteElement(string type, Node value)
     public double Fraction { get; internal set; }
 
     public AtomicWeightInfo Element { get; } = AtomicWeight.AtomicInfos.FirstOrDefault(e => e.Symbol == AtomBase.ElementSymbol(type));
+
+    public int AtomicNumber => Element?.AtomicNumber ?? 0;
+
+    /// <summary>The element as a scatterer (weight, mass attenuation); null until <see cref="SetASF"/>.</summary>
+    public AtomInfo ASF { get; private set; }
+
+    public void SetASF(AtomInfo info) => ASF = info;
 }

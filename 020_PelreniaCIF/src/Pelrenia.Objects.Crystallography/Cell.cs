@@ -158,46 +158,12 @@ public class Cell
         return false;
     }
 
-    /// <summary>
-    /// |F|² of the cell's atoms: each scatters with the International Tables f0 of its type
-    /// (<see cref="XrayScattering"/>) times the isotropic displacement factor exp(-8π²U s²), s = 1/(2d);
-    /// a type the table lacks adds nothing.
-    /// </summary>
+    /// <summary>|F|² of the cell's atoms (<see cref="CellMethods.CalculeStructureFactorPositionContributions"/>).</summary>
     private double F2(int h, int k, int l, double d)
     {
-        double a = 0, b = 0, s2 = 1 / (4 * d * d);
-        foreach (AtomBase atom in Atoms)
-        {
-            double f0 = atom.IsSite
-                ? atom.Elements.Sum(e => e.Fraction * XrayScattering.F0(AtomMethods.TryCorrectAtomName(e.Type), s2))
-                : XrayScattering.F0(AtomMethods.TryCorrectAtomName(atom.Type) ?? atom.Type, s2);
-            if (double.IsNaN(f0)) continue;
-            double f = f0 * atom.Occ * (atom.Uanis is null ? global::System.Math.Exp(-8 * global::System.Math.PI * global::System.Math.PI * atom.Uiso * s2) : 1);
-            for (int n = 0; n < atom.Positions.Count; n++)
-            {
-                double[] p = atom.Positions[n];
-                double phase = 2 * global::System.Math.PI * (h * p[0] + k * p[1] + l * p[2]);
-                double t = atom.Uanis is null ? 1 : AnisotropicFactor(atom.Uanis, atom.PositionOperations[n], h, k, l);
-                a += f * t * global::System.Math.Cos(phase);
-                b += f * t * global::System.Math.Sin(phase);
-            }
-        }
+        (double a, double b) = CellMethods.CalculeStructureFactorPositionContributions([h, k, l], d, Atoms, Lattice.AS, Lattice.BS, Lattice.CS,
+            new PositionTerm[CellMethods.CountPositionTerms(Atoms)]);
         return a * a + b * b;
-    }
-
-    /// <summary>
-    /// exp(-2π² h'ᵀ U* h') of an anisotropic atom at the image made by an operation W, with
-    /// h' = Wᵀ h and U*ᵢⱼ = a*ᵢ a*ⱼ Uᵢⱼ.
-    /// </summary>
-    private double AnisotropicFactor(double[] u, SymmetryOperation op, int h, int k, int l)
-    {
-        double[] r = [h * op.R(0, 0) + k * op.R(1, 0) + l * op.R(2, 0), h * op.R(0, 1) + k * op.R(1, 1) + l * op.R(2, 1), h * op.R(0, 2) + k * op.R(1, 2) + l * op.R(2, 2)];
-        double[] star = [Lattice.AS, Lattice.BS, Lattice.CS];
-        double[,] tensor = { { u[0], u[3], u[4] }, { u[3], u[1], u[5] }, { u[4], u[5], u[2] } };
-        double sum = 0;
-        for (int i = 0; i < 3; i++)
-            for (int j = 0; j < 3; j++) sum += r[i] * r[j] * star[i] * star[j] * tensor[i, j];
-        return global::System.Math.Exp(-2 * global::System.Math.PI * global::System.Math.PI * sum);
     }
 
     /// <summary>Volume of the cell, Å³.</summary>
@@ -211,6 +177,25 @@ public class Cell
             : a.Element?.Weigth ?? double.NaN));
         // 1 g/mol in 1 Å³ is 1.66054 g/cm³.
         return mass * 1.66053906660 / GetVolume();
+    }
+
+    /// <summary>
+    /// Mass attenuation coefficient μ/ρ (cm²/g) of the cell: the atoms' μ/ρ (<see cref="AtomBase.SetASF"/>,
+    /// <see cref="SiteElement.SetASF"/>) weighted by their mass fractions.
+    /// </summary>
+    public double CalculeMassAttenuation()
+    {
+        double mass = 0, attenuation = 0;
+        foreach (AtomBase atom in Atoms)
+            foreach ((double fraction, AtomicWeightInfo element, AtomInfo info) in atom.IsSite
+                ? atom.Elements.Select(e => (e.Fraction, e.Element, e.ASF))
+                : [(1.0, atom.Element, atom.ASF)])
+            {
+                double m = atom.Multiplicity * atom.Occ * fraction * (element?.Weigth ?? double.NaN);
+                mass += m;
+                attenuation += m * (info?.Abs ?? double.NaN);
+            }
+        return attenuation / mass;
     }
 
     /// <summary>Writes the cell, its group and its atoms into the results.</summary>

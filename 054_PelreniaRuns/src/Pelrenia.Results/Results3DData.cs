@@ -30,7 +30,7 @@ public class Results3DData : IResults
     public Results3DDataType TypeData { get; init; }
     public Results3DQuantity Quantity { get; init; } = new(string.Empty, string.Empty);
     /// <summary>The value of the function's argument (e.g. a wavelength), and its name; null without one.</summary>
-    public object Argument { get; init; }
+    public object Argument { get; set; }
     public string ArgumentLabel { get; init; }
     /// <summary>The lattice plane (h k l) the projection starts from.</summary>
     public double[] PlaneProjectionHKL { get; init; } = [0, 0, 1];
