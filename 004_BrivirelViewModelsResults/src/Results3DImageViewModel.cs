@@ -46,6 +46,8 @@ namespace Brivirel.ViewModels.Results
             Series = [];
             Axes = [[new Axis()], [new Axis()]];
             DrawMarginFrame = new DrawMarginFrame();
+            // The image's own camera, until a view shares its camera with it (ShareCamera).
+            Camera3D = new Camera();
 
             // The image's own buttons ask the stage it stands on to focus, detach or take it back.
             var onStage = this.WhenAnyValue(x => x.StageContext).Select(c => c is not null);
@@ -631,7 +633,7 @@ namespace Brivirel.ViewModels.Results
 
         }
 
-        internal Task? ProjectionTask { get; private set; }
+        internal Task? ProjectionTask { get; private set; } = Task.CompletedTask;
 
         internal Task EnsureProjectionAsync()
         {
