@@ -5,7 +5,10 @@ using Brivirel.Business.Files;
 using Brivirel.Models.Basic;
 using Brivirel.Models.Files;
 using Brivirel.Tests.ViewModels;
+using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Files;
+using Brivirel.ViewModels.Main;
+using Brivirel.ViewModels.Pelrenia;
 
 namespace Brivirel.Tests.Files;
 
@@ -20,32 +23,76 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
 
     public void Dispose() => Directory.Delete(root, true);
 
+    async Task<(FilesListViewModel files, FileWorkInfo data)> WorkWithDataAsync(Func<IModelInsertionHost?>? insertion = null)
+    {
+        var pool = new PoolBrivirel(new FileServices());
+        pool.SetFolderUser(root);
+        pool.SetWorkActive(Directory.CreateDirectory(Path.Combine(pool.FolderWorks!, "W")).FullName, null);
+        var files = new FilesListViewModel(null!, new FilesBusiness(new FileServices()), modelInsertion: insertion);
+        await files.SetPool(pool);
+        string data = Path.Combine(root, "quartz.xy");
+        File.WriteAllText(data, "10 100\n10.02 120\n10.04 90\n");
+        await files.ImportAsync([data]);
+        return (files, Assert.Single(files.FilesToShow));
+    }
+
+    /// <summary>The model editor of the window, over a string.</summary>
+    sealed class Model : IModelEditTarget, IModelInsertionEditorHost
+    {
+        public string Text = "";
+        public Task<bool> EnsureWorkDocumentAsync() => Task.FromResult(true);
+        public string GetDocumentText() => Text;
+        public bool ApplyModelEdit(string expectedText, int start, int length, string replacement, int line)
+        {
+            if (Text != expectedText) return false;
+            Text = Text.Remove(start, length).Insert(start, replacement);
+            return true;
+        }
+        public bool TryUndoModelEdit() => false;
+        public bool CanWriteNow => true;
+        public IObservable<bool> CanWriteChanges => Observable.Return(true);
+        public IObservable<string?> BlockedReasonChanges => Observable.Return<string?>(null);
+        public string? BlockedReasonNow => null;
+        public IModelEditTarget Editor => this;
+        public void ShowModel() { }
+        public bool GetPreview(ModelInsertionAction action) => false;
+        public void SetPreview(ModelInsertionAction action, bool value) { }
+        public Task<bool?> ShowPreviewAsync(ModelInsertionPreviewViewModel preview, string title) => Task.FromResult<bool?>(true);
+        public void Notify(byte severity, string message) { }
+        public void Notify(byte severity, string message, string? actionText, Action? action) { }
+    }
+
+    // Job: "Use in model" on a data file of the work writes its Experimental into the model.
+    [Fact]
+    public async Task A_data_file_used_in_the_model_gets_its_Experimental()
+    {
+        var model = new Model { Text = "// quartz\n" };
+        var (files, data) = await WorkWithDataAsync(() => new ModelInsertionCoordinator(model));
+        files.SetSelectedFiles([data]);
+
+        await files.ChangeDataCommand.Execute();
+
+        Assert.Contains("Experimental \"quartz.xy\"", model.Text);
+        Assert.Equal(string.Empty, files.MTChangeDataResult);
+    }
+
     // Job: a data file added to the work is listed as data; deleting it moves it to the recycle bin
     // and off the list.
     [Fact]
     public async Task A_data_file_is_added_to_the_work_and_deleted()
     {
-        var pool = new PoolBrivirel(new FileServices());
-        pool.SetFolderUser(root);
-        string work = Directory.CreateDirectory(Path.Combine(pool.FolderWorks!, "W")).FullName;
-        pool.SetWorkActive(work, null);
-        Locator.ConstantContainer.RegisterConstant<ILibraryTrash>(new LibraryTrash(() => pool.FolderLibrary!));
-        var files = new FilesListViewModel(null!, new FilesBusiness(new FileServices()));
-        await files.SetPool(pool);
-        Assert.True(files.NoFilesToShow);
+        var (files, data) = await WorkWithDataAsync();
+        var trash = new LibraryTrash(() => Path.Combine(root, "Library"));
+        Locator.ConstantContainer.RegisterConstant<ILibraryTrash>(trash);
 
-        string data = Path.Combine(root, "quartz.xy");
-        File.WriteAllText(data, "10 100\n10.02 120\n10.04 90\n");
-        await files.ImportAsync([data]);
-
-        var listed = Assert.Single(files.FilesToShow);
-        Assert.Equal(FileWorkType.Data, listed.Type);
+        Assert.Equal(FileWorkType.Data, data.Type);
         Assert.Equal(["quartz.xy"], files.DataFilesAmong(["quartz.xy", "notes.txt"]));
-        files.SetSelectedFiles([listed]);
+        files.SetSelectedFiles([data]);
         await files.DeleteFilesCommand.Execute();
 
         Assert.Empty(files.FilesToShow);
-        Assert.False(File.Exists(Path.Combine(work, "quartz.xy")));
-        Assert.Single(Locator.ConstantContainer.Resolve<ILibraryTrash>()!.List());
+        Assert.True(files.NoFilesToShow);
+        Assert.False(File.Exists(data.GetPathFile()));
+        Assert.Single(trash.List());
     }
 }
