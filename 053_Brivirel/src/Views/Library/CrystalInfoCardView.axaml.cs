@@ -6,7 +6,7 @@ namespace Brivirel.Views.Library;
 /// <summary>
 /// Карточка с краткой информацией о кристаллографическом объекте (COD).
 /// </summary>
-public class CrystalInfoCardView : UserControl
+public partial class CrystalInfoCardView : UserControl
 {
     /// <summary>
     /// Инициализирует карточку COD.
@@ -16,17 +16,5 @@ public class CrystalInfoCardView : UserControl
         // With loadXaml defaulting to true, this always loads the paired .axaml, which creates the
         // scroll view, field grid, atom table and reference section.
         this.InitializeComponent();
-    }
-
-    /// <summary>
-    /// Загружает XAML‑разметку элемента управления.
-    /// </summary>
-    /// <param name="loadXaml">Если значение <c>true</c>, XAML будет загружен.</param>
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
     }
 }

@@ -45,7 +45,7 @@ namespace Brivirel.Views.Library
         /// effect if it is a double; anything else falls back.
         /// </summary>
         internal double CompactWidth =>
-            TryFindResource(CompactWidthKey, ActualThemeVariant, out object? resource)
+            this.TryFindResource(CompactWidthKey, ActualThemeVariant, out object? resource)
             && resource is double width
                 ? width
                 : FallbackCompactWidth;

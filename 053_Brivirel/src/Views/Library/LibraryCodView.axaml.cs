@@ -104,9 +104,9 @@ namespace Brivirel.Views.Library
                     new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.Name, x => x.DisplayName, width: new GridLength(120), options: NoSort()),
                     new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.SpaceGroup, x => x.Sg, width: new GridLength(100), options: NoSort()),
                     new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.Lattice, x => x.LatticeName, width: new GridLength(100), options: NoSort()),
-                    new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.A, x => Fmt(x.A, "F4"), width: new GridLength(72), options: NoSort()),
-                    new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.B, x => Fmt(x.B, "F4"), width: new GridLength(72), options: NoSort()),
-                    new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.C, x => Fmt(x.C, "F4"), width: new GridLength(72), options: NoSort()),
+                    new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.A, x => Fmt(x.CellLengthA, "F4"), width: new GridLength(72), options: NoSort()),
+                    new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.B, x => Fmt(x.CellLengthB, "F4"), width: new GridLength(72), options: NoSort()),
+                    new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.C, x => Fmt(x.CellLengthC, "F4"), width: new GridLength(72), options: NoSort()),
                     new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.Alpha, x => Fmt(x.Alpha, "F2"), width: new GridLength(58), options: NoSort()),
                     new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.Beta, x => Fmt(x.Beta, "F2"), width: new GridLength(58), options: NoSort()),
                     new TextColumn<CodEntry, string>(TreeDataGridColumnHeaders.Cod.Gamma, x => Fmt(x.Gamma, "F2"), width: new GridLength(58), options: NoSort()),
@@ -132,7 +132,7 @@ namespace Brivirel.Views.Library
                 return;
 
             // A null Results clears the grid instead of leaving the previous rows on screen.
-            _source.Items = _vm.Results ?? System.Array.Empty<CodEntry>();
+            _source.Items = (System.Collections.Generic.IEnumerable<CodEntry>?)_vm.Results ?? System.Array.Empty<CodEntry>();
             }
 
         private void RowSelection_SelectionChanged(object sender, TreeSelectionModelSelectionChangedEventArgs<CodEntry> e)

@@ -3,20 +3,10 @@ using Avalonia.Markup.Xaml;
 
 namespace Brivirel.Views.Library;
 
-public class LibraryDiffractometersView : UserControl
+public partial class LibraryDiffractometersView : UserControl
 {
     public LibraryDiffractometersView()
     {
         InitializeComponent();
-    }
-
-    [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.4.0")]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-        }
     }
 }

@@ -112,7 +112,7 @@ public partial class LibraryMyCrystalsView : UserControlViewModelInterface<Libra
     sourceCrystals.RowSelection!.SelectionChanged -= RowSelection_SelectionChanged;
 
     try {
-      sourceCrystals.Items = vm.Crystals ?? Array.Empty<CrystalToShow>();
+      sourceCrystals.Items = (IEnumerable<CrystalToShow>?)vm.Crystals ?? Array.Empty<CrystalToShow>();
     } finally {
       // Reattached in finally so a throwing assignment cannot leave the grid permanently deaf to
       // user selection.
