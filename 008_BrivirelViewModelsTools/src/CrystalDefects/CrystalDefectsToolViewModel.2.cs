@@ -17,7 +17,6 @@ using Brivirel.Models.Crystals;
 using Brivirel.ViewModels.Results.Structure;
 using Brivirel.ViewModels.Tools.Crystallography;
 using Brivirel.ViewModels.Tools.Selection;
-using ReactiveUI.Binding;
 using ReactiveUI;
 using SkiaSharp;
 using Pelrenia.CIF;
@@ -114,10 +113,10 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
 			FrameLeader = Structure
 		};
 
-		// The stepping commands are enabled only while CircuitStepCount is zero.
-		var idle = this.WhenAnyValue(x => x.CircuitStepCount, steps => steps == 0);
+		// The stepping commands are enabled only while the block has circuit steps.
+		var idle = this.WhenAnyValue(x => x.CircuitStepCount, steps => steps > 0);
 
-		LoadPresetCommand = ReactiveCommand.CreateFromTask(LoadSelectedPresetAsync, this.WhenAnyValue(x => x.SelectedPreset, p => p != null));
+		LoadPresetCommand = ReactiveCommand.CreateFromTask(LoadSelectedPresetAsync, this.WhenAnyValue(x => x.SelectedPreset).Select(p => p != null));
 		// A preset applies when the selection settles, and Watch owns that subscription.
 		disposables.Add(selection.Watch(this.WhenAnyValue(x => x.SelectedPreset), IsPresetSettled, ApplyChosenPresetAsync));
 		ResetCommand = ReactiveCommand.CreateFromTask(ResetAsync);
@@ -133,7 +132,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
 			this.WhenAnyValue(x => x.CircuitStepCount, x => x.IsMechanism, x => x.Block,
 				(steps, mechanism, block) => steps == 0 || mechanism || block != null));
 		LookAlongBCommand = ReactiveCommand.Create(LookAlongB,
-			this.WhenAnyValue(x => x.Block, block => block == null));
+			this.WhenAnyValue(x => x.Block, block => block?.Burgers != null));
 
 		FocusImageCommand = ReactiveCommand.Create(FocusImage, this.WhenAnyValue(x => x.ImageFocused, focused => !focused));
 		ExitImageFocusCommand = ReactiveCommand.Create(ExitImageFocus, this.WhenAnyValue(x => x.ImageFocused));

@@ -54,11 +54,11 @@ namespace Brivirel.ViewModels.Tools.CrystalDefects
         public partial CrystalDefectItem? SelectedDefect { get; set; }
 
         /// <summary>
-        /// Starts from the catalog's model routines; the private setter means only this view-model
+        /// The selected defect's presets; the private setter means only this view-model
         /// can replace the list.
         /// </summary>
         [Reactive]
-        public partial IReadOnlyList<CrystalPreset> Presets { get; private set; } = CrystalPresetCatalog.ModelRoutines;
+        public partial IReadOnlyList<CrystalPreset> Presets { get; private set; } = [];
 
         [Reactive]
         public partial CrystalPreset? SelectedPreset { get; set; }

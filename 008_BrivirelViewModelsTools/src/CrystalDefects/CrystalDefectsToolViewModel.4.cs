@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
@@ -144,12 +145,11 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     }
 
     /// <summary>
-    /// Whether a colour mode needs a measured strain field: the strain component and the
-    /// rotation modes.
+    /// Whether a colour mode needs a measured strain field: the volumetric, von Mises and
+    /// component strain modes.
     /// </summary>
     private static bool IsMeasuredStrainMode(DefectColorMode mode)
-        => mode == DefectColorMode.ComponentMagnitude || mode == DefectColorMode.RotationMagnitude
-            || mode == DefectColorMode.RodriguesVector;
+        => mode is DefectColorMode.VolumetricStrain or DefectColorMode.VonMisesStrain or DefectColorMode.StrainComponent;
 
     /// <summary>
     /// The bond arrows as asked, or none where the chosen kind cannot be shown for the
@@ -214,6 +214,8 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     {
         var state = new CrystalDefectsState
         {
+            Version = 4,
+            Defects = null,
             Kind = SelectedDefect.Kind,
             Mechanism = SelectedDefect.Mechanism,
             AnimationFrames = AnimationFrames,
@@ -599,7 +601,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
         var cts = mechanism is null ? null : new CancellationTokenSource();
         CancelQuietly(Interlocked.Exchange(ref animationCts, cts));
         GenerateTask = mechanism is { } kind
-            ? GenerateAnimationAsync(ticket, key, kind, payload, cts.Token)
+            ? GenerateAsync(ticket, cts.Token, key, kind, payload)
             : GenerateAsync(ticket, key, payload);
     }
     #endregion

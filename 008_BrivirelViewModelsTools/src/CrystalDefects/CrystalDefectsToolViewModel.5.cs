@@ -1,4 +1,5 @@
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using BaseLibrary.DependencyInjection;
 using Brivirel.ViewModels.Base;
@@ -342,7 +343,7 @@ namespace Brivirel.ViewModels.Tools.CrystalDefects {
             }));
         }
         internal static bool AlongGlidePlane(DefectAnimationKind mechanism) => mechanism is DefectAnimationKind.RigidSlip or DefectAnimationKind.EdgeGlide
-            or DefectAnimationKind.ScrewGlide or DefectAnimationKind.StackingFaultDissolution or DefectAnimationKind.KolbelPolVoidSweep;
+            or DefectAnimationKind.ScrewGlide;
         /// <summary>
         /// The frame count is kept between 2 and 240, so 1 becomes 2 and 500 becomes 240.
         /// </summary>
@@ -466,7 +467,7 @@ namespace Brivirel.ViewModels.Tools.CrystalDefects {
                 // animation shares the same radius. A source with no frames would fail here.
                 var radius = DefectSceneComposer.DefectRadius(source.Frames[0], request);
                 var shear = DefectSceneComposer.UsesAtomValues(options.ColorMode);
-                var bonds = options.BondArrows != BondArrowMode.Off;
+                var bonds = options.BondArrows != DefectBondArrows.None;
                 // The heavy composition runs on the thread pool so the UI thread stays responsive.
                 // The per-atom values and bond measures check the token between frames, so a stop
                 // takes effect between frames.

@@ -1,5 +1,6 @@
 using Brivirel.Business.Crystals.Defects;
 using System.Reactive;
+using Unit = ReactiveUI.Primitives.RxVoid;
 using System.Reactive.Linq;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results;

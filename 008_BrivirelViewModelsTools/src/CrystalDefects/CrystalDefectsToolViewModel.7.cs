@@ -131,7 +131,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
 
         // The placement flag is refreshed before generation starts, so the run sees the new site.
         UpdateHasPlacement();
-        StartGenerate(delay: false);
+        StartGenerate(fromTyping: false);
 
         return true;
     }
@@ -204,7 +204,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
                         // selected entry's own frame before it is stored.
                         corePosition = OwnFrame(block, position);
                         UpdateHasPlacement();
-                        StartGenerate(delay: false);
+                        StartGenerate(fromTyping: false);
                     }
                     else
                     {
@@ -267,7 +267,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
         lastDragRefresh = now;
         dragPreview = OwnFrame(block, target);
         previewStarted = true;
-        StartGenerate(delay: false);
+        StartGenerate(fromTyping: false);
     }
 
     /// <summary>The imaginary picture shown by this gesture (insel), discarded or cancelled.</summary>
@@ -285,7 +285,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
         // is generated again; one that was only started needs no new run.
         if (shown)
         {
-            StartGenerate(delay: false);
+            StartGenerate(fromTyping: false);
         }
     }
 

@@ -17,7 +17,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, Res
             return;
          }
          IsBuildingAnimation = true;
-         AnimationBusyText = CrystalDefectsStudioText.BuildingAnimationText;
+         AnimationBusyText = BuildingAnimationText;
       }).ConfigureAwait(false);
       global::Pelrenia.CIF.CellInscriptionResult? read = null;
       DefectAnimation? result = null;
@@ -84,7 +84,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, Res
          catch (Exception exception)
          {
             faults.OnNext(exception);
-            failure = CrystalDefectsStudioText.AnimationFailedText;
+            failure = AnimationFailedText;
          }
       }
       DefectSceneOptions? options = null;
@@ -97,7 +97,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, Res
       }
       // A cancelled or atom-less primary animation skips composition and reaches the display with
       // null frames.
-      if (!canceled && result is { Frames: [{ Atoms.Count: > 0 }, .. ] animationResult })
+      if (!canceled && result is { Frames: [{ Atoms.Count: > 0 }, .. ] } animationResult)
       {
          options = await ui.RunOnUIThreadAsync(() => FrameOptions).ConfigureAwait(false);
          try
@@ -112,7 +112,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, Res
          catch (Exception exception)
          {
             faults.OnNext(exception);
-            failure = CrystalDefectsStudioText.AnimationFailedText;
+            failure = AnimationFailedText;
             result = null;
          }
       }

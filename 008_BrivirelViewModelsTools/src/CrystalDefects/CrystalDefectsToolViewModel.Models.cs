@@ -181,16 +181,6 @@ public sealed partial class CrystalDefectsToolViewModel
         Vector3 diagonal = Vector3.Normalize(new Vector3(0.35f, 0.75f, 0.55f));
         switch (mechanism)
         {
-            case DefectAnimationKind.LoopNucleation:
-                return Vector3.UnitZ;
-
-            case DefectAnimationKind.CrossSlip:
-                return Vector3.UnitX;
-
-            case DefectAnimationKind.KinkEquilibration:
-            case DefectAnimationKind.DipoleLoading:
-                return diagonal;
-
             default:
                 // A Burgers vector without an axial component is viewed down the axis; anything else keeps
                 // the general diagonal.

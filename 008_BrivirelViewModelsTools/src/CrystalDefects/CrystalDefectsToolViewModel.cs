@@ -28,7 +28,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     /// </summary>
     public const DefectKind DefaultKind = DefectKind.Vacancy;
 
-    public static readonly TimeSpan GenerateDelay;
+    public static readonly TimeSpan GenerateDelay = TimeSpan.FromMilliseconds(300);
 
     public const string LastValidBlockNotice = "Showing the last valid block. Correct the Cell block to build the defect again.";
 
@@ -66,14 +66,14 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     /// never keeps an old block alive. A block that is rebuilt as a new instance gets no entry
     /// until one is stored for it.
     /// </summary>
-    private readonly ConditionalWeakTable<DefectBlock, double[]> shearStress;
+    private readonly ConditionalWeakTable<DefectBlock, double[]> shearStress = new();
     /// <summary>
     /// Cached strain measures follow the same weak rule as the shear-stress table: one result per
     /// block instance, dropped with the block.
     /// </summary>
-    private readonly ConditionalWeakTable<DefectBlock, AtomicStrainResult> measures;
-    private readonly Subject<Exception> faults;
-    private readonly CompositeDisposable disposables;
+    private readonly ConditionalWeakTable<DefectBlock, AtomicStrainResult> measures = new();
+    private readonly Subject<Exception> faults = new();
+    private readonly CompositeDisposable disposables = new();
     private readonly ISelectionLoad selection;
     private CrystalPreset settledPreset;
     private int generation;
@@ -141,7 +141,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     private string descriptorText;
     private string sourceLabel;
 
-    internal static readonly string[] ResetButtons;
+    internal static readonly string[] ResetButtons = ["Reset", "Cancel"];
 
     /// <summary>
     /// This text and AddDefectAloneToolTipText describe the two states of the add button: the first
@@ -159,9 +159,9 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     /// </summary>
     public const string RemoveDefectUnavailableToolTipText = "The block keeps at least one defect.";
 
-    private static readonly (double, double)[] AddOffsets;
-    private static readonly IReadOnlyList<CrystalDefectItem> CombinableItems;
-    private readonly List<CrystalDefectsToolViewModel.DefectEntry> entries;
+    private static readonly (double, double)[] AddOffsets = [(1, 0), (-1, 0), (0, 1), (0, -1), (1, 1), (-1, -1), (1, -1)];
+    private static readonly IReadOnlyList<CrystalDefectItem> CombinableItems = [.. CrystalDefectCatalog.ScreenModels.Where(IsCombinable)];
+    private readonly List<CrystalDefectsToolViewModel.DefectEntry> entries = new();
     private int selectedEntry;
     private bool syncingEntries;
     private IReadOnlyList<string> entryNames;
@@ -173,9 +173,9 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     /// <summary>How many frames a freshly picked mechanism is built with.</summary>
     public const int DefaultAnimationFrames = 48;
 
-    public static readonly TimeSpan AnimationFrameDuration;
+    public static readonly TimeSpan AnimationFrameDuration = TimeSpan.FromMilliseconds(80);
 
-    public static readonly TimeSpan AnimationEndsHold;
+    public static readonly TimeSpan AnimationEndsHold = TimeSpan.FromMilliseconds(600);
 
     /// <summary>Shown over the deformed scene while the engine builds the frames.</summary>
     public const string BuildingAnimationText = "Building the animation frames";
@@ -190,7 +190,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     internal const int AtomFrameWeight = 4;
 
     private readonly IDefectAnimationGenerator animator;
-    private readonly LatestWinsGate composeGate;
+    private readonly LatestWinsGate composeGate = new();
     private CancellationTokenSource animationCts;
     private DefectAnimation animation;
     private bool pendingMechanismView;
@@ -266,9 +266,9 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     private DefectVector? voidSitePosition;
     private DefectVector? corePosition;
 
-    public static readonly TimeSpan MinPreviewInterval;
+    public static readonly TimeSpan MinPreviewInterval = TimeSpan.FromMilliseconds(100);
 
-    public static readonly TimeSpan MaxPreviewGeneration;
+    public static readonly TimeSpan MaxPreviewGeneration = TimeSpan.FromMilliseconds(500);
 
     private bool dragging;
     private DefectVector? dragTarget;
@@ -337,11 +337,11 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     private bool isPoint;
     private string placeToolTip;
 
-    public static IReadOnlyList<string> ColorModeOptions { get; }
+    public static IReadOnlyList<string> ColorModeOptions { get; } = ["Class", "Element", "Displacement |u|", "Dilatation", "Shear stress", "Volumetric strain", "Von Mises strain", "Strain component"];
 
-    public static IReadOnlyList<string> StrainComponentOptions { get; }
+    public static IReadOnlyList<string> StrainComponentOptions { get; } = Enum.GetNames<DefectStrainComponent>();
 
-    public static IReadOnlyList<string> BondArrowsOptions { get; }
+    public static IReadOnlyList<string> BondArrowsOptions { get; } = ["None", "Bond length change", "Along b"];
 
-    public static IReadOnlyList<string> DisplacementPartOptions { get; }
+    public static IReadOnlyList<string> DisplacementPartOptions { get; } = ["Total", "Elastic", "Plastic"];
 }
