@@ -1,0 +1,132 @@
+using System.IO.Compression;
+using System.Reactive.Linq;
+using BaseLibrary;
+using BaseLibrary.DependencyInjection;
+using Brivirel.Business.COD;
+using Brivirel.Models.COD;
+using Brivirel.Tests.ViewModels;
+using Brivirel.ViewModels.Library;
+using EvroMex;
+using Pelrenia.SearchMatch;
+using Pelrenia.SearchMatch.Contracts;
+
+namespace Brivirel.Tests.Library;
+
+/// <summary>Jobs 11 to 13: Library > COD through LibraryCodViewModel; the download server hands out a cod.db the test makes.</summary>
+public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Main.MainFixture>
+{
+    readonly string folder = Directory.CreateTempSubdirectory("brivirel-codpage-").FullName;
+    readonly ViewModelServices services = new();
+    public void Dispose() { Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools(); Directory.Delete(folder, true); }
+
+    /// <summary>The COD download server: a manifest and the gzipped database.</summary>
+    sealed class Server(byte[] gz) : ICodDatabaseSource
+    {
+        public Task<CodVersion?> FetchManifestAsync(CancellationToken ct) => Task.FromResult<CodVersion?>(new CodVersion { Version = "2026.02", Entries = 2 });
+        public Task<CodDatabaseStream?> OpenDatabaseAsync(CancellationToken ct) => Task.FromResult<CodDatabaseStream?>(new CodDatabaseStream(new MemoryStream(gz), gz.Length));
+    }
+
+    byte[] GzippedDatabase()
+    {
+        string staged = Path.Combine(folder, "server.db");
+        using (CodDbContext db = new(staged))
+        {
+            db.Data.AddRange(Entry(9008536, "Quartz", "O2Si"), Entry(1011021, "Halite", "ClNa"));
+            db.SaveChanges();
+        }
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools(); // closes the file and folds its WAL in
+        using MemoryStream gz = new();
+        using (GZipStream zip = new(gz, CompressionMode.Compress, true)) using (FileStream file = File.OpenRead(staged)) file.CopyTo(zip);
+        return gz.ToArray();
+    }
+
+    // The schema EF creates holds the text and blob columns NOT NULL: the rows fill them empty.
+    static CodEntry Entry(int file, string mineral, string formula)
+    {
+        CodEntry e = new() { File = file, Mineral = mineral, FormulaCanonical = formula };
+        foreach (var p in typeof(CodEntry).GetProperties().Where(p => p.CanWrite && p.GetValue(e) == null && (p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[]))))
+            p.SetValue(e, p.PropertyType == typeof(string) ? "" : Array.Empty<byte>());
+        return e;
+    }
+
+    [Fact]
+    public async Task The_database_is_downloaded_installed_and_searched()
+    {
+        CodDbAccess access = new();
+        CodVersionChecker versions = new();
+        CodDatabaseService service = new(access, versions, new Server(GzippedDatabase()), busyWait: TimeSpan.FromSeconds(5));
+        LibraryCodViewModel vm = new(access, Locator.ConstantContainer.Resolve<IUIThreadServices>(), versions, codDatabase: service);
+        string db = Path.Combine(folder, "cod.db"), version = Path.Combine(folder, "cod-version.json");
+        vm.SetDbFilePath(db, version, folder);
+        Assert.False(vm.IsDatabaseAvailable);
+
+        await vm.DownloadDbCommand.Execute();
+        await service.DownloadTask!;
+        for (int i = 0; i < 200 && vm.ResultCount != 2; i++) await Task.Delay(25);
+
+        Assert.True(vm.IsDatabaseAvailable);
+        Assert.Equal(2, vm.ResultCount);
+        Assert.Equal("2026.02", versions.GetLocalVersion(version)!.Version);
+        Assert.False(File.Exists(db + ".download") || File.Exists(db + ".bak"));
+
+        vm.Searcher.FilterMineral = "quartz";
+        await vm.SearchCommand.Execute();
+        Assert.Equal(1, vm.ResultCount);
+    }
+
+    /// <summary>The COD CIF server: every entry is corundum.</summary>
+    sealed class CifServer : ICodCifSource
+    {
+        public Task<CodCifResult> TryGetAsync(int codId, CancellationToken cancellationToken = default) => Task.FromResult(new CodCifResult("""
+            data_corundum
+            _chemical_name_mineral Corundum
+            _chemical_formula_sum 'Al2 O3'
+            _cell_length_a 4.7589
+            _cell_length_b 4.7589
+            _cell_length_c 12.991
+            _cell_angle_alpha 90
+            _cell_angle_beta 90
+            _cell_angle_gamma 120
+            _symmetry_space_group_name_H-M 'R -3 c'
+            loop_
+            _atom_site_label
+            _atom_site_type_symbol
+            _atom_site_fract_x
+            _atom_site_fract_y
+            _atom_site_fract_z
+            Al1 Al 0 0 0.35216
+            O1 O 0.30624 0 0.25
+            """, CodCifOutcome.Fetched));
+    }
+
+    sealed class Online : IConnectivityService { public bool IsConnected => true; public event EventHandler ConnectivityChanged { add { } remove { } } }
+
+    sealed class Clipboard : ICopyTextClipboard
+    {
+        public string Text = "";
+        public void SetTopLevel(object topLevel) { }
+        public Task CopyToClipBoard(string message) { Text = message; return Task.CompletedTask; }
+        public Task<string> CopyFromClipBoard() => Task.FromResult(Text);
+        public Task<bool> IsTextInClipBoard() => Task.FromResult(Text.Length > 0);
+    }
+
+    // Job 13: a selected entry's CIF comes from the COD server and is copied as a Pelrenia phase.
+    [Fact]
+    public async Task A_selected_entry_is_copied_as_pelrenia_text()
+    {
+        string db = Path.Combine(folder, "cod.db");
+        File.WriteAllBytes(db + ".gz", GzippedDatabase());
+        using (var gz = new GZipStream(File.OpenRead(db + ".gz"), CompressionMode.Decompress)) using (var file = File.Create(db)) gz.CopyTo(file);
+        CodDbAccess access = new();
+        Clipboard clipboard = new();
+        LibraryCodViewModel vm = new(access, Locator.ConstantContainer.Resolve<IUIThreadServices>(), new CodVersionChecker(), new Online(),
+            codDatabase: new CodDatabaseService(access, new CodVersionChecker(), new Server([])), textClipboard: clipboard, cifSource: new CifServer());
+        vm.SetDbFilePath(db);
+        vm.SetSelectedEntries([await access.GetByIdAsync(9008536)]);
+
+        await vm.CopyPelreniaTextCommand.Execute();
+
+        Assert.Contains("Phase \"Corundum\"", clipboard.Text);
+        Assert.Contains("Al1", clipboard.Text);
+    }
+}
