@@ -233,7 +233,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 			if (row == null) {
 				return null;
 			}
-			var source = CodCrystalStructureBuilder.ToStructureEntry(row);
+			var source = Brivirel.Business.DiffractogramProcessing.CodCrystalStructureBuilder.ToStructureEntry(row);
 			if (source == null) {
 				return null;
 			}
@@ -243,9 +243,9 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 			}
 
 			double? density = null;
-			// Only a structure rebuilt from bonds fetches the source CIF for its declared density;
+			// Only a structure rebuilt from the database rows (not the original CIF) fetches the source CIF for its declared density;
 			// any other origin leaves the density null.
-			if (built.Origin == CodStructureOrigin.FromBonds && cifSource != null) {
+			if (built.Origin != CodStructureOrigin.OriginalCif && cifSource != null) {
 				CodCifResult cif = await cifSource.TryGetAsync(entry.Id, ct).ConfigureAwait(false);
 				if (cif.HasText && CifMethods.TryGetDeclaredDensity(cif.CifText, out double computed)) {
 					density = computed;
@@ -256,7 +256,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 			// the COD database, not the original CIF: <reason>."
 			string note = built.FallbackReason is { Length: > 0 } reason
 				? "Built from the COD database, not the original CIF: " + reason + "." : null;
-			return new LoadedCrystal(CifMethods.WriteCellSin(built.Crystal), density,
+			return new LoadedCrystal(CifMethods.WriteCellSin(built.Crystal, false), density,
 				"COD " + entry.Id.ToString(CultureInfo.InvariantCulture) + ": " + entry.Title, note);
 		}
 

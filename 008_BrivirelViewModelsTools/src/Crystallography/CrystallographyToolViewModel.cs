@@ -465,17 +465,17 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       /// </summary>
       private void ApplyPresetView(CrystalPresetView view)
       {
-         // Leaving a polyhedra view resets the color scheme that view had set.
-         if (appliedView == CrystalPresetView.Polyhedra && view != CrystalPresetView.Polyhedra)
+         // Leaving a stacking-axis view resets the color scheme that view had set.
+         if (appliedView == CrystalPresetView.StackingAxis && view != CrystalPresetView.StackingAxis)
             Structure.ColorSchemeIndex = 0;
-         // Leaving a molecule view drops the Sticks style it set, but only while Sticks is still
+         // Leaving an ellipsoids view drops the ellipsoid style it set, but only while that style is still
          // chosen.
-         if (appliedView == CrystalPresetView.Molecule && view != CrystalPresetView.Molecule && Structure.Style == CrystalStyle.Sticks)
+         if (appliedView == CrystalPresetView.Ellipsoids && view != CrystalPresetView.Ellipsoids && Structure.Style == CrystalStyle.ThermalEllipsoids)
             Structure.Style = CrystalStyle.BallAndStick;
 
-         if (view == CrystalPresetView.Molecule)
+         if (view == CrystalPresetView.Ellipsoids)
          {
-            Structure.Style = CrystalStyle.Sticks;
+            Structure.Style = CrystalStyle.ThermalEllipsoids;
          }
 
          appliedView = view;
@@ -637,9 +637,9 @@ namespace Brivirel.ViewModels.Tools.Crystallography
             // Prepare and complete bracket the structure's replacement: the old view is saved
             // before it, and the new one is restored after it.
             CompleteCustomizationChange(restore);
-            if (structure is not null && view == CrystalPresetView.Polyhedra)
+            if (structure is not null && view == CrystalPresetView.StackingAxis)
             {
-               // A polyhedra preset sets its color scheme and camera, unless the structure keeps its own.
+               // A stacking-axis preset sets its color scheme and camera, unless the structure keeps its own.
                if (restore.Specific is null)
                   Structure.ColorSchemeIndex = 1;
 
