@@ -10,7 +10,7 @@ namespace Brivirel.Tests.Tools;
 public class CrystalDefectsToolTests
 {
     // Stand-in for 020's CellInscriptionReader (out of the build): any Cell reads as alpha-Po, one atom in a 3.35 A cube.
-    private sealed class PoloniumReader : ICellInscriptionReader
+    internal sealed class PoloniumReader : ICellInscriptionReader
     {
         public CellInscriptionResult Read(string cellText, CellInscriptionOptions? options = null) => new()
         {
