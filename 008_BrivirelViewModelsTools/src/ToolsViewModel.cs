@@ -16,6 +16,7 @@ using Brivirel.ViewModels.Tools.DiffractionSimulator;
 using ReactiveUI;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using Unit = ReactiveUI.Primitives.RxVoid;
 
 namespace Brivirel.ViewModels.Tools
 {
@@ -57,7 +58,7 @@ namespace Brivirel.ViewModels.Tools
 		/// <summary>
 		/// Open the manual roadmap at the selected Tools sub-tab (F1's app-level path).
 		/// </summary>
-		public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> HelpCommand { get; }
+		public ReactiveCommand<Unit, Unit> HelpCommand { get; }
 
 		private readonly IHelpNavigator? helpNavigator;
 
