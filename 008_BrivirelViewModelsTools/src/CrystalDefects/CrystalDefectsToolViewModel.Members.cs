@@ -146,7 +146,8 @@ public sealed partial class CrystalDefectsToolViewModel
         IsStaticEdge = plain && kind == DefectKind.EdgeDislocation;
         HasField = !plain || IsPointKind(kind) || IsDislocation(kind);
         CanPlace = IsPointDefect;
-        if (!plain && AnimationFrames < 2)
+        // A freshly picked mechanism is built with the default frame count (a saved state restores its own after this).
+        if (!plain)
             AnimationFrames = DefaultAnimationFrames;
         Presets = [.. item.PresetKeys.Select(FindPreset).Where(p => p is not null)];
         Summary = item.Name;
