@@ -151,7 +151,6 @@ public sealed partial class CrystalDefectsToolViewModel
             AnimationFrames = DefaultAnimationFrames;
         Presets = [.. item.PresetKeys.Select(FindPreset).Where(p => p is not null)];
         Summary = item.Name;
-        Illustrative = item.Text;
         if (styles.TryGetValue(item, out var style))
         {
             Structure.Style = style.Style;

@@ -9,9 +9,9 @@ public class CrystallographyToolTests
     public async Task ATypedCellIsReadAndDrawnAsA3DModel()
     {
         _ = new ViewModelServices();
-        var tool = new CrystallographyToolViewModel(reader: new CrystalDefectsToolTests.PoloniumReader());
+        var tool = new CrystallographyToolViewModel(reader: new global::Pelrenia.CIF.CellInscriptionReader());
 
-        tool.CellText = "Cell 3.35 3.35 3.35 90 90 90";
+        tool.CellText = CrystalDefectsToolTests.PoloniumCell;
         for (int i = 0; i < 100 && tool.Result is null; i++)
             await Task.Delay(50);
         await tool.ReadTask;
