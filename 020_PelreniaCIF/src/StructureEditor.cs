@@ -85,11 +85,11 @@ public sealed class StructureEditor : IStructureEditor
             // isotropic.
             var uanis = rawUanis is { Length: 6 } ? rawUanis.ToArray() : null;
             // An anisotropic ellipsoid the source wrote also gives the site its isotropic equivalent.
-            var uiso = uanis is null ? atom.Uiso ?? 0 : EquivalentU(uanis, lattice);
+            var uiso = uanis is null ? (atom.Uiso.HasValue ? atom.Uiso.Value : 0) : EquivalentU(uanis, lattice);
             // Every atom grouped on this site is one of its occupants, with its occupancy as
             // that element's share on the site.
             sites.Add(new StructureSite(atom.DisplayLabel, Reduce(x), Reduce(y), Reduce(z),
-                group0.Select(a => new SiteOccupant(ElementCase(a.Type), a.Occupation ?? 1)).ToList(),
+                group0.Select(a => new SiteOccupant(ElementCase(a.Type), a.Occupation.HasValue ? a.Occupation.Value : 1)).ToList(),
                 uiso, uanis));
         }
         return new StructureModel(spaceGroupIndex, lattice, sites, RigidBodies(cell, groups));

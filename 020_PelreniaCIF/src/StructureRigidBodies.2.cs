@@ -62,7 +62,9 @@ namespace Pelrenia.CIF
             {
                 // A member whose symmetry code cannot be resolved against the space group's ITA
                 // operations makes the whole reference fail.
-                if (!Pelrenia.Objects.Crystallography.RigidBodySymmetry.TryOperation(operations, member.Symmetry, out SymmetryOperation? operation, out int[] shift))
+                SymmetryOperation? operation = null;
+                int[] shift = null!;
+                if (!Pelrenia.Objects.Crystallography.RigidBodySymmetry.TryOperation(operations, member.Symmetry, ref operation, ref shift))
                 {
                     return null!;
                 }

@@ -130,6 +130,24 @@ public static class RigidBodySymmetry
         return new RigidBodyConstraints(new RigidBodyConstraint(rotation), new RigidBodyConstraint(shift), new RigidBodyConstraint(strain));
     }
 
+    /// <summary>
+    /// Where a member is written: its image, origin + M⁻¹·vector, taken back through the inverse of the
+    /// member's operation and translation to the site it is an image of (the image itself for no operation).
+    /// </summary>
+    public static double[] WrittenPosition(double[,] mInverse, double[] origin, double[] vector, SymmetryOperation operation, int[] shift)
+    {
+        double[] image = new double[3];
+        for (int i = 0; i < 3; i++) image[i] = origin[i] + mInverse[i, 0] * vector[0] + mInverse[i, 1] * vector[1] + mInverse[i, 2] * vector[2];
+        if (operation is null) return image;
+        var r = new double[3, 3];
+        for (int i = 0; i < 3; i++)
+            for (int j = 0; j < 3; j++) r[i, j] = operation.R(i, j);
+        double[,] inverse = Inverse(r);
+        double[] d = [image[0] - shift[0] - operation.T(0), image[1] - shift[1] - operation.T(1), image[2] - shift[2] - operation.T(2)];
+        return [inverse[0, 0] * d[0] + inverse[0, 1] * d[1] + inverse[0, 2] * d[2], inverse[1, 0] * d[0] + inverse[1, 1] * d[1] + inverse[1, 2] * d[2],
+            inverse[2, 0] * d[0] + inverse[2, 1] * d[1] + inverse[2, 2] * d[2]];
+    }
+
     private static bool Same(double[] a, double[] b) =>
         global::System.Math.Abs(a[0] - b[0]) < 1e-6 && global::System.Math.Abs(a[1] - b[1]) < 1e-6 && global::System.Math.Abs(a[2] - b[2]) < 1e-6;
 
