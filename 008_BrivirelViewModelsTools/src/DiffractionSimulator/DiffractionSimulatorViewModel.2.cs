@@ -9,7 +9,7 @@ using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using static Pelrenia.Basic.RadiationList;
 using Pelrenia.CIF;
-using Pelrenia.Model.CIF.Crystallography;
+using Viewer3D;
 using Pelrenia.SearchMatch;
 using Viewer3D.Crystal;
 
@@ -78,7 +78,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
             // wavelength matches the restored anode. Moving these two lines would break that.
             Lambda1 = state.Lambda1 is > 0 and var wavelength
                 ? wavelength
-                : SimulationRadiation.FromAnode(Anode).Lambda1;
+                : SimulationRadiation.FromAnode(Anode, KAlpha2).Lambda1;
             KAlpha2 = state.KAlpha2 ?? true;
             // Both ends are taken together or not at all. For example, 5 and 90 are accepted,
             // while 90 and 5, or 10 and 180, keep the current range.
@@ -336,14 +336,14 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     public IReadOnlyList<CrystalPreset> Presets { get; }
 
     bool ICrystalSceneInteraction.TryHandleClick(CrystalItemInfo item) => HandleGeometryClick(item);
-    bool ICrystalSceneInteraction.CanDrag(CrystalItemInfo item) => Tool == SimulatorWorkMode.Atom
+    bool ICrystalSceneInteraction.CanDrag(CrystalItemInfo item) => Tool == SimulatorTool.MoveAtom
         ? DraggedAtom(item) is not null
         : CanDragGeometry(item);
     void ICrystalSceneInteraction.Drag(CrystalItemInfo item, System.Numerics.Vector3 origin, System.Numerics.Vector3 direction, CrystalDragPhase phase)
     {
         // At Start the work mode decides where the gesture goes. From then on, Move, End and
         // Cancel follow whichever drag actually began, even if the mode changes mid-gesture.
-        if (phase == CrystalDragPhase.Start ? Tool != SimulatorWorkMode.Atom : geometryDrag is not null)
+        if (phase == CrystalDragPhase.Start ? Tool != SimulatorTool.MoveAtom : geometryDrag is not null)
         {
             DragGeometry(item, origin, direction, phase);
             return;

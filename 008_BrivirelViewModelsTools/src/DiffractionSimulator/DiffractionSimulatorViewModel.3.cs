@@ -7,8 +7,6 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using LiveChartsCore;
-using LiveChartsCore.Axes;
-using LiveChartsCore.Core;
 using LiveChartsCore.Kernel;
 using LiveChartsCore.Measure;
 using LiveChartsCore.Painting;
@@ -17,7 +15,6 @@ using LiveChartsCore.SkiaSharpView.Extensions;
 using LiveChartsCore.SkiaSharpView.Painting;
 using LiveChartsCore.SkiaSharpView.VisualElements;
 using Brivirel.Business.DiffractogramProcessing;
-using Brivirel.Models.Results.Data;
 using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Results;
 using Brivirel.ViewModels.Results.Reflection;
@@ -27,15 +24,10 @@ using Pelrenia.CIF;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Pelrenia.Objects.Atoms;
-using Pelrenia.Objects.Atoms.Extensions;
 using Pelrenia.Results;
 using Pelrenia.SearchMatch;
-using ReactiveUI.Primitives;
 
-using CrystallographicCell = Pelrenia.Objects.Crystallography.CrystallographicCell;
-using CrystallographyCellExtensions = Pelrenia.Objects.Crystallography.Extensions.CrystallographyCellExtensions;
 using ReactiveCommand = ReactiveUI.ReactiveCommand;
-using Unit = System.Reactive.Unit;
 
 namespace Brivirel.ViewModels.Tools.DiffractionSimulator;
 
@@ -283,7 +275,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
 	}
 
 	/// <summary>Closes the explorer.</summary>
-	public ReactiveUI.Reactive.ReactiveCommand<Unit, Unit> ClosePlanesCommand
+	public ReactiveCommand<Unit, Unit> ClosePlanesCommand
 	{
 		get;
 	}

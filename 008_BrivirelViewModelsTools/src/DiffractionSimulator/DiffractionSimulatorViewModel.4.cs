@@ -12,6 +12,13 @@ public sealed partial class DiffractionSimulatorViewModel :
     ToolViewModelBase,
     ICrystalSceneInteraction
 {
+    private double atk, atl, atm, atn, ato, aqz;
+    private bool atp, atq, atr, ats, att, atu, atv, atw, atx, aty, aud;
+    private string aqv, arh, atz, aua, aub, auc, ari, arj;
+    private IReadOnlyList<string> aqw, aqx;
+    private StructureDistortionKind aqy;
+    private int ara, arb, ard, are, arf, arg;
+
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     public double RigidRotationY
@@ -290,12 +297,10 @@ public sealed partial class DiffractionSimulatorViewModel :
 
     public static IReadOnlyList<StructureDistortionKind> DistortionKinds { get; } = new[]
     {
-        StructureDistortionKind.JahnTeller,
-        StructureDistortionKind.BondElongation,
-        StructureDistortionKind.FixedAngles,
-        StructureDistortionKind.Electric,
-        StructureDistortionKind.ScreewDislocation,
-        StructureDistortionKind.EdgeDislocation,
+        StructureDistortionKind.None,
+        StructureDistortionKind.IsotropicScale,
+        StructureDistortionKind.AxialAlongAxis,
+        StructureDistortionKind.ShearInPlane,
     };
 
     public ReactiveCommand<Unit, Unit> DefineRigidBodyCommand { get; private set; }

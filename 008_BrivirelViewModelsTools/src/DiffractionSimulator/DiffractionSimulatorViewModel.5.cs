@@ -278,5 +278,5 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     internal sealed record AtomDrag(int Site, int Image, LatticeShift Offset, CrystalCell? Cell, Vector3 Normal, Vector3 Anchor, Vector3 Grab);
 
     /// <summary>Where the simulator's Cell would come from: the Pelrenia editor's active work, a preset, or a work cell.</summary>
-    private sealed record SourceChoice(CrystalPreset? Preset, IReadOnlyList<SimulatorWorkCell> WorkCells, SimulatorWorkCell? WorkCell);
+    private sealed partial record SourceChoice(CrystalPreset? Preset, IReadOnlyList<SimulatorWorkCell> WorkCells, SimulatorWorkCell? WorkCell);
 }

@@ -33,13 +33,6 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     }
 
     /// <summary>
-    /// P and Q are optional extra atom references carried with the bond's two ends A and B. Record
-    /// equality compares all four, so the same A–B pair with different P or Q counts as a different
-    /// selection.
-    /// </summary>
-    internal sealed record SelectedBond(global::Pelrenia.CIF.AtomRef A, global::Pelrenia.CIF.AtomRef B, global::Pelrenia.CIF.AtomRef? P, global::Pelrenia.CIF.AtomRef? Q);
-
-    /// <summary>
     /// A crystal structure being dragged to a new bond length (work-order §17C slice 32). The
     /// moving side is the subgroup that contained the dragged atom — or, with the Ctrl modifier,
     /// just the dragged atom — and the drag rigidly carries that whole group (the structure-tree

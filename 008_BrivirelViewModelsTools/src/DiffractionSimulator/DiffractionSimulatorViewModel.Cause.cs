@@ -443,7 +443,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
 
         // Only the fast pattern is asked for, without reflections, so the drag never waits on the
         // full computation.
-        dragRequests.OnNext((session, BuildRequest(model, includeReflections: false)));
+        dragRequests.OnNext((session, BuildRequest(model, full: false)));
     }
 
     /// <summary>Ends the drag and promotes the shown model to a full pattern.</summary>

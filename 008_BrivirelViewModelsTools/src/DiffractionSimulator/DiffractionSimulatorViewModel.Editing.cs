@@ -218,9 +218,9 @@ namespace Brivirel.ViewModels.Tools.DiffractionSimulator
         void InitializeEditing()
         {
             // Lengths (fields 0..2) range from 0.5 to 200, angles (3..5) from 10 to 170.
-            LatticeFields = new([.. Enumerable.Range(0, 6).Select(i =>
+            LatticeFields = [.. Enumerable.Range(0, 6).Select(i =>
                 new SimulatorLatticeFieldViewModel(i, LatticeNames[i], LatticeTips[i],
-                    i < 3 ? 0.5 : 10, i < 3 ? 200 : 170, (index, value) => SetLatticeParameter(index, value)))]);
+                    i < 3 ? 0.5 : 10, i < 3 ? 200 : 170, (index, value) => SetLatticeParameter(index, value)))];
 
             disposables.Add(this.WhenAnyValue(x => x.Model).Subscribe(ShowModel));
 

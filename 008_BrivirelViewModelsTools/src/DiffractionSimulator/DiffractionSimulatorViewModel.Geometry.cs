@@ -232,7 +232,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     {
         switch (phase)
         {
-            case CrystalDragPhase.Began:
+            case CrystalDragPhase.Start:
 
                 // Any drag still open is dropped first, so a grab always starts from the current
                 // model.
@@ -241,7 +241,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
 
                 break;
 
-            case CrystalDragPhase.Changed when geometryDrag is not null:
+            case CrystalDragPhase.Move when geometryDrag is not null:
 
                 MoveGeometry(origin, direction);
 
@@ -249,20 +249,32 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
 
             // The release applies the last cursor position before the drag ends, so the final step
             // is kept.
-            case CrystalDragPhase.Ended when geometryDrag is not null:
+            case CrystalDragPhase.End when geometryDrag is not null:
 
                 MoveGeometry(origin, direction);
                 EndDrag();
 
                 break;
 
-            case CrystalDragPhase.Canceled:
+            case CrystalDragPhase.Cancel:
 
                 CancelDrag();
 
                 break;
         }
     }
+
+    /// <summary>
+    /// Whether a grab on the item starts a geometry drag: with the group tool any atom of the model, with the
+    /// bond or torsion tool one of the two atoms of the selected bond.
+    /// </summary>
+    private bool CanDragGeometry(CrystalItemInfo item) =>
+        Model is not null && AtomOf(item) is { } atom && Tool switch
+        {
+            SimulatorTool.Group => true,
+            SimulatorTool.Bond or SimulatorTool.Torsion => selectedBond is { } bond && (atom == bond.A || atom == bond.B),
+            _ => false,
+        };
 
     /// <summary>
     /// Starts a geometry drag from a grab. A group tool moves the group the grabbed atom belongs to, a

@@ -42,13 +42,13 @@ public sealed partial class DiffractionSimulatorViewModel
         disposables.Add(this.WhenAnyValue(x => x.RigidDistortion).Subscribe(kind =>
         {
             HasDistortionValue = kind != StructureDistortionKind.None;
-            HasDistortionDirection = kind is StructureDistortionKind.Stretch or StructureDistortionKind.Shear;
-            HasDistortionPlane = kind == StructureDistortionKind.Shear;
+            HasDistortionDirection = kind is StructureDistortionKind.AxialAlongAxis or StructureDistortionKind.ShearInPlane;
+            HasDistortionPlane = kind == StructureDistortionKind.ShearInPlane;
             DistortionValueLabel = kind switch
             {
-                StructureDistortionKind.Expand => "Scale",
-                StructureDistortionKind.Stretch => "Factor along [uvw]",
-                StructureDistortionKind.Shear => "Shear angle (°)",
+                StructureDistortionKind.IsotropicScale => "Scale",
+                StructureDistortionKind.AxialAlongAxis => "Factor along [uvw]",
+                StructureDistortionKind.ShearInPlane => "Shear angle (°)",
                 _ => "Value",
             };
         }));
@@ -61,7 +61,7 @@ public sealed partial class DiffractionSimulatorViewModel
                 // Shear's neutral value is 0, an angle of no shear. Expand and Stretch use 1, a
                 // factor of no change. rigidQuiet keeps this reset from counting as a user edit,
                 // so it neither marks the distortion touched nor moves the body.
-                RigidDistortionValue = kind == StructureDistortionKind.Shear ? 0d : 1d;
+                RigidDistortionValue = kind == StructureDistortionKind.ShearInPlane ? 0d : 1d;
                 rigidQuiet = false;
             }));
         // Only a real change moves the body: loading a model refreshes each field too.
@@ -188,7 +188,7 @@ public sealed partial class DiffractionSimulatorViewModel
             // A zero direction, or a shear direction along the plane normal, gives no distortion, and the
             // panel says so.
             if (RigidDistortion != StructureDistortionKind.None && distortion == null)
-                distortionNotice = RigidDistortion == StructureDistortionKind.Shear
+                distortionNotice = RigidDistortion == StructureDistortionKind.ShearInPlane
                     ? "The shear direction lies along the plane normal or is zero, so the group is not sheared. "
                       + "Choose a direction in the plane."
                     : "The direction [uvw] is zero, so the group is not stretched. Choose a direction.";
@@ -270,7 +270,7 @@ public sealed partial class DiffractionSimulatorViewModel
                 // A one-term distortion is shown as Expand with that term as its scale. Any other
                 // shape is shown as None with the neutral value 1. A six-term tensor stays on the
                 // body untouched until the user picks a kind.
-                var shown = body.Distortion is { Length: 1 } value ? (RigidDistortion: StructureDistortionKind.Expand, value: value[0]) : (RigidDistortion: StructureDistortionKind.None, value: 1);
+                var shown = body.Distortion is { Length: 1 } value ? (RigidDistortion: StructureDistortionKind.IsotropicScale, value: value[0]) : (RigidDistortion: StructureDistortionKind.None, value: 1);
                 RigidDistortion = shown.RigidDistortion;
                 RigidDistortionValue = shown.value;
                 if (body.Distortion is { Length: 6 })
@@ -285,8 +285,8 @@ public sealed partial class DiffractionSimulatorViewModel
             CanEditShiftY = readout.FreeShift[1];
             CanEditShiftZ = readout.FreeShift[2];
             FixedBySymmetryTip = "Fixed by the site symmetry (" + readout.SiteSymmetry + ").";
-            RigidRotationTips = new(FreeTips("Rotation", readout.FreeRotation, FixedBySymmetryTip));
-            RigidShiftTips = new(FreeTips("Shift", readout.FreeShift, FixedBySymmetryTip));
+            RigidRotationTips = [.. FreeTips("Rotation", readout.FreeRotation, FixedBySymmetryTip)];
+            RigidShiftTips = [.. FreeTips("Shift", readout.FreeShift, FixedBySymmetryTip)];
             RigidBodyReadout = FormatReadout(readout);
             // The warning appears below 0.8. For example, a ratio of 0.75 reads "75%". Invariant
             // culture keeps the number format independent of the user's locale.

@@ -67,10 +67,10 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
         // The origin's element comes first, then the other members' elements in ordinal order,
         // each followed by its count when it appears more than once. For example, a Si origin with
         // four O members gives "SiO4".
-        StringBuilder name = new(ElementSymbol(model, origin));
+        StringBuilder name = new(ElementOf(model, origin));
         foreach (IGrouping<string, AtomRef> members in group
                      .Where(a => a != origin)
-                     .GroupBy(a => ElementSymbol(model, a))
+                     .GroupBy(a => ElementOf(model, a))
                      .OrderBy(g => g.Key, StringComparer.Ordinal))
         {
             name.Append(members.Key);

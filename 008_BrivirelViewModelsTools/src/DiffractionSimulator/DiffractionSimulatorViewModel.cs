@@ -388,7 +388,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     public const string WriteReferenceCellTipText = "Write a ReferenceCell for this rigid body: the cell its internal geometry is measured in, taken from the current cell. On, the member coordinates are written for that cell and stay as written between runs. Off, the reference is the phase cell as written, and the member coordinates are rewritten after each run. Default: off.";
     internal const string WorkNotWritableNotice = "The model could not be written: no work is open, or a run is in progress. Wait for the run to end and try again.";
 
-    private (AtomRef, IReadOnlyList<AtomRef>)? rigidCandidate;
+    private (AtomRef Origin, IReadOnlyList<AtomRef> Group)? rigidCandidate;
     private bool rigidQuiet;
     private string rigidShownBody;
     private bool distortionTouched;

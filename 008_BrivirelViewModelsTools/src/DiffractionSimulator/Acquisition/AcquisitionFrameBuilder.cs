@@ -115,8 +115,8 @@ internal static class AcquisitionFrameBuilder
 
         if (points < 2 || pattern.Intensity.Length != points)
         {
-            return AcquisitionSequence.Empty(blank, scaleNote,
-                messages: [ "The pattern has no points to acquire. The simulation returned an empty grid. Run a full simulation again." ]);
+            return AcquisitionSequence.Empty(blank, scaleNote, null,
+                 [ "The pattern has no points to acquire. The simulation returned an empty grid. Run a full simulation again." ]);
         }
 
         bool fixedOmega = UsesFixedOmega(input.Mode, input.FixedOmegaDeg);
@@ -139,8 +139,8 @@ internal static class AcquisitionFrameBuilder
         // scan.
         if (scanStart < 0 || scanStart >= scanEnd)
         {
-            return AcquisitionSequence.Empty(blank, scaleNote,
-                messages: [ string.Create(CultureInfo.InvariantCulture, $"Nothing to acquire above ω = {omega:0.##}°. With a fixed incidence the scan must start above ω. Lower ω or widen the 2θ range.") ]);
+            return AcquisitionSequence.Empty(blank, scaleNote, null,
+                 [ string.Create(CultureInfo.InvariantCulture, $"Nothing to acquire above ω = {omega:0.##}°. With a fixed incidence the scan must start above ω. Lower ω or widen the 2θ range.") ]);
         }
 
         DiffractometerSetup baseSetup = BaseSetup(input, fixedOmega, omega) with
@@ -178,7 +178,7 @@ internal static class AcquisitionFrameBuilder
                 List<string> areaErrors = Errors(calculator, areaSetup);
                 if (areaErrors.Count > 0)
                 {
-                    return AcquisitionSequence.Empty(blank, scaleNote, messages: areaErrors);
+                    return AcquisitionSequence.Empty(blank, scaleNote, null, areaErrors);
                 }
 
                 rawFrames = AreaFrames(context, areaSetup);
@@ -189,7 +189,7 @@ internal static class AcquisitionFrameBuilder
                 List<string> errors = Errors(calculator, baseSetup);
                 if (errors.Count > 0)
                 {
-                    return AcquisitionSequence.Empty(blank, scaleNote, messages: errors);
+                    return AcquisitionSequence.Empty(blank, scaleNote, null, errors);
                 }
 
                 (rawFrames, pointsPerFrame) = ArmFrames(context, baseSetup);
@@ -197,14 +197,14 @@ internal static class AcquisitionFrameBuilder
         }
         catch (ArgumentException ex)
         {
-            return AcquisitionSequence.Empty(blank, scaleNote,
-                messages: [ $"The diffractometer could not compute a frame. {ex.Message} Change the geometry or the 2θ range." ]);
+            return AcquisitionSequence.Empty(blank, scaleNote, null,
+                 [ $"The diffractometer could not compute a frame. {ex.Message} Change the geometry or the 2θ range." ]);
         }
 
         if (rawFrames.Count == 0)
         {
-            return AcquisitionSequence.Empty(blank, scaleNote,
-                messages: [ "The detector does not cross the diffraction plane, so no frame was acquired. Choose another geometry or detector." ]);
+            return AcquisitionSequence.Empty(blank, scaleNote, null,
+                 [ "The detector does not cross the diffraction plane, so no frame was acquired. Choose another geometry or detector." ]);
         }
 
         // Only after frames succeed does the acquired span take the pattern's intensities. Points
@@ -258,7 +258,7 @@ internal static class AcquisitionFrameBuilder
         string? conesNote = inRange.Count > MaxCones ? ConesAboveLimit(inRange.Count) : null;
 
         bool conesSpanGrid = (input.Detector == AcquisitionDetector.Point) && !fixedOmega &&
-            input.Mode is GoniometerMode.Eulerian or GoniometerMode.CapillaryWithParallelBeam;
+            input.Mode is GoniometerMode.TransmissionFlatPlate or GoniometerMode.TransmissionCapillary;
 
         return new AcquisitionSequence(frames, blank, cones, inRange, conesNote,
             conesSpanGrid ? null : IllustrativeNote,
@@ -303,7 +303,7 @@ internal static class AcquisitionFrameBuilder
         DiffractometerOptionsState baseline = DiffractometerFactoryPresets.All[0].Options;
         // The capillary parallel-beam mode swaps the divergence slit for the mirror. Every other
         // option keeps the first factory preset.
-        bool unmonochromatized = input.Mode == GoniometerMode.CapillaryWithParallelBeam;
+        bool unmonochromatized = input.Mode == GoniometerMode.TransmissionCapillary;
 
         DiffractometerOptionsState options = baseline with
         {

@@ -60,7 +60,7 @@ public sealed partial class DataAcquisitionViewModel : ViewModelBase
             ?? new DiffractometerCalculator();
 
         this.ui = ui ?? Locator.ConstantContainer.Resolve<BaseLibrary.IUIThreadServices>();
-        Mode = GoniometerMode.HorizontalVertical;
+        Mode = GoniometerMode.BraggBrentanoSymmetric;
         Detector = AcquisitionDetector.Point;
         FixedOmegaDeg = 10;
         PlaybackRate = 1;
@@ -81,7 +81,7 @@ public sealed partial class DataAcquisitionViewModel : ViewModelBase
         this.WhenAnyValue(x => x.Mode, x => x.HasFixedOmega)
             .Subscribe(v =>
             {
-                CanToggleFixedOmega = v.Property1 == GoniometerMode.FixedOmega;
+                CanToggleFixedOmega = v.Property1 is GoniometerMode.ParallelBeam or GoniometerMode.TransmissionFlatPlate;
                 // The fixed angle counts only when the checkbox is on and the builder accepts it
                 // for the mode.
                 UsesFixedOmega = AcquisitionFrameBuilder.UsesFixedOmega(v.Property1, v.Property2 ? FixedOmegaDeg : null);
@@ -328,7 +328,7 @@ public sealed partial class DataAcquisitionViewModel : ViewModelBase
         HasPendingBuild = false;
         var omega = AcquisitionFrameBuilder.UsesFixedOmega(Mode, HasFixedOmega ? FixedOmegaDeg : null) ? FixedOmegaDeg : (double?)null;
         // The ceiling of 400 is passed to the frame builder as given.
-        StartBuild(new AcquisitionInput(source, Mode, Detector, omega, lambda, anode, hasKAlpha2, Ceiling: 400));
+        StartBuild(new AcquisitionInput(source, Mode, Detector, omega, lambda, anode, hasKAlpha2, MaxFrames: 400));
     }
 
     private void StartBuild(AcquisitionInput input)
@@ -456,7 +456,7 @@ public sealed partial class DataAcquisitionViewModel : ViewModelBase
 
         // The pattern never moves; what moves is how much of it is revealed and the frame's
         // window along it.
-        Chart.Show(source with { Intensity = RevealedIntensity(sequence.BuiltIntensity, frame) });
+        Chart.Show(source with { Intensity = RevealedIntensity(sequence.BuiltIntensity, frame) }, null, null);
         Chart.ShowWindow(frame.WindowStartDeg, frame.WindowEndDeg, frame.TwoThetaDeg);
     }
 
@@ -469,7 +469,7 @@ public sealed partial class DataAcquisitionViewModel : ViewModelBase
         EquatorialScene = null;
         FrontScene = null;
         ConesScene = Scene.Empty;
-        Chart.Show(null);
+        Chart.Show(null, null, null);
         Chart.ShowWindow(null, null, null);
     }
 
