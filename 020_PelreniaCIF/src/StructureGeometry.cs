@@ -111,8 +111,7 @@ public sealed class StructureGeometry : IStructureGeometry
                 occupant.Element,
                 AtomicNumber(occupant.Element),
                 frame.Images[s].Select(i => new[] { i.X, i.Y, i.Z }).ToArray(),
-                true,
-                null));
+                true));
         }
 
         var metric = new Pelrenia.Math.Matrix.MatrixArrays(3, 3);
@@ -122,7 +121,8 @@ public sealed class StructureGeometry : IStructureGeometry
                 metric[i, j] = metricArray[i, j];
 
         var records = new List<Results.ResultsBondDistance>();
-        BondGeometryMethods.Compute(BondValenceTable.ForUser(), sites, metric, records);
+        // A bond reaches 1.2 times the sum of the two covalent radii.
+        BondGeometryMethods.Compute(BondValenceTable.ForUser(), sites, metric, records, [], 1.2);
 
         var bonds = new List<StructureBond>();
         var seen = new HashSet<(AtomRef, AtomRef)>();
@@ -150,10 +150,7 @@ public sealed class StructureGeometry : IStructureGeometry
 
                 // one edge per cell-to-cell pair: the cell of the first atom is the origin
                 var second = b.Shift(-a.Ta, -a.Tb, -a.Tc);
-                var first = a;
-                first.Ta = 0;
-                first.Tb = 0;
-                first.Tc = 0;
+                var first = a with { Ta = 0, Tb = 0, Tc = 0 };
 
                 // The pair is keyed after the first atom is moved to the origin cell, so the same
                 // bond seen from different cells or through different records is kept once. The
@@ -601,7 +598,7 @@ public sealed class StructureGeometry : IStructureGeometry
         var centroid = new double[3];
 
         // the indices are taken from the hull of the group as it is drawn
-        var hull = Pelrenia.Math.Polyhedra.ConvexHull3D.Build(current);
+        var hull = Pelrenia.Math.Polyhedra.ConvexHull3D.Build([.. current]);
         var kind = Pelrenia.Math.Polyhedra.PolyhedronIndices.Classify(hull);
 
         return new StructureRigidBodyReadout(

@@ -70,7 +70,7 @@ public sealed partial class DiffractionSimulatorViewModel
         this.clipboard = clipboard ?? container.Resolve<ICopyTextClipboard>();
         this.dialog = dialog ?? container.Resolve<IDialogService>();
         this.activeWork = activeWork;
-        this.geometry = geometry ?? container.Resolve<IStructureGeometry>();
+        this.geometry = geometry ?? container.Resolve<IStructureGeometry>() ?? new StructureGeometry(shared);
         this.symmetry = symmetry ?? container.Resolve<IStructureSymmetry>() ?? new StructureSymmetry(shared);
         this.explainer = explainer ?? container.Resolve<IReflectionExplainer>() ?? new ReflectionExplainer();
         this.sensitivity = sensitivity ?? container.Resolve<IStructureFactorSensitivity>() ?? new StructureFactorSensitivity(shared);
@@ -104,6 +104,7 @@ public sealed partial class DiffractionSimulatorViewModel
         ReferenceTemperature = Temperature = DefaultTemperature;
         Expansion = DefaultExpansion;
         (SupercellA, SupercellB, SupercellC) = (1, 1, 1);
+        RigidBodyNames = [];
         ActiveWorkTip = activeWork is null ? NoActiveWorkTipText : ActiveWorkTipText;
         quiet = false;
 

@@ -77,4 +77,57 @@ public static class RigidBodyMath
         }
         return positions;
     }
+
+    /// <summary>The rotation by an angle in degrees about a Cartesian axis (any length; the identity for a zero axis).</summary>
+    public static double[,] RotationAboutAxis(double[] axis, double degrees)
+    {
+        double length = System.Math.Sqrt(axis[0] * axis[0] + axis[1] * axis[1] + axis[2] * axis[2]);
+        return Rotation(length == 0 ? [0, 0, 0] : [axis[0] / length * degrees, axis[1] / length * degrees, axis[2] / length * degrees]);
+    }
+
+    /// <summary>The members' Cartesian reference offsets from the origin: M·(fractional − origin).</summary>
+    public static IReadOnlyList<double[]> ReferenceVectors(double[,] m, double[] origin, IEnumerable<double[]> fractional) =>
+        [.. fractional.Select(f => Mul(m, [f[0] - origin[0], f[1] - origin[1], f[2] - origin[2]]))];
+
+    /// <summary>Fractional rotations taken to the Cartesian axes of the basis: M·R·M⁻¹.</summary>
+    public static IReadOnlyList<double[,]> CartesianOperations(double[,] m, IEnumerable<double[,]> rotations) =>
+        [.. rotations.Select(r => Mul(Mul(m, r), Inverse(m)))];
+
+    /// <summary>The distances of the vectors from the origin and from each other.</summary>
+    public static RigidBodyGeometry InternalGeometry(IReadOnlyList<double[]> vectors)
+    {
+        static double Length(double x, double y, double z) => System.Math.Sqrt(x * x + y * y + z * z);
+        var distances = new double[vectors.Count, vectors.Count];
+        for (int i = 0; i < vectors.Count; i++)
+            for (int j = 0; j < vectors.Count; j++)
+                distances[i, j] = Length(vectors[i][0] - vectors[j][0], vectors[i][1] - vectors[j][1], vectors[i][2] - vectors[j][2]);
+        return new RigidBodyGeometry([.. vectors.Select(v => Length(v[0], v[1], v[2]))], distances);
+    }
+
+    /// <summary>The strain (xx, yy, zz, xy, xz, yz) that stretches by the fraction e along a Cartesian direction: e·n·nᵀ.</summary>
+    public static double[] AxialStrain(double[] direction, double e)
+    {
+        double length = System.Math.Sqrt(direction[0] * direction[0] + direction[1] * direction[1] + direction[2] * direction[2]);
+        double[] n = [direction[0] / length, direction[1] / length, direction[2] / length];
+        return [e * n[0] * n[0], e * n[1] * n[1], e * n[2] * n[2], e * n[0] * n[1], e * n[0] * n[2], e * n[1] * n[2]];
+    }
+
+    /// <summary>
+    /// The strain (xx, yy, zz, xy, xz, yz) of a simple shear γ of the plane with this normal along the part of the direction
+    /// that lies in it: γ/2·(n·tᵀ + t·nᵀ), n and t unit vectors.
+    /// </summary>
+    public static double[] ShearStrain(double[] normal, double[] direction, double gamma)
+    {
+        static double[] Unit(double[] v)
+        {
+            double length = System.Math.Sqrt(v[0] * v[0] + v[1] * v[1] + v[2] * v[2]);
+            return [v[0] / length, v[1] / length, v[2] / length];
+        }
+        double[] n = Unit(normal);
+        double along = direction[0] * n[0] + direction[1] * n[1] + direction[2] * n[2];
+        double[] t = Unit([direction[0] - along * n[0], direction[1] - along * n[1], direction[2] - along * n[2]]);
+        double h = gamma / 2;
+        return [2 * h * n[0] * t[0], 2 * h * n[1] * t[1], 2 * h * n[2] * t[2],
+            h * (n[0] * t[1] + t[0] * n[1]), h * (n[0] * t[2] + t[0] * n[2]), h * (n[1] * t[2] + t[1] * n[2])];
+    }
 }

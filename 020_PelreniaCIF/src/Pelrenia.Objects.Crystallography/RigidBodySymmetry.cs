@@ -130,6 +130,19 @@ public static class RigidBodySymmetry
         return new RigidBodyConstraints(new RigidBodyConstraint(rotation), new RigidBodyConstraint(shift), new RigidBodyConstraint(strain));
     }
 
+    /// <summary>The rotation part of an operation, as a matrix.</summary>
+    public static double[,] Rotation(SymmetryOperation operation)
+    {
+        var r = new double[3, 3];
+        for (int i = 0; i < 3; i++)
+            for (int j = 0; j < 3; j++) r[i, j] = operation.R(i, j);
+        return r;
+    }
+
+    /// <summary>The position an image is of: the image taken back through the inverse of the operation and translation.</summary>
+    public static double[] Representative(SymmetryOperation operation, int[] shift, double[] image) =>
+        WrittenPosition(new double[3, 3], image, new double[3], operation, shift);
+
     /// <summary>
     /// Where a member is written: its image, origin + M⁻¹·vector, taken back through the inverse of the
     /// member's operation and translation to the site it is an image of (the image itself for no operation).

@@ -1,0 +1,31 @@
+using Brivirel.Tests.ViewModels;
+using Brivirel.ViewModels.Tools.Crystallography;
+using Brivirel.ViewModels.Tools.DiffractionSimulator;
+using LiveChartsCore.Defaults;
+using Pelrenia.CIF;
+
+namespace Brivirel.Tests.Tools;
+
+public class DiffractionSimulatorToolTests
+{
+    // Built as the Tools line-up builds it, the simulator simulates a loaded halite at Cu Kα and draws the pattern on its chart.
+    [Fact]
+    public async Task TheToolSimulatesALoadedStructureAndDrawsThePattern()
+    {
+        _ = new ViewModelServices();
+        var tool = new DiffractionSimulatorViewModel(engineGate: new CrystallographyEngineGate(), dialog: null, activeWork: null);
+        var faults = new List<Exception>();
+        using var watch = tool.Faults.Subscribe(faults.Add);
+        StructureModel model = new StructureEditor().FromCellText("Cell \"F m -3 m\" 5.64\n\tNa \"Na1\" 0 0 0 1 0.01\n\tCl \"Cl1\" 0.5 0.5 0.5 1 0.01\n").Model!;
+
+        tool.Load(model, "Halite");
+        await tool.LastRun!;
+
+        Assert.True(faults.Count == 0, string.Join("\n", faults));
+        Assert.Null(tool.ErrorText);
+        Assert.Contains(tool.Pattern!.Reflections, r => (System.Math.Abs(r.H), System.Math.Abs(r.K), System.Math.Abs(r.L)) == (2, 0, 0) || (System.Math.Abs(r.H), System.Math.Abs(r.K), System.Math.Abs(r.L)) == (0, 0, 2));
+        var points = (IEnumerable<ObservablePoint>)tool.Chart.PatternSeries[1].Values!;
+        Assert.Equal(tool.Pattern.TwoTheta.Length, points.Count());
+        tool.Closing();
+    }
+}
