@@ -215,7 +215,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
         var state = new CrystalDefectsState
         {
             Version = 4,
-            Defects = null,
+            Defects = [],
             Kind = SelectedDefect.Kind,
             Mechanism = SelectedDefect.Mechanism,
             AnimationFrames = AnimationFrames,

@@ -29,4 +29,22 @@ public class CrystalDefectsToolTests
         tool.Structure.EnsureScene();
         Assert.NotNull(tool.Structure.Scene);
     }
+
+    [Fact]
+    public async Task TheToolComesBackWithTheDefectAndCellItClosedWith()
+    {
+        _ = new ViewModelServices();
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        var tool = new CrystalDefectsToolViewModel(reader: new CellInscriptionReader());
+        tool.SetSettingsFolder(folder);
+        tool.CellText = PoloniumCell;
+        tool.SelectedDefect = tool.Defects.First(d => d.Kind == DefectKind.EdgeDislocation && d.Mechanism is null);
+        tool.Closing();
+
+        var reopened = new CrystalDefectsToolViewModel(reader: new CellInscriptionReader());
+        reopened.SetSettingsFolder(folder);
+
+        Assert.Equal(DefectKind.EdgeDislocation, reopened.SelectedDefect!.Kind);
+        Assert.Equal(PoloniumCell, reopened.CellText);
+    }
 }
