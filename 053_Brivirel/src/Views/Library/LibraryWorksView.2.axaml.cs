@@ -1,8 +1,9 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using Brivirel.Business.Library;
-using Brivirel.Business.Main;
+using Avalonia.Controls.Templates;
+using BaseLibrary.DependencyInjection;
+using ElmeVex;
 using Brivirel.CustomControls;
 using Brivirel.ViewModels.Library;
 using Brivirel.Models.HubWorks;
@@ -31,33 +32,22 @@ public partial class LibraryWorksView : UserControlViewModelInterface<LibraryWor
             return null;
         }
 
-        string workInfoTypeLabel = workInfo is FolderInfo
-            ? GlobalLanguage.Translate(LibraryWorksPanelText.MoveFolderType)
-            : GlobalLanguage.Translate(LibraryWorksPanelText.MoveFileType);
-        // The translated format string carries a <TYPE> placeholder that takes the folder or file
-        // label.
-        string title = GlobalLanguage.Translate(LibraryWorksPanelText.MoveToFormat).Replace("<TYPE>", workInfoTypeLabel);
+        string workInfoTypeLabel = workInfo is WorkInfo ? "file" : "folder";
+        // The format string carries a <TYPE> placeholder that takes the folder or file label.
+        string title = "Move <TYPE> to".Replace("<TYPE>", workInfoTypeLabel);
 
         ListBox listBox = new ListBox
         {
-            VirtualizationMode = ItemVirtualizationMode.None,
-            ItemTemplate = new MoveProjectItemTemplate(),
+            ItemTemplate = new FuncDataTemplate<WorkInfoBase>((project, _) => new TextBlock { Text = project.Title }),
             Height = Math.Min(64d * count + 32d, 360d),
             Margin = new Avalonia.Thickness(0, 0, 0, 12),
         };
         listBox.ItemsSource =  Projects;
 
-        DialogWindow window = new DialogWindow
-        {
-            WindowTitle = title,
-            DataTemplate = new DialogTemplateDefault { DataText = title + ":" },
-            Content = listBox,
-        };
-
-        window.SetButtons([GlobalLanguage.Translate(LibraryWorksPanelText.MoveToProject), GlobalLanguage.Translate(LibraryWorksPanelText.Cancel)]);
-        DialogResultInfos result = await ViewModel!.StartDialog(window);
-        // Index 0 is the first button set above, the move action; any other result, including
+        // The dialog service the view models use shows the list as the dialog's content.
+        bool? result = await Locator.ConstantContainer.Resolve<IDialogService>().FromViewModelDialog(listBox, title + ":", ["Move to project", "Cancel"]);
+        // The first button, the move action, answers true; any other result, including
         // cancel, gives null. With no row selected, SelectedItem is null, so null comes back too.
-        return 0 == result.IndexButtonClick? (WorkInfoBase)listBox.SelectedItem! : null;
+        return result == true ? (WorkInfoBase)listBox.SelectedItem! : null;
     }
 }

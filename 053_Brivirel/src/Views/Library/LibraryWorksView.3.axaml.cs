@@ -50,7 +50,7 @@ namespace Brivirel.Views.Library
         private void InitializeComponent()
         {
             Name = "control";
-            Resources.AddDeferred("LibraryTreeNodeCell", BuildLibraryTreeNodeCell);
+            ((ResourceDictionary)Resources).AddDeferred("LibraryTreeNodeCell", BuildLibraryTreeNodeCell);
 
             Styles.Add(new Style(x => x.OfType<TextBlock>().Class("active"))
             {
@@ -437,6 +437,26 @@ namespace Brivirel.Views.Library
         /// The binding goes through this control's DataContext, so the key binding follows whatever
         /// view model is assigned later rather than one captured now.
         /// </summary>
+        /// <summary>
+        /// The tree's name cell: the entry's title, or its inline rename box while the rename is open
+        /// (the same pair the tiles show).
+        /// </summary>
+        private static object BuildLibraryTreeNodeCell(IServiceProvider? serviceProvider) =>
+            new FuncDataTemplate<LibraryTreeNode>((node, nameScope) =>
+            {
+                var title = new TextBlock { VerticalAlignment = VerticalAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis };
+                title.Bind(TextBlock.TextProperty, new Binding("Model.Title"));
+                title.Bind(Visual.IsVisibleProperty, new Binding("!TitleEdit.IsEditing"));
+                var edit = new TextBox();
+                edit.Bind(InlineEditBox.EditProperty, new Binding("TitleEdit"));
+                edit.Bind(Visual.IsVisibleProperty, new Binding("TitleEdit.IsEditing"));
+                edit.Bind(TextBox.TextProperty, new Binding("TitleEdit.Text"));
+                return new Panel { Children = { title, edit } };
+            });
+
+        /// <summary>The works' tiles flow in rows that wrap at the list's width.</summary>
+        private static Panel BuildWorksItemsPanel() => new WrapPanel();
+
         private KeyBinding CreateKeyBinding(string commandPath, string gesture, object? parameter = null)
         {
             var keyBinding = new KeyBinding { Gesture = KeyGesture.Parse(gesture) };

@@ -61,7 +61,7 @@ namespace Brivirel.Views.Library
             e.Handled = true;
             // Errors from the command are swallowed here so a failing navigation doesn't surface
             // as an unobserved exception.
-            if (vm.BackCommand.CanExecute(null)) vm.BackCommand.Execute().Subscribe(_ => { }, _ => { });
+            if (((System.Windows.Input.ICommand)vm.BackCommand).CanExecute(null)) vm.BackCommand.Execute().Subscribe(_ => { }, _ => { });
         }
 
         private void OnNavigationKeyDown(object sender, KeyEventArgs e)
@@ -71,7 +71,7 @@ namespace Brivirel.Views.Library
             if (!IsUpKey(e.Key, e.KeyModifiers, e.Source, LibraryTree.IsKeyboardFocusWithin || lboxWorks.IsKeyboardFocusWithin)) return;
             if (DataContext is not LibraryWorksViewModel vm) return;
             e.Handled = true;
-            if (vm.UpCommand.CanExecute(null)) vm.UpCommand.Execute().Subscribe(_ => { }, _ => { });
+            if (((System.Windows.Input.ICommand)vm.UpCommand).CanExecute(null)) vm.UpCommand.Execute().Subscribe(_ => { }, _ => { });
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace Brivirel.Views.Library
         private void OnWorkDoubleTapped(object sender, TappedEventArgs e)
         {
             CancelPendingRename();
-            if (DataContext is LibraryWorksViewModel vm && vm.OpenCommand.CanExecute(null)) vm.OpenCommand.Execute().Subscribe(_ => { }, _ => { });
+            if (DataContext is LibraryWorksViewModel vm && ((System.Windows.Input.ICommand)vm.OpenCommand).CanExecute(null)) vm.OpenCommand.Execute().Subscribe(_ => { }, _ => { });
         }
 
         // Rename gesture timing: the second single-click of a slow double-click starts editing, the quick pair of
