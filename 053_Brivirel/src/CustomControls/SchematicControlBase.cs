@@ -1094,16 +1094,16 @@ public abstract class SchematicControlBase : Control
 
         FormattedText text = Format(content, brush);
 
-        // Only Right shifts the label to the right of the anchor. Above, Below and any other
+        // Only AboveRight shifts the label to the right of the anchor. Above, Below and any other
         // placement centre it horizontally.
         var x = placement == TextPlacement.Above
             ? anchor.X - (text.Width / 2)
-            : placement == TextPlacement.Right
+            : placement == TextPlacement.AboveRight
             ? anchor.X + 3.0
             : anchor.X - (text.Width / 2);
         var y = placement switch
         {
-            TextPlacement.Above or TextPlacement.Right => anchor.Y - 3.0 - text.Height,
+            TextPlacement.Above or TextPlacement.AboveRight => anchor.Y - 3.0 - text.Height,
             TextPlacement.Below => anchor.Y + 3.0,
             _ => anchor.Y - (text.Height / 2),
         };
@@ -1202,9 +1202,9 @@ public abstract class SchematicControlBase : Control
     /// <returns>Thickness in device-independent pixels.</returns>
     private static double Thickness(SceneRole role) => role switch
     {
-        SceneRole.Outline or SceneRole.Mark => 1.5,
+        SceneRole.Outline or SceneRole.Fill => 1.5,
         SceneRole.Overflow => 2,
-        SceneRole.Sample => 3,
+        SceneRole.Illuminated => 3,
         _ => 1,
     };
 
@@ -1219,8 +1219,8 @@ public abstract class SchematicControlBase : Control
             SceneRole.Beam => IsDiffractedSide(primitive.Group) ? DiffractedBrush : IncidentBrush,
             SceneRole.Overflow => OverflowBrush,
             SceneRole.Guide => GuideBrush,
-            SceneRole.Sample => SampleBrush,
-            SceneRole.Mark when primitive.Group == OptionGroup.Sample => SampleBrush,
+            SceneRole.Illuminated => SampleBrush,
+            SceneRole.Fill when primitive.Group == OptionGroup.Sample => SampleBrush,
             _ => null,
         })
         ?? OutlineBrush
@@ -1236,8 +1236,8 @@ public abstract class SchematicControlBase : Control
         {
             SceneRole.Beam => IsDiffractedSide(polygon.Group) ? DiffractedFillBrush : IncidentFillBrush,
             SceneRole.Overflow => OverflowBrush ?? Brushes.Gray,
-            SceneRole.Mark => polygon.Group == OptionGroup.Sample ? SampleFillBrush : (IsDiffractedSide(polygon.Group) ? DiffractedFillBrush : IncidentFillBrush),
-            SceneRole.Decoration => OutlineBrush ?? Brushes.Gray,
+            SceneRole.Fill => polygon.Group == OptionGroup.Sample ? SampleFillBrush : (IsDiffractedSide(polygon.Group) ? DiffractedFillBrush : IncidentFillBrush),
+            SceneRole.Symbol => OutlineBrush ?? Brushes.Gray,
             _ => null,
         };
 
@@ -1258,7 +1258,7 @@ public abstract class SchematicControlBase : Control
     /// <param name="group">Pick group.</param>
     /// <returns>True on the diffracted side.</returns>
     private static bool IsDiffractedSide(OptionGroup group) =>
-        group is OptionGroup.DetectorAxes or OptionGroup.Detector;
+        group is OptionGroup.DiffractedOptics or OptionGroup.Detector;
 
     /// <summary>
     /// Scene point as an Avalonia point.

@@ -113,11 +113,11 @@ namespace Brivirel.Views.Tools
         {
             OptionGroup.Geometry => geometryExpander,
             OptionGroup.Source => sourceExpander,
-            OptionGroup.IncidentBeam => incidentOpticsExpander,
+            OptionGroup.IncidentOptics => incidentOpticsExpander,
             OptionGroup.Sample => sampleExpander,
-            OptionGroup.DiffractedBeam => diffractedOpticsExpander,
+            OptionGroup.DiffractedOptics => diffractedOpticsExpander,
             OptionGroup.Detector => detectorExpander,
-            OptionGroup.Scan => scanExpander,
+            OptionGroup.ScanRange => scanExpander,
             _ => null
         };
     }

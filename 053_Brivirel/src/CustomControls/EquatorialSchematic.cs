@@ -1,0 +1,8 @@
+namespace Brivirel.CustomControls;
+
+/// <summary>
+/// The equatorial data-flow schematic.
+/// </summary>
+public sealed class EquatorialSchematic : SchematicControlBase
+{
+}
