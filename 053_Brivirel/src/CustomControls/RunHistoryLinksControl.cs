@@ -225,7 +225,7 @@ public sealed class RunHistoryLinksControl : Control, ICustomHitTest
 
         // The chi-squared mode shows the axis instead of branch names. Names are therefore neither
         // drawn nor hit-tested outside the Diagonal map.
-        if (Mode == RunHistoryMapMode.Chi2Vertical)
+        if (Mode == RunHistoryMapMode.QualityMap)
         {
             DrawAxis(context, axis, text, fontSize);
         }
@@ -329,11 +329,11 @@ public sealed class RunHistoryLinksControl : Control, ICustomHitTest
 
     /// <summary>The branch whose name is under the pointer, in the Diagonal map only.</summary>
     internal RunHistoryMapBranch? BranchNameAt(Point point)
-        => Mode != RunHistoryMapMode.Diagonal ? null : BranchNameAt(BranchNameBoxes(), point);
+        => Mode != RunHistoryMapMode.Tree ? null : BranchNameAt(BranchNameBoxes(), point);
 
     /// <summary>Where a branch name is drawn in the Diagonal map, if it is.</summary>
     internal Point? BranchNameOrigin(int key)
-        => Mode != RunHistoryMapMode.Diagonal
+        => Mode != RunHistoryMapMode.Tree
            || BranchNameBoxes().FirstOrDefault(b => b.Branch.Key == key) is not { Branch: not null } box
             ? null
             : box.Box.TopLeft;
