@@ -214,7 +214,7 @@ public sealed class ArgandDiagramControl : Control
 
     private static void DrawArrow(DrawingContext context, Pen pen, Point start, Point end)
     {
-        var delta = end - start;
+        Vector delta = end - start;
         var length = delta.Length;
         // Arrows under half a pixel are skipped because their direction is meaningless.
         if (length < 0.5)
