@@ -93,6 +93,30 @@ namespace Brivirel.Views.Tools
         /// <summary>
         /// An empty input string never triggers completion.
         /// </summary>
+        private void OnTextEntered(object? sender, TextInputEventArgs e)
+        {
+            // An identifier character opens the keyword popup for the word being typed, or
+            // refilters the open one; the popup closes when no keyword starts with the word.
+            if (string.IsNullOrEmpty(e.Text) || editor.Document == null
+                || !PelreniaCodeCompletionContextHelper.IsIdentifierChar(e.Text[0]))
+                return;
+
+            string text = editor.Document.Text;
+            if (!PelreniaCodeCompletionContextHelper.TryGetFirstWordContext(text, editor.CaretOffset, out var ctx)
+                || !System.Linq.Enumerable.Any(PelreniaEditorSetup.CompletionItems,
+                    c => c.Text.StartsWith(ctx.Prefix, System.StringComparison.OrdinalIgnoreCase)))
+            {
+                popup.Hide();
+                return;
+            }
+
+            if (!popup.IsOpen || popup.StartOffset != ctx.StartOffset)
+                popup.Show(PelreniaCompletionPresenter.OrderItems(PelreniaEditorSetup.CompletionItems,
+                    PelreniaCodeCompletionContextHelper.GetBlockContext(text, editor.CaretOffset)), ctx.StartOffset, ctx.EndOffset);
+            popup.EndOffset = ctx.EndOffset;
+            popup.SelectByPrefix(ctx.Prefix);
+        }
+
         private void OnTextEntering(object sender, TextInputEventArgs e)
         {
             // Complete the selection when a non-identifier character (space, operator, paren) is typed.
