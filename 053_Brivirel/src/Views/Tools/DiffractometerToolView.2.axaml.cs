@@ -131,6 +131,44 @@ public partial class DiffractometerToolView : UserControl
 		detectorFrontSchematic.ResetView();
 	}
 
+	/// <summary>
+	/// Moves the focused area (schematic or charts) into the focus host, and a panel focused
+	/// before back to the host it came from; a detached area stays in its window.
+	/// </summary>
+	void ApplyFocus()
+	{
+		if (focused is { } previous)
+		{
+			focusHost.Child = null;
+			previous.Item1.Child = previous.Item2;
+			focused = null;
+		}
+		(Decorator, Control)? next = viewsOwner?.FocusedArea switch
+		{
+			DiffractometerArea.Schematic when !schematicWindow.IsDetached => (schematicHost, schematicContent),
+			DiffractometerArea.Charts when !chartsWindow.IsDetached => (chartsHost, chartsContent),
+			_ => null
+		};
+		focusHost.IsVisible = next is not null;
+		if (next is { } area)
+		{
+			area.Item1.Child = null;
+			focusHost.Child = area.Item2;
+			focused = area;
+		}
+	}
+
+	/// <summary>
+	/// Opens the expander of a requested option group and scrolls it into view.
+	/// </summary>
+	void BringGroupIntoView(OptionGroup group)
+	{
+		if (ExpanderOf(group) is not { } expander)
+			return;
+		expander.IsExpanded = true;
+		expander.BringIntoView();
+	}
+
 	void TakeOverDetachedWindows()
 	{
 		schematicWindow.TakeOverWindow();
