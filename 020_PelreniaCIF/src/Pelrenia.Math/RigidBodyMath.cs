@@ -12,30 +12,12 @@ public static class RigidBodyMath
     /// <summary>The part of a vector the constraint leaves free.</summary>
     public static double[] Apply(RigidBodyConstraint constraint, double[] vector) => constraint.Apply(vector);
 
-    public static double[,] Mul(double[,] a, double[,] b)
-    {
-        var r = new double[3, 3];
-        for (int i = 0; i < 3; i++)
-            for (int j = 0; j < 3; j++)
-                for (int k = 0; k < 3; k++) r[i, j] += a[i, k] * b[k, j];
-        return r;
-    }
+    public static double[,] Mul(double[,] a, double[,] b) => Pelrenia.CIF.SettingTransformation.Multiply(a, b);
 
     public static double[] Mul(double[,] a, double[] v) =>
         [a[0, 0] * v[0] + a[0, 1] * v[1] + a[0, 2] * v[2], a[1, 0] * v[0] + a[1, 1] * v[1] + a[1, 2] * v[2], a[2, 0] * v[0] + a[2, 1] * v[1] + a[2, 2] * v[2]];
 
-    public static double[,] Inverse(double[,] m)
-    {
-        double det = m[0, 0] * (m[1, 1] * m[2, 2] - m[1, 2] * m[2, 1]) - m[0, 1] * (m[1, 0] * m[2, 2] - m[1, 2] * m[2, 0]) + m[0, 2] * (m[1, 0] * m[2, 1] - m[1, 1] * m[2, 0]);
-        var r = new double[3, 3];
-        for (int i = 0; i < 3; i++)
-            for (int j = 0; j < 3; j++)
-            {
-                int i1 = (j + 1) % 3, i2 = (j + 2) % 3, j1 = (i + 1) % 3, j2 = (i + 2) % 3;
-                r[i, j] = (m[i1, j1] * m[i2, j2] - m[i1, j2] * m[i2, j1]) / det;
-            }
-        return r;
-    }
+    public static double[,] Inverse(double[,] m) => Pelrenia.CIF.SettingTransformation.Inverse(m);
 
     /// <summary>The rotation matrix of a rotation vector: about its direction, by its length in degrees (Rodrigues).</summary>
     public static double[,] Rotation(double[] rotation)

@@ -164,16 +164,5 @@ public static class RigidBodySymmetry
     private static bool Same(double[] a, double[] b) =>
         global::System.Math.Abs(a[0] - b[0]) < 1e-6 && global::System.Math.Abs(a[1] - b[1]) < 1e-6 && global::System.Math.Abs(a[2] - b[2]) < 1e-6;
 
-    private static double[,] Inverse(double[,] m)
-    {
-        double det = m[0, 0] * (m[1, 1] * m[2, 2] - m[1, 2] * m[2, 1]) - m[0, 1] * (m[1, 0] * m[2, 2] - m[1, 2] * m[2, 0]) + m[0, 2] * (m[1, 0] * m[2, 1] - m[1, 1] * m[2, 0]);
-        var r = new double[3, 3];
-        for (int i = 0; i < 3; i++)
-            for (int j = 0; j < 3; j++)
-            {
-                int i1 = (j + 1) % 3, i2 = (j + 2) % 3, j1 = (i + 1) % 3, j2 = (i + 2) % 3;
-                r[i, j] = (m[i1, j1] * m[i2, j2] - m[i1, j2] * m[i2, j1]) / det;
-            }
-        return r;
-    }
+    private static double[,] Inverse(double[,] m) => Pelrenia.CIF.SettingTransformation.Inverse(m);
 }
