@@ -150,7 +150,7 @@ namespace Brivirel.Views.Library
             var searchProgress = new ProgressBar { IsIndeterminate = true };
             searchProgress.Bind(Layoutable.WidthProperty, new Binding("Width") { Source = Search });
             searchProgress.Bind(Layoutable.MarginProperty, new Binding("Margin") { Source = Search });
-            searchProgress.Bind(Visual.IsVisibleProperty, new Binding("IsSearching"));
+            searchProgress.Bind(Visual.IsVisibleProperty, new Binding("IsSearchBusy"));
             searchStack.Children.Add(searchProgress);
 
             var cancelSearchButton = new Button
@@ -160,7 +160,7 @@ namespace Brivirel.Views.Library
                 Content = CreateIcon("icon_close")
             };
             cancelSearchButton.Classes.Add("subtle");
-            cancelSearchButton.Bind(Button.CommandProperty, new Binding("CancelSearchCommand"));
+            cancelSearchButton.Bind(Button.CommandProperty, new Binding("SearchCancelCommand"));
             ToolTip.SetTip(cancelSearchButton, "Press Esc");
             AutomationProperties.SetName(cancelSearchButton, "Press Esc");
 
@@ -206,16 +206,16 @@ namespace Brivirel.Views.Library
 
             var propertiesToggle = new ToggleButton { Content = CreateIcon("icon_infofolder_fill") };
             propertiesToggle.Classes.Add("subtle");
-            propertiesToggle.Bind(ToggleButton.IsCheckedProperty, new Binding("ShowProperties") { Mode = BindingMode.TwoWay });
+            propertiesToggle.Bind(ToggleButton.IsCheckedProperty, new Binding("IsPropertiesShow") { Mode = BindingMode.TwoWay });
             ToolTip.SetTip(propertiesToggle, "Show/Hide the properties of selected entry");
             AutomationProperties.SetName(propertiesToggle, "Show/Hide the properties of selected entry");
             toolbar.Children.Add(propertiesToggle);
 
             toolbar.Children.Add(new FACommandBarSeparator());
 
-            var newButton = CreateSubtleButton("NewCommand", "icon_new");
-            newButton.Bind(AutomationProperties.NameProperty, new Binding("NewToolTip"));
-            newButton.Bind(ToolTip.TipProperty, new Binding("NewToolTip"));
+            var newButton = CreateSubtleButton("AddCommand", "icon_new");
+            newButton.Bind(AutomationProperties.NameProperty, new Binding("AddToolTip"));
+            newButton.Bind(ToolTip.TipProperty, new Binding("AddToolTip"));
             toolbar.Children.Add(newButton);
 
             toolbar.Children.Add(new FACommandBarSeparator());
@@ -237,7 +237,7 @@ namespace Brivirel.Views.Library
 
             btReload = CreateSubtleButton("ReloadCommand", "icon_reload");
             btReload.Name = "btReload";
-            btReload.Bind(Visual.IsVisibleProperty, new Binding("IsLibraryReady"));
+            btReload.Bind(Visual.IsVisibleProperty, new Binding("IsReady"));
             ToolTip.SetTip(btReload, "Reload the Library");
             AutomationProperties.SetName(btReload, "Reload the Library");
             reloadPanel.Children.Add(btReload);
@@ -251,13 +251,13 @@ namespace Brivirel.Views.Library
             reloadRing.Bind(Layoutable.HeightProperty, new Binding("Height") { Source = btReload });
             reloadRing.Bind(Layoutable.MarginProperty, new Binding("Margin") { Source = btReload });
             reloadRing.Bind(TemplatedControl.ForegroundProperty, new DynamicResourceExtension(AccentBrushKey));
-            reloadRing.Bind(ProgressRing.IsActiveProperty, new Binding("!IsLibraryReady"));
+            reloadRing.Bind(ProgressRing.IsActiveProperty, new Binding("!IsReady"));
             reloadPanel.Children.Add(reloadRing);
 
             toolbar.Children.Add(new FACommandBarSeparator());
 
             var closeWorkButton = CreateSubtleButton("CloseWorkCommand", "icon_closefolder");
-            closeWorkButton.Bind(InputElement.IsEnabledProperty, new Binding("CurrentWork") { Converter = ObjectConverters.IsNotNull });
+            closeWorkButton.Bind(InputElement.IsEnabledProperty, new Binding("WorkActive") { Converter = ObjectConverters.IsNotNull });
             ToolTip.SetTip(closeWorkButton, "Close the current work");
             AutomationProperties.SetName(closeWorkButton, "Close the current work");
             toolbar.Children.Add(closeWorkButton);
@@ -268,12 +268,12 @@ namespace Brivirel.Views.Library
             Grid.SetColumn(LibraryTree, 0);
             AutomationProperties.SetName(LibraryTree, "Library tree");
             LibraryTree.KeyBindings.Add(CreateKeyBinding("OpenCommand", "Enter"));
-            LibraryTree.KeyBindings.Add(CreateKeyBinding("RenameCommand", "F2", "tree"));
+            LibraryTree.KeyBindings.Add(CreateKeyBinding("BeginRenameCommand", "F2", "tree"));
 
             var treeMenu = new MenuFlyout();
 
             var renameItem = new MenuItem { Header = "Rename", CommandParameter = "tree", InputGesture = KeyGesture.Parse("F2") };
-            renameItem.Bind(MenuItem.CommandProperty, new Binding("RenameCommand"));
+            renameItem.Bind(MenuItem.CommandProperty, new Binding("BeginRenameCommand"));
             treeMenu.Items.Add(renameItem);
 
             var moveItem = new MenuItem { Header = "Move to..." };
@@ -313,12 +313,12 @@ namespace Brivirel.Views.Library
             };
             Grid.SetRow(lboxWorks, 1);
             Grid.SetColumn(lboxWorks, 2);
-            lboxWorks.Bind(Visual.IsVisibleProperty, new Binding("IsWorksLoaded"));
-            lboxWorks.Bind(ItemsControl.ItemsSourceProperty, new Binding("Works") { Mode = BindingMode.OneWay });
+            lboxWorks.Bind(Visual.IsVisibleProperty, new Binding("IsSelectedReady"));
+            lboxWorks.Bind(ItemsControl.ItemsSourceProperty, new Binding("TilesToShow") { Mode = BindingMode.OneWay });
             ScrollViewer.SetHorizontalScrollBarVisibility(lboxWorks, ScrollBarVisibility.Disabled);
-            lboxWorks.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedWork") { Mode = BindingMode.TwoWay });
+            lboxWorks.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("TileSelected") { Mode = BindingMode.TwoWay });
             lboxWorks.KeyBindings.Add(CreateKeyBinding("OpenCommand", "Enter"));
-            lboxWorks.KeyBindings.Add(CreateKeyBinding("RenameCommand", "F2", "card"));
+            lboxWorks.KeyBindings.Add(CreateKeyBinding("BeginRenameCommand", "F2", "card"));
             lboxWorks.Styles.Add(new Style(x => x.OfType<ListBoxItem>())
             {
                 Setters = { new Setter(Motion.SmoothOffsetProperty, true) }
@@ -334,7 +334,7 @@ namespace Brivirel.Views.Library
             Grid.SetColumn(noWorksState, 2);
             noWorksState.Bind(EmptyState.CommandProperty, new Binding("NewWorkCommand"));
             noWorksState.SetValue(EmptyState.IconProperty, FindStaticResource("icon_bookstack"));
-            noWorksState.Bind(Visual.IsVisibleProperty, new Binding("ShowNoWorks"));
+            noWorksState.Bind(Visual.IsVisibleProperty, new Binding("IsLibraryEmpty"));
             mainGrid.Children.Add(noWorksState);
 
             var noExperimentWorksState = new EmptyState
@@ -346,7 +346,7 @@ namespace Brivirel.Views.Library
             Grid.SetColumn(noExperimentWorksState, 2);
             noExperimentWorksState.Bind(EmptyState.CommandProperty, new Binding("NewWorkCommand"));
             noExperimentWorksState.SetValue(EmptyState.IconProperty, FindStaticResource("icon_sin"));
-            noExperimentWorksState.Bind(Visual.IsVisibleProperty, new Binding("ShowNoExperimentWorks"));
+            noExperimentWorksState.Bind(Visual.IsVisibleProperty, new Binding("IsExperimentEmpty"));
             mainGrid.Children.Add(noExperimentWorksState);
 
             var worksRing = new ProgressRing
@@ -359,14 +359,14 @@ namespace Brivirel.Views.Library
             Grid.SetRow(worksRing, 1);
             Grid.SetColumn(worksRing, 2);
             worksRing.Bind(TemplatedControl.ForegroundProperty, new DynamicResourceExtension(AccentBrushKey));
-            worksRing.Bind(ProgressRing.IsActiveProperty, new Binding("!IsWorksLoaded"));
+            worksRing.Bind(ProgressRing.IsActiveProperty, new Binding("!IsSelectedReady"));
             mainGrid.Children.Add(worksRing);
 
             // Details of the selected entry
             var detailsGrid = new Grid { RowDefinitions = new RowDefinitions("Auto,*") };
             Grid.SetRow(detailsGrid, 1);
             Grid.SetColumn(detailsGrid, 3);
-            detailsGrid.Bind(Visual.IsVisibleProperty, new Binding("SelectedEntry") { Converter = ObjectConverters.IsNotNull });
+            detailsGrid.Bind(Visual.IsVisibleProperty, new Binding("EntrySelected") { Converter = ObjectConverters.IsNotNull });
             mainGrid.Children.Add(detailsGrid);
 
             var detailsToolbar = new WrapPanel
@@ -381,7 +381,7 @@ namespace Brivirel.Views.Library
             AutomationProperties.SetName(openButton, "Open");
             openButton.Classes.Add("primary");
             openButton.Bind(Button.CommandProperty, new Binding("OpenCommand"));
-            openButton.Bind(Visual.IsVisibleProperty, new Binding("CanOpenSelected"));
+            openButton.Bind(Visual.IsVisibleProperty, new Binding("IsWorkSelected"));
             ToolTip.SetShowOnDisabled(openButton, true);
             ToolTip.SetTip(openButton, "Open the selected work (Enter or double click). Unavailable when this work is already open.");
             detailsToolbar.Children.Add(openButton);
@@ -408,7 +408,7 @@ namespace Brivirel.Views.Library
 
             var detailsContent = new TransitioningContentControl { PageTransition = new MotionPageTransition() };
             Grid.SetRow(detailsContent, 1);
-            detailsContent.Bind(ContentControl.ContentProperty, new Binding("SelectedEntry"));
+            detailsContent.Bind(ContentControl.ContentProperty, new Binding("PropertiesToShow"));
             detailsGrid.Children.Add(detailsContent);
 
             // Overlay above the whole view
@@ -417,7 +417,7 @@ namespace Brivirel.Views.Library
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 VerticalAlignment = VerticalAlignment.Stretch
             };
-            overlay.Bind(ContentControl.ContentProperty, new Binding("OverlayContent"));
+            overlay.Bind(ContentControl.ContentProperty, new Binding("ConfirmImport"));
             rootPanel.Children.Add(overlay);
 
             var nameScope = new NameScope();
