@@ -15,6 +15,11 @@ namespace Brivirel.Views.Files
     /// </summary>
     public partial class FilesListView : CustomControls.UserControlViewModelInterface<FilesListViewModel>
     {
+        public FilesListView()
+        {
+            InitializeComponent();
+        }
+
         FlatTreeDataGridSource<FileWorkInfo> sourceFile;
 
         /// <summary>

@@ -14,6 +14,11 @@ namespace Brivirel.Views.Library;
 
 public partial class LibraryMyCrystalsPropertiesView : UserControlViewModelInterface<LibraryMyCrystalsPropertiesViewModel>
 {
+	public LibraryMyCrystalsPropertiesView()
+	{
+		InitializeComponent();
+	}
+
 	FlatTreeDataGridSource<AtomToShow> sourceAtom;
 
 	FlatTreeDataGridSource<DBReflection> sourceReflection;

@@ -22,6 +22,11 @@ namespace Brivirel.Views.Library;
 ///  Show materials with properties in a tree data grid.
 /// </summary>
 public partial class LibraryMyCrystalsView : UserControlViewModelInterface<LibraryMyCrystalsViewModel> {
+    public LibraryMyCrystalsView()
+    {
+        InitializeComponent();
+    }
+
   private FlatTreeDataGridSource<CrystalToShow>? sourceCrystals;
   private IUIThreadServices? iUIThreadServices;
 

@@ -15,6 +15,11 @@ namespace Brivirel.Views.Pelrenia;
 
 
 public partial class PelreniaView : UserControlViewModelInterface<PelreniaViewModel> {
+    public PelreniaView()
+    {
+        InitializeComponent();
+    }
+
     
     /// <summary>
     /// Typing counts as editor input unless the event came from inside a PelreniaTerminalErrorView;

@@ -15,6 +15,11 @@ namespace Brivirel.Views.Results;
 
 public partial class ResultsCellView : UserControlViewModelInterface<ResultsCellViewModel>
 {
+    public ResultsCellView()
+    {
+        InitializeComponent();
+    }
+
     private FlatTreeDataGridSource<AtomResultsToShow>? _sourceAtoms;
     private FlatTreeDataGridSource<double[]>? _sourceAtomPositions;
 

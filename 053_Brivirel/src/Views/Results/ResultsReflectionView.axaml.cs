@@ -18,6 +18,11 @@ namespace Brivirel.Views.Results;
 
 public partial class ResultsReflectionView : UserControlViewModelInterface<ResultsReflectionViewModel>
     {
+    public ResultsReflectionView()
+    {
+        InitializeComponent();
+    }
+
         private HierarchicalTreeDataGridSource<ResultsReflection>? _sourceReflection;
         private FlatTreeDataGridSource<int[]>? _sourceEquivalent;
         private FlatTreeDataGridSource<SiteContributionToShow>? _sourceSiteContributions;
