@@ -83,7 +83,7 @@ public partial class PelreniaTerminalErrorViewModel
    public ReactiveCommand<Unit, Unit> GoToErrorCommand { get; }
    public ReactiveCommand<Unit, Unit> CopyDetailsCommand { get; }
 
-   public PelreniaTerminalErrorViewModel() : base(null!, null!, null!) { }
+   public PelreniaTerminalErrorViewModel() : this(null) { }
 
    public PelreniaTerminalErrorViewModel(
       IDialogService? dialog = null,
