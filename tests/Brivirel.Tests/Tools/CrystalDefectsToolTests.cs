@@ -16,9 +16,9 @@ public class CrystalDefectsToolTests
         _ = new ViewModelServices();
         var tool = new CrystalDefectsToolViewModel(reader: new CellInscriptionReader());
 
-        // A Cell typed in the editor is built after the typing pause.
+        // A Cell typed in the editor is built after the typing pause (the default preset's block may come first).
         tool.CellText = PoloniumCell;
-        for (int i = 0; i < 100 && tool.Block is null; i++)
+        for (int i = 0; i < 100 && tool.Block?.Atoms.All(a => a.Element == "Po") != true; i++)
             await Task.Delay(50);
         await tool.GenerateTask;
 
