@@ -150,7 +150,7 @@ namespace Pelrenia.CIF
 
             // The cell content per element, from which the absorption and the attenuation follow.
             double volume = cell.GetVolume();
-            List<(AtomicWeightInfo Element, double Quantity)> content = Content(results);
+            List<(AtomicWeightInfo Element, double Quantity)> content = Content(cell);
             // hc in eV·Å over the wavelength in Å gives the photon energy in eV; 1.5406 Å gives
             // about 8048 eV. A zero lambda gives infinity, and the absorption lookup is then
             // skipped.
@@ -218,19 +218,22 @@ namespace Pelrenia.CIF
             .ToList();
 
         // The quantity of each element in the cell, ordered by atomic number.
-        private static List<(AtomicWeightInfo Element, double Quantity)> Content(ResultsCell results)
+        private static List<(AtomicWeightInfo Element, double Quantity)> Content(Cell cell)
         {
             Dictionary<int, (AtomicWeightInfo Element, double Quantity)> byNumber = new Dictionary<int, (AtomicWeightInfo Element, double Quantity)>();
-            foreach (ResultsAtom atom in results.Atoms ?? new List<ResultsAtom>())
+            // A Site counts each of its elements by its fraction of the site.
+            foreach ((AtomBase atom, string type, double fraction) in cell.Atoms.SelectMany(a => a.IsSite
+                ? a.Elements.Select(e => (a, e.Type, e.Fraction))
+                : new[] { (a, a.Type, 1.0) }))
             {
                 // Atoms with no type or no known element add nothing to the content, the mass or
                 // Z.
-                if (string.IsNullOrWhiteSpace(atom.Type)) continue;
-                AtomicWeightInfo element = CrystalServices.ElementOfAtomType(AtomMethods.GetNeutralElement(atom.Type));
+                if (string.IsNullOrWhiteSpace(type)) continue;
+                AtomicWeightInfo element = CrystalServices.ElementOfAtomType(AtomMethods.GetNeutralElement(type));
                 if (element == null || element.AtomicNumber <= 0) continue;
                 // Multiplicity times occupancy gives the atoms per cell; 8 sites at 0.5 occupancy
                 // count as 4. Ions fold into their neutral element.
-                double quantity = atom.Multiplicity * atom.Occupation.Value;
+                double quantity = atom.Multiplicity * atom.Occ * fraction;
                 byNumber[element.AtomicNumber] = byNumber.TryGetValue(element.AtomicNumber, out (AtomicWeightInfo Element, double Quantity) previous)
                     ? (element, previous.Quantity + quantity)
                     : (element, quantity);

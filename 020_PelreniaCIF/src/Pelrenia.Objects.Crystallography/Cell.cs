@@ -50,7 +50,8 @@ public class Cell
             if (string.Equals(child.ObjectClass, "Site", StringComparison.Ordinal))
                 foreach (ObjectFields element in child.Children.Where(c => c.ObjectClass is not null && c.Parameters.Count > 0 && AtomMethods.TryCorrectAtomName(c.ObjectClass) is not null))
                     atom.Elements.Add(new SiteElement(element.ObjectClass, Read(pools, element.Parameters[0].Value, element.Line, element.Parameters[0].Index)));
-            Atoms.Add(atom);
+            // A Va line is a void site: placed like an atom, it neither scatters nor weighs.
+            (Pelrenia.Basic.Atoms.IsVoidSymbol(child.ObjectClass) ? Voids : Atoms).Add(atom);
         }
     }
 
@@ -62,6 +63,9 @@ public class Cell
     public int Z { get; } = 1;
 
     public List<AtomBase> Atoms { get; } = [];
+
+    /// <summary>The void sites (Va lines) of the cell.</summary>
+    public List<AtomBase> Voids { get; } = [];
 
     /// <summary>The metrics; null before <see cref="PreCalculateNode"/>.</summary>
     public LatticeBase Lattice { get; private set; }
@@ -94,7 +98,7 @@ public class Cell
         };
         Lattice = LatticeBase.LatticeConstruct(System, lattice, SpaceGroup.Index, SpaceGroup.AxisChoice());
         SpaceGroupOperations operations = SpaceGroupOperations.FromSpaceGroup(SpaceGroup);
-        foreach (AtomBase atom in Atoms) atom.Calculate(operations, SpaceGroup);
+        foreach (AtomBase atom in Atoms.Concat(Voids)) atom.Calculate(operations, SpaceGroup);
     }
 
     /// <summary>Generates the reflections between the carrier's dMin and dMax.</summary>
@@ -216,7 +220,7 @@ public class Cell
         byte number = SpaceGroup.ITCNumber;
         results.Laue = SGMethods.GetLaue(ref number)?.ToString();
         results.SymmetryOperations = [.. SpaceGroupOperations.FromSpaceGroup(SpaceGroup).Operations.Select(o => o.ToXyzString())];
-        results.Atoms = [.. Atoms.Select(a => new ResultsAtom
+        ResultsAtom Row(AtomBase a) => new()
         {
             Label = a.Label,
             Type = a.Type,
@@ -230,7 +234,9 @@ public class Cell
             Uiso = new NumberESD(a.Uiso, 0),
             Uanis = a.Uanis,
             AllPositions = [.. a.Positions]
-        })];
+        };
+        results.Atoms = [.. Atoms.Select(Row)];
+        results.Voids = Voids.Count > 0 ? [.. Voids.Select(Row)] : null;
     }
 
     /// <summary>
