@@ -8,6 +8,7 @@ using Avalonia.Automation;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
@@ -29,6 +30,8 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
     {
         var nameScope = new NameScope();
 
+        // The markup holds the manual distribution's template (UserControl.DataTemplates).
+        AvaloniaXamlLoader.Load(this);
         Resources.Add("HexBrushConverter", CreateHexBrushConverter());
         Styles.Add(new Style(x => x.OfType<TextBlock>().Class("unavailable"))
         {
@@ -46,7 +49,7 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         };
         nameScope.Register("chartTitle", chartTitle);
         Grid.SetRow(chartTitle, 0);
-        chartTitle.Bind(TextBlock.TextProperty, new Binding("Title"));
+        chartTitle.Bind(TextBlock.TextProperty, new Binding("Label"));
         root.Children.Add(chartTitle);
 
         var chartDescription = new SelectableTextBlock
@@ -96,7 +99,7 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         var argumentsList = new ItemsControl
         {
             Name = "argumentsList",
-            ItemTemplate = new FuncDataTemplate<ResultsChartNumberArgumentViewModel>((_, _) => BuildNumberArgumentItem())
+            ItemTemplate = new FuncDataTemplate<ResultsChartNumberArgumentViewModel>((_, _) => CreateNumberInput())
         };
         nameScope.Register("argumentsList", argumentsList);
         DockPanel.SetDock(argumentsList, Dock.Top);
@@ -124,7 +127,7 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         };
         nameScope.Register("choiceSelector", choiceSelector);
         DockPanel.SetDock(choiceSelector, Dock.Top);
-        choiceSelector.Bind(IsVisibleProperty, new Binding("HasChoice"));
+        choiceSelector.Bind(IsVisibleProperty, new Binding("HasChoiceSelector"));
 
         var choiceLabel = new TextBlock
         {
@@ -138,11 +141,11 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         {
             Name = "choiceOptions",
             HorizontalAlignment = HorizontalAlignment.Stretch,
-            ItemTemplate = new FuncDataTemplate<ResultsChartChoiceOptionViewModel>((_, _) => BuildChoiceOptionItem())
+            ItemTemplate = new FuncDataTemplate<ResultsChartChoiceOptionViewModel>((_, _) => CreateCaptionText())
         };
         nameScope.Register("choiceOptions", choiceOptions);
         choiceOptions.Bind(ItemsControl.ItemsSourceProperty, new Binding("ChoiceOptions"));
-        choiceOptions.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedChoiceOption"));
+        choiceOptions.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedChoice"));
         // Options the view model marks unavailable are disabled but still show their tooltip.
         choiceOptions.Styles.Add(CreateItemAvailabilityStyle());
         choiceSelector.Children.Add(choiceOptions);
@@ -164,13 +167,13 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         };
         nameScope.Register("comparisonPanel", comparisonPanel);
         DockPanel.SetDock(comparisonPanel, Dock.Top);
-        comparisonPanel.Bind(IsVisibleProperty, new Binding("HasSizeComparison"));
+        comparisonPanel.Bind(IsVisibleProperty, new Binding("HasComparison"));
 
         var comparisonContent = new StackPanel { Spacing = 4 };
         // Every binding inside this panel resolves against SizeComparison, not the chart view
         // model; a null SizeComparison leaves the panel's fields without a source while
         // HasSizeComparison still governs visibility on the outer ScrollViewer.
-        comparisonContent.Bind(DataContextProperty, new Binding("SizeComparison"));
+        comparisonContent.Bind(DataContextProperty, new Binding("Comparison"));
         comparisonPanel.Content = comparisonContent;
 
         comparisonContent.Children.Add(new TextBlock
@@ -183,10 +186,10 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         {
             Name = "sizeAxis",
             HorizontalAlignment = HorizontalAlignment.Stretch,
-            ItemTemplate = new FuncDataTemplate<SizeQuantityOption>((_, _) => BuildSizeQuantityItem())
+            ItemTemplate = new FuncDataTemplate<SizeQuantityOption>((_, _) => CreateTitleText())
         };
         nameScope.Register("sizeAxis", sizeAxis);
-        sizeAxis.Bind(ItemsControl.ItemsSourceProperty, new Binding("Quantities"));
+        sizeAxis.Bind(ItemsControl.ItemsSourceProperty, new Binding("QuantityOptions"));
         sizeAxis.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedQuantity"));
         // The tooltip text states the defaults; keep it in step with the view model if those
         // change.
@@ -200,10 +203,10 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
             ColumnDefinitions = new ColumnDefinitions("*,4,*,4,*")
         };
         nameScope.Register("sizeDirection", sizeDirection);
-        sizeDirection.Bind(IsVisibleProperty, new Binding("NeedsDirection"));
-        sizeDirection.Children.Add(CreateDirectionIndex("u", 0, "DirectionU", "First index of the direction [u v w]. Default: 1"));
-        sizeDirection.Children.Add(CreateDirectionIndex("v", 2, "DirectionV", "Second index of the direction [u v w]. Default: 0"));
-        sizeDirection.Children.Add(CreateDirectionIndex("w", 4, "DirectionW", "Third index of the direction [u v w]. Default: 0"));
+        sizeDirection.Bind(IsVisibleProperty, new Binding("IsDirection"));
+        sizeDirection.Children.Add(CreateDirectionIndex("u", 0, "U", "First index of the direction [u v w]. Default: 1"));
+        sizeDirection.Children.Add(CreateDirectionIndex("v", 2, "V", "Second index of the direction [u v w]. Default: 0"));
+        sizeDirection.Children.Add(CreateDirectionIndex("w", 4, "W", "Third index of the direction [u v w]. Default: 0"));
         comparisonContent.Children.Add(sizeDirection);
 
         var sizeDirectionError = new TextBlock { Name = "sizeDirectionError" };
@@ -212,7 +215,7 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         sizeDirectionError.Bind(TextBlock.TextProperty, new Binding("DirectionError"));
         // The error text shares NeedsDirection with the index boxes, so it is hidden whenever the
         // direction is not used, whatever DirectionError holds.
-        sizeDirectionError.Bind(IsVisibleProperty, new Binding("NeedsDirection"));
+        sizeDirectionError.Bind(IsVisibleProperty, new Binding("IsDirection"));
         comparisonContent.Children.Add(sizeDirectionError);
 
         comparisonContent.Children.Add(CreateCompareDistributions(nameScope));
@@ -226,7 +229,7 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         // Foreground follows the resource, so it updates if the caution brush changes, such as on
         // a theme switch.
         comparisonNotes.Bind(TextBlock.ForegroundProperty, comparisonNotes.GetResourceObservable("Brivirel.Brush.Caution"));
-        comparisonNotes.Bind(TextBlock.TextProperty, new Binding("Notes"));
+        comparisonNotes.Bind(TextBlock.TextProperty, new Binding("NotesText"));
         comparisonNotes.Bind(IsVisibleProperty, new Binding("HasNotes"));
         comparisonContent.Children.Add(comparisonNotes);
 
@@ -279,22 +282,22 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         nameScope.Register("noComparisonSource", noComparisonSource);
         // "!HasSources" negates the flag, so exactly one of this message and the source picker
         // below is visible at a time.
-        noComparisonSource.Bind(IsVisibleProperty, new Binding("!HasSources"));
+        noComparisonSource.Bind(IsVisibleProperty, new Binding("!HasAvailable"));
         distributions.Children.Add(noComparisonSource);
 
         var sourcePicker = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
-        sourcePicker.Bind(IsVisibleProperty, new Binding("HasSources"));
+        sourcePicker.Bind(IsVisibleProperty, new Binding("HasAvailable"));
         distributions.Children.Add(sourcePicker);
 
         var comparisonSources = new ComboBox
         {
             Name = "comparisonSources",
             HorizontalAlignment = HorizontalAlignment.Stretch,
-            ItemTemplate = new FuncDataTemplate<SizeComparisonSource>((_, _) => BuildComparisonSourceItem())
+            ItemTemplate = new FuncDataTemplate<SizeComparisonSource>((_, _) => CreateNameText())
         };
         nameScope.Register("comparisonSources", comparisonSources);
-        comparisonSources.Bind(ItemsControl.ItemsSourceProperty, new Binding("Sources"));
-        comparisonSources.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedSource"));
+        comparisonSources.Bind(ItemsControl.ItemsSourceProperty, new Binding("Available"));
+        comparisonSources.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedAvailable"));
         // Sources that cannot be compared stay listed but disabled, with their reason in the
         // tooltip.
         comparisonSources.Styles.Add(CreateItemAvailabilityStyle());
@@ -317,10 +320,10 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         var comparedSources = new ItemsControl
         {
             Name = "comparedSources",
-            ItemTemplate = new FuncDataTemplate<SizeComparisonSource>((_, _) => BuildComparedSourceItem())
+            ItemTemplate = new FuncDataTemplate<SizeComparisonSource>((_, _) => CreateDistributionItem())
         };
         nameScope.Register("comparedSources", comparedSources);
-        comparedSources.Bind(ItemsControl.ItemsSourceProperty, new Binding("ComparedSources"));
+        comparedSources.Bind(ItemsControl.ItemsSourceProperty, new Binding("Compared"));
         distributions.Children.Add(comparedSources);
 
         var manualHeader = new Grid
@@ -360,16 +363,15 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         nameScope.Register("noManualDistribution", noManualDistribution);
         // Shown only while the manual list is empty; the list itself stays in the tree and simply
         // renders nothing.
-        noManualDistribution.Bind(IsVisibleProperty, new Binding("!HasManualCurves"));
+        noManualDistribution.Bind(IsVisibleProperty, new Binding("!HasManual"));
         distributions.Children.Add(noManualDistribution);
 
         var manualDistributions = new ItemsControl
         {
-            Name = "manualDistributions",
-            ItemTemplate = new FuncDataTemplate<SizeManualCurveViewModel>((_, _) => BuildManualCurveItem())
+            Name = "manualDistributions"
         };
         nameScope.Register("manualDistributions", manualDistributions);
-        manualDistributions.Bind(ItemsControl.ItemsSourceProperty, new Binding("ManualCurves"));
+        manualDistributions.Bind(ItemsControl.ItemsSourceProperty, new Binding("Manual"));
         distributions.Children.Add(manualDistributions);
 
         return compareDistributions;
@@ -387,7 +389,7 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
             LastChildFill = true
         };
         nameScope.Register("seriesSelector", seriesSelector);
-        seriesSelector.Bind(IsVisibleProperty, new Binding("HasSeriesSelection"));
+        seriesSelector.Bind(IsVisibleProperty, new Binding("HasSeriesSelector"));
 
         var seriesLabel = new TextBlock
         {
@@ -421,8 +423,8 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         // scrolling with it.
         DockPanel.SetDock(selectionLimit, Dock.Bottom);
         selectionLimit.Bind(TextBlock.ForegroundProperty, selectionLimit.GetResourceObservable("Brivirel.Brush.Caution"));
-        selectionLimit.Bind(TextBlock.TextProperty, new Binding("SelectionLimitMessage"));
-        selectionLimit.Bind(IsVisibleProperty, new Binding("IsSelectionLimitReached"));
+        selectionLimit.Bind(TextBlock.TextProperty, new Binding("SelectionLimitText"));
+        selectionLimit.Bind(IsVisibleProperty, new Binding("IsAtSelectionLimit"));
         seriesSelector.Children.Add(selectionLimit);
 
         var seriesScroller = new ScrollViewer { Margin = new Thickness(0, 4, 0, 0) };
@@ -431,10 +433,10 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         var seriesOptions = new ItemsControl
         {
             Name = "seriesOptions",
-            ItemTemplate = new FuncDataTemplate<ResultsChartSeriesOptionViewModel>((_, _) => BuildSeriesOptionItem())
+            ItemTemplate = new FuncDataTemplate<ResultsChartSeriesOptionViewModel>((_, _) => BuildSeriesToggle())
         };
         nameScope.Register("seriesOptions", seriesOptions);
-        seriesOptions.Bind(ItemsControl.ItemsSourceProperty, new Binding("SeriesOptions"));
+        seriesOptions.Bind(ItemsControl.ItemsSourceProperty, new Binding("FilteredOptions"));
         seriesScroller.Content = seriesOptions;
 
         return seriesSelector;
@@ -459,11 +461,11 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         nameScope.Register("chart", chart);
         // Axes are bound one way: the chart only reads them from the view model and never writes
         // its axes back.
-        chart.Bind(CartesianChart.XAxesProperty, new Binding("XAxes") { Mode = BindingMode.OneWay });
-        chart.Bind(CartesianChart.YAxesProperty, new Binding("YAxes") { Mode = BindingMode.OneWay });
+        chart.Bind(CartesianChart.XAxesProperty, new Binding("AxisX") { Mode = BindingMode.OneWay });
+        chart.Bind(CartesianChart.YAxesProperty, new Binding("AxisY") { Mode = BindingMode.OneWay });
         chart.Bind(CartesianChart.SeriesProperty, new Binding("Series"));
-        chart.Bind(CartesianChart.SectionsProperty, new Binding("Sections"));
-        chart.Bind(CartesianChart.VisualElementsProperty, new Binding("VisualElements"));
+        chart.Bind(CartesianChart.SectionsProperty, new Binding("MarkerSections"));
+        chart.Bind(CartesianChart.VisualElementsProperty, new Binding("MarkerLabels"));
         chart.Bind(CartesianChart.LegendTextPaintProperty, new Binding("LegendTextPaint"));
 
         var saveMenu = new MenuFlyout();
@@ -484,10 +486,10 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         };
         nameScope.Register("processingRing", processingRing);
         processingRing.Bind(TemplatedControl.ForegroundProperty, processingRing.GetResourceObservable("Brivirel.Brush.Accent"));
-        processingRing.Bind(ProgressRing.IsActiveProperty, new Binding("IsProcessing"));
+        processingRing.Bind(ProgressRing.IsActiveProperty, new Binding("IsProcessingData"));
         // Visibility and activity share IsProcessing, so the ring is hidden and stopped together
         // once processing ends.
-        processingRing.Bind(IsVisibleProperty, new Binding("IsProcessing"));
+        processingRing.Bind(IsVisibleProperty, new Binding("IsProcessingData"));
         chartPanel.Children.Add(processingRing);
 
         return chartPanel;
@@ -519,7 +521,7 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
             Setters =
             {
                 new Setter(InputElement.IsEnabledProperty, new Binding("IsAvailable")),
-                new Setter(ToolTip.TipProperty, new Binding("ToolTip")),
+                new Setter(ToolTip.TipProperty, new Binding("UnavailableReason")),
                 new Setter(ToolTip.ShowOnDisabledProperty, true)
             }
         };

@@ -11,15 +11,11 @@ using FluentAvalonia.UI.Controls;
 using SolteLin;
 
 using Brivirel.Business.Reporting;
-using Brivirel.Business.Results.Diffraction;
 using Brivirel.Converters;
 using Brivirel.CustomControls;
 using Brivirel.Models.Basic;
-using Brivirel.Models.Enums.Diffraction;
-using Brivirel.Resources.Localizations;
 using Brivirel.ViewModels.Results;
 
-using Pelrenia.Reporting.Diffraction;
 
 namespace Brivirel.Views.Results;
 
@@ -39,7 +35,7 @@ public partial class ResultsChartView : UserControlViewModelInterface<ResultsCha
 		{
 		return new TextBlock
 			{
-			[!TextBlock.TextProperty] = new Binding("Title")
+			[!TextBlock.TextProperty] = new Binding("Label")
 			};
 		}
 
@@ -51,7 +47,7 @@ public partial class ResultsChartView : UserControlViewModelInterface<ResultsCha
 			Margin = new Thickness(0, 0, 0, 8),
 			[!TextBoxNumber.WatermarkProperty] = new Binding("Label"),
 			UseFloatingWatermark = true,
-			[!ToolTip.TipProperty] = new Binding("Description"),
+			[!ToolTip.TipProperty] = new Binding("LimitText"),
 			[!TextBoxNumber.ValueProperty] = new Binding("Value")
 			};
 		}
@@ -60,7 +56,7 @@ public partial class ResultsChartView : UserControlViewModelInterface<ResultsCha
 		{
 		return new TextBlock
 			{
-			[!TextBlock.TextProperty] = new Binding("Caption")
+			[!TextBlock.TextProperty] = new Binding("Label")
 			};
 		}
 
@@ -68,7 +64,7 @@ public partial class ResultsChartView : UserControlViewModelInterface<ResultsCha
 		{
 		return new TextBlock
 			{
-			[!TextBlock.TextProperty] = new Binding("Name"),
+			[!TextBlock.TextProperty] = new Binding("DisplayName"),
 			TextTrimming = TextTrimming.CharacterEllipsis
 			};
 		}
@@ -80,14 +76,14 @@ public partial class ResultsChartView : UserControlViewModelInterface<ResultsCha
 		var grid = new Grid
 			{
 			ColumnDefinitions = new ColumnDefinitions("*,Auto"),
-			[!ToolTip.TipProperty] = new Binding("ToolTip")
+			[!ToolTip.TipProperty] = new Binding("UnavailableReason")
 			};
 
 		var name = new TextBlock
 			{
 			VerticalAlignment = VerticalAlignment.Center,
 			TextTrimming = TextTrimming.CharacterEllipsis,
-			[!TextBlock.TextProperty] = new Binding("Name")
+			[!TextBlock.TextProperty] = new Binding("DisplayName")
 			};
 		// Adds the "unavailable" style class whenever IsAvailable is false, which is what greys
 		// the name out.

@@ -25,9 +25,9 @@ public partial class ResultsChartView : UserControlViewModelInterface<ResultsCha
     {
         var checkBox = new CheckBox();
         // Checking the box sets IsVisible on the series item.
-        checkBox.Bind(ToggleButton.IsCheckedProperty, new Binding("IsVisible"));
+        checkBox.Bind(ToggleButton.IsCheckedProperty, new Binding("IsSelected"));
         checkBox.Bind(InputElement.IsEnabledProperty, new Binding("IsEnabled"));
-        checkBox.Bind(ToolTip.TipProperty, new Binding("ToolTip"));
+        checkBox.Bind(ToolTip.TipProperty, new Binding("LongLabel"));
 
         var content = new StackPanel
         {
@@ -44,7 +44,7 @@ public partial class ResultsChartView : UserControlViewModelInterface<ResultsCha
         };
         // If HexBrushConverter is not found as an IValueConverter, the converter is null and the
         // bound Color value is used without conversion.
-        marker.Bind(Border.BackgroundProperty, new Binding("Color")
+        marker.Bind(Border.BackgroundProperty, new Binding("ColorHex")
         {
             Converter = this.FindResource("HexBrushConverter") as IValueConverter
         });
@@ -54,7 +54,7 @@ public partial class ResultsChartView : UserControlViewModelInterface<ResultsCha
         {
             VerticalAlignment = VerticalAlignment.Center
         };
-        label.Bind(TextBlock.TextProperty, new Binding("Name"));
+        label.Bind(TextBlock.TextProperty, new Binding("ShortLabel"));
         content.Children.Add(label);
 
         return checkBox;
