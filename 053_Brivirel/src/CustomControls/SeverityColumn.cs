@@ -18,7 +18,7 @@ public static class SeverityColumn
     public static TemplateColumn<T> Create<T>(object? header, Func<T, SeverityLevel> level) where T : class =>
         new(header, new FuncDataTemplate<T>((row, _) => Mark(row is null ? SeverityLevel.None : level(row))), GridLength.Auto);
 
-    private static Control Mark(SeverityLevel level)
+    internal static Control Mark(SeverityLevel level)
     {
         var (glyph, brushKey, name) = level switch
         {

@@ -81,8 +81,8 @@ public partial class ResultsView : UserControlViewModelInterface<ResultsViewMode
         // MinFitChartHeight, so a saved 50 becomes 80.
         fitChartLayout = vm.FitChart
             .WhenAnyValue(x => x.IsShown, x => x.Height)
-            .Subscribe(x => contentGrid.RowDefinitions[FitChartRow].Height = x.Item1
-                ? new(Math.Max(MinFitChartHeight, x.Item2))
+            .Subscribe(x => contentGrid.RowDefinitions[FitChartRow].Height = x.Property1
+                ? new(Math.Max(MinFitChartHeight, x.Property2))
                 : GridLength.Auto);
     }
 }
