@@ -474,6 +474,8 @@ public partial class ResultsChartView : Brivirel.CustomControls.UserControlViewM
         saveMenu.Items.Add(CreateSaveMenuItem("Save as SVG…", "svg"));
         // Saving is reached through the chart's context menu only.
         chart.ContextFlyout = saveMenu;
+        // The keyboard opens the chart's menu too (as ResultsChartView.axaml.cs's constructor did).
+        Brivirel.CustomControls.ChartKeyboardMenu.Attach(chart, null);
         chartPanel.Children.Add(chart);
 
         var processingRing = new ProgressRing
