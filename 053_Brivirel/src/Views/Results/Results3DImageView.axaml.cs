@@ -150,7 +150,7 @@ namespace Brivirel.Views.Results
           ? span
           : TimeSpan.Zero;
       var easing = this.TryFindResource(TurnEasingKey, out var easingRes) ? easingRes as Easing : null;
-      viewer3D.AnimateCamera(goal, duration, easing?.Ease);
+      viewer3D.AnimateCamera(goal, duration, easing is null ? null : easing.Ease);
     }
 
     /// <summary>Shows the hovered item in a tooltip.</summary>
