@@ -16,10 +16,10 @@ public sealed class Results3DImageWindowHost
     {
         host = new DetachedWindowHost<Results3DImageViewModel>(
             create: () => new Results3DImageWindow(),
-            bind  : (window, image) => window.DataContext = image,
-            bringBack: stage.BringBack,
-            releaseHold: stage.ReleaseWindowHold,
-            owner: owner
+            onOpened: (window, image) => window.DataContext = image,
+            onClosed: stage.BringBack,
+            onRelocated: stage.ReleaseWindowHold,
+            ownerWindow: owner
         );
 
         stage.WhenAnyValue(x => x.DetachedImage, x => x.HoldWindow)
