@@ -20,13 +20,13 @@ public partial class CrystalStructureView : UserControlViewModelInterface<Crysta
     {
         base.OnPropertyChanged(change);
         if (change.Property == ImageExportPlacement.IsOffPageProperty)
-            sceneExportButton?.IsVisible = change.GetNewValue<bool>();
+            sceneExportButton?.IsVisible = (bool)change.NewValue!;
     }
 
     private void ViewerMenu_Opening(object? sender, EventArgs e)
         => sceneOwner?.PrepareContextMenu(viewer3D.HoveredPick?.ItemId);
 
-    private ChartExportCommand SceneCommand(Func<CrystalStructureViewModel, ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>> pick)
+    private ChartExportCommand SceneCommand(Func<CrystalStructureViewModel, ReactiveCommand<ReactiveUI.Primitives.RxVoid, ReactiveUI.Primitives.RxVoid>> pick)
         => ChartExportCommand.For(() => vm is { } m ? pick(m) : null);
 
     protected override void AssociatedVM()
@@ -102,7 +102,7 @@ public partial class CrystalStructureView : UserControlViewModelInterface<Crysta
     }
 
     private bool MotionEnabled()
-        => !(TryFindResource("Brivirel.Motion.Enabled", out object? value) && value is false);
+        => !(this.TryFindResource("Brivirel.Motion.Enabled", out object? value) && value is false);
 
     /// A frame session at the viewport's size and the export scale, handing over the view-model's
     /// caption (the chemical name and the space group) so every frame of an animation bears it.

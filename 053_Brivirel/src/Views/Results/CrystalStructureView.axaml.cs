@@ -64,7 +64,7 @@ public partial class CrystalStructureView : UserControlViewModelInterface<Crysta
         // item can be dragged, and drag events are ignored.
         viewer3D.CanDragItem = itemId => sceneOwner?.CanDragItem(itemId) ?? false;
         viewer3D.ItemDragStarted += (_, e) => sceneOwner?.DragItem(e.ItemId, e.Ray, CrystalDragPhase.Start);
-        viewer3D.ItemDragged += (_, e) => sceneOwner?.DragItem(e.ItemId, e.Ray, CrystalDragPhase.Drag);
+        viewer3D.ItemDragged += (_, e) => sceneOwner?.DragItem(e.ItemId, e.Ray, CrystalDragPhase.Move);
         // A canceled drag is reported as a Cancel phase rather than End, so the view model can
         // tell a drop apart from an aborted move.
         viewer3D.ItemDragCompleted += (_, e) => sceneOwner?.DragItem(e.ItemId, e.Ray,
