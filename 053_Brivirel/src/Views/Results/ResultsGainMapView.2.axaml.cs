@@ -5,7 +5,6 @@ using Avalonia.Data.Core;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
-using CompiledAvaloniaXaml;
 
 namespace Brivirel.Views.Results;
 
@@ -26,14 +25,18 @@ public partial class ResultsGainMapView : UserControl
 
         // The order of these calls must follow the group list above: column index N takes the Nth
         // group's width.
-        AddCell(row, 0, XamlIlHelpers.jxe(), serviceProvider).HorizontalAlignment = HorizontalAlignment.Center;
-        AddCell(row, 1, XamlIlHelpers.jxh(), serviceProvider);
-        AddCell(row, 2, XamlIlHelpers.jxj(), serviceProvider);
-        AddCell(row, 3, XamlIlHelpers.jxl(), serviceProvider);
-        AddCell(row, 4, XamlIlHelpers.jxn(), serviceProvider);
-        AddCell(row, 5, XamlIlHelpers.jxp(), serviceProvider);
+        AddCell(row, 0, Cell("Region", r => r.Region), serviceProvider).HorizontalAlignment = HorizontalAlignment.Center;
+        AddCell(row, 1, Cell("PointsText", r => r.PointsText), serviceProvider);
+        AddCell(row, 2, Cell("MeanResidualSimpleText", r => r.MeanResidualSimpleText), serviceProvider);
+        AddCell(row, 3, Cell("MeanResidualComplexText", r => r.MeanResidualComplexText), serviceProvider);
+        AddCell(row, 4, Cell("GainText", r => r.GainText), serviceProvider);
+        AddCell(row, 5, Cell("GainFractionText", r => r.GainFractionText), serviceProvider);
         return row;
     }
+
+    // The row's text properties, read through the compiled-binding path like the generated accessors were.
+    private static IPropertyInfo Cell(string name, Func<Brivirel.ViewModels.Results.GainRegionRow, string> read) =>
+        new ClrPropertyInfo(name, o => read((Brivirel.ViewModels.Results.GainRegionRow)o), null, typeof(string));
 
     private static TextBlock AddCell(Grid row, int column, IPropertyInfo property, IServiceProvider serviceProvider)
     {
@@ -46,7 +49,7 @@ public partial class ResultsGainMapView : UserControl
         var binding = new CompiledBindingExtension(new CompiledBindingPathBuilder()
             .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
             .Build());
-        cell.Bind(TextBlock.TextProperty, binding.ProvideValue(serviceProvider));
+        cell.Bind(TextBlock.TextProperty, binding);
         return cell;
     }
 }

@@ -66,6 +66,74 @@ namespace Brivirel.Views.Results
         private Button copyTable;
         private ItemsControl regionRows;
 
+        /// The phase list's minimum width.
+        private const double FocusReservedHeight = 160;
+
+        private ResultsGainMapViewModel vm;
+
+        public ResultsGainMapView()
+        {
+            InitializeComponent();
+            // Tunnel routing lets Escape leave focus mode wherever the keyboard is.
+            AddHandler(KeyDownEvent, OnPreviewKeyDown, Avalonia.Interactivity.RoutingStrategies.Tunnel);
+            DataContextChanged += (_, _) => OnViewModelChanged();
+        }
+
+        private void OnViewModelChanged()
+        {
+            if (vm is not null)
+            {
+                vm.PatternFocus.PropertyChanged -= OnFocusPropertyChanged;
+                vm.FoldedFocus.PropertyChanged -= OnFocusPropertyChanged;
+            }
+            vm = DataContext as ResultsGainMapViewModel;
+            if (vm is not null)
+            {
+                vm.PatternFocus.PropertyChanged += OnFocusPropertyChanged;
+                vm.FoldedFocus.PropertyChanged += OnFocusPropertyChanged;
+                exportPatternsFocused.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.PatternExport);
+                exportPatternsWindow.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.PatternExport);
+                exportDifferenceFocused.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.DifferenceExport);
+                exportDifferenceWindow.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.DifferenceExport);
+                exportFoldedFocused.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.FoldedExport);
+                exportFoldedWindow.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.FoldedExport);
+            }
+            UpdateFocusLayout();
+        }
+
+        private void OnFocusPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Focused") UpdateFocusLayout();
+        }
+
+        private void OnPreviewKeyDown(object sender, Avalonia.Input.KeyEventArgs e)
+        {
+            if (e.Key != Avalonia.Input.Key.Escape || vm is null) return;
+            var focus = vm.PatternFocus.Focused ? vm.PatternFocus : vm.FoldedFocus.Focused ? vm.FoldedFocus : null;
+            if (focus is null) return;
+            focus.ExitFocusCommand.Execute().Subscribe();
+            e.Handled = true;
+        }
+
+        /// A focused pane leaves its tab for the focus host, which then covers the page.
+        private void UpdateFocusLayout()
+        {
+            var patternFocused = vm?.PatternFocus.Focused == true;
+            var foldedFocused = !patternFocused && vm?.FoldedFocus.Focused == true;
+            Place(patternPane, patternFocused ? focusHost : patternPageHost);
+            Place(foldedPane, foldedFocused ? focusHost : foldedPageHost);
+            focusHost.IsVisible = patternFocused || foldedFocused;
+            pageGrid.IsVisible = !focusHost.IsVisible;
+        }
+
+        private static void Place(Control pane, Decorator target)
+        {
+            if (ReferenceEquals(target.Child, pane)) return;
+            // A control can have only one parent, so the pane leaves its old decorator first.
+            if (pane.Parent is Decorator oldParent) oldParent.Child = null;
+            target.Child = pane;
+        }
+
         /// <summary>
         /// Builds the view in code. Every named element goes into one NameScope, which is attached
         /// to the control and completed only after the whole tree exists, so lookups by name see
@@ -118,7 +186,7 @@ namespace Brivirel.Views.Results
             calculate.Margin = new Thickness(0, 0, 8, 0);
             calculate.Bind(Button.CommandProperty, new Binding("CalculateCommand"));
             calculate.Bind(IsVisibleProperty, new Binding("!IsBusy"));
-            calculate.Bind(ToolTip.TipProperty, new Binding("CalculateHint")
+            calculate.Bind(ToolTip.TipProperty, new Binding("CalculateDisabledReason")
             {
                 TargetNullValue = "Rebuild both runs from the History and show where the complex model fits better.",
             });
@@ -201,7 +269,7 @@ namespace Brivirel.Views.Results
             Grid.SetRow(summary, 2);
             summary.Bind(IsVisibleProperty, new Binding("HasResult"));
             summary.Bind(TextBlock.TextProperty, new Binding("Summary"));
-            summary.Bind(ToolTip.TipProperty, new Binding("SummaryHint"));
+            summary.Bind(ToolTip.TipProperty, new Binding("SummaryTip"));
             pageGrid.Children.Add(summary);
 
             tabs = Named(names, new TabControl(), "tabs");
@@ -231,23 +299,23 @@ namespace Brivirel.Views.Results
 
             focusPatterns = Named(names, SecondaryButton("Focus"), "focusPatterns");
             focusPatterns.Bind(Button.CommandProperty, new Binding("PatternFocus.FocusCommand"));
-            focusPatterns.Bind(IsVisibleProperty, new Binding("!PatternFocus.IsFocused"));
+            focusPatterns.Bind(IsVisibleProperty, new Binding("!PatternFocus.Focused"));
             ToolTip.SetTip(focusPatterns, "Show only these charts, large, to inspect or export them");
             patternBar.Children.Add(focusPatterns);
 
             exportPatternsFocused = Named(names, SecondaryButton("Export pattern"), "exportPatternsFocused");
-            exportPatternsFocused.Bind(IsVisibleProperty, new Binding("PatternFocus.IsFocused"));
+            exportPatternsFocused.Bind(IsVisibleProperty, new Binding("PatternFocus.Focused"));
             ToolTip.SetTip(exportPatternsFocused, "Copy or save the measured and calculated patterns as an image or as text.");
             patternBar.Children.Add(exportPatternsFocused);
 
             exportDifferenceFocused = Named(names, SecondaryButton("Export difference"), "exportDifferenceFocused");
-            exportDifferenceFocused.Bind(IsVisibleProperty, new Binding("PatternFocus.IsFocused"));
+            exportDifferenceFocused.Bind(IsVisibleProperty, new Binding("PatternFocus.Focused"));
             ToolTip.SetTip(exportDifferenceFocused, "Copy or save the difference between the two models as an image or as text.");
             patternBar.Children.Add(exportDifferenceFocused);
 
             exitPatternsFocus = Named(names, SecondaryButton("Back to the page"), "exitPatternsFocus");
-            exitPatternsFocus.Bind(Button.CommandProperty, new Binding("PatternFocus.ExitCommand"));
-            exitPatternsFocus.Bind(IsVisibleProperty, new Binding("PatternFocus.IsFocused"));
+            exitPatternsFocus.Bind(Button.CommandProperty, new Binding("PatternFocus.ExitFocusCommand"));
+            exitPatternsFocus.Bind(IsVisibleProperty, new Binding("PatternFocus.Focused"));
             ToolTip.SetTip(exitPatternsFocus, "Show the comparison again (Esc).");
             patternBar.Children.Add(exitPatternsFocus);
 
@@ -343,18 +411,18 @@ namespace Brivirel.Views.Results
 
             focusFolded = Named(names, SecondaryButton("Focus"), "focusFolded");
             focusFolded.Bind(Button.CommandProperty, new Binding("FoldedFocus.FocusCommand"));
-            focusFolded.Bind(IsVisibleProperty, new Binding("!FoldedFocus.IsFocused"));
+            focusFolded.Bind(IsVisibleProperty, new Binding("!FoldedFocus.Focused"));
             ToolTip.SetTip(focusFolded, "Show only this chart, large, to inspect or export it");
             foldedBar.Children.Add(focusFolded);
 
             exportFoldedFocused = Named(names, SecondaryButton("Export"), "exportFoldedFocused");
-            exportFoldedFocused.Bind(IsVisibleProperty, new Binding("FoldedFocus.IsFocused"));
+            exportFoldedFocused.Bind(IsVisibleProperty, new Binding("FoldedFocus.Focused"));
             ToolTip.SetTip(exportFoldedFocused, "Copy or save the chart as an image or as text.");
             foldedBar.Children.Add(exportFoldedFocused);
 
             exitFoldedFocus = Named(names, SecondaryButton("Back to the page"), "exitFoldedFocus");
-            exitFoldedFocus.Bind(Button.CommandProperty, new Binding("FoldedFocus.ExitCommand"));
-            exitFoldedFocus.Bind(IsVisibleProperty, new Binding("FoldedFocus.IsFocused"));
+            exitFoldedFocus.Bind(Button.CommandProperty, new Binding("FoldedFocus.ExitFocusCommand"));
+            exitFoldedFocus.Bind(IsVisibleProperty, new Binding("FoldedFocus.Focused"));
             ToolTip.SetTip(exitFoldedFocus, "Show the comparison again (Esc).");
             foldedBar.Children.Add(exitFoldedFocus);
 
@@ -482,8 +550,8 @@ namespace Brivirel.Views.Results
             regionScope.Children.Add(header);
 
             regionRows = Named(names, new ItemsControl(), "regionRows");
-            regionRows.Bind(ItemsControl.ItemsSourceProperty, new Binding("Regions"));
-            regionRows.ItemTemplate = new FuncDataTemplate<GainRegionRow>((row, scope) => BuildRegionRow(row));
+            regionRows.Bind(ItemsControl.ItemsSourceProperty, new Binding("RegionRows"));
+            regionRows.ItemTemplate = new FuncDataTemplate<GainRegionRow>((row, scope) => BuildGainMapRow(null));
             regionScope.Children.Add(regionRows);
 
             NameScope.SetNameScope(this, names);
