@@ -35,15 +35,92 @@ namespace Brivirel.Views.Results {
         internal CartesianChart compositionHistogramChart;
         internal Expander compositionSlicesExpander;
 
+        /// Height of the histogram while it sits on the page; the focus host lets it grow.
+        private const double PageChartHeight = 240;
+
+        private ResultsCompositionHistogramViewModel histogramVM;
+
+        public ResultsPhaseGeneralView() {
+            InitializeComponent();
+            // Tunnel routing lets Escape leave focus mode wherever the keyboard is.
+            AddHandler(KeyDownEvent, OnPreviewKeyDown, Avalonia.Interactivity.RoutingStrategies.Tunnel);
+            DataContextChanged += (_, _) => OnViewModelChanged();
+        }
+
+        private void OnViewModelChanged() {
+            if (histogramVM is not null)
+                histogramVM.ChartFocus.PropertyChanged -= OnFocusPropertyChanged;
+            histogramVM = (DataContext as ResultsPhaseGeneralViewModel)?.CompositionVM.Histogram;
+            if (histogramVM is not null) {
+                histogramVM.ChartFocus.PropertyChanged += OnFocusPropertyChanged;
+                exportCompositionHistogramFocused.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(histogramVM.ChartExport);
+                exportCompositionHistogramWindow.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(histogramVM.ChartExport);
+            }
+            UpdateFocusLayout();
+        }
+
+        private void OnFocusPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
+            if (e.PropertyName == "Focused") UpdateFocusLayout();
+        }
+
+        private void OnPreviewKeyDown(object sender, Avalonia.Input.KeyEventArgs e) {
+            if (e.Key != Avalonia.Input.Key.Escape || histogramVM?.ChartFocus.Focused != true) return;
+            histogramVM.ChartFocus.ExitFocusCommand.Execute().Subscribe();
+            e.Handled = true;
+        }
+
+        /// The focused histogram leaves the page for the focus host, and there takes the whole height.
+        private void UpdateFocusLayout() {
+            var focused = histogramVM?.ChartFocus.Focused == true;
+            var target = focused ? compositionFocusHost : compositionHistogramPageHost;
+            if (!ReferenceEquals(target.Child, compositionHistogramPane)) {
+                // A control can have only one parent, so the pane leaves its old decorator first.
+                if (compositionHistogramPane.Parent is Decorator oldParent) oldParent.Child = null;
+                target.Child = compositionHistogramPane;
+            }
+            compositionHistogramChart.Height = focused ? double.NaN : PageChartHeight;
+            compositionFocusHost.IsVisible = focused;
+            pageGrid.IsVisible = !focused;
+        }
+
+        // One slice: its columns join the size groups of the slices header.
+        private static Control BuildCompositionSliceRowTemplate() {
+            var grid = new Grid();
+            foreach (var group in new[] { "slice", "sliceX", "sliceVolume", "sliceMass" })
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto, SharedSizeGroup = group });
+            string[] paths = { "IndexText", "XText", "VolumeFractionText", "MassFractionText" };
+            for (int column = 0; column < paths.Length; column++) {
+                var cell = new TextBlock { TextAlignment = TextAlignment.Right, Margin = new Thickness(0, 0, column < 3 ? 16 : 0, 0) };
+                Grid.SetColumn(cell, column);
+                cell.Bind(TextBlock.TextProperty, new Binding(paths[column]));
+                grid.Children.Add(cell);
+            }
+            return grid;
+        }
+
+        // One finding: its severity glyph, then the message with the hint as tooltip.
+        private static Control BuildPlausibilityItemTemplate() {
+            var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*"), Margin = new Thickness(8, 4) };
+            var glyph = new TextBlock { FontWeight = FontWeight.Bold, Margin = new Thickness(0, 0, 8, 0) };
+            glyph.Bind(TextBlock.TextProperty, new Binding("Glyph"));
+            grid.Children.Add(glyph);
+            var message = new TextBlock { TextWrapping = TextWrapping.Wrap };
+            Grid.SetColumn(message, 1);
+            message.Bind(TextBlock.TextProperty, new Binding("Message"));
+            message.Bind(ToolTip.TipProperty, new Binding("Hint"));
+            grid.Children.Add(message);
+            return grid;
+        }
+
         /// <summary>
         /// Builds the page in code with the same names as markup would. Registering in one
         /// NameScope and completing it last lets FindControl resolve these controls. Lookups before
         /// Complete would still see the scope as open.
         /// </summary>
         private void InitializeComponent() {
-            const string histogram = "CompositionDistribution.Histogram";
+            const string histogram = "CompositionVM.Histogram";
             const string chartFocus = histogram + ".ChartFocus";
-            const string detachment = chartFocus + ".Detachment";
+            const string detachment = chartFocus + ".Window";
 
             var nameScope = new NameScope();
 
@@ -63,16 +140,16 @@ namespace Brivirel.Views.Results {
             Grid.SetColumn(page, 0);
             scrollViewer.Content = page;
 
-            page.Children.Add(Visible(Row(Label("Scale"), Value("ScaleText")), "ScaleText.Length"));
+            page.Children.Add(Visible(Row(Label("Scale"), Value("Scale")), "Scale.HasValue"));
             page.Children.Add(Visible(Row(Label("Z"), Value("Z")), "Z"));
-            page.Children.Add(Visible(Row(BoundLabel("WeightPercentLabel"), Value("WeightPercentDisplay")), "WeightPercent.Length"));
-            page.Children.Add(Visible(Row(Label("Internal standard"), Value("InternalStandardText")), "HasInternalStandard"));
+            page.Children.Add(Visible(Row(BoundLabel("AmountLabel"), Value("PercentageText")), "Percentage.HasValue"));
+            page.Children.Add(Visible(Row(Label("Internal standard"), Value("InternalStandardText")), "IsInternalStandard"));
             page.Children.Add(Visible(Row(Label("Rietveld relative amount"), Value("RietveldRelativeAmountText")), "HasRietveldRelativeAmount"));
-            page.Children.Add(Visible(Row(Label("Composition"), Value("CompositionText")), "CompositionText", StringConverters.IsNotNullOrEmpty));
-            page.Children.Add(Visible(Row(Label("Mass attenuation"), Value("MassAttenuationText")), "MassAttenuationCoefficient.Length"));
-            page.Children.Add(Visible(Row(Label("Peak areas"), Value("PeakAreasText")), "PeakAreasText.Length"));
+            page.Children.Add(Visible(Row(Label("Composition"), Value("Composition")), "Composition", StringConverters.IsNotNullOrEmpty));
+            page.Children.Add(Visible(Row(Label("Mass attenuation"), Value("MassAttenuationCoefficientText")), "MassAttenuationCoefficient.HasValue"));
+            page.Children.Add(Visible(Row(Label("Peak areas"), Value("PeaksArea")), "PeaksArea.HasValue"));
             page.Children.Add(Visible(Row(Label("Profiles"), List("Profiles")), "HasProfiles"));
-            page.Children.Add(Visible(Row(Label("Preferred orientation"), List("PreferredOrientations")), "HasPreferredOrientations"));
+            page.Children.Add(Visible(Row(Label("Preferred orientation"), List("POrientation")), "HasPOrientation"));
 
             var distribution = Visible(new StackPanel { Spacing = 4 }, "HasCompositionDistribution");
             page.Children.Add(distribution);
@@ -81,20 +158,20 @@ namespace Brivirel.Views.Results {
             distributionHeader.Classes.Add("header");
             distribution.Children.Add(distributionHeader);
 
-            var distributionValue = Value("CompositionDistribution.DistributionText");
+            var distributionValue = Value("CompositionVM.Title");
             distributionValue.TextWrapping = TextWrapping.Wrap;
             distribution.Children.Add(Row(Label("Distribution"), distributionValue));
-            distribution.Children.Add(Row(Tip(Label("Center"), "Center of the distribution, in the units of the composition variable."), Value("CompositionDistribution.CenterText")));
-            distribution.Children.Add(Row(Tip(Label("Width"), "Width of the distribution, in the units of the composition variable."), Value("CompositionDistribution.WidthText")));
-            distribution.Children.Add(Visible(Row(Tip(Label("Skew"), "Asymmetry of the distribution (SkewGaussian and Exponential only)."), Value("CompositionDistribution.SkewText")), "CompositionDistribution.HasSkew"));
-            distribution.Children.Add(Row(Tip(Label("Mean composition"), "Mean of the composition variable weighted by the volume fraction of each slice."), Value("CompositionDistribution.MeanCompositionText")));
+            distribution.Children.Add(Row(Tip(Label("Center"), "Center of the distribution, in the units of the composition variable."), Value("CompositionVM.Center")));
+            distribution.Children.Add(Row(Tip(Label("Width"), "Width of the distribution, in the units of the composition variable."), Value("CompositionVM.Width")));
+            distribution.Children.Add(Visible(Row(Tip(Label("Skew"), "Asymmetry of the distribution (SkewGaussian and Exponential only)."), Value("CompositionVM.Skew")), "CompositionVM.HasSkew"));
+            distribution.Children.Add(Row(Tip(Label("Mean composition"), "Mean of the composition variable weighted by the volume fraction of each slice."), Value("CompositionVM.MeanComposition")));
 
-            var meanCellValue = Value("CompositionDistribution.MeanCellText");
+            var meanCellValue = Value("CompositionVM.MeanCell");
             meanCellValue.TextWrapping = TextWrapping.Wrap;
             distribution.Children.Add(Row(Tip(Label("Mean cell (Å, °)"), "a, b, c, α, β, γ of the cell averaged over the slices by volume fraction."), meanCellValue));
-            distribution.Children.Add(Row(Tip(Label("Mean volume (Å³)"), "Cell volume averaged over the slices by volume fraction."), Value("CompositionDistribution.MeanVolumeText")));
+            distribution.Children.Add(Row(Tip(Label("Mean volume (Å³)"), "Cell volume averaged over the slices by volume fraction."), Value("CompositionVM.MeanVolume")));
 
-            compositionHistogramPageHost = Register(nameScope, Visible(new Decorator(), histogram + ".HasData"), "compositionHistogramPageHost");
+            compositionHistogramPageHost = Register(nameScope, Visible(new Decorator(), histogram + ".HasBars"), "compositionHistogramPageHost");
             distribution.Children.Add(compositionHistogramPageHost);
 
             compositionHistogramPane = Register(nameScope, new Grid { RowDefinitions = new RowDefinitions("Auto,Auto,*") }, "compositionHistogramPane");
@@ -106,18 +183,18 @@ namespace Brivirel.Views.Results {
 
             focusCompositionHistogram = Register(nameScope, SecondaryButton("Focus", "Focus"), "focusCompositionHistogram");
             focusCompositionHistogram.Bind(Button.CommandProperty, new Binding(chartFocus + ".FocusCommand"));
-            Visible(focusCompositionHistogram, "!" + chartFocus + ".IsFocused");
+            Visible(focusCompositionHistogram, "!" + chartFocus + ".Focused");
             ToolTip.SetTip(focusCompositionHistogram, "Show only this image, large, to inspect or export it");
             histogramToolbar.Children.Add(focusCompositionHistogram);
 
             exportCompositionHistogramFocused = Register(nameScope, SecondaryButton("Export", "Export"), "exportCompositionHistogramFocused");
-            Visible(exportCompositionHistogramFocused, chartFocus + ".IsFocused");
+            Visible(exportCompositionHistogramFocused, chartFocus + ".Focused");
             ToolTip.SetTip(exportCompositionHistogramFocused, "Copy or save the chart as an image or as text.");
             histogramToolbar.Children.Add(exportCompositionHistogramFocused);
 
             exitCompositionHistogramFocus = Register(nameScope, SecondaryButton("Back to the page", "Back to the page"), "exitCompositionHistogramFocus");
             exitCompositionHistogramFocus.Bind(Button.CommandProperty, new Binding(chartFocus + ".ExitFocusCommand"));
-            Visible(exitCompositionHistogramFocus, chartFocus + ".IsFocused");
+            Visible(exitCompositionHistogramFocus, chartFocus + ".Focused");
             ToolTip.SetTip(exitCompositionHistogramFocus, "Show the rest of the phase results again (Esc).");
             histogramToolbar.Children.Add(exitCompositionHistogramFocus);
 
@@ -155,7 +232,7 @@ namespace Brivirel.Views.Results {
 
             compositionFractionSelector = Register(nameScope, new ComboBox(), "compositionFractionSelector");
             AutomationProperties.SetName(compositionFractionSelector, "Fraction shown");
-            compositionFractionSelector.Bind(ItemsControl.ItemsSourceProperty, new Binding(histogram + ".FractionOptions"));
+            compositionFractionSelector.Bind(ItemsControl.ItemsSourceProperty, new Binding(histogram + ".Fractions"));
             compositionFractionSelector.Bind(SelectingItemsControl.SelectedItemProperty, new Binding(histogram + ".SelectedFraction"));
             ToolTip.SetTip(compositionFractionSelector, "Bar height: the volume fraction or the mass fraction of each slice. Default: volume fraction.");
             chartToolbar.Children.Add(compositionFractionSelector);
@@ -208,7 +285,7 @@ namespace Brivirel.Views.Results {
             compositionSlicesExpander.Content = slicesGrid;
 
             var copyTable = new MenuItem { Header = "Copy table" };
-            copyTable.Bind(MenuItem.CommandProperty, new Binding("CompositionDistribution.CopySlicesTableCommand"));
+            copyTable.Bind(MenuItem.CommandProperty, new Binding("CompositionVM.CopyTableCommand"));
             var slicesMenu = new ContextMenu();
             slicesMenu.Items.Add(copyTable);
             slicesGrid.ContextMenu = slicesMenu;
@@ -226,28 +303,28 @@ namespace Brivirel.Views.Results {
                 ItemTemplate = new FuncDataTemplate<ResultsCompositionSliceRow>((_, _) => BuildCompositionSliceRowTemplate())
             };
             Grid.SetRow(slices, 1);
-            slices.Bind(ItemsControl.ItemsSourceProperty, new Binding("CompositionDistribution.Slices"));
+            slices.Bind(ItemsControl.ItemsSourceProperty, new Binding("CompositionVM.Slices"));
             slicesGrid.Children.Add(slices);
 
             var rBraggLabel = Label("R-Bragg");
-            rBraggLabel.Bind(ToolTip.TipProperty, new Binding("RBraggInfo.Description"));
+            rBraggLabel.Bind(ToolTip.TipProperty, new Binding("HelpRBragg.Short"));
             var rBraggValue = Value("RBraggText");
-            rBraggValue.Bind(ToolTip.TipProperty, new Binding("RBraggInfo.Description"));
-            page.Children.Add(Visible(Row(rBraggLabel, rBraggValue), "HasRValues"));
+            rBraggValue.Bind(ToolTip.TipProperty, new Binding("HelpRBragg.Short"));
+            page.Children.Add(Visible(Row(rBraggLabel, rBraggValue), "HasRBragg"));
 
             var rfLabel = Label("R-F");
-            rfLabel.Bind(ToolTip.TipProperty, new Binding("RFInfo.Description"));
+            rfLabel.Bind(ToolTip.TipProperty, new Binding("HelpRF.Short"));
             var rfValue = Value("RFText");
-            rfValue.Bind(ToolTip.TipProperty, new Binding("RFInfo.Description"));
-            page.Children.Add(Visible(Row(rfLabel, rfValue), "HasRValues"));
+            rfValue.Bind(ToolTip.TipProperty, new Binding("HelpRF.Short"));
+            page.Children.Add(Visible(Row(rfLabel, rfValue), "HasRBragg"));
 
-            page.Children.Add(Visible(Row(Label("Reflections in R-Bragg"), Value("ReflectionsInRBraggText")), "HasRValues"));
+            page.Children.Add(Visible(Row(Label("Reflections in R-Bragg"), Value("ReflectionsInRBragg")), "HasRBragg"));
 
             var rValuesNote = new TextBlock { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(8, 4) };
-            rValuesNote.Bind(TextBlock.TextProperty, new Binding("RValuesNote"));
-            page.Children.Add(Visible(rValuesNote, "RValuesNote", StringConverters.IsNotNullOrEmpty));
+            rValuesNote.Bind(TextBlock.TextProperty, new Binding("RBraggNote"));
+            page.Children.Add(Visible(rValuesNote, "RBraggNote", StringConverters.IsNotNullOrEmpty));
 
-            var plausibility = Visible(new StackPanel(), "HasPlausibilityFindings");
+            var plausibility = Visible(new StackPanel(), "HasFindings");
             page.Children.Add(plausibility);
 
             var plausibilityHeader = new TextBlock { Text = "Plausibility findings for this phase" };
@@ -257,26 +334,26 @@ namespace Brivirel.Views.Results {
             var findings = new ItemsControl {
                 ItemTemplate = new FuncDataTemplate<PlausibilityItem>((_, _) => BuildPlausibilityItemTemplate())
             };
-            findings.Bind(ItemsControl.ItemsSourceProperty, new Binding("PlausibilityFindings"));
+            findings.Bind(ItemsControl.ItemsSourceProperty, new Binding("Findings"));
             plausibility.Children.Add(findings);
 
-            var explanation = Visible(new Expander { Header = "What R-Bragg and R-F mean", Margin = new Thickness(8, 4) }, "HasRValues");
+            var explanation = Visible(new Expander { Header = "What R-Bragg and R-F mean", Margin = new Thickness(8, 4) }, "HasRBragg");
             page.Children.Add(explanation);
 
             var explanationPanel = new StackPanel();
             explanation.Content = explanationPanel;
 
             var rBraggExplanation = new TextBlock { TextWrapping = TextWrapping.Wrap };
-            rBraggExplanation.Bind(TextBlock.TextProperty, new Binding("RBraggInfo.Explanation"));
+            rBraggExplanation.Bind(TextBlock.TextProperty, new Binding("HelpRBragg.Long"));
             explanationPanel.Children.Add(rBraggExplanation);
 
             var rfExplanation = new TextBlock { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 4, 0, 0) };
-            rfExplanation.Bind(TextBlock.TextProperty, new Binding("RFInfo.Explanation"));
+            rfExplanation.Bind(TextBlock.TextProperty, new Binding("HelpRF.Long"));
             explanationPanel.Children.Add(rfExplanation);
 
             var detail = new ContentControl();
             Grid.SetColumn(detail, 2);
-            detail.Bind(ContentControl.ContentProperty, new Binding("DetailContent"));
+            detail.Bind(ContentControl.ContentProperty, new Binding("CellVM"));
             pageGrid.Children.Add(detail);
 
             NameScope.SetNameScope(this, nameScope);
