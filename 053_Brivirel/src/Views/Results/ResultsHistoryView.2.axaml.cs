@@ -144,9 +144,9 @@ public partial class ResultsHistoryView : UserControl
             Margin = new Thickness(0, 0, 8, 0),
             [AutomationProperties.NameProperty] = "Focus",
             Classes = { "secondary" },
-            [!Button.CommandProperty] = new Binding("MapHost.FocusCommand"),
+            [!Button.CommandProperty] = new Binding("MapFocus.FocusCommand"),
             Content = "Focus",
-            [!IsVisibleProperty] = new Binding("!MapHost.IsFocused"),
+            [!IsVisibleProperty] = new Binding("!MapFocus.Focused"),
             [ToolTip.TipProperty] = "Show only the map, large, to inspect it",
         };
         exitMapFocus = new Button
@@ -155,9 +155,9 @@ public partial class ResultsHistoryView : UserControl
             Margin = new Thickness(0, 0, 8, 0),
             [AutomationProperties.NameProperty] = "Back to the page",
             Classes = { "secondary" },
-            [!Button.CommandProperty] = new Binding("MapHost.ExitFocusCommand"),
+            [!Button.CommandProperty] = new Binding("MapFocus.ExitFocusCommand"),
             Content = "Back to the page",
-            [!IsVisibleProperty] = new Binding("MapHost.IsFocused"),
+            [!IsVisibleProperty] = new Binding("MapFocus.Focused"),
             [ToolTip.TipProperty] = "Show the run details again (Esc).",
         };
         detachMap = new Button
@@ -165,9 +165,9 @@ public partial class ResultsHistoryView : UserControl
             Name = "detachMap",
             [AutomationProperties.NameProperty] = "Open in a window",
             Classes = { "secondary" },
-            [!Button.CommandProperty] = new Binding("MapHost.Window.DetachCommand"),
+            [!Button.CommandProperty] = new Binding("MapFocus.Window.DetachCommand"),
             Content = "Open in a window",
-            [!IsVisibleProperty] = new Binding("!MapHost.Window.IsDetached"),
+            [!IsVisibleProperty] = new Binding("!MapFocus.Window.IsDetached"),
             [ToolTip.TipProperty] = "Move the map to a separate window, for a second monitor. Closing the window brings it back here.",
         };
 
@@ -176,7 +176,7 @@ public partial class ResultsHistoryView : UserControl
         {
             Name = "bringBackMap",
             Classes = { "secondary" },
-            [!Button.CommandProperty] = new Binding("MapHost.Window.BringBackCommand"),
+            [!Button.CommandProperty] = new Binding("MapFocus.Window.BringBackCommand"),
             Content = "Bring back",
         };
         mapDetachedNotice = new StackPanel
@@ -184,7 +184,7 @@ public partial class ResultsHistoryView : UserControl
             Name = "mapDetachedNotice",
             [Grid.RowProperty] = 1,
             Margin = new Thickness(8, 4, 8, 4),
-            [!IsVisibleProperty] = new Binding("MapHost.Window.IsDetached"),
+            [!IsVisibleProperty] = new Binding("MapFocus.Window.IsDetached"),
             Orientation = Orientation.Horizontal,
             Spacing = 8,
             Children =
@@ -212,8 +212,8 @@ public partial class ResultsHistoryView : UserControl
         {
             Name = "mapPoints",
             [!ItemsControl.ItemsSourceProperty] = new Binding("Points"),
-            ItemsPanel = new FuncTemplate<Panel?>(BuildMapPointsPanel),
-            ItemTemplate = new FuncDataTemplate<RunHistoryPointViewModel>((_, _) => BuildMapPointItem()),
+            ItemsPanel = new FuncTemplate<Panel?>(BuildPointsPanel),
+            ItemTemplate = new FuncDataTemplate<RunHistoryPointViewModel>((_, _) => BuildPointTemplate()),
         };
         branchName = new TextBox
         {
@@ -231,8 +231,8 @@ public partial class ResultsHistoryView : UserControl
         mapCanvas = new Panel
         {
             Name = "mapCanvas",
-            [!WidthProperty] = new Binding("CanvasWidth"),
-            [!HeightProperty] = new Binding("CanvasHeight"),
+            [!WidthProperty] = new Binding("MapWidth"),
+            [!HeightProperty] = new Binding("MapHeight"),
             HorizontalAlignment = HorizontalAlignment.Left,
             VerticalAlignment = VerticalAlignment.Top,
             Children = { mapLinks, mapPoints, branchName },
@@ -253,10 +253,10 @@ public partial class ResultsHistoryView : UserControl
             Margin = new Thickness(8, 4, 8, 4),
             Children =
             {
-                LegendEntry(new RunHistoryMarker { Width = 24, Height = 24, Shape = RunHistoryShape.Circle }, "Step, Interpret", true),
-                LegendEntry(new RunHistoryMarker { Width = 24, Height = 24, Shape = RunHistoryShape.Square }, "Walk", true),
+                LegendEntry(new RunHistoryMarker { Width = 24, Height = 24, Shape = RunHistoryShape.SmallCircle }, "Step, Interpret", true),
+                LegendEntry(new RunHistoryMarker { Width = 24, Height = 24, Shape = RunHistoryShape.Circle }, "Walk", true),
                 LegendEntry(new RunHistoryMarker { Width = 24, Height = 24, Shape = RunHistoryShape.Diamond }, "Marathon", true),
-                LegendEntry(new RunHistoryMarker { Width = 24, Height = 24, Shape = RunHistoryShape.Triangle }, "Telchar", true),
+                LegendEntry(new RunHistoryMarker { Width = 24, Height = 24, Shape = RunHistoryShape.Square }, "Telchar", true),
                 LegendEntry(new RunHistoryMarker { Width = 24, Height = 24, IsAgent = true, Shape = RunHistoryShape.Square }, "Run by the AI agent", true),
                 LegendEntry(new RunHistoryMarker { Width = 32, Height = 32, IsHead = true, Shape = RunHistoryShape.Square }, "Model in the editor", true),
                 LegendEntry(new RunHistoryMarker { Width = 24, Height = 24, IsPinned = true, Shape = RunHistoryShape.Square }, "Pinned", true),
@@ -299,23 +299,23 @@ public partial class ResultsHistoryView : UserControl
             Children =
             {
                 DetailLabel(0, "Mode", null),
-                DetailValue(0, "Selected.ModeText", false),
+                DetailValue(0, "Detail.Mode", false),
                 DetailLabel(1, "Started", null),
-                DetailValue(1, "Selected.Started", false),
+                DetailValue(1, "Detail.Started", false),
                 DetailLabel(2, "Run by", null),
-                DetailValue(2, "Selected.RunBy", false),
+                DetailValue(2, "Detail.Origin", false),
                 DetailLabel(3, "Outcome", null),
-                DetailValue(3, "Selected.Outcome", true),
-                DetailLabel(4, "Branch", "Selected.Branch"),
-                DetailValue(4, "Selected.Branch", false),
-                DetailLabel(5, "Pin", "Selected.Pin"),
-                DetailValue(5, "Selected.Pin", false),
+                DetailValue(3, "Detail.Outcome", true),
+                DetailLabel(4, "Branch", "Detail.Branch"),
+                DetailValue(4, "Detail.Branch", false),
+                DetailLabel(5, "Pin", "Detail.Pinned"),
+                DetailValue(5, "Detail.Pinned", false),
                 new TextBlock
                 {
                     [Grid.RowProperty] = 6,
                     Classes = { "label" },
                     Text = "χ²",
-                    [!ToolTip.TipProperty] = new Binding("Selected.ChiSquaredTip"),
+                    [!ToolTip.TipProperty] = new Binding("Detail.Chi2ToolTip"),
                 },
                 new StackPanel
                 {
@@ -327,10 +327,10 @@ public partial class ResultsHistoryView : UserControl
                         new TextBlock
                         {
                             Classes = { "value" },
-                            [!TextBlock.TextProperty] = new Binding("Selected.ChiSquared"),
-                            [!ToolTip.TipProperty] = new Binding("Selected.ChiSquaredTip"),
+                            [!TextBlock.TextProperty] = new Binding("Detail.Chi2"),
+                            [!ToolTip.TipProperty] = new Binding("Detail.Chi2ToolTip"),
                         },
-                        DetailNote("Selected.ChiSquaredNote", true),
+                        DetailNote("Detail.Chi2Reason", true),
                     },
                 },
                 DetailLabel(7, "Rwp", null),
@@ -341,9 +341,9 @@ public partial class ResultsHistoryView : UserControl
                     Margin = new Thickness(8, 0, 0, 0),
                     Children =
                     {
-                        new TextBlock { Classes = { "value" }, [!TextBlock.TextProperty] = new Binding("Selected.Rwp") },
-                        DetailNote("Selected.RwpNote", false),
-                        DetailNote("Selected.RwpComparison", true),
+                        new TextBlock { Classes = { "value" }, [!TextBlock.TextProperty] = new Binding("Detail.Rwp") },
+                        DetailNote("Detail.RwpReason", false),
+                        DetailNote("Detail.RwpChange", true),
                     },
                 },
             },
@@ -351,22 +351,22 @@ public partial class ResultsHistoryView : UserControl
 
         StackPanel changes = new()
         {
-            [!IsVisibleProperty] = new Binding("Selected.HasChanges") { FallbackValue = false },
+            [!IsVisibleProperty] = new Binding("Detail.HasChangedBefore") { FallbackValue = false },
             Spacing = 4,
             Children =
             {
                 new TextBlock { Classes = { "label" }, Text = "Changed before this run" },
                 new ItemsControl
                 {
-                    [!ItemsControl.ItemsSourceProperty] = new Binding("Selected.Changes"),
-                    ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildChangeItem()),
+                    [!ItemsControl.ItemsSourceProperty] = new Binding("Detail.ChangedBefore"),
+                    ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildWrappedTextTemplate()),
                 },
             },
         };
 
         StackPanel refined = new()
         {
-            [!IsVisibleProperty] = new Binding("Selected.HasRefined") { FallbackValue = false },
+            [!IsVisibleProperty] = new Binding("Detail.HasRefined") { FallbackValue = false },
             Spacing = 4,
             Children =
             {
@@ -384,14 +384,14 @@ public partial class ResultsHistoryView : UserControl
                 },
                 new ItemsControl
                 {
-                    [!ItemsControl.ItemsSourceProperty] = new Binding("Selected.Refined"),
-                    ItemTemplate = new FuncDataTemplate<RunHistoryRefinedRow>((_, _) => BuildRefinedRowItem()),
+                    [!ItemsControl.ItemsSourceProperty] = new Binding("Detail.Refined"),
+                    ItemTemplate = new FuncDataTemplate<RunHistoryRefinedRow>((_, _) => (Control)XamlClosure_61.Build_4(null)),
                 },
                 new Button
                 {
                     HorizontalAlignment = HorizontalAlignment.Left,
                     Classes = { "secondary" },
-                    [!Button.CommandProperty] = new Binding("CopyRefinedCommand"),
+                    [!Button.CommandProperty] = new Binding("CopyTableCommand"),
                     Content = "Copy table",
                     [ToolTip.TipProperty] = "Copy the refined parameters as text, to paste in a spreadsheet.",
                 },
@@ -400,15 +400,15 @@ public partial class ResultsHistoryView : UserControl
 
         StackPanel warnings = new()
         {
-            [!IsVisibleProperty] = new Binding("Selected.HasWarnings") { FallbackValue = false },
+            [!IsVisibleProperty] = new Binding("Detail.HasWarnings") { FallbackValue = false },
             Spacing = 4,
             Children =
             {
                 new TextBlock { Classes = { "label" }, Text = "Warnings" },
                 new ItemsControl
                 {
-                    [!ItemsControl.ItemsSourceProperty] = new Binding("Selected.Warnings"),
-                    ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildWarningItem()),
+                    [!ItemsControl.ItemsSourceProperty] = new Binding("Detail.Warnings"),
+                    ItemTemplate = new FuncDataTemplate<string>((_, _) => (Control)XamlClosure_61.Build_5(null)),
                 },
             },
         };
@@ -431,7 +431,7 @@ public partial class ResultsHistoryView : UserControl
             Name = "compareRun",
             HorizontalAlignment = HorizontalAlignment.Stretch,
             Classes = { "secondary" },
-            [!Button.CommandProperty] = new Binding("CompareCommand"),
+            [!Button.CommandProperty] = new Binding("CompareWithCurrentCommand"),
             Content = "Compare with current",
             [ToolTip.ShowOnDisabledProperty] = true,
             [!ToolTip.TipProperty] = new Binding("CompareDisabledReason")
@@ -445,7 +445,7 @@ public partial class ResultsHistoryView : UserControl
             HorizontalAlignment = HorizontalAlignment.Stretch,
             Classes = { "secondary" },
             [!Button.CommandProperty] = new Binding("PinCommand"),
-            [!ContentControl.ContentProperty] = new Binding("PinLabel"),
+            [!ContentControl.ContentProperty] = new Binding("PinCaption"),
             [!IsVisibleProperty] = new Binding("!PinEdit.IsEditing"),
             [ToolTip.TipProperty] = "Give this run a name. Pinned runs are listed in Compare models.",
         };
@@ -477,7 +477,7 @@ public partial class ResultsHistoryView : UserControl
                 {
                     Classes = { "muted" },
                     [!IsVisibleProperty] = new Binding("RestoreDisabledReason") { Converter = StringConverters.IsNullOrEmpty },
-                    [!TextBlock.TextProperty] = new Binding("RestoreHint"),
+                    [!TextBlock.TextProperty] = new Binding("RestoreNote"),
                     TextWrapping = TextWrapping.Wrap,
                 },
                 compareRun,
@@ -493,14 +493,14 @@ public partial class ResultsHistoryView : UserControl
             Content = new StackPanel
             {
                 Margin = new Thickness(8),
-                [!IsVisibleProperty] = new Binding("Selected") { Converter = ObjectConverters.IsNotNull },
+                [!IsVisibleProperty] = new Binding("Detail") { Converter = ObjectConverters.IsNotNull },
                 Spacing = 8,
                 Children =
                 {
                     new TextBlock
                     {
                         Classes = { "header" },
-                        [!TextBlock.TextProperty] = new Binding("Selected.Title"),
+                        [!TextBlock.TextProperty] = new Binding("Detail.Title"),
                         TextWrapping = TextWrapping.Wrap,
                     },
                     runFacts,
@@ -543,8 +543,8 @@ public partial class ResultsHistoryView : UserControl
                     [Grid.RowProperty] = 1,
                     Margin = new Thickness(8, 0, 8, 4),
                     Classes = { "caution" },
-                    [!IsVisibleProperty] = new Binding("StatusMessage") { Converter = StringConverters.IsNotNullOrEmpty },
-                    [!TextBlock.TextProperty] = new Binding("StatusMessage"),
+                    [!IsVisibleProperty] = new Binding("Banner") { Converter = StringConverters.IsNotNullOrEmpty },
+                    [!TextBlock.TextProperty] = new Binding("Banner"),
                     TextWrapping = TextWrapping.Wrap,
                 },
                 emptyState,

@@ -21,19 +21,19 @@ public partial class ResultsHistoryView : UserControl
             };
 
             // Bound on the grid, so hovering anywhere on the row shows the earlier value.
-            var tipBinding = CreateBinding(CompiledAvaloniaXaml.XamlIlHelpers.kcm());
+            var tipBinding = CreateBinding(Cell("Before", r => r.Before));
             tipBinding.StringFormat = "Before: {0}";
             grid.Bind(ToolTip.TipProperty, tipBinding);
 
             var nameText = new TextBlock();
             grid.Children.Add(nameText);
             Grid.SetColumn(nameText, 0);
-            nameText.Bind(TextBlock.TextProperty, CreateBinding(CompiledAvaloniaXaml.XamlIlHelpers.kcp()));
+            nameText.Bind(TextBlock.TextProperty, CreateBinding(Cell("Parameter", r => r.Parameter)));
             nameText.TextTrimming = TextTrimming.CharacterEllipsis;
 
-            AddValueText(grid, 1, CompiledAvaloniaXaml.XamlIlHelpers.kcs());
-            AddValueText(grid, 2, CompiledAvaloniaXaml.XamlIlHelpers.kcv());
-            AddValueText(grid, 3, CompiledAvaloniaXaml.XamlIlHelpers.kcy());
+            AddValueText(grid, 1, Cell("After", r => r.After));
+            AddValueText(grid, 2, Cell("Change", r => r.Change));
+            AddValueText(grid, 3, Cell("ChangeOverEsd", r => r.ChangeOverEsd));
 
             return grid;
         }
@@ -59,6 +59,10 @@ public partial class ResultsHistoryView : UserControl
             valueText.Bind(TextBlock.TextProperty, CreateBinding(property));
             valueText.TextAlignment = TextAlignment.Right;
         }
+
+        // The row's text properties, read through the compiled-binding path like the generated accessors were.
+        private static IPropertyInfo Cell(string name, Func<Brivirel.ViewModels.Results.RunHistoryRefinedRow, string> read) =>
+            new ClrPropertyInfo(name, o => read((Brivirel.ViewModels.Results.RunHistoryRefinedRow)o), null, typeof(string));
 
         /// <summary>
         /// Values update when the item raises PropertyChanged.

@@ -26,7 +26,7 @@ namespace Brivirel.Views.Results
 
             var button = new Button();
             root.Children.Add(button);
-            button.Bind(AutomationProperties.NameProperty, new Binding("AccessibleName"));
+            button.Bind(AutomationProperties.NameProperty, new Binding("AutomationName"));
             button.Classes.Add("subtle");
             button.Classes.Add("mapPoint");
             button.BindClass("selected", new Binding("IsSelected"), null);
