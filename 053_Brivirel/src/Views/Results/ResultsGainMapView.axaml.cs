@@ -98,8 +98,12 @@ namespace Brivirel.Views.Results
                 exportFoldedFocused.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.FoldedExport);
                 exportFoldedWindow.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.FoldedExport);
             }
+            BindWindows();
             UpdateFocusLayout();
         }
+
+        /// Hands the charts' detach states to their windows (ResultsGainMapView.Windows.cs).
+        partial void BindWindows();
 
         private void OnFocusPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {

@@ -56,8 +56,12 @@ namespace Brivirel.Views.Results {
                 exportCompositionHistogramFocused.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(histogramVM.ChartExport);
                 exportCompositionHistogramWindow.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(histogramVM.ChartExport);
             }
+            BindWindows();
             UpdateFocusLayout();
         }
+
+        /// Hands the histogram's detach state to its window (ResultsPhaseGeneralView.Windows.cs).
+        partial void BindWindows();
 
         private void OnFocusPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             if (e.PropertyName == "Focused") UpdateFocusLayout();
