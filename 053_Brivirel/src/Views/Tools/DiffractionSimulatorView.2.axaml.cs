@@ -183,6 +183,34 @@ public partial class DiffractionSimulatorView : UserControl
     }
   }
 
+  // Moves the focused area into the focus host, and a panel focused before
+  // back to the host it came from; a detached area stays in its window.
+  private void ApplyFocus()
+  {
+    if (this.focused is { } previous)
+    {
+      this.focusHost.Child = null;
+      previous.Host.Child = previous.Content;
+      this.focused = null;
+    }
+    (Decorator Host, Control Content)? next = this.simulator?.FocusedArea switch
+    {
+      SimulatorArea.Structure when !this.structureWindow.IsDetached => (this.structureHost, this.structureContent),
+      SimulatorArea.Pattern when !this.patternWindow.IsDetached => (this.patternHost, this.patternArea),
+      SimulatorArea.Argand when !this.argandWindow.IsDetached => (this.argandHost, this.argandContent),
+      SimulatorArea.Acquisition when !this.acquisitionWindow.IsDetached => (this.acquisitionHost, this.acquisitionContent),
+      _ => null,
+    };
+    this.focusHost.IsVisible = next is not null;
+    if (next is { } area)
+    {
+      area.Host.Child = null;
+      this.focusHost.Child = area.Content;
+      this.focused = area;
+    }
+    this.FitArgand();
+  }
+
   // Docked, the diagram is as tall as its column is wide, at most the
   // ceiling; detached, it takes its natural height.
   private void FitArgand()
