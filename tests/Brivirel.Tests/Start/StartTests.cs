@@ -4,6 +4,10 @@ using Avalonia.Headless;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Brivirel.Views.Main;
+using Xunit.Sdk;
+using Xunit.v3;
+
+[assembly: TestCollectionOrderer(typeof(Brivirel.Tests.Start.StartFirst))]
 
 namespace Brivirel.Tests.Start;
 
@@ -38,4 +42,15 @@ public class StartTests
             ReactiveUI.RxSchedulers.MainThreadScheduler = mainThread;
         }
     }
+}
+
+/// <summary>
+/// Avalonia's UI dispatcher belongs to the thread that first touches it: the start test runs before any other test can,
+/// so the program's window is built on its own thread.
+/// </summary>
+public sealed class StartFirst : ITestCollectionOrderer
+{
+    public IReadOnlyCollection<TTestCollection> OrderTestCollections<TTestCollection>(IReadOnlyCollection<TTestCollection> testCollections)
+        where TTestCollection : ITestCollection =>
+        testCollections.OrderBy(c => c.TestCollectionDisplayName.Contains(nameof(StartTests)) ? 0 : 1).ToArray();
 }
