@@ -71,6 +71,7 @@ internal sealed class CellModel
     public Node[] Parameters = [];
     public Node? Z;
     public List<AtomModel> Atoms = [];
+    public List<RigidBodyModel> RigidBodies = [];
     /// <summary>h k l of the unique reflections and their multiplicity, from the space group (made once per read).</summary>
     public List<(int H, int K, int L, int Multiplicity)> Hkl = [];
     public double HklDMin = double.NaN;
@@ -117,6 +118,35 @@ internal sealed class AtomModel
     /// <summary>U11 U22 U33 U12 U13 U23 (Å²); null for an isotropic atom.</summary>
     public Node[]? Uanis;
     public int UanisLine;
+    /// <summary>The line that writes the atom's x y z (a Site's own line for its elements).</summary>
+    public int PositionLine;
+    /// <summary>Where a rigid body places the atom (fractional), from its current pose; null: x y z as written.</summary>
+    public Func<double[]>? Placement;
+
+    public double[] Position() => Placement?.Invoke() ?? [X.GetValue(), Y.GetValue(), Z.GetValue()];
+}
+
+/// <summary>
+/// A RigidBody of a Cell: its atoms are written in their reference shape (the origin without the shift, the members
+/// in the ReferenceCell's axes or the Cell's), and placed by the pose: origin + M⁻¹·(Shift + Rotation·Distortion·v),
+/// v the Cartesian reference vector of a member from the origin and M the Cartesian basis of the current cell.
+/// </summary>
+internal sealed class RigidBodyModel
+{
+    public string Name = string.Empty;
+    public int Line;
+    public CellModel Cell = null!;
+    public string Origin = string.Empty;
+    public Node[] Rotation = [], Shift = [];
+    public Node[]? Distortion;
+    public Node[]? ReferenceCell;
+    public List<string> Members = [];
+    /// <summary>The symmetry code (n_klm) of a member's image, by its label; the nearest image when it has none.</summary>
+    public Dictionary<string, string> Images = new(StringComparer.OrdinalIgnoreCase);
+    /// <summary>The origin's written position and the members as read: atoms, the operation and translation of their image, the reference vector.</summary>
+    public double[] OriginWritten = [];
+    public List<AtomModel> OriginAtoms = [];
+    public List<(string Label, List<AtomModel> Atoms, SymmetryOperation? Operation, int[] Translation, double[] Vector)> Placements = [];
 }
 
 /// <summary>A reflection as the last calculation placed it.</summary>

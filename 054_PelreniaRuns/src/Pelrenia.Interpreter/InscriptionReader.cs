@@ -40,6 +40,9 @@ namespace Pelrenia.Interpreter;
 ///                 Uanis U11 U22 U33 U12 U13 U23
 ///             Site ["label"] x y z occupancy [Uiso]   // one position shared by the elements under it
 ///                 Element fraction                     // e.g. Fe (fFe = 0.6), then Mg (1 - fFe)
+///             RigidBody "name"                         // labelled atoms of the Cell placed by a pose (see RigidBodyModel)
+///                 Origin "label" | Rotation rx ry rz | Shift sx sy sz | Distortion s or e1..e6 | ReferenceCell a b c α β γ
+///                 Members "label" ... | MemberImage "label" "n_klm"
 /// Calculation
 ///     Cycles n | Tolerance t | Restraint expression target sigma [label] | (other settings)
 /// </code>
@@ -316,6 +319,7 @@ internal sealed class InscriptionReader
         cell.Parameters = Enumerable.Range(1, count).Select(i => Checked(Param(o, i), o, i, 1e-6,
             i <= System.Math.Min(count, 3) && !(sg.Lattice == Symbols.Lattice.Rhombohedral && i == 2) && !(sg.Lattice == Symbols.Lattice.Monoclinic && i == 4) ? double.PositiveInfinity : 180,
             "lattice parameter")!).ToArray();
+        var labelled = new Dictionary<string, List<AtomModel>>(StringComparer.OrdinalIgnoreCase);
         foreach (ObjectFields c in Classed(o))
         {
             if (c.ObjectClass.Equals("Z", StringComparison.OrdinalIgnoreCase))
@@ -325,7 +329,13 @@ internal sealed class InscriptionReader
             }
             if (c.ObjectClass.Equals("Site", StringComparison.OrdinalIgnoreCase))
             {
-                ReadSite(c, cell);
+                int before = cell.Atoms.Count;
+                if (ReadSite(c, cell) is { } siteLabel) labelled.TryAdd(siteLabel, cell.Atoms.GetRange(before, cell.Atoms.Count - before));
+                continue;
+            }
+            if (c.ObjectClass.Equals("RigidBody", StringComparison.OrdinalIgnoreCase))
+            {
+                cell.RigidBodies.Add(ReadRigidBody(c));
                 continue;
             }
             string element = Element(c);
@@ -334,14 +344,56 @@ internal sealed class InscriptionReader
             var atom = new AtomModel
             {
                 Element = element, Line = c.Line, Label = position.Label ?? c.ObjectClass,
-                X = position.X, Y = position.Y, Z = position.Z, Occupancy = position.Occupancy, Uiso = position.Uiso,
+                X = position.X, Y = position.Y, Z = position.Z, Occupancy = position.Occupancy, Uiso = position.Uiso, PositionLine = c.Line,
             };
+            if (position.Label is { } label) labelled.TryAdd(label, [atom]);
             foreach (ObjectFields k in Classed(c))
                 if (k.ObjectClass.Equals("Uanis", StringComparison.OrdinalIgnoreCase)) (atom.Uanis, atom.UanisLine) = (Uanis(k), k.Line);
                 else Unknown(k, c.ObjectClass);
             cell.Atoms.Add(atom);
         }
+        foreach (RigidBodyModel body in cell.RigidBodies)
+            if (RigidBodies.Resolve(cell, body, labelled) is { } problem)
+                AddError(1011, body.Line, "RigidBody", problem);
         return cell;
+    }
+
+    /// <summary>RigidBody "name" with Origin "label", Rotation rx ry rz, Shift sx sy sz, [Distortion s | e1..e6], [ReferenceCell a b c α β γ], Members "label" ..., MemberImage "label" "n_klm".</summary>
+    private RigidBodyModel ReadRigidBody(ObjectFields o)
+    {
+        var body = new RigidBodyModel { Line = o.Line, Name = o.Parameters.Count > 0 ? o.Parameters[0].Value.Trim('"') : "RigidBody" };
+        foreach (ObjectFields c in Classed(o))
+        {
+            switch (c.ObjectClass.ToLowerInvariant())
+            {
+                case "origin":
+                    if (Count(c, 1, 1)) body.Origin = c.Parameters[0].Value.Trim('"');
+                    break;
+                case "rotation":
+                    if (Count(c, 3, 3)) body.Rotation = Params(c);
+                    break;
+                case "shift":
+                    if (Count(c, 3, 3)) body.Shift = Params(c);
+                    break;
+                case "distortion":
+                    if (c.Parameters.Count is 1 or 6) body.Distortion = Params(c);
+                    else AddError(1002, c.Line, c.ObjectClass, $"Distortion takes a scale or six strains; the line has {c.Parameters.Count}.", 6);
+                    break;
+                case "referencecell":
+                    if (Count(c, 6, 6)) body.ReferenceCell = Params(c);
+                    break;
+                case "members":
+                    body.Members.AddRange(c.Parameters.Select(p => p.Value.Trim('"')));
+                    break;
+                case "memberimage":
+                    if (Count(c, 2, 2)) body.Images[c.Parameters[0].Value.Trim('"')] = c.Parameters[1].Value.Trim('"');
+                    break;
+                default:
+                    Unknown(c, o.ObjectClass);
+                    break;
+            }
+        }
+        return body;
     }
 
     /// <summary>The element of an atom line's class word; empty (with an error) when it names none the engine knows.</summary>
@@ -376,9 +428,9 @@ internal sealed class InscriptionReader
     }
 
     /// <summary>A Site: one position shared by the elements under it, each with its fraction of the Site's occupancy.</summary>
-    private void ReadSite(ObjectFields c, CellModel cell)
+    private string? ReadSite(ObjectFields c, CellModel cell)
     {
-        if (Position(c) is not { } site) return;
+        if (Position(c) is not { } site) return null;
         Node[]? uanis = null;
         int uanisLine = 0;
         var members = new List<(string Element, ObjectFields Line, Node Fraction)>();
@@ -396,7 +448,9 @@ internal sealed class InscriptionReader
             {
                 Element = element, Line = line.Line, Label = (site.Label ?? "Site") + " " + element,
                 X = site.X, Y = site.Y, Z = site.Z, Occupancy = new Node("*", site.Occupancy, fraction), Uiso = site.Uiso, Uanis = uanis, UanisLine = uanisLine,
+                PositionLine = c.Line,
             });
+        return site.Label;
     }
 
     private Node[]? Uanis(ObjectFields k) => Count(k, 6, 6) ? Params(k) : null;

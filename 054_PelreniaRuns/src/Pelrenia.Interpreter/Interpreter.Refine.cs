@@ -399,11 +399,21 @@ public sealed partial class Interpreter
             result.Atoms.Add(new ResultsAtom
             {
                 Label = atom.Label, Type = atom.Element, Multiplicity = multiplicity,
-                X = Number(atom.X.GetValue), Y = Number(atom.Y.GetValue), Z = Number(atom.Z.GetValue),
+                X = Number(() => atom.Position()[0]), Y = Number(() => atom.Position()[1]), Z = Number(() => atom.Position()[2]),
                 Occupation = Number(atom.Occupancy.GetValue), Uiso = atom.Uiso is null ? new NumberESD(0, double.NaN) : Number(atom.Uiso.GetValue),
                 Uanis = atom.Uanis?.Select(n => n.GetValue()).ToArray(),
             });
         }
+        if (cell.RigidBodies.Count > 0)
+            result.RigidBodies = [.. cell.RigidBodies.Select(b => new ResultsRigidBody
+            {
+                Name = b.Name, Origin = b.Origin,
+                Members = [new ResultsRigidBodyMember { Label = b.Origin, Symmetry = string.Empty, IsOrigin = true },
+                    .. b.Placements.Select((p, k) => new ResultsRigidBodyMember { Label = p.Label, Symmetry = RigidBodies.Code(b, k) })],
+                Rotation = [.. b.Rotation.Select(n => Number(n.GetValue))], Shift = [.. b.Shift.Select(n => Number(n.GetValue))],
+                Distortion = b.Distortion?.Select(n => Number(n.GetValue)).ToArray(),
+                ReferenceCell = b.ReferenceCell?.Select(n => n.GetValue()).ToArray(), ReferenceCellSource = b.ReferenceCell is null ? null : "reference cell",
+            })];
         double cellMass = mass;
         // 1 g/mol per Å³ is 1.66054 g/cm³.
         result.Density = Number(() => cellMass * 1.66053907 / Volume(cell));

@@ -185,7 +185,8 @@ internal static class PatternCalculator
     private static List<(double[] Position, SymmetryOperation Operation)> Sites(CellModel cell, AtomModel atom)
     {
         var found = new List<(double[], SymmetryOperation)>();
-        double x = atom.X.GetValue(), y = atom.Y.GetValue(), z = atom.Z.GetValue();
+        double[] position = atom.Position();
+        double x = position[0], y = position[1], z = position[2];
         foreach (SymmetryOperation op in cell.Operations.Operations)
         {
             var (a, b, c) = op.ApplyToPointRaw(x, y, z);

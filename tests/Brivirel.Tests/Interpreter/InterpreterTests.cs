@@ -159,6 +159,27 @@ public sealed class InterpreterTests : IDisposable
         Assert.Contains(isotropic.Reflections, r => (r.H, r.K, r.L) == (1, 1, 1) && r.F2.Value > 1);
     }
 
+    /// <summary>A rigid body as the CIF import writes it: the pose turns the member about the origin, and an edit of the cell rewrites the member so the body stays whole.</summary>
+    [Fact]
+    public async Task A_rigid_body_places_its_members_by_its_pose_and_an_edited_cell_rewrites_them()
+    {
+        static string Text(string a) => string.Join("\n",
+            "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 20 60 0.05", "\tPhase \"body\"", "\t\tScale 1",
+            $"\t\tCell \"P 1\" {a} 10 10 90 90 90", "\t\t\tRigidBody \"CC\"", "\t\t\t\tOrigin \"C1\"", "\t\t\t\tRotation 0 0 90", "\t\t\t\tShift 0 0 0",
+            "\t\t\t\tMembers \"C2\"", "\t\t\tC \"C1\" 0.3 0.3 0.3 1 0.01", "\t\t\tC \"C2\" 0.4 0.3 0.3 1 0.01 // member");
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', Text("10"));
+        Assert.Empty(interpreter.GetErrors());
+        var member = interpreter.GetResults()!.Experimentals[0].Phases[0].Cell.Atoms[1];
+        Assert.Equal((0.3, 0.4, 0.3), (System.Math.Round(member.X.Value, 9), System.Math.Round(member.Y.Value, 9), System.Math.Round(member.Z.Value, 9)));
+        Assert.Equal(Text("10"), interpreter.RewriteRigidMembersForEditedText(Text("10")));
+        string rewritten = interpreter.RewriteRigidMembersForEditedText(Text("12.5"));
+        string[] fields = rewritten.Split('\n')[^1].Split(' ');
+        Assert.Equal([0.38, 0.3, 0.3], fields[2..5].Select(f => System.Math.Round(double.Parse(f, CultureInfo.InvariantCulture), 9)));
+        Assert.EndsWith(" 1 0.01 // member", rewritten);
+    }
+
     [Fact]
     public void The_scattering_factors_give_the_electron_count_at_zero_angle()
     {
