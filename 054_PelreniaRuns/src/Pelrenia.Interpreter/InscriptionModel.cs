@@ -58,6 +58,11 @@ internal sealed class PhaseModel
     /// <summary>The phase's own source lines; empty: the experimental's.</summary>
     public List<(Node Lambda, Node Ratio)> Radiations = [];
     public List<(Node TwoTheta, Node Intensity, Node[]? Profile)> Peaks = [];
+    /// <summary>MarchDollase [u v w] r f: the direction of the preferred orientation, its ratio and the oriented fraction.</summary>
+    public (double[] Axis, Node Tau, Node Fraction)? MarchDollase;
+    /// <summary>The coefficients of POSphericalHarmonic and the harmonics they weigh (see <see cref="PreferredOrientation"/>).</summary>
+    public Node[]? Harmonics;
+    public List<int> HarmonicIndices = [];
     /// <summary>The reflections of the last calculation, one list per wavelength (the first is the main line's).</summary>
     public List<ReflectionState> Reflections = [];
 }

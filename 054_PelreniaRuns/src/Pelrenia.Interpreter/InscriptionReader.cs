@@ -34,6 +34,8 @@ namespace Pelrenia.Interpreter;
 ///         Radiation lambda ratio         // the phase's own source
 ///         psVoigt ...                    // the phase's own profile
 ///         ReflectionXI twoTheta area     // a single peak (child psVoigt fwhm eta)
+///         MarchDollase [u v w] r [f]     // preferred orientation (see PreferredOrientation)
+///         POSphericalHarmonic c1 ... cn  // preferred orientation by symmetrized spherical harmonics
 ///         Cell "space group" a [b c angles as the lattice system takes them]
 ///             Z n
 ///             Element ["label"] x y z occupancy [Uiso]
@@ -262,6 +264,7 @@ internal sealed class InscriptionReader
     private PhaseModel ReadPhase(ObjectFields o)
     {
         var phase = new PhaseModel { Line = o.Line, Label = o.Parameters.Count > 0 ? o.Parameters[0].Value.Trim('"') : "Phase" };
+        int harmonicsLine = 0;
         foreach (ObjectFields c in Classed(o))
         {
             switch (c.ObjectClass.ToLowerInvariant())
@@ -286,9 +289,31 @@ internal sealed class InscriptionReader
                 case "cell":
                     phase.Cell = ReadCell(c);
                     break;
+                case "marchdollase":
+                    if (!Count(c, 2, 3)) break;
+                    double[] axis = [.. c.Parameters[0].Value.Trim('[', ']').Split(' ', StringSplitOptions.RemoveEmptyEntries)
+                        .Select(v => double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out double u) ? u : double.NaN)];
+                    if (axis.Length != 3 || axis.Any(double.IsNaN) || axis.All(u => u == 0))
+                        AddError(1003, c.Line, c.ObjectClass, "MarchDollase takes its direction as [u v w], then the ratio and the oriented fraction.");
+                    else if (Checked(Param(c, 1), c, 1, 1e-6, double.PositiveInfinity, "March ratio") is { } tau)
+                        phase.MarchDollase = (axis, tau, c.Parameters.Count > 2 ? Checked(Param(c, 2), c, 2, 0, 1, "oriented fraction") ?? new Node(1) : new Node(1));
+                    break;
+                case "posphericalharmonic":
+                    if (Count(c, 1, 200)) (phase.Harmonics, harmonicsLine) = (Params(c), c.Line);
+                    break;
                 default:
                     Unknown(c, o.ObjectClass);
                     break;
+            }
+        }
+        if (phase.Harmonics is { } harmonics && phase.Cell is { } cell)
+        {
+            var (indices, counts) = PreferredOrientation.Terms(cell);
+            if (counts.Contains(harmonics.Length)) phase.HarmonicIndices = indices;
+            else
+            {
+                int next = counts.FirstOrDefault(n => n >= harmonics.Length, counts.Count > 0 ? counts[^1] : 0);
+                AddError(1132, harmonicsLine, "POSphericalHarmonic", $"POSphericalHarmonic takes a whole number of orders for this Laue group ({string.Join(", ", counts)} coefficients); the line has {harmonics.Length}.", next);
             }
         }
         phase.Scale ??= new Node(1);

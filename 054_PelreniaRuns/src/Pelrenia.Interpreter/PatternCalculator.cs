@@ -4,7 +4,7 @@ namespace Pelrenia.Interpreter;
 
 /// <summary>
 /// The calculated pattern of an experimental: for each phase the reflections from the cell and space group,
-/// |F|² from the atoms, the Lorentz-polarisation, the pseudo-Voigt profile, the zero and displacement shifts and the scale,
+/// |F|² from the atoms, the Lorentz-polarisation, the preferred orientation, the pseudo-Voigt profile, the zero and displacement shifts and the scale,
 /// on the Chebyshev background.
 /// </summary>
 internal static class PatternCalculator
@@ -34,9 +34,10 @@ internal static class PatternCalculator
             if (phase.Cell is { } cell)
                 foreach (ReflectionState r in Reflections(e, cell, min, max, phase.Radiations.Count > 0 ? phase.Radiations : null, parallel))
                 {
-                    phase.Reflections.Add(r with { Intensity = r.Intensity * scale });
+                    double factor = scale * PreferredOrientation.Factor(phase, cell, r.H, r.K, r.L);
+                    phase.Reflections.Add(r with { Intensity = r.Intensity * factor });
                     (double fwhm, double eta) = Shape(profile, r.TwoTheta);
-                    peaks.Add((r.TwoTheta + e.Shift(r.TwoTheta), r.Intensity * scale, fwhm, eta));
+                    peaks.Add((r.TwoTheta + e.Shift(r.TwoTheta), r.Intensity * factor, fwhm, eta));
                 }
             foreach (var (tt, area, own) in phase.Peaks)
             {

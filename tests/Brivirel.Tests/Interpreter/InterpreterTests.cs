@@ -180,6 +180,32 @@ public sealed class InterpreterTests : IDisposable
         Assert.EndsWith(" 1 0.01 // member", rewritten);
     }
 
+    /// <summary>The preferred orientations the program writes: MarchDollase (the simulator), POSphericalHarmonic (Telchar, sized by the error's hint).</summary>
+    [Fact]
+    public async Task Preferred_orientation_weighs_the_reflections_and_a_harmonic_of_the_wrong_size_names_the_size()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        string Text(string cell, string po) => string.Join("\n", "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 10 100 0.05",
+            "\tPhase \"p\"", "\t\tScale 1", po, $"\t\tCell {cell}", "\t\t\tFe 0 0 0 1 0.01");
+        async Task<Dictionary<(int, int, int), double>> Intensities(string po)
+        {
+            await interpreter.ExecuteTaskAsync('0', Text("\"P m -3 m\" 4", po));
+            Assert.Empty(interpreter.GetErrors());
+            return interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections.ToDictionary(r => (r.H!.Value, r.K!.Value, r.L!.Value), r => r.I.Value);
+        }
+        var plain = await Intensities("");
+        var march = await Intensities("\t\tMarchDollase [0 0 1] 0.8 1");
+        Assert.Equal((2 * System.Math.Pow(0.8, -3) + 4 * System.Math.Pow(0.8, 1.5)) / 6, march[(1, 0, 0)] / plain[(1, 0, 0)], 9);
+        var harmonic = await Intensities("\t\tPOSphericalHarmonic 0.2");
+        // The cubic harmonic of order 4 goes as x⁴ + y⁴ + z⁴ - 3/5: 2/5 along [100], -4/15 along [111].
+        Assert.Equal(-1.5, (harmonic[(1, 0, 0)] / plain[(1, 0, 0)] - 1) / (harmonic[(1, 1, 1)] / plain[(1, 1, 1)] - 1), 6);
+
+        await interpreter.ExecuteTaskAsync('I', Text("\"P m m m\" 4 5 6", "\t\tPOSphericalHarmonic 0"));
+        var error = Assert.Single(interpreter.GetErrors());
+        Assert.Equal((1132, 6, (object)2), (error.Code, error.Line, error.Hint));
+    }
+
     [Fact]
     public void The_scattering_factors_give_the_electron_count_at_zero_angle()
     {
