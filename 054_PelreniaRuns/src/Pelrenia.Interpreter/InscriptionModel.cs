@@ -22,6 +22,9 @@ internal sealed class ExperimentalModel
     public List<(double[] X, double[] Y)> BackgroundFiles = [];
     public List<(string File, int Line)> BackgroundFileNames = [];
     public Node[]? Profile;
+    /// <summary>The fundamental-parameters objects (see <see cref="FpaProfile"/>) by class, and the emission widths of the Radiation lines.</summary>
+    public Dictionary<string, Node[]> Fpa = new(StringComparer.OrdinalIgnoreCase);
+    public List<(Node Lambda, Node Width, Node? Eta)> Emission = [];
     public Node[] Chebyshev = [];
     /// <summary>A power series in 2θ (about the middle of the range when CenteredInMiddle is true).</summary>
     public Node[] Polynomial = [];
@@ -57,6 +60,8 @@ internal sealed class PhaseModel
     public Node[]? Profile;
     /// <summary>The phase's own source lines; empty: the experimental's.</summary>
     public List<(Node Lambda, Node Ratio)> Radiations = [];
+    public Dictionary<string, Node[]> Fpa = new(StringComparer.OrdinalIgnoreCase);
+    public List<(Node Lambda, Node Width, Node? Eta)> Emission = [];
     public List<(Node TwoTheta, Node Intensity, Node[]? Profile)> Peaks = [];
     /// <summary>MarchDollase [u v w] r f: the direction of the preferred orientation, its ratio and the oriented fraction.</summary>
     public (double[] Axis, Node Tau, Node Fraction)? MarchDollase;

@@ -29,6 +29,7 @@ namespace Pelrenia.Interpreter;
 ///     Displacement s                     // sample displacement in fractions of the goniometer radius: 2θ shifts by -2 s cos θ
 ///     Temperature kelvin                 // the measurement temperature
 ///     Interval from to step ["out.xy"]   // the grid when there is no data file (the pattern written to out.xy)
+///     EquatorialDivergence ... (the fundamental-parameters objects, here or under a Phase: see FpaProfile)
 ///     Phase "label"
 ///         Scale s
 ///         Radiation lambda ratio         // the phase's own source
@@ -56,10 +57,8 @@ internal sealed class InscriptionReader
     /// <summary>Objects of the language this engine reads but does not compute; each one found gives an alert.</summary>
     private static readonly HashSet<string> NotComputed = new(StringComparer.OrdinalIgnoreCase)
     {
-        "Nox", "Circle", "Split", "Filter", "EquatorialDivergence", "AxialDivergence", "AxialDivergenceFull",
-        "ReceivingSlitWidth", "TubeTails", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
-        "LorentzWavelength", "PsvoigtWavelength", "IncidentAngle", "Capillary", "SpecimenThickness",
-        "TargetWidth", "LPSDContinuousScan", "LPSDDefocusing", "Transparency", "Tilt", "Defocusing",
+        "Nox", "Circle", "Split", "Filter", "AxialDivergenceFull", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
+        "IncidentAngle", "Capillary", "SpecimenThickness", "LPSDContinuousScan", "LPSDDefocusing",
     };
 
     private static readonly Regex Marked = new(@"^([@!#])?([-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?)(\{[^}]*\})?$", RegexOptions.Compiled);
@@ -192,7 +191,7 @@ internal sealed class InscriptionReader
             switch (c.ObjectClass.ToLowerInvariant())
             {
                 case "radiation":
-                    Radiation(c, e.Radiations);
+                    Radiation(c, e.Radiations, e.Emission);
                     break;
                 case "lambda":
                     if (Count(c, 1, 1)) e.Radiations.Add((Param(c, 0)!, new Node(1)));
@@ -249,12 +248,15 @@ internal sealed class InscriptionReader
                 case "phase":
                     e.Phases.Add(ReadPhase(c));
                     break;
+                case var fpa when FpaProfile.Objects.Contains(fpa):
+                    e.Fpa[c.ObjectClass] = Params(c);
+                    break;
                 default:
                     Unknown(c, o.ObjectClass);
                     break;
             }
         }
-        if (e.Profile is null && e.Phases.Any(p => p.Profile is null && (p.Cell is not null || p.Peaks.Any(k => k.Profile is null))))
+        if (e.Profile is null && e.Fpa.Count == 0 && e.Phases.Any(p => p.Profile is null && p.Fpa.Count == 0 && (p.Cell is not null || p.Peaks.Any(k => k.Profile is null))))
             Alerts.Add(new Error { Code = 2002, Line = o.Line, ObjectClass = o.ObjectClass, MessageError = "No psVoigt is written: the peaks take psVoigt " + string.Join(" ", PatternCalculator.DefaultProfile.Select(v => v.ToString(CultureInfo.InvariantCulture))) + "." });
         if (e.Radiations.Count == 0 && e.Phases.Any(p => p.Cell is not null && p.Radiations.Count == 0))
             AddError(1010, o.Line, o.ObjectClass, "The paragraph has no Radiation: a Cell needs the wavelength.");
@@ -276,7 +278,7 @@ internal sealed class InscriptionReader
                     phase.Profile = Profile(c);
                     break;
                 case "radiation":
-                    Radiation(c, phase.Radiations);
+                    Radiation(c, phase.Radiations, phase.Emission);
                     break;
                 case "reflectionxi":
                     if (Count(c, 2, 2))
@@ -300,6 +302,9 @@ internal sealed class InscriptionReader
                     break;
                 case "posphericalharmonic":
                     if (Count(c, 1, 200)) (phase.Harmonics, harmonicsLine) = (Params(c), c.Line);
+                    break;
+                case var fpa when FpaProfile.Objects.Contains(fpa):
+                    phase.Fpa[c.ObjectClass] = Params(c);
                     break;
                 default:
                     Unknown(c, o.ObjectClass);
@@ -521,11 +526,21 @@ internal sealed class InscriptionReader
         }
     }
 
-    private void Radiation(ObjectFields c, List<(Node Lambda, Node Ratio)> radiations)
+    /// <summary>A source line; LorentzWavelength λ Δλ or PsvoigtWavelength λ Δλ η under it give its emission width.</summary>
+    private void Radiation(ObjectFields c, List<(Node Lambda, Node Ratio)> radiations, List<(Node Lambda, Node Width, Node? Eta)> emission)
     {
         if (!Count(c, 1, 2)) return;
         radiations.Add((Param(c, 0)!, c.Parameters.Count > 1 ? Param(c, 1)! : new Node(1)));
-        foreach (ObjectFields k in Classed(c)) Unknown(k, c.ObjectClass);
+        foreach (ObjectFields k in Classed(c))
+            if (k.ObjectClass.Equals("LorentzWavelength", StringComparison.OrdinalIgnoreCase))
+            {
+                if (Count(k, 2, 2)) emission.Add((Param(k, 0)!, Param(k, 1)!, null));
+            }
+            else if (k.ObjectClass.Equals("PsvoigtWavelength", StringComparison.OrdinalIgnoreCase))
+            {
+                if (Count(k, 3, 3)) emission.Add((Param(k, 0)!, Param(k, 1)!, Param(k, 2)));
+            }
+            else Unknown(k, c.ObjectClass);
     }
 
     private Node[]? Profile(ObjectFields c)

@@ -28,22 +28,19 @@ internal static class PatternCalculator
         {
             PhaseModel phase = e.Phases[p];
             double scale = phase.Scale?.GetValue() ?? 1;
-            Pelrenia.Math.Nodes.Node[] profile = phase.Profile ?? e.Profile ?? [];
-            var peaks = new List<(double Position, double Area, double Fwhm, double Eta)>();
+            var peaks = new List<(double Position, double Area, Peak Shape)>();
             phase.Reflections.Clear();
             if (phase.Cell is { } cell)
                 foreach (ReflectionState r in Reflections(e, cell, min, max, phase.Radiations.Count > 0 ? phase.Radiations : null, parallel))
                 {
                     double factor = scale * PreferredOrientation.Factor(phase, cell, r.H, r.K, r.L);
                     phase.Reflections.Add(r with { Intensity = r.Intensity * factor });
-                    (double fwhm, double eta) = Shape(profile, r.TwoTheta);
-                    peaks.Add((r.TwoTheta + e.Shift(r.TwoTheta), r.Intensity * factor, fwhm, eta));
+                    peaks.Add((r.TwoTheta + e.Shift(r.TwoTheta), r.Intensity * factor, PeakShape(e, phase, null, r.TwoTheta, r.Lambda)));
                 }
             foreach (var (tt, area, own) in phase.Peaks)
             {
                 double position = tt.GetValue();
-                (double fwhm, double eta) = Shape(own ?? profile, position);
-                peaks.Add((position + e.Shift(position), area.GetValue() * scale, fwhm, eta));
+                peaks.Add((position + e.Shift(position), area.GetValue() * scale, PeakShape(e, phase, own, position, double.NaN)));
             }
             for (int s = 0; s < e.X.Length; s++)
             {
@@ -51,12 +48,12 @@ internal static class PatternCalculator
                 double[]? curve = phaseCurves is null ? null : phaseCurves[p][s] = new double[x.Length];
                 foreach (var peak in peaks)
                 {
-                    if (!(peak.Fwhm > 0) || double.IsNaN(peak.Area)) continue;
-                    double reach = 25 * peak.Fwhm;
+                    if (!(peak.Shape.Fwhm > 0) || double.IsNaN(peak.Area)) continue;
+                    double reach = peak.Shape.Reach;
                     int i = LowerBound(x, peak.Position - reach);
                     for (; i < x.Length && x[i] <= peak.Position + reach; i++)
                     {
-                        double v = peak.Area * PseudoVoigt(x[i] - peak.Position, peak.Fwhm, peak.Eta);
+                        double v = peak.Area * peak.Shape.At(x[i] - peak.Position);
                         yc[s][i] += v;
                         if (curve is not null) curve[i] += v;
                     }
@@ -72,13 +69,12 @@ internal static class PatternCalculator
     /// </summary>
     public static double[] ObservedIntensities(ExperimentalModel e, PhaseModel phase, double[][] yc, double[][] yb)
     {
-        Pelrenia.Math.Nodes.Node[] profile = phase.Profile ?? e.Profile ?? [];
         var observed = new double[phase.Reflections.Count];
         for (int k = 0; k < observed.Length; k++)
         {
             ReflectionState r = phase.Reflections[k];
-            (double fwhm, double eta) = Shape(profile, r.TwoTheta);
-            double position = r.TwoTheta + e.Shift(r.TwoTheta), reach = 25 * fwhm;
+            Peak shape = PeakShape(e, phase, null, r.TwoTheta, r.Lambda);
+            double position = r.TwoTheta + e.Shift(r.TwoTheta), reach = shape.Reach;
             for (int s = 0; s < e.X.Length; s++)
             {
                 double[] x = e.X[s];
@@ -86,7 +82,7 @@ internal static class PatternCalculator
                 {
                     double net = yc[s][i] - yb[s][i];
                     if (net > 0)
-                        observed[k] += r.Intensity * PseudoVoigt(x[i] - position, fwhm, eta) * (x[i] - x[i - 1]) * (e.Y[s][i] - yb[s][i]) / net;
+                        observed[k] += r.Intensity * shape.At(x[i] - position) * (x[i] - x[i - 1]) * (e.Y[s][i] - yb[s][i]) / net;
                 }
             }
         }
@@ -95,10 +91,48 @@ internal static class PatternCalculator
 
     /// <summary>FWHM (degrees) of a phase's single peak (ReflectionXI) at its position.</summary>
     public static double PeakFwhm(ExperimentalModel e, PhaseModel phase, int peak) =>
-        Shape(phase.Peaks[peak].Profile ?? phase.Profile ?? e.Profile ?? [], phase.Peaks[peak].TwoTheta.GetValue()).Fwhm;
+        PeakShape(e, phase, phase.Peaks[peak].Profile, phase.Peaks[peak].TwoTheta.GetValue(), double.NaN).Fwhm;
 
-    /// <summary>FWHM (degrees) of a phase's reflections at 2θ.</summary>
-    public static double Fwhm(ExperimentalModel e, PhaseModel phase, double twoTheta) => Shape(phase.Profile ?? e.Profile ?? [], twoTheta).Fwhm;
+    /// <summary>FWHM (degrees) of a phase's reflections at 2θ (of their base profile).</summary>
+    public static double Fwhm(ExperimentalModel e, PhaseModel phase, double twoTheta) => PeakShape(e, phase, null, twoTheta, double.NaN).Fwhm;
+
+    /// <summary>A peak's profile of unit area: a pseudo-Voigt, spread over the FPA kernel when there is one.</summary>
+    internal sealed record Peak(double Fwhm, double Eta, (double Shift, double Weight)[]? Kernel)
+    {
+        public double Reach => 25 * Fwhm + (Kernel is null ? 0 : Kernel.Max(k => System.Math.Abs(k.Shift)));
+
+        public double At(double dx)
+        {
+            if (Kernel is null) return PseudoVoigt(dx, Fwhm, Eta);
+            double sum = 0;
+            foreach (var (shift, weight) in Kernel) sum += weight * PseudoVoigt(dx - shift, Fwhm, Eta);
+            return sum;
+        }
+    }
+
+    /// <summary>
+    /// The profile of a peak at 2θ: its psVoigt (its own, its phase's or its experimental's); with FPA objects or emission
+    /// widths, the psVoigt with the emission line added to its Lorentzian part (the emission line alone when no psVoigt
+    /// is written), spread over the FPA kernel.
+    /// </summary>
+    private static Peak PeakShape(ExperimentalModel e, PhaseModel phase, Pelrenia.Math.Nodes.Node[]? own, double tt, double lambda)
+    {
+        Pelrenia.Math.Nodes.Node[]? written = own ?? phase.Profile ?? e.Profile;
+        if (phase.Fpa.Count == 0 && e.Fpa.Count == 0 && phase.Emission.Count == 0 && e.Emission.Count == 0)
+        {
+            var (f, eta) = Shape(written ?? [], tt);
+            return new Peak(f, eta, null);
+        }
+        var kernel = FpaProfile.Kernel(FpaProfile.Of(e, phase), tt);
+        var emission = FpaProfile.Emission(e, phase, tt, double.IsNaN(lambda) ? (phase.Radiations.Count > 0 ? phase.Radiations : e.Radiations).FirstOrDefault().Lambda?.GetValue() ?? 1 : lambda);
+        if (written is null)
+            return emission is { } line ? new Peak(line.Fwhm, line.Eta, kernel)
+                : new Peak(kernel is { Length: > 1 } ? 2 * System.Math.Abs(kernel[1].Shift - kernel[0].Shift) : 1e-3, 0, kernel);
+        var (fwhm, mix) = Shape(written, tt);
+        if (emission is not { } added) return new Peak(fwhm, mix, kernel);
+        var (h, etaTotal) = Tch(System.Math.Sqrt(System.Math.Pow((1 - mix) * fwhm, 2) + System.Math.Pow((1 - added.Eta) * added.Fwhm, 2)), mix * fwhm + added.Eta * added.Fwhm);
+        return new Peak(h, etaTotal, kernel);
+    }
 
     /// <summary>The reflections of a cell inside the range, for each wavelength, with their intensities (scale 1).</summary>
     public static List<ReflectionState> Reflections(ExperimentalModel e, CellModel cell, double min, double max,
@@ -292,7 +326,12 @@ internal static class PatternCalculator
         double hg = System.Math.Sqrt(System.Math.Max(h2, 1e-12));
         if (p.Length == 7)
             return (hg, System.Math.Clamp(p[4] + p[5] * tt + p[6] * tt * tt, 0, 1));
-        double hl = System.Math.Max(p[4] * tan + p[5] / cos, 0);
+        return Tch(hg, System.Math.Max(p[4] * tan + p[5] / cos, 0));
+    }
+
+    /// <summary>The pseudo-Voigt FWHM and η of a Voigt of Gaussian FWHM hg and Lorentzian FWHM hl (Thompson-Cox-Hastings).</summary>
+    private static (double Fwhm, double Eta) Tch(double hg, double hl)
+    {
         double h = System.Math.Pow(System.Math.Pow(hg, 5) + 2.69269 * System.Math.Pow(hg, 4) * hl + 2.42843 * System.Math.Pow(hg, 3) * hl * hl
             + 4.47163 * hg * hg * System.Math.Pow(hl, 3) + 0.07842 * hg * System.Math.Pow(hl, 4) + System.Math.Pow(hl, 5), 0.2);
         double q = hl / h;

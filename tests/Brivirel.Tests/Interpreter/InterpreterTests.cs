@@ -206,6 +206,30 @@ public sealed class InterpreterTests : IDisposable
         Assert.Equal((1132, 6, (object)2), (error.Code, error.Line, error.Hint));
     }
 
+    /// <summary>An FPA object the diffractometer export writes spreads the peak as its aberration does: the flat-specimen error moves the centroid by a third of its end, -α² cot θ / 4.</summary>
+    [Fact]
+    public async Task The_equatorial_divergence_of_the_instrument_profile_moves_a_peak_by_its_flat_specimen_error()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        async Task<(double Centroid, double Area)> PeakAsync(string fpa)
+        {
+            await interpreter.ExecuteTaskAsync('I', string.Join("\n", "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 35 45 0.002", fpa,
+                "\tPhase \"reference\"", "\t\tpsVoigt 0.05 0", "\t\tReflectionXI 40 1000"));
+            Assert.Empty(interpreter.GetErrors());
+            Assert.Empty(interpreter.GetAlerts());
+            var chart = interpreter.GetChartData();
+            double[] x = chart.X[0][0], y = chart.Yc[0][0];
+            return (x.Zip(y).Sum(p => p.First * p.Second) / y.Sum(), y.Sum() * 0.002);
+        }
+        var (centroid, area) = await PeakAsync("");
+        var (spread, spreadArea) = await PeakAsync("\tEquatorialDivergence 2");
+        double end = -System.Math.Pow(2 * System.Math.PI / 180, 2) / (4 * System.Math.Tan(20 * System.Math.PI / 180)) * 180 / System.Math.PI;
+        Assert.Equal(40, centroid, 6);
+        Assert.Equal(end / 3, spread - centroid, 4);
+        Assert.Equal(area, spreadArea, 3);
+    }
+
     [Fact]
     public void The_scattering_factors_give_the_electron_count_at_zero_angle()
     {
