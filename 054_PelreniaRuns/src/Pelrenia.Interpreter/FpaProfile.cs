@@ -13,6 +13,7 @@ namespace Pelrenia.Interpreter;
 /// EquatorialDivergence alphadiv [lsample]      // flat specimen: ∝ 1/√ε on [-α² cot θ / 4, 0], α limited to lsample·sin θ
 /// ReceivingSlitWidth wslitrec                  // a hat wslitrec wide
 /// AxialDivergence lAxial                       // one-length axial model: ∝ 1/√ε out to -lAxial² cot 2θ / 2
+/// AxialDivergenceFull lx ls lr alphaI alphaD   // full axial model over the rays the Soller slits pass
 /// Transparency muR | mu radius thickness       // exp(ε/δ) on ε ≤ 0, δ = sin 2θ / (2 μR), cut at -2 (thickness/radius) cos θ
 /// Tilt delt                                    // a hat 2·delt·cos θ wide
 /// Defocusing delR                              // a hat delR degrees wide
@@ -25,7 +26,7 @@ internal static class FpaProfile
 
     public static readonly HashSet<string> Objects = new(StringComparer.OrdinalIgnoreCase)
     {
-        "TargetWidth", "TubeTails", "EquatorialDivergence", "ReceivingSlitWidth", "AxialDivergence", "Transparency", "Tilt", "Defocusing",
+        "TargetWidth", "TubeTails", "EquatorialDivergence", "ReceivingSlitWidth", "AxialDivergence", "AxialDivergenceFull", "Transparency", "Tilt", "Defocusing",
     };
 
     /// <summary>The FPA objects that hold for a phase: its own, else its experimental's.</summary>
@@ -85,6 +86,9 @@ internal static class FpaProfile
                 case "axialdivergence" when p.Length > 0:
                     parts.Add(Root(-p[0] * p[0] / (2 * System.Math.Tan(2 * theta)) * Deg));
                     break;
+                case "axialdivergencefull" when p.Length >= 5:
+                    if (Axial(p, theta) is { } axial) parts.Add(axial);
+                    break;
                 case "transparency" when p.Length > 0:
                 {
                     double muR = p.Length >= 3 ? p[0] * p[1] : p[0];
@@ -116,6 +120,37 @@ internal static class FpaProfile
         }
         double sum = kernel.Sum();
         return [.. kernel.Select((m, j) => ((start + j + (parts.Count + 0.0) / 2) * h, m / sum)).Where(k => k.Item2 > 0)];
+    }
+
+    /// <summary>
+    /// The full axial model: rays from the source (length lx) over the sample (ls) to the receiver (lr), lengths over the
+    /// radius, passed by the Soller slits (full angles alphaI, alphaD in degrees); a ray of axial angles φ in and ψ out
+    /// leaves at 2θ + ε, ε = φψ / sin 2θ - (φ² + ψ²) cot 2θ / 2.
+    /// </summary>
+    private static (double, double, Func<double, double>)? Axial(double[] p, double theta)
+    {
+        const int n = 16;
+        double sin = System.Math.Sin(2 * theta), cot = 1 / System.Math.Tan(2 * theta);
+        double limitIn = p[3] / Deg / 2, limitOut = p[4] / Deg / 2;
+        var shifts = new List<double>();
+        for (int a = 0; a < n; a++)
+            for (int b = 0; b < n; b++)
+                for (int c = 0; c < n; c++)
+                {
+                    double source = p[0] * ((a + 0.5) / n - 0.5), sample = p[1] * ((b + 0.5) / n - 0.5), receiver = p[2] * ((c + 0.5) / n - 0.5);
+                    double phi = sample - source, psi = receiver - sample;
+                    if (System.Math.Abs(phi) <= limitIn && System.Math.Abs(psi) <= limitOut)
+                        shifts.Add((phi * psi / sin - (phi * phi + psi * psi) * cot / 2) * Deg);
+                }
+        if (shifts.Count == 0) return null;
+        shifts.Sort();
+        double[] sorted = [.. shifts];
+        return (sorted[0], sorted[^1], x =>
+        {
+            int i = Array.BinarySearch(sorted, x);
+            if (i < 0) i = ~i; else while (i < sorted.Length && sorted[i] <= x) i++;
+            return (double)i / sorted.Length;
+        });
     }
 
     private static (double, double, Func<double, double>) Hat(double width) => (-System.Math.Abs(width) / 2, System.Math.Abs(width) / 2, x => Linear(x, -System.Math.Abs(width) / 2, System.Math.Abs(width) / 2));

@@ -57,7 +57,7 @@ internal sealed class InscriptionReader
     /// <summary>Objects of the language this engine reads but does not compute; each one found gives an alert.</summary>
     private static readonly HashSet<string> NotComputed = new(StringComparer.OrdinalIgnoreCase)
     {
-        "Nox", "Circle", "Split", "Filter", "AxialDivergenceFull", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
+        "Nox", "Circle", "Split", "Filter", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
         "IncidentAngle", "Capillary", "SpecimenThickness", "LPSDContinuousScan", "LPSDDefocusing",
     };
 
