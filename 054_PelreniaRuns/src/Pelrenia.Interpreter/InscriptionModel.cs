@@ -25,6 +25,9 @@ internal sealed class ExperimentalModel
     /// <summary>The fundamental-parameters objects (see <see cref="FpaProfile"/>) by class, and the emission widths of the Radiation lines.</summary>
     public Dictionary<string, Node[]> Fpa = new(StringComparer.OrdinalIgnoreCase);
     public List<(Node Lambda, Node Width, Node? Eta)> Emission = [];
+    /// <summary>The absorption of the sample: Capillary (see <see cref="PatternCalculator.Absorption"/>) and a fixed IncidentAngle.</summary>
+    public Node[]? Capillary;
+    public Node? IncidentAngle;
     public Node[] Chebyshev = [];
     /// <summary>A power series in 2θ (about the middle of the range when CenteredInMiddle is true).</summary>
     public Node[] Polynomial = [];
@@ -62,6 +65,7 @@ internal sealed class PhaseModel
     public List<(Node Lambda, Node Ratio)> Radiations = [];
     public Dictionary<string, Node[]> Fpa = new(StringComparer.OrdinalIgnoreCase);
     public List<(Node Lambda, Node Width, Node? Eta)> Emission = [];
+    public Node[]? Capillary;
     public List<(Node TwoTheta, Node Intensity, Node[]? Profile)> Peaks = [];
     /// <summary>MarchDollase [u v w] r f: the direction of the preferred orientation, its ratio and the oriented fraction.</summary>
     public (double[] Axis, Node Tau, Node Fraction)? MarchDollase;

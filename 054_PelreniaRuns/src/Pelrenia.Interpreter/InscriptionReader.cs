@@ -58,7 +58,7 @@ internal sealed class InscriptionReader
     private static readonly HashSet<string> NotComputed = new(StringComparer.OrdinalIgnoreCase)
     {
         "Nox", "Circle", "Split", "Filter", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
-        "IncidentAngle", "Capillary", "SpecimenThickness", "LPSDContinuousScan", "LPSDDefocusing",
+        "SpecimenThickness", "LPSDContinuousScan", "LPSDDefocusing",
     };
 
     private static readonly Regex Marked = new(@"^([@!#])?([-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?)(\{[^}]*\})?$", RegexOptions.Compiled);
@@ -251,6 +251,12 @@ internal sealed class InscriptionReader
                 case var fpa when FpaProfile.Objects.Contains(fpa):
                     e.Fpa[c.ObjectClass] = Params(c);
                     break;
+                case "capillary":
+                    e.Capillary = Capillary(c);
+                    break;
+                case "incidentangle":
+                    if (Count(c, 1, 1)) e.IncidentAngle = Checked(Param(c, 0), c, 0, 0, 90, "incident angle");
+                    break;
                 default:
                     Unknown(c, o.ObjectClass);
                     break;
@@ -305,6 +311,9 @@ internal sealed class InscriptionReader
                     break;
                 case var fpa when FpaProfile.Objects.Contains(fpa):
                     phase.Fpa[c.ObjectClass] = Params(c);
+                    break;
+                case "capillary":
+                    phase.Capillary = Capillary(c);
                     break;
                 default:
                     Unknown(c, o.ObjectClass);
@@ -484,6 +493,14 @@ internal sealed class InscriptionReader
     }
 
     private Node[]? Uanis(ObjectFields k) => Count(k, 6, 6) ? Params(k) : null;
+
+    /// <summary>Capillary mur [displ dispv] (the FPA export) or relativeMu capRadius displL displV (the instrument lines of 018).</summary>
+    private Node[]? Capillary(ObjectFields c)
+    {
+        if (c.Parameters.Count is 1 or 3 or 4) return Params(c);
+        AddError(1002, c.Line, c.ObjectClass, $"Capillary takes mur [displ dispv] or relativeMu capRadius displL displV; the line has {c.Parameters.Count}.", 4);
+        return null;
+    }
 
     /// <summary>Notes the physical range of a parameter, for the parameter problems of a calculation.</summary>
     private Node? Checked(Node? node, ObjectFields o, int index, double min, double max, string what)

@@ -4,7 +4,7 @@ namespace Pelrenia.Interpreter;
 
 /// <summary>
 /// The calculated pattern of an experimental: for each phase the reflections from the cell and space group,
-/// |F|² from the atoms, the Lorentz-polarisation, the preferred orientation, the pseudo-Voigt profile, the zero and displacement shifts and the scale,
+/// |F|² from the atoms, the Lorentz-polarisation, the preferred orientation, the absorption, the pseudo-Voigt profile, the zero and displacement shifts and the scale,
 /// on the Chebyshev background.
 /// </summary>
 internal static class PatternCalculator
@@ -33,7 +33,7 @@ internal static class PatternCalculator
             if (phase.Cell is { } cell)
                 foreach (ReflectionState r in Reflections(e, cell, min, max, phase.Radiations.Count > 0 ? phase.Radiations : null, parallel))
                 {
-                    double factor = scale * PreferredOrientation.Factor(phase, cell, r.H, r.K, r.L);
+                    double factor = scale * PreferredOrientation.Factor(phase, cell, r.H, r.K, r.L) * Absorption(e, phase, r.TwoTheta);
                     phase.Reflections.Add(r with { Intensity = r.Intensity * factor });
                     peaks.Add((r.TwoTheta + e.Shift(r.TwoTheta), r.Intensity * factor, PeakShape(e, phase, null, r.TwoTheta, r.Lambda)));
                 }
@@ -177,6 +177,26 @@ internal static class PatternCalculator
         }
         found.Sort((a, b) => a.TwoTheta.CompareTo(b.TwoTheta));
         return found;
+    }
+
+    /// <summary>
+    /// The absorption factor at 2θ: a capillary's (Sabine, of μR: mur, or relativeMu × capRadius) and a flat thick sample's
+    /// at the fixed IncidentAngle ω, 2 / (1 + sin ω / sin(2θ - ω)) (1 in the symmetric case), 0 below ω.
+    /// </summary>
+    internal static double Absorption(ExperimentalModel e, PhaseModel phase, double twoTheta)
+    {
+        double factor = 1;
+        if ((phase.Capillary ?? e.Capillary) is { } capillary)
+        {
+            double muR = capillary.Length == 4 ? capillary[0].GetValue() * capillary[1].GetValue() : capillary[0].GetValue();
+            factor *= Pelrenia.Math.DiffractionMethods.Absorption(twoTheta, muR, 1, double.NaN, double.NaN, false);
+        }
+        if (e.IncidentAngle is { } incident)
+        {
+            double omega = incident.GetValue() * Deg, exit = twoTheta * Deg - omega;
+            factor *= exit > 0 ? 2 / (1 + System.Math.Sin(omega) / System.Math.Sin(exit)) : 0;
+        }
+        return factor;
     }
 
     /// <summary>|F(hkl)|² from the atoms of the cell, each spread over its distinct equivalent positions.</summary>

@@ -230,6 +230,28 @@ public sealed class InterpreterTests : IDisposable
         Assert.Equal(area, spreadArea, 3);
     }
 
+    /// <summary>The sample absorption the instrument lines write: a capillary weakens the low angles more, a fixed incidence angle goes as 2 / (1 + sin ω / sin(2θ - ω)).</summary>
+    [Fact]
+    public async Task A_capillary_and_a_fixed_incidence_angle_weigh_the_reflections_by_their_absorption()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        async Task<Dictionary<(int, int, int), (double I, double TwoTheta)>> Intensities(string absorption)
+        {
+            await interpreter.ExecuteTaskAsync('0', string.Join("\n", "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 10 100 0.05", absorption,
+                "\tPhase \"p\"", "\t\tScale 1", "\t\tCell \"P m -3 m\" 4", "\t\t\tFe 0 0 0 1 0.01"));
+            Assert.Empty(interpreter.GetErrors());
+            Assert.DoesNotContain(interpreter.GetAlerts(), a => a.Code == 2001);
+            return interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections.ToDictionary(r => (r.H!.Value, r.K!.Value, r.L!.Value), r => (r.I.Value, r.TwoTheta.Value));
+        }
+        var plain = await Intensities("");
+        var capillary = await Intensities("\tCapillary 1 2 0 0");
+        Assert.True(capillary[(2, 1, 1)].I / plain[(2, 1, 1)].I > 1.2 * capillary[(1, 0, 0)].I / plain[(1, 0, 0)].I);
+        var grazing = await Intensities("\tIncidentAngle 5");
+        double omega = 5 * System.Math.PI / 180, exit = plain[(1, 1, 0)].TwoTheta * System.Math.PI / 180 - omega;
+        Assert.Equal(2 / (1 + System.Math.Sin(omega) / System.Math.Sin(exit)), grazing[(1, 1, 0)].I / plain[(1, 1, 0)].I, 9);
+    }
+
     [Fact]
     public void The_scattering_factors_give_the_electron_count_at_zero_angle()
     {
