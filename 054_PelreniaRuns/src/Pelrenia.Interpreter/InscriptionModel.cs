@@ -72,6 +72,9 @@ internal sealed class PhaseModel
     /// <summary>The coefficients of POSphericalHarmonic and the harmonics they weigh (see <see cref="PreferredOrientation"/>).</summary>
     public Node[]? Harmonics;
     public List<int> HarmonicIndices = [];
+    /// <summary>The averaged harmonics of each reflection, for the lattice they were taken at.</summary>
+    public Dictionary<(int, int, int), double[]> HarmonicValues = [];
+    public double[] HarmonicLattice = [];
     /// <summary>The reflections of the last calculation, one list per wavelength (the first is the main line's).</summary>
     public List<ReflectionState> Reflections = [];
 }

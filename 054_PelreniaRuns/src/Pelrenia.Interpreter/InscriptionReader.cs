@@ -497,7 +497,13 @@ internal sealed class InscriptionReader
     /// <summary>Capillary mur [displ dispv] (the FPA export) or relativeMu capRadius displL displV (the instrument lines of 018).</summary>
     private Node[]? Capillary(ObjectFields c)
     {
-        if (c.Parameters.Count is 1 or 3 or 4) return Params(c);
+        if (c.Parameters.Count is 1 or 3 or 4)
+        {
+            Node[] values = Params(c);
+            if (values[(c.Parameters.Count == 4 ? 2 : 1)..].Any(v => v.GetValue() != 0))
+                Alerts.Add(new Error { Code = 2001, Line = c.Line, ObjectClass = c.ObjectClass, MessageError = "The Capillary's displacements are read but not computed by this engine (its absorption is)." });
+            return values;
+        }
         AddError(1002, c.Line, c.ObjectClass, $"Capillary takes mur [displ dispv] or relativeMu capRadius displL displV; the line has {c.Parameters.Count}.", 4);
         return null;
     }

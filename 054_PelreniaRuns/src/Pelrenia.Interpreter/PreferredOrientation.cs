@@ -37,8 +37,9 @@ internal static class PreferredOrientation
         }
         if (phase.Harmonics is { } terms)
         {
-            double[] q = RigidBodyMath.Mul(b, [h, k, l]);
-            double[] values = Averaged(Rotations(cell, m), q);
+            if (!phase.HarmonicLattice.SequenceEqual(lattice)) (phase.HarmonicValues, phase.HarmonicLattice) = ([], lattice);
+            if (!phase.HarmonicValues.TryGetValue((h, k, l), out double[]? values))
+                phase.HarmonicValues[(h, k, l)] = values = Averaged(Rotations(cell, m), RigidBodyMath.Mul(b, [h, k, l]));
             double p = 1;
             for (int j = 0; j < terms.Length; j++) p += terms[j].GetValue() * values[phase.HarmonicIndices[j]];
             factor *= System.Math.Max(p, 0);
