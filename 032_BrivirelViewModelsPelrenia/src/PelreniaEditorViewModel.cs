@@ -521,6 +521,9 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
         // Custom files are only followed in dev mode. Skip(1) ignores the value present at
         // subscription.
         SubscribeAsyncConcat(this.WhenAnyValueUnsafe(x => x.AppState.CustomFileActive).Skip(1).Where(x => BrivirelStatic.ModeDev), WorkActiveChanged);
+
+        // The page is made once a work is open, and the work-active stream skips the work already open then: its text loads here.
+        await SetNewWorkActive();
     }
 
     protected override async Task WorkActiveChanged(string? folderWorkActive)
