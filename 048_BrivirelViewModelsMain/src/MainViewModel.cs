@@ -574,6 +574,9 @@ namespace Brivirel.ViewModels.Main
             // The mirror is set before the subject fires, so a subscriber reacting to
             // ChangeHasWork that reads hasWorkCurrent sees the new value.
             hasWorkCurrent = decision.HasWork;
+            // The shell's pages are made once a work is open, so the pages the sidebar gates on their own facts
+            // (data files for Processing, a result for Results) can report them.
+            if (decision.HasWork) MainNavigationPages.Build(this);
             ChangeHasWork.OnNext(decision.HasWork);
 
             // The startup restore is offered again now, because pages that need a work can only
