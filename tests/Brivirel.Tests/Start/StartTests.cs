@@ -16,8 +16,8 @@ public class StartTests
     [Fact]
     public void ProgramOpensTheMainWindowOnHome()
     {
-        // The program sets ReactiveUI's main-thread scheduler for the whole process: the other tests get theirs back.
-        var mainThread = ReactiveUI.RxSchedulers.MainThreadScheduler;
+        // The program sets ReactiveUI's main-thread scheduler for the whole process (it builds ReactiveUI once, before any
+        // fixture can): the other tests get the one MainFixture builds, their own thread standing as the UI thread.
         try
         {
             // The program's own builder (Program.BuildAvaloniaApp) on the headless platform, with the desktop
@@ -39,7 +39,7 @@ public class StartTests
         }
         finally
         {
-            ReactiveUI.RxSchedulers.MainThreadScheduler = mainThread;
+            ReactiveUI.RxSchedulers.MainThreadScheduler = ReactiveUI.Primitives.Concurrency.ImmediateSequencer.Instance;
         }
     }
 }
