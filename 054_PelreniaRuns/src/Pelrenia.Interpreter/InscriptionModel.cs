@@ -22,6 +22,12 @@ internal sealed class ExperimentalModel
     public List<(double[] X, double[] Y)> BackgroundFiles = [];
     public List<(string File, int Line)> BackgroundFileNames = [];
     public Node[]? Profile;
+    /// <summary>The fundamental-parameters objects (see <see cref="FpaProfile"/>) by class, and the emission widths of the Radiation lines.</summary>
+    public Dictionary<string, Node[]> Fpa = new(StringComparer.OrdinalIgnoreCase);
+    public List<(Node Lambda, Node Width, Node? Eta)> Emission = [];
+    /// <summary>The absorption of the sample: Capillary (see <see cref="PatternCalculator.Absorption"/>) and a fixed IncidentAngle.</summary>
+    public Node[]? Capillary;
+    public Node? IncidentAngle;
     public Node[] Chebyshev = [];
     /// <summary>A power series in 2θ (about the middle of the range when CenteredInMiddle is true).</summary>
     public Node[] Polynomial = [];
@@ -57,7 +63,18 @@ internal sealed class PhaseModel
     public Node[]? Profile;
     /// <summary>The phase's own source lines; empty: the experimental's.</summary>
     public List<(Node Lambda, Node Ratio)> Radiations = [];
+    public Dictionary<string, Node[]> Fpa = new(StringComparer.OrdinalIgnoreCase);
+    public List<(Node Lambda, Node Width, Node? Eta)> Emission = [];
+    public Node[]? Capillary;
     public List<(Node TwoTheta, Node Intensity, Node[]? Profile)> Peaks = [];
+    /// <summary>MarchDollase [u v w] r f: the direction of the preferred orientation, its ratio and the oriented fraction.</summary>
+    public (double[] Axis, Node Tau, Node Fraction)? MarchDollase;
+    /// <summary>The coefficients of POSphericalHarmonic and the harmonics they weigh (see <see cref="PreferredOrientation"/>).</summary>
+    public Node[]? Harmonics;
+    public List<int> HarmonicIndices = [];
+    /// <summary>The averaged harmonics of each reflection, for the lattice they were taken at.</summary>
+    public Dictionary<(int, int, int), double[]> HarmonicValues = [];
+    public double[] HarmonicLattice = [];
     /// <summary>The reflections of the last calculation, one list per wavelength (the first is the main line's).</summary>
     public List<ReflectionState> Reflections = [];
 }
@@ -71,6 +88,7 @@ internal sealed class CellModel
     public Node[] Parameters = [];
     public Node? Z;
     public List<AtomModel> Atoms = [];
+    public List<RigidBodyModel> RigidBodies = [];
     /// <summary>h k l of the unique reflections and their multiplicity, from the space group (made once per read).</summary>
     public List<(int H, int K, int L, int Multiplicity)> Hkl = [];
     public double HklDMin = double.NaN;
@@ -117,6 +135,35 @@ internal sealed class AtomModel
     /// <summary>U11 U22 U33 U12 U13 U23 (Å²); null for an isotropic atom.</summary>
     public Node[]? Uanis;
     public int UanisLine;
+    /// <summary>The line that writes the atom's x y z (a Site's own line for its elements).</summary>
+    public int PositionLine;
+    /// <summary>Where a rigid body places the atom (fractional), from its current pose; null: x y z as written.</summary>
+    public Func<double[]>? Placement;
+
+    public double[] Position() => Placement?.Invoke() ?? [X.GetValue(), Y.GetValue(), Z.GetValue()];
+}
+
+/// <summary>
+/// A RigidBody of a Cell: its atoms are written in their reference shape (the origin without the shift, the members
+/// in the ReferenceCell's axes or the Cell's), and placed by the pose: origin + M⁻¹·(Shift + Rotation·Distortion·v),
+/// v the Cartesian reference vector of a member from the origin and M the Cartesian basis of the current cell.
+/// </summary>
+internal sealed class RigidBodyModel
+{
+    public string Name = string.Empty;
+    public int Line;
+    public CellModel Cell = null!;
+    public string Origin = string.Empty;
+    public Node[] Rotation = [], Shift = [];
+    public Node[]? Distortion;
+    public Node[]? ReferenceCell;
+    public List<string> Members = [];
+    /// <summary>The symmetry code (n_klm) of a member's image, by its label; the nearest image when it has none.</summary>
+    public Dictionary<string, string> Images = new(StringComparer.OrdinalIgnoreCase);
+    /// <summary>The origin's written position and the members as read: atoms, the operation and translation of their image, the reference vector.</summary>
+    public double[] OriginWritten = [];
+    public List<AtomModel> OriginAtoms = [];
+    public List<(string Label, List<AtomModel> Atoms, SymmetryOperation? Operation, int[] Translation, double[] Vector)> Placements = [];
 }
 
 /// <summary>A reflection as the last calculation placed it.</summary>
