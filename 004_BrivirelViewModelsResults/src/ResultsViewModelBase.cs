@@ -96,13 +96,13 @@ namespace Brivirel.ViewModels.Results
             // concrete derived class. NotifyProperties raises a change for each of them.
             properties = GetType().GetProperties();
 
-            // The subscription runs ChangedResults on the thread that set Results, once when
-            // subscribed and again on every new value. The empty Subscribe only keeps the pipeline
+            // The subscription runs ChangedResults on the thread that set Results, on every new value
+            // (not at subscription: this runs inside the base constructor, before a derived page has made
+            // the lists its ChangedResults clears). The empty Subscribe only keeps the pipeline
             // alive so that the Do side effect runs.
             // Results is protected, which the reflection-based WhenAnyValueUnsafe does not see (it
             // never emitted), so its change notifications are read from Changed.
-            Observable.Return(Results)
-                .Concat(Changed.Where(e => e.PropertyName == nameof(Results)).Select(_ => Results))
+            Changed.Where(e => e.PropertyName == nameof(Results)).Select(_ => Results)
                 .Do(_ => ChangedResults())
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
                 .Subscribe(_ =>
