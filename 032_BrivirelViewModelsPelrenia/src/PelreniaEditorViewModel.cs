@@ -593,6 +593,8 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
             }
 
             SetPelreniaText(SinFileManager.TextFile);
+            // The work's model is loaded: the editor and what acts on the whole model (Telchar options, reload) are enabled.
+            IsEditorEnable = true;
 
             // A violated rule replaces the file with an empty one and empties the editor, after
             // the violation has been reported.
