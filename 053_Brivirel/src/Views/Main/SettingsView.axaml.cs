@@ -86,10 +86,10 @@ namespace Brivirel.Views.Main
             nameScope.Register("restartNotice", restartNotice);
             BindResource(restartNotice, Border.BackgroundProperty, "Brivirel.Brush.AccentSubtle");
             BindResource(restartNotice, Border.CornerRadiusProperty, "Brivirel.Radius.Control");
-            // The notice shows whenever RestartNoticeMessage is non-null. The Restart button has
-            // its own visibility flag (IsRestartNoticeVisible), so a message can appear without
+            // The notice shows whenever RestartNotice is non-null. The Restart button has
+            // its own visibility flag (CanRestartNow), so a message can appear without
             // the button.
-            restartNotice.Bind(Visual.IsVisibleProperty, new Binding("RestartNoticeMessage") { Converter = ObjectConverters.IsNotNull });
+            restartNotice.Bind(Visual.IsVisibleProperty, new Binding("RestartNotice") { Converter = ObjectConverters.IsNotNull });
             content.Children.Add(restartNotice);
 
             // Auto, star, Auto gives the message the middle column, so it takes the leftover width
@@ -114,7 +114,7 @@ namespace Brivirel.Views.Main
                 TextWrapping = TextWrapping.Wrap
             };
             Grid.SetColumn(noticeText, 1);
-            noticeText.Bind(TextBlock.TextProperty, new Binding("RestartNoticeMessage"));
+            noticeText.Bind(TextBlock.TextProperty, new Binding("RestartNotice"));
             noticeGrid.Children.Add(noticeText);
 
             var noticeButtons = new StackPanel
@@ -128,8 +128,8 @@ namespace Brivirel.Views.Main
 
             var restartButton = new Button { Content = "Restart now" };
             restartButton.Classes.Add("secondary");
-            restartButton.Bind(Button.CommandProperty, new Binding("RestartCommand"));
-            restartButton.Bind(Visual.IsVisibleProperty, new Binding("IsRestartNoticeVisible"));
+            restartButton.Bind(Button.CommandProperty, new Binding("RestartNowCommand"));
+            restartButton.Bind(Visual.IsVisibleProperty, new Binding("CanRestartNow"));
             noticeButtons.Children.Add(restartButton);
 
             var closeNoticeButton = new Button
@@ -153,10 +153,10 @@ namespace Brivirel.Views.Main
             content.Children.Add(CreateGroupTitle("Appearance"));
             content.Children.Add(CreateGroupDescription("How Brivirel looks: theme, accent color, translucency and animations."));
 
-            var themeComboBox = CreateComboBox("Theme", "Themes");
-            // This binds by index, so SelectedThemeIndex must follow the order of the Themes
+            var themeComboBox = CreateComboBox("Theme", "ThemeList");
+            // This binds by index, so ThemeIndex must follow the order of the ThemeList
             // collection. Reordering that collection changes which theme an index means.
-            themeComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("SelectedThemeIndex"));
+            themeComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("ThemeIndex"));
             content.Children.Add(CreateItem("Theme", themeComboBox));
 
             var accentExpander = new Expander();
@@ -182,11 +182,11 @@ namespace Brivirel.Views.Main
 
             var accentSourceItem = CreateItem(
                 "Source",
-                CreateToggle("Accent color source", "UseCustomAccentColor", "System", "Custom"),
+                CreateToggle("Accent color source", "IsCustomAccent", "System", "Custom"),
                 "System follows the accent color of the operating system. Custom uses the color you pick below.");
-            // The Source toggle is hidden when CanChooseAccentSource is false, while the custom
-            // color row still follows UseCustomAccentColor.
-            accentSourceItem.Bind(Visual.IsVisibleProperty, new Binding("CanChooseAccentSource"));
+            // The Source toggle is hidden when CanSystemColor is false, while the custom
+            // color row still follows IsCustomAccent.
+            accentSourceItem.Bind(Visual.IsVisibleProperty, new Binding("CanSystemColor"));
             accentContent.Children.Add(accentSourceItem);
 
             // This row is built by hand rather than through CreateRow. Both the Default button and
@@ -202,7 +202,7 @@ namespace Brivirel.Views.Main
             DockPanel.SetDock(customColorLabel, Dock.Left);
             customColorRow.Children.Add(customColorLabel);
 
-            var defaultAccentButton = CreateCommandButton("Default", "ResetAccentColorCommand", "Go back to the default Brivirel blue");
+            var defaultAccentButton = CreateCommandButton("Default", "DefaultColorCommand", "Go back to the default Brivirel blue");
             defaultAccentButton.Margin = new Thickness(4);
             DockPanel.SetDock(defaultAccentButton, Dock.Right);
             customColorRow.Children.Add(defaultAccentButton);
@@ -213,8 +213,8 @@ namespace Brivirel.Views.Main
                 IsAlphaEnabled = false
             };
             DockPanel.SetDock(colorView, Dock.Right);
-            // Enabling the picker and showing its row both depend on UseCustomAccentColor.
-            colorView.Bind(InputElement.IsEnabledProperty, new Binding("UseCustomAccentColor"));
+            // Enabling the picker and showing its row both depend on IsCustomAccent.
+            colorView.Bind(InputElement.IsEnabledProperty, new Binding("IsCustomAccent"));
             // The binding is TwoWay with colorConverter, so the converter must handle both
             // directions: view model to Color, and a picked Color back to the view model. With
             // alpha disabled, the picker never offers a transparency choice.
@@ -227,7 +227,7 @@ namespace Brivirel.Views.Main
 
             var customColorItem = new ContentControl { Content = customColorRow };
             customColorItem.Classes.Add("items");
-            customColorItem.Bind(Visual.IsVisibleProperty, new Binding("UseCustomAccentColor"));
+            customColorItem.Bind(Visual.IsVisibleProperty, new Binding("IsCustomAccent"));
             accentContent.Children.Add(customColorItem);
 
             // The palette is 2 columns by 4 rows. Row 0 holds the base swatch spanning both
@@ -253,10 +253,10 @@ namespace Brivirel.Views.Main
 
             var paletteItem = new ContentControl { Content = palette };
             paletteItem.Classes.Add("items");
-            paletteItem.Bind(Visual.IsVisibleProperty, new Binding("ShowAccentPalette"));
+            paletteItem.Bind(Visual.IsVisibleProperty, new Binding("ShowColorsGrid"));
             accentContent.Children.Add(paletteItem);
 
-            var toggleTransparency = CreateToggle("Translucent window", "IsTransparencyEnabled", "Off", "On");
+            var toggleTransparency = CreateToggle("Translucent window", "IsTransparent", "Off", "On");
             toggleTransparency.Name = "toggleTransparency";
             // The registered name repeats the Name set above, so the control can be found through
             // the scope by that name.
@@ -265,8 +265,8 @@ namespace Brivirel.Views.Main
                 "Translucent window",
                 toggleTransparency,
                 "Let the desktop show through the side panel, tinted with the accent color. Off: an opaque window.");
-            // The translucency row is shown only when IsTransparencySupported is true.
-            transparencyItem.Bind(Visual.IsVisibleProperty, new Binding("IsTransparencySupported"));
+            // The translucency row is shown only when CanTransparency is true.
+            transparencyItem.Bind(Visual.IsVisibleProperty, new Binding("CanTransparency"));
             content.Children.Add(transparencyItem);
 
             content.Children.Add(CreateItem(
@@ -278,10 +278,10 @@ namespace Brivirel.Views.Main
             content.Children.Add(CreateGroupTitle("Layout"));
             content.Children.Add(CreateGroupDescription("Where the side panel sits and how pages show their title."));
 
-            var sidePanelComboBox = CreateComboBox("Side panel", "SidePanelPositions");
+            var sidePanelComboBox = CreateComboBox("Side panel", "PaneMenuList");
             // Unlike the theme and app update boxes, this one binds the selected item itself, so
-            // its value must be one of the SidePanelPositions entries.
-            sidePanelComboBox.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedSidePanelPosition"));
+            // its value must be one of the PaneMenuList entries.
+            sidePanelComboBox.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("PaneMenuModel"));
             content.Children.Add(CreateItem(
                 "Side panel",
                 sidePanelComboBox,
@@ -289,7 +289,7 @@ namespace Brivirel.Views.Main
 
             content.Children.Add(CreateItem(
                 "Title in page",
-                CreateToggle("Title in page", "ShowPageTitle", mode: BindingMode.TwoWay),
+                CreateToggle("Title in page", "IsTitlePage", mode: BindingMode.TwoWay),
                 "Show the name of the page at the top of each page."));
 
             // Refinement
@@ -298,70 +298,70 @@ namespace Brivirel.Views.Main
 
             content.Children.Add(CreateItem(
                 "Allow Telchar to modify the model",
-                CreateToggle("Allow Telchar to modify the model", "AllowTelcharToModifyModel"),
+                CreateToggle("Allow Telchar to modify the model", "IsTelcharAllowEditModel"),
                 "Telchar may add, remove and change lines of the model after it refines."));
 
             content.Children.Add(CreateItem(
                 "Process preferred orientation",
-                CreateToggle("Process preferred orientation", "ProcessPreferredOrientation"),
+                CreateToggle("Process preferred orientation", "IsTelcharProcessPreferredOrientation"),
                 "Telchar looks for preferred orientation in each crystalline phase and corrects it with spherical harmonics."));
 
             content.Children.Add(CreateItem(
                 "Run final Marathon",
-                CreateToggle("Run final Marathon", "RunFinalMarathon"),
+                CreateToggle("Run final Marathon", "IsTelcharRunFinalMarathon"),
                 "Telchar ends with a Marathon over every freed parameter; off, the result comes sooner."));
 
             content.Children.Add(CreateItem(
                 "Enforce physical Uiso and Uanis range",
-                CreateToggle("Enforce physical Uiso and Uanis range", "EnforcePhysicalDisplacementRange"),
+                CreateToggle("Enforce physical Uiso and Uanis range", "IsTelcharEnforcePhysicalDisplacement"),
                 "Telchar keeps Uiso and Uanis inside a physically acceptable range; off, they stay as refined."));
 
             content.Children.Add(CreateItem(
                 "Convert Uiso to Uanis",
-                CreateToggle("Convert Uiso to Uanis", "ConvertUisoToUanis"),
+                CreateToggle("Convert Uiso to Uanis", "IsTelcharConvertUisoToUanis"),
                 "As the last step, Telchar tries Uanis in place of Uiso and keeps it only if the fit does not get worse."));
 
             content.Children.Add(CreateItem(
                 "Preview before Use in model",
-                CreateToggle("Preview before Use in model", "PreviewBeforeUseInModel"),
+                CreateToggle("Preview before Use in model", "PreviewUseInModel"),
                 "Show the text before a data file goes into the model."));
 
             content.Children.Add(CreateItem(
                 "Preview before Add phase to model",
-                CreateToggle("Preview before Add phase to model", "PreviewBeforeAddPhase"),
+                CreateToggle("Preview before Add phase to model", "PreviewAddPhaseToModel"),
                 "Show the text before a phase goes into the model."));
 
             content.Children.Add(CreateItem(
                 "Preview before Apply to model",
-                CreateToggle("Preview before Apply to model", "PreviewBeforeApplyToModel"),
+                CreateToggle("Preview before Apply to model", "PreviewApplyToModel"),
                 "Show the text before a processing step or the diffractometer goes into the model."));
 
             // Updates and privacy
             content.Children.Add(CreateGroupTitle("Updates and privacy"));
             content.Children.Add(CreateGroupDescription("How Brivirel updates itself and what it sends when something goes wrong."));
 
-            var appUpdateComboBox = CreateComboBox("App update", "AppUpdateModes");
-            // This binds by index into AppUpdateModes, so the order of that collection decides
+            var appUpdateComboBox = CreateComboBox("App update", "AppUpdateModeList");
+            // This binds by index into AppUpdateModeList, so the order of that collection decides
             // what each stored index means.
-            appUpdateComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("SelectedAppUpdateModeIndex"));
+            appUpdateComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("AppUpdateModeIndex"));
             var appUpdateItem = CreateItem(
                 "App update",
                 appUpdateComboBox,
                 "Always installs updates on the next start, Ask before asks first, Never leaves the installed version. Takes effect the next time Brivirel starts.");
-            // The app update row is shown only when CanConfigureAppUpdate is true.
-            appUpdateItem.Bind(Visual.IsVisibleProperty, new Binding("CanConfigureAppUpdate"));
+            // The app update row is shown only when ShowAppUpdateSettings is true.
+            appUpdateItem.Bind(Visual.IsVisibleProperty, new Binding("ShowAppUpdateSettings"));
             content.Children.Add(appUpdateItem);
 
             content.Children.Add(CreateItem(
                 "Send anonymous diagnostic reports",
-                CreateToggle("Send anonymous diagnostic reports", "SendDiagnosticReports"),
+                CreateToggle("Send anonymous diagnostic reports", "IsTelemetryEnabled"),
                 "Send anonymous crash diagnostics to help fix bugs. A report carries the error, the program and OS versions, and file paths cut down to the app folders and the file extension. Your machine name, user name and e-mail are replaced by placeholders and project, work and file names are removed from paths, though a name quoted in a short error message may still pass; no location is derived from your IP address. See the privacy policy in About."));
 
             // Advanced
             content.Children.Add(CreateGroupTitle("Advanced"));
             content.Children.Add(CreateGroupDescription("Keyboard shortcuts, the AI assistant, and putting settings or tutorials back to their defaults."));
 
-            var btKeyboardShortcuts = CreateCommandButton("Open in Help", "OpenKeyboardShortcutsCommand", "The list of every shortcut, in the Help page");
+            var btKeyboardShortcuts = CreateCommandButton("Open in Help", "KeyboardShortcutsCommand", "The list of every shortcut, in the Help page");
             btKeyboardShortcuts.Name = "btKeyboardShortcuts";
             nameScope.Register("btKeyboardShortcuts", btKeyboardShortcuts);
             content.Children.Add(CreateItem("Keyboard shortcuts", btKeyboardShortcuts));
@@ -387,15 +387,15 @@ namespace Brivirel.Views.Main
                 HorizontalAlignment = HorizontalAlignment.Center,
                 Spacing = 4
             };
-            // The agent setup controls appear only while IsDeveloperMode is true.
-            agentSetup.Bind(Visual.IsVisibleProperty, new Binding("IsDeveloperMode"));
+            // The agent setup controls appear only while ModeDev is true.
+            agentSetup.Bind(Visual.IsVisibleProperty, new Binding("ModeDev"));
             content.Children.Add(agentSetup);
 
             var allowDeleteAndMove = new CheckBox
             {
                 Content = "Allow the agent to delete and move works (each one still asks you to confirm)"
             };
-            allowDeleteAndMove.Bind(ToggleButton.IsCheckedProperty, new Binding("AllowAgentToDeleteAndMoveWorks"));
+            allowDeleteAndMove.Bind(ToggleButton.IsCheckedProperty, new Binding("AllowAgentToManageWorks"));
             ToolTip.SetTip(allowDeleteAndMove, "Unchecked, the setup takes this permission away from the agent");
             agentSetup.Children.Add(allowDeleteAndMove);
 
