@@ -29,17 +29,23 @@ namespace Pelrenia.Interpreter;
 ///     Displacement s                     // sample displacement in fractions of the goniometer radius: 2θ shifts by -2 s cos θ
 ///     Temperature kelvin                 // the measurement temperature
 ///     Interval from to step ["out.xy"]   // the grid when there is no data file (the pattern written to out.xy)
+///     EquatorialDivergence ... (the fundamental-parameters objects, here or under a Phase: see FpaProfile)
 ///     Phase "label"
 ///         Scale s
 ///         Radiation lambda ratio         // the phase's own source
 ///         psVoigt ...                    // the phase's own profile
 ///         ReflectionXI twoTheta area     // a single peak (child psVoigt fwhm eta)
+///         MarchDollase [u v w] r [f]     // preferred orientation (see PreferredOrientation)
+///         POSphericalHarmonic c1 ... cn  // preferred orientation by symmetrized spherical harmonics
 ///         Cell "space group" a [b c angles as the lattice system takes them]
 ///             Z n
 ///             Element ["label"] x y z occupancy [Uiso]
 ///                 Uanis U11 U22 U33 U12 U13 U23
 ///             Site ["label"] x y z occupancy [Uiso]   // one position shared by the elements under it
 ///                 Element fraction                     // e.g. Fe (fFe = 0.6), then Mg (1 - fFe)
+///             RigidBody "name"                         // labelled atoms of the Cell placed by a pose (see RigidBodyModel)
+///                 Origin "label" | Rotation rx ry rz | Shift sx sy sz | Distortion s or e1..e6 | ReferenceCell a b c α β γ
+///                 Members "label" ... | MemberImage "label" "n_klm"
 /// Calculation
 ///     Cycles n | Tolerance t | Restraint expression target sigma [label] | (other settings)
 /// </code>
@@ -51,10 +57,8 @@ internal sealed class InscriptionReader
     /// <summary>Objects of the language this engine reads but does not compute; each one found gives an alert.</summary>
     private static readonly HashSet<string> NotComputed = new(StringComparer.OrdinalIgnoreCase)
     {
-        "Nox", "Circle", "Split", "Filter", "EquatorialDivergence", "AxialDivergence", "AxialDivergenceFull",
-        "ReceivingSlitWidth", "TubeTails", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
-        "LorentzWavelength", "PsvoigtWavelength", "IncidentAngle", "Capillary", "SpecimenThickness",
-        "TargetWidth", "LPSDContinuousScan", "LPSDDefocusing", "Transparency", "Tilt", "Defocusing",
+        "Nox", "Circle", "Split", "Filter", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
+        "SpecimenThickness", "LPSDContinuousScan", "LPSDDefocusing",
     };
 
     private static readonly Regex Marked = new(@"^([@!#])?([-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?)(\{[^}]*\})?$", RegexOptions.Compiled);
@@ -187,7 +191,7 @@ internal sealed class InscriptionReader
             switch (c.ObjectClass.ToLowerInvariant())
             {
                 case "radiation":
-                    Radiation(c, e.Radiations);
+                    Radiation(c, e.Radiations, e.Emission);
                     break;
                 case "lambda":
                     if (Count(c, 1, 1)) e.Radiations.Add((Param(c, 0)!, new Node(1)));
@@ -244,12 +248,21 @@ internal sealed class InscriptionReader
                 case "phase":
                     e.Phases.Add(ReadPhase(c));
                     break;
+                case var fpa when FpaProfile.Objects.Contains(fpa):
+                    e.Fpa[c.ObjectClass] = Params(c);
+                    break;
+                case "capillary":
+                    e.Capillary = Capillary(c);
+                    break;
+                case "incidentangle":
+                    if (Count(c, 1, 1)) e.IncidentAngle = Checked(Param(c, 0), c, 0, 0, 90, "incident angle");
+                    break;
                 default:
                     Unknown(c, o.ObjectClass);
                     break;
             }
         }
-        if (e.Profile is null && e.Phases.Any(p => p.Profile is null && (p.Cell is not null || p.Peaks.Any(k => k.Profile is null))))
+        if (e.Profile is null && e.Fpa.Count == 0 && e.Phases.Any(p => p.Profile is null && p.Fpa.Count == 0 && (p.Cell is not null || p.Peaks.Any(k => k.Profile is null))))
             Alerts.Add(new Error { Code = 2002, Line = o.Line, ObjectClass = o.ObjectClass, MessageError = "No psVoigt is written: the peaks take psVoigt " + string.Join(" ", PatternCalculator.DefaultProfile.Select(v => v.ToString(CultureInfo.InvariantCulture))) + "." });
         if (e.Radiations.Count == 0 && e.Phases.Any(p => p.Cell is not null && p.Radiations.Count == 0))
             AddError(1010, o.Line, o.ObjectClass, "The paragraph has no Radiation: a Cell needs the wavelength.");
@@ -259,6 +272,7 @@ internal sealed class InscriptionReader
     private PhaseModel ReadPhase(ObjectFields o)
     {
         var phase = new PhaseModel { Line = o.Line, Label = o.Parameters.Count > 0 ? o.Parameters[0].Value.Trim('"') : "Phase" };
+        int harmonicsLine = 0;
         foreach (ObjectFields c in Classed(o))
         {
             switch (c.ObjectClass.ToLowerInvariant())
@@ -270,7 +284,7 @@ internal sealed class InscriptionReader
                     phase.Profile = Profile(c);
                     break;
                 case "radiation":
-                    Radiation(c, phase.Radiations);
+                    Radiation(c, phase.Radiations, phase.Emission);
                     break;
                 case "reflectionxi":
                     if (Count(c, 2, 2))
@@ -283,9 +297,37 @@ internal sealed class InscriptionReader
                 case "cell":
                     phase.Cell = ReadCell(c);
                     break;
+                case "marchdollase":
+                    if (!Count(c, 2, 3)) break;
+                    double[] axis = [.. c.Parameters[0].Value.Trim('[', ']').Split(' ', StringSplitOptions.RemoveEmptyEntries)
+                        .Select(v => double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out double u) ? u : double.NaN)];
+                    if (axis.Length != 3 || axis.Any(double.IsNaN) || axis.All(u => u == 0))
+                        AddError(1003, c.Line, c.ObjectClass, "MarchDollase takes its direction as [u v w], then the ratio and the oriented fraction.");
+                    else if (Checked(Param(c, 1), c, 1, 1e-6, double.PositiveInfinity, "March ratio") is { } tau)
+                        phase.MarchDollase = (axis, tau, c.Parameters.Count > 2 ? Checked(Param(c, 2), c, 2, 0, 1, "oriented fraction") ?? new Node(1) : new Node(1));
+                    break;
+                case "posphericalharmonic":
+                    if (Count(c, 1, 200)) (phase.Harmonics, harmonicsLine) = (Params(c), c.Line);
+                    break;
+                case var fpa when FpaProfile.Objects.Contains(fpa):
+                    phase.Fpa[c.ObjectClass] = Params(c);
+                    break;
+                case "capillary":
+                    phase.Capillary = Capillary(c);
+                    break;
                 default:
                     Unknown(c, o.ObjectClass);
                     break;
+            }
+        }
+        if (phase.Harmonics is { } harmonics && phase.Cell is { } cell)
+        {
+            var (indices, counts) = PreferredOrientation.Terms(cell);
+            if (counts.Contains(harmonics.Length)) phase.HarmonicIndices = indices;
+            else
+            {
+                int next = counts.FirstOrDefault(n => n >= harmonics.Length, counts.Count > 0 ? counts[^1] : 0);
+                AddError(1132, harmonicsLine, "POSphericalHarmonic", $"POSphericalHarmonic takes a whole number of orders for this Laue group ({string.Join(", ", counts)} coefficients); the line has {harmonics.Length}.", next);
             }
         }
         phase.Scale ??= new Node(1);
@@ -316,6 +358,7 @@ internal sealed class InscriptionReader
         cell.Parameters = Enumerable.Range(1, count).Select(i => Checked(Param(o, i), o, i, 1e-6,
             i <= System.Math.Min(count, 3) && !(sg.Lattice == Symbols.Lattice.Rhombohedral && i == 2) && !(sg.Lattice == Symbols.Lattice.Monoclinic && i == 4) ? double.PositiveInfinity : 180,
             "lattice parameter")!).ToArray();
+        var labelled = new Dictionary<string, List<AtomModel>>(StringComparer.OrdinalIgnoreCase);
         foreach (ObjectFields c in Classed(o))
         {
             if (c.ObjectClass.Equals("Z", StringComparison.OrdinalIgnoreCase))
@@ -325,7 +368,13 @@ internal sealed class InscriptionReader
             }
             if (c.ObjectClass.Equals("Site", StringComparison.OrdinalIgnoreCase))
             {
-                ReadSite(c, cell);
+                int before = cell.Atoms.Count;
+                if (ReadSite(c, cell) is { } siteLabel) labelled.TryAdd(siteLabel, cell.Atoms.GetRange(before, cell.Atoms.Count - before));
+                continue;
+            }
+            if (c.ObjectClass.Equals("RigidBody", StringComparison.OrdinalIgnoreCase))
+            {
+                cell.RigidBodies.Add(ReadRigidBody(c));
                 continue;
             }
             string element = Element(c);
@@ -334,14 +383,56 @@ internal sealed class InscriptionReader
             var atom = new AtomModel
             {
                 Element = element, Line = c.Line, Label = position.Label ?? c.ObjectClass,
-                X = position.X, Y = position.Y, Z = position.Z, Occupancy = position.Occupancy, Uiso = position.Uiso,
+                X = position.X, Y = position.Y, Z = position.Z, Occupancy = position.Occupancy, Uiso = position.Uiso, PositionLine = c.Line,
             };
+            if (position.Label is { } label) labelled.TryAdd(label, [atom]);
             foreach (ObjectFields k in Classed(c))
                 if (k.ObjectClass.Equals("Uanis", StringComparison.OrdinalIgnoreCase)) (atom.Uanis, atom.UanisLine) = (Uanis(k), k.Line);
                 else Unknown(k, c.ObjectClass);
             cell.Atoms.Add(atom);
         }
+        foreach (RigidBodyModel body in cell.RigidBodies)
+            if (RigidBodies.Resolve(cell, body, labelled) is { } problem)
+                AddError(1011, body.Line, "RigidBody", problem);
         return cell;
+    }
+
+    /// <summary>RigidBody "name" with Origin "label", Rotation rx ry rz, Shift sx sy sz, [Distortion s | e1..e6], [ReferenceCell a b c α β γ], Members "label" ..., MemberImage "label" "n_klm".</summary>
+    private RigidBodyModel ReadRigidBody(ObjectFields o)
+    {
+        var body = new RigidBodyModel { Line = o.Line, Name = o.Parameters.Count > 0 ? o.Parameters[0].Value.Trim('"') : "RigidBody" };
+        foreach (ObjectFields c in Classed(o))
+        {
+            switch (c.ObjectClass.ToLowerInvariant())
+            {
+                case "origin":
+                    if (Count(c, 1, 1)) body.Origin = c.Parameters[0].Value.Trim('"');
+                    break;
+                case "rotation":
+                    if (Count(c, 3, 3)) body.Rotation = Params(c);
+                    break;
+                case "shift":
+                    if (Count(c, 3, 3)) body.Shift = Params(c);
+                    break;
+                case "distortion":
+                    if (c.Parameters.Count is 1 or 6) body.Distortion = Params(c);
+                    else AddError(1002, c.Line, c.ObjectClass, $"Distortion takes a scale or six strains; the line has {c.Parameters.Count}.", 6);
+                    break;
+                case "referencecell":
+                    if (Count(c, 6, 6)) body.ReferenceCell = Params(c);
+                    break;
+                case "members":
+                    body.Members.AddRange(c.Parameters.Select(p => p.Value.Trim('"')));
+                    break;
+                case "memberimage":
+                    if (Count(c, 2, 2)) body.Images[c.Parameters[0].Value.Trim('"')] = c.Parameters[1].Value.Trim('"');
+                    break;
+                default:
+                    Unknown(c, o.ObjectClass);
+                    break;
+            }
+        }
+        return body;
     }
 
     /// <summary>The element of an atom line's class word; empty (with an error) when it names none the engine knows.</summary>
@@ -376,9 +467,9 @@ internal sealed class InscriptionReader
     }
 
     /// <summary>A Site: one position shared by the elements under it, each with its fraction of the Site's occupancy.</summary>
-    private void ReadSite(ObjectFields c, CellModel cell)
+    private string? ReadSite(ObjectFields c, CellModel cell)
     {
-        if (Position(c) is not { } site) return;
+        if (Position(c) is not { } site) return null;
         Node[]? uanis = null;
         int uanisLine = 0;
         var members = new List<(string Element, ObjectFields Line, Node Fraction)>();
@@ -396,10 +487,26 @@ internal sealed class InscriptionReader
             {
                 Element = element, Line = line.Line, Label = (site.Label ?? "Site") + " " + element,
                 X = site.X, Y = site.Y, Z = site.Z, Occupancy = new Node("*", site.Occupancy, fraction), Uiso = site.Uiso, Uanis = uanis, UanisLine = uanisLine,
+                PositionLine = c.Line,
             });
+        return site.Label;
     }
 
     private Node[]? Uanis(ObjectFields k) => Count(k, 6, 6) ? Params(k) : null;
+
+    /// <summary>Capillary mur [displ dispv] (the FPA export) or relativeMu capRadius displL displV (the instrument lines of 018).</summary>
+    private Node[]? Capillary(ObjectFields c)
+    {
+        if (c.Parameters.Count is 1 or 3 or 4)
+        {
+            Node[] values = Params(c);
+            if (values[(c.Parameters.Count == 4 ? 2 : 1)..].Any(v => v.GetValue() != 0))
+                Alerts.Add(new Error { Code = 2001, Line = c.Line, ObjectClass = c.ObjectClass, MessageError = "The Capillary's displacements are read but not computed by this engine (its absorption is)." });
+            return values;
+        }
+        AddError(1002, c.Line, c.ObjectClass, $"Capillary takes mur [displ dispv] or relativeMu capRadius displL displV; the line has {c.Parameters.Count}.", 4);
+        return null;
+    }
 
     /// <summary>Notes the physical range of a parameter, for the parameter problems of a calculation.</summary>
     private Node? Checked(Node? node, ObjectFields o, int index, double min, double max, string what)
@@ -442,11 +549,21 @@ internal sealed class InscriptionReader
         }
     }
 
-    private void Radiation(ObjectFields c, List<(Node Lambda, Node Ratio)> radiations)
+    /// <summary>A source line; LorentzWavelength λ Δλ or PsvoigtWavelength λ Δλ η under it give its emission width.</summary>
+    private void Radiation(ObjectFields c, List<(Node Lambda, Node Ratio)> radiations, List<(Node Lambda, Node Width, Node? Eta)> emission)
     {
         if (!Count(c, 1, 2)) return;
         radiations.Add((Param(c, 0)!, c.Parameters.Count > 1 ? Param(c, 1)! : new Node(1)));
-        foreach (ObjectFields k in Classed(c)) Unknown(k, c.ObjectClass);
+        foreach (ObjectFields k in Classed(c))
+            if (k.ObjectClass.Equals("LorentzWavelength", StringComparison.OrdinalIgnoreCase))
+            {
+                if (Count(k, 2, 2)) emission.Add((Param(k, 0)!, Param(k, 1)!, null));
+            }
+            else if (k.ObjectClass.Equals("PsvoigtWavelength", StringComparison.OrdinalIgnoreCase))
+            {
+                if (Count(k, 3, 3)) emission.Add((Param(k, 0)!, Param(k, 1)!, Param(k, 2)));
+            }
+            else Unknown(k, c.ObjectClass);
     }
 
     private Node[]? Profile(ObjectFields c)

@@ -4,7 +4,7 @@ namespace Pelrenia.Interpreter;
 
 /// <summary>
 /// The calculated pattern of an experimental: for each phase the reflections from the cell and space group,
-/// |F|² from the atoms, the Lorentz-polarisation, the pseudo-Voigt profile, the zero and displacement shifts and the scale,
+/// |F|² from the atoms, the Lorentz-polarisation, the preferred orientation, the absorption, the pseudo-Voigt profile, the zero and displacement shifts and the scale,
 /// on the Chebyshev background.
 /// </summary>
 internal static class PatternCalculator
@@ -28,21 +28,19 @@ internal static class PatternCalculator
         {
             PhaseModel phase = e.Phases[p];
             double scale = phase.Scale?.GetValue() ?? 1;
-            Pelrenia.Math.Nodes.Node[] profile = phase.Profile ?? e.Profile ?? [];
-            var peaks = new List<(double Position, double Area, double Fwhm, double Eta)>();
+            var peaks = new List<(double Position, double Area, Peak Shape)>();
             phase.Reflections.Clear();
             if (phase.Cell is { } cell)
                 foreach (ReflectionState r in Reflections(e, cell, min, max, phase.Radiations.Count > 0 ? phase.Radiations : null, parallel))
                 {
-                    phase.Reflections.Add(r with { Intensity = r.Intensity * scale });
-                    (double fwhm, double eta) = Shape(profile, r.TwoTheta);
-                    peaks.Add((r.TwoTheta + e.Shift(r.TwoTheta), r.Intensity * scale, fwhm, eta));
+                    double factor = scale * PreferredOrientation.Factor(phase, cell, r.H, r.K, r.L) * Absorption(e, phase, r.TwoTheta);
+                    phase.Reflections.Add(r with { Intensity = r.Intensity * factor });
+                    peaks.Add((r.TwoTheta + e.Shift(r.TwoTheta), r.Intensity * factor, PeakShape(e, phase, null, r.TwoTheta, r.Lambda)));
                 }
             foreach (var (tt, area, own) in phase.Peaks)
             {
                 double position = tt.GetValue();
-                (double fwhm, double eta) = Shape(own ?? profile, position);
-                peaks.Add((position + e.Shift(position), area.GetValue() * scale, fwhm, eta));
+                peaks.Add((position + e.Shift(position), area.GetValue() * scale, PeakShape(e, phase, own, position, double.NaN)));
             }
             for (int s = 0; s < e.X.Length; s++)
             {
@@ -50,12 +48,12 @@ internal static class PatternCalculator
                 double[]? curve = phaseCurves is null ? null : phaseCurves[p][s] = new double[x.Length];
                 foreach (var peak in peaks)
                 {
-                    if (!(peak.Fwhm > 0) || double.IsNaN(peak.Area)) continue;
-                    double reach = 25 * peak.Fwhm;
+                    if (!(peak.Shape.Fwhm > 0) || double.IsNaN(peak.Area)) continue;
+                    double reach = peak.Shape.Reach;
                     int i = LowerBound(x, peak.Position - reach);
                     for (; i < x.Length && x[i] <= peak.Position + reach; i++)
                     {
-                        double v = peak.Area * PseudoVoigt(x[i] - peak.Position, peak.Fwhm, peak.Eta);
+                        double v = peak.Area * peak.Shape.At(x[i] - peak.Position);
                         yc[s][i] += v;
                         if (curve is not null) curve[i] += v;
                     }
@@ -71,13 +69,12 @@ internal static class PatternCalculator
     /// </summary>
     public static double[] ObservedIntensities(ExperimentalModel e, PhaseModel phase, double[][] yc, double[][] yb)
     {
-        Pelrenia.Math.Nodes.Node[] profile = phase.Profile ?? e.Profile ?? [];
         var observed = new double[phase.Reflections.Count];
         for (int k = 0; k < observed.Length; k++)
         {
             ReflectionState r = phase.Reflections[k];
-            (double fwhm, double eta) = Shape(profile, r.TwoTheta);
-            double position = r.TwoTheta + e.Shift(r.TwoTheta), reach = 25 * fwhm;
+            Peak shape = PeakShape(e, phase, null, r.TwoTheta, r.Lambda);
+            double position = r.TwoTheta + e.Shift(r.TwoTheta), reach = shape.Reach;
             for (int s = 0; s < e.X.Length; s++)
             {
                 double[] x = e.X[s];
@@ -85,7 +82,7 @@ internal static class PatternCalculator
                 {
                     double net = yc[s][i] - yb[s][i];
                     if (net > 0)
-                        observed[k] += r.Intensity * PseudoVoigt(x[i] - position, fwhm, eta) * (x[i] - x[i - 1]) * (e.Y[s][i] - yb[s][i]) / net;
+                        observed[k] += r.Intensity * shape.At(x[i] - position) * (x[i] - x[i - 1]) * (e.Y[s][i] - yb[s][i]) / net;
                 }
             }
         }
@@ -94,10 +91,48 @@ internal static class PatternCalculator
 
     /// <summary>FWHM (degrees) of a phase's single peak (ReflectionXI) at its position.</summary>
     public static double PeakFwhm(ExperimentalModel e, PhaseModel phase, int peak) =>
-        Shape(phase.Peaks[peak].Profile ?? phase.Profile ?? e.Profile ?? [], phase.Peaks[peak].TwoTheta.GetValue()).Fwhm;
+        PeakShape(e, phase, phase.Peaks[peak].Profile, phase.Peaks[peak].TwoTheta.GetValue(), double.NaN).Fwhm;
 
-    /// <summary>FWHM (degrees) of a phase's reflections at 2θ.</summary>
-    public static double Fwhm(ExperimentalModel e, PhaseModel phase, double twoTheta) => Shape(phase.Profile ?? e.Profile ?? [], twoTheta).Fwhm;
+    /// <summary>FWHM (degrees) of a phase's reflections at 2θ (of their base profile).</summary>
+    public static double Fwhm(ExperimentalModel e, PhaseModel phase, double twoTheta) => PeakShape(e, phase, null, twoTheta, double.NaN).Fwhm;
+
+    /// <summary>A peak's profile of unit area: a pseudo-Voigt, spread over the FPA kernel when there is one.</summary>
+    internal sealed record Peak(double Fwhm, double Eta, (double Shift, double Weight)[]? Kernel)
+    {
+        public double Reach => 25 * Fwhm + (Kernel is null ? 0 : Kernel.Max(k => System.Math.Abs(k.Shift)));
+
+        public double At(double dx)
+        {
+            if (Kernel is null) return PseudoVoigt(dx, Fwhm, Eta);
+            double sum = 0;
+            foreach (var (shift, weight) in Kernel) sum += weight * PseudoVoigt(dx - shift, Fwhm, Eta);
+            return sum;
+        }
+    }
+
+    /// <summary>
+    /// The profile of a peak at 2θ: its psVoigt (its own, its phase's or its experimental's); with FPA objects or emission
+    /// widths, the psVoigt with the emission line added to its Lorentzian part (the emission line alone when no psVoigt
+    /// is written), spread over the FPA kernel.
+    /// </summary>
+    private static Peak PeakShape(ExperimentalModel e, PhaseModel phase, Pelrenia.Math.Nodes.Node[]? own, double tt, double lambda)
+    {
+        Pelrenia.Math.Nodes.Node[]? written = own ?? phase.Profile ?? e.Profile;
+        if (phase.Fpa.Count == 0 && e.Fpa.Count == 0 && phase.Emission.Count == 0 && e.Emission.Count == 0)
+        {
+            var (f, eta) = Shape(written ?? [], tt);
+            return new Peak(f, eta, null);
+        }
+        var kernel = FpaProfile.Kernel(FpaProfile.Of(e, phase), tt);
+        var emission = FpaProfile.Emission(e, phase, tt, double.IsNaN(lambda) ? (phase.Radiations.Count > 0 ? phase.Radiations : e.Radiations).FirstOrDefault().Lambda?.GetValue() ?? 1 : lambda);
+        if (written is null)
+            return emission is { } line ? new Peak(line.Fwhm, line.Eta, kernel)
+                : new Peak(kernel is { Length: > 1 } ? 2 * System.Math.Abs(kernel[1].Shift - kernel[0].Shift) : 1e-3, 0, kernel);
+        var (fwhm, mix) = Shape(written, tt);
+        if (emission is not { } added) return new Peak(fwhm, mix, kernel);
+        var (h, etaTotal) = Tch(System.Math.Sqrt(System.Math.Pow((1 - mix) * fwhm, 2) + System.Math.Pow((1 - added.Eta) * added.Fwhm, 2)), mix * fwhm + added.Eta * added.Fwhm);
+        return new Peak(h, etaTotal, kernel);
+    }
 
     /// <summary>The reflections of a cell inside the range, for each wavelength, with their intensities (scale 1).</summary>
     public static List<ReflectionState> Reflections(ExperimentalModel e, CellModel cell, double min, double max,
@@ -144,6 +179,26 @@ internal static class PatternCalculator
         return found;
     }
 
+    /// <summary>
+    /// The absorption factor at 2θ: a capillary's (Sabine, of μR: mur, or relativeMu × capRadius) and a flat thick sample's
+    /// at the fixed IncidentAngle ω, 2 / (1 + sin ω / sin(2θ - ω)) (1 in the symmetric case), 0 below ω.
+    /// </summary>
+    internal static double Absorption(ExperimentalModel e, PhaseModel phase, double twoTheta)
+    {
+        double factor = 1;
+        if ((phase.Capillary ?? e.Capillary) is { } capillary)
+        {
+            double muR = capillary.Length == 4 ? capillary[0].GetValue() * capillary[1].GetValue() : capillary[0].GetValue();
+            factor *= Pelrenia.Math.DiffractionMethods.Absorption(twoTheta, muR, 1, double.NaN, double.NaN, false);
+        }
+        if (e.IncidentAngle is { } incident)
+        {
+            double omega = incident.GetValue() * Deg, exit = twoTheta * Deg - omega;
+            factor *= exit > 0 ? 2 / (1 + System.Math.Sin(omega) / System.Math.Sin(exit)) : 0;
+        }
+        return factor;
+    }
+
     /// <summary>|F(hkl)|² from the atoms of the cell, each spread over its distinct equivalent positions.</summary>
     private static double F2(CellModel cell, List<(double[] Position, SymmetryOperation Operation)>[] sites, double[,] g, int h, int k, int l, double s)
     {
@@ -185,7 +240,8 @@ internal static class PatternCalculator
     private static List<(double[] Position, SymmetryOperation Operation)> Sites(CellModel cell, AtomModel atom)
     {
         var found = new List<(double[], SymmetryOperation)>();
-        double x = atom.X.GetValue(), y = atom.Y.GetValue(), z = atom.Z.GetValue();
+        double[] position = atom.Position();
+        double x = position[0], y = position[1], z = position[2];
         foreach (SymmetryOperation op in cell.Operations.Operations)
         {
             var (a, b, c) = op.ApplyToPointRaw(x, y, z);
@@ -290,7 +346,12 @@ internal static class PatternCalculator
         double hg = System.Math.Sqrt(System.Math.Max(h2, 1e-12));
         if (p.Length == 7)
             return (hg, System.Math.Clamp(p[4] + p[5] * tt + p[6] * tt * tt, 0, 1));
-        double hl = System.Math.Max(p[4] * tan + p[5] / cos, 0);
+        return Tch(hg, System.Math.Max(p[4] * tan + p[5] / cos, 0));
+    }
+
+    /// <summary>The pseudo-Voigt FWHM and η of a Voigt of Gaussian FWHM hg and Lorentzian FWHM hl (Thompson-Cox-Hastings).</summary>
+    private static (double Fwhm, double Eta) Tch(double hg, double hl)
+    {
         double h = System.Math.Pow(System.Math.Pow(hg, 5) + 2.69269 * System.Math.Pow(hg, 4) * hl + 2.42843 * System.Math.Pow(hg, 3) * hl * hl
             + 4.47163 * hg * hg * System.Math.Pow(hl, 3) + 0.07842 * hg * System.Math.Pow(hl, 4) + System.Math.Pow(hl, 5), 0.2);
         double q = hl / h;

@@ -159,6 +159,99 @@ public sealed class InterpreterTests : IDisposable
         Assert.Contains(isotropic.Reflections, r => (r.H, r.K, r.L) == (1, 1, 1) && r.F2.Value > 1);
     }
 
+    /// <summary>A rigid body as the CIF import writes it: the pose turns the member about the origin, and an edit of the cell rewrites the member so the body stays whole.</summary>
+    [Fact]
+    public async Task A_rigid_body_places_its_members_by_its_pose_and_an_edited_cell_rewrites_them()
+    {
+        static string Text(string a) => string.Join("\n",
+            "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 20 60 0.05", "\tPhase \"body\"", "\t\tScale 1",
+            $"\t\tCell \"P 1\" {a} 10 10 90 90 90", "\t\t\tRigidBody \"CC\"", "\t\t\t\tOrigin \"C1\"", "\t\t\t\tRotation 0 0 90", "\t\t\t\tShift 0 0 0",
+            "\t\t\t\tMembers \"C2\"", "\t\t\tC \"C1\" 0.3 0.3 0.3 1 0.01", "\t\t\tC \"C2\" 0.4 0.3 0.3 1 0.01 // member");
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', Text("10"));
+        Assert.Empty(interpreter.GetErrors());
+        var member = interpreter.GetResults()!.Experimentals[0].Phases[0].Cell.Atoms[1];
+        Assert.Equal((0.3, 0.4, 0.3), (System.Math.Round(member.X.Value, 9), System.Math.Round(member.Y.Value, 9), System.Math.Round(member.Z.Value, 9)));
+        Assert.Equal(Text("10"), interpreter.RewriteRigidMembersForEditedText(Text("10")));
+        string rewritten = interpreter.RewriteRigidMembersForEditedText(Text("12.5"));
+        string[] fields = rewritten.Split('\n')[^1].Split(' ');
+        Assert.Equal([0.38, 0.3, 0.3], fields[2..5].Select(f => System.Math.Round(double.Parse(f, CultureInfo.InvariantCulture), 9)));
+        Assert.EndsWith(" 1 0.01 // member", rewritten);
+    }
+
+    /// <summary>The preferred orientations the program writes: MarchDollase (the simulator), POSphericalHarmonic (Telchar, sized by the error's hint).</summary>
+    [Fact]
+    public async Task Preferred_orientation_weighs_the_reflections_and_a_harmonic_of_the_wrong_size_names_the_size()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        string Text(string cell, string po) => string.Join("\n", "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 10 100 0.05",
+            "\tPhase \"p\"", "\t\tScale 1", po, $"\t\tCell {cell}", "\t\t\tFe 0 0 0 1 0.01");
+        async Task<Dictionary<(int, int, int), double>> Intensities(string po)
+        {
+            await interpreter.ExecuteTaskAsync('0', Text("\"P m -3 m\" 4", po));
+            Assert.Empty(interpreter.GetErrors());
+            return interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections.ToDictionary(r => (r.H!.Value, r.K!.Value, r.L!.Value), r => r.I.Value);
+        }
+        var plain = await Intensities("");
+        var march = await Intensities("\t\tMarchDollase [0 0 1] 0.8 1");
+        Assert.Equal((2 * System.Math.Pow(0.8, -3) + 4 * System.Math.Pow(0.8, 1.5)) / 6, march[(1, 0, 0)] / plain[(1, 0, 0)], 9);
+        var harmonic = await Intensities("\t\tPOSphericalHarmonic 0.2");
+        // The cubic harmonic of order 4 goes as x⁴ + y⁴ + z⁴ - 3/5: 2/5 along [100], -4/15 along [111].
+        Assert.Equal(-1.5, (harmonic[(1, 0, 0)] / plain[(1, 0, 0)] - 1) / (harmonic[(1, 1, 1)] / plain[(1, 1, 1)] - 1), 6);
+
+        await interpreter.ExecuteTaskAsync('I', Text("\"P m m m\" 4 5 6", "\t\tPOSphericalHarmonic 0"));
+        var error = Assert.Single(interpreter.GetErrors());
+        Assert.Equal((1132, 6, (object)2), (error.Code, error.Line, error.Hint));
+    }
+
+    /// <summary>An FPA object the diffractometer export writes spreads the peak as its aberration does: the flat-specimen error moves the centroid by a third of its end, -α² cot θ / 4.</summary>
+    [Fact]
+    public async Task The_equatorial_divergence_of_the_instrument_profile_moves_a_peak_by_its_flat_specimen_error()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        async Task<(double Centroid, double Area)> PeakAsync(string fpa)
+        {
+            await interpreter.ExecuteTaskAsync('I', string.Join("\n", "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 35 45 0.002", fpa,
+                "\tPhase \"reference\"", "\t\tpsVoigt 0.05 0", "\t\tReflectionXI 40 1000"));
+            Assert.Empty(interpreter.GetErrors());
+            Assert.Empty(interpreter.GetAlerts());
+            var chart = interpreter.GetChartData();
+            double[] x = chart.X[0][0], y = chart.Yc[0][0];
+            return (x.Zip(y).Sum(p => p.First * p.Second) / y.Sum(), y.Sum() * 0.002);
+        }
+        var (centroid, area) = await PeakAsync("");
+        var (spread, spreadArea) = await PeakAsync("\tEquatorialDivergence 2");
+        double end = -System.Math.Pow(2 * System.Math.PI / 180, 2) / (4 * System.Math.Tan(20 * System.Math.PI / 180)) * 180 / System.Math.PI;
+        Assert.Equal(40, centroid, 6);
+        Assert.Equal(end / 3, spread - centroid, 4);
+        Assert.Equal(area, spreadArea, 3);
+    }
+
+    /// <summary>The sample absorption the instrument lines write: a capillary weakens the low angles more, a fixed incidence angle goes as 2 / (1 + sin ω / sin(2θ - ω)).</summary>
+    [Fact]
+    public async Task A_capillary_and_a_fixed_incidence_angle_weigh_the_reflections_by_their_absorption()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        async Task<Dictionary<(int, int, int), (double I, double TwoTheta)>> Intensities(string absorption)
+        {
+            await interpreter.ExecuteTaskAsync('0', string.Join("\n", "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 10 100 0.05", absorption,
+                "\tPhase \"p\"", "\t\tScale 1", "\t\tCell \"P m -3 m\" 4", "\t\t\tFe 0 0 0 1 0.01"));
+            Assert.Empty(interpreter.GetErrors());
+            Assert.DoesNotContain(interpreter.GetAlerts(), a => a.Code == 2001);
+            return interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections.ToDictionary(r => (r.H!.Value, r.K!.Value, r.L!.Value), r => (r.I.Value, r.TwoTheta.Value));
+        }
+        var plain = await Intensities("");
+        var capillary = await Intensities("\tCapillary 1 2 0 0");
+        Assert.True(capillary[(2, 1, 1)].I / plain[(2, 1, 1)].I > 1.2 * capillary[(1, 0, 0)].I / plain[(1, 0, 0)].I);
+        var grazing = await Intensities("\tIncidentAngle 5");
+        double omega = 5 * System.Math.PI / 180, exit = plain[(1, 1, 0)].TwoTheta * System.Math.PI / 180 - omega;
+        Assert.Equal(2 / (1 + System.Math.Sin(omega) / System.Math.Sin(exit)), grazing[(1, 1, 0)].I / plain[(1, 1, 0)].I, 9);
+    }
+
     [Fact]
     public void The_scattering_factors_give_the_electron_count_at_zero_angle()
     {
