@@ -5,6 +5,8 @@ namespace Pelrenia.Results;
 public class ResultsData : ResultsObjectsGeneral, IResults
 {
     public string Label { get; set; }
+    /// <summary>The label names the results where the page lists them (the results tree).</summary>
+    public override string ToString() => Label;
     public List<string> Files { get; set; } = [];
     public int Points { get; set; }
     public List<ResultsObjectsGeneral> Functions { get; set; }

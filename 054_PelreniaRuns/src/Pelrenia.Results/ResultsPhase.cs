@@ -6,6 +6,8 @@ namespace Pelrenia.Results;
 public partial class ResultsPhase : IResults
 {
     public string Label { get; set; }
+    /// <summary>The label names the results where the page lists them (the results tree).</summary>
+    public override string ToString() => Label;
     public string Composition { get; set; }
     public int Z { get; set; }
     public NumberESD Percentage { get; set; }
