@@ -26,7 +26,7 @@ public class AboutTests : IClassFixture<MainFixture>
         Assert.Contains("## " + AboutViewModel.ChangeLogHeading(environment.AppVersion), about.ChangeLogText);
         Assert.Contains("TelemetryEnabled", about.PrivacyPolicyText);
         Assert.Null(about.CitationStatus);
-        Assert.StartsWith("Example, Jane (n.d.). Brivirel (Version " + about.BrivirelVersion[..^2] + ")", about.BrivirelApa);
-        Assert.StartsWith("Example, Jane (n.d.). Pelrenia (Version " + about.PelreniaVersion[..^2] + ")", about.PelreniaApa);
+        Assert.StartsWith("Example, J. (n.d.). Brivirel (Version " + about.BrivirelVersion[..^2] + ")", about.BrivirelApa);
+        Assert.StartsWith("Example, J. (n.d.). Pelrenia (Version " + about.PelreniaVersion[..^2] + ")", about.PelreniaApa);
     }
 }
