@@ -1,11 +1,12 @@
 using System.Reactive.Linq;
 using System.Reflection;
+using Brivirel.Models.Basic;
 using Brivirel.ViewModels.Pelrenia;
 using Pelrenia.Objects;
 
 namespace Brivirel.Tests.ViewModels;
 
-public class PelreniaEditorTests : IClassFixture<ViewModelServices>
+public class PelreniaEditorTests : IClassFixture<ViewModelServices>, IClassFixture<Main.MainFixture>
 {
     /// <summary>The editor's document as plain text.</summary>
     private sealed class TextDocument(string text) : IAvaloniaEditDocumentBusiness
@@ -52,5 +53,23 @@ public class PelreniaEditorTests : IClassFixture<ViewModelServices>
 
         vm.FormatCommand.Execute().Subscribe();
         Assert.Equal("Phase a\n\tScale @1.5\nEnd", document.Text);
+    }
+
+    // The Model page is made once a work is open: the editor shows that work's Workfile.sin and is enabled.
+    [Fact]
+    public async Task TheEditorMadeWhileAWorkIsOpenShowsItsWorkfile()
+    {
+        string work = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(work, "Workfile.sin"), "a = @5.43\n");
+        var pool = new PoolBrivirel();
+        pool.SetControlFolder(Directory.CreateTempSubdirectory().FullName);
+        pool.SetWorkActive(work, null);
+
+        var document = new TextDocument("");
+        var vm = new PelreniaEditorViewModel(DispatchProxy.Create<IPelreniaEditorToPelrenia, ViewModelServices.InertProxy>(), document, new PelreniaTextServices());
+        await vm.SetPool(pool);
+
+        Assert.Equal("a = @5.43\n", document.Text);
+        Assert.True(vm.IsEditorEnable);
     }
 }
