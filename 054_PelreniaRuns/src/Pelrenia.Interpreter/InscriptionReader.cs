@@ -79,6 +79,8 @@ internal sealed class InscriptionReader
     /// <summary>The offset in the text where each line starts.</summary>
     public int[] LineStarts { get; }
     public List<(Variable Variable, double? Min, double? Max)> Limits { get; } = [];
+    /// <summary>The variables the results list: the named ones (on their own line or in place) and the refined numbers of the parameters.</summary>
+    public List<(Variable Variable, string Name, int Line, string? Equation, bool Implicit)> Declared { get; } = [];
     public int Cycles { get; private set; } = 15;
     public double Tolerance { get; private set; } = 1e-9;
     public double RestraintWeight { get; private set; } = 1;
@@ -118,6 +120,7 @@ internal sealed class InscriptionReader
             }
             variable.SetIndexPool(key++);
             if (!pools.VariablesTryAdd(variable)) continue;
+            Declared.Add((variable, declared.Identifier, declared.Line, declared.Equation, false));
             if (declared.RestType is { } types)
             {
                 double? min = null, max = null;
@@ -175,7 +178,9 @@ internal sealed class InscriptionReader
                     variable = Expression(value, i + 1, 0, identifier) is { } expression ? new Variable(identifier, expression) : null;
                 if (variable is null) continue;
                 variable.SetIndexPool(key++);
-                if (pools.VariablesTryAdd(variable)) implicitVariables[identifier] = variable;
+                if (!pools.VariablesTryAdd(variable)) continue;
+                implicitVariables[identifier] = variable;
+                Declared.Add((variable, identifier, i + 1, Marked.IsMatch(value) ? null : value, true));
             }
         }
     }
@@ -620,7 +625,11 @@ internal sealed class InscriptionReader
         if (Implicit.Match(token) is { Success: true } declared && implicitVariables.TryGetValue(declared.Groups[1].Value, out Variable? named))
             return named;
         if (Marked.IsMatch(token))
-            return NumberVariable(null, token, o.Line, -1, out _);
+        {
+            Variable number = NumberVariable(null, token, o.Line, -1, out _);
+            if (number is { IsFit: true }) Declared.Add((number, $"{o.ObjectClass} parameter [{index.ToString(CultureInfo.InvariantCulture)}]", o.Line, null, false));
+            return number;
+        }
         return Expression(token, o.Line, index, o.ObjectClass);
     }
 

@@ -294,10 +294,15 @@ public sealed partial class Interpreter
         {
             WorkName = name ?? string.Empty, Chi2 = chi2, Chi2Pattern = chi2, Rwp = rwp, TotalPoints = points,
             RExp = Merit((y, c, w) => w * y * y, points - fitted.Count),
-            Rp = RProfile(),
+            Rp = RProfile(), r2 = RSquared(),
             RestraintCount = model.Restraints.Count,
             RestraintWeight = model.RestraintWeight,
             Experimentals = [],
+            Variables = [.. model.Declared.Select(d => new ResultsVariable
+            {
+                DisplayIdentifier = d.Name, Value = Number(d.Variable.GetValue), Fit = d.Variable.IsFit, Line = d.Line,
+                Attribution = d.Equation ?? string.Empty, IsImplicit = d.Implicit,
+            })],
         };
         for (int i = 0; i < model.Experimentals.Count; i++)
         {
@@ -317,7 +322,7 @@ public sealed partial class Interpreter
                 if (phase.Cell is { } cell)
                 {
                     result.Cell = Cell(cell, out mass);
-                    result.Z = (int)System.Math.Round(cell.Z?.GetValue() ?? 1);
+                    result.Z = cell.Z is { } z ? (int)System.Math.Round(z.GetValue()) : FormulaUnits(cell);
                     double[] observed = e.HasData ? PatternCalculator.ObservedIntensities(e, phase, yc[i], yb[i]) : new double[phase.Reflections.Count];
                     result.Reflections = phase.Reflections.Select((r, k) => (r, k)).Where(p => p.r.Lambda == MainLambda(e, phase)).Select(p => new ResultsReflection
                     {
@@ -333,6 +338,10 @@ public sealed partial class Interpreter
                         // R-Bragg over every line of the source: Σ|Iobs - Icalc| / Σ Iobs.
                         result.RBragg = phase.Reflections.Select((r, k) => System.Math.Abs(observed[k] - r.Intensity)).Sum() / observed.Sum();
                         result.ReflectionsInRBragg = phase.Reflections.Count;
+                        // R-F the same on |F|, the observed one from the same partition: |Fobs| = |Fcalc|·sqrt(Iobs / Icalc).
+                        var f = phase.Reflections.Select((r, k) => r.Intensity > 0
+                            ? (Obs: System.Math.Sqrt(r.F2 * System.Math.Max(observed[k], 0) / r.Intensity), Calc: System.Math.Sqrt(r.F2)) : (0, 0)).ToArray();
+                        result.RF = f.Sum(p => System.Math.Abs(p.Obs - p.Calc)) / f.Sum(p => p.Obs);
                     }
                 }
                 // The single peaks: position, area (times the scale) and width, with their esds.
@@ -362,7 +371,7 @@ public sealed partial class Interpreter
                     {
                         double mine = phase.Scale!.GetValue() * mk * Volume(phase.Cell!);
                         double all = e.Phases.Select((p, j) => p.Cell is null ? 0 : p.Scale!.GetValue() * masses[j] * Volume(p.Cell)).Where(double.IsFinite).Sum();
-                        return 100 * mine / all;
+                        return 100 * (mine / all);
                     });
                 }
             main.Experimentals.Add(experimental);
@@ -378,6 +387,20 @@ public sealed partial class Interpreter
     {
         PatternCalculator.ReciprocalMetric(cell.GetLattice(), out double volume);
         return volume;
+    }
+
+    /// <summary>Z, the formula units in the cell: the greatest common divisor of the atoms of each element (of its site multiplicities where the count is not whole).</summary>
+    private static int FormulaUnits(CellModel cell)
+    {
+        int z = 0;
+        foreach (IGrouping<string, AtomModel> element in cell.Atoms.GroupBy(a => a.Element))
+        {
+            int[] multiplicities = element.Select(a => PatternCalculator.Positions(cell, a).Count).ToArray();
+            double count = element.Select((a, k) => multiplicities[k] * a.Occupancy.GetValue()).Sum();
+            foreach (int n in System.Math.Abs(count - System.Math.Round(count)) < 1e-3 ? [(int)System.Math.Round(count)] : multiplicities)
+                z = (int)System.Numerics.BigInteger.GreatestCommonDivisor(z, n);
+        }
+        return System.Math.Max(z, 1);
     }
 
     private ResultsCell Cell(CellModel cell, out double mass)
@@ -431,6 +454,26 @@ public sealed partial class Interpreter
                 for (int k = 0; k < e.X[s].Length; k++) { num += System.Math.Abs(e.Y[s][k] - yc[i][s][k]); den += System.Math.Abs(e.Y[s][k]); }
         }
         return den > 0 ? num / den : double.NaN;
+    }
+
+    /// <summary>r² = 1 - Σ w (y - yc)² / Σ w (y - ȳ)², ȳ the weighted mean of the observed counts.</summary>
+    private double RSquared()
+    {
+        double sw = 0, swy = 0, swyy = 0, residual = 0;
+        for (int i = 0; i < model!.Experimentals.Count; i++)
+        {
+            ExperimentalModel e = model.Experimentals[i];
+            if (!e.HasData) continue;
+            for (int s = 0; s < e.X.Length; s++)
+                for (int k = 0; k < e.X[s].Length; k++)
+                {
+                    double w = 1 / (e.Sigma[s][k] * e.Sigma[s][k]), y = e.Y[s][k];
+                    (sw, swy, swyy) = (sw + w, swy + w * y, swyy + w * y * y);
+                    residual += w * (y - yc[i][s][k]) * (y - yc[i][s][k]);
+                }
+        }
+        double total = swyy - swy * swy / sw;
+        return total > 0 ? 1 - residual / total : double.NaN;
     }
 
     /// <summary>Rexp = sqrt((N - P) / Σ w y²).</summary>

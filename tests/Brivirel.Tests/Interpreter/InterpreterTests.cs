@@ -83,6 +83,24 @@ public sealed class InterpreterTests : IDisposable
     }
 
     [Fact]
+    public async Task The_results_list_the_refined_variables_and_the_formula_units_of_the_cell()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('W', "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800"));
+        await interpreter.ExecuteTaskAsync('0');
+        var results = interpreter.GetResults()!;
+        Assert.Equal(["a", "Chebyshev parameter [0]", "Scale parameter [0]"], results.Variables.Select(v => v.DisplayIdentifier));
+        Assert.All(results.Variables, v => Assert.True(v.Fit && v.Value.ESD > 0));
+        var phase = results.Experimentals[0].Phases[0];
+        Assert.Equal(8, phase.Z);
+        Assert.Equal("100", phase.Percentage.NumberText);
+        Assert.InRange(phase.RF, 0, 0.01);
+        Assert.InRange(results.r2, 0.99, 1);
+    }
+
+    [Fact]
     public async Task An_error_in_the_text_is_reported_with_its_line()
     {
         var interpreter = new global::Pelrenia.Interpreter.Interpreter();
