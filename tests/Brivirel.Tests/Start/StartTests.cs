@@ -1,9 +1,13 @@
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
+using Avalonia.Logging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Brivirel.ViewModels.Main;
+using Brivirel.Views.Library;
 using Brivirel.Views.Main;
+using Brivirel.Views.Tools;
 using Xunit.Sdk;
 using Xunit.v3;
 
@@ -18,10 +22,18 @@ public class StartTests
     {
         // The program sets ReactiveUI's main-thread scheduler for the whole process (it builds ReactiveUI once, before any
         // fixture can): the other tests get the one MainFixture builds, their own thread standing as the UI thread.
+        string? userHome = Environment.GetEnvironmentVariable("HOME");
         try
         {
             // The program's own builder (Program.BuildAvaloniaApp) on the headless platform, with the desktop
             // lifetime the program starts: App builds the main window as it does for the user, this thread being its UI thread.
+            // A user folder of its own, as at a first start (the program opens on the page it was left on).
+            string home = Directory.CreateTempSubdirectory().FullName;
+            Directory.CreateDirectory(Path.Combine(home, ".config"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            // A binding whose path names no member of its view model fails only at run time, in the binding log.
+            var bindingErrors = new BindingErrors();
+            Logger.Sink = bindingErrors;
             var lifetime = new ClassicDesktopStyleApplicationLifetime();
             Brivirel.Desktop.Program.BuildAvaloniaApp().UseHeadless(new AvaloniaHeadlessPlatformOptions()).SetupWithLifetime(lifetime);
             var window = Assert.IsType<MainWindow>(lifetime.MainWindow);
@@ -35,11 +47,43 @@ public class StartTests
             }
             Assert.Single(window.GetVisualDescendants().OfType<MainView>());
             Assert.Single(window.GetVisualDescendants().OfType<HomeView>());
+
+            // The pages open without a work: each builds from its view model with every binding path found.
+            var main = Assert.IsType<MainViewModel>(((MainWindowViewModel)window.DataContext!).Content);
+            Show(window, main, MainPage.Library, typeof(LibraryWorksView));
+            Show(window, main, MainPage.Settings, typeof(SettingsView));
+            Show(window, main, MainPage.Tools, typeof(DiffractometerToolView));
+            Assert.Empty(bindingErrors.Missing);
             window.Close();
         }
         finally
         {
+            Logger.Sink = null;
+            Environment.SetEnvironmentVariable("HOME", userHome);
             ReactiveUI.RxSchedulers.MainThreadScheduler = ReactiveUI.Primitives.Concurrency.ImmediateSequencer.Instance;
+        }
+    }
+
+    private static void Show(MainWindow window, MainViewModel main, MainPage page, Type view)
+    {
+        main.Navigation.Navigate(page);
+        for (int i = 0; i < 200 && !window.GetVisualDescendants().Any(v => v.GetType() == view); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(25);
+        }
+        Assert.Contains(window.GetVisualDescendants(), v => v.GetType() == view);
+    }
+
+    private sealed class BindingErrors : ILogSink
+    {
+        public readonly List<string> Missing = [];
+        public bool IsEnabled(LogEventLevel level, string area) => area == LogArea.Binding && level >= LogEventLevel.Warning;
+        public void Log(LogEventLevel level, string area, object? source, string messageTemplate) { }
+        public void Log(LogEventLevel level, string area, object? source, string messageTemplate, params object?[] propertyValues)
+        {
+            string text = string.Join(" ", propertyValues);
+            if (text.Contains("Could not find a matching property accessor")) Missing.Add(text);
         }
     }
 }
