@@ -69,6 +69,8 @@ internal sealed class PhaseModel
     public List<(Node TwoTheta, Node Intensity, Node[]? Profile)> Peaks = [];
     /// <summary>MarchDollase [u v w] r f: the direction of the preferred orientation, its ratio and the oriented fraction.</summary>
     public (double[] Axis, Node Tau, Node Fraction)? MarchDollase;
+    /// <summary>VoigtianSize D eta, VoigtianStrain e eta and Fault alpha beta (see <see cref="Microstructure"/>).</summary>
+    public Node[]? Size, Strain, Fault;
     /// <summary>The coefficients of POSphericalHarmonic and the harmonics they weigh (see <see cref="PreferredOrientation"/>).</summary>
     public Node[]? Harmonics;
     public List<int> HarmonicIndices = [];

@@ -37,6 +37,9 @@ namespace Pelrenia.Interpreter;
 ///         ReflectionXI twoTheta area     // a single peak (child psVoigt fwhm eta)
 ///         MarchDollase [u v w] r [f]     // preferred orientation (see PreferredOrientation)
 ///         POSphericalHarmonic c1 ... cn  // preferred orientation by symmetrized spherical harmonics
+///         VoigtianSize D eta             // crystallite size D (Å): FWHM λ/(D cos θ), eta its Lorentzian part (see Microstructure)
+///         VoigtianStrain e eta           // microstrain e: FWHM 4 e tan θ, eta its Lorentzian part
+///         Fault alpha beta               // fcc stacking faults: intrinsic (alpha) and twin (beta) probabilities
 ///         Cell "space group" a [b c angles as the lattice system takes them]
 ///             Z n
 ///             Element ["label"] x y z occupancy [Uiso]
@@ -272,7 +275,7 @@ internal sealed class InscriptionReader
     private PhaseModel ReadPhase(ObjectFields o)
     {
         var phase = new PhaseModel { Line = o.Line, Label = o.Parameters.Count > 0 ? o.Parameters[0].Value.Trim('"') : "Phase" };
-        int harmonicsLine = 0;
+        int harmonicsLine = 0, faultLine = 0;
         foreach (ObjectFields c in Classed(o))
         {
             switch (c.ObjectClass.ToLowerInvariant())
@@ -309,6 +312,18 @@ internal sealed class InscriptionReader
                 case "posphericalharmonic":
                     if (Count(c, 1, 200)) (phase.Harmonics, harmonicsLine) = (Params(c), c.Line);
                     break;
+                case "voigtiansize":
+                    if (Count(c, 2, 2) && Checked(Param(c, 0), c, 0, 1e-6, double.PositiveInfinity, "crystallite size") is { } size && Checked(Param(c, 1), c, 1, 0, 1, "Lorentzian fraction") is { } sizeEta)
+                        phase.Size = [size, sizeEta];
+                    break;
+                case "voigtianstrain":
+                    if (Count(c, 2, 2) && Checked(Param(c, 0), c, 0, 0, double.PositiveInfinity, "microstrain") is { } strain && Checked(Param(c, 1), c, 1, 0, 1, "Lorentzian fraction") is { } strainEta)
+                        phase.Strain = [strain, strainEta];
+                    break;
+                case "fault":
+                    if (Count(c, 2, 2) && Checked(Param(c, 0), c, 0, 0, 1, "stacking fault probability") is { } alpha && Checked(Param(c, 1), c, 1, 0, 1, "twin probability") is { } beta)
+                        (phase.Fault, faultLine) = ([alpha, beta], c.Line);
+                    break;
                 case var fpa when FpaProfile.Objects.Contains(fpa):
                     phase.Fpa[c.ObjectClass] = Params(c);
                     break;
@@ -320,6 +335,8 @@ internal sealed class InscriptionReader
                     break;
             }
         }
+        if (phase.Fault is not null && !Microstructure.IsFcc(phase.Cell))
+            AddError(1003, faultLine, "Fault", "Stacking faults (alpha, beta) apply to fcc lattices only.");
         if (phase.Harmonics is { } harmonics && phase.Cell is { } cell)
         {
             var (indices, counts) = PreferredOrientation.Terms(cell);

@@ -326,7 +326,9 @@ public sealed partial class Interpreter
                         F = new NumberESD(System.Math.Sqrt(p.r.F2), double.NaN), F2 = new NumberESD(p.r.F2, double.NaN),
                         I = new NumberESD(p.r.Intensity, double.NaN),
                         IObs = e.HasData ? observed[p.k] : double.NaN,
-                        ProfileTotal = new ResultsReflectionProfile { Fwhm = new NumberESD(PatternCalculator.Fwhm(e, phase, p.r.TwoTheta), double.NaN) },
+                        ProfileTotal = new ResultsReflectionProfile { Fwhm = new NumberESD(PatternCalculator.Fwhm(e, phase, p.r), double.NaN) },
+                        Size = phase.Size is { } size ? Number(size[0].GetValue) : new(),
+                        Strain = phase.Strain is { } strain ? Number(strain[0].GetValue) : new(),
                     }).ToList();
                     if (e.HasData && observed.Sum() > 0)
                     {

@@ -4,7 +4,7 @@ namespace Pelrenia.Interpreter;
 
 /// <summary>
 /// The calculated pattern of an experimental: for each phase the reflections from the cell and space group,
-/// |F|² from the atoms, the Lorentz-polarisation, the preferred orientation, the absorption, the pseudo-Voigt profile, the zero and displacement shifts and the scale,
+/// |F|² from the atoms, the Lorentz-polarisation, the preferred orientation, the absorption, the pseudo-Voigt profile (widened by the microstructure), the zero, displacement and fault shifts and the scale,
 /// on the Chebyshev background.
 /// </summary>
 internal static class PatternCalculator
@@ -35,7 +35,7 @@ internal static class PatternCalculator
                 {
                     double factor = scale * PreferredOrientation.Factor(phase, cell, r.H, r.K, r.L) * Absorption(e, phase, r.TwoTheta);
                     phase.Reflections.Add(r with { Intensity = r.Intensity * factor });
-                    peaks.Add((r.TwoTheta + e.Shift(r.TwoTheta), r.Intensity * factor, PeakShape(e, phase, null, r.TwoTheta, r.Lambda)));
+                    peaks.Add((r.TwoTheta + e.Shift(r.TwoTheta) + Microstructure.Shift(phase, r), r.Intensity * factor, Widen(PeakShape(e, phase, null, r.TwoTheta, r.Lambda), phase, r)));
                 }
             foreach (var (tt, area, own) in phase.Peaks)
             {
@@ -73,8 +73,8 @@ internal static class PatternCalculator
         for (int k = 0; k < observed.Length; k++)
         {
             ReflectionState r = phase.Reflections[k];
-            Peak shape = PeakShape(e, phase, null, r.TwoTheta, r.Lambda);
-            double position = r.TwoTheta + e.Shift(r.TwoTheta), reach = shape.Reach;
+            Peak shape = Widen(PeakShape(e, phase, null, r.TwoTheta, r.Lambda), phase, r);
+            double position = r.TwoTheta + e.Shift(r.TwoTheta) + Microstructure.Shift(phase, r), reach = shape.Reach;
             for (int s = 0; s < e.X.Length; s++)
             {
                 double[] x = e.X[s];
@@ -93,8 +93,17 @@ internal static class PatternCalculator
     public static double PeakFwhm(ExperimentalModel e, PhaseModel phase, int peak) =>
         PeakShape(e, phase, phase.Peaks[peak].Profile, phase.Peaks[peak].TwoTheta.GetValue(), double.NaN).Fwhm;
 
-    /// <summary>FWHM (degrees) of a phase's reflections at 2θ (of their base profile).</summary>
-    public static double Fwhm(ExperimentalModel e, PhaseModel phase, double twoTheta) => PeakShape(e, phase, null, twoTheta, double.NaN).Fwhm;
+    /// <summary>FWHM (degrees) of a phase's reflection (its base profile widened by the microstructure).</summary>
+    public static double Fwhm(ExperimentalModel e, PhaseModel phase, ReflectionState r) => Widen(PeakShape(e, phase, null, r.TwoTheta, double.NaN), phase, r).Fwhm;
+
+    /// <summary>A reflection's peak with its phase's size, strain and fault widths added: the Gaussian parts in quadrature, the Lorentzian summed.</summary>
+    private static Peak Widen(Peak peak, PhaseModel phase, ReflectionState r)
+    {
+        var (lorentz, gauss) = Microstructure.Widths(phase, r);
+        if (lorentz == 0 && gauss == 0) return peak;
+        var (h, eta) = Tch(System.Math.Sqrt(System.Math.Pow((1 - peak.Eta) * peak.Fwhm, 2) + gauss * gauss), peak.Eta * peak.Fwhm + lorentz);
+        return peak with { Fwhm = h, Eta = eta };
+    }
 
     /// <summary>A peak's profile of unit area: a pseudo-Voigt, spread over the FPA kernel when there is one.</summary>
     internal sealed record Peak(double Fwhm, double Eta, (double Shift, double Weight)[]? Kernel)

@@ -1,4 +1,5 @@
 using System.Globalization;
+using Pelrenia.CIF;
 using Pelrenia.Interpreter;
 using Pelrenia.SearchMatch;
 using Pelrenia.SearchMatch.Contracts;
@@ -250,6 +251,28 @@ public sealed class InterpreterTests : IDisposable
         var grazing = await Intensities("\tIncidentAngle 5");
         double omega = 5 * System.Math.PI / 180, exit = plain[(1, 1, 0)].TwoTheta * System.Math.PI / 180 - omega;
         Assert.Equal(2 / (1 + System.Math.Sin(omega) / System.Math.Sin(exit)), grazing[(1, 1, 0)].I / plain[(1, 1, 0)].I, 9);
+    }
+
+    /// <summary>The microstructure lines the diffraction simulator writes next to MarchDollase are read: a smaller VoigtianSize widens the peaks, and the simulator's own text runs.</summary>
+    [Fact]
+    public async Task A_smaller_crystallite_size_widens_the_peaks_and_the_simulators_microstructure_text_runs()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        async Task<double> Fwhm111(string size)
+        {
+            await interpreter.ExecuteTaskAsync('0', Inscription("truth", "5.4309", "1000") + $"\n\t\tVoigtianSize {size} 0.5");
+            Assert.Empty(interpreter.GetErrors());
+            return interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections.Single(r => (r.H, r.K, r.L) == (1, 1, 1)).ProfileTotal.Fwhm.Value;
+        }
+        double large = await Fwhm111("1000"), small = await Fwhm111("@200");
+        Assert.True(small > 2 * large && large > 0.1, $"{large} {small}");
+
+        StructureModel model = new StructureEditor().FromCellText("Cell \"F m -3 m\" 3.615\n\tCu \"Cu1\" 0 0 0 1 0.01\n").Model!;
+        using var simulator = new DiffractionSimulator();
+        var microstructure = new SimulationMicrostructure(250, 0.5, 0.002, 0.5, new SimulationPreferredOrientation([1, 1, 1], 0.9), new SimulationFaults(0.02, 0.01));
+        SimulatedPattern pattern = simulator.Simulate(new SimulationRequest(model, new SimulationRadiation(1.5406, null, 0), 40, 100, 0.02, true, microstructure), TestContext.Current.CancellationToken)!;
+        Assert.Empty(pattern.Errors);
     }
 
     [Fact]
