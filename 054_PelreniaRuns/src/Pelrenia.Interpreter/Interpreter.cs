@@ -93,7 +93,7 @@ public sealed partial class Interpreter : IInterpreter
 
     private static string Name(char pass) => pass switch { 'S' => "Step", 'W' => "Walk", 'M' => "Marathon", '0' => "Results", _ => "Interpret" };
 
-    private void Report(string message) => progress?.Report(new PelreniaProgressArgument { Terminal = message });
+    private void Report(string message) => progress?.Report(new PelreniaProgressArgument { Terminal = message + Environment.NewLine });
 
     /// <summary>Writes the calculated pattern of each Interval that names a file, into the work folder.</summary>
     private void WriteIntervalFiles()
