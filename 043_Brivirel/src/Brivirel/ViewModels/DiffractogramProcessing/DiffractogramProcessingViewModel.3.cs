@@ -211,6 +211,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         PeakDetection = new PeakDetectionToolViewModel(this,
             () => ModelInsertionHostAccess.Resolve(ModelInsertion));
         peaks = new PeakMarkersController(PeakDetection.PeakList, GetInputCurveForFile);
+        requiredPeaks = new RequiredPeakMarkersController();
         PeakMarkers = new PeakMarkersViewModel(peaks, Curves, Files, this);
         ProfileFit = new ProfileFitToolViewModel(this, this.textClipboard,
             () => ModelInsertionHostAccess.Resolve(ModelInsertion));
