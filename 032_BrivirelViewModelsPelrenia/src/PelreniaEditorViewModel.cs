@@ -585,7 +585,9 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
         {
             // Guards against re-entry. A second call while loading returns at the check above.
             changingWorkActive = true;
-            await Task.Run(() => SinFileManager!.SetPathFile(FilePelrenia!));
+            // Read at once, not on the thread pool: the reload run that opening a work starts reads the editor right
+            // after the page is made, and found it still empty ("no Experimental paragraph").
+            SinFileManager!.SetPathFile(FilePelrenia!);
 
             if (!string.IsNullOrWhiteSpace(SinFileManager!.ViolatedRule))
             {
