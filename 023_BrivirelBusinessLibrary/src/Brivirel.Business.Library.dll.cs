@@ -184,6 +184,8 @@ namespace Brivirel.Business.Library
                         WorkInfoBase grandChild = child.Children[k];
                         if (grandChild == null)
                             continue;
+                        // A work is read whole with its experiment's scan: it is ready (the page shows a loading ring for one that is not).
+                        grandChild.IsReady = true;
                         SourceEnties.AddOrUpdate(grandChild);
                         if (grandChild.IsRecupered)
                             notifier.Report(new BaseLibrary.GOSNotification(string.Format(RecoveredMessage, grandChild.Type.Replace("Info", "")), NotificationWarning, null));

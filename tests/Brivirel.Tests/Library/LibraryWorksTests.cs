@@ -100,6 +100,19 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Same(work, created.Work);
     }
 
+    // Job 1: the works read from the library at start are ready to open (a work not ready shows only a loading ring).
+    [Fact]
+    public async Task The_works_read_at_start_are_ready()
+    {
+        var business = new LibraryWorkBusiness(new PoolCodeID(), new FileTXTIO(), new WorkStorageService(new FileServices()));
+        var works = await Library("R");
+        (User.Picked, User.NewExperiment) = ([], null);
+        await works.NewWorkAsync();
+
+        await business.GetLibrary(pool.FolderWorks!);
+        Assert.All(business.SourceEnties.Items, entry => Assert.True(entry.IsReady));
+    }
+
     // Job 3: renaming writes the new title and moving carries the folder under the other experiment.
     [Fact]
     public async Task A_work_is_renamed_and_moved_to_another_experiment()
