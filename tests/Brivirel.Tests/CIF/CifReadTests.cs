@@ -8,28 +8,7 @@ namespace Brivirel.Tests.CIF;
 
 public class CifReadTests
 {
-    private const string Corundum = """
-        data_corundum
-        _chemical_formula_sum 'Al2 O3'
-        _cell_length_a 4.7589(2)
-        _cell_length_b 4.7589(2)
-        _cell_length_c 12.991(1)
-        _cell_angle_alpha 90
-        _cell_angle_beta 90
-        _cell_angle_gamma 120
-        _symmetry_space_group_name_H-M 'R -3 c'
-        _symmetry_Int_Tables_number 167
-        loop_
-        _atom_site_label
-        _atom_site_type_symbol
-        _atom_site_fract_x
-        _atom_site_fract_y
-        _atom_site_fract_z
-        _atom_site_occupancy
-        _atom_site_U_iso_or_equiv
-        Al1 Al3+ 0 0 0.35216 1 0.0030
-        O1 O2- 0.30624 0 0.25 1 0.0033
-        """;
+    private const string Corundum = Brivirel.Tests.Library.MyCrystalsTests.Corundum;
 
     [Fact]
     public void CorundumCifGivesItsCellAndExpandsToThirtyAtoms()

@@ -77,26 +77,7 @@ public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Mai
     /// <summary>The COD CIF server: every entry is corundum.</summary>
     sealed class CifServer : ICodCifSource
     {
-        public Task<CodCifResult> TryGetAsync(int codId, CancellationToken cancellationToken = default) => Task.FromResult(new CodCifResult("""
-            data_corundum
-            _chemical_name_mineral Corundum
-            _chemical_formula_sum 'Al2 O3'
-            _cell_length_a 4.7589
-            _cell_length_b 4.7589
-            _cell_length_c 12.991
-            _cell_angle_alpha 90
-            _cell_angle_beta 90
-            _cell_angle_gamma 120
-            _symmetry_space_group_name_H-M 'R -3 c'
-            loop_
-            _atom_site_label
-            _atom_site_type_symbol
-            _atom_site_fract_x
-            _atom_site_fract_y
-            _atom_site_fract_z
-            Al1 Al 0 0 0.35216
-            O1 O 0.30624 0 0.25
-            """, CodCifOutcome.Fetched));
+        public Task<CodCifResult> TryGetAsync(int codId, CancellationToken cancellationToken = default) => Task.FromResult(new CodCifResult(MyCrystalsTests.Corundum, CodCifOutcome.Fetched));
     }
 
     sealed class Online : IConnectivityService { public bool IsConnected => true; public event EventHandler ConnectivityChanged { add { } remove { } } }

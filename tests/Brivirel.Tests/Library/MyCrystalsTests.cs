@@ -25,7 +25,8 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
     readonly ViewModelServices services = new();
     public void Dispose() { Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools(); Directory.Delete(root, true); }
 
-    const string Corundum = """
+    /// <summary>Corundum: the CIF that the CIF reading, My Crystals and COD page tests read.</summary>
+    internal const string Corundum = """
         data_corundum
         _chemical_name_mineral Corundum
         _chemical_formula_sum 'Al2 O3'
