@@ -382,7 +382,7 @@ namespace Brivirel.Views.Pelrenia
 
 			var (startIndex, lenght) = index;
 			// Checking if the selection is inside the TextConent of Editor
-			if (editor.Document.TextLength > startIndex + lenght)
+			if (editor.Document.TextLength >= startIndex + lenght)
 			{
 				// Avoid updating editor if the Selection has not changed (it makes this component crash)
 				if (editor.SelectionStart != startIndex || editor.SelectionLength != lenght)

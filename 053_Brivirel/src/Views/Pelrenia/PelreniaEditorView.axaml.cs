@@ -401,17 +401,9 @@ namespace Brivirel.Views.Pelrenia
         }
         protected override async Task<object> InteractionInvoke(char type, object parameters)
         {
-            switch (type)
-            {
-
-                case 'O':
-                    return editor.Text;
-                default:
-                    break;
-            }
-            // Any interaction type other than 'O' yields null; 'O' returns the editor's full
-            // current text.
-            return await Task.FromResult<object>(null);
+            // The view model's requests (caret offset 'O', theme 'T', selection 'S', focus 'F') are answered by the
+            // editor's handler, which moves the caret, the selection and the focus.
+            return await OnRequestFromViewModelAsync(type, parameters);
         }
 
 
