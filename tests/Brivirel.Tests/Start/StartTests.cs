@@ -47,6 +47,8 @@ public class StartTests
             }
             Assert.Single(window.GetVisualDescendants().OfType<MainView>());
             Assert.Single(window.GetVisualDescendants().OfType<HomeView>());
+            // The grids' right-click menus need a ContextMenu theme, which FluentAvalonia's theme lacks (they opened blank).
+            Assert.True(Avalonia.Application.Current!.TryGetResource(typeof(Avalonia.Controls.ContextMenu), null, out object? menuTheme) && menuTheme is Avalonia.Styling.ControlTheme);
 
             // The pages open without a work: each builds from its view model with every binding path found.
             var main = Assert.IsType<MainViewModel>(((MainWindowViewModel)window.DataContext!).Content);
