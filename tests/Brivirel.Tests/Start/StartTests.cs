@@ -56,6 +56,7 @@ public class StartTests
             Show(window, main, MainPage.Settings, typeof(SettingsView));
             Show(window, main, MainPage.Tools, typeof(DiffractometerToolView));
             Assert.Empty(bindingErrors.Missing);
+            EditorFollowsItsViewModel();
             window.Close();
         }
         finally
@@ -64,6 +65,25 @@ public class StartTests
             Environment.SetEnvironmentVariable("HOME", userHome);
             ReactiveUI.RxSchedulers.MainThreadScheduler = ReactiveUI.Primitives.Concurrency.ImmediateSequencer.Instance;
         }
+    }
+
+    // The Model page's editor answers its view model's requests: Go to line (the last line too) puts the caret and the
+    // selection on that line, as the errors panel asks.
+    private static void EditorFollowsItsViewModel()
+    {
+        var vm = new Brivirel.ViewModels.Pelrenia.PelreniaEditorViewModel(
+            System.Reflection.DispatchProxy.Create<Brivirel.ViewModels.Pelrenia.IPelreniaEditorToPelrenia, ViewModels.ViewModelServices.InertProxy>());
+        var view = new Brivirel.Views.Pelrenia.PelreniaEditorView { DataContext = vm };
+        var host = new Avalonia.Controls.Window { Content = view };
+        host.Show();
+        vm.DocumentEditor!.ReplaceText("Phase \"a\"\n\tScale @1\nBogus 1");
+        Dispatcher.UIThread.RunJobs();
+        vm.GoToLocation(3);
+        Dispatcher.UIThread.RunJobs();
+        var editor = view.GetVisualDescendants().OfType<AvaloniaEdit.TextEditor>().First();
+        Assert.Equal(3, editor.TextArea.Caret.Line);
+        Assert.Equal("Bogus 1", editor.SelectedText);
+        host.Close();
     }
 
     private static void Show(MainWindow window, MainViewModel main, MainPage page, Type view)
