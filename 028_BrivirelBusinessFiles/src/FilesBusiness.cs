@@ -10,6 +10,7 @@ using BaseLibrary.Numbers;
 using Brivirel.Models.Basic;
 using Brivirel.Models.Files;
 using Brivirel.Models.Job;
+using Brivirel.ViewModels.Library;
 using Pelrenia.Objects;
 using System;
 using System.Collections.Generic;
@@ -520,11 +521,10 @@ namespace Brivirel.Business.Files
             {
                 try
                 {
-                    string txt = CifMethods.WriteCellSin(crystalList[i].DBCrystallographic, crystalList[i].Database, crystalList[i].DataBaseCode, CifMethods.GetCrystalName(crystalList[i]), true);
-                    // Identifiers are made unique against the text built so far, so several phases
-                    // from one CIF do not clash in the combined text.
-                    txt = pelreniaTextServices.VerifyUniqueIdentifiersAndUpdate(resultTXT, txt, null);
-                    resultTXT += txt + Environment.NewLine;
+                    // Each crystal is written as a phase (Phase, Scale, Cell and atoms), as My Crystals and COD
+                    // write theirs; identifiers are made unique against the text built so far, so several
+                    // phases from one CIF do not clash in the combined text.
+                    resultTXT = CrystalPelreniaTextBuilder.Append(resultTXT, crystalList[i], i == 0, pelreniaTextServices);
                 }
                 catch (Exception ex)
                 {
@@ -574,14 +574,10 @@ namespace Brivirel.Business.Files
                     {
                         await CopyFileToWorkFolder(folderToCopy, file, FileWorkType.CIF, null);
                     }
-                    var resultIntended = resultTxt;
-                    var minIndex = 0;
-                    // For an empty resultTxt, maxIndex is -1.
-                    var maxIndex = resultIntended.Length - 1;
-                    resultIntended = pelreniaTextServices.ChangeIndentation(ref resultIntended, ref minIndex, ref maxIndex, 2);
-                    // The clipboard text is sent even when isOnlyToClipBoard is false, and also
-                    // when the CIF was not copied because the user cancelled the replace.
-                    await CopyToClipBoard(resultIntended);
+                    // The clipboard text (the phases, already indented under an Experimental) is sent
+                    // even when isOnlyToClipBoard is false, and also when the CIF was not copied
+                    // because the user cancelled the replace.
+                    await CopyToClipBoard(resultTxt);
 
                     RecordDeclaredPhases(folderToCopy, file, crystalList);
                     // persist each phase to the crystal database

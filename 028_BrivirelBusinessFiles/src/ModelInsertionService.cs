@@ -74,8 +74,10 @@ public sealed class ModelInsertionService : IModelInsertionService
     // -- planning ---------------------------------------------------------
 
     /// <summary>
-    /// Appends an <c>Experimental "file"</c> paragraph for each data file the model does not
-    /// declare yet, at the end of the inscription.
+    /// Swaps the data files of the model's Experimental (the one that declares one of them, else
+    /// the last) for the selected ones, its body kept; the old first line is the removed text. A
+    /// model with no Experimental gets an <c>Experimental "file"</c> paragraph for each data file
+    /// at the end of the inscription.
     /// </summary>
     private ModelInsertionPlan PlanDataFiles(string inscription, ModelInsertionRequest request)
     {
@@ -90,12 +92,10 @@ public sealed class ModelInsertionService : IModelInsertionService
 
         // File names are compared unquoted and case-insensitively.
         HashSet<string> present = new(StringComparer.OrdinalIgnoreCase);
-        foreach (ObjectFields paragraph in Paragraphs(Parse(inscription)))
+        List<ObjectFields> experimentals = Paragraphs(Parse(inscription)).Where(IsExperimental).ToList();
+        foreach (ObjectFields paragraph in experimentals)
         {
-            if (IsExperimental(paragraph))
-            {
-                present.UnionWith(FileNames(paragraph));
-            }
+            present.UnionWith(FileNames(paragraph));
         }
 
         List<string> missing = wanted.Where(f => !present.Contains(f)).ToList();
@@ -105,6 +105,16 @@ public sealed class ModelInsertionService : IModelInsertionService
         }
 
         string newLine = NewLine(inscription);
+        ObjectFields? target = experimentals.LastOrDefault(p => FileNames(p).Intersect(wanted, StringComparer.OrdinalIgnoreCase).Any())
+            ?? experimentals.LastOrDefault();
+        if (target != null)
+        {
+            string[] lines = inscription.Split(newLine);
+            string removed = lines[target.Line - 1];
+            string header = Leading(removed) + "Experimental " + string.Join(" ", wanted.Select(f => $"\"{f}\""));
+            return Done(inscription, Splice(lines, target.Line, target.Line, target.Line, [header], newLine), target.Line,
+                $"Replaced {Label(target)} with the Experimental for {JoinNames(wanted)}.") with { RemovedText = removed.Trim() };
+        }
         // Each missing file gets its own paragraph, with a blank line between one paragraph and
         // the next.
         string[] block = missing.Select(f => $"Experimental \"{f}\"").ToArray();

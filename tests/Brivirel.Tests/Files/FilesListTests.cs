@@ -23,12 +23,12 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
 
     public void Dispose() => Directory.Delete(root, true);
 
-    async Task<(FilesListViewModel files, FileWorkInfo data)> WorkWithDataAsync(Func<IModelInsertionHost?>? insertion = null)
+    async Task<(FilesListViewModel files, FileWorkInfo data)> WorkWithDataAsync(Func<IModelInsertionHost?>? insertion = null, IFileServices? fileServices = null)
     {
         var pool = new PoolBrivirel(new FileServices());
         pool.SetFolderUser(root);
         pool.SetWorkActive(Directory.CreateDirectory(Path.Combine(pool.FolderWorks!, "W")).FullName, null);
-        var files = new FilesListViewModel(null!, new FilesBusiness(new FileServices()), modelInsertion: insertion);
+        var files = new FilesListViewModel(null!, new FilesBusiness(new FileServices()), fileServices, insertion);
         await files.SetPool(pool);
         string data = Path.Combine(root, "quartz.xy");
         File.WriteAllText(data, "10 100\n10.02 120\n10.04 90\n");
@@ -74,6 +74,54 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
 
         Assert.Contains("Experimental \"quartz.xy\"", model.Text);
         Assert.Equal(string.Empty, files.MTChangeDataResult);
+    }
+
+    const string Halite = """
+        data_halite
+        _chemical_name_mineral Halite
+        _chemical_formula_sum 'Na Cl'
+        _cell_length_a 5.64
+        _cell_length_b 5.64
+        _cell_length_c 5.64
+        _cell_angle_alpha 90
+        _cell_angle_beta 90
+        _cell_angle_gamma 90
+        _symmetry_space_group_name_H-M 'F m -3 m'
+        loop_
+        _atom_site_label
+        _atom_site_type_symbol
+        _atom_site_fract_x
+        _atom_site_fract_y
+        _atom_site_fract_z
+        _atom_site_occupancy
+        _atom_site_U_iso_or_equiv
+        Na1 Na 0 0 0 1 0.01
+        Cl1 Cl 0.5 0.5 0.5 1 0.01
+        """;
+
+    // Job 15: a CIF of the work goes into the model as a phase, and "Use in model" with another data file swaps the
+    // Experimental's file (its phase kept); the model then interprets.
+    [Fact]
+    public async Task A_cif_phase_and_a_swapped_data_file_give_a_model_that_interprets()
+    {
+        var model = new Model { Text = "Experimental \"quartz.xy\"\n\tRadiation 1.5406 1\n\tChebyshev 100\n" };
+        var (files, data) = await WorkWithDataAsync(() => new ModelInsertionCoordinator(model));
+        File.WriteAllText(Path.Combine(data.GetFolder(), "halite.cif"), Halite);
+        File.WriteAllText(Path.Combine(data.GetFolder(), "halite.xy"), "30 100\n31.7 900\n33 100\n");
+        await files.UpdateFileToShowCommand.Execute();
+
+        files.SetSelectedFiles(files.FilesToShow.Where(f => f.Type == FileWorkType.CIF));
+        await files.AddModelPhaseCommand.Execute();
+        files.SetSelectedFiles(files.FilesToShow.Where(f => f.GetFullName() == "halite.xy"));
+        await files.ChangeDataCommand.Execute();
+
+        Assert.Single(model.Text.Split('\n'), l => l.StartsWith("Experimental"));
+        Assert.Contains("Experimental \"halite.xy\"", model.Text);
+        Assert.Contains("Phase \"Halite\"", model.Text);
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(data.GetFolder(), "work");
+        await interpreter.ExecuteTaskAsync('I', model.Text);
+        Assert.Empty(interpreter.GetErrors());
     }
 
     // Job: a data file added to the work is listed as data; deleting it moves it to the recycle bin
