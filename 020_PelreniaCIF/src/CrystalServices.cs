@@ -470,23 +470,27 @@ namespace Pelrenia.CIF
                 if (crystal.DBCrystallographic.SpaceGroupIndex >= 0 && crystal.DBCrystallographic.SpaceGroupIndex < Symbols.SpaceGroups.Length)
                     return true;
 
-                if (!crystal.DBCrystallographic.A.IsNaN() && crystal.DBCrystallographic.A != 0)
-                    return true;
+                // A cell whose values could not be read leaves Lattice null (CifMethods): no cell data.
+                if (crystal.DBCrystallographic.Lattice != null)
+                {
+                    if (!crystal.DBCrystallographic.A.IsNaN() && crystal.DBCrystallographic.A != 0)
+                        return true;
 
-                if (!crystal.DBCrystallographic.B.IsNaN() && crystal.DBCrystallographic.B != 0)
-                    return true;
+                    if (!crystal.DBCrystallographic.B.IsNaN() && crystal.DBCrystallographic.B != 0)
+                        return true;
 
-                if (!crystal.DBCrystallographic.C.IsNaN() && crystal.DBCrystallographic.C != 0)
-                    return true;
+                    if (!crystal.DBCrystallographic.C.IsNaN() && crystal.DBCrystallographic.C != 0)
+                        return true;
 
-                if (!crystal.DBCrystallographic.Alpha.IsNaN() && crystal.DBCrystallographic.Alpha != 0)
-                    return true;
+                    if (!crystal.DBCrystallographic.Alpha.IsNaN() && crystal.DBCrystallographic.Alpha != 0)
+                        return true;
 
-                if (!crystal.DBCrystallographic.Beta.IsNaN() && crystal.DBCrystallographic.Beta != 0)
-                    return true;
+                    if (!crystal.DBCrystallographic.Beta.IsNaN() && crystal.DBCrystallographic.Beta != 0)
+                        return true;
 
-                if (!crystal.DBCrystallographic.Gamma.IsNaN() && crystal.DBCrystallographic.Gamma != 0)
-                    return true;
+                    if (!crystal.DBCrystallographic.Gamma.IsNaN() && crystal.DBCrystallographic.Gamma != 0)
+                        return true;
+                }
 
                 if (crystal.DBCrystallographic.DBAtoms != null)
                     for (int a = 0; a < crystal.DBCrystallographic.DBAtoms.Count; a++)

@@ -544,7 +544,8 @@ namespace Brivirel.Business.Files
         {
             var stamp = TryReadDataStamp(file);
             var (x, y, _, errors) = await DataTXTProcess.ReadXYEAsync(await fileServices.Text.ReadTXTAsync(file));
-            if (errors?.Count == 0)
+            // A text with no point read (prose, notes) is not a data file.
+            if (errors?.Count == 0 && x.Length > 0)
             {
 
                 if (!isGetWorkFiles)
@@ -564,9 +565,10 @@ namespace Brivirel.Business.Files
         {
             (List<string> errorList, string resultTxt, List<DBCrystal> crystalList) = await CIFCellProcess(file);
 
-            // A file counts as CIF only if at least one crystal has data. Otherwise false lets
+            // A file counts as CIF only if at least one crystal has data and a cell that could be read
+            // (a cell tag whose values do not read leaves Lattice null). Otherwise false lets
             // ProcessFileToAdd try the next format.
-            if (crystalList != null && crystalList.Any(x => CrystalMethods.HasAnyData(x)))
+            if (crystalList != null && crystalList.Any(x => x.DBCrystallographic?.Lattice != null && CrystalMethods.HasAnyData(x)))
             {
                 if (!isGetWorkFiles)
                 {

@@ -143,7 +143,9 @@ public partial class FilesListViewModel : ViewModelPageBase
         }, hasWork));
         OpenFilePelreniaInProgramCommand = TrackCommand(ReactiveCommand.Create(() =>
         {
-            this.fileServices.File.OpenFile(Path.Combine(AppState.FolderWorkActive, this.filesBusiness.WorkFileName), AppState.OS);
+            // The work's own file as the Model page reads it (WorkFileName is the upper-case form the business compares with).
+            this.fileServices.File.OpenFile(Path.Combine(AppState.FolderWorkActive, string.IsNullOrWhiteSpace(AppState.CustomFileActive)
+                ? BrivirelStatic.PelreniaFileName : AppState.CustomFileActive), AppState.OS);
         }, hasWork));
 
         // A filter change shows the list again; the reasons the model buttons are off follow the selection and the host.

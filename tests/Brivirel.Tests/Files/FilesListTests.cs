@@ -124,6 +124,35 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
         Assert.Empty(interpreter.GetErrors());
     }
 
+    /// <summary>The file services' "open with the default program", noting the path instead.</summary>
+    sealed class Opened : FileServicesFile, IFileServicesFile
+    {
+        public string? Path;
+        public new void OpenFile(string path, sbyte os) => Path = path;
+    }
+
+    // Job 14: a broken CIF and a prose file imported with a data file are kept as text files, the data file is
+    // data and the work still reloads; "Open Pelrenia File" opens the work's Workfile.sin.
+    [Fact]
+    public async Task A_broken_cif_and_a_prose_file_beside_data_leave_the_list_working()
+    {
+        var opened = new Opened();
+        var (files, data) = await WorkWithDataAsync(fileServices: new FileServices(file: opened));
+        string[] added = [Path.Combine(root, "broken.cif"), Path.Combine(root, "notes.md"), Path.Combine(root, "halite.xy")];
+        File.WriteAllText(added[0], "data_broken\n_cell_length_a abc\n_cell_length_b 5.64\n");
+        File.WriteAllText(added[1], "# Notes\n\nThe halite pattern was measured on Monday.\n");
+        File.WriteAllText(added[2], "30 100\n31.7 900\n33 100\n");
+
+        await files.ImportAsync(added);
+        await files.UpdateFileToShowCommand.Execute();
+
+        Assert.Equal([("broken.cif", FileWorkType.Text), ("halite.xy", FileWorkType.Data), ("notes.md", FileWorkType.Text), ("quartz.xy", FileWorkType.Data)],
+            files.FilesToShow.Select(f => (f.GetFullName(), f.Type!.Value)).OrderBy(f => f.Item1));
+        File.WriteAllText(Path.Combine(data.GetFolder(), "Workfile.sin"), "");
+        await files.OpenFilePelreniaInProgramCommand.Execute();
+        Assert.True(File.Exists(opened.Path));
+    }
+
     // Job: a data file added to the work is listed as data; deleting it moves it to the recycle bin
     // and off the list.
     [Fact]
