@@ -335,9 +335,11 @@ IsTitlePage = ToXML!.IsTitlePage;
 LastFolderOpened = ToXML!.LastFolderOpened;
 // The normalised value is written back to ToXML and kept as the start baseline that the restart
 // notice compares against.
-AppUpdateModeIndex = NormalizeAppUpdateModeIndex(ToXML!.AppUpdateModeIndex);
+// The baseline is set first: setting AppUpdateModeIndex fires the notice subscription, which compares
+// against it.
+appUpdateModeAtStart = NormalizeAppUpdateModeIndex(ToXML!.AppUpdateModeIndex);
+AppUpdateModeIndex = appUpdateModeAtStart;
 ToXML!.AppUpdateModeIndex = AppUpdateModeIndex;
-appUpdateModeAtStart = AppUpdateModeIndex;
 IsTelcharAllowEditModel = ToXML!.IsTelcharAllowEditModel;
 IsTelcharProcessPreferredOrientation = ToXML!.IsTelcharProcessPreferredOrientation;
 IsTelcharRunFinalMarathon = ToXML!.IsTelcharRunFinalMarathon;

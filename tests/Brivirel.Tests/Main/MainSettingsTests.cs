@@ -25,6 +25,8 @@ public class MainSettingsTests : IClassFixture<MainFixture>, IClassFixture<ViewM
         var next = Settings(home);
         Assert.Equal(2, next.ThemeIndex);
         Assert.Equal(AppUpdateMode.NoUpdates, next.GetAppUpdateMode());
+        // The saved mode is the start value: no "restart to apply" notice at the next start.
+        Assert.Null(next.RestartNotice);
         Assert.False(next.IsTelcharRunFinalMarathon);
         Assert.True(File.Exists(Path.Combine(home, "AppData", "Brivirel", "Settings", "Settings.xml")));
     }
