@@ -8,9 +8,13 @@ namespace BaseLibrary.DependencyInjection;
 /// <inheritdoc cref="IHTTPServices"/>
 public class HTTPServices : IHTTPServices
 {
-    private const string ProbeHost = "www.microsoft.com";
+    /// <summary>
+    /// The host the feedback and telemetry go to (VMMainBootstrappers' IngestionEndpoint), resolved like every
+    /// outside address the program calls (<see cref="HostAddress"/>), so the Brivirel.Hosts setting points the probe too.
+    /// </summary>
+    private static string ProbeHost => new Uri(HostAddress.Resolve("https://brazilsouth-1.in.applicationinsights.azure.com/")).Host;
 
-    /// <summary>A network is up and a well-known host name resolves.</summary>
+    /// <summary>A network is up and the probe host's name resolves.</summary>
     public bool IsConnectedToInternet()
     {
         if (!NetworkInterface.GetIsNetworkAvailable())
