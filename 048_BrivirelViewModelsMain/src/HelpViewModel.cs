@@ -182,8 +182,8 @@ namespace Brivirel.ViewModels.Main
         /// <summary>
         /// Opens the Pelrenia manual PDF. The PDF shipped with the application is copied to the control folder
         /// and opened from there.
-        /// 	If the copy does not exist yet, or its last write time differs from that of the shipped file,
-        /// the copy is renewed.
+        /// 	If the copy does not exist yet, or it was written before the shipped file, the copy is renewed; a
+        /// newer manual that the manual update (IPelreniaManualBusiness) downloaded there is kept and opened.
         /// </summary>
         public async Task OpenPelreniaManualAsync()
         {
@@ -208,7 +208,7 @@ namespace Brivirel.ViewModels.Main
                     return;
                 }
             }
-            else if (File.GetLastWriteTime(pdfInAppFolder) != File.GetLastWriteTime(pdfInPackage))
+            else if (File.GetLastWriteTime(pdfInAppFolder) < File.GetLastWriteTime(pdfInPackage))
             {
                 try
                 {

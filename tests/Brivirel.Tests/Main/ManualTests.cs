@@ -1,0 +1,55 @@
+using System.Reflection;
+using BaseLibrary;
+using BaseLibrary.DependencyInjection;
+using Brivirel.Business.Main;
+using Brivirel.Models.Basic;
+using Brivirel.ViewModels.Main;
+
+namespace Brivirel.Tests.Main;
+
+/// <summary>The Pelrenia manual shipped beside the program reaches the control folder, and the copy there is the one opened.</summary>
+public sealed class ManualTests : IClassFixture<MainFixture>, IDisposable
+{
+    private readonly string control = Directory.CreateTempSubdirectory("manual").FullName;
+
+    public void Dispose() => Directory.Delete(control, true);
+
+    [Fact]
+    public async Task The_shipped_manual_is_copied_and_a_newer_download_is_the_copy_that_opens()
+    {
+        // The program's folder: projects/Brivirel.Desktop copies the manual and its version file there.
+        string folderApp = AppContext.BaseDirectory;
+        var manual = new PelreniaManualFromAzureBlobBusiness(new HTTPServices(), new FileServices());
+        manual.SetFolders(control, folderApp, control);
+
+        GOSResult seeded = manual.VerifyExistManualFile();
+
+        Assert.True(seeded.Success, seeded.Message ?? seeded.Exception?.Message);
+        string copy = Path.Combine(control, "Pelrenia manual.pdf");
+        Assert.StartsWith("%PDF", File.ReadAllText(copy));
+        Assert.InRange(int.Parse(File.ReadAllText(Path.Combine(control, "pelrenia_manual_version.txt"))), 200000, 999999);
+
+        // The manual update writes a newer PDF there (VerifyManualOnline's download): Help opens that one.
+        File.WriteAllText(copy, "%PDF downloaded");
+        var opened = new OpenedFiles();
+        var state = DispatchProxy.Create<IAppState, MainSettingsTests.Answering>();
+        ((MainSettingsTests.Answering)(object)state).Answer = (m, _) => m.Name switch
+        {
+            "get_FolderControl" or "get_FolderAppData" => control,
+            "get_FolderApp" => folderApp,
+            _ => m.ReturnType.IsValueType ? Activator.CreateInstance(m.ReturnType) : null,
+        };
+        var help = new HelpViewModel(() => state, new HTTPServices(), new MenssageAzureTrackTrace("InstrumentationKey=0"), new FileServices(file: opened));
+
+        await help.OpenPelreniaManualAsync();
+
+        Assert.Equal([copy], opened.Paths);
+        Assert.Equal("%PDF downloaded", File.ReadAllText(copy));
+    }
+
+    private sealed class OpenedFiles : FileServicesFile, IFileServicesFile
+    {
+        public readonly List<string> Paths = [];
+        public new void OpenFile(string path, sbyte os) => Paths.Add(path);
+    }
+}
