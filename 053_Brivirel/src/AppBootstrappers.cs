@@ -43,12 +43,15 @@ namespace Brivirel {
 
         private void ServiceLocator() {
             // Two theme collections are registered under the names "transparency" and "theme",
-            // each mapping a one-character key to a theme.
+            // each mapping a one-character key (the theme's Type, 'D' or 'L', which the theme changer
+            // picks by) to a theme.
             Locator.ConstantContainer.RegisterConstant<IThemeCollectionProvider>(
                 new ThemeCollectionProvider(
                     new List<(char, IThemeBase)>() { // lista de opções
-                (char.Parse("0"), new DarkThemeSolid()),
-                (char.Parse("1"), new LightThemeSolid()),
+                (char.Parse("D"), new DarkThemeSolid()),
+                (char.Parse("L"), new LightThemeSolid()),
+                (char.Parse("D"), new DarkThemeTransparency()),
+                (char.Parse("D"), new DarkThemeTransparencyOnlyPanel()),
                     }),
                     "transparency"
                 ); // nome da collection

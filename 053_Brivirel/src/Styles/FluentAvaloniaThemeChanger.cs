@@ -60,7 +60,11 @@ namespace Brivirel.Styles
                 window.TransparencyLevelHint = transparent
                     ? [WindowTransparencyLevel.Mica, WindowTransparencyLevel.AcrylicBlur, WindowTransparencyLevel.Blur]
                     : [WindowTransparencyLevel.None];
-                window.Background = transparent ? Brushes.Transparent : null;
+                // A solid window takes the theme's background again (a null Background stayed light after a switch to Dark).
+                if (transparent)
+                    window.Background = Brushes.Transparent;
+                else
+                    window.ClearValue(Window.BackgroundProperty);
             }
             return transparent;
         });
