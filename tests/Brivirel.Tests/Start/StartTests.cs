@@ -1,4 +1,5 @@
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Logging;
@@ -52,6 +53,7 @@ public class StartTests
             var main = Assert.IsType<MainViewModel>(((MainWindowViewModel)window.DataContext!).Content);
             Show(window, main, MainPage.Library, typeof(LibraryWorksView));
             Show(window, main, MainPage.Settings, typeof(SettingsView));
+            ShellFollowsSettingsAndAgent(window, main);
             Show(window, main, MainPage.Tools, typeof(DiffractometerToolView));
             Assert.Empty(bindingErrors.Missing);
             window.Close();
@@ -73,6 +75,48 @@ public class StartTests
             Thread.Sleep(25);
         }
         Assert.Contains(window.GetVisualDescendants(), v => v.GetType() == view);
+    }
+
+    /// <summary>
+    /// The shell follows Settings as the user changes them (the rail's layout, the page title, the dark translucent and
+    /// solid themes) and shows the AI agent's activity over the page.
+    /// </summary>
+    private static void ShellFollowsSettingsAndAgent(MainWindow window, MainViewModel main)
+    {
+        var settings = main.SettingsVM!;
+        var shell = window.GetVisualDescendants().OfType<MainView>().Single();
+        var rail = shell.FindControl<DockPanel>("rail")!;
+        settings.PaneMenuModel = "Top";
+        settings.IsTitlePage = true;
+        Until(() => Grid.GetRow(rail) == 1);
+        Assert.True(shell.FindControl<TextBlock>("pageTitle") is { IsEffectivelyVisible: true, Text: "Settings" });
+        settings.PaneMenuModel = "Left Compact";
+        Until(() => Grid.GetRow(rail) == 2);
+
+        var styles = Application.Current!.Styles;
+        settings.ThemeIndex = 2;
+        settings.IsAllTransparent = true;
+        settings.IsTransparent = true;
+        Until(() => styles.OfType<Brivirel.Styles.DarkThemeTransparency>().Any());
+        settings.IsTransparent = false;
+        Until(() => styles.OfType<Brivirel.Styles.DarkThemeSolid>().Any());
+        // The solid window draws the theme's own background again.
+        Assert.NotNull(window.Background);
+
+        main.AgentActivity.OnAgentEventsAsync([new global::Pelrenia.Workspace.LibraryEvent(1, DateTime.UtcNow, "project_created", "mcp", "s",
+            null, "Agent project", null, null, null, null, null)]).GetAwaiter().GetResult();
+        Until(() => window.GetVisualDescendants().OfType<AgentActivityView>().Any(v => v.IsEffectivelyVisible
+            && v.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "The AI agent created the project Agent project.")));
+    }
+
+    private static void Until(Func<bool> drawn)
+    {
+        for (int i = 0; i < 200 && !drawn(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(25);
+        }
+        Assert.True(drawn());
     }
 
     private sealed class BindingErrors : ILogSink
