@@ -405,24 +405,25 @@ namespace Brivirel.Business.Crystals
 
             WithDb(db =>
             {
-                // Detach other tracked instances sharing the key of an incoming element before attaching the graph.
-                foreach (var incomingElement in crystalInfo.DBElements)
+                // The stored crystal is loaded with its elements and the values are set on it: the
+                // incoming crystal's elements are new objects (rebuilt from the cell), and attaching
+                // them would insert element links that exist already.
+                var stored = GetDBCystalComplete(crystalInfo.DBCrystalId, db);
+                DBCrystalsMethods.CopyFromWithoutElements(stored, crystalInfo);
+
+                // The element set: the stored element row of each symbol, as AddToDbCrystal links them.
+                var elements = new List<DBElement>();
+                foreach (var el in crystalInfo.DBElements)
                 {
-                    if (incomingElement == null) continue;
-                    // Only the Local cache is searched; no query is issued. Leaving a second
-                    // instance with the same key tracked would make Update throw a tracking
-                    // conflict.
-                    var tracked = db.Set<DBElement>().Local.FirstOrDefault(e =>
-                        e.DBElementId == incomingElement.DBElementId && !ReferenceEquals(e, incomingElement));
-                    if (tracked != null)
-                    {
-                        db.Entry(tracked).State = EntityState.Detached;
-                    }
+                    if (el?.Element == null) continue;
+                    var row = stored.DBElements.FirstOrDefault(x => string.Equals(x.Element, el.Element, StringComparison.OrdinalIgnoreCase))
+                        ?? db.Set<DBElement>().SingleOrDefault(x => x.Element != null && x.Element!.ToUpper() == el.Element.ToUpper())
+                        ?? el;
+                    if (!elements.Contains(row)) elements.Add(row);
                 }
 
-                // Update marks the whole graph as modified, so reachable entities with a non-zero
-                // key are written back as they stand.
-                db.Update(crystalInfo);
+                stored.DBElements.RemoveAll(x => !elements.Contains(x));
+                stored.DBElements.AddRange(elements.Where(x => !stored.DBElements.Contains(x)));
                 db.SaveChanges();
             });
         }
