@@ -91,6 +91,8 @@ internal sealed class CellModel
     public Node? Z;
     public List<AtomModel> Atoms = [];
     public List<RigidBodyModel> RigidBodies = [];
+    /// <summary>The ReflectionHKL lines: h k l and the intensity the text gives; when there are any, the cell places these reflections only.</summary>
+    public List<(int H, int K, int L, Node Intensity)> GivenReflections = [];
     /// <summary>h k l of the unique reflections and their multiplicity, from the space group (made once per read).</summary>
     public List<(int H, int K, int L, int Multiplicity)> Hkl = [];
     public double HklDMin = double.NaN;

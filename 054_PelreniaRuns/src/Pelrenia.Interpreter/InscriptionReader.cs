@@ -42,6 +42,7 @@ namespace Pelrenia.Interpreter;
 ///         Fault alpha beta               // fcc stacking faults: intrinsic (alpha) and twin (beta) probabilities
 ///         Cell "space group" a [b c angles as the lattice system takes them]
 ///             Z n
+///             ReflectionHKL [h k l] intensity       // a reflection of the cell with its intensity (no atoms needed)
 ///             Element ["label"] x y z occupancy [Uiso]
 ///                 Uanis U11 U22 U33 U12 U13 U23
 ///             Site ["label"] x y z occupancy [Uiso]   // one position shared by the elements under it
@@ -397,6 +398,17 @@ internal sealed class InscriptionReader
             if (c.ObjectClass.Equals("RigidBody", StringComparison.OrdinalIgnoreCase))
             {
                 cell.RigidBodies.Add(ReadRigidBody(c));
+                continue;
+            }
+            if (c.ObjectClass.Equals("ReflectionHKL", StringComparison.OrdinalIgnoreCase))
+            {
+                if (!Count(c, 2, 2)) continue;
+                int[] hkl = [.. c.Parameters[0].Value.Trim('[', ']').Split(' ', StringSplitOptions.RemoveEmptyEntries)
+                    .Select(v => int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : int.MinValue)];
+                if (hkl.Length != 3 || hkl.Contains(int.MinValue) || hkl.All(i => i == 0))
+                    AddError(1003, c.Line, c.ObjectClass, "ReflectionHKL takes its indices as [h k l], then the intensity.");
+                else if (Checked(Param(c, 1), c, 1, 0, double.PositiveInfinity, "intensity") is { } intensity)
+                    cell.GivenReflections.Add((hkl[0], hkl[1], hkl[2], intensity));
                 continue;
             }
             string element = Element(c);

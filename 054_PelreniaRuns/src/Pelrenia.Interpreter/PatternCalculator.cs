@@ -157,6 +157,19 @@ internal static class PatternCalculator
         {
             double lambda = lambdaNode.GetValue(), ratio = ratioNode.GetValue();
             if (!(lambda > 0) || ratio == 0) continue;
+            // ReflectionHKL lines: the cell places the reflections written, with the intensities written.
+            if (cell.GivenReflections.Count > 0)
+            {
+                foreach (var (h, kk, l, intensity) in cell.GivenReflections)
+                {
+                    double inv = h * h * g[0, 0] + kk * kk * g[1, 1] + l * l * g[2, 2] + 2 * (h * kk * g[0, 1] + h * l * g[0, 2] + kk * l * g[1, 2]);
+                    double sin = lambda * System.Math.Sqrt(inv) / 2;
+                    if (sin >= 1) continue;
+                    double tt = 2 * System.Math.Asin(sin) / Deg;
+                    if (tt >= min - 2 && tt <= max + 2) found.Add(new ReflectionState(h, kk, l, 1, 1 / System.Math.Sqrt(inv), tt, 0, ratio * intensity.GetValue(), lambda));
+                }
+                continue;
+            }
             double dMin = lambda / (2 * System.Math.Sin(System.Math.Min(max + 2, 179) * Deg / 2));
             EnsureHkl(cell, lattice, dMin);
             var inRange = new List<(int H, int K, int L, int M, double D, double TwoTheta)>();
