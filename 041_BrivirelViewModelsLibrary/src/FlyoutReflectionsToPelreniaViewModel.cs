@@ -26,8 +26,10 @@ public partial class FlyoutReflectionsToPelreniaViewModel : ViewModelBase
 	[Reactive]
 	public partial bool UseF2AsIntensity { get; set; }
 	public bool HasAtoms { get; private set; }
-	public double F2Threshold { get; set; } = 0.001d;
-	public double StandardIntensity { get; set; } = 100d;
+	[Reactive]
+	public partial double F2Threshold { get; set; } = 0.001d;
+	[Reactive]
+	public partial double StandardIntensity { get; set; } = 100d;
 	public FlyoutReflectionsToPelreniaViewModel()
 	{
 		Radiations = [.. Enum.GetNames(typeof(RadiationList.AnodeTube)), "Other"];

@@ -11,7 +11,7 @@ namespace Brivirel.ViewModels.Main;
 /// <summary>
 /// The model insertion preview (ModelInsertionPreviewView): the lines of the model after the insertion, the lines it
 /// removes, a warning when the plan fails or changes nothing, the Experimental paragraph that receives the text and
-/// "don't ask again". Choosing another paragraph plans again.
+/// "don't ask again". Choosing another paragraph or changing the options plans again.
 /// </summary>
 public sealed partial class ModelInsertionPreviewViewModel : ViewModelBase
 {
@@ -33,6 +33,8 @@ public sealed partial class ModelInsertionPreviewViewModel : ViewModelBase
             paragraphChosen = true;
             await RefreshAsync();
         });
+        // A change of the options (the producer's settings) is planned again too, so the preview and the plan applied follow them.
+        options?.Changed.Subscribe(async _ => await RefreshAsync());
     }
 
     public string Summary { get; }
