@@ -11,6 +11,8 @@ using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Crystals;
 using CrystalToShow = Brivirel.ViewModels.Crystals.CrystalToShow;
 using Brivirel.ViewModels.Library;
+using Brivirel.ViewModels.Main;
+using Brivirel.ViewModels.Pelrenia;
 using ElmeVex;
 using Pelrenia.CIF;
 using Pelrenia.Objects;
@@ -86,8 +88,8 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         Assert.True(done());
     }
 
-    [Fact]
-    public async Task A_cif_is_imported_listed_put_in_the_model_and_deleted()
+    /// <summary>My Crystals as the program builds it, with the corundum CIF imported (the only row).</summary>
+    async Task<(LibraryMyCrystalsViewModel Vm, Errors Errors)> ImportedCorundum(IModelInsertionHost model)
     {
         ICrystalServices crystals = new CrystalServices();
         Locator.ConstantContainer.RegisterConstant<ICrystalServices>(crystals);
@@ -97,7 +99,6 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         Locator.ConstantContainer.RegisterConstant<ITrackedCrystalFactory>(new CrystalToShowFactory(crystals, Locator.ConstantContainer.Resolve<IUIThreadServices>()));
         Errors errors = [];
         Locator.ConstantContainer.RegisterConstant<IExceptionServices>(errors);
-        Model model = new();
         PoolBrivirel pool = new(new FileServices());
         pool.SetFolderUser(root);
         string cif = Path.Combine(root, "corundum.cif");
@@ -112,6 +113,14 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         User.Picked = [cif];
         await vm.ImportCommand.Execute();
         await Until(() => vm.Crystals?.Count == 1 && vm.Crystals[0].DBCrystalId > 0);
+        return (vm, errors);
+    }
+
+    [Fact]
+    public async Task A_cif_is_imported_listed_put_in_the_model_and_deleted()
+    {
+        Model model = new();
+        var (vm, errors) = await ImportedCorundum(model);
         var row = vm.Crystals![0];
         Assert.Equal(("Corundum", "Al2 O3"), (row.MineralName, row.ChemicalFormula));
 
@@ -125,6 +134,96 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         await Until(() => vm.Crystals?.Count == 0);
         Assert.True(vm.IsEmpty);
         Assert.Empty(errors);
+    }
+
+    // Job 9: the mineral name and an atom's Uiso edited in the properties panel are saved (when another crystal, here
+    // none, is selected) and read back after Reload.
+    [Fact]
+    public async Task An_edited_crystal_is_saved_and_read_back_after_reload()
+    {
+        var (vm, errors) = await ImportedCorundum(new Model());
+        vm.IsPropertiesShow = true;
+        vm.SelectedCrystals = [vm.Crystals![0]];
+        await Until(() => vm.RightPanel is LibraryMyCrystalsPropertiesViewModel);
+        var edited = ((LibraryMyCrystalsPropertiesViewModel)vm.RightPanel!).Crystal;
+        edited.MineralName = "Sapphire";
+        edited.Atoms.First(a => a.LabelUI == "Al1").UisoUI = 0.0050;
+
+        vm.SelectedCrystals = [];
+        await Until(() => vm.RightPanel is null);
+        await vm.ReloadCommand.Execute();
+        await Until(() => vm.Crystals?.Count == 1 && vm.Crystals[0].MineralName == "Sapphire");
+        vm.SelectedCrystals = [vm.Crystals![0]];
+        await Until(() => vm.RightPanel is LibraryMyCrystalsPropertiesViewModel);
+        var read = ((LibraryMyCrystalsPropertiesViewModel)vm.RightPanel!).Crystal;
+        Assert.Equal(0.0050, read.Atoms.First(a => a.LabelUI == "Al1").UisoUI, 10);
+        Assert.Empty(errors);
+    }
+
+    /// <summary>The model editor of the work over a string, behind the program's ModelInsertionCoordinator; the preview, when
+    /// asked, runs <see cref="Previewing"/> on it (the user changing its options) and confirms.</summary>
+    sealed class WorkModel : IModelEditTarget, IModelInsertionEditorHost
+    {
+        public string Text = "Experimental \"truth\"\n\tRadiation 1.5406 1\n\tpsVoigt 0 0 0.01 0 0.5 0 0\n\tChebyshev 10\n\tInterval 20 80 0.02\n";
+        public Action<ModelInsertionPreviewViewModel>? Previewing;
+        public Task<bool> EnsureWorkDocumentAsync() => Task.FromResult(true);
+        public string GetDocumentText() => Text;
+        public bool ApplyModelEdit(string expectedText, int start, int length, string replacement, int line)
+        {
+            Text = Text.Remove(start, length).Insert(start, replacement);
+            return true;
+        }
+        public bool TryUndoModelEdit() => false;
+        public bool CanWriteNow => true;
+        public IObservable<bool> CanWriteChanges => Observable.Return(true);
+        public IObservable<string?> BlockedReasonChanges => Observable.Return<string?>(null);
+        public string? BlockedReasonNow => null;
+        public IModelEditTarget Editor => this;
+        public void ShowModel() { }
+        public bool GetPreview(ModelInsertionAction action) => Previewing is not null;
+        public void SetPreview(ModelInsertionAction action, bool value) { }
+        public Task<bool?> ShowPreviewAsync(ModelInsertionPreviewViewModel preview, string title) { Previewing!(preview); return Task.FromResult<bool?>(true); }
+        public void Notify(byte severity, string message) { }
+        public void Notify(byte severity, string message, string? actionText, Action? action) { }
+    }
+
+    /// <summary>The reflections the interpreter places for the model text; it must read the text without errors.</summary>
+    async Task<List<(int, int, int)>> Interpreted(string text)
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(root, "work");
+        await interpreter.ExecuteTaskAsync('I', text);
+        Assert.Empty(interpreter.GetErrors());
+        await interpreter.ExecuteTaskAsync('0');
+        return [.. interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections.Select(r => (r.H!.Value, r.K!.Value, r.L!.Value))];
+    }
+
+    // Job 10: "Add reflection list" writes ReflectionHKL lines under the cell by default; the model then interprets, the
+    // cell placing the listed reflections.
+    [Fact]
+    public async Task A_reflection_list_added_to_the_model_interprets()
+    {
+        WorkModel editor = new();
+        var (vm, errors) = await ImportedCorundum(new ModelInsertionCoordinator(editor));
+        vm.SelectedCrystals = [vm.Crystals![0]];
+        await vm.AddReflectionsToModelCommand.Execute();
+
+        Assert.Contains("ReflectionHKL [1 0 4]", editor.Text);
+        Assert.Contains((1, 0, 4), await Interpreted(editor.Text));
+        Assert.Empty(errors);
+    }
+
+    // Job 10: the reflection type changed in the insertion preview is what goes into the model.
+    [Fact]
+    public async Task The_reflection_type_changed_in_the_preview_is_inserted()
+    {
+        WorkModel editor = new() { Previewing = preview => ((FlyoutReflectionsToPelreniaViewModel)preview.ExtraContent!).SelectedType = "ReflectionXI" };
+        var (vm, _) = await ImportedCorundum(new ModelInsertionCoordinator(editor));
+        vm.SelectedCrystals = [vm.Crystals![0]];
+        await vm.AddReflectionsToModelCommand.Execute();
+
+        Assert.Contains("ReflectionXI", editor.Text);
+        Assert.DoesNotContain("ReflectionHKL", editor.Text);
     }
 
     // Job 9, atoms: turning a site anisotropic gives the U terms of its Uiso on the cell (hexagonal: U12 = U11/2,
