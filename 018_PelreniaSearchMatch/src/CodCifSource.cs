@@ -33,7 +33,7 @@ public sealed class CodCifSource : ICodCifSource, IDisposable
         }
         try
         {
-            using HttpResponseMessage response = await http.GetAsync(BaseAddress + codId + ".cif", cancellationToken).ConfigureAwait(false);
+            using HttpResponseMessage response = await http.GetAsync(BaseLibrary.HostAddress.Resolve(BaseAddress + codId + ".cif"), cancellationToken).ConfigureAwait(false);
             if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
                 return new CodCifResult(string.Empty, CodCifOutcome.NotFound);
             if (!response.IsSuccessStatusCode)

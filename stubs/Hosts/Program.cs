@@ -1,6 +1,6 @@
 // Stand-in for the outside hosts the program calls: the Velopack update feed (UpdateConfig.PublicUrl), Application
-// Insights telemetry and feedback (VMMainBootstrappers), the COD database download (HttpCodDatabaseSource) and the
-// manual download (PelreniaManualFromAzureBlobBusiness). The program sends each fixed address here with its path
+// Insights telemetry and feedback (VMMainBootstrappers), the COD database download (HttpCodDatabaseSource), a COD
+// entry's CIF (CodCifSource: cod/<id>.cif) and the manual download (PelreniaManualFromAzureBlobBusiness). The program sends each fixed address here with its path
 // kept (runtime setting Brivirel.Hosts), so one server answers every path:
 //   GET  <path>                        the file <root>/<path> (e.g. velopackwin/releases.win.json, app/cod-version.json)
 //   GET  velopackwin/releases.*.json   without a file: an empty feed (no update)
