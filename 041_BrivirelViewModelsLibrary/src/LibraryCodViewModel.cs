@@ -55,7 +55,6 @@ namespace Brivirel.ViewModels.Library
         private VirtualCodCollection? _currentCollection;
 
         private readonly ReactiveCommand<Unit, Unit> _startUpdateCommand;
-        private readonly ReactiveCommand<Unit, Unit> _importToCrystalsCommand;
 
         public CrystallographicSearcherViewModel Searcher { get; }
 
@@ -67,6 +66,7 @@ namespace Brivirel.ViewModels.Library
         public ReactiveCommand<Unit, Unit> UpdateCommand { get; }
         public ReactiveCommand<Unit, Unit> CancelDownloadCommand { get; }
         public ReactiveCommand<Unit, Unit> RefreshCommand { get; }
+        public ReactiveCommand<Unit, Unit> ImportToCrystalsCommand { get; }
         public ReactiveCommand<Unit, Unit> CopyPelreniaTextCommand { get; }
         public ReactiveCommand<Unit, Unit> AddPhaseToModelCommand { get; }
         public string AddPhaseToModelTip
@@ -342,7 +342,7 @@ namespace Brivirel.ViewModels.Library
                     x => x.IsInternetAvailable,
                     (count, importing, avail, online) => count > 0 && !importing && avail && online);
 
-            _importToCrystalsCommand = TrackCommand(
+            ImportToCrystalsCommand = TrackCommand(
                 ReactiveCommand.CreateFromTask(ExecuteImportToCrystalsAsync, importCanExecute));
 
             CopyPelreniaTextCommand = TrackCommand(

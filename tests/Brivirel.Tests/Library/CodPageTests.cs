@@ -110,4 +110,55 @@ public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Mai
         Assert.Contains("Phase \"Corundum\"", clipboard.Text);
         Assert.Contains("Al1", clipboard.Text);
     }
+
+    /// <summary>My Crystals taking the downloaded CIF files.</summary>
+    sealed class MyCrystals : ICrystalCifBatchImporter
+    {
+        public readonly List<string> Texts = [];
+        public Task ImportFromCifFilesAsync(IReadOnlyList<string> cifPaths) { Texts.AddRange(cifPaths.Select(File.ReadAllText)); return Task.CompletedTask; }
+    }
+
+    // Job 13: "Import to My Crystals" downloads the selected entry's CIF from the COD server, which the Brivirel.Hosts
+    // setting points at this machine (a server here hands out cod/<id>.cif), and hands it to My Crystals.
+    [Fact]
+    public async Task A_selected_entry_is_downloaded_through_the_hosts_setting_and_imported_to_my_crystals()
+    {
+        string db = Path.Combine(folder, "cod.db");
+        using (var gz = new GZipStream(new MemoryStream(GzippedDatabase()), CompressionMode.Decompress)) using (var file = File.Create(db)) gz.CopyTo(file);
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        string hosts = $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}/";
+        free.Stop();
+        using var server = new System.Net.HttpListener();
+        server.Prefixes.Add(hosts);
+        server.Start();
+        _ = Task.Run(async () =>
+        {
+            var context = await server.GetContextAsync();
+            context.Response.StatusCode = context.Request.Url!.AbsolutePath == "/cod/9008536.cif" ? 200 : 404;
+            await context.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(MyCrystalsTests.Corundum));
+            context.Response.Close();
+        });
+        object? setting = AppContext.GetData(HostAddress.Setting);
+        AppContext.SetData(HostAddress.Setting, hosts);
+        try
+        {
+            CodDbAccess access = new();
+            MyCrystals crystals = new();
+            LibraryCodViewModel vm = new(access, Locator.ConstantContainer.Resolve<IUIThreadServices>(), new CodVersionChecker(), new Online(),
+                codDatabase: new CodDatabaseService(access, new CodVersionChecker(), new Server([])), cifSource: new CodCifSource(() => Path.Combine(folder, "cif")));
+            vm.SetDbFilePath(db, Path.Combine(folder, "cod-version.json"), folder);
+            vm.SetImportTarget(crystals);
+            vm.SetSelectedEntries([await access.GetByIdAsync(9008536)]);
+
+            await vm.ImportToCrystalsCommand.Execute();
+
+            Assert.Equal("1 crystal imported.", vm.ImportStatus);
+            Assert.Contains("data_corundum", Assert.Single(crystals.Texts));
+        }
+        finally
+        {
+            AppContext.SetData(HostAddress.Setting, setting);
+        }
+    }
 }
