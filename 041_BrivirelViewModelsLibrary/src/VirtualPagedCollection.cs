@@ -44,7 +44,10 @@ public abstract class VirtualPagedCollection<TItem> : IList, IReadOnlyList<TItem
 				pages[page] = null;
 			}
 			_ = LoadPageAsync(page);
-			return placeholder;
+			// A page fetched at once has already replaced its placeholders (the replacements were announced
+			// before this read returned): its row is handed out, not the placeholder.
+			lock (pages)
+				return pages.TryGetValue(page, out TItem[]? loaded) && loaded is not null && index % PageSize < loaded.Length ? loaded[index % PageSize] : placeholder;
 		}
 	}
 

@@ -111,6 +111,28 @@ public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Mai
         Assert.Contains("Al1", clipboard.Text);
     }
 
+    // Job 12: a one-hit search lists its entry in the first row of the COD page's grid (the TreeDataGrid source over the
+    // results, as LibraryCodView builds it), not the placeholder of a row still loading.
+    [Fact]
+    public async Task A_one_hit_search_lists_its_entry_in_the_first_row()
+    {
+        string db = Path.Combine(folder, "cod.db");
+        using (var gz = new GZipStream(new MemoryStream(GzippedDatabase()), CompressionMode.Decompress)) using (var file = File.Create(db)) gz.CopyTo(file);
+        CodDbAccess access = new();
+        LibraryCodViewModel vm = new(access, Locator.ConstantContainer.Resolve<IUIThreadServices>(), new CodVersionChecker(),
+            codDatabase: new CodDatabaseService(access, new CodVersionChecker(), new Server([])));
+        vm.SetDbFilePath(db);
+        for (int i = 0; i < 200 && vm.Results?.Count != 2; i++) await Task.Delay(25);
+        vm.Searcher.FilterMineral = "halite";
+        await vm.SearchCommand.Execute();
+
+        var column = new Avalonia.Controls.Models.TreeDataGrid.TextColumn<CodEntry, int>("COD", x => x.File);
+        var grid = new Avalonia.Controls.FlatTreeDataGridSource<CodEntry>([]) { Columns = { column } };
+        grid.Items = vm.Results!;
+        Assert.Equal(1, grid.Rows.Count);
+        Assert.Equal(1011021, grid.Rows.RealizeCell(column, 0, 0).Value);
+    }
+
     /// <summary>My Crystals taking the downloaded CIF files.</summary>
     sealed class MyCrystals : ICrystalCifBatchImporter
     {
