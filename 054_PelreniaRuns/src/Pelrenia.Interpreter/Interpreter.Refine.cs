@@ -1,5 +1,6 @@
 using System.Globalization;
 using BaseLibrary.Numbers;
+using Pelrenia.Math;
 using Pelrenia.Math.Nodes;
 using Pelrenia.Objects;
 using Pelrenia.Objects.Atoms;
@@ -303,11 +304,20 @@ public sealed partial class Interpreter
                 DisplayIdentifier = d.Name, Value = Number(d.Variable.GetValue), Fit = d.Variable.IsFit, Line = d.Line,
                 Attribution = d.Equation ?? string.Empty, IsImplicit = d.Implicit,
             })],
+            Correlation = Correlation(),
         };
         for (int i = 0; i < model.Experimentals.Count; i++)
         {
             ExperimentalModel e = model.Experimentals[i];
-            var experimental = new ResultsExperimental { Label = e.Label, Files = [.. e.Files], Points = e.X.Sum(s => s.Length), index = [i] };
+            var experimental = new ResultsExperimental
+            {
+                Label = e.Label, Files = [.. e.Files], Points = e.X.Sum(s => s.Length), index = [i],
+                Radiations = [.. e.Radiations.Select(r => General("Radiation", [r.Lambda, r.Ratio]))],
+                Profiles = [.. (e.Profile is { } profile ? new[] { General("psVoigt", profile) } : Array.Empty<ResultsObjectsGeneral>()), .. e.Fpa.Select(f => General(f.Key, f.Value))],
+                Functions = [.. new (string Class, Node[]? Values)[] { ("Chebyshev", e.Chebyshev), ("Polynomial", e.Polynomial), ("CosineFourier", e.CosineFourier),
+                    ("CagliotiFWHM", e.Caglioti), ("Zero", e.Zero is { } zero ? [zero] : null), ("Displacement", e.Displacement is { } displacement ? [displacement] : null) }
+                    .Where(f => f.Values is { Length: > 0 }).Select(f => General(f.Class, f.Values!))],
+            };
             if (e.Temperature is { } temperature)
             {
                 experimental.MeasurementTemperatureK = temperature.GetValue();
@@ -323,14 +333,15 @@ public sealed partial class Interpreter
                 {
                     result.Cell = Cell(cell, out mass);
                     result.Z = cell.Z is { } z ? (int)System.Math.Round(z.GetValue()) : FormulaUnits(cell);
-                    double[] observed = e.HasData ? PatternCalculator.ObservedIntensities(e, phase, yc[i], yb[i]) : new double[phase.Reflections.Count];
+                    var inRange = new double[phase.Reflections.Count];
+                    double[] observed = e.HasData ? PatternCalculator.ObservedIntensities(e, phase, yc[i], yb[i], inRange) : new double[phase.Reflections.Count];
                     result.Reflections = phase.Reflections.Select((r, k) => (r, k)).Where(p => p.r.Lambda == MainLambda(e, phase)).Select(p => new ResultsReflection
                     {
                         H = p.r.H, K = p.r.K, L = p.r.L, Multiplicity = p.r.Multiplicity, Count = 1, Radiation = p.r.Lambda,
                         D = new NumberESD(p.r.D, double.NaN), TwoTheta = new NumberESD(p.r.TwoTheta, double.NaN),
                         F = new NumberESD(System.Math.Sqrt(p.r.F2), double.NaN), F2 = new NumberESD(p.r.F2, double.NaN),
                         I = new NumberESD(p.r.Intensity, double.NaN),
-                        IObs = e.HasData ? observed[p.k] : double.NaN,
+                        IObs = e.HasData ? observed[p.k] : double.NaN, ICalcInRange = e.HasData ? inRange[p.k] : double.NaN,
                         ProfileTotal = new ResultsReflectionProfile { Fwhm = new NumberESD(PatternCalculator.Fwhm(e, phase, p.r), double.NaN) },
                         Size = phase.Size is { } size ? Number(size[0].GetValue) : new(),
                         Strain = phase.Strain is { } strain ? Number(strain[0].GetValue) : new(),
@@ -376,9 +387,48 @@ public sealed partial class Interpreter
                         return 100 * (mine / all);
                     });
                 }
+            // The density of the mixture: its mass over its volume, each phase's mass going as S·(ZM)·V and its volume as S·V².
+            if (total > 0)
+                experimental.TheoreticalDensity = Number(() =>
+                {
+                    var cells = e.Phases.Select((p, k) => (p, M: masses[k])).Where(c => c.p.Cell is not null && double.IsFinite(c.M)).ToArray();
+                    return cells.Sum(c => c.p.Scale!.GetValue() * c.M * Volume(c.p.Cell!)) * 1.66053907
+                        / cells.Sum(c => c.p.Scale!.GetValue() * Volume(c.p.Cell!) * Volume(c.p.Cell!));
+                });
             main.Experimentals.Add(experimental);
         }
         return main;
+    }
+
+    /// <summary>The correlation of the refined variables, from the covariance of the last refining pass; null before one.</summary>
+    private ResultsCorrelation? Correlation()
+    {
+        if (covariance.Length != fitted.Count || fitted.Count == 0) return null;
+        double[] sd = covariance.Select((row, p) => System.Math.Sqrt(System.Math.Max(row[p], 0))).ToArray();
+        return new ResultsCorrelation
+        {
+            Parameters = [.. fitted.Select((v, p) => model!.Declared.FirstOrDefault(d => ReferenceEquals(d.Variable, v)) is { Variable: not null } d
+                ? new ResultsCorrelationParameter { Label = d.Name, Line = d.Line, Value = v.GetValue(), Esd = sd[p] }
+                : new ResultsCorrelationParameter { Label = v.Identifier, Value = v.GetValue(), Esd = sd[p] })],
+            Rho = [.. covariance.Select((row, p) => row.Select((c, q) => sd[p] > 0 && sd[q] > 0 ? c / (sd[p] * sd[q]) : double.NaN).ToArray())],
+            Source = "The covariance of the last least-squares pass, at its final point with every refined parameter free.",
+            FullFinalPoint = true,
+            UndeterminedVarianceCount = sd.Count(v => !(v > 0)),
+        };
+    }
+
+    /// <summary>An object of the text with its values and their esds, the values named as the language catalogue names them.</summary>
+    private ResultsObjectsGeneral General(string objectClass, Node[] values)
+    {
+        var forms = Pelrenia.Basic.ClassList.GetClassInfos(objectClass).SelectMany(c => c.Declaration).ToArray();
+        var form = forms.FirstOrDefault(d => d.Parameters.Length == values.Length && d.RepeatLastMax == 0) ?? forms.FirstOrDefault(d => d.RepeatLastMax != 0);
+        string Name(int k) => form is null ? k.ToString(CultureInfo.InvariantCulture)
+            : form.RepeatLastMax == 0 || k < form.Parameters.Length - 1 ? form.Parameters[k].Item2 : form.Parameters[^1].Item2 + k.ToString(CultureInfo.InvariantCulture);
+        return new ResultsObjectsGeneral
+        {
+            Name = objectClass, ObjectClass = objectClass, ParametersOthers = [], Children = [],
+            ParametersNumber = [.. values.Select((v, k) => (k, Name(k), Number(v.GetValue)))],
+        };
     }
 
     /// <summary>The wavelength of the first source line of a phase (its own, else its experimental's).</summary>
@@ -418,17 +468,24 @@ public sealed partial class Interpreter
         };
         foreach (AtomModel atom in cell.Atoms)
         {
-            int multiplicity = PatternCalculator.Positions(cell, atom).Count;
+            List<double[]> positions = PatternCalculator.Positions(cell, atom);
+            int multiplicity = positions.Count;
             double weight = AtomicWeight.AtomicInfos.First(a => a.Symbol == atom.Element).Weigth;
             mass += multiplicity * atom.Occupancy.GetValue() * weight;
+            WyckoffInfo? wyckoff = new WyckoffServices().GetWyckoffInfo(cell.SpaceGroup.WyckoffInfos, positions[0][0], positions[0][1], positions[0][2]);
             result.Atoms.Add(new ResultsAtom
             {
                 Label = atom.Label, Type = atom.Element, Multiplicity = multiplicity,
+                Wyckoff = wyckoff?.Letter ?? '\0', Symmetry = wyckoff?.Symmetry, AllPositions = [.. positions],
                 X = Number(() => atom.Position()[0]), Y = Number(() => atom.Position()[1]), Z = Number(() => atom.Position()[2]),
                 Occupation = Number(atom.Occupancy.GetValue), Uiso = atom.Uiso is null ? new NumberESD(0, double.NaN) : Number(atom.Uiso.GetValue),
                 Uanis = atom.Uanis?.Select(n => n.GetValue()).ToArray(),
             });
         }
+        // The bonds and angles about each atom: neighbours within 1.2 times the sum of the covalent radii.
+        BondGeometryMethods.Compute(BondValenceTable.ForUser(),
+            [.. cell.Atoms.Select((a, k) => new BondSite(a.Label, a.Element, (short)AtomicWeight.AtomicInfos.First(w => w.Symbol == a.Element).AtomicNumber, result.Atoms[k].AllPositions, true))],
+            Pelrenia.Math.CrystallographyMethods.BuildMetric(cell.GetLattice()), result.BondDistances, result.BondAngles, 1.2);
         if (cell.RigidBodies.Count > 0)
             result.RigidBodies = [.. cell.RigidBodies.Select(b => new ResultsRigidBody
             {

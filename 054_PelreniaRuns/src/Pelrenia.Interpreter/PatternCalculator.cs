@@ -66,8 +66,9 @@ internal static class PatternCalculator
     /// <summary>
     /// Each reflection's observed intensity by Rietveld's partition: its calculated profile share of the
     /// observed counts above the background, Σ a·φ(x)·Δx·(y - yb)/(yc - yb); aligned with phase.Reflections.
+    /// The calculated intensity over the same points, Σ a·φ(x)·Δx, goes into <paramref name="calculated"/> when given.
     /// </summary>
-    public static double[] ObservedIntensities(ExperimentalModel e, PhaseModel phase, double[][] yc, double[][] yb)
+    public static double[] ObservedIntensities(ExperimentalModel e, PhaseModel phase, double[][] yc, double[][] yb, double[]? calculated = null)
     {
         var observed = new double[phase.Reflections.Count];
         for (int k = 0; k < observed.Length; k++)
@@ -80,9 +81,10 @@ internal static class PatternCalculator
                 double[] x = e.X[s];
                 for (int i = System.Math.Max(LowerBound(x, position - reach), 1); i < x.Length && x[i] <= position + reach; i++)
                 {
-                    double net = yc[s][i] - yb[s][i];
+                    double net = yc[s][i] - yb[s][i], share = r.Intensity * shape.At(x[i] - position) * (x[i] - x[i - 1]);
+                    if (calculated is not null) calculated[k] += share;
                     if (net > 0)
-                        observed[k] += r.Intensity * shape.At(x[i] - position) * (x[i] - x[i - 1]) * (e.Y[s][i] - yb[s][i]) / net;
+                        observed[k] += share * (e.Y[s][i] - yb[s][i]) / net;
                 }
             }
         }

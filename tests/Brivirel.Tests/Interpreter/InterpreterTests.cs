@@ -6,7 +6,7 @@ using Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.Tests.Interpreter;
 
-public sealed class InterpreterTests : IDisposable
+public sealed partial class InterpreterTests : IDisposable
 {
     private const double TrueA = 5.4309, TrueScale = 1000.0;
     private readonly string folder = Directory.CreateTempSubdirectory("interpreter").FullName;

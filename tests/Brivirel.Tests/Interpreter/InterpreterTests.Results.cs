@@ -1,0 +1,103 @@
+using System.Text.RegularExpressions;
+using Pelrenia.Agent.Knowledge;
+using Pelrenia.Basic;
+
+namespace Brivirel.Tests.Interpreter;
+
+/// <summary>What the results of a Walk hold beyond the merits, and the language catalogue the editor and Telchar read.</summary>
+public sealed partial class InterpreterTests
+{
+    private async Task<global::Pelrenia.Results.ResultsMain> WalkAsync()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('W', "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800"));
+        await interpreter.ExecuteTaskAsync('0');
+        return interpreter.GetResults()!;
+    }
+
+    /// <summary>Every object of a text the Interpreter reads without error stands in the catalogue under its parent, with a form of its parameter count.</summary>
+    [Fact]
+    public async Task Each_object_the_interpreter_reads_is_in_the_language_catalogue_under_its_parent()
+    {
+        string[] lines =
+        [
+            "Experimental \"none\"", "\tRadiation 1.5406 1", "\t\tLorentzWavelength 1.5406 0.0005", "\tMonochromatorTwoTheta 26.6", "\tPolarization 0",
+            "\tVariableSlit false", "\tpsVoigt 0.0001 0 0.02 0 0.5 0 0", "\tChebyshev 10 1", "\tPolynomial 1", "\t\tCenteredInMiddle true", "\tCosineFourier 1",
+            "\tZero 0", "\tDisplacement 0", "\tTemperature 295", "\tInterval 20 80 0.05", "\tAxialDivergence 0.02", "\tPhase \"salt\"", "\t\tScale 1",
+            "\t\tVoigtianSize 1000 0.5", "\t\tMarchDollase [1 0 0] 1", "\t\tCell \"F m -3 m\" 5.64", "\t\t\tZ 4", "\t\t\tSite \"M\" 0 0 0 1 0.01", "\t\t\t\tNa 0.25",
+            "\t\t\t\tK 0.75", "\t\t\tCl 1/2 1/2 1/2 1", "\t\t\t\tUanis 0.02 0.02 0.02 0 0 0", "Calculation", "\tCycles 3",
+        ];
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('I', string.Join("\n", lines));
+        Assert.Empty(interpreter.GetErrors());
+
+        var open = new List<string>();
+        foreach (string line in lines)
+        {
+            int depth = line.TakeWhile(c => c == '\t').Count();
+            string[] words = [.. Regex.Matches(line, @"""[^""]*""|\[[^\]]*\]|\S+").Select(m => m.Value)];
+            string? parent = depth > 0 ? open[depth - 1] : null;
+            string objectClass = ClassList.GetClassInfos(words[0]).Count > 0 ? words[0] : parent == "Site" ? "SiteElement" : "AtomSymbol";
+            open.RemoveRange(depth, open.Count - depth);
+            open.Add(objectClass);
+            int n = words.Length - 1;
+            Assert.True(ClassList.GetClassInfos(objectClass).Any(i => (parent is null ? i.Parents.Length == 0 : i.Parents.Contains(parent))
+                && (n == 0 && i.Declaration.Length == 0 || i.Declaration.Any(d => d.Parameters.Length == n
+                    || d.RepeatLastMax != 0 && n >= d.Parameters.Length - 1 + d.RepeatLastMin && (d.RepeatLastMax < 0 || n <= d.Parameters.Length - 1 + d.RepeatLastMax)))), line);
+        }
+        Assert.NotNull(new ObjectHelpService().GetObjectHelp("Phase"));
+    }
+
+    [Fact]
+    public async Task A_walk_gives_the_correlation_of_its_refined_variables()
+    {
+        var correlation = (await WalkAsync()).Correlation;
+
+        Assert.Equal(["a", "Chebyshev parameter [0]", "Scale parameter [0]"], correlation.Parameters.Select(p => p.Label));
+        Assert.All(correlation.Parameters, p => Assert.True(p.Esd > 0));
+        Assert.All(Enumerable.Range(0, 3), i => Assert.Equal(1, correlation.Rho[i][i], 9));
+        Assert.All(correlation.Rho.SelectMany(r => r), rho => Assert.InRange(rho, -1 - 1e-9, 1 + 1e-9));
+    }
+
+    /// <summary>Silicon: 8 atoms on 8a (-4 3 m) in the cell, each with four bonds of a√3/4 at the tetrahedral angle.</summary>
+    [Fact]
+    public async Task A_walk_gives_each_atom_its_orbit_and_Wyckoff_site_and_the_cell_its_bonds()
+    {
+        var cell = (await WalkAsync()).Experimentals[0].Phases[0].Cell;
+
+        var si = Assert.Single(cell.Atoms);
+        Assert.Equal((8, 'a'), (si.AllPositions.Length, si.Wyckoff));
+        Assert.Equal("-43m", si.Symmetry.Replace(" ", string.Empty).Replace(".", string.Empty));
+        Assert.Equal(4, cell.BondDistances.Count);
+        Assert.All(cell.BondDistances, b => Assert.Equal(TrueA * System.Math.Sqrt(3) / 4, b.Distance, 3));
+        Assert.Equal(6, cell.BondAngles.Count);
+        Assert.All(cell.BondAngles, b => Assert.Equal(109.47, b.Angle, 2));
+    }
+
+    [Fact]
+    public async Task A_walk_gives_the_experimentals_radiation_functions_and_density()
+    {
+        var experimental = (await WalkAsync()).Experimentals[0];
+
+        var radiation = Assert.Single(experimental.Radiations);
+        Assert.Equal(("lambda", 1.5406), (radiation.ParametersNumber[0].Name, radiation.ParametersNumber[0].Value.Value));
+        Assert.Equal("psVoigt", Assert.Single(experimental.Profiles).ObjectClass);
+        Assert.Equal(["Chebyshev", "Zero"], experimental.Functions.Select(f => f.ObjectClass));
+        Assert.True(experimental.Functions[0].ParametersNumber[0].Value.ESD > 0);
+        Assert.Equal(experimental.Phases[0].Cell.Density.Value, experimental.TheoreticalDensity.Value, 9);
+        Assert.Equal(2.33, experimental.TheoreticalDensity.Value, 2);
+    }
+
+    /// <summary>The gain map reads each reflection's calculated intensity over the data's range: the whole peak inside it.</summary>
+    [Fact]
+    public async Task A_walk_gives_each_reflection_its_calculated_intensity_in_the_range()
+    {
+        var phase = (await WalkAsync()).Experimentals[0].Phases[0];
+
+        Assert.All(phase.Reflections.Where(r => r.TwoTheta.Value is > 22 and < 78), r => Assert.InRange(r.ICalcInRange / r.I.Value, 0.97, 1.01));
+        Assert.NotEmpty(global::Pelrenia.Runs.ModelPatternFactory.Phases(new() { Experimentals = [new() { Phases = [phase] }] })[0].Reflections);
+    }
+}
