@@ -118,16 +118,16 @@ public class JobRunner : IJobRunner
 	/// cancels it and any other call is ignored.</summary>
 	public async Task RunInterpret(char mode, string sinText)
 	{
-		// A call during a run never starts a second one; only 'W' acts, cancelling both the token
-		// and the interpreter, and it still returns without running.
+		// A call during a run never starts a second one; only 'W' acts, cancelling the token, and
+		// it still returns without running.
 		if (IsRunning)
 		{
-			// A Waste run observes its cancellation through the token the runner hands the engine
-			// and through the interpreter.
+			// A Waste run observes its cancellation through the token the runner hands the engine,
+			// which cancels the interpreter's pass (not the interpreter Telchar leaves idle, whose
+			// cancel would stop its next pass).
 			if (mode == 'W')
 			{
 				telcharCts?.Cancel();
-				interpreter.ExecuteCancel();
 			}
 
 			return;

@@ -25,12 +25,25 @@ public sealed partial class WorkRunner
         {
             TelcharRunOptions options = WorkTelcharOptions.Build(folder!, request);
             Action<StartingPointProbe>? observer = options.OnStartingPointProbe;
-            options = options with { OnStartingPointProbe = probe => { startingPoint = probe; observer?.Invoke(probe); } };
-            BaseLibrary.GOSResult result = await GetTelchar().RunAsync(text, options, cancellationToken).ConfigureAwait(false);
-            telcharMessage = result.Message;
+            Action<TelcharLiveUpdate>? refined = options.OnParameterRefined;
+            options = options with
+            {
+                OnStartingPointProbe = probe => { startingPoint = probe; observer?.Invoke(probe); },
+                OnParameterRefined = update => { text = update.Inscription; refined?.Invoke(update); },
+            };
+            try
+            {
+                BaseLibrary.GOSResult result = await GetTelchar().RunAsync(text, options, cancellationToken).ConfigureAwait(false);
+                telcharMessage = result.Message;
+                text = result.Object as string ?? text;
+            }
+            // A stop: the run ends as stopped on the last text Telchar published.
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+            {
+                telcharMessage = "Telchar was stopped.";
+            }
             telcharCanceled = cancellationToken.IsCancellationRequested;
             // The interpreter reads Telchar's final text, so the harvest below reports that model.
-            text = result.Object as string ?? text;
             await Interpreter.ExecuteTaskAsync(WorkRunModes.Interpret, text).ConfigureAwait(false);
         }
         else

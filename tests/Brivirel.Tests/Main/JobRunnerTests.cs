@@ -3,7 +3,7 @@ using Brivirel.Business.Main;
 namespace Brivirel.Tests.Main;
 
 /// <summary>A work's Workfile.sin run as the program runs it: through the JobRunner the factory builds.</summary>
-public sealed class JobRunnerTests : IDisposable
+public sealed partial class JobRunnerTests : IDisposable
 {
     private readonly string folder = Directory.CreateTempSubdirectory("jobrunner").FullName;
 
