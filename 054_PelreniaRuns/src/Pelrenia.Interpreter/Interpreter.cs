@@ -113,6 +113,7 @@ public sealed partial class Interpreter : IInterpreter
         results = null;
         lastRun = null;
         covariance = [];
+        refined = false;
         var reader = new InscriptionReader(inscription);
         reader.Read(inscription);
         model = reader;
