@@ -220,23 +220,28 @@ public class Cell
         byte number = SpaceGroup.ITCNumber;
         results.Laue = SGMethods.GetLaue(ref number)?.ToString();
         results.SymmetryOperations = [.. SpaceGroupOperations.FromSpaceGroup(SpaceGroup).Operations.Select(o => o.ToXyzString())];
-        ResultsAtom Row(AtomBase a) => new()
+        // A Site gives one row per element, each with its share of the site's occupancy.
+        ResultsAtom Row(AtomBase a, string type, double occupancy, int site = -1) => new()
         {
             Label = a.Label,
-            Type = a.Type,
+            Type = type,
+            IsSiteElement = site >= 0,
+            SiteIndex = site,
             Multiplicity = a.Multiplicity,
             Wyckoff = a.Wyckoff?.Letter ?? '\0',
             Symmetry = a.Wyckoff?.Symmetry,
             X = new NumberESD(a.X, 0),
             Y = new NumberESD(a.Y, 0),
             Z = new NumberESD(a.Z, 0),
-            Occupation = new NumberESD(a.Occ, 0),
+            Occupation = new NumberESD(occupancy, 0),
             Uiso = new NumberESD(a.Uiso, 0),
             Uanis = a.Uanis,
             AllPositions = [.. a.Positions]
         };
-        results.Atoms = [.. Atoms.Select(Row)];
-        results.Voids = Voids.Count > 0 ? [.. Voids.Select(Row)] : null;
+        results.Atoms = [.. Atoms.SelectMany((a, k) => a.IsSite
+            ? a.Elements.Select(e => Row(a, e.Type, a.Occ * e.Fraction, k))
+            : [Row(a, a.Type, a.Occ)])];
+        results.Voids = Voids.Count > 0 ? [.. Voids.Select(v => Row(v, v.Type, v.Occ))] : null;
     }
 
     /// <summary>
