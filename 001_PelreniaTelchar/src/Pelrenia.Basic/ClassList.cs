@@ -135,7 +135,13 @@ public static class ClassList
         // The instrument (fundamental-parameters) objects a diffractometer export writes: the source lines and the beam's
         // polarization and filter under the Experimental; the profile and sample aberrations, lengths over the radius and
         // angles in degrees, under the Experimental or its Phase (a Phase's own ones hold for it).
-        new("Radiation", [.. Experimentals, "Phase"], false, true,
+        new("Radiation", Experimentals, false, true,
+        [
+            new DeclarationInfo([P(ParameterType.Decimal, "lambda")]),
+            new DeclarationInfo([P(ParameterType.Decimal, "lambda"), P(ParameterType.Decimal, "intensity")]),
+        ]),
+        // A phase's own source, in place of the Experimental's.
+        new("Radiation", ["Phase"], false, true,
         [
             new DeclarationInfo([P(ParameterType.Decimal, "lambda")]),
             new DeclarationInfo([P(ParameterType.Decimal, "lambda"), P(ParameterType.Decimal, "intensity")]),
