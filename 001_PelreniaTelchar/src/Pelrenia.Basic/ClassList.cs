@@ -37,12 +37,12 @@ public static class ClassList
         new("VariableSlit", Experimentals, true, false, [new DeclarationInfo([P(ParameterType.Boolean, "variableSlit", "false")])]),
         new("BackgroundFile", Experimentals, false, true, [new DeclarationInfo([P(ParameterType.String, "file")])]),
         // The profile: FWHM² = U tan²θ + V tanθ + W + P/cos²θ with η = eta0 + eta1·2θ + eta2·(2θ)², or Thompson-Cox-Hastings X Y,
-        // or a single peak's fwhm eta; the engine's default profile is the seed.
+        // or a single peak's fwhm eta; the defaults are the seed of the profile fits (018/057 ProfileFitScriptBuilder).
         new("psVoigt", [.. Experimentals, "Phase", "ReflectionXI"], false, false,
         [
-            new DeclarationInfo([P(ParameterType.Decimal, "U", "0.0001"), P(ParameterType.Decimal, "V", "0"), P(ParameterType.Decimal, "W", "0.02"), P(ParameterType.Decimal, "P", "0"),
-                P(ParameterType.Decimal, "eta0", "0.5"), P(ParameterType.Decimal, "eta1", "0"), P(ParameterType.Decimal, "eta2", "0")]),
-            new DeclarationInfo([P(ParameterType.Decimal, "U", "0.0001"), P(ParameterType.Decimal, "V", "0"), P(ParameterType.Decimal, "W", "0.02"), P(ParameterType.Decimal, "P", "0"),
+            new DeclarationInfo([P(ParameterType.Decimal, "U", "0.00001"), P(ParameterType.Decimal, "V", "-0.00001"), P(ParameterType.Decimal, "W", "0.00001"), P(ParameterType.Decimal, "P", "0"),
+                P(ParameterType.Decimal, "eta0", "0.1"), P(ParameterType.Decimal, "eta1", "0"), P(ParameterType.Decimal, "eta2", "0")]),
+            new DeclarationInfo([P(ParameterType.Decimal, "U", "0.00001"), P(ParameterType.Decimal, "V", "-0.00001"), P(ParameterType.Decimal, "W", "0.00001"), P(ParameterType.Decimal, "P", "0"),
                 P(ParameterType.Decimal, "X", "0"), P(ParameterType.Decimal, "Y", "0")]),
             new DeclarationInfo([P(ParameterType.Decimal, "fwhm"), P(ParameterType.Decimal, "eta")]),
         ]),
@@ -52,8 +52,8 @@ public static class ClassList
         new("CosineFourier", Experimentals, false, false, [new DeclarationInfo([P(ParameterType.Decimal, "c")], 1, 40)]),
         new("CagliotiFWHM", Experimentals, false, false,
         [
-            new DeclarationInfo([P(ParameterType.Decimal, "U", "0.0001"), P(ParameterType.Decimal, "V", "0"), P(ParameterType.Decimal, "W", "0.02")]),
-            new DeclarationInfo([P(ParameterType.Decimal, "U", "0.0001"), P(ParameterType.Decimal, "V", "0"), P(ParameterType.Decimal, "W", "0.02"), P(ParameterType.Decimal, "P", "0")]),
+            new DeclarationInfo([P(ParameterType.Decimal, "U", "0.00001"), P(ParameterType.Decimal, "V", "-0.00001"), P(ParameterType.Decimal, "W", "0.00001")]),
+            new DeclarationInfo([P(ParameterType.Decimal, "U", "0.00001"), P(ParameterType.Decimal, "V", "-0.00001"), P(ParameterType.Decimal, "W", "0.00001"), P(ParameterType.Decimal, "P", "0")]),
         ]),
         new("Temperature", Experimentals, false, false, [new DeclarationInfo([P(ParameterType.Decimal, "kelvin")])]),
         new("Zero", Experimentals, false, false, [new DeclarationInfo([P(ParameterType.Decimal, "zero")])]),
