@@ -75,7 +75,7 @@ public sealed class MigraDocReportRenderer : IReportPdfRenderer
             throw new InvalidOperationException(FontsNotConfiguredMessage);
 
         Document migradoc = Build(document);
-        PdfDocumentRenderer renderer = new PdfDocumentRenderer { Document = migradoc };
+        PdfDocumentRenderer renderer = new PdfDocumentRenderer(unicode: true) { Document = migradoc };
         // Rendering must run before the metadata is set, because PdfDocument only exists after
         // RenderDocument.
         renderer.RenderDocument();
@@ -201,11 +201,10 @@ public sealed class MigraDocReportRenderer : IReportPdfRenderer
         // document default and the other sections unchanged.
         section.PageSetup = document.DefaultPageSetup.Clone();
         section.PageSetup.PageFormat = PageFormat.A4;
+        // The page keeps A4's portrait width and height; the renderer turns a landscape page.
+        section.PageSetup.PageWidth = Unit.FromCentimeter(A4ShortCm);
+        section.PageSetup.PageHeight = Unit.FromCentimeter(A4LongCm);
         section.PageSetup.Orientation = landscape ? Orientation.Landscape : Orientation.Portrait;
-        // Width and height are swapped explicitly for landscape, so the page size always matches
-        // the orientation.
-        section.PageSetup.PageWidth = Unit.FromCentimeter(landscape ? A4LongCm : A4ShortCm);
-        section.PageSetup.PageHeight = Unit.FromCentimeter(landscape ? A4ShortCm : A4LongCm);
         section.PageSetup.TopMargin = Unit.FromCentimeter(MarginCm);
         section.PageSetup.BottomMargin = Unit.FromCentimeter(MarginCm);
         section.PageSetup.LeftMargin = Unit.FromCentimeter(MarginCm);

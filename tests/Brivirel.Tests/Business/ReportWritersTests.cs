@@ -2,6 +2,7 @@ using Brivirel.Business.Reporting;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Pelrenia.Reporting;
+using PdfSharpCore.Pdf;
 using PdfSharpCore.Pdf.IO;
 
 namespace Brivirel.Tests.Business;
@@ -27,7 +28,20 @@ public class ReportWritersTests
         using MemoryStream pdf = new();
         new MigraDocReportRenderer().Render(Document(), pdf);
         pdf.Position = 0;
-        Assert.Equal(2, PdfReader.Open(pdf, PdfDocumentOpenMode.Import).PageCount);
+        PdfDocument read = PdfReader.Open(pdf, PdfDocumentOpenMode.Import);
+        Assert.Equal(2, read.PageCount);
+        Assert.True(read.Pages[0].Height > read.Pages[0].Width);
+        Assert.True(read.Pages[1].Width > read.Pages[1].Height, $"appendix page {read.Pages[1].Width} x {read.Pages[1].Height}");
+    }
+
+    [Fact]
+    public void Pdf_writes_its_text_in_a_unicode_font_so_greek_letters_and_math_signs_stay()
+    {
+        ReportFonts.Configure();
+        using MemoryStream pdf = new();
+        new MigraDocReportRenderer().Render(Document(), pdf);
+        // A non-Unicode font is written with the WinAnsi encoding, which has no χ, θ, Σ, √ or −.
+        Assert.Contains("/Identity-H", System.Text.Encoding.Latin1.GetString(pdf.ToArray()));
     }
 
     [Fact]
