@@ -262,8 +262,10 @@ public class JobRunner : IJobRunner
 
 			if (result is { Ok: true, Number: { } run })
 			{
-				// Remembered so the next GetResults can attach a summary to this numbered run.
+				// Remembered so the summary attaches to this numbered run, whether or not its
+				// results page is ever opened.
 				recordedRun = (pending.Work, run);
+				await AttachRunSummary();
 				return null;
 			}
 
@@ -396,17 +398,12 @@ public class JobRunner : IJobRunner
 			throw new ResultsPassException(outcome.Exceptions);
 		}
 
-		var results = outcome.Results;
-
-		if (results is not null)
-			await AttachRunSummary(results);
-
 		return outcome.Results;
 	}
 
 	/// <summary>Best-effort attachment of the run summary to the recorded run; a failure is
 	/// ignored.</summary>
-	private async Task AttachRunSummary(ResultsMain results)
+	private async Task AttachRunSummary()
 	{
 		// Attaches only once per recorded run; the tuple is cleared before the attempt.
 		if (runHistory is null || recordedRun is not (var work, var runNumber))
@@ -419,6 +416,11 @@ public class JobRunner : IJobRunner
 
 		try
 		{
+			// The results pass runs here when nothing asked for it yet; its outcome is cached for
+			// the results page.
+			if ((await runner.GetResultsAsync(default)).Results is not { } results)
+				return;
+
 			await Task.Run(() =>
 			{
 				var summary = RunHistorySummaryFactory.From(results, chart);

@@ -48,4 +48,26 @@ public sealed class JobRunnerTests : IDisposable
         Assert.Equal(5.4309, results.Experimentals[0].Phases[0].Cell.A.Value, 3);
         Assert.StartsWith("a = @5.430", job.GetSinText());
     }
+
+    // Job: run history. A finished run keeps its summary though nothing asked for its results (the results page never opened).
+    [Fact]
+    public async Task A_recorded_run_keeps_its_summary_without_its_results_being_read()
+    {
+        var truth = new global::Pelrenia.Interpreter.Interpreter();
+        truth.SetWorkFolder(folder, "truth");
+        await truth.ExecuteTaskAsync('I', Inscription("truth", "5.4309", "1000", "1000"));
+        var chart = truth.GetChartData();
+        File.WriteAllLines(Path.Combine(folder, "data.xy"), chart.X[0][0].Select((x, i) => FormattableString.Invariant($"{x} {chart.Yc[0][0][i]}")));
+        string text = "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800");
+        var history = new global::Pelrenia.Runs.RunHistoryStore();
+        var job = new JobRunner(_ => { }, runHistory: new global::Pelrenia.Runs.RunHistoryRecorder(history));
+        job.SetWork(folder, "work");
+
+        await job.RunInterpret('M', text);
+        Assert.Null(await job.CompleteRunHistoryAsync(job.GetSinText()));
+
+        var run = Assert.Single(history.List(folder));
+        Assert.NotNull(run.Summary);
+        Assert.True(run.Summary.RefinedParameters > 0);
+    }
 }
