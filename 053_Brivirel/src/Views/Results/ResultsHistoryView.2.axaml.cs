@@ -482,6 +482,14 @@ public partial class ResultsHistoryView : UserControl
                 },
                 compareRun,
                 new Panel { Children = { pinRun, pinName } },
+                new Button
+                {
+                    HorizontalAlignment = HorizontalAlignment.Stretch,
+                    Classes = { "secondary" },
+                    [!Button.CommandProperty] = new Binding("GoToModelCommand"),
+                    Content = "Go to Model",
+                    [ToolTip.TipProperty] = "Open the Model page, where the editor holds the model.",
+                },
             },
         };
 
