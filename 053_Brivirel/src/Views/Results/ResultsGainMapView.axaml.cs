@@ -97,6 +97,10 @@ namespace Brivirel.Views.Results
                 exportDifferenceWindow.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.DifferenceExport);
                 exportFoldedFocused.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.FoldedExport);
                 exportFoldedWindow.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(vm.FoldedExport);
+                // Each export draws its own chart for PNG, SVG and the clipboard.
+                vm.PatternExport.ImageSource = new Brivirel.CustomControls.CartesianChartImageSource(patternChart);
+                vm.DifferenceExport.ImageSource = new Brivirel.CustomControls.CartesianChartImageSource(differenceChart);
+                vm.FoldedExport.ImageSource = new Brivirel.CustomControls.CartesianChartImageSource(foldedChart);
             }
             BindWindows();
             UpdateFocusLayout();

@@ -55,6 +55,7 @@ namespace Brivirel.Views.Results {
                 histogramVM.ChartFocus.PropertyChanged += OnFocusPropertyChanged;
                 exportCompositionHistogramFocused.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(histogramVM.ChartExport);
                 exportCompositionHistogramWindow.Flyout = Brivirel.CustomControls.ChartExportMenuItems.CreateFlyout(histogramVM.ChartExport);
+                histogramVM.ChartExport.ImageSource = new Brivirel.CustomControls.CartesianChartImageSource(compositionHistogramChart);
             }
             BindWindows();
             UpdateFocusLayout();
