@@ -36,7 +36,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// <summary>  The probability level choices. </summary>
     public static IReadOnlyList<int> ProbabilityLevels { get; } = new[] { 99, 97, 90, 80, 70, 50, 20, 0 };
 
-    [Reactive] public partial int ProbabilityLevel { get; set; }
+    [Reactive] public partial int ProbabilityLevel { get; set; } = 99;
 
     [Reactive] public partial double DisplacementMagnification { get; set; }
 

@@ -103,7 +103,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
 
     /// The playback rate as a multiplier over realtime.
     [Reactive]
-    public partial double PlaybackRate { get; set; }
+    public partial double PlaybackRate { get; set; } = 1;
 
     /// The <see cref="Repeats"/> entry in effect.
     [Reactive]

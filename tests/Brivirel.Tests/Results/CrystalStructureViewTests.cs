@@ -43,4 +43,15 @@ public class CrystalStructureViewTests : IClassFixture<ViewModelServices>
         Assert.NotEmpty(candidates);
         Assert.All(candidates, b => Assert.NotEqual(structure.Atoms[b.First].Label[..2], structure.Atoms[b.Second].Label[..2]));
     }
+
+    // Job: the thermal motion animation. A new view plays at the 1× its speed choice shows and draws the probability level its combo shows.
+    [Fact]
+    public void ANewViewPlaysAndDrawsWhatItsChoicesShow()
+    {
+        var view = new CrystalStructureViewModel();
+
+        Assert.Equal(CrystalStructureViewModel.PlaybackRates[view.SpeedIndex], view.PlaybackRate);
+        Assert.Equal(1, view.PlaybackRate);
+        Assert.Equal(CrystalStructureViewModel.ProbabilityLevels[view.ProbabilityLevelIndex], view.ProbabilityLevel);
+    }
 }
