@@ -2,10 +2,13 @@ using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Brivirel.ViewModels.Results.Reflection;
+using Viewer3D.Avalonia;
 
 namespace Brivirel.Views.Results.Reflection;
 
@@ -16,6 +19,37 @@ public partial class ReflectionExplorerView : UserControl
     public ReflectionExplorerView()
     {
         InitializeComponent();
+        pageHost.DataTemplates.Add(new FuncDataTemplate<ReflectionReciprocalSpacePage>((_, _) => BuildReciprocalPage()));
+    }
+
+    /// <summary>
+    /// The reciprocal-space page: the reciprocal lattice with the Ewald sphere on the left, the
+    /// panel of <see cref="BuildReciprocalPanel"/> on the right.
+    /// </summary>
+    private static Control BuildReciprocalPage()
+    {
+        var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,16,320"), RowDefinitions = new RowDefinitions("Auto,*") };
+        var header = new TextBlock { Text = "Reciprocal space" };
+        header.Classes.Add("header");
+        grid.Children.Add(header);
+
+        var viewer = new Viewer3DControl { Name = "reciprocalViewer", MinHeight = 240, Margin = new Thickness(0, 4, 0, 0) };
+        Grid.SetRow(viewer, 1);
+        viewer.Bind(Viewer3DControl.SceneProperty, ReciprocalBinding("Scene"));
+        viewer.Bind(Viewer3DControl.CameraProperty, ReciprocalBinding("Camera"));
+        viewer.Bind(Viewer3DControl.SequenceProperty, ReciprocalBinding("Sequence"));
+        viewer.Bind(Viewer3DControl.FrameIndexProperty, ReciprocalBinding("FrameIndex"));
+        viewer.Bind(Viewer3DControl.IsPlayingProperty, ReciprocalBinding("IsPlaying"));
+        viewer.Bind(Viewer3DControl.PlaybackRateProperty, ReciprocalBinding("PlaybackRate"));
+        AutomationProperties.SetName(viewer, "Reciprocal lattice with the Ewald sphere");
+        ToolTip.SetTip(viewer, "Drag to rotate, wheel to zoom, right drag to pan");
+        grid.Children.Add(viewer);
+
+        var panel = new ScrollViewer { Content = BuildReciprocalPanel(), Margin = new Thickness(0, 4, 0, 0) };
+        Grid.SetRow(panel, 1);
+        Grid.SetColumn(panel, 2);
+        grid.Children.Add(panel);
+        return grid;
     }
 
     /// <summary>
@@ -60,15 +94,15 @@ public partial class ReflectionExplorerView : UserControl
 
         var summary = Named(scope, new TextBlock(), "reciprocalSummary");
         summary.TextWrapping = TextWrapping.Wrap;
-        summary.Bind(TextBlock.TextProperty, ReciprocalBinding("Summary"));
+        summary.Bind(TextBlock.TextProperty, ReciprocalBinding("SummaryText"));
         panel.Children.Add(summary);
 
         // Rotation player.
         var player = Named(scope, new WrapPanel(), "reciprocalPlayer");
-        player.Bind(Visual.IsVisibleProperty, ReciprocalBinding("IsPlayerVisible"));
+        player.Bind(Visual.IsVisibleProperty, ReciprocalBinding("HasSequence"));
 
         var play = Named(scope, new Button(), "reciprocalPlay");
-        play.Bind(ContentControl.ContentProperty, ReciprocalBinding("PlayLabel"));
+        play.Bind(ContentControl.ContentProperty, ReciprocalBinding("PlayText"));
         play.Bind(Button.CommandProperty, ReciprocalBinding("PlayCommand"));
         play.Margin = new Thickness(0d, 0d, 8d, 4d);
         play.MinWidth = 64d;
@@ -79,8 +113,8 @@ public partial class ReflectionExplorerView : UserControl
         var frameSlider = Named(scope, new Slider(), "reciprocalFrameSlider");
         frameSlider.Width = 200d;
         frameSlider.Minimum = 0d;
-        frameSlider.Bind(RangeBase.MaximumProperty, ReciprocalBinding("MaxFrame"));
-        frameSlider.Bind(RangeBase.ValueProperty, ReciprocalBinding("Frame"));
+        frameSlider.Bind(RangeBase.MaximumProperty, ReciprocalBinding("LastFrameIndex"));
+        frameSlider.Bind(RangeBase.ValueProperty, ReciprocalBinding("FrameIndex"));
         // Snapping with tick, small and large steps of 1 keeps the slider on whole frame numbers,
         // so Frame never receives a fractional index between 0 and MaxFrame.
         frameSlider.IsSnapToTickEnabled = true;
@@ -104,10 +138,10 @@ public partial class ReflectionExplorerView : UserControl
         var rotationNote = Named(scope, new TextBlock(), "reciprocalRotationNote");
         rotationNote.TextWrapping = TextWrapping.Wrap;
         rotationNote.Opacity = 0.7;
-        rotationNote.Bind(TextBlock.TextProperty, ReciprocalBinding("RotationNote"));
+        rotationNote.Bind(TextBlock.TextProperty, ReciprocalBinding("RotationText"));
         // A second binding on the same path drives visibility, so the note line collapses whenever
-        // RotationNote is null or empty instead of leaving a blank gap.
-        var rotationNoteVisible = ReciprocalBinding("RotationNote");
+        // RotationText is null or empty instead of leaving a blank gap.
+        var rotationNoteVisible = ReciprocalBinding("RotationText");
         rotationNoteVisible.Converter = StringConverters.IsNotNullOrEmpty;
         rotationNote.Bind(Visual.IsVisibleProperty, rotationNoteVisible);
         panel.Children.Add(rotationNote);
@@ -116,11 +150,11 @@ public partial class ReflectionExplorerView : UserControl
         var twoThetaField = new HeaderedContentControl();
         twoThetaField.Classes.Add("field");
         twoThetaField.Header = "2θ (°)";
-        // The number box and the slider below both bind TwoTheta and MaxTwoTheta, so either one
+        // The number box and the slider below both bind TwoTheta and TwoThetaMax, so either one
         // moves the other; the lower bound of 0 is fixed here, the upper comes from the model.
         var twoTheta = Named(scope, new NumericUpDown(), "reciprocalTwoTheta");
         twoTheta.Minimum = 0m;
-        twoTheta.Bind(NumericUpDown.MaximumProperty, ReciprocalBinding("MaxTwoTheta"));
+        twoTheta.Bind(NumericUpDown.MaximumProperty, ReciprocalBinding("TwoThetaMax"));
         twoTheta.Increment = 0.1m;
         // Shows two decimals while stepping by 0.1, e.g. 12.3 appears as 12.30.
         twoTheta.FormatString = "0.00";
@@ -131,7 +165,7 @@ public partial class ReflectionExplorerView : UserControl
 
         var twoThetaSlider = Named(scope, new Slider(), "reciprocalTwoThetaSlider");
         twoThetaSlider.Minimum = 0d;
-        twoThetaSlider.Bind(RangeBase.MaximumProperty, ReciprocalBinding("MaxTwoTheta"));
+        twoThetaSlider.Bind(RangeBase.MaximumProperty, ReciprocalBinding("TwoThetaMax"));
         twoThetaSlider.Bind(RangeBase.ValueProperty, ReciprocalBinding("TwoTheta"));
         AutomationProperties.SetName(twoThetaSlider, "2θ of the powder sphere");
         ToolTip.SetTip(twoThetaSlider, "Move to sweep the powder sphere through the reciprocal lattice");
@@ -139,7 +173,7 @@ public partial class ReflectionExplorerView : UserControl
 
         var shell = Named(scope, new TextBlock(), "reciprocalShell");
         shell.TextWrapping = TextWrapping.Wrap;
-        shell.Bind(TextBlock.TextProperty, ReciprocalBinding("Shell"));
+        shell.Bind(TextBlock.TextProperty, ReciprocalBinding("ShellText"));
         panel.Children.Add(shell);
 
         return panel;
