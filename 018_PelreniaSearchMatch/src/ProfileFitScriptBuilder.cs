@@ -58,10 +58,11 @@ public static class ProfileFitScriptBuilder
         ArgumentNullException.ThrowIfNull(baselineDataFileName);
         ArgumentException.ThrowIfNullOrWhiteSpace(functionName);
 
-        // The '@' prefix marks the seed coefficient as refined.
-        var line = "Data \"" + baselineDataFileName + "\"\n\t" + functionName + " @" + Num(seed) + "\n";
-        // Polynomial baselines also get centring; Chebyshev and other names get just the held seed
-        // coefficient.
+        // The '@' prefix marks a coefficient as refined: the seed, then one zero per further term up
+        // to the profile fit's background order (ProfileFitRequest.BackgroundOrder).
+        var line = "Data \"" + baselineDataFileName + "\"\n\t" + functionName + " @" + Num(seed)
+            + string.Concat(Enumerable.Repeat(" @0", new ProfileFitRequest().BackgroundOrder)) + "\n";
+        // Polynomial baselines also get centring.
         if (functionName.Equals("Polynomial", StringComparison.OrdinalIgnoreCase))
         {
             line += "\t\tCenteredInMiddle true\n";

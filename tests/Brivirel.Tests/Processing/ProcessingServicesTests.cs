@@ -40,6 +40,18 @@ public class ProcessingServicesTests
         Assert.InRange(result.Corrected[top], 880, 1080);
     }
 
+    // The Background tool's Chebyshev fit (Telchar on the extracted baseline): one seeded constant stayed a constant.
+    [Fact]
+    public async Task A_Chebyshev_fitted_to_a_curved_baseline_follows_it()
+    {
+        var (x, _, background) = Pattern([]);
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        var fit = await new BackgroundService().FitChebyshevAsync(folder, x, background, "b", null, TestContext.Current.CancellationToken);
+        Assert.True(fit.Success, fit.Message);
+        double[] curve = BackgroundFunctionEvaluator.Evaluate(CustomBackgroundFunction.Chebyshev, BackgroundFunctionEvaluator.ParseCoefficients(fit.Function)!, x[0], x[^1], x);
+        Assert.True(curve.Zip(background, (c, b) => Math.Abs(c - b)).Max() < 15, fit.Function);
+    }
+
     [Fact]
     public async Task K_alpha2_is_stripped_by_Rachinger()
     {
