@@ -49,6 +49,13 @@ namespace Brivirel.ViewModels.DiffractogramProcessing
          CancellationTokenSource cts = new CancellationTokenSource();
          searchMatchCts = cts;
 
+         // Entering search-match mode (or a new selection in it) seeds the search's peak list;
+         // outside the mode the search seeds it here from the selected file's detected peaks.
+         if(!SearchMatchMode.IsSearchMatchMode)
+         {
+            await searchMatchCoordinator.CopyPeaksAsync();
+         }
+
          // A null request skips the confirmation; RunSearchMatchAsync builds the request again and
          // reports the missing peak list itself.
          SearchMatchRequest request = searchMatchCoordinator.BuildRequest();
