@@ -1,10 +1,15 @@
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Logging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using BaseLibrary;
+using Brivirel.Business.Files;
+using Brivirel.ViewModels.DiffractogramProcessing;
 using Brivirel.ViewModels.Main;
+using Brivirel.Views.DiffractogramProcessing;
 using Brivirel.Views.Library;
 using Brivirel.Views.Main;
 using Brivirel.Views.Tools;
@@ -53,6 +58,7 @@ public class StartTests
             Show(window, main, MainPage.Library, typeof(LibraryWorksView));
             Show(window, main, MainPage.Settings, typeof(SettingsView));
             Show(window, main, MainPage.Tools, typeof(DiffractometerToolView));
+            ProcessingToolsFollowTheirViewModels();
             Assert.Empty(bindingErrors.Missing);
             window.Close();
         }
@@ -73,6 +79,30 @@ public class StartTests
             Thread.Sleep(25);
         }
         Assert.Contains(window.GetVisualDescendants(), v => v.GetType() == view);
+    }
+
+    // The processing page's tool views (jobs 16-20) show the selected method's settings only, and their sliders set the
+    // view model's values that the runs read: the arPLS λ exponent, the wavelet noise threshold.
+    private static void ProcessingToolsFollowTheirViewModels()
+    {
+        var page = new DiffractogramProcessingViewModel(new FilesBusiness(new FileServices())) { BackgroundExpanded = true };
+        var window = new Window { Content = new DiffractogramProcessingView { DataContext = page } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        Slider[] VisibleSliders<T>() where T : Visual =>
+            [.. window.GetVisualDescendants().OfType<T>().Single().GetVisualDescendants().OfType<Slider>().Where(s => s.IsEffectivelyVisible)];
+
+        Slider lambda = Assert.Single(VisibleSliders<BackgroundToolView>());
+        lambda.Value = 7;
+        Assert.Equal(7, page.Background.ArplsLambdaExponent);
+
+        page.PeakDetectionExpanded = true;
+        Dispatcher.UIThread.RunJobs();
+        Slider[] wavelet = VisibleSliders<PeakDetectionToolView>();
+        Assert.Equal(4, wavelet.Length);
+        wavelet[1].Value = 5;
+        Assert.Equal(5, page.PeakDetection.NoiseThresholdFactor);
+        window.Close();
     }
 
     private sealed class BindingErrors : ILogSink
