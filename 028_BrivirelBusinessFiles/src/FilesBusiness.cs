@@ -10,6 +10,7 @@ using BaseLibrary.Numbers;
 using Brivirel.Models.Basic;
 using Brivirel.Models.Files;
 using Brivirel.Models.Job;
+using Brivirel.ViewModels.Library;
 using Pelrenia.Objects;
 using System;
 using System.Collections.Generic;
@@ -520,11 +521,10 @@ namespace Brivirel.Business.Files
             {
                 try
                 {
-                    string txt = CifMethods.WriteCellSin(crystalList[i].DBCrystallographic, crystalList[i].Database, crystalList[i].DataBaseCode, CifMethods.GetCrystalName(crystalList[i]), true);
-                    // Identifiers are made unique against the text built so far, so several phases
-                    // from one CIF do not clash in the combined text.
-                    txt = pelreniaTextServices.VerifyUniqueIdentifiersAndUpdate(resultTXT, txt, null);
-                    resultTXT += txt + Environment.NewLine;
+                    // Each crystal is written as a phase (Phase, Scale, Cell and atoms), as My Crystals and COD
+                    // write theirs; identifiers are made unique against the text built so far, so several
+                    // phases from one CIF do not clash in the combined text.
+                    resultTXT = CrystalPelreniaTextBuilder.Append(resultTXT, crystalList[i], i == 0, pelreniaTextServices);
                 }
                 catch (Exception ex)
                 {
@@ -544,7 +544,8 @@ namespace Brivirel.Business.Files
         {
             var stamp = TryReadDataStamp(file);
             var (x, y, _, errors) = await DataTXTProcess.ReadXYEAsync(await fileServices.Text.ReadTXTAsync(file));
-            if (errors?.Count == 0)
+            // A text with no point read (prose, notes) is not a data file.
+            if (errors?.Count == 0 && x.Length > 0)
             {
 
                 if (!isGetWorkFiles)
@@ -564,9 +565,10 @@ namespace Brivirel.Business.Files
         {
             (List<string> errorList, string resultTxt, List<DBCrystal> crystalList) = await CIFCellProcess(file);
 
-            // A file counts as CIF only if at least one crystal has data. Otherwise false lets
+            // A file counts as CIF only if at least one crystal has data and a cell that could be read
+            // (a cell tag whose values do not read leaves Lattice null). Otherwise false lets
             // ProcessFileToAdd try the next format.
-            if (crystalList != null && crystalList.Any(x => CrystalMethods.HasAnyData(x)))
+            if (crystalList != null && crystalList.Any(x => x.DBCrystallographic?.Lattice != null && CrystalMethods.HasAnyData(x)))
             {
                 if (!isGetWorkFiles)
                 {
@@ -574,14 +576,10 @@ namespace Brivirel.Business.Files
                     {
                         await CopyFileToWorkFolder(folderToCopy, file, FileWorkType.CIF, null);
                     }
-                    var resultIntended = resultTxt;
-                    var minIndex = 0;
-                    // For an empty resultTxt, maxIndex is -1.
-                    var maxIndex = resultIntended.Length - 1;
-                    resultIntended = pelreniaTextServices.ChangeIndentation(ref resultIntended, ref minIndex, ref maxIndex, 2);
-                    // The clipboard text is sent even when isOnlyToClipBoard is false, and also
-                    // when the CIF was not copied because the user cancelled the replace.
-                    await CopyToClipBoard(resultIntended);
+                    // The clipboard text (the phases, already indented under an Experimental) is sent
+                    // even when isOnlyToClipBoard is false, and also when the CIF was not copied
+                    // because the user cancelled the replace.
+                    await CopyToClipBoard(resultTxt);
 
                     RecordDeclaredPhases(folderToCopy, file, crystalList);
                     // persist each phase to the crystal database

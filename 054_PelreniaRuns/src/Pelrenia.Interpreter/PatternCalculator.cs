@@ -66,8 +66,9 @@ internal static class PatternCalculator
     /// <summary>
     /// Each reflection's observed intensity by Rietveld's partition: its calculated profile share of the
     /// observed counts above the background, Σ a·φ(x)·Δx·(y - yb)/(yc - yb); aligned with phase.Reflections.
+    /// The calculated intensity over the same points, Σ a·φ(x)·Δx, goes into <paramref name="calculated"/> when given.
     /// </summary>
-    public static double[] ObservedIntensities(ExperimentalModel e, PhaseModel phase, double[][] yc, double[][] yb)
+    public static double[] ObservedIntensities(ExperimentalModel e, PhaseModel phase, double[][] yc, double[][] yb, double[]? calculated = null)
     {
         var observed = new double[phase.Reflections.Count];
         for (int k = 0; k < observed.Length; k++)
@@ -80,9 +81,10 @@ internal static class PatternCalculator
                 double[] x = e.X[s];
                 for (int i = System.Math.Max(LowerBound(x, position - reach), 1); i < x.Length && x[i] <= position + reach; i++)
                 {
-                    double net = yc[s][i] - yb[s][i];
+                    double net = yc[s][i] - yb[s][i], share = r.Intensity * shape.At(x[i] - position) * (x[i] - x[i - 1]);
+                    if (calculated is not null) calculated[k] += share;
                     if (net > 0)
-                        observed[k] += r.Intensity * shape.At(x[i] - position) * (x[i] - x[i - 1]) * (e.Y[s][i] - yb[s][i]) / net;
+                        observed[k] += share * (e.Y[s][i] - yb[s][i]) / net;
                 }
             }
         }
@@ -157,6 +159,19 @@ internal static class PatternCalculator
         {
             double lambda = lambdaNode.GetValue(), ratio = ratioNode.GetValue();
             if (!(lambda > 0) || ratio == 0) continue;
+            // ReflectionHKL lines: the cell places the reflections written, with the intensities written.
+            if (cell.GivenReflections.Count > 0)
+            {
+                foreach (var (h, kk, l, intensity) in cell.GivenReflections)
+                {
+                    double inv = h * h * g[0, 0] + kk * kk * g[1, 1] + l * l * g[2, 2] + 2 * (h * kk * g[0, 1] + h * l * g[0, 2] + kk * l * g[1, 2]);
+                    double sin = lambda * System.Math.Sqrt(inv) / 2;
+                    if (sin >= 1) continue;
+                    double tt = 2 * System.Math.Asin(sin) / Deg;
+                    if (tt >= min - 2 && tt <= max + 2) found.Add(new ReflectionState(h, kk, l, 1, 1 / System.Math.Sqrt(inv), tt, 0, ratio * intensity.GetValue(), lambda));
+                }
+                continue;
+            }
             double dMin = lambda / (2 * System.Math.Sin(System.Math.Min(max + 2, 179) * Deg / 2));
             EnsureHkl(cell, lattice, dMin);
             var inRange = new List<(int H, int K, int L, int M, double D, double TwoTheta)>();

@@ -52,14 +52,18 @@ public class StartTests
             }
             Assert.Single(window.GetVisualDescendants().OfType<MainView>());
             Assert.Single(window.GetVisualDescendants().OfType<HomeView>());
+            // The grids' right-click menus need a ContextMenu theme, which FluentAvalonia's theme lacks (they opened blank).
+            Assert.True(Avalonia.Application.Current!.TryGetResource(typeof(Avalonia.Controls.ContextMenu), null, out object? menuTheme) && menuTheme is Avalonia.Styling.ControlTheme);
 
             // The pages open without a work: each builds from its view model with every binding path found.
             var main = Assert.IsType<MainViewModel>(((MainWindowViewModel)window.DataContext!).Content);
             Show(window, main, MainPage.Library, typeof(LibraryWorksView));
             Show(window, main, MainPage.Settings, typeof(SettingsView));
+            ShellFollowsSettingsAndAgent(window, main);
             Show(window, main, MainPage.Tools, typeof(DiffractometerToolView));
             ProcessingToolsFollowTheirViewModels();
             Assert.Empty(bindingErrors.Missing);
+            EditorFollowsItsViewModel();
             window.Close();
         }
         finally
@@ -68,6 +72,25 @@ public class StartTests
             Environment.SetEnvironmentVariable("HOME", userHome);
             ReactiveUI.RxSchedulers.MainThreadScheduler = ReactiveUI.Primitives.Concurrency.ImmediateSequencer.Instance;
         }
+    }
+
+    // The Model page's editor answers its view model's requests: Go to line (the last line too) puts the caret and the
+    // selection on that line, as the errors panel asks.
+    private static void EditorFollowsItsViewModel()
+    {
+        var vm = new Brivirel.ViewModels.Pelrenia.PelreniaEditorViewModel(
+            System.Reflection.DispatchProxy.Create<Brivirel.ViewModels.Pelrenia.IPelreniaEditorToPelrenia, ViewModels.ViewModelServices.InertProxy>());
+        var view = new Brivirel.Views.Pelrenia.PelreniaEditorView { DataContext = vm };
+        var host = new Avalonia.Controls.Window { Content = view };
+        host.Show();
+        vm.DocumentEditor!.ReplaceText("Phase \"a\"\n\tScale @1\nBogus 1");
+        Dispatcher.UIThread.RunJobs();
+        vm.GoToLocation(3);
+        Dispatcher.UIThread.RunJobs();
+        var editor = view.GetVisualDescendants().OfType<AvaloniaEdit.TextEditor>().First();
+        Assert.Equal(3, editor.TextArea.Caret.Line);
+        Assert.Equal("Bogus 1", editor.SelectedText);
+        host.Close();
     }
 
     private static void Show(MainWindow window, MainViewModel main, MainPage page, Type view)
@@ -103,6 +126,48 @@ public class StartTests
         wavelet[1].Value = 5;
         Assert.Equal(5, page.PeakDetection.NoiseThresholdFactor);
         window.Close();
+    }
+
+    /// <summary>
+    /// The shell follows Settings as the user changes them (the rail's layout, the page title, the dark translucent and
+    /// solid themes) and shows the AI agent's activity over the page.
+    /// </summary>
+    private static void ShellFollowsSettingsAndAgent(MainWindow window, MainViewModel main)
+    {
+        var settings = main.SettingsVM!;
+        var shell = window.GetVisualDescendants().OfType<MainView>().Single();
+        var rail = shell.FindControl<DockPanel>("rail")!;
+        settings.PaneMenuModel = "Top";
+        settings.IsTitlePage = true;
+        Until(() => Grid.GetRow(rail) == 1);
+        Assert.True(shell.FindControl<TextBlock>("pageTitle") is { IsEffectivelyVisible: true, Text: "Settings" });
+        settings.PaneMenuModel = "Left Compact";
+        Until(() => Grid.GetRow(rail) == 2);
+
+        var styles = Application.Current!.Styles;
+        settings.ThemeIndex = 2;
+        settings.IsAllTransparent = true;
+        settings.IsTransparent = true;
+        Until(() => styles.OfType<Brivirel.Styles.DarkThemeTransparency>().Any());
+        settings.IsTransparent = false;
+        Until(() => styles.OfType<Brivirel.Styles.DarkThemeSolid>().Any());
+        // The solid window draws the theme's own background again.
+        Assert.NotNull(window.Background);
+
+        main.AgentActivity.OnAgentEventsAsync([new global::Pelrenia.Workspace.LibraryEvent(1, DateTime.UtcNow, "project_created", "mcp", "s",
+            null, "Agent project", null, null, null, null, null)]).GetAwaiter().GetResult();
+        Until(() => window.GetVisualDescendants().OfType<AgentActivityView>().Any(v => v.IsEffectivelyVisible
+            && v.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "The AI agent created the project Agent project.")));
+    }
+
+    private static void Until(Func<bool> drawn)
+    {
+        for (int i = 0; i < 200 && !drawn(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(25);
+        }
+        Assert.True(drawn());
     }
 
     private sealed class BindingErrors : ILogSink
