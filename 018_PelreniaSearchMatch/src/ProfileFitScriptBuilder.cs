@@ -53,15 +53,16 @@ public static class ProfileFitScriptBuilder
     public static string BuildChebyshevScript(string baselineDataFileName, double seed) =>
         BuildBackgroundFunctionScript(baselineDataFileName, "Chebyshev", seed);
 
-    public static string BuildBackgroundFunctionScript(string baselineDataFileName, string functionName, double seed)
+    public static string BuildBackgroundFunctionScript(string baselineDataFileName, string functionName, double seed, int points = int.MaxValue)
     {
         ArgumentNullException.ThrowIfNull(baselineDataFileName);
         ArgumentException.ThrowIfNullOrWhiteSpace(functionName);
 
         // The '@' prefix marks a coefficient as refined: the seed, then one zero per further term up
-        // to the profile fit's background order (ProfileFitRequest.BackgroundOrder).
+        // to the profile fit's background order (ProfileFitRequest.BackgroundOrder), and no more terms
+        // than the points to fit can fix.
         var line = "Data \"" + baselineDataFileName + "\"\n\t" + functionName + " @" + Num(seed)
-            + string.Concat(Enumerable.Repeat(" @0", new ProfileFitRequest().BackgroundOrder)) + "\n";
+            + string.Concat(Enumerable.Repeat(" @0", System.Math.Min(new ProfileFitRequest().BackgroundOrder, points - 1))) + "\n";
         // Polynomial baselines also get centring.
         if (functionName.Equals("Polynomial", StringComparison.OrdinalIgnoreCase))
         {

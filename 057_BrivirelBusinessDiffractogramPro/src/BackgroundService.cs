@@ -332,7 +332,7 @@ public sealed class BackgroundService : IBackgroundService
 		try
 		{
 			string script = Pelrenia.SearchMatch.ProfileFitScriptBuilder.BuildBackgroundFunctionScript(
-				fileName, functionName, initialAmplitude);
+				fileName, functionName, initialAmplitude, n);
 			ITelchar runner = telchar ?? (telchar = new Telchar());
 			runner.SetWorkFolder(workFolder, functionName + " background");
 			runner.ResetRefinementMemory();

@@ -50,6 +50,15 @@ public class ProcessingServicesTests
         Assert.True(fit.Success, fit.Message);
         double[] curve = BackgroundFunctionEvaluator.Evaluate(CustomBackgroundFunction.Chebyshev, BackgroundFunctionEvaluator.ParseCoefficients(fit.Function)!, x[0], x[^1], x);
         Assert.True(curve.Zip(background, (c, b) => Math.Abs(c - b)).Max() < 15, fit.Function);
+
+        // Three marked points fix no more than three terms: the curve through them, drawn across the pattern as the
+        // Background tool draws it, stays near the baseline.
+        int[] marked = [x.Length * 3 / 10, x.Length / 2, x.Length * 7 / 10];
+        double[] px = marked.Select(i => x[i]).ToArray(), py = marked.Select(i => background[i]).ToArray();
+        var few = await new BackgroundService().FitCustomFunctionAsync(folder, px, py, CustomBackgroundFunction.Chebyshev, "b", null, TestContext.Current.CancellationToken);
+        Assert.True(few.Success, few.Message);
+        double[] through = BackgroundFunctionEvaluator.Evaluate(CustomBackgroundFunction.Chebyshev, BackgroundFunctionEvaluator.ParseCoefficients(few.Function)!, px[0], px[^1], x);
+        Assert.True(through.Zip(background, (c, b) => Math.Abs(c - b)).Max() < 200, few.Function);
     }
 
     [Fact]
