@@ -594,7 +594,8 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
                 await SendException(new Exception($"Violated internal rule. {SinFileManager.ViolatedRule}"));
             }
 
-            SetPelreniaText(SinFileManager.TextFile);
+            // A new work has no Workfile.sin yet: its editor starts empty, not with the previous work's text.
+            SetPelreniaText(SinFileManager.TextFile ?? string.Empty);
             // The work's model is loaded: the editor and what acts on the whole model (Telchar options, reload) are enabled.
             IsEditorEnable = true;
 

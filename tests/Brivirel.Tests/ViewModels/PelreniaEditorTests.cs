@@ -72,4 +72,24 @@ public class PelreniaEditorTests : IClassFixture<ViewModelServices>, IClassFixtu
         Assert.Equal("a = @5.43\n", document.Text);
         Assert.True(vm.IsEditorEnable);
     }
+
+    // Job 2: a new work has no Workfile.sin yet; switching to it empties the editor instead of keeping the previous work's model.
+    [Fact]
+    public async Task ANewWorkWithoutWorkfileOpensWithAnEmptyEditor()
+    {
+        string work = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(work, "Workfile.sin"), "a = @5.43\n");
+        var pool = new PoolBrivirel();
+        pool.SetControlFolder(Directory.CreateTempSubdirectory().FullName);
+        pool.SetWorkActive(work, null);
+        var document = new TextDocument("");
+        var vm = new PelreniaEditorViewModel(DispatchProxy.Create<IPelreniaEditorToPelrenia, ViewModelServices.InertProxy>(), document, new PelreniaTextServices());
+        await vm.SetPool(pool);
+
+        string newWork = Directory.CreateTempSubdirectory().FullName;
+        pool.SetWorkActive(newWork, null);
+        Assert.True(await vm.EnsureWorkDocumentAsync());
+
+        Assert.Equal("", document.Text);
+    }
 }
