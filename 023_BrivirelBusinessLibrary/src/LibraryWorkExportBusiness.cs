@@ -371,13 +371,13 @@ namespace Brivirel.Business.Library
                     : "";
 
             // With conflicts, a task that spins until ReleaseImportTask clears this flag is
-            // queued. It holds the import queue so no other import can reuse the extracted folder
-            // while the user chooses.
+            // queued, not awaited. It holds the import queue so no other import can reuse the
+            // extracted folder while the user chooses.
             hasWorksInLibrary = sameTemp?.Count > 0;
 
             if (hasWorksInLibrary)
             {
-                await tasksImport.Enqueue(() =>
+                _ = tasksImport.Enqueue(() =>
                 {
                     while (hasWorksInLibrary) Thread.Sleep(20);
                 });

@@ -55,15 +55,15 @@ public sealed class LibraryWorkExportTests : IDisposable
         Assert.Equal("10 100", File.ReadAllText(Path.Combine(copy.GetFolder(), "quartz.xy")));
         Assert.Equal("Minerals", Assert.Single(projects).Title);
 
-        // The same file again finds the work in the library and holds the queue until released.
-        Task<(List<SelectWorkToImportModel>?, List<WorkInfoBase>?, GOSResult)> again = import.ImportWorkEntry(zip);
-        while (!again.IsCompleted)
-        {
-            import.ReleaseImportTask();
-            await Task.Delay(20);
-        }
-        var (sameAgain, _, resultAgain) = await again;
+        // The same file again finds the work in the library and answers without waiting, so the user can choose;
+        // a new copy is then imported under a code of its own.
+        var (sameAgain, _, resultAgain) = await import.ImportWorkEntry(zip).WaitAsync(TimeSpan.FromSeconds(10));
         Assert.False(resultAgain.Success);
-        Assert.Equal(copy.CodeID, Assert.Single(sameAgain!).WorkLibrary.CodeID);
+        SelectWorkToImportModel choice = Assert.Single(sameAgain!);
+        Assert.Equal(copy.CodeID, choice.WorkLibrary.CodeID);
+        choice.Choice = Choice.ImportNew;
+        var (added, confirmed) = await import.ConfirmImportWork(sameAgain!);
+        Assert.True(confirmed.Success);
+        Assert.NotEqual(copy.CodeID, Assert.Single(added!.OfType<WorkInfo>()).CodeID);
     }
 }
