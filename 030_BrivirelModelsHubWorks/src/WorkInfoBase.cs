@@ -546,8 +546,14 @@ namespace Brivirel.Models.HubWorks
             // 2,500,000 bytes give 2500.
             Size = fileServices.Directory.GetDirectorySize(folder, false) / 1000d;
         }
+        /// <summary>
+        /// The last write time of the files in the folder and its subfolders; default (shown empty) when it holds none.
+        /// </summary>
         private void GetLastWorkModificated()
         {
+            if (string.IsNullOrWhiteSpace(Folder) || !Directory.Exists(Folder))
+                return;
+            LastModified = new DirectoryInfo(Folder).EnumerateFiles("*", SearchOption.AllDirectories).Select(x => x.LastWriteTime).DefaultIfEmpty().Max();
         }
         public virtual void UpdateChildrenInfos()
         {

@@ -8,6 +8,7 @@ using Brivirel.Models.Basic;
 using Brivirel.Models.HubWorks;
 using Brivirel.Tests.ViewModels;
 using Brivirel.ViewModels.Library;
+using Brivirel.ViewModels.Works;
 using ElmeVex;
 
 namespace Brivirel.Tests.Library;
@@ -177,5 +178,25 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.True(await next.OpenWorkByCodeAsync(work.CodeID));
         Assert.Equal((work.Title, work.GetFolder()), (next.WorkActive!.Title, pool.FolderWorkActive));
         Assert.Empty(errors);
+    }
+
+    // Job 7: read again from disk (Reload), the project's tile counts its work and the entries carry the last
+    // write time of their files, as the Modified column and the recent works show it.
+    [Fact]
+    public async Task The_library_read_again_counts_and_dates_the_works()
+    {
+        var works = await Library("F");
+        (User.Picked, User.NewExperiment) = ([], null);
+        WorkInfo work = (await works.NewWorkAsync())!;
+        string data = Path.Combine(work.GetFolder(), "quartz.xy");
+        File.WriteAllText(data, "10 100\n");
+        File.SetLastWriteTime(data, new DateTime(2030, 1, 2, 3, 4, 5));
+
+        var again = await Library("F");
+        // The tiles are made on the task pool.
+        for (int i = 0; i < 200 && again.TilesToShow.Count == 0; i++) await Task.Delay(25);
+        TileViewModel project = Assert.Single(again.TilesToShow);
+        Assert.Equal("1 experiment, 1 work", project.CountText);
+        Assert.Equal("2030-01-02", project.ModifiedText);
     }
 }
