@@ -135,12 +135,14 @@ public class GOSDialogServices : IDialogService {
         _ => null
     };
 
-    /// <summary>"*.cif", ".cif" and "cif" all become the pattern "*.cif"; no types means every file.</summary>
+    /// <summary>"*.cif", ".cif" and "cif" all become the patterns "*.cif" and "*.CIF" (the GTK picker matches case-sensitively);
+    /// no types means every file.</summary>
     private static List<FilePickerFileType> FileTypes(Tuple<List<string>, string>[] types)
         => types?.Where(type => type is not null).Select(type => new FilePickerFileType(type.Item2) {
             Patterns = type.Item1?.Select(extension => extension.StartsWith('*') ? extension
                                                      : extension.StartsWith('.') ? "*" + extension
-                                                     : "*." + extension).ToList()
+                                                     : "*." + extension)
+                                  .SelectMany(pattern => new[] { pattern, pattern.ToLowerInvariant(), pattern.ToUpperInvariant() }).Distinct().ToList()
         }).ToList();
 
     // Items that have no local path (a cancelled save gives null) are left out.
