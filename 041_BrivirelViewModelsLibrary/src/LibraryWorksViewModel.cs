@@ -1176,7 +1176,16 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         // Refresh makes the cache re-run the filters for the moved entry, so it leaves the old
         // rows and appears under its new parent.
         if (result.Success)
+        {
             _workBusiness.SourceEnties.Refresh(workInfo);
+            // A pane showing the moved entry, or an entry inside it, is made again, so its
+            // Location names the new place.
+            if (PropertiesToShow?.WorkInfoBase is { } shown && workInfo.IsOrIsDescendent(shown))
+            {
+                PropertiesToShow.IsClosing();
+                ChangePropertiesToShow.OnNext(new TilePropertiesViewModel(shown, ChangeTitleActiveNotifier));
+            }
+        }
 
         // The view is shown again after the move to rebuild its rows, even when the move failed.
         ChangeSelectedEntryByCode(current);
@@ -1535,12 +1544,15 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         parent?.Children.Add(entry);
         // The new entry is marked Ready before it gets its title.
         entry.IsReady = true;
-        _workBusiness.SourceEnties.AddOrUpdate(entry);
-        // The title is set after the entry is in the cache and under its parent. VerifyTitle and
-        // WriteProperty run last, so they see the final title and parent.
+        // The title is set after the entry is under its parent. VerifyTitle and WriteProperty run
+        // next, so they see the final title and parent.
         entry.Title = title;
         entry.VerifyTitle();
         entry.WriteProperty();
+        // The entry joins the cache last: its first title gives it the CodeID the cache is keyed
+        // by, and an entry cached under its former code was missed by later refreshes (a moved
+        // entry stayed at its old place in the tree).
+        _workBusiness.SourceEnties.AddOrUpdate(entry);
         return entry;
     }
 
@@ -1765,12 +1777,12 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
 
         try
         {
-            // The interaction gets the entry to move and the Projects ordered by title to choose a
-            // target from. It returns the chosen target or null.
+            // The interaction gets the entry to move and the places it may go to (Experiments for a
+            // Work, Projects for an Experiment) ordered by title. It returns the chosen target or null.
             result = await InteractionInvoke('1', new object[]
             {
                 workInfo,
-                _workBusiness.SourceEnties.Items.Where(x => x is ProjectInfo).OrderBy(x => x.Title)
+                _workBusiness.SourceEnties.Items.Where(x => CanMoveTo(workInfo, x)).OrderBy(x => x.Title)
             });
         }
         catch (Exception ex)

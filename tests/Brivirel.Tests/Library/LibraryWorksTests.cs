@@ -135,6 +135,32 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Contains("Quartz 300 K", File.ReadAllText(Path.Combine(work.GetFolder(), "Properties.xml")));
     }
 
+    // Job 3: Move offers a work the experiments it may go to (not projects, which refuse a work) and moves it there,
+    // in the tree too.
+    [Fact]
+    public async Task Move_offers_a_work_the_other_experiments_and_moves_it_to_the_one_chosen()
+    {
+        var works = await Library("G");
+        (User.Picked, User.NewExperiment) = ([], null);
+        WorkInfo work = (await works.NewWorkAsync())!;
+        User.NewExperiment = "300 K";
+        WorkInfo other = (await works.NewWorkAsync())!;
+        User.NewExperiment = null;
+        WorkInfoBase[] offered = [];
+        works.SetViewInteractionInvoke((_, args) =>
+        {
+            offered = ((IEnumerable<WorkInfoBase>)((object[])args)[1]).ToArray();
+            return Task.FromResult<object>(offered.FirstOrDefault()!);
+        });
+
+        await ((ITileCommandHost)works).MoveAsync(work);
+
+        Assert.Equal([other.GetParent()!], offered);
+        Assert.Same(other.GetParent(), work.GetParent());
+        // The tree shows it at its new place.
+        Assert.Same(other.GetParent(), works.Tree.NodeOf(work)!.Parent!.Model);
+    }
+
     // Job 5: the library exported to a zip comes back in another library with its data file, under
     // the same project.
     [Fact]

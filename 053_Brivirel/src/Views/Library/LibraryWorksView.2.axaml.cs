@@ -19,8 +19,8 @@ public partial class LibraryWorksView : UserControlViewModelInterface<LibraryWor
     private static readonly DataFormat<string> EntryDragFormat = DataFormat.CreateStringApplicationFormat("brivirel-library-entry");
 
     /// <summary>
-    /// Open a compact chooser that lists the given projects,
-    /// so the user can pick the destination.
+    /// Open a compact chooser that lists the given places (experiments for a work, projects for an
+    /// experiment), so the user can pick the destination.
     /// </summary>
     private async Task<WorkInfoBase?> SelectProjectInfoToMove(WorkInfoBase workInfo, IEnumerable<WorkInfoBase> Projects)
     {
@@ -38,14 +38,15 @@ public partial class LibraryWorksView : UserControlViewModelInterface<LibraryWor
 
         ListBox listBox = new ListBox
         {
-            ItemTemplate = new FuncDataTemplate<WorkInfoBase>((project, _) => new TextBlock { Text = project.Title }),
+            // An experiment is named with its project, as experiments of several projects may share a title.
+            ItemTemplate = new FuncDataTemplate<WorkInfoBase>((project, _) => new TextBlock { Text = project.GetAllTreeParent() }),
             Height = Math.Min(64d * count + 32d, 360d),
             Margin = new Avalonia.Thickness(0, 0, 0, 12),
         };
         listBox.ItemsSource =  Projects;
 
         // The dialog service the view models use shows the list as the dialog's content.
-        bool? result = await Locator.ConstantContainer.Resolve<IDialogService>().FromViewModelDialog(listBox, title + ":", ["Move to project", "Cancel"]);
+        bool? result = await Locator.ConstantContainer.Resolve<IDialogService>().FromViewModelDialog(listBox, title + ":", [workInfo is WorkInfo ? "Move to experiment" : "Move to project", "Cancel"]);
         // The first button, the move action, answers true; any other result, including
         // cancel, gives null. With no row selected, SelectedItem is null, so null comes back too.
         return result == true ? (WorkInfoBase)listBox.SelectedItem! : null;
