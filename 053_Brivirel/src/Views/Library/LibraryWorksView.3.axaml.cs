@@ -267,7 +267,7 @@ namespace Brivirel.Views.Library
             Grid.SetRow(LibraryTree, 1);
             Grid.SetColumn(LibraryTree, 0);
             AutomationProperties.SetName(LibraryTree, "Library tree");
-            LibraryTree.KeyBindings.Add(CreateKeyBinding("OpenCommand", "Enter"));
+            LibraryTree.AddHandler(InputElement.KeyDownEvent, OnOpenKeyDown, Avalonia.Interactivity.RoutingStrategies.Tunnel);
             LibraryTree.KeyBindings.Add(CreateKeyBinding("BeginRenameCommand", "F2", "tree"));
 
             var treeMenu = new MenuFlyout();
@@ -317,7 +317,7 @@ namespace Brivirel.Views.Library
             lboxWorks.Bind(ItemsControl.ItemsSourceProperty, new Binding("TilesToShow") { Mode = BindingMode.OneWay });
             ScrollViewer.SetHorizontalScrollBarVisibility(lboxWorks, ScrollBarVisibility.Disabled);
             lboxWorks.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("TileSelected") { Mode = BindingMode.TwoWay });
-            lboxWorks.KeyBindings.Add(CreateKeyBinding("OpenCommand", "Enter"));
+            lboxWorks.AddHandler(InputElement.KeyDownEvent, OnOpenKeyDown, Avalonia.Interactivity.RoutingStrategies.Tunnel);
             lboxWorks.KeyBindings.Add(CreateKeyBinding("BeginRenameCommand", "F2", "card"));
             lboxWorks.Styles.Add(new Style(x => x.OfType<ListBoxItem>())
             {

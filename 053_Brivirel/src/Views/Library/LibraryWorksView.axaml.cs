@@ -75,6 +75,17 @@ namespace Brivirel.Views.Library
         }
 
         /// <summary>
+        /// Enter in the tree or the tiles opens the selected work, except in a rename box, where Enter keeps the name
+        /// (InlineEditBox). A key binding could not tell: it is matched apart from the key's routed handling.
+        /// </summary>
+        private void OnOpenKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key != Key.Enter || e.KeyModifiers != KeyModifiers.None || e.Source is TextBox || DataContext is not LibraryWorksViewModel vm) return;
+            e.Handled = true;
+            if (((System.Windows.Input.ICommand)vm.OpenCommand).CanExecute(null)) vm.OpenCommand.Execute().Subscribe(_ => { }, _ => { });
+        }
+
+        /// <summary>
         /// Backspace without modifiers - step one level toward the Library roots - while the focus is in the
         /// entries and no TextBox is in the source's path, where Backspace keeps its text editing meaning.
         /// </summary>
