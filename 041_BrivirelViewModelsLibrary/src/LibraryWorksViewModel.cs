@@ -620,6 +620,9 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
                 if (x is { Item2: true, Item1: not null } ||
                     x is { Item1: not null } && string.IsNullOrWhiteSpace((x.Item1 as WorkInfoBase)!.Title))
                 {
+                    // The entry's counts, size and date are read again from its folder, which may
+                    // have changed since they were (a new work's data files arrive after it is made).
+                    (x.Item1 as WorkInfoBase)!.UpdateChildrenInfos();
                     return new TilePropertiesViewModel(x.Item1 as WorkInfoBase, ChangeTitleActiveNotifier);
                 }
 

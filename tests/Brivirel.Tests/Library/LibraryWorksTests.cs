@@ -99,6 +99,15 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.IsType<ExperimentInfo>(work.GetParent());
         Assert.Equal([data], created!.Files);
         Assert.Same(work, created.Work);
+
+        // Job 7: the data file imported into the work after it was made counts in the size its pane shows.
+        File.WriteAllText(Path.Combine(work.GetFolder(), "quartz.xy"), new string('1', 57000));
+        var shown = works.PropertiesToShow;
+        works.IsPropertiesShow = true;
+        works.SelectEntry(work.GetParent());
+        works.SelectEntry(work);
+        for (int i = 0; i < 200 && (works.PropertiesToShow == shown || works.PropertiesToShow?.WorkInfoBase != work); i++) await Task.Delay(25);
+        Assert.Equal("57 KB", works.PropertiesToShow!.SizeText);
     }
 
     // Job 1: the works read from the library at start are ready to open (a work not ready shows only a loading ring).
