@@ -773,6 +773,24 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
 
     #region Methods
 
+    /// <summary>
+    /// The pane shown is made again when the page comes back: its entry's files may have changed
+    /// meanwhile (a new work's data files arrive after its pane was made).
+    /// </summary>
+    public override void ViewAppeared()
+    {
+        base.ViewAppeared();
+        if (PropertiesToShow?.WorkInfoBase is { } shown)
+            RemakePropertiesToShow(shown);
+    }
+
+    private void RemakePropertiesToShow(WorkInfoBase shown)
+    {
+        PropertiesToShow!.IsClosing();
+        shown.UpdateChildrenInfos();
+        ChangePropertiesToShow.OnNext(new TilePropertiesViewModel(shown, ChangeTitleActiveNotifier));
+    }
+
     public override void IsClosing()
     {
         base.IsClosing();
@@ -1184,10 +1202,7 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
             // A pane showing the moved entry, or an entry inside it, is made again, so its
             // Location names the new place.
             if (PropertiesToShow?.WorkInfoBase is { } shown && workInfo.IsOrIsDescendent(shown))
-            {
-                PropertiesToShow.IsClosing();
-                ChangePropertiesToShow.OnNext(new TilePropertiesViewModel(shown, ChangeTitleActiveNotifier));
-            }
+                RemakePropertiesToShow(shown);
         }
 
         // The view is shown again after the move to rebuild its rows, even when the move failed.

@@ -100,13 +100,14 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Equal([data], created!.Files);
         Assert.Same(work, created.Work);
 
-        // Job 7: the data file imported into the work after it was made counts in the size its pane shows.
-        File.WriteAllText(Path.Combine(work.GetFolder(), "quartz.xy"), new string('1', 57000));
-        var shown = works.PropertiesToShow;
+        // Job 7: the data file imported into the work after its pane was made counts in the size the pane shows
+        // when the page comes back.
         works.IsPropertiesShow = true;
-        works.SelectEntry(work.GetParent());
-        works.SelectEntry(work);
-        for (int i = 0; i < 200 && (works.PropertiesToShow == shown || works.PropertiesToShow?.WorkInfoBase != work); i++) await Task.Delay(25);
+        for (int i = 0; i < 200 && works.PropertiesToShow?.WorkInfoBase != work; i++) await Task.Delay(25);
+        var shown = works.PropertiesToShow;
+        File.WriteAllText(Path.Combine(work.GetFolder(), "quartz.xy"), new string('1', 57000));
+        works.ViewAppeared();
+        for (int i = 0; i < 200 && works.PropertiesToShow == shown; i++) await Task.Delay(25);
         Assert.Equal("57 KB", works.PropertiesToShow!.SizeText);
     }
 
