@@ -620,6 +620,9 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
                 if (x is { Item2: true, Item1: not null } ||
                     x is { Item1: not null } && string.IsNullOrWhiteSpace((x.Item1 as WorkInfoBase)!.Title))
                 {
+                    // The entry's counts, size and date are read again from its folder, which may
+                    // have changed since they were (a new work's data files arrive after it is made).
+                    (x.Item1 as WorkInfoBase)!.UpdateChildrenInfos();
                     return new TilePropertiesViewModel(x.Item1 as WorkInfoBase, ChangeTitleActiveNotifier);
                 }
 
@@ -769,6 +772,24 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
     #endregion Constructor
 
     #region Methods
+
+    /// <summary>
+    /// The pane shown is made again when the page comes back: its entry's files may have changed
+    /// meanwhile (a new work's data files arrive after its pane was made).
+    /// </summary>
+    public override void ViewAppeared()
+    {
+        base.ViewAppeared();
+        if (PropertiesToShow?.WorkInfoBase is { } shown)
+            RemakePropertiesToShow(shown);
+    }
+
+    private void RemakePropertiesToShow(WorkInfoBase shown)
+    {
+        PropertiesToShow!.IsClosing();
+        shown.UpdateChildrenInfos();
+        ChangePropertiesToShow.OnNext(new TilePropertiesViewModel(shown, ChangeTitleActiveNotifier));
+    }
 
     public override void IsClosing()
     {
@@ -1176,7 +1197,13 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         // Refresh makes the cache re-run the filters for the moved entry, so it leaves the old
         // rows and appears under its new parent.
         if (result.Success)
+        {
             _workBusiness.SourceEnties.Refresh(workInfo);
+            // A pane showing the moved entry, or an entry inside it, is made again, so its
+            // Location names the new place.
+            if (PropertiesToShow?.WorkInfoBase is { } shown && workInfo.IsOrIsDescendent(shown))
+                RemakePropertiesToShow(shown);
+        }
 
         // The view is shown again after the move to rebuild its rows, even when the move failed.
         ChangeSelectedEntryByCode(current);
@@ -1535,12 +1562,15 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
         parent?.Children.Add(entry);
         // The new entry is marked Ready before it gets its title.
         entry.IsReady = true;
-        _workBusiness.SourceEnties.AddOrUpdate(entry);
-        // The title is set after the entry is in the cache and under its parent. VerifyTitle and
-        // WriteProperty run last, so they see the final title and parent.
+        // The title is set after the entry is under its parent. VerifyTitle and WriteProperty run
+        // next, so they see the final title and parent.
         entry.Title = title;
         entry.VerifyTitle();
         entry.WriteProperty();
+        // The entry joins the cache last: its first title gives it the CodeID the cache is keyed
+        // by, and an entry cached under its former code was missed by later refreshes (a moved
+        // entry stayed at its old place in the tree).
+        _workBusiness.SourceEnties.AddOrUpdate(entry);
         return entry;
     }
 
@@ -1765,12 +1795,12 @@ public partial class LibraryWorksViewModel : LibraryViewModelBase, IWorkTreeSync
 
         try
         {
-            // The interaction gets the entry to move and the Projects ordered by title to choose a
-            // target from. It returns the chosen target or null.
+            // The interaction gets the entry to move and the places it may go to (Experiments for a
+            // Work, Projects for an Experiment) ordered by title. It returns the chosen target or null.
             result = await InteractionInvoke('1', new object[]
             {
                 workInfo,
-                _workBusiness.SourceEnties.Items.Where(x => x is ProjectInfo).OrderBy(x => x.Title)
+                _workBusiness.SourceEnties.Items.Where(x => CanMoveTo(workInfo, x)).OrderBy(x => x.Title)
             });
         }
         catch (Exception ex)

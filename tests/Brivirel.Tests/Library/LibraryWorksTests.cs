@@ -8,6 +8,7 @@ using Brivirel.Models.Basic;
 using Brivirel.Models.HubWorks;
 using Brivirel.Tests.ViewModels;
 using Brivirel.ViewModels.Library;
+using Brivirel.ViewModels.Works;
 using ElmeVex;
 
 namespace Brivirel.Tests.Library;
@@ -98,6 +99,16 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.IsType<ExperimentInfo>(work.GetParent());
         Assert.Equal([data], created!.Files);
         Assert.Same(work, created.Work);
+
+        // Job 7: the data file imported into the work after its pane was made counts in the size the pane shows
+        // when the page comes back.
+        works.IsPropertiesShow = true;
+        for (int i = 0; i < 200 && works.PropertiesToShow?.WorkInfoBase != work; i++) await Task.Delay(25);
+        var shown = works.PropertiesToShow;
+        File.WriteAllText(Path.Combine(work.GetFolder(), "quartz.xy"), new string('1', 57000));
+        works.ViewAppeared();
+        for (int i = 0; i < 200 && works.PropertiesToShow == shown; i++) await Task.Delay(25);
+        Assert.Equal("57 KB", works.PropertiesToShow!.SizeText);
     }
 
     // Job 1: the works read from the library at start are ready to open (a work not ready shows only a loading ring).
@@ -132,6 +143,32 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Same(target, work.GetParent());
         Assert.StartsWith(target.GetFolder(), work.GetFolder());
         Assert.Contains("Quartz 300 K", File.ReadAllText(Path.Combine(work.GetFolder(), "Properties.xml")));
+    }
+
+    // Job 3: Move offers a work the experiments it may go to (not projects, which refuse a work) and moves it there,
+    // in the tree too.
+    [Fact]
+    public async Task Move_offers_a_work_the_other_experiments_and_moves_it_to_the_one_chosen()
+    {
+        var works = await Library("G");
+        (User.Picked, User.NewExperiment) = ([], null);
+        WorkInfo work = (await works.NewWorkAsync())!;
+        User.NewExperiment = "300 K";
+        WorkInfo other = (await works.NewWorkAsync())!;
+        User.NewExperiment = null;
+        WorkInfoBase[] offered = [];
+        works.SetViewInteractionInvoke((_, args) =>
+        {
+            offered = ((IEnumerable<WorkInfoBase>)((object[])args)[1]).ToArray();
+            return Task.FromResult<object>(offered.FirstOrDefault()!);
+        });
+
+        await ((ITileCommandHost)works).MoveAsync(work);
+
+        Assert.Equal([other.GetParent()!], offered);
+        Assert.Same(other.GetParent(), work.GetParent());
+        // The tree shows it at its new place.
+        Assert.Same(other.GetParent(), works.Tree.NodeOf(work)!.Parent!.Model);
     }
 
     // Job 5: the library exported to a zip comes back in another library with its data file, under
@@ -177,5 +214,25 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.True(await next.OpenWorkByCodeAsync(work.CodeID));
         Assert.Equal((work.Title, work.GetFolder()), (next.WorkActive!.Title, pool.FolderWorkActive));
         Assert.Empty(errors);
+    }
+
+    // Job 7: read again from disk (Reload), the project's tile counts its work and the entries carry the last
+    // write time of their files, as the Modified column and the recent works show it.
+    [Fact]
+    public async Task The_library_read_again_counts_and_dates_the_works()
+    {
+        var works = await Library("F");
+        (User.Picked, User.NewExperiment) = ([], null);
+        WorkInfo work = (await works.NewWorkAsync())!;
+        string data = Path.Combine(work.GetFolder(), "quartz.xy");
+        File.WriteAllText(data, "10 100\n");
+        File.SetLastWriteTime(data, new DateTime(2030, 1, 2, 3, 4, 5));
+
+        var again = await Library("F");
+        // The tiles are made on the task pool.
+        for (int i = 0; i < 200 && again.TilesToShow.Count == 0; i++) await Task.Delay(25);
+        TileViewModel project = Assert.Single(again.TilesToShow);
+        Assert.Equal("1 experiment, 1 work", project.CountText);
+        Assert.Equal("2030-01-02", project.ModifiedText);
     }
 }
