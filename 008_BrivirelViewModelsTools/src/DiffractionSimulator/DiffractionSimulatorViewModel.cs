@@ -35,17 +35,17 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     public DetachToWindowViewModel AcquisitionWindow { get; }
 
     [Reactive]
-    public bool IsAcquisitionMode { get; private set; }
+    public partial bool IsAcquisitionMode { get; private set; }
 
     /// <summary>True while the acquisition page holds the focus.</summary>
     [Reactive]
-    public bool IsAcquisitionFocused { get; private set; }
+    public partial bool IsAcquisitionFocused { get; private set; }
 
     /// <summary>True while the Simulator tab is the shown work.</summary>
     [Reactive]
-    public bool IsTabShown { get; private set; }
+    public partial bool IsTabShown { get; private set; }
 
-    [Reactive] public bool IsViewAttached { get; set; }
+    [Reactive] public partial bool IsViewAttached { get; set; }
 
     internal const string AcquisitionTitle = "Data acquisition";
 
@@ -181,16 +181,16 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     /// The prose that says what the highlighted reflection's intensity rests on.
     /// </summary>
     [Reactive]
-    public string CauseTitle { get; private set; }
+    public partial string CauseTitle { get; private set; }
 
     [Reactive]
-    public ArgandDiagram Argand { get; private set; }
+    public partial ArgandDiagram Argand { get; private set; }
 
     /// <summary>A notice on the explanation; empty when nothing needs saying.</summary>
     [Reactive]
-    public string CauseNotice { get; private set; }
+    public partial string CauseNotice { get; private set; }
 
-    [Reactive] public bool ShowSensitivityArrows { get; set; }
+    [Reactive] public partial bool ShowSensitivityArrows { get; set; }
 
     /// <summary>
     /// Starts as a completed task, so anything that awaits the current explanation run never waits
@@ -237,7 +237,7 @@ public sealed partial class DiffractionSimulatorViewModel : ToolViewModelBase, I
     /// cannot.
     /// </summary>
     [Reactive]
-    public string ShowPlanesTip { get; private set; } = ShowPlanesNoReflectionTip;
+    public partial string ShowPlanesTip { get; private set; } = ShowPlanesNoReflectionTip;
 
     /// <summary>The control shows the planes.</summary>
     internal const string ShowPlanesEnabledTip =

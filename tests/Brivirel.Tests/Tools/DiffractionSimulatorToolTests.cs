@@ -28,4 +28,20 @@ public class DiffractionSimulatorToolTests
         Assert.Equal(tool.Pattern.TwoTheta.Length, points.Count());
         tool.Closing();
     }
+
+    // Data acquisition switches the page on and enables Back to the structure (the mode's change was never announced).
+    [Fact]
+    public void DataAcquisitionOpensThePageAndEnablesBack()
+    {
+        _ = new ViewModelServices();
+        var tool = new DiffractionSimulatorViewModel(engineGate: new CrystallographyEngineGate(), dialog: null, activeWork: null);
+        bool canExit = false;
+        using var watch = tool.ExitAcquisitionCommand.CanExecute.Subscribe(v => canExit = v);
+
+        tool.EnterAcquisitionCommand.Execute().Subscribe();
+
+        Assert.True(canExit);
+        Assert.True(tool.Acquisition.IsActive);
+        tool.Closing();
+    }
 }
