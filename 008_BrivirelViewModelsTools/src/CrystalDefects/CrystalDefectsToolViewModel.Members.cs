@@ -182,7 +182,9 @@ public sealed partial class CrystalDefectsToolViewModel
     private void ApplyBlockShape(ReactiveUI.Binding.PropertyValues<int, int, int> cells) => cellsExplicit = true;
 
     /// <summary>The throttled rebuild after an edit, on the UI thread.</summary>
-    private void RebuildForCurrentDefect() => ui.RunOnUIThread(() => StartGenerate(fromTyping: true));
+    // Posted, not waited for: the throttle calls this under its own lock, which the UI thread takes
+    // when it changes a setting, so waiting here for the UI thread would hang both.
+    private void RebuildForCurrentDefect() => _ = ui.RunOnUIThreadAsync(() => StartGenerate(fromTyping: true));
 
     private void RebuildStyleOnly() => Recompose(false);
 

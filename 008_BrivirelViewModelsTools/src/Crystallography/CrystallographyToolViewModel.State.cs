@@ -115,7 +115,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          // radiation and angle read it again at once. Reads that repeat the last request start nothing.
          disposables.Add(this.WhenAnyValue(x => x.CellText).Skip(1).Subscribe(_ => UpdateEdited()));
          disposables.Add(this.WhenAnyValue(x => x.CellText).Skip(1).Throttle(ReadDelay, scheduler)
-            .Subscribe(text => this.ui.RunOnUIThread(() => StartRead(text, PowderPackingFraction, SelectedRadiation, TwoTheta, fromTyping: true))));
+            .Subscribe(text => _ = this.ui.RunOnUIThreadAsync(() => StartRead(text, PowderPackingFraction, SelectedRadiation, TwoTheta, fromTyping: true))));
          disposables.Add(this.WhenAnyValue(x => x.PowderPackingFraction, x => x.SelectedRadiation, x => x.TwoTheta, (fraction, radiation, angle) => (fraction, radiation, angle)).Skip(1)
             .Subscribe(v => StartRead(CellText, v.fraction, v.radiation, v.angle, fromTyping: true)));
       }
