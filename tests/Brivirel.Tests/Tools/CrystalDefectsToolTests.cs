@@ -1,3 +1,5 @@
+using System.Collections.Concurrent;
+using BaseLibrary;
 using Brivirel.Tests.ViewModels;
 using Brivirel.ViewModels.Tools.CrystalDefects;
 using Pelrenia.CIF;
@@ -46,5 +48,46 @@ public class CrystalDefectsToolTests
 
         Assert.Equal(DefectKind.EdgeDislocation, reopened.SelectedDefect!.Kind);
         Assert.Equal(PoloniumCell, reopened.CellText);
+    }
+
+    // A setting changed on the UI thread while a throttled rebuild is due (and waits for the UI thread) must not hang both:
+    // restoring a saved edge dislocation on opening Tools did.
+    [Fact]
+    public async Task ChangingASettingWhileARebuildIsDueDoesNotHang()
+    {
+        _ = new ViewModelServices();
+        var ui = new OwnUIThread();
+        var tool = await ui.RunOnUIThreadAsync(() => new CrystalDefectsToolViewModel(reader: new CellInscriptionReader(), ui: ui));
+
+        Task edit = ui.RunOnUIThreadAsync(() =>
+        {
+            tool.RelaxVacancy = !tool.RelaxVacancy;
+            Thread.Sleep(CrystalDefectsToolViewModel.GenerateDelay * 3);
+            tool.AnimationFrames += 1;
+        });
+
+        Assert.Same(edit, await Task.WhenAny(edit, Task.Delay(5000)));
+    }
+
+    /// <summary>A UI thread of its own: work from other threads is queued to it, RunOnUIThread waits for it.</summary>
+    sealed class OwnUIThread : IUIThreadServices
+    {
+        readonly BlockingCollection<Action> queue = new();
+        readonly Thread thread;
+        public OwnUIThread()
+        {
+            thread = new Thread(() => { foreach (var action in queue.GetConsumingEnumerable()) action(); }) { IsBackground = true };
+            thread.Start();
+        }
+        public bool IsOnUIThread => Thread.CurrentThread == thread;
+        public void RunOnUIThread(Action action) { if (IsOnUIThread) action(); else RunOnUIThreadAsync(action).Wait(); }
+        public T RunOnUIThread<T>(Func<T> function) => IsOnUIThread ? function() : RunOnUIThreadAsync(function).Result;
+        public Task RunOnUIThreadAsync(Action action) => RunOnUIThreadAsync<object?>(() => { action(); return null; });
+        public Task<T> RunOnUIThreadAsync<T>(Func<T> function)
+        {
+            var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            queue.Add(() => { try { done.SetResult(function()); } catch (Exception e) { done.SetException(e); } });
+            return done.Task;
+        }
     }
 }
