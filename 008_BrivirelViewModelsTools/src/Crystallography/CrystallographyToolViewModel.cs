@@ -1031,8 +1031,9 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          disposables.Add(editor.Merge(camera).Merge(window).Throttle(ReadDelay, scheduler).Subscribe(_ =>
          {
             // Not while the switch is off, and not while a state is being applied.
+            // Posted, not waited for: the throttle calls this under its lock, which the UI thread takes when it moves the camera.
             if (RememberCustomizationsBetweenSessions && !applyingCustomizations && !isClosed)
-               ui.RunOnUIThread(SaveNow);
+               ui.RunOnUIThreadAsync(SaveNow);
          }));
       }
 

@@ -120,8 +120,9 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.ActiveWork
             RefreshReporting();
             reading = host.InscriptionChanges.Throttle(ReadDelay, readScheduler).Subscribe(_ =>
             {
+                // Posted, not waited for: the throttle calls this under its lock, which the UI thread takes when the text changes.
                 if (ui is null) RefreshReporting();
-                else ui.RunOnUIThread(RefreshReporting);
+                else ui.RunOnUIThreadAsync(RefreshReporting);
             });
         }
 
