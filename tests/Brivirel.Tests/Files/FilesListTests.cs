@@ -76,29 +76,6 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
         Assert.Equal(string.Empty, files.MTChangeDataResult);
     }
 
-    const string Halite = """
-        data_halite
-        _chemical_name_mineral Halite
-        _chemical_formula_sum 'Na Cl'
-        _cell_length_a 5.64
-        _cell_length_b 5.64
-        _cell_length_c 5.64
-        _cell_angle_alpha 90
-        _cell_angle_beta 90
-        _cell_angle_gamma 90
-        _symmetry_space_group_name_H-M 'F m -3 m'
-        loop_
-        _atom_site_label
-        _atom_site_type_symbol
-        _atom_site_fract_x
-        _atom_site_fract_y
-        _atom_site_fract_z
-        _atom_site_occupancy
-        _atom_site_U_iso_or_equiv
-        Na1 Na 0 0 0 1 0.01
-        Cl1 Cl 0.5 0.5 0.5 1 0.01
-        """;
-
     // Job 15: a CIF of the work goes into the model as a phase, and "Use in model" with another data file swaps the
     // Experimental's file (its phase kept); the model then interprets.
     [Fact]
@@ -106,7 +83,7 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
     {
         var model = new Model { Text = "Experimental \"quartz.xy\"\n\tRadiation 1.5406 1\n\tChebyshev 100\n" };
         var (files, data) = await WorkWithDataAsync(() => new ModelInsertionCoordinator(model));
-        File.WriteAllText(Path.Combine(data.GetFolder(), "halite.cif"), Halite);
+        File.WriteAllText(Path.Combine(data.GetFolder(), "halite.cif"), Pelrenia.CellTextTests.Halite);
         File.WriteAllText(Path.Combine(data.GetFolder(), "halite.xy"), "30 100\n31.7 900\n33 100\n");
         await files.UpdateFileToShowCommand.Execute();
 

@@ -25,13 +25,7 @@ public sealed partial class JobRunnerTests : IDisposable
     [Fact]
     public async Task A_Workfile_run_through_JobRunner_refines_the_work_and_gives_its_results()
     {
-        var truth = new global::Pelrenia.Interpreter.Interpreter();
-        truth.SetWorkFolder(folder, "truth");
-        await truth.ExecuteTaskAsync('I', Inscription("truth", "5.4309", "1000", "1000"));
-        var chart = truth.GetChartData();
-        File.WriteAllLines(Path.Combine(folder, "data.xy"), chart.X[0][0].Select((x, i) =>
-            FormattableString.Invariant($"{x} {chart.Yc[0][0][i] + System.Math.Sqrt(chart.Yc[0][0][i]) * System.Math.Sin(i * 1.7)}")));
-        File.WriteAllText(Path.Combine(folder, "Workfile.sin"), "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800"));
+        File.WriteAllText(Path.Combine(folder, "Workfile.sin"), await WriteWorkAsync());
 
         var terminal = new List<string>();
         var job = new JobRunnerFactory().Create(p => terminal.Add(p.Terminal));

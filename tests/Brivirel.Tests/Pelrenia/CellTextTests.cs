@@ -11,8 +11,10 @@ namespace Brivirel.Tests.Pelrenia;
 /// <summary>A crystal's cell built through its Pelrenia text, and the text's declared variables.</summary>
 public class CellTextTests
 {
-    private const string Halite = """
+    /// <summary>Halite: the CIF the cell-text and Data page tests read.</summary>
+    internal const string Halite = """
         data_halite
+        _chemical_name_mineral Halite
         _chemical_formula_sum 'Na Cl'
         _cell_length_a 5.64
         _cell_length_b 5.64
