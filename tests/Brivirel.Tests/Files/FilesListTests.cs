@@ -36,37 +36,11 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
         return (files, Assert.Single(files.FilesToShow));
     }
 
-    /// <summary>The model editor of the window, over a string.</summary>
-    sealed class Model : IModelEditTarget, IModelInsertionEditorHost
-    {
-        public string Text = "";
-        public Task<bool> EnsureWorkDocumentAsync() => Task.FromResult(true);
-        public string GetDocumentText() => Text;
-        public bool ApplyModelEdit(string expectedText, int start, int length, string replacement, int line)
-        {
-            if (Text != expectedText) return false;
-            Text = Text.Remove(start, length).Insert(start, replacement);
-            return true;
-        }
-        public bool TryUndoModelEdit() => false;
-        public bool CanWriteNow => true;
-        public IObservable<bool> CanWriteChanges => Observable.Return(true);
-        public IObservable<string?> BlockedReasonChanges => Observable.Return<string?>(null);
-        public string? BlockedReasonNow => null;
-        public IModelEditTarget Editor => this;
-        public void ShowModel() { }
-        public bool GetPreview(ModelInsertionAction action) => false;
-        public void SetPreview(ModelInsertionAction action, bool value) { }
-        public Task<bool?> ShowPreviewAsync(ModelInsertionPreviewViewModel preview, string title) => Task.FromResult<bool?>(true);
-        public void Notify(byte severity, string message) { }
-        public void Notify(byte severity, string message, string? actionText, Action? action) { }
-    }
-
     // Job: "Use in model" on a data file of the work writes its Experimental into the model.
     [Fact]
     public async Task A_data_file_used_in_the_model_gets_its_Experimental()
     {
-        var model = new Model { Text = "// quartz\n" };
+        var model = new Library.MyCrystalsTests.WorkModel { Text = "// quartz\n" };
         var (files, data) = await WorkWithDataAsync(() => new ModelInsertionCoordinator(model));
         files.SetSelectedFiles([data]);
 
@@ -81,7 +55,7 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
     [Fact]
     public async Task A_cif_phase_and_a_swapped_data_file_give_a_model_that_interprets()
     {
-        var model = new Model { Text = "Experimental \"quartz.xy\"\n\tRadiation 1.5406 1\n\tChebyshev 100\n" };
+        var model = new Library.MyCrystalsTests.WorkModel { Text = "Experimental \"quartz.xy\"\n\tRadiation 1.5406 1\n\tChebyshev 100\n" };
         var (files, data) = await WorkWithDataAsync(() => new ModelInsertionCoordinator(model));
         File.WriteAllText(Path.Combine(data.GetFolder(), "halite.cif"), Pelrenia.CellTextTests.Halite);
         File.WriteAllText(Path.Combine(data.GetFolder(), "halite.xy"), "30 100\n31.7 900\n33 100\n");

@@ -162,7 +162,8 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
 
     /// <summary>The model editor of the work over a string, behind the program's ModelInsertionCoordinator; the preview, when
     /// asked, runs <see cref="Previewing"/> on it (the user changing its options) and confirms.</summary>
-    sealed class WorkModel : IModelEditTarget, IModelInsertionEditorHost
+    /// <summary>The Model page's editor as the insertion coordinator sees it (the Data page tests use it too).</summary>
+    internal sealed class WorkModel : IModelEditTarget, IModelInsertionEditorHost
     {
         public string Text = "Experimental \"truth\"\n\tRadiation 1.5406 1\n\tpsVoigt 0 0 0.01 0 0.5 0 0\n\tChebyshev 10\n\tInterval 20 80 0.02\n";
         public Action<ModelInsertionPreviewViewModel>? Previewing;

@@ -59,15 +59,7 @@ public class PelreniaEditorTests : IClassFixture<ViewModelServices>, IClassFixtu
     [Fact]
     public async Task TheEditorMadeWhileAWorkIsOpenShowsItsWorkfile()
     {
-        string work = Directory.CreateTempSubdirectory().FullName;
-        File.WriteAllText(Path.Combine(work, "Workfile.sin"), "a = @5.43\n");
-        var pool = new PoolBrivirel();
-        pool.SetControlFolder(Directory.CreateTempSubdirectory().FullName);
-        pool.SetWorkActive(work, null);
-
-        var document = new TextDocument("");
-        var vm = new PelreniaEditorViewModel(DispatchProxy.Create<IPelreniaEditorToPelrenia, ViewModelServices.InertProxy>(), document, new PelreniaTextServices());
-        await vm.SetPool(pool);
+        var (_, document, vm) = await EditorOfOpenWorkAsync();
 
         Assert.Equal("a = @5.43\n", document.Text);
         Assert.True(vm.IsEditorEnable);
@@ -77,6 +69,18 @@ public class PelreniaEditorTests : IClassFixture<ViewModelServices>, IClassFixtu
     [Fact]
     public async Task ANewWorkWithoutWorkfileOpensWithAnEmptyEditor()
     {
+        var (pool, document, vm) = await EditorOfOpenWorkAsync();
+
+        string newWork = Directory.CreateTempSubdirectory().FullName;
+        pool.SetWorkActive(newWork, null);
+        Assert.True(await vm.EnsureWorkDocumentAsync());
+
+        Assert.Equal("", document.Text);
+    }
+
+    /// <summary>The editor made while a work whose Workfile.sin holds "a = @5.43" is open, as the Model page makes it.</summary>
+    private static async Task<(PoolBrivirel Pool, TextDocument Document, PelreniaEditorViewModel Vm)> EditorOfOpenWorkAsync()
+    {
         string work = Directory.CreateTempSubdirectory().FullName;
         File.WriteAllText(Path.Combine(work, "Workfile.sin"), "a = @5.43\n");
         var pool = new PoolBrivirel();
@@ -85,11 +89,6 @@ public class PelreniaEditorTests : IClassFixture<ViewModelServices>, IClassFixtu
         var document = new TextDocument("");
         var vm = new PelreniaEditorViewModel(DispatchProxy.Create<IPelreniaEditorToPelrenia, ViewModelServices.InertProxy>(), document, new PelreniaTextServices());
         await vm.SetPool(pool);
-
-        string newWork = Directory.CreateTempSubdirectory().FullName;
-        pool.SetWorkActive(newWork, null);
-        Assert.True(await vm.EnsureWorkDocumentAsync());
-
-        Assert.Equal("", document.Text);
+        return (pool, document, vm);
     }
 }
