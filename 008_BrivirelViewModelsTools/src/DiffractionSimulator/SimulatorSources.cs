@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+
 namespace Brivirel.ViewModels.Tools.DiffractionSimulator;
 
 /// <summary>
@@ -28,11 +30,27 @@ internal static class SimulatorSources
         if (string.IsNullOrWhiteSpace(inscription))
             return Array.Empty<CellBlock>();
 
-        var spans = CellSpans(inscription.Replace("\r\n", "\n").Split('\n'));
+        string[] lines = inscription.Replace("\r\n", "\n").Split('\n');
+        var spans = CellSpans(lines);
 
         // Start is zero-based, so one is added to give a one-based line number.
-        return [.. spans.Select(span => new CellBlock(span.Start + 1, span.Text))];
+        return [.. spans.Select(span => new CellBlock(span.Start + 1, WithVariables(lines, span.Text)))];
     }
+
+    /// <summary>
+    /// The block with the root-level <c>name = value</c> lines it uses (itself or through another
+    /// such line) in front, in the script's order: without them its variables are unknown.
+    /// </summary>
+    private static string WithVariables(string[] lines, string block)
+    {
+        string text = block;
+        for (int index = lines.Length - 1; index >= 0; index--)
+            if (Variable.Match(lines[index]) is { Success: true } match && Regex.IsMatch(text, $@"\b{match.Groups[1].Value}\b"))
+                text = lines[index].TrimEnd() + "\n" + text;
+        return text;
+    }
+
+    private static readonly Regex Variable = new(@"^([A-Za-z_]\w*)\s*=");
 
     internal static string? ReplaceCell(string? inscription, string openedCellText, string newCellText)
     {
@@ -43,7 +61,8 @@ internal static class SimulatorSources
         // endings come back uniform.
         string lineBreak = inscription.Contains("\r\n", StringComparison.Ordinal) ? "\r\n" : "\n";
         string[] lines = inscription.Replace("\r\n", "\n").Split('\n');
-        string opened = openedCellText.Replace("\r\n", "\n");
+        // The root lines CellBlocks hands on in front of the Cell line stay; only the block is matched.
+        string opened = string.Join('\n', openedCellText.Replace("\r\n", "\n").Split('\n').SkipWhile(line => !IsCellLine(line)));
 
         foreach (CellSpan span in CellSpans(lines))
         {

@@ -29,6 +29,24 @@ public class DiffractionSimulatorToolTests
         tool.Closing();
     }
 
+    // The Silicon tutorial's Cell uses the root line a = @5.425: the active work's block comes with it and reads (it
+    // failed, "Unknown variable 'a'"), and Use in model writes the Cell block back alone, the line kept.
+    [Fact]
+    public void AWorkCellComesWithTheVariablesItUsesAndGoesBackAlone()
+    {
+        string work = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Tutorials", "Silicon", "sample.sin"));
+        var editor = new StructureEditor();
+
+        string cell = Assert.Single(SimulatorSources.CellBlocks(work)).Text;
+        StructureModel model = Assert.IsType<StructureModel>(editor.FromCellText(cell).Model);
+        Assert.Equal(5.425, model.Lattice[0], 6);
+        string written = SimulatorSources.ReplaceCell(work, cell, editor.ToCellText(model, "Diffraction Simulator"))!;
+
+        int at = work.IndexOf("\t\tCell", StringComparison.Ordinal);
+        Assert.StartsWith(work[..at], written);
+        Assert.StartsWith("\t\tCell \"F d -3 m:2\" 5.425", written[at..]);
+    }
+
     // Data acquisition switches the page on and enables Back to the structure (the mode's change was never announced).
     [Fact]
     public void DataAcquisitionOpensThePageAndEnablesBack()
