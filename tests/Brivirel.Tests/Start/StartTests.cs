@@ -62,6 +62,7 @@ public class StartTests
             ShellFollowsSettingsAndAgent(window, main);
             Show(window, main, MainPage.Tools, typeof(DiffractometerToolView));
             ProcessingToolsFollowTheirViewModels();
+            DefectChooserOffersTheMechanisms();
             Assert.Empty(bindingErrors.Missing);
             EditorFollowsItsViewModel();
             window.Close();
@@ -125,6 +126,25 @@ public class StartTests
         Assert.Equal(4, wavelet.Length);
         wavelet[1].Value = 5;
         Assert.Equal(5, page.PeakDetection.NoiseThresholdFactor);
+        window.Close();
+    }
+
+    // The Crystal defects chooser offers the animated mechanisms too (it listed the static defects alone): one chosen there
+    // is built as a mechanism, its Frames shown.
+    private static void DefectChooserOffersTheMechanisms()
+    {
+        var tool = new Brivirel.ViewModels.Tools.CrystalDefects.CrystalDefectsToolViewModel(reader: new global::Pelrenia.CIF.CellInscriptionReader());
+        var window = new Window { Content = new CrystalDefectsToolView { DataContext = tool } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        var chooser = window.GetVisualDescendants().OfType<ComboBox>().Single(c => c.Items.Contains(tool.SelectedDefect));
+
+        chooser.SelectedItem = chooser.Items.OfType<Brivirel.ViewModels.Tools.CrystalDefects.CrystalDefectItem>().First(d => d.Mechanism is not null);
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(tool.IsMechanism);
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t is { Text: "Frames", IsEffectivelyVisible: true });
+        tool.Closing();
         window.Close();
     }
 
