@@ -36,7 +36,9 @@ namespace Brivirel.Business.Files
         public string FilePropertiersName { get; } = "PROPERTIES.XML";
         public bool isCustomFolder { get; set; } = false;
 
-        private bool isGetWorkFiles;
+        // Held per call flow, so a folder scan never turns an import running beside it into registering in place.
+        private readonly AsyncLocal<bool> getWorkFilesFlow = new AsyncLocal<bool>();
+        private bool isGetWorkFiles { get => getWorkFilesFlow.Value; set => getWorkFilesFlow.Value = value; }
 
         private Action UpdateFileToShow;
         private Func<string, bool, Task<bool?>> YesNoCancelDialog;

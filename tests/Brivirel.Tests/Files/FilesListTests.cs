@@ -9,6 +9,7 @@ using Brivirel.ViewModels.Base;
 using Brivirel.ViewModels.Files;
 using Brivirel.ViewModels.Main;
 using Brivirel.ViewModels.Pelrenia;
+using ReactiveUI;
 
 namespace Brivirel.Tests.Files;
 
@@ -20,15 +21,16 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
 {
     readonly string root = Directory.CreateTempSubdirectory("brivirel-files-").FullName;
     readonly ViewModelServices services = new();
+    PoolBrivirel pool = null!;
 
     public void Dispose() => Directory.Delete(root, true);
 
     async Task<(FilesListViewModel files, FileWorkInfo data)> WorkWithDataAsync(Func<IModelInsertionHost?>? insertion = null, IFileServices? fileServices = null)
     {
-        var pool = new PoolBrivirel(new FileServices());
+        pool = new PoolBrivirel(new FileServices());
         pool.SetFolderUser(root);
         pool.SetWorkActive(Directory.CreateDirectory(Path.Combine(pool.FolderWorks!, "W")).FullName, null);
-        var files = new FilesListViewModel(null!, new FilesBusiness(new FileServices()), fileServices, insertion);
+        var files = new FilesListViewModel(null!, new FilesBusiness(fileServices ?? new FileServices()), fileServices, insertion);
         await files.SetPool(pool);
         string data = Path.Combine(root, "quartz.xy");
         File.WriteAllText(data, "10 100\n10.02 120\n10.04 90\n");
@@ -73,6 +75,35 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
         interpreter.SetWorkFolder(data.GetFolder(), "work");
         await interpreter.ExecuteTaskAsync('I', model.Text);
         Assert.Empty(interpreter.GetErrors());
+    }
+
+    /// <summary>The file services' text reading, held at a Workfile.sin until Go is set.</summary>
+    sealed class HeldRead : FileServicesText, IFileServicesText
+    {
+        public readonly TaskCompletionSource Go = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public new async Task<string?> ReadTXTAsync(string path)
+        {
+            if (Path.GetFileName(path) == "Workfile.sin") await Go.Task;
+            return await base.ReadTXTAsync(path);
+        }
+    }
+
+    // Job 2: a new work made with a data file while another is open - the Data page reads the new work's folder
+    // (not awaited) as MainViewModel imports the chosen file, which is copied into the new work all the same.
+    [Fact]
+    public async Task A_new_work_gets_a_copy_of_its_data_file_while_the_page_reads_its_folder()
+    {
+        var held = new HeldRead();
+        var (files, _) = await WorkWithDataAsync(fileServices: new FileServices(text: held));
+        string work = Directory.CreateDirectory(Path.Combine(root, "N")).FullName;
+        File.WriteAllText(Path.Combine(work, "Workfile.sin"), "// new work\n");
+
+        pool.SetWorkActive(work, null);
+        await files.ImportAsync([Path.Combine(root, "quartz.xy")]);
+        held.Go.SetResult();
+        await files.WhenAnyValue(x => x.IsUpdatingFileToShow).FirstAsync(x => !x);
+
+        Assert.True(File.Exists(Path.Combine(work, "quartz.xy")));
     }
 
     /// <summary>The file services' "open with the default program", noting the path instead.</summary>
