@@ -298,9 +298,12 @@ public partial class HomeViewModel : ViewModelPageBase
                                              or ArgumentException
                                              or InvalidOperationException)
             {
-                // A missing or unreadable Workfile: the work goes without the fit's date — an old file.
+                // A missing or unreadable Workfile: the work goes without the fit's date.
                 modified = DateTime.MinValue;
             }
+            // Without that date (a new work has no Workfile yet) the work's own last change is taken.
+            if (modified == DateTime.MinValue)
+                modified = work.LastModified;
 
             recentWorks.Add(new RecentWork(work, work.Title, modified, work.Chi2));
         }
