@@ -301,9 +301,13 @@ public partial class HomeViewModel : ViewModelPageBase
                 // A missing or unreadable Workfile: the work goes without the fit's date.
                 modified = DateTime.MinValue;
             }
-            // Without that date (a new work has no Workfile yet) the work's own last change is taken.
+            // Without that date (a new work has no Workfile yet) the work's own last change is taken,
+            // read again from its folder, which was empty when the work was put under its parent.
             if (modified == DateTime.MinValue)
+            {
+                work.UpdateChildrenInfos();
                 modified = work.LastModified;
+            }
 
             recentWorks.Add(new RecentWork(work, work.Title, modified, work.Chi2));
         }
