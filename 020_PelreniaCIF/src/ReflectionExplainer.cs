@@ -392,14 +392,21 @@ namespace Pelrenia.CIF
 			// The coordinates of the same terms, in the same order, read off
 			// the atoms the library summed.
 			List<double[]> coordinates = new List<double[]>();
+			// The result line of each term: Cell.GetResults gives a site one line per element, in
+			// the same order.
+			List<int> rows = new List<int>();
+			int row = 0;
 			foreach (AtomBase atom in atoms)
 			{
 				// The library emits one term per element of a site, otherwise one per atom, each
 				// over all positions; this loop repeats that order so coordinates[n] lines up with
 				// library[n]. Changing either order pairs terms with the wrong positions.
-				for (int e = 0; e < (atom.IsSite ? atom.Elements.Count : 1); e++)
+				for (int e = 0; e < (atom.IsSite ? atom.Elements.Count : 1); e++, row++)
 					foreach (double[] position in atom.Positions)
+					{
 						coordinates.Add(new[] { position[0], position[1], position[2] });
+						rows.Add(row);
+					}
 			}
 
 			List<Term> terms = new List<Term>(library.Length);
@@ -410,7 +417,7 @@ namespace Pelrenia.CIF
 
 				// A term whose line has no result line keeps an empty label and element instead of
 				// failing.
-				ResultsAtom line = pt.Line < results.Count ? results[pt.Line] : null;
+				ResultsAtom line = rows[n] < results.Count ? results[rows[n]] : null;
 				terms.Add(new Term(pt.Line, line?.DisplayLabel ?? string.Empty, ElementSymbol(line?.Type),
 					coordinates[n][0], coordinates[n][1], coordinates[n][2], pt.Re, pt.Im));
 			}

@@ -123,12 +123,15 @@ public class CellAndWyckoffTests
         Assert.Equal(8, voids[0].Polyhedron.Faces.Count);
     }
 
+    /// <summary>Spinel, MgAl2O4 with mixed T and M sites: the cell the site-row and reflection explorer tests read.</summary>
+    internal const string Spinel = "Cell \"F d -3 m:2\" 8.08\n\tSite \"T\" 1/8 1/8 1/8 1 0.005\n\t\tMg 0.8\n\t\tAl 0.2\n"
+        + "\tSite \"M\" 1/2 1/2 1/2 1 0.005\n\t\tAl 0.9\n\t\tMg 0.1\n\tO \"O1\" 0.26 0.26 0.26 1 0.008\n";
+
     /// <summary>Spinel's mixed T and M sites, as the crystal pages read a cell: each site gives a row per element, not one row typed "Site".</summary>
     [Fact]
     public void A_mixed_site_gives_a_row_per_element_with_its_share_of_the_occupancy()
     {
-        ResultsCell cell = new global::Pelrenia.CIF.CellInscriptionReader().Read("Cell \"F d -3 m:2\" 8.08\n\tSite \"T\" 1/8 1/8 1/8 1 0.005\n\t\tMg 0.8\n\t\tAl 0.2\n"
-            + "\tSite \"M\" 1/2 1/2 1/2 1 0.005\n\t\tAl 0.9\n\t\tMg 0.1\n\tO \"O1\" 0.26 0.26 0.26 1 0.008\n").Cell;
+        ResultsCell cell = new global::Pelrenia.CIF.CellInscriptionReader().Read(Spinel).Cell;
 
         Assert.Equal(["Mg", "Al", "Al", "Mg", "O"], cell.Atoms.Select(a => a.Type));
         Assert.Equal([0.8, 0.2, 0.9, 0.1, 1], cell.Atoms.Select(a => System.Math.Round(a.Occupation.Value, 9)));

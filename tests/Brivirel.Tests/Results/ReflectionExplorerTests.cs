@@ -40,4 +40,15 @@ public class ReflectionExplorerTests
         Assert.Equal(ReflectionStatus.AbsentGeneral, forbidden.Status);
         Assert.True(forbidden.FAbs < 1e-9);
     }
+
+    /// <summary>Spinel's (311): each term of the mixed T and M sites carries its own site and element, not the line at the site's index.</summary>
+    [Fact]
+    public void A_mixed_sites_terms_carry_their_own_site_and_element()
+    {
+        ResultsCell cell = new CellInscriptionReader().Read(Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel).Cell;
+
+        ReflectionExplanation e = new ReflectionExplainer().ExplainResults(cell, 3, 1, 1, 1.5406);
+
+        Assert.Equal([("T", "Mg"), ("T", "Al"), ("M", "Al"), ("M", "Mg"), ("O1", "O")], e.Contributions.Select(t => (t.Label, t.Element)).Distinct());
+    }
 }
