@@ -368,6 +368,10 @@ public sealed partial class Interpreter
                         ProfileTotal = new ResultsReflectionProfile { Fwhm = Number(() => PatternCalculator.PeakFwhm(e, phase, peak)) },
                     });
                 }
+                // Irel, in percent of the phase's strongest reflection.
+                double strongest = result.Reflections.Select(r => r.I.Value).DefaultIfEmpty().Max();
+                foreach (ResultsReflection r in result.Reflections)
+                    r.IRelative = new NumberESD(100 * r.I.Value / strongest, 100 * r.I.ESD / strongest);
                 masses.Add(phase.Cell is null ? double.NaN : mass);
                 experimental.Phases.Add(result);
             }

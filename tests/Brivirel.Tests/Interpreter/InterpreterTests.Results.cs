@@ -100,4 +100,14 @@ public sealed partial class InterpreterTests
         Assert.All(phase.Reflections.Where(r => r.TwoTheta.Value is > 22 and < 78), r => Assert.InRange(r.ICalcInRange / r.I.Value, 0.97, 1.01));
         Assert.NotEmpty(global::Pelrenia.Runs.ModelPatternFactory.Phases(new() { Experimentals = [new() { Phases = [phase] }] })[0].Reflections);
     }
+
+    /// <summary>Irel, as the Reflections table and the report show it: in percent of the phase's strongest reflection.</summary>
+    [Fact]
+    public async Task A_walk_gives_each_reflection_its_intensity_relative_to_the_strongest()
+    {
+        var reflections = (await WalkAsync()).Experimentals[0].Phases[0].Reflections;
+
+        double strongest = reflections.Max(r => r.I.Value);
+        Assert.All(reflections, r => Assert.Equal(100 * r.I.Value / strongest, r.IRelative.Value, 9));
+    }
 }
