@@ -490,6 +490,50 @@ public sealed partial class Interpreter
         BondGeometryMethods.Compute(BondValenceTable.ForUser(),
             [.. cell.Atoms.Select((a, k) => new BondSite(a.Label, a.Element, (short)AtomicWeight.AtomicInfos.First(w => w.Symbol == a.Element).AtomicNumber, result.Atoms[k].AllPositions, true))],
             Pelrenia.Math.CrystallographyMethods.BuildMetric(cell.GetLattice()), result.BondDistances, result.BondAngles, 1.2);
+        // Each neighbour's symmetry code n_pqr (operation n of SymmetryOperations, 1 based, on its declared coordinates, then
+        // the lattice translation, 5 for none) and the bond's vector from the central atom as the refined variables move it.
+        Func<double[]> Bond(int central, int site, int position, int[] shift, out string code)
+        {
+            double[] o = cell.Atoms[central].Position(), x = cell.Atoms[site].Position();
+            double[] from = result.Atoms[central].AllPositions[0], to = result.Atoms[site].AllPositions[position];
+            for (int n = 0; n < cell.Operations.Operations.Count; n++)
+            {
+                Pelrenia.Crystallography.SymmetryOperation op = cell.Operations.Operations[n];
+                var (a, b, c) = op.ApplyToPointRaw(x[0], x[1], x[2]);
+                double[] d = [o[0] + to[0] + shift[0] - from[0] - a, o[1] + to[1] + shift[1] - from[1] - b, o[2] + to[2] + shift[2] - from[2] - c];
+                int[] t = [.. d.Select(v => (int)System.Math.Round(v))];
+                if (Enumerable.Range(0, 3).Any(k => System.Math.Abs(d[k] - t[k]) > 1e-4)) continue;
+                code = $"{n + 1}_{5 + t[0]}{5 + t[1]}{5 + t[2]}";
+                return () =>
+                {
+                    double[] y = cell.Atoms[site].Position(), p = cell.Atoms[central].Position();
+                    var (u, v, w) = op.ApplyToPointRaw(y[0], y[1], y[2]);
+                    return [u + t[0] - p[0], v + t[1] - p[1], w + t[2] - p[2]];
+                };
+            }
+            code = $"?{position}_{5 + shift[0]}{5 + shift[1]}{5 + shift[2]}";
+            return () => [double.NaN, double.NaN, double.NaN];
+        }
+        double Dot(double[] u, double[] v) => Pelrenia.Math.CrystallographyMethods.MetricDot(
+            Pelrenia.Math.CrystallographyMethods.MetricArray(cell.GetLattice()), u[0], u[1], u[2], v[0], v[1], v[2]);
+        // The esds, carried from the covariance of the refined variables (cell and coordinates) through the distance and angle.
+        foreach (ResultsBondDistance bond in result.BondDistances)
+        {
+            Func<double[]> v = Bond(bond.CentralSiteIndex, bond.NeighborSiteIndex, bond.NeighborPositionIndex, bond.LatticeShift, out string code);
+            bond.Symmetry = code;
+            bond.DistanceEsd = Esd(() => System.Math.Sqrt(Dot(v(), v())));
+        }
+        foreach (ResultsBondAngle angle in result.BondAngles)
+        {
+            Func<double[]> v1 = Bond(angle.CentralSiteIndex, angle.Neighbor1SiteIndex, angle.Neighbor1PositionIndex, angle.Neighbor1Shift, out string code1);
+            Func<double[]> v2 = Bond(angle.CentralSiteIndex, angle.Neighbor2SiteIndex, angle.Neighbor2PositionIndex, angle.Neighbor2Shift, out string code2);
+            (angle.Symmetry1, angle.Symmetry2) = (code1, code2);
+            angle.AngleEsd = Esd(() =>
+            {
+                double[] p = v1(), q = v2();
+                return System.Math.Acos(System.Math.Clamp(Dot(p, q) / System.Math.Sqrt(Dot(p, p) * Dot(q, q)), -1, 1)) * 180 / System.Math.PI;
+            });
+        }
         if (cell.RigidBodies.Count > 0)
             result.RigidBodies = [.. cell.RigidBodies.Select(b => new ResultsRigidBody
             {

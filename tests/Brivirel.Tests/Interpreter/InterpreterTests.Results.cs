@@ -110,4 +110,17 @@ public sealed partial class InterpreterTests
         double strongest = reflections.Max(r => r.I.Value);
         Assert.All(reflections, r => Assert.Equal(100 * r.I.Value / strongest, r.IRelative.Value, 9));
     }
+
+    /// <summary>Silicon's four bonds: the neighbours are -x,-y,-z (2), -y,x+1/4,z+1/4 (3), 14 and 31 of 1/8 1/8 1/8 in the same cell; a
+    /// refined a alone gives each distance the esd √3/4·σ(a), and leaves the tetrahedral angles fixed, with an esd of 0.</summary>
+    [Fact]
+    public async Task A_walk_gives_the_bonds_their_symmetry_codes_and_esds()
+    {
+        var results = await WalkAsync();
+        var cell = results.Experimentals[0].Phases[0].Cell;
+
+        Assert.Equal(["14_555", "2_555", "31_555", "3_555"], cell.BondDistances.Select(b => b.Symmetry).Order(StringComparer.Ordinal));
+        Assert.All(cell.BondDistances, b => Assert.Equal(System.Math.Sqrt(3) / 4 * results.Variables[0].Value.ESD, b.DistanceEsd, 12));
+        Assert.All(cell.BondAngles, b => Assert.Equal((0, true), (b.AngleEsd, b.Symmetry1 != b.Symmetry2)));
+    }
 }
