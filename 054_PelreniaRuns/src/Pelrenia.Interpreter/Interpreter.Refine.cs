@@ -514,14 +514,16 @@ public sealed partial class Interpreter
             code = $"?{position}_{5 + shift[0]}{5 + shift[1]}{5 + shift[2]}";
             return () => [double.NaN, double.NaN, double.NaN];
         }
-        double Dot(double[] u, double[] v) => Pelrenia.Math.CrystallographyMethods.MetricDot(
-            Pelrenia.Math.CrystallographyMethods.MetricArray(cell.GetLattice()), u[0], u[1], u[2], v[0], v[1], v[2]);
-        // The esds, carried from the covariance of the refined variables (cell and coordinates) through the distance and angle.
+        double Length(double[] u) => System.Math.Sqrt(Pelrenia.Math.CrystallographyMethods.MetricDot(
+            Pelrenia.Math.CrystallographyMethods.MetricArray(cell.GetLattice()), u[0], u[1], u[2], u[0], u[1], u[2]));
+        // The esds, carried from the covariance of the refined variables (cell and coordinates) through the distance and the
+        // angle, each to 1e-9 (Å, °) so that one that symmetry fixes takes none from round-off; the angle as 2 atan2(|p̂ - q̂|, |p̂ + q̂|),
+        // which keeps to round-off at 180°, where the arc cosine does not.
         foreach (ResultsBondDistance bond in result.BondDistances)
         {
             Func<double[]> v = Bond(bond.CentralSiteIndex, bond.NeighborSiteIndex, bond.NeighborPositionIndex, bond.LatticeShift, out string code);
             bond.Symmetry = code;
-            bond.DistanceEsd = Esd(() => System.Math.Sqrt(Dot(v(), v())));
+            bond.DistanceEsd = Esd(() => System.Math.Round(Length(v()), 9));
         }
         foreach (ResultsBondAngle angle in result.BondAngles)
         {
@@ -531,7 +533,9 @@ public sealed partial class Interpreter
             angle.AngleEsd = Esd(() =>
             {
                 double[] p = v1(), q = v2();
-                return System.Math.Acos(System.Math.Clamp(Dot(p, q) / System.Math.Sqrt(Dot(p, p) * Dot(q, q)), -1, 1)) * 180 / System.Math.PI;
+                double lp = Length(p), lq = Length(q);
+                double[] d = [.. p.Select((c, k) => c / lp - q[k] / lq)], s = [.. p.Select((c, k) => c / lp + q[k] / lq)];
+                return System.Math.Round(2 * System.Math.Atan2(Length(d), Length(s)) * 180 / System.Math.PI, 9);
             });
         }
         if (cell.RigidBodies.Count > 0)

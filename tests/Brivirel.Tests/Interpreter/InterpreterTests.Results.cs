@@ -120,7 +120,7 @@ public sealed partial class InterpreterTests
         var cell = results.Experimentals[0].Phases[0].Cell;
 
         Assert.Equal(["14_555", "2_555", "31_555", "3_555"], cell.BondDistances.Select(b => b.Symmetry).Order(StringComparer.Ordinal));
-        Assert.All(cell.BondDistances, b => Assert.Equal(System.Math.Sqrt(3) / 4 * results.Variables[0].Value.ESD, b.DistanceEsd, 12));
+        Assert.All(cell.BondDistances, b => Assert.Equal(System.Math.Sqrt(3) / 4 * results.Variables[0].Value.ESD, b.DistanceEsd, 10));
         Assert.All(cell.BondAngles, b => Assert.Equal((0, true), (b.AngleEsd, b.Symmetry1 != b.Symmetry2)));
     }
 }
