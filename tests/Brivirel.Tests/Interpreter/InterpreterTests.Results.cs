@@ -100,4 +100,27 @@ public sealed partial class InterpreterTests
         Assert.All(phase.Reflections.Where(r => r.TwoTheta.Value is > 22 and < 78), r => Assert.InRange(r.ICalcInRange / r.I.Value, 0.97, 1.01));
         Assert.NotEmpty(global::Pelrenia.Runs.ModelPatternFactory.Phases(new() { Experimentals = [new() { Phases = [phase] }] })[0].Reflections);
     }
+
+    /// <summary>Irel, as the Reflections table and the report show it: in percent of the phase's strongest reflection.</summary>
+    [Fact]
+    public async Task A_walk_gives_each_reflection_its_intensity_relative_to_the_strongest()
+    {
+        var reflections = (await WalkAsync()).Experimentals[0].Phases[0].Reflections;
+
+        double strongest = reflections.Max(r => r.I.Value);
+        Assert.All(reflections, r => Assert.Equal(100 * r.I.Value / strongest, r.IRelative.Value, 9));
+    }
+
+    /// <summary>Silicon's four bonds: the neighbours are -x,-y,-z (2), -y,x+1/4,z+1/4 (3), 14 and 31 of 1/8 1/8 1/8 in the same cell; a
+    /// refined a alone gives each distance the esd √3/4·σ(a), and leaves the tetrahedral angles fixed, with an esd of 0.</summary>
+    [Fact]
+    public async Task A_walk_gives_the_bonds_their_symmetry_codes_and_esds()
+    {
+        var results = await WalkAsync();
+        var cell = results.Experimentals[0].Phases[0].Cell;
+
+        Assert.Equal(["14_555", "2_555", "31_555", "3_555"], cell.BondDistances.Select(b => b.Symmetry).Order(StringComparer.Ordinal));
+        Assert.All(cell.BondDistances, b => Assert.Equal(System.Math.Sqrt(3) / 4 * results.Variables[0].Value.ESD, b.DistanceEsd, 10));
+        Assert.All(cell.BondAngles, b => Assert.Equal((0, true), (b.AngleEsd, b.Symmetry1 != b.Symmetry2)));
+    }
 }
