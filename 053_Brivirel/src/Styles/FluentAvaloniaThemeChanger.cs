@@ -54,11 +54,15 @@ namespace Brivirel.Styles
             IThemeBase? wanted = Pick("transparency", type, t => t.Transparency == isTransparent && (!isTransparent || t.isAllTransparent == isAllTransparent))
                 ?? Pick("transparency", type, t => !t.Transparency);
             appliedTransparency = Swap(app, appliedTransparency, wanted);
-            bool transparent = wanted is IThemeTransparencyBase { Transparency: true };
+            // The window follows the setting even where the theme has only its solid variant (Light): MainView draws the backdrop.
+            bool transparent = isTransparent;
+            // The settings are read before App builds the main window: they reach it once it stands.
+            if (app.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime { MainWindow: null } lifetime)
+                Dispatcher.UIThread.Post(() => { if (lifetime.MainWindow is not null) SetTransparency(isTransparent, isAllTransparent, themeType); });
             if (app.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime { MainWindow: { } window })
             {
                 window.TransparencyLevelHint = transparent
-                    ? [WindowTransparencyLevel.Mica, WindowTransparencyLevel.AcrylicBlur, WindowTransparencyLevel.Blur]
+                    ? [WindowTransparencyLevel.Mica, WindowTransparencyLevel.AcrylicBlur, WindowTransparencyLevel.Blur, WindowTransparencyLevel.Transparent]
                     : [WindowTransparencyLevel.None];
                 // A solid window takes the theme's background again (a null Background stayed light after a switch to Dark).
                 if (transparent)

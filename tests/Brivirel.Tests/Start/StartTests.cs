@@ -137,6 +137,13 @@ public class StartTests
         var settings = main.SettingsVM!;
         var shell = window.GetVisualDescendants().OfType<MainView>().Single();
         var rail = shell.FindControl<DockPanel>("rail")!;
+        // Translucent window (on at a first start, in the light theme) reaches the window it opens with: the backdrop under
+        // the shell draws at the view model's opacity and tint, and the window shows what lies behind it.
+        var backdrop = shell.FindControl<ExperimentalAcrylicBorder>("backdrop")!;
+        Assert.Contains(WindowTransparencyLevel.Transparent, window.TransparencyLevelHint);
+        var tint = backdrop.Material!.TintColor;
+        Assert.Equal(1 - settings.TransparencyLevel / 100, backdrop.Opacity);
+        Assert.Equal(main.AcrylicTintColor, new[] { tint.A, tint.R, tint.G, tint.B });
         settings.PaneMenuModel = "Top";
         settings.IsTitlePage = true;
         Until(() => Grid.GetRow(rail) == 1);
