@@ -90,6 +90,19 @@ public class StartTests
         var editor = view.GetVisualDescendants().OfType<AvaloniaEdit.TextEditor>().First();
         Assert.Equal(3, editor.TextArea.Caret.Line);
         Assert.Equal("Bogus 1", editor.SelectedText);
+
+        // Job 24: an atom line typed in a Cell paragraph keeps its element symbol (the space took the list's Site).
+        vm.DocumentEditor.ReplaceText("Phase \"a\"\n\tCell \"F d -3 m\" 5.43\n\t\t");
+        editor.CaretOffset = editor.Document.TextLength;
+        vm.IsShowCodeCompletion = true;
+        // The editor, hidden while its size settles (AvaloniaHelps.ControlChangingSize), is shown.
+        editor.IsVisible = true;
+        foreach (char c in "Si 1/8")
+        {
+            editor.TextArea.RaiseEvent(new Avalonia.Input.TextInputEventArgs { RoutedEvent = Avalonia.Input.InputElement.TextInputEvent, Text = c.ToString() });
+            Dispatcher.UIThread.RunJobs();
+        }
+        Assert.EndsWith("\t\tSi 1/8", editor.Text);
         host.Close();
     }
 

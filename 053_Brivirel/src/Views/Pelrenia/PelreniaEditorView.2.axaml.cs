@@ -231,6 +231,13 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
             return;
         }
 
+        if (e.Key == Key.F1)
+        {
+            Execute(vm?.ShowObjectHelpCommand);
+            e.Handled = true;
+            return;
+        }
+
         if (e.Key == Key.Tab)
         {
             TabKey(e.KeyModifiers.HasFlag(KeyModifiers.Shift));
@@ -482,8 +489,16 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
             return;
 
         // A non-identifier character such as a space or punctuation commits the current completion
-        // before the character is inserted.
-        if (!PelreniaCodeCompletionContextHelper.IsIdentifierChar(e.Text[0]))
+        // before the character is inserted; an element symbol where an atom may stand ("Si" in a Cell
+        // paragraph) names no class and stays as typed.
+        if (PelreniaCodeCompletionContextHelper.IsIdentifierChar(e.Text[0]))
+            return;
+        var block = PelreniaCodeCompletionContextHelper.GetBlockContext(editor.Document.Text, editor.CaretOffset);
+        if (PelreniaCodeCompletionContextHelper.TryGetFirstWordContext(editor.Document.Text, editor.CaretOffset, out var ctx)
+            && PelreniaCompletionPresenter.FindEntry(_completionItems, ctx.Prefix, block) is null
+            && PelreniaCompletionPresenter.IsFirstWordValidInContext(ctx.Prefix, _completionItems, block))
+            CloseCompletionWindow();
+        else
             _completionPopup!.RequestComplete(e);
     }
 
