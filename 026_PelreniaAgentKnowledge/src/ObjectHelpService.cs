@@ -23,6 +23,10 @@ public sealed class ObjectHelpService : IObjectHelpService
 
     public string? GetObjectHelp(string objectClass)
     {
+        // An element symbol names an atom line, so it finds the AtomSymbol entry, as the editor's completion treats it.
+        if (Pelrenia.Basic.ClassList.GetClassInfos(objectClass).Count == 0
+            && Pelrenia.Objects.Atoms.XrayScattering.Infos.Any(i => string.Equals(i.atom, objectClass?.Trim(), StringComparison.OrdinalIgnoreCase)))
+            objectClass = "AtomSymbol";
         string? derived = LanguageReferenceGenerator.BuildEntry(objectClass);
         // A null entry means the engine has no such type; returning null here keeps the interface
         // rule that only unknown types yield null, so no manual lookup is attempted for them.
