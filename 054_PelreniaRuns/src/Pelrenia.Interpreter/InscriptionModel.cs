@@ -179,5 +179,5 @@ internal sealed record RestraintModel(Node Expression, Node Target, Node Sigma, 
 /// <summary>A parameter with a physical range: where it stands (line 1-based, its order among the line's parameters).</summary>
 internal sealed record RangeCheck(Node Node, string ObjectClass, int Line, int Index, double Min, double Max, string What);
 
-/// <summary>A marked number of the text that the refinement may change: where it stands, to write it back.</summary>
-internal sealed record NumberSlot(Variable Variable, int Line, int Column, int Length, char Marker);
+/// <summary>A marked number of the text that the refinement may change: where it stands, to write it back, and the esd written with it (NaN for none).</summary>
+internal sealed record NumberSlot(Variable Variable, int Line, int Column, int Length, char Marker, double Esd);

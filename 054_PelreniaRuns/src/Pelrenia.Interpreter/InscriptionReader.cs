@@ -686,6 +686,8 @@ internal sealed class InscriptionReader
         }
         double value = double.Parse(m.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture);
         char marker = m.Groups[1].Success ? m.Groups[1].Value[0] : ' ';
+        double esd = m.Groups[5].Value.StartsWith("{±", StringComparison.Ordinal)
+            && double.TryParse(m.Groups[5].Value[2..].Split('*', '}')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double e) ? e : double.NaN;
         var variable = new Variable(identifier ?? token, value, marker is '@' or '!');
         if (identifier is null)
         {
@@ -700,7 +702,7 @@ internal sealed class InscriptionReader
             if (column >= 0)
             {
                 if (after < 0) cursor[line] = column + token.Length;
-                Slots.Add(slot = new NumberSlot(variable, line - 1, column, token.Length, marker));
+                Slots.Add(slot = new NumberSlot(variable, line - 1, column, token.Length, marker, esd));
             }
         }
         return variable;

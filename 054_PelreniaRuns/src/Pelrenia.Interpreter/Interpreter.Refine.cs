@@ -165,7 +165,7 @@ public sealed partial class Interpreter
 
     private static double[][] Scale(double[][] m, double f) => m.Select(row => row.Select(v => v * f).ToArray()).ToArray();
 
-    /// <summary>The esd of a quantity of the model, from the covariance of the fitted variables; NaN before a refinement.</summary>
+    /// <summary>The esd of a quantity of the model, from the covariance of the fitted variables; NaN before a refinement or esds read with the text.</summary>
     private double Esd(Func<double> quantity)
     {
         if (covariance.Length != fitted.Count || fitted.Count == 0) return double.NaN;
@@ -403,7 +403,7 @@ public sealed partial class Interpreter
     /// <summary>The correlation of the refined variables, from the covariance of the last refining pass; null before one.</summary>
     private ResultsCorrelation? Correlation()
     {
-        if (covariance.Length != fitted.Count || fitted.Count == 0) return null;
+        if (!refined || covariance.Length != fitted.Count || fitted.Count == 0) return null;
         double[] sd = covariance.Select((row, p) => System.Math.Sqrt(System.Math.Max(row[p], 0))).ToArray();
         return new ResultsCorrelation
         {

@@ -120,6 +120,10 @@ public sealed partial class Interpreter : IInterpreter
         errors = reader.Errors;
         if (errors.Count == 0) LoadData();
         fitted = reader.Pools.VariablesRead().Values.Where(v => v.IsFit).ToList();
+        // The esds a text writes with all its refined numbers (Telchar's final text: those of its last refining pass)
+        // are the covariance's diagonal until a pass here refines, so the results of that text keep them.
+        double[] esds = [.. fitted.Select(v => reader.Slots.FirstOrDefault(s => ReferenceEquals(s.Variable, v))?.Esd ?? double.NaN)];
+        if (esds.Length > 0 && esds.All(e => e > 0)) covariance = [.. esds.Select((e, p) => esds.Select((_, q) => p == q ? e * e : 0).ToArray())];
         if (errors.Count > 0)
         {
             yc = yb = [];

@@ -58,4 +58,16 @@ public sealed partial class JobRunnerTests
         Assert.Matches(@"^a = @5\.430\d*\{±0\.000\d+\}\n", job.GetSinText());
         Assert.Matches(@"Scale @\d+(\.\d+)?\{±\d+(\.\d+)?\}", job.GetSinText());
     }
+
+    // Job 25: the results of a Telchar run (the Results page, Results.txt, the report) carry the esds its text writes.
+    [Fact]
+    public async Task The_results_of_a_Telchar_run_carry_the_esds_of_its_text()
+    {
+        var job = new JobRunnerFactory().Create(_ => { });
+        job.SetWork(folder, "work");
+        await job.RunInterpret('T', await WriteWorkAsync());
+
+        double esd = double.Parse(System.Text.RegularExpressions.Regex.Match(job.GetSinText(), @"^a = @[\d.]+\{±([\d.]+)\}").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        Assert.Equal(esd, (await job.GetResults()).Experimentals[0].Phases[0].Cell.A.ESD, esd * 1e-6);
+    }
 }
