@@ -231,13 +231,6 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
             return;
         }
 
-        if (e.Key == Key.F1)
-        {
-            Execute(vm?.ShowObjectHelpCommand);
-            e.Handled = true;
-            return;
-        }
-
         if (e.Key == Key.Tab)
         {
             TabKey(e.KeyModifiers.HasFlag(KeyModifiers.Shift));
