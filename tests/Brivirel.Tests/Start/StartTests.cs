@@ -92,18 +92,24 @@ public class StartTests
         Assert.Equal(3, editor.TextArea.Caret.Line);
         Assert.Equal("Bogus 1", editor.SelectedText);
 
-        // Job 24: an atom line typed in a Cell paragraph keeps its element symbol (the space took the list's Site).
-        vm.DocumentEditor.ReplaceText("Phase \"a\"\n\tCell \"F d -3 m\" 5.43\n\t\t");
-        editor.CaretOffset = editor.Document.TextLength;
+        // Job 24: an atom line typed in a Cell paragraph keeps its element symbol (the space took the list's Site), a root
+        // variable its name (the space took Calculation, which "a" does not begin), a wavelength its value (the point took
+        // Kalpha1(Cr)).
         vm.IsShowCodeCompletion = true;
         // The editor, hidden while its size settles (AvaloniaHelps.ControlChangingSize), is shown.
         editor.IsVisible = true;
-        foreach (char c in "Si 1/8")
+        editor.TextArea.Focus();
+        foreach ((string model, string line) in new[] { ("Phase \"a\"\n\tCell \"F d -3 m\" 5.43\n\t\t", "Si 1/8"), ("", "a = 1"), ("Experimental\n\t", "Radiation 1.5 1") })
         {
-            editor.TextArea.RaiseEvent(new Avalonia.Input.TextInputEventArgs { RoutedEvent = Avalonia.Input.InputElement.TextInputEvent, Text = c.ToString() });
-            Dispatcher.UIThread.RunJobs();
+            vm.DocumentEditor.ReplaceText(model);
+            editor.CaretOffset = editor.Document.TextLength;
+            foreach (char c in line)
+            {
+                editor.TextArea.RaiseEvent(new Avalonia.Input.TextInputEventArgs { RoutedEvent = Avalonia.Input.InputElement.TextInputEvent, Text = c.ToString() });
+                Dispatcher.UIThread.RunJobs();
+            }
+            Assert.Equal(model + line, editor.Text);
         }
-        Assert.EndsWith("\t\tSi 1/8", editor.Text);
         host.Close();
     }
 

@@ -482,12 +482,20 @@ public partial class PelreniaEditorView : UserControlViewModelInterface<Pelrenia
             return;
 
         // A non-identifier character such as a space or punctuation commits the current completion
-        // before the character is inserted; an element symbol where an atom may stand ("Si" in a Cell
-        // paragraph) names no class and stays as typed.
+        // before the character is inserted, when what was typed since the list's start begins the
+        // selected item and the character does not go on with it ("a" is no start of Calculation, "1"
+        // none of Kalpha1(Cr), "sample." goes on in sample.xye, a quote with nothing typed puts in no
+        // file); a value typed in full, and an element symbol where an atom may stand ("Si" in a Cell
+        // paragraph), which names no class, stay as typed.
         if (PelreniaCodeCompletionContextHelper.IsIdentifierChar(e.Text[0]))
             return;
+        var popup = _completionPopup!;
+        string typed = editor.Document.GetText(popup.StartOffset, editor.CaretOffset - popup.StartOffset);
+        string item = popup.SelectedItem?.Text ?? "";
         var block = PelreniaCodeCompletionContextHelper.GetBlockContext(editor.Document.Text, editor.CaretOffset);
-        if (PelreniaCodeCompletionContextHelper.TryGetFirstWordContext(editor.Document.Text, editor.CaretOffset, out var ctx)
+        if (typed.Length == 0 || !item.StartsWith(typed, StringComparison.OrdinalIgnoreCase)
+            || item.StartsWith(typed + e.Text, StringComparison.OrdinalIgnoreCase) || popup.IsValue0 && item.Length == typed.Length
+            || PelreniaCodeCompletionContextHelper.TryGetFirstWordContext(editor.Document.Text, editor.CaretOffset, out var ctx)
             && PelreniaCompletionPresenter.FindEntry(_completionItems, ctx.Prefix, block) is null
             && PelreniaCompletionPresenter.IsFirstWordValidInContext(ctx.Prefix, _completionItems, block))
             CloseCompletionWindow();
