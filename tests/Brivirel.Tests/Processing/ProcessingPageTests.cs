@@ -1,13 +1,16 @@
+using System.Reactive.Linq;
 using BaseLibrary;
 using Brivirel.Business.Files;
+using Brivirel.Models.Basic;
 using Brivirel.Tests.ViewModels;
 using Brivirel.ViewModels.DiffractogramProcessing;
+using Brivirel.ViewModels.Files;
 using SkiaSharp;
 
 namespace Brivirel.Tests.Processing;
 
 // The processing page runs its background tool over the selected file (DiffractogramProcessingViewModel -> pipeline -> BackgroundService).
-public class ProcessingPageTests
+public class ProcessingPageTests : IClassFixture<Brivirel.Tests.Main.MainFixture>
 {
     [Fact]
     public async Task The_page_extracts_the_background_of_the_selected_file()
@@ -43,5 +46,38 @@ public class ProcessingPageTests
 
         Assert.Contains(page.SearchMatch.Peaks, p => Math.Abs(p.Position - 45) < 0.1);
         Assert.DoesNotContain("No peak list", page.SearchMatch.StatusText ?? "");
+    }
+
+    // Issue 43: ⟳ on the Data page re-reads the work's folder; the unchanged file stays ticked with its background, on
+    // the page and in results.json.
+    [Fact]
+    public async Task A_data_page_refresh_keeps_the_processing_of_unchanged_files()
+    {
+        _ = new ViewModelServices();
+        string root = Directory.CreateTempSubdirectory("brivirel-processing-").FullName;
+        var pool = new PoolBrivirel(new FileServices());
+        pool.SetFolderUser(root);
+        string work = Directory.CreateDirectory(Path.Combine(pool.FolderWorks!, "W")).FullName;
+        File.WriteAllLines(Path.Combine(work, "p.xy"), Enumerable.Range(0, 2001).Select(i => 20 + 0.03 * i)
+            .Select(t => FormattableString.Invariant($"{t} {300 - 2 * t + 1000 * Math.Exp(-0.5 * Math.Pow((t - 45) / 0.08, 2))}")));
+        pool.SetWorkActive(work, null);
+        var business = new FilesBusiness(new FileServices());
+        var data = new FilesListViewModel(null!, business, new FileServices(), null);
+        await data.SetPool(pool);
+        var page = new DiffractogramProcessingViewModel(business);
+        await page.SetPool(pool);
+        page.ViewAppeared();
+        page.Files[0].IsSelected = true;
+        await ((IBackgroundToolHost)page).RunAsync();
+        page.ViewDisappeared();
+
+        await data.UpdateFileToShowCommand.Execute();
+        page.ViewAppeared();
+        page.ViewDisappeared();
+
+        var file = Assert.Single(page.Files);
+        Assert.True(file.IsSelected && file.HasBackground);
+        Assert.Contains("\"HasBackground\":true", File.ReadAllText(Path.Combine(work, ".diffractogram-processing", "results.json")));
+        Directory.Delete(root, true);
     }
 }

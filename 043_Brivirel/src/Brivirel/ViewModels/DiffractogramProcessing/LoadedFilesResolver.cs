@@ -30,8 +30,9 @@ internal static class LoadedFilesResolver
         {
             var (filePath, displayPath, x, y) = entry;
             // A path not seen before gets a fresh palette colour; nextColor is called only here,
-            // so kept and replaced items do not advance the palette.
-            if (!previousByPath.TryGetValue(filePath, out var existing))
+            // so kept and replaced items do not advance the palette. The items' FilePath is the
+            // entry's second element (the first is their DisplayName), so the look-up is by it.
+            if (!previousByPath.TryGetValue(displayPath, out var existing))
             {
                 result.Add(new DiffractogramProcessingFileViewModel(filePath, displayPath, x, y, nextColor()));
                 continue;
