@@ -490,6 +490,9 @@ public sealed partial class Interpreter
         BondGeometryMethods.Compute(BondValenceTable.ForUser(),
             [.. cell.Atoms.Select((a, k) => new BondSite(a.Label, a.Element, (short)AtomicWeight.AtomicInfos.First(w => w.Symbol == a.Element).AtomicNumber, result.Atoms[k].AllPositions, true))],
             Pelrenia.Math.CrystallographyMethods.BuildMetric(cell.GetLattice()), result.BondDistances, result.BondAngles, 1.2);
+        // The elements of a Site share its one position (its line): no angle between two of them at the same image.
+        result.BondAngles.RemoveAll(a => cell.Atoms[a.Neighbor1SiteIndex].PositionLine == cell.Atoms[a.Neighbor2SiteIndex].PositionLine
+            && a.Neighbor1PositionIndex == a.Neighbor2PositionIndex && a.Neighbor1Shift.SequenceEqual(a.Neighbor2Shift));
         // Each neighbour's symmetry code n_pqr (operation n of SymmetryOperations, 1 based, on its declared coordinates, then
         // the lattice translation, 5 for none) and the bond's vector from the central atom as the refined variables move it.
         Func<double[]> Bond(int central, int site, int position, int[] shift, out string code)
@@ -518,12 +521,15 @@ public sealed partial class Interpreter
             Pelrenia.Math.CrystallographyMethods.MetricArray(cell.GetLattice()), u[0], u[1], u[2], u[0], u[1], u[2]));
         // The esds, carried from the covariance of the refined variables (cell and coordinates) through the distance and the
         // angle, each to 1e-9 (Å, °) so that one that symmetry fixes takes none from round-off; the angle as 2 atan2(|p̂ - q̂|, |p̂ + q̂|),
-        // which keeps to round-off at 180°, where the arc cosine does not.
+        // which keeps to round-off at 180°, where the arc cosine does not. Their source: a refining pass's covariance, else the
+        // diagonal of the esds the text writes, none when no refined variable moves the bond.
+        string Source(double esd) => !(esd > 0) ? "nothing refined" : refined ? "full covariance of the last joint pass" : "diagonal only (the text's esds)";
         foreach (ResultsBondDistance bond in result.BondDistances)
         {
             Func<double[]> v = Bond(bond.CentralSiteIndex, bond.NeighborSiteIndex, bond.NeighborPositionIndex, bond.LatticeShift, out string code);
             bond.Symmetry = code;
             bond.DistanceEsd = Esd(() => System.Math.Round(Length(v()), 9));
+            bond.EsdSource = Source(bond.DistanceEsd);
         }
         foreach (ResultsBondAngle angle in result.BondAngles)
         {
@@ -537,6 +543,7 @@ public sealed partial class Interpreter
                 double[] d = [.. p.Select((c, k) => c / lp - q[k] / lq)], s = [.. p.Select((c, k) => c / lp + q[k] / lq)];
                 return System.Math.Round(2 * System.Math.Atan2(Length(d), Length(s)) * 180 / System.Math.PI, 9);
             });
+            angle.EsdSource = Source(angle.AngleEsd);
         }
         if (cell.RigidBodies.Count > 0)
             result.RigidBodies = [.. cell.RigidBodies.Select(b => new ResultsRigidBody

@@ -123,4 +123,49 @@ public sealed partial class InterpreterTests
         Assert.All(cell.BondDistances, b => Assert.Equal(System.Math.Sqrt(3) / 4 * results.Variables[0].Value.ESD, b.DistanceEsd, 10));
         Assert.All(cell.BondAngles, b => Assert.Equal((0, true), (b.AngleEsd, b.Symmetry1 != b.Symmetry2)));
     }
+
+    /// <summary>A refined number the text writes with an esd below 1e-15 (issue 44.1): the atoms table reads it as value(esd).</summary>
+    [Fact]
+    public async Task A_number_written_with_a_very_small_esd_reads_in_the_results()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', Inscription("data.xy", "5.4309", "1000").Replace("1 0.005", "1 @0.005{±1e-17}"));
+
+        Assert.Equal("0.005000000000000000(10)", interpreter.GetResults()!.Experimentals[0].Phases[0].Cell.Atoms[0].Uiso.NumberText);
+    }
+
+    /// <summary>The bonds' "esd from" (issue 44.2): a Walk's covariance; its text interpreted anew, the diagonal of the esds it writes;
+    /// silicon's angles, which a refined a leaves fixed, nothing refined.</summary>
+    [Fact]
+    public async Task The_bonds_name_where_their_esds_come_from()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('W', "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800"));
+        await interpreter.ExecuteTaskAsync('0');
+        var walked = interpreter.GetResults()!.Experimentals[0].Phases[0].Cell;
+        await interpreter.ExecuteTaskAsync('0', interpreter.GetSinText());
+        var interpreted = interpreter.GetResults()!.Experimentals[0].Phases[0].Cell;
+
+        Assert.All(walked.BondDistances, b => Assert.Equal("full covariance of the last joint pass", b.EsdSource));
+        Assert.All(interpreted.BondDistances, b => Assert.Equal("diagonal only (the text's esds)", b.EsdSource));
+        Assert.All(walked.BondAngles, b => Assert.Equal("nothing refined", b.EsdSource));
+    }
+
+    /// <summary>Spinel's mixed T and M sites (issue 44.3): the elements of one Site are one position, so no angle pairs two of them at one image.</summary>
+    [Fact]
+    public async Task The_elements_of_a_mixed_site_make_no_angle_with_each_other()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', "Experimental \"none\"\n\tRadiation 1.5406 1\n\tInterval 20 80 0.05\n\tPhase \"spinel\"\n\t\tScale 1\n\t\t"
+            + Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel.TrimEnd().Replace("\n", "\n\t\t"));
+
+        var angles = interpreter.GetResults()!.Experimentals[0].Phases[0].Cell.BondAngles;
+        Assert.Contains(angles, a => a.CentralLabel == "O1" && a.Neighbor1Label.StartsWith('T') != a.Neighbor2Label.StartsWith('T'));
+        Assert.All(angles, a => Assert.True(a.Angle > 1, $"{a.Neighbor1Label} - {a.CentralLabel} - {a.Neighbor2Label} {a.Angle}"));
+    }
 }

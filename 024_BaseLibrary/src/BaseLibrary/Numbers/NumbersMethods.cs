@@ -45,7 +45,8 @@ public static class NumbersMethods
             return roundedValue.ToString("F0", CultureInfo.InvariantCulture) + "(" + roundedEsd.ToString("F0", CultureInfo.InvariantCulture) + ")";
         }
         double scaledEsd = System.Math.Round(esd * System.Math.Pow(10, decimals), MidpointRounding.AwayFromZero);
-        return System.Math.Round(value, decimals, MidpointRounding.AwayFromZero).ToString("F" + decimals, CultureInfo.InvariantCulture)
+        // Math.Round takes at most 15 decimals; past them the F format rounds the value itself.
+        return (decimals <= 15 ? System.Math.Round(value, decimals, MidpointRounding.AwayFromZero) : value).ToString("F" + decimals, CultureInfo.InvariantCulture)
             + "(" + scaledEsd.ToString("F0", CultureInfo.InvariantCulture) + ")";
     }
 
