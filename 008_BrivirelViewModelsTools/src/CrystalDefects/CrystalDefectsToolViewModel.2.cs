@@ -93,6 +93,9 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
 			ShowBoundaryAtoms = false,
 			CompleteCoordination = false,
 			IsFiniteBlock = true,
+			// The block and its frames are drawn whole, as AnimationSceneInput composes animation frames:
+			// with no cost limit (the view has no block size to shrink).
+			MaxCost = int.MaxValue,
 			ShowLabels = false,
 			KeepViewChoices   = true,
 			KeepUserAppearance = true
@@ -107,6 +110,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
 			ShowBoundaryAtoms = false,
 			CompleteCoordination = false,
 			IsFiniteBlock = true,
+			MaxCost = int.MaxValue,
 			ShowLabels = false,
 			ShowOptions = false,
 			KeepViewChoices = true,

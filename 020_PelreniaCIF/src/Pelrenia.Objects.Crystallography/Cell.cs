@@ -258,13 +258,28 @@ public class Cell
                 string name = m.Groups[1].Value;
                 if (pool.FindVariable(name) is null)
                 {
-                    var variable = new Variable(name, pools.ReadNode(m.Groups[2].Value, line, index));
+                    var variable = new Variable(name, ReadOrRecord(pools, m.Groups[2].Value, line, index));
                     variable.SetIndexPool(pool.VariableKeys.Length == 0 ? 0 : global::System.Math.Max(0, pool.VariableKeys[^1] + 1));
                     pool.VariablesTryAdd(variable);
                 }
                 return name;
             });
-        return pools.ReadNode(text, line, index);
+        return ReadOrRecord(pools, text, line, index);
+    }
+
+    // A slip in a parameter (a stray character, an unknown name) is the pool's error at its line, as
+    // ObjectBase records one, and the parameter reads as no number: the reader reports it as a diagnostic.
+    private static Node ReadOrRecord(IPools pools, string text, int line, int index)
+    {
+        try
+        {
+            return pools.ReadNode(text, line, index);
+        }
+        catch (FormatException e)
+        {
+            ((IErrorSink)pools).ErrorsWrite(line, 1200, "Cell", e.Message);
+            return new Node(double.NaN);
+        }
     }
 
     private static readonly Regex Declaration = new(@"\(\s*([A-Za-z_]\w*)\s*=\s*([^()=]+)\)");

@@ -23,6 +23,7 @@ namespace Brivirel.Styles
     {
         private IThemeBase? appliedTheme;
         private IThemeBase? appliedTransparency;
+        private Action? systemColorUpdate;
 
         private static Application? App => Application.Current;
         private static FluentAvaloniaTheme? FaTheme => App?.Styles.OfType<FluentAvaloniaTheme>().FirstOrDefault();
@@ -81,11 +82,14 @@ namespace Brivirel.Styles
                     return;
                 fa.CustomAccentColor = argb is { Length: 4 } ? Color.FromArgb(argb[0], argb[1], argb[2], argb[3]) : null;
                 fa.PreferUserAccentColor = argb is null;
+                // The accent applied here is the one the system colours are read from (the window's tint).
+                systemColorUpdate?.Invoke();
             });
         }
 
         public void SubscribeSystemColorUpdate(Action systemColorUpdate)
         {
+            this.systemColorUpdate = systemColorUpdate;
             if (App?.PlatformSettings is { } settings)
                 settings.ColorValuesChanged += (_, _) => Dispatcher.UIThread.Post(systemColorUpdate);
         }

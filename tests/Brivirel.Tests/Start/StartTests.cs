@@ -199,12 +199,20 @@ public class StartTests
         Until(() => styles.OfType<Brivirel.Styles.DarkThemeSolid>().Any());
         // The solid window draws the theme's own background again.
         Assert.NotNull(window.Background);
+        // It is tinted with the dark shade of the accent chosen in Settings (it kept the one it started with).
+        settings.IsCustomAccent = true;
+        settings.CustomAccentColor = [0xFF, 0x20, 0xB2, 0xAA];
+        Until(() => Shade("SystemAccentColor") is { R: 0x20, G: 0xB2, B: 0xAA } && Shade("SystemAccentColorDark2") is { } dark
+            && main.AcrylicTintColor is [var a, var r, var g, var b] && (a, r, g, b) == (dark.A, dark.R, dark.G, dark.B));
 
         main.AgentActivity.OnAgentEventsAsync([new global::Pelrenia.Workspace.LibraryEvent(1, DateTime.UtcNow, "project_created", "mcp", "s",
             null, "Agent project", null, null, null, null, null)]).GetAwaiter().GetResult();
         Until(() => window.GetVisualDescendants().OfType<AgentActivityView>().Any(v => v.IsEffectivelyVisible
             && v.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "The AI agent created the project Agent project.")));
     }
+
+    private static Avalonia.Media.Color? Shade(string key) =>
+        Application.Current!.TryGetResource(key, Application.Current.ActualThemeVariant, out object? value) ? value as Avalonia.Media.Color? : null;
 
     private static void Until(Func<bool> drawn)
     {

@@ -50,6 +50,23 @@ public class CrystalDefectsToolTests
         Assert.Equal(PoloniumCell, reopened.CellText);
     }
 
+    // Job 41: the dissociation (a Copper block of 8192 atoms) draws its atoms in every frame: its frames were built under the
+    // still scene's budget of 3000 atoms and came out empty.
+    [Fact]
+    public async Task TheDissociationDrawsItsAtomsInEveryFrame()
+    {
+        _ = new ViewModelServices();
+        var tool = new CrystalDefectsToolViewModel(reader: new CellInscriptionReader());
+        tool.Structure.EnsureScene();
+
+        tool.SelectedDefect = tool.ModelItems!.First(d => d.Mechanism == DefectAnimationKind.Dissociation);
+        for (int i = 0; i < 1200 && tool.Structure.Sequence is null; i++)
+            await Task.Delay(50);
+
+        Assert.NotNull(tool.Structure.Sequence);
+        Assert.All(tool.Structure.Sequence!.Frames, frame => Assert.NotEmpty(frame.Items));
+    }
+
     // A setting changed on the UI thread while a throttled rebuild is due (and waits for the UI thread) must not hang both:
     // restoring a saved edge dislocation on opening Tools did.
     [Fact]
