@@ -136,9 +136,9 @@ namespace Brivirel.Models.HubWorks
         [XmlIgnore]
         public double Size
         {
-            // Size is in kilobytes (bytes / 1000) and adds up recursively over the subtree on
-            // every read; only this node's own share is stored in _size.
-            get { return _size + (Children == null ? 0d : Children.Sum(x => x.Size)); }
+            // Size is in kilobytes (bytes / 1000); CountSize reads the whole folder, the children's
+            // folders and the node's own subfolders (a work's .history) with it, so each file counts once.
+            get { return _size; }
             set
             {
                 _size = value;

@@ -70,6 +70,8 @@ public sealed partial class Interpreter : IInterpreter
 
     private void Execute(char pass, string? inscription)
     {
+        // Reload ('r') drops the model, its results (χ² too) and errors and reads nothing: the next pass reads the text again.
+        if (pass == 'r') { model = null; results = null; lastRun = null; errors = []; chi2 = rwp = double.NaN; return; }
         if (inscription is not null || model is null)
         {
             if (!Read(inscription ?? text)) return;

@@ -235,4 +235,20 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Equal("1 experiment, 1 work", project.CountText);
         Assert.Equal("2030-01-02", project.ModifiedText);
     }
+
+    // Job 3: read again from disk, a project's size holds each file of its folder once (Salts showed 571 KB for 223 KB).
+    [Fact]
+    public async Task The_library_read_again_sizes_a_project_by_its_files_once()
+    {
+        var works = await Library("S");
+        (User.Picked, User.NewExperiment) = ([], null);
+        WorkInfo work = (await works.NewWorkAsync())!;
+        File.WriteAllText(Path.Combine(work.GetFolder(), "quartz.xy"), new string('1', 57000));
+
+        var again = await Library("S");
+        for (int i = 0; i < 200 && again.TilesToShow.Count == 0; i++) await Task.Delay(25);
+        WorkInfoBase project = Assert.Single(again.TilesToShow).WorkInfoBase!;
+        long bytes = new DirectoryInfo(project.GetFolder()).EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
+        Assert.Equal(bytes / 1000d, project.Size, 6);
+    }
 }

@@ -43,6 +43,17 @@ public sealed partial class JobRunnerTests : IDisposable
         Assert.StartsWith("a = @5.430", job.GetSinText());
     }
 
+    // Job 25: Reload objects ('r', passed on every work change) reads no text: a new work's still-empty editor
+    // gives no syntax error.
+    [Fact]
+    public async Task Reload_objects_reads_no_text()
+    {
+        var job = new JobRunnerFactory().Create(_ => { });
+        job.SetWork(folder, "work");
+        await job.RunInterpret('r', "");
+        Assert.Empty(job.GetErrors());
+    }
+
     // Job: run history. A finished run keeps its summary though nothing asked for its results (the results page never opened).
     [Fact]
     public async Task A_recorded_run_keeps_its_summary_without_its_results_being_read()
