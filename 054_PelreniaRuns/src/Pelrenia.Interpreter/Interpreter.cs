@@ -70,13 +70,14 @@ public sealed partial class Interpreter : IInterpreter
 
     private void Execute(char pass, string? inscription)
     {
-        // Reload ('r') drops the model, its results (χ² too) and errors and reads nothing: the next pass reads the text again.
+        // Reload ('r') drops the model, its results (χ² too) and errors and reads nothing: the next pass given a text reads it;
+        // one without a text (a chart or results pass) has no model then and does nothing.
         if (pass == 'r') { model = null; results = null; lastRun = null; errors = []; chi2 = rwp = double.NaN; return; }
-        if (inscription is not null || model is null)
+        if (inscription is not null)
         {
-            if (!Read(inscription ?? text)) return;
+            if (!Read(inscription)) return;
         }
-        else if (errors.Count > 0) return;
+        else if (model is null || errors.Count > 0) return;
 
         switch (pass)
         {

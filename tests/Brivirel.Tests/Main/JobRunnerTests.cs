@@ -54,6 +54,18 @@ public sealed partial class JobRunnerTests : IDisposable
         Assert.Empty(job.GetErrors());
     }
 
+    // Job 28: a chart overlay's pass after Reload objects reads and evaluates nothing: no χ² of the text before the edit.
+    [Fact]
+    public async Task A_phases_overlay_after_Reload_objects_evaluates_nothing()
+    {
+        var job = new JobRunnerFactory().Create(_ => { });
+        job.SetWork(folder, "work");
+        await job.RunInterpret('I', Inscription("truth", "5.4309", "1000", "1000"));
+        await job.RunInterpret('r', "");
+        Assert.Empty((await job.GetPhasesData()).Phases);
+        Assert.True(double.IsNaN(job.GetChi2()));
+    }
+
     // Job: run history. A finished run keeps its summary though nothing asked for its results (the results page never opened).
     [Fact]
     public async Task A_recorded_run_keeps_its_summary_without_its_results_being_read()
