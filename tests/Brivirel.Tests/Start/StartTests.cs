@@ -63,6 +63,7 @@ public class StartTests
             Show(window, main, MainPage.Tools, typeof(DiffractometerToolView));
             ProcessingToolsFollowTheirViewModels();
             DefectChooserOffersTheMechanisms();
+            StructureLabelsFollowTheBox();
             Assert.Empty(bindingErrors.Missing);
             EditorFollowsItsViewModel();
             window.Close();
@@ -164,6 +165,24 @@ public class StartTests
         Assert.True(tool.IsMechanism);
         Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t is { Text: "Frames", IsEffectivelyVisible: true });
         tool.Closing();
+        window.Close();
+    }
+
+    // Job 49: unticking Labels takes the atom labels off the 3D structure view and its PNG export (every atom stayed labelled).
+    private static void StructureLabelsFollowTheBox()
+    {
+        var structure = new Brivirel.ViewModels.Results.Structure.CrystalStructureViewModel();
+        structure.SetStructure(new global::Viewer3D.Crystal.CrystalStructure(new global::Viewer3D.Crystal.CrystalCell(4, 4, 4, 90, 90, 90),
+            [new global::Viewer3D.Crystal.CrystalAtom("Cl1", "Cl", 0.5, 0.5, 0.5)], []), null);
+        var window = new Window { Width = 800, Height = 600, Content = new Brivirel.Views.Results.CrystalStructureView { DataContext = structure } };
+        window.Show();
+        Until(() => structure.Scene is not null && structure.RenderPng is not null);
+        byte[] labelled = structure.RenderPng!(1)!;
+        window.GetVisualDescendants().OfType<CheckBox>().Single(c => c.Content is "Labels").IsChecked = false;
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.False(structure.ShowLabels);
+        Assert.NotEqual(labelled, structure.RenderPng!(1));
         window.Close();
     }
 
