@@ -1,6 +1,7 @@
 using System.Globalization;
 using BaseLibrary.Numbers;
 using Pelrenia.Math;
+using Pelrenia.Math.Matrix;
 using Pelrenia.Math.Nodes;
 using Pelrenia.Objects;
 using Pelrenia.Objects.Atoms;
@@ -12,6 +13,8 @@ namespace Pelrenia.Interpreter;
 public sealed partial class Interpreter
 {
     private bool refined;
+    /// <summary>The robust (Newey-West HAC) covariance of the last refining pass; null without one.</summary>
+    private HacEstimate? hac;
 
     /// <summary>
     /// Damped least squares over the fitted variables: each cycle takes the Jacobian by forward differences,
@@ -64,8 +67,15 @@ public sealed partial class Interpreter
         ResidualsAtCurrent();
         Evaluate();
         lastRun.Diverged = !double.IsFinite(ssr);
-        (double[,] final, _) = Normal(Jacobian(Residuals()), Residuals());
-        covariance = Inverse(final) is { } inverse ? Scale(inverse, double.IsFinite(chi2) ? chi2 : 1) : [];
+        double[] rf = Residuals();
+        double[][] jf = Jacobian(rf);
+        double[][]? inverse = Inverse(Normal(jf, rf).A);
+        covariance = inverse is null ? [] : Scale(inverse, double.IsFinite(chi2) ? chi2 : 1);
+        // The robust covariance A⁻¹BA⁻¹ at the same point, B the Bartlett-weighted sum of the products of the scores J_i r_i,
+        // lags within each data file's points (a restraint alone); from the residuals themselves, so not scaled by χ².
+        hac = inverse is null ? null : new HacCovarianceEstimator().Estimate(jf, [.. fitted.Select(_ => true)], new MatrixArrays(inverse),
+            rf, new double[rf.Length], [.. rf.Select(_ => 1.0)],
+            [.. model.Experimentals.Where(e => e.HasData).SelectMany(e => e.X.Select(x => x.Length)), .. model.Restraints.Select(_ => 1)], 1);
         Evaluate();
         refined = true;
     }
@@ -165,10 +175,11 @@ public sealed partial class Interpreter
 
     private static double[][] Scale(double[][] m, double f) => m.Select(row => row.Select(v => v * f).ToArray()).ToArray();
 
-    /// <summary>The esd of a quantity of the model, from the covariance of the fitted variables; NaN before a refinement or esds read with the text.</summary>
-    private double Esd(Func<double> quantity)
+    /// <summary>The esd of a quantity of the model, from the covariance of the fitted variables (or the robust one); NaN before a refinement or esds read with the text.</summary>
+    private double Esd(Func<double> quantity, double[][]? of = null)
     {
-        if (covariance.Length != fitted.Count || fitted.Count == 0) return double.NaN;
+        double[][] c = of ?? covariance;
+        if (c.Length != fitted.Count || fitted.Count == 0) return double.NaN;
         double at = quantity();
         var g = new double[fitted.Count];
         for (int p = 0; p < fitted.Count; p++)
@@ -182,11 +193,13 @@ public sealed partial class Interpreter
         model!.Pools.CalculeAllVariables();
         double variance = 0;
         for (int p = 0; p < g.Length; p++)
-            for (int q = 0; q < g.Length; q++) variance += g[p] * covariance[p][q] * g[q];
+            for (int q = 0; q < g.Length; q++) variance += g[p] * c[p][q] * g[q];
         return variance >= 0 ? System.Math.Sqrt(variance) : double.NaN;
     }
 
-    private NumberESD Number(Func<double> quantity) => new(quantity(), Esd(quantity));
+    private NumberESD Number(Func<double> quantity) => new(quantity(), Esd(quantity)) { ESDCorrected = Esd(quantity, Robust) };
+
+    private double[][] Robust => hac?.Covariance ?? [];
 
     public IReadOnlyList<Error> GetErrors() => publishedErrors;
 
@@ -305,6 +318,8 @@ public sealed partial class Interpreter
                 Attribution = d.Equation ?? string.Empty, IsImplicit = d.Implicit,
             })],
             Correlation = Correlation(),
+            HasRobustEsd = hac is not null,
+            RobustEsdMethod = hac is null ? string.Empty : $"Newey-West HAC, Bartlett kernel, Andrews (1991) bandwidth B = {hac.Bandwidth}",
         };
         for (int i = 0; i < model.Experimentals.Count; i++)
         {
@@ -371,7 +386,7 @@ public sealed partial class Interpreter
                 // Irel, in percent of the phase's strongest reflection.
                 double strongest = result.Reflections.Select(r => r.I.Value).DefaultIfEmpty().Max();
                 foreach (ResultsReflection r in result.Reflections)
-                    r.IRelative = new NumberESD(100 * r.I.Value / strongest, 100 * r.I.ESD / strongest);
+                    r.IRelative = new NumberESD(100 * r.I.Value / strongest, 100 * r.I.ESD / strongest) { ESDCorrected = 100 * r.I.ESDCorrected / strongest };
                 masses.Add(phase.Cell is null ? double.NaN : mass);
                 experimental.Phases.Add(result);
             }
@@ -409,11 +424,12 @@ public sealed partial class Interpreter
     {
         if (!refined || covariance.Length != fitted.Count || fitted.Count == 0) return null;
         double[] sd = covariance.Select((row, p) => System.Math.Sqrt(System.Math.Max(row[p], 0))).ToArray();
+        double[] robust = fitted.Select((_, p) => hac is null ? double.NaN : System.Math.Sqrt(System.Math.Max(hac.Covariance[p][p], 0))).ToArray();
         return new ResultsCorrelation
         {
             Parameters = [.. fitted.Select((v, p) => model!.Declared.FirstOrDefault(d => ReferenceEquals(d.Variable, v)) is { Variable: not null } d
-                ? new ResultsCorrelationParameter { Label = d.Name, Line = d.Line, Value = v.GetValue(), Esd = sd[p] }
-                : new ResultsCorrelationParameter { Label = v.Identifier, Value = v.GetValue(), Esd = sd[p] })],
+                ? new ResultsCorrelationParameter { Label = d.Name, Line = d.Line, Value = v.GetValue(), Esd = sd[p], EsdCorrected = robust[p] }
+                : new ResultsCorrelationParameter { Label = v.Identifier, Value = v.GetValue(), Esd = sd[p], EsdCorrected = robust[p] })],
             Rho = [.. covariance.Select((row, p) => row.Select((c, q) => sd[p] > 0 && sd[q] > 0 ? c / (sd[p] * sd[q]) : double.NaN).ToArray())],
             Source = "The covariance of the last least-squares pass, at its final point with every refined parameter free.",
             FullFinalPoint = true,
@@ -528,7 +544,8 @@ public sealed partial class Interpreter
         {
             Func<double[]> v = Bond(bond.CentralSiteIndex, bond.NeighborSiteIndex, bond.NeighborPositionIndex, bond.LatticeShift, out string code);
             bond.Symmetry = code;
-            bond.DistanceEsd = Esd(() => System.Math.Round(Length(v()), 9));
+            Func<double> distance = () => System.Math.Round(Length(v()), 9);
+            (bond.DistanceEsd, bond.DistanceEsdCorrected) = (Esd(distance), Esd(distance, Robust));
             bond.EsdSource = Source(bond.DistanceEsd);
         }
         foreach (ResultsBondAngle angle in result.BondAngles)
@@ -536,13 +553,14 @@ public sealed partial class Interpreter
             Func<double[]> v1 = Bond(angle.CentralSiteIndex, angle.Neighbor1SiteIndex, angle.Neighbor1PositionIndex, angle.Neighbor1Shift, out string code1);
             Func<double[]> v2 = Bond(angle.CentralSiteIndex, angle.Neighbor2SiteIndex, angle.Neighbor2PositionIndex, angle.Neighbor2Shift, out string code2);
             (angle.Symmetry1, angle.Symmetry2) = (code1, code2);
-            angle.AngleEsd = Esd(() =>
+            Func<double> at = () =>
             {
                 double[] p = v1(), q = v2();
                 double lp = Length(p), lq = Length(q);
                 double[] d = [.. p.Select((c, k) => c / lp - q[k] / lq)], s = [.. p.Select((c, k) => c / lp + q[k] / lq)];
                 return System.Math.Round(2 * System.Math.Atan2(Length(d), Length(s)) * 180 / System.Math.PI, 9);
-            });
+            };
+            (angle.AngleEsd, angle.AngleEsdCorrected) = (Esd(at), Esd(at, Robust));
             angle.EsdSource = Source(angle.AngleEsd);
         }
         if (cell.RigidBodies.Count > 0)

@@ -115,6 +115,7 @@ public sealed partial class Interpreter : IInterpreter
         results = null;
         lastRun = null;
         covariance = [];
+        hac = null;
         refined = false;
         var reader = new InscriptionReader(inscription);
         reader.Read(inscription);

@@ -29,5 +29,5 @@ public class ResultsBondAngle
     public double AngleEsdCorrected { get; set; } = double.NaN;
     public string EsdSource { get; set; }
 
-    public NumberESD AngleNumber => new(Angle, AngleEsd);
+    public NumberESD AngleNumber => new(Angle, AngleEsd) { ESDCorrected = AngleEsdCorrected };
 }

@@ -27,5 +27,5 @@ public class ResultsBondDistance
     /// <summary>Where the esd comes from (full covariance, diagonal only...).</summary>
     public string EsdSource { get; set; }
 
-    public NumberESD DistanceNumber => new(Distance, DistanceEsd);
+    public NumberESD DistanceNumber => new(Distance, DistanceEsd) { ESDCorrected = DistanceEsdCorrected };
 }

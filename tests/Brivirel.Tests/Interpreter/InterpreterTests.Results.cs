@@ -168,4 +168,26 @@ public sealed partial class InterpreterTests
         Assert.Contains(angles, a => a.CentralLabel == "O1" && a.Neighbor1Label.StartsWith('T') != a.Neighbor2Label.StartsWith('T'));
         Assert.All(angles, a => Assert.True(a.Angle > 1, $"{a.Neighbor1Label} - {a.CentralLabel} - {a.Neighbor2Label} {a.Angle}"));
     }
+
+    /// <summary>The corrected esd (issue 50) of a constant background fitted to a wave: the Newey-West sandwich A⁻¹BA⁻¹ by hand, with
+    /// A = n, the scores the residuals e_i and B = Σ (1 - |i - j|/L) e_i e_j over |i - j| &lt; L, L Andrews' bandwidth from their lag-one ρ.</summary>
+    [Fact]
+    public async Task A_walk_gives_the_corrected_esd_of_the_robust_covariance()
+    {
+        double[] y = [.. Enumerable.Range(0, 20).Select(i => 100 + 5 * System.Math.Sin(0.5 * i))];
+        File.WriteAllLines(Path.Combine(folder, "wave.xye"), y.Select((v, i) => FormattableString.Invariant($"{20 + i} {v} 1")));
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('W', "c = @90\nExperimental \"wave.xye\"\n\tChebyshev c");
+        await interpreter.ExecuteTaskAsync('0');
+        var results = interpreter.GetResults()!;
+
+        double[] e = [.. y.Select(v => v - y.Average())];
+        double rho = e.Skip(1).Select((v, i) => v * e[i]).Sum() / e.SkipLast(1).Sum(v => v * v);
+        int l = (int)System.Math.Round(1.1447 * System.Math.Cbrt(4 * rho * rho / System.Math.Pow((1 - rho) * (1 + rho), 2) * e.Length));
+        double b = e.SelectMany((u, i) => e.Select((v, j) => System.Math.Max(0, 1 - System.Math.Abs(i - j) / (double)l) * u * v)).Sum();
+        Assert.Equal((true, $"Newey-West HAC, Bartlett kernel, Andrews (1991) bandwidth B = {l}"), (results.HasRobustEsd, results.RobustEsdMethod));
+        Assert.Equal(System.Math.Sqrt(b) / e.Length, results.Variables[0].Value.ESDCorrected, 6);
+        Assert.Equal("101.0(8)[8]", results.Variables[0].Value.NumberText);
+    }
 }

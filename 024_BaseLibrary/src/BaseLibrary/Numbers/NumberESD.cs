@@ -41,13 +41,13 @@ public readonly struct NumberESD : IComparable<NumberESD>
     public string? Text { get; }
 
     /// <summary>
-    /// "value(esd)" when the esd is finite and positive, else the value alone (in StringFormat, or
+    /// "value(esd)" when the esd is finite and positive, "value(esd)[corrected esd]" with a corrected esd, else the value alone (in StringFormat, or
     /// "G6"); for a value that is not finite, the text it was read from. Null without a value.
     /// </summary>
     public string? NumberText
         => !HasValue ? null
          : !double.IsFinite(Value) ? Text
-         : NumbersMethods.DoubleResultText(Value, ESD, StringFormat ?? "G6");
+         : NumbersMethods.DoubleResultText(Value, ESD, StringFormat ?? "G6", ESDCorrected);
 
     public int CompareTo(NumberESD other) => (HasValue ? Value : double.NaN).CompareTo(other.HasValue ? other.Value : double.NaN);
 
