@@ -116,6 +116,7 @@ public sealed partial class Interpreter : IInterpreter
         results = null;
         lastRun = null;
         covariance = [];
+        hac = null;
         refined = false;
         var reader = new InscriptionReader(inscription);
         reader.Read(inscription);
