@@ -45,9 +45,10 @@ public class HTTPServices : IHTTPServices
     public bool IsValidEmail(string email)
         => !string.IsNullOrWhiteSpace(email) && MailAddress.TryCreate(email.Trim(), out MailAddress? address) && address.Address == email.Trim() && address.Host.Contains('.');
 
-    /// <summary>Opens the address in the system's default browser.</summary>
+    /// <summary>Opens the address in the system's default browser; an outside host goes through <see cref="HostAddress"/>.</summary>
     public void OpenUrlDefaultBrowse(string url)
     {
+        url = HostAddress.Resolve(url);
         if (OperatingSystem.IsWindows())
             Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         else
