@@ -83,7 +83,7 @@ public sealed partial class DiffractionSimulatorViewModel
         Chart = new SimulatorChartViewModel();
         Sites = [];
         Presets = this.catalog.ToolListing;
-        Structure = new CrystalStructureViewModel { ExportName = Title };
+        Structure = new CrystalStructureViewModel { ExportName = Title, Interaction = this };
         ReflectionExplorer = new ReflectionExplorerViewModel();
         StructureWindow = new DetachToWindowViewModel();
         PatternWindow = new DetachToWindowViewModel();

@@ -47,6 +47,28 @@ public class DiffractionSimulatorToolTests
         Assert.StartsWith("\t\tCell \"F d -3 m:2\" 5.425", written[at..]);
     }
 
+    // With the Group tool, a click on an atom of the simulator's structure offers its group as a rigid body (the structure
+    // never passed its clicks to the simulator, so Define rigid body stayed off).
+    [Fact]
+    public async Task AClickOnAnAtomWithTheGroupToolOffersARigidBody()
+    {
+        _ = new ViewModelServices();
+        var tool = new DiffractionSimulatorViewModel(engineGate: new CrystallographyEngineGate(), dialog: null, activeWork: null);
+        tool.Load(new StructureEditor().FromCellText("Cell \"F m -3 m\" 5.64\n\tNa \"Na1\" 0 0 0 1 0.01\n\tCl \"Cl1\" 0.5 0.5 0.5 1 0.01\n").Model!, "Halite");
+        await tool.LastRun!;
+        // The structure view asks for its scene as it opens.
+        tool.Structure.EnsureScene();
+        var scene = tool.Structure.CrystalScene!;
+        tool.Tool = SimulatorTool.Group;
+        bool canDefine = false;
+        using var watch = tool.DefineRigidBodyCommand.CanExecute.Subscribe(v => canDefine = v);
+
+        tool.Structure.Click(scene.Scene.Items.Select(item => item.Id).First(id => scene.Lookup(id) is { Kind: global::Viewer3D.Crystal.CrystalItemKind.Atom }));
+
+        Assert.True(canDefine);
+        tool.Closing();
+    }
+
     // Data acquisition switches the page on and enables Back to the structure (the mode's change was never announced).
     [Fact]
     public void DataAcquisitionOpensThePageAndEnablesBack()
