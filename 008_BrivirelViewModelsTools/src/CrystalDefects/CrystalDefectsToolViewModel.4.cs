@@ -54,7 +54,7 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     public DetachToWindowViewModel ImageWindow { get; } = new();
 
     /// <summary>
-    /// Whether the image holds the mouse focus instead of passing it to the page.
+    /// Whether the image fills the page, the cell text and legend beside it hidden.
     /// </summary>
     [GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [ExcludeFromCodeCoverage]

@@ -164,6 +164,10 @@ public class StartTests
 
         Assert.True(tool.IsMechanism);
         Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t is { Text: "Frames", IsEffectivelyVisible: true });
+        // Focus gives the block the page, the cell text beside it hidden (no view reached the Focus command).
+        window.GetVisualDescendants().OfType<Button>().Single(b => b.Content is "Focus").Command!.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(window.GetVisualDescendants().OfType<AvaloniaEdit.TextEditor>().Single().IsEffectivelyVisible);
         tool.Closing();
         window.Close();
     }
