@@ -183,6 +183,13 @@ public class StartTests
 
         Assert.False(structure.ShowLabels);
         Assert.NotEqual(labelled, structure.RenderPng!(1));
+
+        // The Appearance page's rows stand in the view: the element's box takes its atoms off the picture.
+        window.GetVisualDescendants().OfType<TabItem>().Single(t => t.Header is "Appearance").IsSelected = true;
+        Dispatcher.UIThread.RunJobs();
+        byte[] shown = structure.RenderPng!(1)!;
+        window.GetVisualDescendants().OfType<CheckBox>().Single(c => c.Content is "Cl").IsChecked = false;
+        Until(() => !shown.SequenceEqual(structure.RenderPng!(1)!));
         window.Close();
     }
 
