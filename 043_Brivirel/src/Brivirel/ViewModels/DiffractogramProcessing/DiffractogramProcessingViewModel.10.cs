@@ -129,8 +129,8 @@ public sealed partial class DiffractogramProcessingViewModel
 		}
 		finally
 		{
-			// Busy is always cleared, whatever the outcome or cancellation.
-			await uiThreadServices.RunOnUIThreadAsync(() => { IsBusy = false; }).ConfigureAwait(false);
+			// Busy and the writing flag are always cleared, whatever the outcome or cancellation.
+			await uiThreadServices.RunOnUIThreadAsync(_ReleaseInscriptionLock).ConfigureAwait(false);
 			if (ReferenceEquals(inscriptionCts, ctsInscription))
 				inscriptionCts = null;
 		}
