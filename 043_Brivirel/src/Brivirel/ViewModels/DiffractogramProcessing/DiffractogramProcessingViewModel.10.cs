@@ -83,7 +83,7 @@ public sealed partial class DiffractogramProcessingViewModel
 			token.ThrowIfCancellationRequested();
 			if (built is null)
 			{
-				await uiThreadServices.RunOnUIThreadAsync(() => { IsWritingInscription = false; })
+				await uiThreadServices.RunOnUIThreadAsync(() => { IsWritingInscription = false; _OnNothingImported(); })
 					.ConfigureAwait(false);
 				return false;
 			}
@@ -117,7 +117,7 @@ public sealed partial class DiffractogramProcessingViewModel
 		}
 		catch (OperationCanceledException)
 		{
-			await uiThreadServices.RunOnUIThreadAsync(() => LogMessage("Phase build cancelled"))
+			await uiThreadServices.RunOnUIThreadAsync(() => { LogMessage("Phase build cancelled"); _OnApplyCancelled(); })
 				.ConfigureAwait(false);
 			return false;
 		}
