@@ -20,7 +20,9 @@ namespace Brivirel.Business.COD
         private static IQueryable<CodEntry> BuildQueryable(IQueryable<CodEntry> q, CodQuery query)
         {
             if (query.Id is int id) q = q.Where(e => e.File == id);
-            if (Canonical(query.Formula) is { } formula) q = q.Where(e => e.FormulaCanonical == formula);
+            // A formula with no known element (Canonical gives null) matches nothing.
+            if (!string.IsNullOrWhiteSpace(query.Formula))
+                q = Canonical(query.Formula) is { } formula ? q.Where(e => e.FormulaCanonical == formula) : q.Where(e => false);
             if (Like(query.MineralName) is { } mineral) q = q.Where(e => EF.Functions.Like(e.Mineral, mineral));
             if (Like(query.ChemName) is { } chem) q = q.Where(e => EF.Functions.Like(e.ChemName, chem));
             if (!string.IsNullOrWhiteSpace(query.SpaceGroup))

@@ -1,5 +1,6 @@
 using Brivirel.Business.COD;
 using Brivirel.Models.COD;
+using Brivirel.ViewModels.Tools.Crystallography;
 
 namespace Brivirel.Tests.Library;
 
@@ -47,5 +48,22 @@ public sealed class CodSearchTests : IDisposable
         Assert.Equal([1, 2], (await cod.SearchMatchCandidatesAsync(new CodQuery(), [100, 200], 1, 1, 10)).Select(e => e.File));
         Assert.Equal([1], (await cod.SearchMatchCandidatesAsync(new CodQuery(), [100, 200], 1, 2, 10)).Select(e => e.File));
         Assert.False(cod.IsBusy);
+    }
+
+    // Job 39: the crystallography tool's search tries the text as a formula too; one with no element matches nothing.
+    [Fact]
+    public async Task Crystallography_tool_search_with_text_that_is_no_formula_finds_nothing()
+    {
+        CodDbAccess cod = new();
+        cod.SetDbFilePath(Path.Combine(folder, "cod.db"));
+        using (CodDbContext db = new(Path.Combine(folder, "cod.db")))
+        {
+            db.Data.AddRange(Filled(new CodEntry { File = 1, Formula = "Al2 O3", FormulaCanonical = "Al2O3", Mineral = "Corundum" }));
+            db.SaveChanges();
+        }
+        CrystalEntrySources sources = new(cod: cod);
+
+        Assert.Empty(await sources.SearchAsync(CrystalSourceKind.Cod, "Zzqx"));
+        Assert.Single(await sources.SearchAsync(CrystalSourceKind.Cod, "Al2 O3"));
     }
 }
