@@ -262,7 +262,7 @@ namespace Brivirel.Business.Reporting
         {
             ArgumentNullException.ThrowIfNull(column);
 
-            if (column.Kind != ReportColumnKind.Number)
+            if (column.Kind != ReportColumnKind.Esd)
             {
                 return new[] { column.HeaderWithUnit };
             }
@@ -485,7 +485,7 @@ namespace Brivirel.Business.Reporting
         /// <summary>The sheet columns a report column occupies: correction esd only when the analysis has any.</summary>
         private static int SpanOf(ReportColumn column, bool hasCorrectedEsd)
         {
-            if (column.Kind != ReportColumnKind.Number)
+            if (column.Kind != ReportColumnKind.Esd)
             {
                 return 1;
             }

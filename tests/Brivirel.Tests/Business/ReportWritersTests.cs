@@ -79,4 +79,21 @@ public class ReportWritersTests
             c.DataType?.Value == CellValues.SharedString ? strings!.ElementAt(int.Parse(c.CellValue!.Text)).InnerText : c.InnerText);
         Assert.Contains("Rwp 4.9", texts);
     }
+
+    /// <summary>The value columns the report builder marks Esd (issue 54.7): the workbook gives each its esd and corrected esd columns.</summary>
+    [Fact]
+    public void Xlsx_gives_a_value_column_its_esd_and_corrected_esd()
+    {
+        global::Pelrenia.Results.ResultsMain results = new() { HasRobustEsd = true, Variables = [], Experimentals = [new() { Label = "data", Phases =
+            [new() { Label = "Si", Cell = new() { A = new(5.4309, 0.0004) { ESDCorrected = 0.0007 } } }] }] };
+        using MemoryStream xlsx = new();
+        new XlsxResultsWriter().Write(new ResultsReportDataBuilder().Build(new ResultsReportInput(results, null, null, "Si", DateTimeOffset.UnixEpoch, [], [])), xlsx);
+        using SpreadsheetDocument book = SpreadsheetDocument.Open(xlsx, false);
+        WorkbookPart part = book.WorkbookPart!;
+        Sheet phases = part.Workbook!.Sheets!.Elements<Sheet>().First(s => s.Name == "Phases");
+        string[] texts = [.. ((WorksheetPart)part.GetPartById(phases.Id!)).Worksheet!.Descendants<Cell>().Select(c => c.InnerText)];
+        Assert.Equal(["a / Å", "a esd / Å", "a corrected esd / Å"], texts.SkipWhile(t => t != "a / Å").Take(3));
+        Assert.Contains("0.0004", texts);
+        Assert.Contains("0.0007", texts);
+    }
 }
