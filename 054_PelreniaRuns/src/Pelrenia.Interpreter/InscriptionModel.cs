@@ -174,7 +174,7 @@ internal sealed class RigidBodyModel
 internal sealed record ReflectionState(int H, int K, int L, int Multiplicity, double D, double TwoTheta, double F2, double Intensity, double Lambda);
 
 /// <summary>A restraint of the Calculation paragraph: ((expression - target) / sigma)².</summary>
-internal sealed record RestraintModel(Node Expression, Node Target, Node Sigma, string Label, int Line);
+internal sealed record RestraintModel(Node Expression, Node Target, Node Sigma, string Label, int Line, string Form);
 
 /// <summary>A parameter with a physical range: where it stands (line 1-based, its order among the line's parameters).</summary>
 internal sealed record RangeCheck(Node Node, string ObjectClass, int Line, int Index, double Min, double Max, string What);

@@ -573,7 +573,7 @@ internal sealed class InscriptionReader
                         AddError(1003, c.Line, c.ObjectClass, "The sigma of a restraint must be more than 0.");
                     else
                         Restraints.Add(new RestraintModel(expression, target, sigma,
-                            c.Parameters.Count > 3 ? c.Parameters[3].Value.Trim('"') : "restraint_" + c.Line.ToString(CultureInfo.InvariantCulture), c.Line));
+                            c.Parameters.Count > 3 ? c.Parameters[3].Value.Trim('"') : "restraint_" + c.Line.ToString(CultureInfo.InvariantCulture), c.Line, c.Parameters[0].Value.Trim('"')));
                     break;
                 default:
                     if (Pelrenia.Basic.ClassList.GetClassInfos(c.ObjectClass).Any(i => i.Parents.Contains("Calculation"))) break;

@@ -1,5 +1,6 @@
 using System.Globalization;
 using BaseLibrary.Numbers;
+using Pelrenia.Analysis;
 using Pelrenia.Math;
 using Pelrenia.Math.Matrix;
 using Pelrenia.Math.Nodes;
@@ -311,6 +312,7 @@ public sealed partial class Interpreter
             Rp = RProfile(), r2 = RSquared(),
             RestraintCount = model.Restraints.Count,
             RestraintWeight = model.RestraintWeight,
+            Restraints = [.. model.Restraints.Select(Restraint)],
             Experimentals = [],
             Variables = [.. model.Declared.Select(d => new ResultsVariable
             {
@@ -321,6 +323,12 @@ public sealed partial class Interpreter
             HasRobustEsd = hac is not null,
             RobustEsdMethod = hac is null ? string.Empty : $"Newey-West HAC, Bartlett kernel, Andrews (1991) bandwidth B = {hac.Bandwidth}",
         };
+        // The restraints' terms of the sum of squares, and χ² of the pattern alone without them.
+        if (main.RestraintCount > 0)
+        {
+            main.RestraintSum = main.Restraints.Sum(r => r.Contribution);
+            main.Chi2Pattern = (ssr - main.RestraintSum) / System.Math.Max(points - fitted.Count, 1);
+        }
         for (int i = 0; i < model.Experimentals.Count; i++)
         {
             ExperimentalModel e = model.Experimentals[i];
@@ -333,6 +341,15 @@ public sealed partial class Interpreter
                     ("CagliotiFWHM", e.Caglioti), ("Zero", e.Zero is { } zero ? [zero] : null), ("Displacement", e.Displacement is { } displacement ? [displacement] : null) }
                     .Where(f => f.Values is { Length: > 0 }).Select(f => General(f.Class, f.Values!))],
             };
+            if (e.HasData)
+            {
+                // The serial correlation of the weighted residuals (Durbin-Watson, its AR(1) ρ and the esds' factor).
+                EsdCorrection serial = SerialCorrelationEsdFactor.FromSegments(e.X, e.Y, yc[i], e.Sigma);
+                (experimental.DurbinWatson, experimental.SerialRho, experimental.SerialFactor, experimental.SerialPoints) = (serial.DurbinWatson, serial.Rho, serial.Factor, serial.Points);
+            }
+            // The areas under the background and under the peaks above it.
+            experimental.BackgroundArea = new NumberESD(Area(e.X, yb[i]), double.NaN);
+            experimental.CrystallineArea = new NumberESD(Area(e.X, [.. yc[i].Select((s, k) => s.Select((v, j) => v - yb[i][k][j]).ToArray())]), double.NaN);
             if (e.Temperature is { } temperature)
             {
                 experimental.MeasurementTemperatureK = temperature.GetValue();
@@ -342,12 +359,15 @@ public sealed partial class Interpreter
             var masses = new List<double>();
             foreach (PhaseModel phase in e.Phases)
             {
-                var result = new ResultsPhase { Label = phase.Label, Scale = Number(() => phase.Scale!.GetValue()) };
+                var result = new ResultsPhase { Label = phase.Label, Scale = Number(() => phase.Scale!.GetValue()),
+                    PeaksArea = new NumberESD(Area(e.X, phaseCurves[i][e.Phases.IndexOf(phase)]), double.NaN) };
                 double mass = double.NaN;
                 if (phase.Cell is { } cell)
                 {
                     result.Cell = Cell(cell, out mass);
                     result.Z = cell.Z is { } z ? (int)System.Math.Round(z.GetValue()) : FormulaUnits(cell);
+                    if (double.IsFinite(MassAttenuation(cell, MainLambda(e, phase))))
+                        result.MassAttenuationCoefficient = Number(() => MassAttenuation(cell, MainLambda(e, phase)));
                     var inRange = new double[phase.Reflections.Count];
                     double[] observed = e.HasData ? PatternCalculator.ObservedIntensities(e, phase, yc[i], yb[i], inRange) : new double[phase.Reflections.Count];
                     result.Reflections = phase.Reflections.Select((r, k) => (r, k)).Where(p => p.r.Lambda == MainLambda(e, phase)).Select(p => new ResultsReflection
@@ -414,9 +434,30 @@ public sealed partial class Interpreter
                     return cells.Sum(c => c.p.Scale!.GetValue() * c.M * Volume(c.p.Cell!)) * 1.66053907
                         / cells.Sum(c => c.p.Scale!.GetValue() * Volume(c.p.Cell!) * Volume(c.p.Cell!));
                 });
+            // The μ/ρ of the mixture: its phases' weighted by their weight fractions (S·(ZM)·V).
+            double Attenuation()
+            {
+                var cells = e.Phases.Select((p, k) => (p, M: masses[k])).Where(c => c.p.Cell is not null && double.IsFinite(c.M)).ToArray();
+                return cells.Sum(c => c.p.Scale!.GetValue() * c.M * Volume(c.p.Cell!) * MassAttenuation(c.p.Cell!, MainLambda(e, c.p)))
+                    / cells.Sum(c => c.p.Scale!.GetValue() * c.M * Volume(c.p.Cell!));
+            }
+            if (total > 0 && double.IsFinite(Attenuation()))
+                experimental.TheoreticalMassAttenuation = Number(Attenuation);
             main.Experimentals.Add(experimental);
         }
         return main;
+    }
+
+    /// <summary>A restraint at the current values: its value with the esds, (value - target) / sigma and its weighted term of the sum of squares.</summary>
+    private ResultsRestraint Restraint(RestraintModel restraint)
+    {
+        NumberESD value = Number(restraint.Expression.GetValue);
+        double residual = (value.Value - restraint.Target.GetValue()) / restraint.Sigma.GetValue();
+        return new ResultsRestraint
+        {
+            Label = restraint.Label, Line = restraint.Line, Form = restraint.Form, Value = value.Value, ValueEsd = value.ESD, ValueEsdCorrected = value.ESDCorrected,
+            Target = restraint.Target.GetValue(), Sigma = restraint.Sigma.GetValue(), Residual = residual, Contribution = model!.RestraintWeight * residual * residual,
+        };
     }
 
     /// <summary>The correlation of the refined variables, from the covariance of the last refining pass; null before one.</summary>
@@ -454,6 +495,32 @@ public sealed partial class Interpreter
     /// <summary>The wavelength of the first source line of a phase (its own, else its experimental's).</summary>
     private static double MainLambda(ExperimentalModel e, PhaseModel phase) =>
         (phase.Radiations.Count > 0 ? phase.Radiations : e.Radiations) is { Count: > 0 } lines ? lines[0].Lambda.GetValue() : double.NaN;
+
+    /// <summary>The area under a curve, Σ y·Δx over the points of each data file.</summary>
+    private static double Area(double[][] x, double[][] y) => x.Select((s, k) => s.Skip(1).Select((v, j) => y[k][j + 1] * (v - s[j])).Sum()).Sum();
+
+    /// <summary>The elements' μ/ρ against photon energy, from the table of the program's folder.</summary>
+    private static readonly Lazy<AtomServices> attenuations = new(() =>
+    {
+        var services = new AtomServices();
+        services.SetPelreniaFolder(AppContext.BaseDirectory);
+        return services;
+    });
+
+    /// <summary>The mass attenuation coefficient μ/ρ (cm²/g) of a cell at a wavelength: its atoms' weighted by their mass in the cell; NaN for an element the table lacks.</summary>
+    private static double MassAttenuation(CellModel cell, double lambda)
+    {
+        double mass = 0, attenuation = 0;
+        foreach (AtomModel atom in cell.Atoms)
+        {
+            AtomicWeightInfo element = AtomicWeight.AtomicInfos.First(a => a.Symbol == atom.Element);
+            var info = new AtomInfo(element.AtomicNumber, element.Symbol);
+            attenuations.Value.SetAbsorption(info, 12398.419840550368 / lambda);
+            double m = PatternCalculator.Positions(cell, atom).Count * atom.Occupancy.GetValue() * element.Weigth;
+            (mass, attenuation) = (mass + m, attenuation + m * info.Abs);
+        }
+        return attenuation / mass;
+    }
 
     private static double Volume(CellModel cell)
     {

@@ -84,7 +84,7 @@ public sealed partial class Interpreter : IInterpreter
             case 'S': Refine(1, false); break;
             case 'W': Refine(System.Math.Max(model!.Cycles, 1), false); break;
             case 'M': Refine(200, true); break;
-            case '0': Evaluate(); results = BuildResults(); break;
+            case '0': Evaluate(true); results = BuildResults(); break;
             case '1': case '2': case '3': case '4': Evaluate(true); break;
             case 'D': Evaluate(); ComputeImpact(); break;
             default: Evaluate(); break;

@@ -190,4 +190,51 @@ public sealed partial class InterpreterTests
         Assert.Equal(System.Math.Sqrt(b) / e.Length, results.Variables[0].Value.ESDCorrected, 6);
         Assert.Equal("101.0(8)[8]", results.Variables[0].Value.NumberText);
     }
+
+    /// <summary>Two restraints on a (issue 54.1): each its residual and weighted term, their sum, and χ² of the pattern without them.</summary>
+    [Fact]
+    public async Task A_walk_gives_its_restraints_their_sum_and_the_chi2_without_them()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('W', "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800")
+            + "\nCalculation\n\tRestraint (a) 5.43 0.0001 \"cell\"\n\tRestraint (2*a) 10.8 0.01");
+        await interpreter.ExecuteTaskAsync('0');
+        var results = interpreter.GetResults()!;
+
+        Assert.Equal(["cell", "restraint_15"], results.Restraints.Select(r => r.Label));
+        Assert.All(results.Restraints, r => Assert.Equal(System.Math.Pow((r.Value - r.Target) / r.Sigma, 2), r.Contribution, 9));
+        Assert.True(results.RestraintSum > 1);
+        Assert.Equal(results.Chi2 - results.RestraintSum / (results.TotalPoints - 3), results.Chi2Pattern, 9);
+    }
+
+    /// <summary>The serial correlation of a Walk's residuals (issue 54.2): Durbin-Watson of the weighted residuals by hand, its ρ and factor.</summary>
+    [Fact]
+    public async Task A_walk_gives_the_serial_correlation_of_its_residuals()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('W', "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800"));
+        await interpreter.ExecuteTaskAsync('0');
+        var chart = interpreter.GetChartData();
+        double[] e = [.. chart.Y[0][0].Select((y, i) => (y - chart.Yc[0][0][i]) / System.Math.Sqrt(System.Math.Max(y, 1)))];
+        var experimental = interpreter.GetResults()!.Experimentals[0];
+
+        Assert.Equal(e.Skip(1).Select((v, i) => (v - e[i]) * (v - e[i])).Sum() / e.Sum(v => v * v), experimental.DurbinWatson, 9);
+        Assert.Equal((e.Length, System.Math.Sqrt((1 + experimental.SerialRho) / (1 - experimental.SerialRho))), (experimental.SerialPoints, experimental.SerialFactor));
+    }
+
+    /// <summary>The areas and μ/ρ (issue 54.3): the peaks over the background make the crystalline area, silicon's μ/ρ at Cu Kα1 near 63 cm²/g.</summary>
+    [Fact]
+    public async Task A_walk_gives_the_peak_and_background_areas_and_the_mass_attenuation()
+    {
+        var experimental = (await WalkAsync()).Experimentals[0];
+
+        Assert.Equal(experimental.CrystallineArea.Value, experimental.Phases[0].PeaksArea.Value, 6);
+        Assert.InRange(experimental.BackgroundArea.Value, 0.99 * 1000 * 60, 1.01 * 1000 * 60);
+        Assert.InRange(experimental.Phases[0].MassAttenuationCoefficient.Value, 60, 66);
+        Assert.Equal(experimental.Phases[0].MassAttenuationCoefficient.Value, experimental.TheoreticalMassAttenuation.Value, 9);
+    }
 }
