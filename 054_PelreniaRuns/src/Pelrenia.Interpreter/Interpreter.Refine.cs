@@ -434,12 +434,13 @@ public sealed partial class Interpreter
                     return cells.Sum(c => c.p.Scale!.GetValue() * c.M * Volume(c.p.Cell!)) * 1.66053907
                         / cells.Sum(c => c.p.Scale!.GetValue() * Volume(c.p.Cell!) * Volume(c.p.Cell!));
                 });
-            // The μ/ρ of the mixture: its phases' weighted by their weight fractions (S·(ZM)·V).
+            // The μ/ρ of the mixture: its phases' weighted by their weight fractions (S·(ZM)·V); to 1e-9 cm²/g, so that one
+            // phase alone takes no esd from round-off.
             double Attenuation()
             {
                 var cells = e.Phases.Select((p, k) => (p, M: masses[k])).Where(c => c.p.Cell is not null && double.IsFinite(c.M)).ToArray();
-                return cells.Sum(c => c.p.Scale!.GetValue() * c.M * Volume(c.p.Cell!) * MassAttenuation(c.p.Cell!, MainLambda(e, c.p)))
-                    / cells.Sum(c => c.p.Scale!.GetValue() * c.M * Volume(c.p.Cell!));
+                return System.Math.Round(cells.Sum(c => c.p.Scale!.GetValue() * c.M * Volume(c.p.Cell!) * MassAttenuation(c.p.Cell!, MainLambda(e, c.p)))
+                    / cells.Sum(c => c.p.Scale!.GetValue() * c.M * Volume(c.p.Cell!)), 9);
             }
             if (total > 0 && double.IsFinite(Attenuation()))
                 experimental.TheoreticalMassAttenuation = Number(Attenuation);
