@@ -74,7 +74,7 @@ namespace Pelrenia.CIF
             }
 
             // A fresh pool per call: a reader instance never carries a previous writing's variables.
-            Pools pool = new Pools();
+            Pools pool = new Pools { BondValenceTablePath = options.BondValenceTablePath };
             pool.SetLines(Methods.GetLineList(cellText));
             // Implicit variables are rewritten from the lines of the raw text, and everything
             // after works on the rewritten text.
@@ -144,7 +144,7 @@ namespace Pelrenia.CIF
             if (cell.Lattice == null || !(cell.GetVolume() > 0)) return Fail(of.Line, "The cell has no valid lattice.");
 
             ResultsCell results = new ResultsCell();
-            cell.GetResults(results, carrier, new CarrierPhase());
+            cell.GetResults(results, carrier, new CarrierPhase(), CoordinationPolyhedraAnalyzer.Default);
             diagnostics = Errors(pool);
             if (diagnostics != null && diagnostics.Count > 0) return new CellInscriptionResult { Diagnostics = diagnostics };
 

@@ -28,6 +28,9 @@ public class Pools : IPools, IErrorSink
 
     public void SetLines(List<string> lines) => Lines = lines ?? [];
 
+    /// <summary>A file of bond valence parameters the cell's sums read; null for the built-in table.</summary>
+    public string BondValenceTablePath { get; set; }
+
     /// <summary>The pool keys of the variables, in key order (after <see cref="VariablesProcessKeyList"/>).</summary>
     public int[] VariableKeys => variableKeys;
 

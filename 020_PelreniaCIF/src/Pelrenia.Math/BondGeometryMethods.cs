@@ -13,14 +13,90 @@ public sealed record BondSite(string Label, string Type, short AtomicNumber, dou
 /// <summary>
 /// Which pairs of atom types may form a bond, in the terms of the bond valence model: a bond joins a cation
 /// and an anion, so two ions that carry a charge of the same sign (Na+ and Ca2+, O2- and Cl-) are no bond.
-/// Types written without a charge bond with any type.
+/// Types written without a charge bond with any type. The bond valence parameters R0 and b of the cation-anion
+/// pairs: s = exp((R0 - d) / b).
 /// </summary>
 public sealed class BondValenceTable
 {
-    private static readonly BondValenceTable user = new();
+    // Brese and O'Keeffe (1991), Acta Cryst. B47, 192-197, b = 0.37 Å: cation charge: R0 (Å) with O2-, F-, Cl-, S2-, N3-.
+    private const string BreseOKeeffe =
+        "Li 1: 1.466 1.360 1.91 2.09 1.61; Na 1: 1.803 1.677 2.15 2.28 1.93; K 1: 2.132 1.992 2.519 2.59 2.26; Rb 1: 2.263 2.16 2.652 2.70 -; " +
+        "Cs 1: 2.417 2.33 2.791 2.89 -; Ag 1: 1.842 1.80 2.09 2.119 1.85; Be 2: 1.381 1.281 1.76 1.95 1.50; Mg 2: 1.693 1.578 2.08 2.18 1.85; " +
+        "Ca 2: 1.967 1.842 2.37 2.45 2.14; Sr 2: 2.118 2.019 2.51 2.59 2.23; Ba 2: 2.285 2.188 2.69 2.769 2.47; Mn 2: 1.790 1.698 2.133 2.20 -; " +
+        "Fe 2: 1.734 1.650 2.06 2.16 1.86; Co 2: 1.692 1.64 2.01 2.06 -; Ni 2: 1.654 1.596 2.02 1.98 1.70; Cu 2: 1.679 1.594 2.00 - -; " +
+        "Zn 2: 1.704 1.62 2.01 2.09 1.77; Cd 2: 1.904 1.811 2.23 2.304 1.96; Pb 2: 2.112 2.03 2.53 2.541 2.18; B 3: 1.371 1.31 1.74 1.82 1.47; " +
+        "Al 3: 1.651 1.545 2.03 2.13 1.79; Ga 3: 1.730 1.62 2.07 2.17 1.84; In 3: 1.902 1.79 2.28 2.36 2.03; Fe 3: 1.759 1.679 2.09 2.149 -; " +
+        "Cr 3: 1.724 1.657 2.08 2.18 1.85; Y 3: 2.019 1.904 2.40 2.48 2.17; La 3: 2.172 2.02 2.545 2.64 -; Bi 3: 2.094 1.99 2.48 2.57 -; " +
+        "C 4: 1.390 1.32 1.76 1.80 1.442; Si 4: 1.624 1.58 2.03 2.126 1.77; Ge 4: 1.748 1.66 2.14 2.217 1.88; Ti 4: 1.815 1.76 2.19 2.24 1.93; " +
+        "Zr 4: 1.937 1.854 2.33 2.41 2.11; Sn 4: 1.905 1.84 2.276 2.399 2.06; P 5: 1.617 1.54 2.02 2.12 -; V 5: 1.803 1.71 2.16 2.30 -; " +
+        "Nb 5: 1.911 1.87 2.27 2.44 2.01; S 6: 1.624 1.56 2.03 - -; Mo 6: 1.907 1.81 2.28 - -; W 6: 1.917 1.83 2.27 - -";
+    private static readonly (string Element, int Charge)[] Anions = [("O", -2), ("F", -1), ("Cl", -1), ("S", -2), ("N", -3)];
+    private static readonly BondValenceTable user = new(Builtin());
+    private readonly Dictionary<(string Cation, int CationCharge, string Anion, int AnionCharge), (double R0, double B)> parameters;
+
+    private BondValenceTable(Dictionary<(string, int, string, int), (double, double)> parameters) => this.parameters = parameters;
 
     /// <summary>The table the user's bond searches read.</summary>
     public static BondValenceTable ForUser() => user;
+
+    /// <summary>
+    /// The table of a file of bond valence parameters, one pair a line: cation, its charge, anion, its charge, R0, b
+    /// (the rows of a bvparm table); lines of any other form are passed over. Without a file, the built-in table.
+    /// </summary>
+    public static BondValenceTable FromFile(string path)
+    {
+        if (string.IsNullOrWhiteSpace(path) || !System.IO.File.Exists(path)) return user;
+        var read = new Dictionary<(string, int, string, int), (double, double)>();
+        foreach (string line in System.IO.File.ReadLines(path))
+        {
+            string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (f.Length >= 6 && int.TryParse(f[1], System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int cc)
+                && int.TryParse(f[3], System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int ac)
+                && double.TryParse(f[4], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double r0)
+                && double.TryParse(f[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double b))
+                read.TryAdd((f[0], cc, f[2], ac), (r0, b));
+        }
+        return new BondValenceTable(read);
+    }
+
+    /// <summary>
+    /// R0 (Å) and b of a cation and an anion given by element and charge, in either order. Where the table has the two elements
+    /// at other charges only, those of the nearest charges, and Exact false; R0 NaN when it has no such pair of elements.
+    /// </summary>
+    public (double R0, double B, bool Exact) Parameters(string first, int firstCharge, string second, int secondCharge)
+    {
+        if (firstCharge < 0) (first, firstCharge, second, secondCharge) = (second, secondCharge, first, firstCharge);
+        if (!(firstCharge > 0 && secondCharge < 0)) return (double.NaN, 0.37, false);
+        if (parameters.TryGetValue((first, firstCharge, second, secondCharge), out var p)) return (p.R0, p.B, true);
+        var near = parameters.Where(e => e.Key.Cation == first && e.Key.Anion == second)
+            .OrderBy(e => System.Math.Abs(e.Key.CationCharge - firstCharge) + System.Math.Abs(e.Key.AnionCharge - secondCharge)).ToList();
+        return near.Count > 0 ? (near[0].Value.R0, near[0].Value.B, false) : (double.NaN, 0.37, false);
+    }
+
+    /// <summary>The charge written at the end of a type: "Fe3+" 3, "O2-" -2, "Na+" 1; NaN when it has none.</summary>
+    public static double Oxidation(string type)
+    {
+        string t = (type ?? string.Empty).Trim();
+        if (t.Length == 0 || t[^1] is not ('+' or '-')) return double.NaN;
+        string digits = new([.. t[..^1].Reverse().TakeWhile(char.IsDigit).Reverse()]);
+        return (t[^1] == '-' ? -1 : 1) * (digits.Length == 0 ? 1 : int.Parse(digits, System.Globalization.CultureInfo.InvariantCulture));
+    }
+
+    private static Dictionary<(string, int, string, int), (double, double)> Builtin()
+    {
+        var table = new Dictionary<(string, int, string, int), (double, double)>();
+        foreach (string row in BreseOKeeffe.Split(';'))
+        {
+            string[] parts = row.Split(':');
+            string[] cation = parts[0].Trim().Split(' ');
+            string[] r0 = parts[1].Trim().Split(' ');
+            for (int k = 0; k < Anions.Length; k++)
+                if (r0[k] != "-")
+                    table[(cation[0], int.Parse(cation[1], System.Globalization.CultureInfo.InvariantCulture), Anions[k].Element, Anions[k].Charge)] =
+                        (double.Parse(r0[k], System.Globalization.CultureInfo.InvariantCulture), 0.37);
+        }
+        return table;
+    }
 
     internal bool CanBond(string first, string second)
     {

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using BaseLibrary.Numbers;
 using Pelrenia.Crystallography;
+using Pelrenia.Math;
 using Pelrenia.Math.Nodes;
 using Pelrenia.Objects.AllCarriers;
 using Pelrenia.Objects.Atoms;
@@ -21,10 +22,13 @@ public class Cell
 {
     private readonly Node[] parameters;
     private double[] lattice;
+    // The file of bond valence parameters of the pool the cell was read with; null for the built-in table.
+    private readonly string bondValenceTablePath;
 
     public Cell(ObjectFields fields)
     {
         IPools pools = fields.Pools;
+        bondValenceTablePath = (pools as Pools)?.BondValenceTablePath;
         var values = fields.Parameters;
         string symbol = values.Count > 0 ? values[0].Value.Trim('"') : string.Empty;
         SpaceGroup = SGMethods.GetSpaceGroup(symbol);
@@ -202,8 +206,12 @@ public class Cell
         return attenuation / mass;
     }
 
-    /// <summary>Writes the cell, its group and its atoms into the results.</summary>
-    public void GetResults(ResultsCell results, CarrierExperimental carrier, CarrierPhase carrierPhase)
+    /// <summary>
+    /// Writes the cell, its group and its atoms into the results, the bonds and angles about each atom (neighbours
+    /// within 1.2 times the sum of the covalent radii, as the Interpreter finds them) and, with an analyzer, the
+    /// bond valence sums and coordination polyhedra of the sites.
+    /// </summary>
+    public void GetResults(ResultsCell results, CarrierExperimental carrier, CarrierPhase carrierPhase, CoordinationPolyhedraAnalyzer analyzer = null)
     {
         results.A = new NumberESD(lattice[0], 0);
         results.B = new NumberESD(lattice[1], 0);
@@ -242,6 +250,14 @@ public class Cell
             ? a.Elements.Select(e => Row(a, e.Type, a.Occ * e.Fraction, k))
             : [Row(a, a.Type, a.Occ)])];
         results.Voids = Voids.Count > 0 ? [.. Voids.Select(v => Row(v, v.Type, v.Occ))] : null;
+        BondValenceTable table = BondValenceTable.FromFile(bondValenceTablePath);
+        BondGeometryMethods.Compute(table, [.. results.Atoms.Select(r => new BondSite(r.DisplayLabel, r.Type,
+                (short)(Array.FindIndex(AtomicWeight.AtomicInfos, e => e.Symbol == r.Type.GetNeutralElement()) + 1), r.AllPositions, !string.IsNullOrWhiteSpace(r.Label)))],
+            CrystallographyMethods.BuildMetric(lattice), results.BondDistances, results.BondAngles, 1.2);
+        // The elements of a Site share its position: no angle between two of them at the same image.
+        results.BondAngles.RemoveAll(a => results.Atoms[a.Neighbor1SiteIndex].SiteIndex >= 0 && results.Atoms[a.Neighbor1SiteIndex].SiteIndex == results.Atoms[a.Neighbor2SiteIndex].SiteIndex
+            && a.Neighbor1PositionIndex == a.Neighbor2PositionIndex && a.Neighbor1Shift.SequenceEqual(a.Neighbor2Shift));
+        analyzer?.Analyze(results, table);
     }
 
     /// <summary>

@@ -132,6 +132,10 @@ internal sealed class CellModel
 internal sealed class AtomModel
 {
     public string Element = string.Empty;
+    /// <summary>The type as written, with its charge ("Mg2+").</summary>
+    public string Type = string.Empty;
+    /// <summary>The oxidation state of the atom's Nox line; NaN without one.</summary>
+    public double Nox = double.NaN;
     public string Label = string.Empty;
     public int Line;
     public Node X = null!, Y = null!, Z = null!, Occupancy = null!;

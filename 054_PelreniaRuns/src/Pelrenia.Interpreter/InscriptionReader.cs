@@ -61,7 +61,7 @@ internal sealed class InscriptionReader
     /// <summary>Objects of the language this engine reads but does not compute; each one found gives an alert.</summary>
     private static readonly HashSet<string> NotComputed = new(StringComparer.OrdinalIgnoreCase)
     {
-        "Nox", "Circle", "Split", "Filter", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
+        "Circle", "Split", "Filter", "SourceLength", "CenteredInMiddle", "StructureFactorThreshold",
         "SpecimenThickness", "LPSDContinuousScan", "LPSDDefocusing",
     };
 
@@ -416,12 +416,13 @@ internal sealed class InscriptionReader
             if (Position(c) is not { } position) continue;
             var atom = new AtomModel
             {
-                Element = element, Line = c.Line, Label = position.Label ?? c.ObjectClass,
+                Element = element, Type = c.ObjectClass, Line = c.Line, Label = position.Label ?? c.ObjectClass,
                 X = position.X, Y = position.Y, Z = position.Z, Occupancy = position.Occupancy, Uiso = position.Uiso, PositionLine = c.Line,
             };
             if (position.Label is { } label) labelled.TryAdd(label, [atom]);
             foreach (ObjectFields k in Classed(c))
                 if (k.ObjectClass.Equals("Uanis", StringComparison.OrdinalIgnoreCase)) (atom.Uanis, atom.UanisLine) = (Uanis(k), k.Line);
+                else if (k.ObjectClass.Equals("Nox", StringComparison.OrdinalIgnoreCase)) { if (Count(k, 1, 1) && Param(k, 0) is { } nox) atom.Nox = nox.GetValue(); }
                 else Unknown(k, c.ObjectClass);
             cell.Atoms.Add(atom);
         }
@@ -519,7 +520,7 @@ internal sealed class InscriptionReader
         foreach (var (element, line, fraction) in members)
             cell.Atoms.Add(new AtomModel
             {
-                Element = element, Line = line.Line, Label = (site.Label ?? "Site") + " " + element,
+                Element = element, Type = line.ObjectClass, Line = line.Line, Label = (site.Label ?? "Site") + " " + element,
                 X = site.X, Y = site.Y, Z = site.Z, Occupancy = new Node("*", site.Occupancy, fraction), Uiso = site.Uiso, Uanis = uanis, UanisLine = uanisLine,
                 PositionLine = c.Line,
             });

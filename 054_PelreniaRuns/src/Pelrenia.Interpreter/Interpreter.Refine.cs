@@ -495,7 +495,7 @@ public sealed partial class Interpreter
             WyckoffInfo? wyckoff = new WyckoffServices().GetWyckoffInfo(cell.SpaceGroup.WyckoffInfos, positions[0][0], positions[0][1], positions[0][2]);
             result.Atoms.Add(new ResultsAtom
             {
-                Label = atom.Label, Type = atom.Element, Multiplicity = multiplicity,
+                Label = atom.Label, Type = atom.Type, Multiplicity = multiplicity,
                 Wyckoff = wyckoff?.Letter ?? '\0', Symmetry = wyckoff?.Symmetry, AllPositions = [.. positions],
                 X = Number(() => atom.Position()[0]), Y = Number(() => atom.Position()[1]), Z = Number(() => atom.Position()[2]),
                 Occupation = Number(atom.Occupancy.GetValue), Uiso = atom.Uiso is null ? new NumberESD(0, double.NaN) : Number(atom.Uiso.GetValue),
@@ -504,7 +504,7 @@ public sealed partial class Interpreter
         }
         // The bonds and angles about each atom: neighbours within 1.2 times the sum of the covalent radii.
         BondGeometryMethods.Compute(BondValenceTable.ForUser(),
-            [.. cell.Atoms.Select((a, k) => new BondSite(a.Label, a.Element, (short)AtomicWeight.AtomicInfos.First(w => w.Symbol == a.Element).AtomicNumber, result.Atoms[k].AllPositions, true))],
+            [.. cell.Atoms.Select((a, k) => new BondSite(a.Label, a.Type, (short)AtomicWeight.AtomicInfos.First(w => w.Symbol == a.Element).AtomicNumber, result.Atoms[k].AllPositions, true))],
             Pelrenia.Math.CrystallographyMethods.BuildMetric(cell.GetLattice()), result.BondDistances, result.BondAngles, 1.2);
         // The elements of a Site share its one position (its line): no angle between two of them at the same image.
         result.BondAngles.RemoveAll(a => cell.Atoms[a.Neighbor1SiteIndex].PositionLine == cell.Atoms[a.Neighbor2SiteIndex].PositionLine
@@ -563,6 +563,15 @@ public sealed partial class Interpreter
             (angle.AngleEsd, angle.AngleEsdCorrected) = (Esd(at), Esd(at, Robust));
             angle.EsdSource = Source(angle.AngleEsd);
         }
+        // The bond valence sums and coordination polyhedra of the sites, the oxidation state of a type without a charge from its Nox line.
+        var sites = Pelrenia.Objects.Crystallography.CoordinationPolyhedraAnalyzer.Default.Analyze(result, BondValenceTable.ForUser(), [.. cell.Atoms.Select(a => a.Nox)]);
+        result.ThermalInput = ThermalInput(result, sites, [.. cell.Atoms.Select(a => double.IsFinite(BondValenceTable.Oxidation(a.Type)) ? BondValenceTable.Oxidation(a.Type) : a.Nox)]);
+        if (result.ThermalInput.Bonds.Count > 0)
+        {
+            Node? kelvin = model!.Experimentals.FirstOrDefault(e => e.Phases.Any(p => ReferenceEquals(p.Cell, cell)))?.Temperature;
+            result.Thermal = new ThermalBondAnalyzer().Analyze(result.ThermalInput,
+                new ThermalAnalysisOptions(kelvin?.GetValue() ?? double.NaN, kelvin is null ? "not given" : "the Temperature line of the inscription"));
+        }
         if (cell.RigidBodies.Count > 0)
             result.RigidBodies = [.. cell.RigidBodies.Select(b => new ResultsRigidBody
             {
@@ -577,6 +586,51 @@ public sealed partial class Interpreter
         // 1 g/mol per Å³ is 1.66054 g/cm³.
         result.Density = Number(() => cellMass * 1.66053907 / Volume(cell));
         return result;
+    }
+
+    /// <summary>
+    /// What the thermal analysis of a cell works from: each position (an atom, or the elements of a Site together) with its U in
+    /// Cartesian axes, its mean mass and oxidation state, and one bond from it to each neighbour of the other sign, with the Cartesian
+    /// vector, the esd and R0, b (for mixed positions the R0 that gives the occupancy-weighted valence: b ln Σ w exp(R0ᵢ / b)).
+    /// </summary>
+    private static ThermalInput ThermalInput(ResultsCell result, List<(ResultsSiteValence Site, int[] Rows)> positions, double[] nox)
+    {
+        DisplacementTensors tensors = new DisplacementTensorService().Compute(result);
+        iMatrix metric = Pelrenia.Math.CrystallographyMethods.BuildMetric([result.A.Value, result.B.Value, result.C.Value, result.Alpha.Value, result.Beta.Value, result.Gamma.Value]);
+        double Occupancy(int k) => double.IsFinite(result.Atoms[k].Occupation.Value) ? result.Atoms[k].Occupation.Value : 1;
+        string Element(int k) => result.Atoms[k].Type.GetNeutralElement();
+        int[] positionOf = new int[result.Atoms.Count];
+        for (int p = 0; p < positions.Count; p++)
+            foreach (int k in positions[p].Rows) positionOf[k] = p;
+        var input = new ThermalInput();
+        foreach ((ResultsSiteValence site, int[] rows) in positions)
+            input.Sites.Add(new ThermalInputSite
+            {
+                Labels = site.Labels, IsMixedSite = site.IsMixedSite, Ion = site.Ion, Nox = site.Nox != 0 ? site.Nox : double.NaN,
+                Mass = rows.Sum(k => Occupancy(k) * AtomicWeight.AtomicInfos.First(w => w.Symbol == Element(k)).Weigth) / rows.Sum(Occupancy),
+                U = tensors.Atoms[rows[0]].HasU ? tensors.Atoms[rows[0]].Positions[0].Total.Cartesian6 : null,
+                IsAnisotropic = result.Atoms[rows[0]].Uanis is { Length: 6 },
+            });
+        foreach (var vertex in result.BondDistances.GroupBy(b => (positionOf[b.CentralSiteIndex], positionOf[b.NeighborSiteIndex], b.NeighborPositionIndex, string.Join(" ", b.LatticeShift))))
+        {
+            (int central, int neighbor) = (vertex.Key.Item1, vertex.Key.Item2);
+            if (!(input.Sites[central].Nox * input.Sites[neighbor].Nox < 0)) continue;
+            ResultsBondDistance bond = vertex.First();
+            double total = positions[central].Rows.Sum(Occupancy), sum = 0;
+            foreach (ResultsBondDistance b in vertex)
+            {
+                (double r0, double bb, _) = BondValenceTable.ForUser().Parameters(Element(b.CentralSiteIndex), (int)System.Math.Round(nox[b.CentralSiteIndex]),
+                    Element(b.NeighborSiteIndex), (int)System.Math.Round(nox[b.NeighborSiteIndex]));
+                sum += Occupancy(b.CentralSiteIndex) / total * Occupancy(b.NeighborSiteIndex) * System.Math.Exp(r0 / bb);
+            }
+            double[] from = result.Atoms[bond.CentralSiteIndex].AllPositions[0], to = result.Atoms[bond.NeighborSiteIndex].AllPositions[bond.NeighborPositionIndex];
+            input.Bonds.Add(new ThermalInputBond
+            {
+                Central = central, Neighbor = neighbor, DistanceEsd = bond.DistanceEsd, Symmetry = bond.Symmetry, R0 = 0.37 * System.Math.Log(sum), B = 0.37,
+                Vector = Pelrenia.Math.CrystallographyMethods.PointFromLatticeToCartesian([.. Enumerable.Range(0, 3).Select(k => to[k] + bond.LatticeShift[k] - from[k])], metric, 1),
+            });
+        }
+        return input;
     }
 
     private double RProfile()

@@ -23,6 +23,24 @@ public class CrystallographyToolTests
         Assert.Equal(Math.PI / 6, tool.SpherePackingFraction!.Value, 6);
     }
 
+    // Jobs 39, 40: a typed cell lists its bonds (1.2 times the covalent radii), angles and the bond valence sums of its sites.
+    [Fact]
+    public async Task ATypedCellListsItsBondsAnglesAndBondValenceSums()
+    {
+        _ = new ViewModelServices();
+        var tool = new CrystallographyToolViewModel(reader: new global::Pelrenia.CIF.CellInscriptionReader());
+
+        tool.CellText = "Cell \"F m -3 m\" 5.6402\n\tNa+ 0 0 0 1 0.003\n\tCl- 0.5 0.5 0.5 1 0.003";
+        for (int i = 0; i < 100 && tool.Result is null; i++)
+            await Task.Delay(50);
+        await tool.ReadTask;
+
+        Assert.Contains(tool.Info!.Bonds, b => b is { Central: "Na+", Neighbor: "Cl-", Distance: "2.8201" });
+        Assert.NotEmpty(tool.Info.Angles);
+        // Six Cl- at 2.8201 A with R0 2.15 A: 6 exp((2.15 - 2.8201) / 0.37) = 0.981.
+        Assert.Contains(tool.Info.Valences, v => v is { Site: "Na+", Coordination: "6", MeanDistance: "2.8201", BondValenceSum: "0.981" });
+    }
+
     // Job 39: a slip in a typed Cell (a quote left over) is a diagnostic at its line, not a fault reported to the developer.
     [Fact]
     public async Task AMistypedCellLineIsADiagnosticAtItsLine()
