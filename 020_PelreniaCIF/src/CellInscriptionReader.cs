@@ -329,7 +329,7 @@ namespace Pelrenia.CIF
                 .ToList();
         }
 
-        private static string Formula(List<(AtomicWeightInfo Element, double Quantity)> content, int z)
+        internal static string Formula(List<(AtomicWeightInfo Element, double Quantity)> content, int z)
         {
             // When carbon is present, C comes first and H next, with the rest alphabetical;
             // without carbon, every symbol is alphabetical.

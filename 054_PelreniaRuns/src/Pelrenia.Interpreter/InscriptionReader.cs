@@ -519,7 +519,7 @@ internal sealed class InscriptionReader
         foreach (var (element, line, fraction) in members)
             cell.Atoms.Add(new AtomModel
             {
-                Element = element, Line = line.Line, Label = (site.Label ?? "Site") + " " + element,
+                Element = element, Line = line.Line, Label = site.Label ?? "Site",
                 X = site.X, Y = site.Y, Z = site.Z, Occupancy = new Node("*", site.Occupancy, fraction), Uiso = site.Uiso, Uanis = uanis, UanisLine = uanisLine,
                 PositionLine = c.Line,
             });

@@ -342,12 +342,32 @@ public sealed partial class Interpreter
             var masses = new List<double>();
             foreach (PhaseModel phase in e.Phases)
             {
-                var result = new ResultsPhase { Label = phase.Label, Scale = Number(() => phase.Scale!.GetValue()) };
+                var result = new ResultsPhase
+                {
+                    Label = phase.Label, Scale = Number(() => phase.Scale!.GetValue()),
+                    // The phase's profile and microstructure objects, and its preferred orientation (MarchDollase's direction as written).
+                    ProfilesObjects = [.. new (string Class, Node[]? Values)[] { ("psVoigt", phase.Profile), ("VoigtianSize", phase.Size), ("VoigtianStrain", phase.Strain), ("Fault", phase.Fault) }
+                        .Concat(phase.Fpa.Select(f => (Class: f.Key, Values: (Node[]?)f.Value))).Where(f => f.Values is not null).Select(f => General(f.Class, f.Values!))],
+                    POrientation = [.. phase.MarchDollase is { } md ? new[] { new ResultsObjectsGeneral
+                        {
+                            Name = "MarchDollase", ObjectClass = "MarchDollase", Children = [],
+                            ParametersOthers = [(0, "[u v w]", "[" + string.Join(" ", md.Axis.Select(u => u.ToString(CultureInfo.InvariantCulture))) + "]")],
+                            ParametersNumber = [(1, "ratio", Number(md.Tau.GetValue)), (2, "fraction", Number(md.Fraction.GetValue))],
+                        } } : [], .. phase.Harmonics is { } harmonics ? new[] { General("POSphericalHarmonic", harmonics) } : []],
+                };
                 double mass = double.NaN;
                 if (phase.Cell is { } cell)
                 {
                     result.Cell = Cell(cell, out mass);
                     result.Z = cell.Z is { } z ? (int)System.Math.Round(z.GetValue()) : FormulaUnits(cell);
+                    result.Cell.Laue = Pelrenia.Crystallography.SGMethods.GetLaue(ref cell.SpaceGroup.ITCNumber)?.ToString();
+                    result.Composition = Pelrenia.CIF.CellInscriptionReader.Formula([.. result.Cell.Atoms.GroupBy(a => a.Type)
+                        .Select(g => (AtomicWeight.AtomicInfos.First(w => w.Symbol == g.Key), g.Sum(a => a.Multiplicity * a.Occupation.Value)))], result.Z);
+                    // The elements of a Site: one index, the Site's among the cell's positions (a position line each), as the CIF and the checks group them.
+                    int[] positionLines = [.. cell.Atoms.Select(a => a.PositionLine).Distinct()];
+                    for (int k = 0; k < cell.Atoms.Count; k++)
+                        if (cell.Atoms[k].PositionLine != cell.Atoms[k].Line)
+                            (result.Cell.Atoms[k].IsSiteElement, result.Cell.Atoms[k].SiteIndex) = (true, Array.IndexOf(positionLines, cell.Atoms[k].PositionLine));
                     var inRange = new double[phase.Reflections.Count];
                     double[] observed = e.HasData ? PatternCalculator.ObservedIntensities(e, phase, yc[i], yb[i], inRange) : new double[phase.Reflections.Count];
                     result.Reflections = phase.Reflections.Select((r, k) => (r, k)).Where(p => p.r.Lambda == MainLambda(e, phase)).Select(p => new ResultsReflection

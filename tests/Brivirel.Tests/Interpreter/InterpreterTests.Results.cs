@@ -190,4 +190,26 @@ public sealed partial class InterpreterTests
         Assert.Equal(System.Math.Sqrt(b) / e.Length, results.Variables[0].Value.ESDCorrected, 6);
         Assert.Equal("101.0(8)[8]", results.Variables[0].Value.NumberText);
     }
+
+    private async Task<global::Pelrenia.Results.ResultsPhase> SpinelAsync(string phaseLines = "")
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', "Experimental \"none\"\n\tRadiation 1.5406 1\n\tInterval 20 80 0.05\n\tPhase \"spinel\"\n\t\tScale 1\n" + phaseLines
+            + "\t\t" + Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel.TrimEnd().Replace("\n", "\n\t\t"));
+        return interpreter.GetResults()!.Experimentals[0].Phases[0];
+    }
+
+    /// <summary>Issue 54.4: the spinel's Laue class, formula and mixed sites as the library's cell reader gives them, and the phase's profile and orientation objects.</summary>
+    [Fact]
+    public async Task The_results_give_the_phase_its_Laue_class_formula_site_elements_and_objects()
+    {
+        var phase = await SpinelAsync("\t\tVoigtianSize 1000 0.5\n\t\tMarchDollase [1 1 1] 0.9\n");
+        var library = new global::Pelrenia.CIF.CellInscriptionReader().Read(Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel);
+
+        Assert.Equal((library.Cell.Laue, library.Formula), (phase.Cell.Laue, phase.Composition));
+        Assert.Equal(library.Cell.Atoms.Select(a => (a.Label, a.IsSiteElement, a.SiteIndex)), phase.Cell.Atoms.Select(a => (a.Label, a.IsSiteElement, a.SiteIndex)));
+        Assert.Equal(["VoigtianSize"], phase.ProfilesObjects.Select(o => o.ObjectClass));
+        Assert.Equal(("MarchDollase", 0.9), (Assert.Single(phase.POrientation).ObjectClass, phase.POrientation[0].ParametersNumber.Single(p => p.Name == "ratio").Value.Value));
+    }
 }
