@@ -377,10 +377,27 @@ public sealed partial class Interpreter
                         F = new NumberESD(System.Math.Sqrt(p.r.F2), double.NaN), F2 = new NumberESD(p.r.F2, double.NaN),
                         I = new NumberESD(p.r.Intensity, double.NaN),
                         IObs = e.HasData ? observed[p.k] : double.NaN, ICalcInRange = e.HasData ? inRange[p.k] : double.NaN,
-                        ProfileTotal = new ResultsReflectionProfile { Fwhm = new NumberESD(PatternCalculator.Fwhm(e, phase, p.r), double.NaN) },
+                        ProfileTotal = new ResultsReflectionProfile
+                        {
+                            Fwhm = new NumberESD(PatternCalculator.Fwhm(e, phase, p.r), double.NaN), Beta = new NumberESD(1 / PatternCalculator.Shape(e, phase, p.r).Height, double.NaN),
+                        },
                         Size = phase.Size is { } size ? Number(size[0].GetValue) : new(),
                         Strain = phase.Strain is { } strain ? Number(strain[0].GetValue) : new(),
+                        // The factors and shifts the pattern gives the reflection, its height and its apparent size and strains.
+                        Zero = e.Zero is { } zero ? Number(zero.GetValue) : new(),
+                        Displacement = e.Displacement is not null ? Number(() => e.Shift(p.r.TwoTheta) - (e.Zero?.GetValue() ?? 0)) : new(),
+                        Shift = Number(() => Microstructure.Shift(phase, p.r)), ShiftPeak = Number(() => e.Shift(p.r.TwoTheta) + Microstructure.Shift(phase, p.r)),
+                        MultPO = Number(() => PreferredOrientation.Factor(phase, cell, p.r.H, p.r.K, p.r.L)), Absorption = Number(() => PatternCalculator.Absorption(e, phase, p.r.TwoTheta)),
+                        Polarization = Number(() => PatternCalculator.LorentzPolarization(e, p.r.TwoTheta)),
+                        Y = new NumberESD(p.r.Intensity * PatternCalculator.Shape(e, phase, p.r).Height, double.NaN),
+                        ApparentSize = phase.Size is null ? new() : Number(() => Microstructure.Apparent(phase, p.r).Size),
+                        StrainMax = phase.Strain is null ? new() : Number(() => Microstructure.Apparent(phase, p.r).StrainMax),
+                        StrainRMS = phase.Strain is null || !double.IsFinite(Microstructure.Apparent(phase, p.r).StrainRms) ? new() : Number(() => Microstructure.Apparent(phase, p.r).StrainRms),
+                        EquivalentRelfections = [.. PreferredOrientation.Orbit(cell, p.r.H, p.r.K, p.r.L).SelectMany(o => new[] { o, (-o.Item1, -o.Item2, -o.Item3) }).Distinct()
+                            .Select(o => new[] { o.Item1, o.Item2, o.Item3 })],
                     }).ToList();
+                    foreach (var (state, reflection) in phase.Reflections.Where(r => r.Lambda == MainLambda(e, phase)).Zip(result.Reflections))
+                        SiteContributions(cell, state, reflection);
                     if (e.HasData && observed.Sum() > 0)
                     {
                         // R-Bragg over every line of the source: Σ|Iobs - Icalc| / Σ Iobs.
@@ -469,6 +486,38 @@ public sealed partial class Interpreter
             Name = objectClass, ObjectClass = objectClass, ParametersOthers = [], Children = [],
             ParametersNumber = [.. values.Select((v, k) => (k, Name(k), Number(v.GetValue)))],
         };
+    }
+
+    /// <summary>
+    /// What each atom of the cell adds to |F|² of a reflection: C = Re(F_j F*), its share C / |F|² (the shares add to 1) with its esds,
+    /// |F_j| and the phase of F_j against F's; the atom of the largest share, and |F| / Σ|F_j| (1 without cancellation).
+    /// </summary>
+    private void SiteContributions(CellModel cell, ReflectionState r, ResultsReflection reflection)
+    {
+        if (!(r.F2 > 0)) return;
+        (double Re, double Im)[] terms = PatternCalculator.Terms(cell, r.H, r.K, r.L, r.D);
+        double fr = terms.Sum(t => t.Re), fi = terms.Sum(t => t.Im), f2 = fr * fr + fi * fi;
+        reflection.SiteContributions = [.. terms.Select((t, j) =>
+        {
+            Func<double> share = () => Share(cell, r, j);
+            return new ResultsSiteContribution
+            {
+                C = t.Re * fr + t.Im * fi, Share = (t.Re * fr + t.Im * fi) / f2, ShareEsd = Esd(share), ShareEsdCorrected = Esd(share, Robust),
+                FSite = System.Math.Sqrt(t.Re * t.Re + t.Im * t.Im),
+                PhaseDelta = System.Math.IEEERemainder(System.Math.Atan2(t.Im, t.Re) - System.Math.Atan2(fi, fr), 2 * System.Math.PI) * 180 / System.Math.PI,
+            };
+        })];
+        reflection.TopSiteShare = reflection.SiteContributions.Max(c => c.Share);
+        reflection.TopSiteIndex = Array.FindIndex(reflection.SiteContributions, c => c.Share == reflection.TopSiteShare);
+        reflection.CancellationIndex = System.Math.Sqrt(f2) / reflection.SiteContributions.Sum(c => c.FSite);
+    }
+
+    /// <summary>The share of |F|² of a reflection that the atom j of the cell gives, at the current values.</summary>
+    private static double Share(CellModel cell, ReflectionState r, int j)
+    {
+        (double Re, double Im)[] terms = PatternCalculator.Terms(cell, r.H, r.K, r.L, r.D);
+        double fr = terms.Sum(t => t.Re), fi = terms.Sum(t => t.Im);
+        return (terms[j].Re * fr + terms[j].Im * fi) / (fr * fr + fi * fi);
     }
 
     /// <summary>The wavelength of the first source line of a phase (its own, else its experimental's).</summary>

@@ -35,6 +35,28 @@ internal static class Microstructure
         }
     }
 
+    /// <summary>
+    /// What the size and strain widths of a reflection give, each width taken as the engine draws it (its breadth β = area / height):
+    /// the apparent size λ / (β cos θ) (Å), the upper-limit strain β / (4 tan θ), and the rms strain β_G / (2√(2π) tan θ) of the
+    /// Gaussian part of the strain width (NaN for a Lorentzian strain); NaN where the phase has no such line.
+    /// </summary>
+    public static (double Size, double StrainMax, double StrainRms) Apparent(PhaseModel phase, ReflectionState r)
+    {
+        double theta = r.TwoTheta * Deg / 2, size = double.NaN, strainMax = double.NaN, strainRms = double.NaN;
+        if (phase.Size is { } s)
+            size = r.Lambda / (Breadth(r.Lambda / (s[0].GetValue() * System.Math.Cos(theta)), s[1].GetValue()) * System.Math.Cos(theta));
+        if (phase.Strain is { } e)
+        {
+            double width = 4 * e[0].GetValue() * System.Math.Tan(theta), eta = e[1].GetValue();
+            strainMax = Breadth(width, eta) / (4 * System.Math.Tan(theta));
+            if (eta < 1) strainRms = Breadth((1 - eta) * width, 0) / (2 * System.Math.Sqrt(2 * System.Math.PI) * System.Math.Tan(theta));
+        }
+        return (size, strainMax, strainRms);
+
+        // The integral breadth of a pseudo-Voigt of FWHM w and Lorentzian fraction eta.
+        static double Breadth(double w, double eta) => w / (2 * eta / System.Math.PI + 2 * (1 - eta) * System.Math.Sqrt(System.Math.Log(2) / System.Math.PI));
+    }
+
     /// <summary>The peak shift (degrees 2θ) of the intrinsic stacking faults: 90√3 α tan θ / π² · Σ(±L0) / (h0² (u + b)).</summary>
     public static double Shift(PhaseModel phase, ReflectionState r) =>
         phase.Fault is { } fault && IsFcc(phase.Cell)

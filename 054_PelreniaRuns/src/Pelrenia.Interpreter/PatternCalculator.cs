@@ -98,6 +98,9 @@ internal static class PatternCalculator
     /// <summary>FWHM (degrees) of a phase's reflection (its base profile widened by the microstructure).</summary>
     public static double Fwhm(ExperimentalModel e, PhaseModel phase, ReflectionState r) => Widen(PeakShape(e, phase, null, r.TwoTheta, double.NaN), phase, r).Fwhm;
 
+    /// <summary>A reflection's peak as the pattern draws it (of unit area).</summary>
+    public static Peak Shape(ExperimentalModel e, PhaseModel phase, ReflectionState r) => Widen(PeakShape(e, phase, null, r.TwoTheta, r.Lambda), phase, r);
+
     /// <summary>A reflection's peak with its phase's size, strain and fault widths added: the Gaussian parts in quadrature, the Lorentzian summed.</summary>
     private static Peak Widen(Peak peak, PhaseModel phase, ReflectionState r)
     {
@@ -111,6 +114,9 @@ internal static class PatternCalculator
     internal sealed record Peak(double Fwhm, double Eta, (double Shift, double Weight)[]? Kernel)
     {
         public double Reach => 25 * Fwhm + (Kernel is null ? 0 : Kernel.Max(k => System.Math.Abs(k.Shift)));
+
+        /// <summary>The height of the peak, at its centre or at the highest of its kernel's lines; 1 / the integral breadth.</summary>
+        public double Height => Kernel is null ? At(0) : Kernel.Max(k => At(k.Shift));
 
         public double At(double dx)
         {
@@ -153,7 +159,6 @@ internal static class PatternCalculator
         double[] lattice = cell.GetLattice();
         double[,] g = ReciprocalMetric(lattice, out double volume);
         if (!(volume > 0)) return found;
-        double k = MonochromatorFactor(e);
         double[] s1 = [];
         foreach (var (lambdaNode, ratioNode) in radiations ?? e.Radiations)
         {
@@ -190,17 +195,24 @@ internal static class PatternCalculator
             for (int i = 0; i < inRange.Count; i++)
             {
                 var (h, kk, l, m, d, tt) = inRange[i];
-                double theta = tt * Deg / 2;
-                double c2 = System.Math.Cos(2 * theta);
-                // Lorentz factor 1/(sin²θ cos θ); the polarisation of the unpolarized part of the beam, the polarized part not reduced.
-                double polarized = e.Polarization?.GetValue() ?? 0;
-                double lp = ((1 - polarized) * (1 + k * c2 * c2) / (1 + k) + polarized) / (System.Math.Sin(theta) * System.Math.Sin(theta) * System.Math.Cos(theta));
-                if (e.VariableSlit) lp *= System.Math.Sin(theta);
-                found.Add(new ReflectionState(h, kk, l, m, d, tt, f2[i], ratio * m * f2[i] * lp / (volume * volume), lambda));
+                found.Add(new ReflectionState(h, kk, l, m, d, tt, f2[i], ratio * m * f2[i] * LorentzPolarization(e, tt) / (volume * volume), lambda));
             }
         }
         found.Sort((a, b) => a.TwoTheta.CompareTo(b.TwoTheta));
         return found;
+    }
+
+    /// <summary>
+    /// The Lorentz-polarisation factor at 2θ: the Lorentz factor 1/(sin²θ cos θ); the polarisation of the unpolarized part of
+    /// the beam (through the monochromator), the polarized part not reduced; times sin θ for a variable slit.
+    /// </summary>
+    internal static double LorentzPolarization(ExperimentalModel e, double tt)
+    {
+        double theta = tt * Deg / 2, k = MonochromatorFactor(e);
+        double c2 = System.Math.Cos(2 * theta);
+        double polarized = e.Polarization?.GetValue() ?? 0;
+        double lp = ((1 - polarized) * (1 + k * c2 * c2) / (1 + k) + polarized) / (System.Math.Sin(theta) * System.Math.Sin(theta) * System.Math.Cos(theta));
+        return e.VariableSlit ? lp * System.Math.Sin(theta) : lp;
     }
 
     /// <summary>
@@ -229,32 +241,49 @@ internal static class PatternCalculator
         double re = 0, im = 0;
         for (int j = 0; j < cell.Atoms.Count; j++)
         {
-            AtomModel atom = cell.Atoms[j];
-            double u = atom.Uiso?.GetValue() ?? 0;
-            double f = ScatteringFactors.F(atom.Element, s) * atom.Occupancy.GetValue();
-            double[]? uanis = atom.Uanis?.Select(n => n.GetValue()).ToArray();
-            foreach (var (p, op) in sites[j])
-            {
-                double phase = 2 * System.Math.PI * (h * p[0] + k * p[1] + l * p[2]);
-                double t;
-                if (uanis is null)
-                    t = System.Math.Exp(-8 * System.Math.PI * System.Math.PI * u * s * s);
-                else
-                {
-                    // The position R·x + t carries the displacements of x turned by R: T(h) there is T0(h·R).
-                    double a = h * op.R(0, 0) + k * op.R(1, 0) + l * op.R(2, 0);
-                    double b = h * op.R(0, 1) + k * op.R(1, 1) + l * op.R(2, 1);
-                    double c = h * op.R(0, 2) + k * op.R(1, 2) + l * op.R(2, 2);
-                    double sa = System.Math.Sqrt(g[0, 0]), sb = System.Math.Sqrt(g[1, 1]), sc = System.Math.Sqrt(g[2, 2]);
-                    double q = uanis[0] * a * a * sa * sa + uanis[1] * b * b * sb * sb + uanis[2] * c * c * sc * sc
-                        + 2 * (uanis[3] * a * b * sa * sb + uanis[4] * a * c * sa * sc + uanis[5] * b * c * sb * sc);
-                    t = System.Math.Exp(-2 * System.Math.PI * System.Math.PI * q);
-                }
-                re += f * t * System.Math.Cos(phase);
-                im += f * t * System.Math.Sin(phase);
-            }
+            var (a, b) = Term(cell, sites, g, j, h, k, l, s);
+            (re, im) = (re + a, im + b);
         }
         return re * re + im * im;
+    }
+
+    /// <summary>The term of each atom of the cell in F(hkl) at the spacing d (F2 is the square of their sum).</summary>
+    public static (double Re, double Im)[] Terms(CellModel cell, int h, int k, int l, double d)
+    {
+        double[,] g = ReciprocalMetric(cell.GetLattice(), out _);
+        var sites = cell.Atoms.Select(a => Sites(cell, a)).ToArray();
+        return [.. cell.Atoms.Select((_, j) => Term(cell, sites, g, j, h, k, l, 1 / (2 * d)))];
+    }
+
+    /// <summary>The term of the atom j in F(hkl): its scattering factor, occupancy and displacement over its positions.</summary>
+    private static (double Re, double Im) Term(CellModel cell, List<(double[] Position, SymmetryOperation Operation)>[] sites, double[,] g, int j, int h, int k, int l, double s)
+    {
+        double re = 0, im = 0;
+        AtomModel atom = cell.Atoms[j];
+        double u = atom.Uiso?.GetValue() ?? 0;
+        double f = ScatteringFactors.F(atom.Element, s) * atom.Occupancy.GetValue();
+        double[]? uanis = atom.Uanis?.Select(n => n.GetValue()).ToArray();
+        foreach (var (p, op) in sites[j])
+        {
+            double phase = 2 * System.Math.PI * (h * p[0] + k * p[1] + l * p[2]);
+            double t;
+            if (uanis is null)
+                t = System.Math.Exp(-8 * System.Math.PI * System.Math.PI * u * s * s);
+            else
+            {
+                // The position R·x + t carries the displacements of x turned by R: T(h) there is T0(h·R).
+                double a = h * op.R(0, 0) + k * op.R(1, 0) + l * op.R(2, 0);
+                double b = h * op.R(0, 1) + k * op.R(1, 1) + l * op.R(2, 1);
+                double c = h * op.R(0, 2) + k * op.R(1, 2) + l * op.R(2, 2);
+                double sa = System.Math.Sqrt(g[0, 0]), sb = System.Math.Sqrt(g[1, 1]), sc = System.Math.Sqrt(g[2, 2]);
+                double q = uanis[0] * a * a * sa * sa + uanis[1] * b * b * sb * sb + uanis[2] * c * c * sc * sc
+                    + 2 * (uanis[3] * a * b * sa * sb + uanis[4] * a * c * sa * sc + uanis[5] * b * c * sb * sc);
+                t = System.Math.Exp(-2 * System.Math.PI * System.Math.PI * q);
+            }
+            re += f * t * System.Math.Cos(phase);
+            im += f * t * System.Math.Sin(phase);
+        }
+        return (re, im);
     }
 
     /// <summary>The distinct positions the space group makes of an atom, inside the cell.</summary>

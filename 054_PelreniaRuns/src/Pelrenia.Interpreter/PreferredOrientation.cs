@@ -137,7 +137,7 @@ internal static class PreferredOrientation
     }
 
     /// <summary>The distinct reflections equivalent to h k l, h·R over the operations.</summary>
-    private static HashSet<(int, int, int)> Orbit(CellModel cell, int h, int k, int l) =>
+    internal static HashSet<(int, int, int)> Orbit(CellModel cell, int h, int k, int l) =>
         [.. cell.Operations.Operations.Select(op => (h * op.R(0, 0) + k * op.R(1, 0) + l * op.R(2, 0),
             h * op.R(0, 1) + k * op.R(1, 1) + l * op.R(2, 1), h * op.R(0, 2) + k * op.R(1, 2) + l * op.R(2, 2)))];
 

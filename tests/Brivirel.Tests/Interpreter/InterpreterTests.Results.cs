@@ -212,4 +212,21 @@ public sealed partial class InterpreterTests
         Assert.Equal(["VoigtianSize"], phase.ProfilesObjects.Select(o => o.ObjectClass));
         Assert.Equal(("MarchDollase", 0.9), (Assert.Single(phase.POrientation).ObjectClass, phase.POrientation[0].ParametersNumber.Single(p => p.Name == "ratio").Value.Value));
     }
+
+    /// <summary>Issue 54.5: silicon's 111 with a graphite monochromator, a zero and a displacement: (1 + cos²2θm cos²2θ) / (1 + cos²2θm) / (sin²θ cos θ),
+    /// the shift zero - 2 s cos θ, its eight equivalents, and its one site giving all of |F|².</summary>
+    [Fact]
+    public async Task The_reflections_give_their_factors_shifts_equivalents_and_site_contributions()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', Inscription("truth", "5.4309", "1000").Replace("MonochromatorTwoTheta 0", "MonochromatorTwoTheta 26.6\n\tZero 0.05\n\tDisplacement 0.001"));
+        var r111 = interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections.Single(r => (r.H, r.K, r.L) == (1, 1, 1));
+
+        double theta = r111.TwoTheta.Value * System.Math.PI / 360, k = System.Math.Pow(System.Math.Cos(26.6 * System.Math.PI / 180), 2);
+        Assert.Equal((1 + k * System.Math.Pow(System.Math.Cos(2 * theta), 2)) / (1 + k) / (System.Math.Pow(System.Math.Sin(theta), 2) * System.Math.Cos(theta)), r111.Polarization.Value, 9);
+        Assert.Equal((0.05, 0.05 - 0.002 * System.Math.Cos(theta) * 180 / System.Math.PI), (r111.Zero.Value, r111.ShiftPeak.Value));
+        Assert.Equal((1.0, 1.0, 8), (r111.MultPO.Value, r111.Absorption.Value, r111.EquivalentRelfections.Count));
+        Assert.Equal((0, 1.0, 1.0), (r111.TopSiteIndex, System.Math.Round(r111.TopSiteShare, 12), System.Math.Round(r111.CancellationIndex, 12)));
+    }
 }
