@@ -398,6 +398,16 @@ public sealed partial class Interpreter
                     }).ToList();
                     foreach (var (state, reflection) in phase.Reflections.Where(r => r.Lambda == MainLambda(e, phase)).Zip(result.Reflections))
                         SiteContributions(cell, state, reflection);
+                    // Each atom's share of the phase's calculated pattern (its share of |F|² weighed by the reflections' intensities) and of the cell's electrons.
+                    double electrons = result.Cell.Atoms.Sum(a => a.Multiplicity * a.Occupation.Value * AtomicWeight.AtomicInfos.First(w => w.Symbol == a.Type).AtomicNumber);
+                    for (int k = 0; k < cell.Atoms.Count; k++)
+                    {
+                        int atom = k;
+                        Func<double> pattern = () => PatternShare(cell, phase, atom);
+                        ResultsAtom row = result.Cell.Atoms[k];
+                        (row.PatternShare, row.PatternShareEsd, row.PatternShareEsdCorrected) = (pattern(), Esd(pattern), Esd(pattern, Robust));
+                        row.ElectronShare = row.Multiplicity * row.Occupation.Value * AtomicWeight.AtomicInfos.First(w => w.Symbol == row.Type).AtomicNumber / electrons;
+                    }
                     if (e.HasData && observed.Sum() > 0)
                     {
                         // R-Bragg over every line of the source: Σ|Iobs - Icalc| / Σ Iobs.
@@ -518,6 +528,19 @@ public sealed partial class Interpreter
         (double Re, double Im)[] terms = PatternCalculator.Terms(cell, r.H, r.K, r.L, r.D);
         double fr = terms.Sum(t => t.Re), fi = terms.Sum(t => t.Im);
         return (terms[j].Re * fr + terms[j].Im * fi) / (fr * fr + fi * fi);
+    }
+
+    /// <summary>The share of a phase's calculated pattern that the atom j of its cell gives: its share of |F|² over the reflections, weighed by their intensities.</summary>
+    private static double PatternShare(CellModel cell, PhaseModel phase, int j)
+    {
+        double mine = 0, all = 0;
+        foreach (ReflectionState r in phase.Reflections.Where(r => r.F2 > 0))
+        {
+            (double Re, double Im)[] terms = PatternCalculator.Terms(cell, r.H, r.K, r.L, r.D);
+            double fr = terms.Sum(t => t.Re), fi = terms.Sum(t => t.Im), w = r.Intensity / r.F2;
+            (mine, all) = (mine + w * (terms[j].Re * fr + terms[j].Im * fi), all + w * (fr * fr + fi * fi));
+        }
+        return all > 0 ? mine / all : double.NaN;
     }
 
     /// <summary>The wavelength of the first source line of a phase (its own, else its experimental's).</summary>

@@ -229,4 +229,16 @@ public sealed partial class InterpreterTests
         Assert.Equal((1.0, 1.0, 8), (r111.MultPO.Value, r111.Absorption.Value, r111.EquivalentRelfections.Count));
         Assert.Equal((0, 1.0, 1.0), (r111.TopSiteIndex, System.Math.Round(r111.TopSiteShare, 12), System.Math.Round(r111.CancellationIndex, 12)));
     }
+
+    /// <summary>Issue 54.6: the spinel's atoms' shares of the pattern (the intensity-weighted mean of their shares of |F|²) and of the 560 electrons of the cell (O: 32 × 8).</summary>
+    [Fact]
+    public async Task The_atoms_give_their_shares_of_the_pattern_and_of_the_electrons()
+    {
+        var phase = await SpinelAsync();
+
+        Assert.Equal(1, phase.Cell.Atoms.Sum(a => a.PatternShare), 9);
+        Assert.All(phase.Cell.Atoms.Select((a, j) => (a, j)), p => Assert.Equal(phase.Reflections.Where(r => r.SiteContributions is not null).Sum(r => r.I.Value * r.SiteContributions[p.j].Share)
+            / phase.Reflections.Where(r => r.SiteContributions is not null).Sum(r => r.I.Value), p.a.PatternShare, 9));
+        Assert.Equal(256.0 / 560, phase.Cell.Atoms[4].ElectronShare, 9);
+    }
 }
