@@ -18,8 +18,8 @@ public sealed partial class InterpreterTests
         await interpreter.ExecuteTaskAsync('0');
         var cell = interpreter.GetResults()!.Experimentals[0].Phases[0].Cell;
 
-        var t = cell.SiteValences.Single(s => s.IsMixedSite && s.Labels.Contains("T Mg"));
-        var m = cell.SiteValences.Single(s => s.IsMixedSite && s.Labels.Contains("M Al"));
+        var t = cell.SiteValences.Single(s => s.IsMixedSite && s.Labels is ["T"]);
+        var m = cell.SiteValences.Single(s => s.IsMixedSite && s.Labels is ["M"]);
         var o = cell.SiteValences.Single(s => s.Labels is ["O1"]);
         Assert.Equal((4, 6, 4), (t.CoordinationNumber, m.CoordinationNumber, o.CoordinationNumber));
         Assert.InRange(t.BondValenceSum, 1.9, 2.3);

@@ -237,4 +237,55 @@ public sealed partial class InterpreterTests
         Assert.InRange(experimental.Phases[0].MassAttenuationCoefficient.Value, 60, 66);
         Assert.Equal(experimental.Phases[0].MassAttenuationCoefficient.Value, experimental.TheoreticalMassAttenuation.Value, 9);
     }
+
+    private async Task<global::Pelrenia.Results.ResultsPhase> SpinelAsync(string phaseLines = "")
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', "Experimental \"none\"\n\tRadiation 1.5406 1\n\tInterval 20 80 0.05\n\tPhase \"spinel\"\n\t\tScale 1\n" + phaseLines
+            + "\t\t" + Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel.TrimEnd().Replace("\n", "\n\t\t"));
+        return interpreter.GetResults()!.Experimentals[0].Phases[0];
+    }
+
+    /// <summary>Issue 54.4: the spinel's Laue class, formula and mixed sites as the library's cell reader gives them, and the phase's profile and orientation objects.</summary>
+    [Fact]
+    public async Task The_results_give_the_phase_its_Laue_class_formula_site_elements_and_objects()
+    {
+        var phase = await SpinelAsync("\t\tVoigtianSize 1000 0.5\n\t\tMarchDollase [1 1 1] 0.9\n");
+        var library = new global::Pelrenia.CIF.CellInscriptionReader().Read(Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel);
+
+        Assert.Equal((library.Cell.Laue, library.Formula), (phase.Cell.Laue, phase.Composition));
+        Assert.Equal(library.Cell.Atoms.Select(a => (a.Label, a.IsSiteElement, a.SiteIndex)), phase.Cell.Atoms.Select(a => (a.Label, a.IsSiteElement, a.SiteIndex)));
+        Assert.Equal(["VoigtianSize"], phase.ProfilesObjects.Select(o => o.ObjectClass));
+        Assert.Equal(("MarchDollase", 0.9), (Assert.Single(phase.POrientation).ObjectClass, phase.POrientation[0].ParametersNumber.Single(p => p.Name == "ratio").Value.Value));
+    }
+
+    /// <summary>Issue 54.5: silicon's 111 with a graphite monochromator, a zero and a displacement: (1 + cos²2θm cos²2θ) / (1 + cos²2θm) / (sin²θ cos θ),
+    /// the shift zero - 2 s cos θ, its eight equivalents, and its one site giving all of |F|².</summary>
+    [Fact]
+    public async Task The_reflections_give_their_factors_shifts_equivalents_and_site_contributions()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', Inscription("truth", "5.4309", "1000").Replace("MonochromatorTwoTheta 0", "MonochromatorTwoTheta 26.6\n\tZero 0.05\n\tDisplacement 0.001"));
+        var r111 = interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections.Single(r => (r.H, r.K, r.L) == (1, 1, 1));
+
+        double theta = r111.TwoTheta.Value * System.Math.PI / 360, k = System.Math.Pow(System.Math.Cos(26.6 * System.Math.PI / 180), 2);
+        Assert.Equal((1 + k * System.Math.Pow(System.Math.Cos(2 * theta), 2)) / (1 + k) / (System.Math.Pow(System.Math.Sin(theta), 2) * System.Math.Cos(theta)), r111.Polarization.Value, 9);
+        Assert.Equal((0.05, 0.05 - 0.002 * System.Math.Cos(theta) * 180 / System.Math.PI), (r111.Zero.Value, r111.ShiftPeak.Value));
+        Assert.Equal((1.0, 1.0, 8), (r111.MultPO.Value, r111.Absorption.Value, r111.EquivalentRelfections.Count));
+        Assert.Equal((0, 1.0, 1.0), (r111.TopSiteIndex, System.Math.Round(r111.TopSiteShare, 12), System.Math.Round(r111.CancellationIndex, 12)));
+    }
+
+    /// <summary>Issue 54.6: the spinel's atoms' shares of the pattern (the intensity-weighted mean of their shares of |F|²) and of the 560 electrons of the cell (O: 32 × 8).</summary>
+    [Fact]
+    public async Task The_atoms_give_their_shares_of_the_pattern_and_of_the_electrons()
+    {
+        var phase = await SpinelAsync();
+
+        Assert.Equal(1, phase.Cell.Atoms.Sum(a => a.PatternShare), 9);
+        Assert.All(phase.Cell.Atoms.Select((a, j) => (a, j)), p => Assert.Equal(phase.Reflections.Where(r => r.SiteContributions is not null).Sum(r => r.I.Value * r.SiteContributions[p.j].Share)
+            / phase.Reflections.Where(r => r.SiteContributions is not null).Sum(r => r.I.Value), p.a.PatternShare, 9));
+        Assert.Equal(256.0 / 560, phase.Cell.Atoms[4].ElectronShare, 9);
+    }
 }
