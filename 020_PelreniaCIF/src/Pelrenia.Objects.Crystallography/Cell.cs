@@ -244,7 +244,8 @@ public class Cell
             Occupation = new NumberESD(occupancy, 0),
             Uiso = new NumberESD(a.Uiso, 0),
             Uanis = a.Uanis,
-            AllPositions = [.. a.Positions]
+            AllPositions = [.. a.Positions],
+            PositionRotations = [.. a.PositionOperations.Select(o => Enumerable.Range(0, 9).Select(i => (double)o.R(i / 3, i % 3)).ToArray())]
         };
         results.Atoms = [.. Atoms.SelectMany((a, k) => a.IsSite
             ? a.Elements.Select(e => Row(a, e.Type, a.Occ * e.Fraction, k))

@@ -565,6 +565,7 @@ public sealed partial class Interpreter
             {
                 Label = atom.Label, Type = atom.Type, Multiplicity = multiplicity,
                 Wyckoff = wyckoff?.Letter ?? '\0', Symmetry = wyckoff?.Symmetry, AllPositions = [.. positions],
+                PositionRotations = [.. PatternCalculator.Sites(cell, atom).Select(p => Enumerable.Range(0, 9).Select(i => (double)p.Operation.R(i / 3, i % 3)).ToArray())],
                 X = Number(() => atom.Position()[0]), Y = Number(() => atom.Position()[1]), Z = Number(() => atom.Position()[2]),
                 Occupation = Number(atom.Occupancy.GetValue), Uiso = atom.Uiso is null ? new NumberESD(0, double.NaN) : Number(atom.Uiso.GetValue),
                 Uanis = atom.Uanis?.Select(n => n.GetValue()).ToArray(),

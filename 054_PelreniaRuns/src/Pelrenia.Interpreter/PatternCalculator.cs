@@ -261,7 +261,7 @@ internal static class PatternCalculator
     public static List<double[]> Positions(CellModel cell, AtomModel atom) => Sites(cell, atom).Select(p => p.Position).ToList();
 
     /// <summary>The distinct positions of an atom with the operation that makes each.</summary>
-    private static List<(double[] Position, SymmetryOperation Operation)> Sites(CellModel cell, AtomModel atom)
+    internal static List<(double[] Position, SymmetryOperation Operation)> Sites(CellModel cell, AtomModel atom)
     {
         var found = new List<(double[], SymmetryOperation)>();
         double[] position = atom.Position();

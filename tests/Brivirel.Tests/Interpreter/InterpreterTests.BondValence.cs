@@ -31,5 +31,8 @@ public sealed partial class InterpreterTests
         Assert.Equal(298, cell.Thermal!.TemperatureK);
         Assert.Equal(14, cell.Thermal.Bonds.Count);
         Assert.All(cell.Thermal.Sites, s => Assert.True(double.IsFinite(s.BondValenceSumCorrected.Value)));
+        // The Results 3D view draws a tetrahedron about each of the eight T and an octahedron about each of the sixteen M.
+        var sites = Brivirel.ViewModels.Results.Structure.ResultsStructureAdapter.FromCell(cell)!.Polyhedra!.Sites;
+        Assert.Equal((8, 16), (sites[0].Polyhedra.Count, sites[1].Polyhedra.Count));
     }
 }

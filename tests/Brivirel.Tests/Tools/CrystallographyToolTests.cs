@@ -39,6 +39,8 @@ public class CrystallographyToolTests
         Assert.NotEmpty(tool.Info.Angles);
         // Six Cl- at 2.8201 A with R0 2.15 A: 6 exp((2.15 - 2.8201) / 0.37) = 0.981.
         Assert.Contains(tool.Info.Valences, v => v is { Site: "Na+", Coordination: "6", MeanDistance: "2.8201", BondValenceSum: "0.981" });
+        // An octahedron is drawn about each of the four Na+ of the cell.
+        Assert.Equal(4, tool.Structure.PolyhedronSites[0].Polyhedra.Count);
     }
 
     // Job 39: a slip in a typed Cell (a quote left over) is a diagnostic at its line, not a fault reported to the developer.
