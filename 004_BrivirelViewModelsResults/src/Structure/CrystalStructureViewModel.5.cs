@@ -65,7 +65,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
 
     [Reactive] public partial bool IsPolyhedraEnabled { get; private set; }
 
-    [Reactive] public partial double PolyhedronOpacity { get; set; }
+    [Reactive] public partial double PolyhedronOpacity { get; set; } = 0.35;
 
     [Reactive] public partial bool ShowPolyhedronVertices { get; set; }
 

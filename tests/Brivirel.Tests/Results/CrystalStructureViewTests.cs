@@ -53,5 +53,6 @@ public class CrystalStructureViewTests : IClassFixture<ViewModelServices>
         Assert.Equal(CrystalStructureViewModel.PlaybackRates[view.SpeedIndex], view.PlaybackRate);
         Assert.Equal(1, view.PlaybackRate);
         Assert.Equal(CrystalStructureViewModel.ProbabilityLevels[view.ProbabilityLevelIndex], view.ProbabilityLevel);
+        Assert.Equal(new global::Viewer3D.Crystal.CrystalSceneOptions().PolyhedronOpacity, view.PolyhedronOpacity);
     }
 }
