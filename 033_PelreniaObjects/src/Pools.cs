@@ -282,6 +282,8 @@ public class Pools : IPools, IErrorSink
                 pos++;
             if (!double.TryParse(text[start..pos], NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
                 throw new FormatException($"'{text[start..pos]}' is no number.");
+            // An esd in braces after a number, as a run writes it back ("@5.43{±0.0001}"), is ignored.
+            if (pos < text.Length && text[pos] == '{' && text.IndexOf('}', pos) is > 0 and int end) pos = end + 1;
             return value;
         }
     }

@@ -23,14 +23,15 @@ public class CrystallographyToolTests
         Assert.Equal(Math.PI / 6, tool.SpherePackingFraction!.Value, 6);
     }
 
-    // Jobs 39, 40: a typed cell lists its bonds (1.2 times the covalent radii), angles and the bond valence sums of its sites.
+    // Jobs 39, 40: a typed cell lists its bonds (1.2 times the covalent radii), angles and the bond valence sums of its sites;
+    // a value with the esd a run writes back (as the active work's cell loads) reads as its number.
     [Fact]
     public async Task ATypedCellListsItsBondsAnglesAndBondValenceSums()
     {
         _ = new ViewModelServices();
         var tool = new CrystallographyToolViewModel(reader: new global::Pelrenia.CIF.CellInscriptionReader());
 
-        tool.CellText = "Cell \"F m -3 m\" 5.6402\n\tNa+ 0 0 0 1 0.003\n\tCl- 0.5 0.5 0.5 1 0.003";
+        tool.CellText = "Cell \"F m -3 m\" @5.6402{±0.0000061}\n\tNa+ 0 0 0 1 0.003\n\tCl- 0.5 0.5 0.5 1 0.003";
         for (int i = 0; i < 100 && tool.Result is null; i++)
             await Task.Delay(50);
         await tool.ReadTask;
