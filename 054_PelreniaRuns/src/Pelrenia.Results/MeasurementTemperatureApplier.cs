@@ -9,7 +9,8 @@ public interface IMeasurementTemperatureApplier
 
 /// <summary>
 /// A temperature declared in the model wins; otherwise the stored value for the experimental's
-/// label is set (source User), and an experimental with no stored value keeps none.
+/// label is set (source User), and an experimental with no stored value keeps none. The thermal analysis of
+/// each of its phases that has bonds is made again at that temperature (without one where it has none).
 /// </summary>
 public sealed class MeasurementTemperatureApplier : IMeasurementTemperatureApplier
 {
@@ -32,6 +33,10 @@ public sealed class MeasurementTemperatureApplier : IMeasurementTemperatureAppli
                 experimental.MeasurementTemperatureEsd = double.NaN;
                 experimental.MeasurementTemperatureSource = MeasurementTemperatureSource.None;
             }
+            foreach (ResultsPhase phase in experimental.Phases ?? [])
+                if (phase?.Cell?.ThermalInput is { Bonds.Count: > 0 } input)
+                    phase.Cell.Thermal = new ThermalBondAnalyzer().Analyze(input, new ThermalAnalysisOptions(experimental.MeasurementTemperatureK ?? double.NaN,
+                        MeasurementTemperatureSourceText.ToText(experimental.MeasurementTemperatureSource)));
         }
     }
 }

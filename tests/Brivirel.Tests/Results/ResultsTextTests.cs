@@ -71,4 +71,25 @@ public class ResultsTextTests
         Assert.Equal((100.0, MeasurementTemperatureSource.Pelrenia), (results.Experimentals[1].MeasurementTemperatureK!.Value, results.Experimentals[1].MeasurementTemperatureSource));
         Assert.Null(results.Experimentals[2].MeasurementTemperatureK);
     }
+
+    [Fact]
+    public void AnAppliedTemperatureRemakesTheThermalAnalysisAndAClearedOneLeavesItWithout()
+    {
+        ResultsMain results = Results(robust: false);
+        ResultsCell cell = results.Experimentals[0].Phases[0].Cell;
+        cell.ThermalInput = new ThermalInput
+        {
+            Sites = [new ThermalInputSite { Labels = ["Si1"], Nox = 4, Mass = 28.09, U = [0.006, 0.006, 0.006, 0, 0, 0] },
+                new ThermalInputSite { Labels = ["O1"], Nox = -2, Mass = 16.00, U = [0.01, 0.01, 0.01, 0, 0, 0] }],
+            Bonds = [new ThermalInputBond { Central = 0, Neighbor = 1, Vector = [1.61, 0, 0], R0 = 1.624 }],
+        };
+
+        new MeasurementTemperatureApplier().Apply(results, new Dictionary<string, double> { ["P1"] = 295 });
+        Assert.Equal((295.0, "entered for this work"), (cell.Thermal.TemperatureK!.Value, cell.Thermal.TemperatureSource));
+        Assert.True(double.IsFinite(cell.Thermal.Sites[0].BondValenceSumDifferential.Value));
+
+        new MeasurementTemperatureApplier().Apply(results, new Dictionary<string, double>());
+        Assert.Null(cell.Thermal.TemperatureK);
+        Assert.True(double.IsNaN(cell.Thermal.Sites[0].ApparentDebyeTemperature.Value));
+    }
 }
