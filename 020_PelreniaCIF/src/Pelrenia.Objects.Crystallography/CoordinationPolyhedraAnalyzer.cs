@@ -101,20 +101,22 @@ public sealed class CoordinationPolyhedraAnalyzer
                 var notes = new List<string>();
                 double sum = 0;
                 bool made = true;
+                int counted = 0;
                 foreach (ResultsBondDistance b in bonds.Where(b => b.CentralSiteIndex == i))
                 {
                     int j = b.NeighborSiteIndex;
                     if (ox[j] == 0) { if (!site.NeighborsWithoutNox.Contains(rows[j].DisplayLabel)) site.NeighborsWithoutNox.Add(rows[j].DisplayLabel); continue; }
-                    if (ox[i] * ox[j] > 0) continue;
+                    if (ox[i] * ox[j] >= 0) continue;
                     (double r0, double bb, bool exact) = table.Parameters(element[i], (int)System.Math.Round(ox[i]), element[j], (int)System.Math.Round(ox[j]));
                     if (double.IsNaN(r0)) { made = false; string pair = $"No bond valence parameters for {Ion(i)}-{Ion(j)}: the sum is not made."; if (!notes.Contains(pair)) notes.Add(pair); continue; }
                     string other = $"No bond valence parameters for {Ion(i)}-{Ion(j)}: those of {element[i]} and {element[j]} at other charges are taken.";
                     if (!exact && !notes.Contains(other)) notes.Add(other);
                     sum += Occupancy(j) * System.Math.Exp((r0 - b.Distance) / bb);
+                    counted++;
                 }
                 if (ox[i] == 0) notes.Insert(0, "No oxidation state: write the charge in the type (as Mg2+) or a Nox line.");
                 else if (d.Length == 0) notes.Add("No neighbour within the bond distances.");
-                site.BondValenceSum = ox[i] != 0 && d.Length > 0 && made ? sum : double.NaN;
+                site.BondValenceSum = ox[i] != 0 && counted > 0 && made ? sum : double.NaN;
                 site.Deviation = site.BondValenceSum - System.Math.Abs(ox[i]);
                 if (ox[i] != 0 && site.NeighborsWithoutNox.Count > 0) notes.Add($"Left out of the sum, with no oxidation state: {string.Join(", ", site.NeighborsWithoutNox)}.");
                 site.Note = notes.Count > 0 ? string.Join(" ", notes) : null;

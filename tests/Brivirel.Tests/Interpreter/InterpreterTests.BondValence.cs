@@ -35,4 +35,24 @@ public sealed partial class InterpreterTests
         var sites = Brivirel.ViewModels.Results.Structure.ResultsStructureAdapter.FromCell(cell)!.Polyhedra!.Sites;
         Assert.Equal((8, 16), (sites[0].Polyhedra.Count, sites[1].Polyhedra.Count));
     }
+
+    // Job 32: with O written without a charge the cation sites have no bond in their sums: no sum, no GII term, and O1 only its own note.
+    [Fact]
+    public async Task A_sum_made_of_no_bond_stays_empty_and_out_of_the_GII()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('I', string.Join("\n",
+            "Experimental \"truth\"", "\tRadiation 1.5406 1", "\tMonochromatorTwoTheta 0", "\tInterval 15 80 0.02",
+            "\tpsVoigt 0 0 0.01 0 0.5 0 0", "\tPhase \"Spinel\"", "\t\tScale 40", "\t\tCell \"F d -3 m:2\" 8.08",
+            "\t\t\tSite \"T\" 1/8 1/8 1/8 1 0.005", "\t\t\t\tMg2+ 0.8", "\t\t\t\tAl3+ 0.2",
+            "\t\t\tSite \"M\" 1/2 1/2 1/2 1 0.005", "\t\t\t\tAl3+ 0.9", "\t\t\t\tMg2+ 0.1", "\t\t\tO \"O1\" 0.262 0.262 0.262 1 0.008"));
+        Assert.Empty(interpreter.GetErrors());
+        await interpreter.ExecuteTaskAsync('0');
+        var cell = interpreter.GetResults()!.Experimentals[0].Phases[0].Cell;
+
+        Assert.All(cell.SiteValences, s => Assert.True(double.IsNaN(s.BondValenceSum)));
+        Assert.True(double.IsNaN(cell.GlobalInstabilityIndex));
+        Assert.Equal("No oxidation state: write the charge in the type (as Mg2+) or a Nox line.", cell.SiteValences.Single(s => s.Labels is ["O1"]).Note);
+    }
 }
