@@ -18,10 +18,12 @@ public sealed record BondSite(string Label, string Type, short AtomicNumber, dou
 /// </summary>
 public sealed class BondValenceTable
 {
-    // Brese and O'Keeffe (1991), Acta Cryst. B47, 192-197, b = 0.37 Å: cation charge: R0 (Å) with O2-, F-, Cl-, S2-, N3-.
+    // Published bond valence parameters, b = 0.37 Å: cation charge: R0 (Å) with O2-, F-, Cl-, S2-, N3-. The O2- column and most values
+    // given to three decimals are those of Brown and Altermatt (1985), Acta Cryst. B41, 244-247, or later published ones; the others
+    // those of Brese and O'Keeffe (1991), Acta Cryst. B47, 192-197.
     private const string BreseOKeeffe =
-        "Li 1: 1.466 1.360 1.91 2.09 1.61; Na 1: 1.803 1.677 2.15 2.28 1.93; K 1: 2.132 1.992 2.519 2.59 2.26; Rb 1: 2.263 2.16 2.652 2.70 -; " +
-        "Cs 1: 2.417 2.33 2.791 2.89 -; Ag 1: 1.842 1.80 2.09 2.119 1.85; Be 2: 1.381 1.281 1.76 1.95 1.50; Mg 2: 1.693 1.578 2.08 2.18 1.85; " +
+        "Li 1: 1.466 1.360 1.91 1.94 1.61; Na 1: 1.803 1.677 2.15 2.28 1.93; K 1: 2.132 1.992 2.519 2.59 2.26; Rb 1: 2.263 2.16 2.652 2.70 -; " +
+        "Cs 1: 2.417 2.33 2.791 2.89 -; Ag 1: 1.842 1.80 2.09 2.119 1.85; Be 2: 1.381 1.281 1.76 1.83 1.50; Mg 2: 1.693 1.578 2.08 2.18 1.85; " +
         "Ca 2: 1.967 1.842 2.37 2.45 2.14; Sr 2: 2.118 2.019 2.51 2.59 2.23; Ba 2: 2.285 2.188 2.69 2.769 2.47; Mn 2: 1.790 1.698 2.133 2.20 -; " +
         "Fe 2: 1.734 1.650 2.06 2.16 1.86; Co 2: 1.692 1.64 2.01 2.06 -; Ni 2: 1.654 1.596 2.02 1.98 1.70; Cu 2: 1.679 1.594 2.00 - -; " +
         "Zn 2: 1.704 1.62 2.01 2.09 1.77; Cd 2: 1.904 1.811 2.23 2.304 1.96; Pb 2: 2.112 2.03 2.53 2.541 2.18; B 3: 1.371 1.31 1.74 1.82 1.47; " +

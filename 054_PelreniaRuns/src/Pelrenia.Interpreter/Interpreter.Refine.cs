@@ -752,7 +752,9 @@ public sealed partial class Interpreter
     /// <summary>
     /// What the thermal analysis of a cell works from: each position (an atom, or the elements of a Site together) with its U in
     /// Cartesian axes, its mean mass and oxidation state, and one bond from it to each neighbour of the other sign, with the Cartesian
-    /// vector, the esd and R0, b (for mixed positions the R0 that gives the occupancy-weighted valence: b ln Σ w exp(R0ᵢ / b)).
+    /// vector, the esd and R0, b (for mixed positions b the occupancy-weighted mean of the pairs' own and the R0 that gives the
+    /// occupancy-weighted valence at the bond's distance d: d + b ln Σ w exp((R0ᵢ - d) / bᵢ), which is b ln Σ w exp(R0ᵢ / b) where
+    /// the pairs share b; a pair without parameters is left out, and a bond with none has R0 NaN).
     /// </summary>
     private static ThermalInput ThermalInput(ResultsCell result, List<(ResultsSiteValence Site, int[] Rows)> positions, double[] nox)
     {
@@ -777,17 +779,20 @@ public sealed partial class Interpreter
             (int central, int neighbor) = (vertex.Key.Item1, vertex.Key.Item2);
             if (!(input.Sites[central].Nox * input.Sites[neighbor].Nox < 0)) continue;
             ResultsBondDistance bond = vertex.First();
-            double total = positions[central].Rows.Sum(Occupancy), sum = 0;
+            double total = positions[central].Rows.Sum(Occupancy), sum = 0, weight = 0, mean = 0;
             foreach (ResultsBondDistance b in vertex)
             {
                 (double r0, double bb, _) = BondValenceTable.ForUser().Parameters(Element(b.CentralSiteIndex), (int)System.Math.Round(nox[b.CentralSiteIndex]),
                     Element(b.NeighborSiteIndex), (int)System.Math.Round(nox[b.NeighborSiteIndex]));
-                sum += Occupancy(b.CentralSiteIndex) / total * Occupancy(b.NeighborSiteIndex) * System.Math.Exp(r0 / bb);
+                if (double.IsNaN(r0)) continue;
+                double w = Occupancy(b.CentralSiteIndex) / total * Occupancy(b.NeighborSiteIndex);
+                (sum, weight, mean) = (sum + w * System.Math.Exp((r0 - bond.Distance) / bb), weight + w, mean + w * bb);
             }
+            double bMean = weight > 0 ? mean / weight : 0.37;
             double[] from = result.Atoms[bond.CentralSiteIndex].AllPositions[0], to = result.Atoms[bond.NeighborSiteIndex].AllPositions[bond.NeighborPositionIndex];
             input.Bonds.Add(new ThermalInputBond
             {
-                Central = central, Neighbor = neighbor, DistanceEsd = bond.DistanceEsd, Symmetry = bond.Symmetry, R0 = 0.37 * System.Math.Log(sum), B = 0.37,
+                Central = central, Neighbor = neighbor, DistanceEsd = bond.DistanceEsd, Symmetry = bond.Symmetry, R0 = weight > 0 ? bond.Distance + bMean * System.Math.Log(sum) : double.NaN, B = bMean,
                 Vector = Pelrenia.Math.CrystallographyMethods.PointFromLatticeToCartesian([.. Enumerable.Range(0, 3).Select(k => to[k] + bond.LatticeShift[k] - from[k])], metric, 1),
             });
         }
