@@ -177,6 +177,13 @@ internal sealed class RigidBodyModel
 /// <summary>A reflection as the last calculation placed it.</summary>
 internal sealed record ReflectionState(int H, int K, int L, int Multiplicity, double D, double TwoTheta, double F2, double Intensity, double Lambda);
 
+/// <summary>A distance or angle of a cell (DistanceFromCell, AngleFromCell) at the current values; NaN until its atoms are found.</summary>
+internal sealed class CellMeasure : Node
+{
+    public Func<double> Of = () => double.NaN;
+    public override double GetValue() => Of();
+}
+
 /// <summary>A restraint of the Calculation paragraph: ((expression - target) / sigma)².</summary>
 internal sealed record RestraintModel(Node Expression, Node Target, Node Sigma, string Label, int Line, string Form);
 

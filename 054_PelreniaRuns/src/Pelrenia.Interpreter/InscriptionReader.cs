@@ -50,6 +50,8 @@ namespace Pelrenia.Interpreter;
 ///             RigidBody "name"                         // labelled atoms of the Cell placed by a pose (see RigidBodyModel)
 ///                 Origin "label" | Rotation rx ry rz | Shift sx sy sz | Distortion s or e1..e6 | ReferenceCell a b c α β γ
 ///                 Members "label" ... | MemberImage "label" "n_klm"
+///             d = DistanceFromCell("label" "label" ["n_klm"])           // a variable: the distance (Å) to the image the code names
+///             t = AngleFromCell("label" "label" "label" ["n_klm" "n_klm"]) // the angle (°) at the middle atom
 /// Calculation
 ///     Cycles n | Tolerance t | Restraint expression target sigma [label] | (other settings)
 /// </code>
@@ -69,6 +71,9 @@ internal sealed class InscriptionReader
 
     private readonly Pools pools = new();
     private readonly Dictionary<string, Variable> implicitVariables = new(StringComparer.Ordinal);
+    private static readonly Regex FromCell = new(@"^(DistanceFromCell|AngleFromCell)\s*\(((?:\s*""[^""]*"")*)\s*\)$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+    /// <summary>The DistanceFromCell and AngleFromCell declarations whose Cell is not read yet.</summary>
+    private readonly List<(int Line, string Identifier, bool Angle, string[] Arguments, CellMeasure Node)> measures = [];
     private static readonly Regex Implicit = new(@"^\(\s*([A-Za-z_]\w*)\s*=\s*(.+?)\s*\)$", RegexOptions.Compiled);
     private readonly string[] lines;
     private readonly int[] cursor;
@@ -116,6 +121,12 @@ internal sealed class InscriptionReader
                 variable = NumberVariable(declared.Identifier, declared.Value, declared.Line, equals, out _);
                 if (variable is null) continue;
             }
+            else if (FromCell.Match(declared.Equation ?? string.Empty) is { Success: true } measure)
+            {
+                measures.Add((declared.Line, declared.Identifier, measure.Groups[1].Value.StartsWith("Angle", StringComparison.OrdinalIgnoreCase),
+                    [.. Regex.Matches(measure.Groups[2].Value, "\"([^\"]*)\"").Select(m => m.Groups[1].Value)], new CellMeasure()));
+                variable = new Variable(declared.Identifier, measures[^1].Node);
+            }
             else
             {
                 Node? expression = Expression(declared.Equation ?? string.Empty, declared.Line, 0, declared.Identifier);
@@ -158,6 +169,11 @@ internal sealed class InscriptionReader
         }
         if (Errors.Count == 0 && Experimentals.Count == 0)
             AddError(1008, 0, string.Empty, "The text has no Experimental paragraph.");
+        if (Errors.Count == 0)
+            foreach (var measure in measures)
+                AddError(1011, measure.Line, measure.Identifier, "DistanceFromCell and AngleFromCell stand in a Cell paragraph, under the Cell line.");
+        // The definitions again, now that the cells' distances and angles are found.
+        pools.CalculeAllVariables();
     }
 
     /// <summary>
@@ -429,7 +445,57 @@ internal sealed class InscriptionReader
         foreach (RigidBodyModel body in cell.RigidBodies)
             if (RigidBodies.Resolve(cell, body, labelled) is { } problem)
                 AddError(1011, body.Line, "RigidBody", problem);
+        Measure(o.Line, cell, labelled);
         return cell;
+    }
+
+    /// <summary>
+    /// The DistanceFromCell and AngleFromCell declarations of the Cell's paragraph (the lines under the Cell line, indented deeper):
+    /// the atoms by their labels, each neighbour's image by its symmetry code n_klm as the bonds table writes it (operation n of the
+    /// cell's operations on the declared coordinates, then the translation k-5 l-5 m-5; 1_555 when none is written).
+    /// </summary>
+    private void Measure(int cellLine, CellModel cell, Dictionary<string, List<AtomModel>> labelled)
+    {
+        static int Indent(string line) => line.Length - line.TrimStart().Length;
+        int end = cellLine;
+        while (end < lines.Length && (lines[end].Trim().Length == 0 || lines[end].TrimStart().StartsWith("//", StringComparison.Ordinal)
+            || Indent(lines[end]) > Indent(lines[cellLine - 1]))) end++;
+        foreach (var measure in measures.Where(m => m.Line > cellLine && m.Line <= end).ToList())
+        {
+            measures.Remove(measure);
+            int atoms = measure.Angle ? 3 : 2;
+            string[] a = measure.Arguments;
+            if (a.Length != atoms && a.Length != 2 * atoms - 1)
+            {
+                AddError(1002, measure.Line, measure.Identifier, measure.Angle ? "AngleFromCell takes \"label\" \"label\" \"label\" [\"n_klm\" \"n_klm\"]."
+                    : "DistanceFromCell takes \"label\" \"label\" [\"n_klm\"].");
+                continue;
+            }
+            if (a.Take(atoms).FirstOrDefault(label => !labelled.ContainsKey(label)) is { } missing)
+            {
+                AddError(1011, measure.Line, measure.Identifier, $"The Cell has no atom labelled \"{missing}\".");
+                continue;
+            }
+            // The central atom of an angle is the middle one; each other atom stands at the image of its code.
+            int central = measure.Angle ? 1 : 0;
+            AtomModel from = labelled[a[central]][0];
+            var images = new List<Func<double[]>>();
+            foreach (int k in Enumerable.Range(0, atoms).Where(k => k != central))
+            {
+                string code = a.Length > atoms ? a[atoms + images.Count] : "1_555";
+                SymmetryOperation op = null!;
+                int[] t = [0, 0, 0];
+                if (!Pelrenia.Objects.Crystallography.RigidBodySymmetry.TryOperation(cell.Operations.Operations, code, ref op, ref t) || op is null)
+                {
+                    AddError(1011, measure.Line, measure.Identifier, $"The symmetry code \"{code}\" names no operation of the space group.");
+                    break;
+                }
+                AtomModel site = labelled[a[k]][0];
+                images.Add(() => Interpreter.BondVector(from, site, op, t));
+            }
+            if (images.Count != atoms - 1) continue;
+            measure.Node.Of = measure.Angle ? () => Interpreter.Angle(cell, images[0](), images[1]()) : () => Interpreter.Length(cell, images[0]());
+        }
     }
 
     /// <summary>RigidBody "name" with Origin "label", Rotation rx ry rz, Shift sx sy sz, [Distortion s | e1..e6], [ReferenceCell a b c α β γ], Members "label" ..., MemberImage "label" "n_klm".</summary>

@@ -684,28 +684,20 @@ public sealed partial class Interpreter
                 int[] t = [.. d.Select(v => (int)System.Math.Round(v))];
                 if (Enumerable.Range(0, 3).Any(k => System.Math.Abs(d[k] - t[k]) > 1e-4)) continue;
                 code = $"{n + 1}_{5 + t[0]}{5 + t[1]}{5 + t[2]}";
-                return () =>
-                {
-                    double[] y = cell.Atoms[site].Position(), p = cell.Atoms[central].Position();
-                    var (u, v, w) = op.ApplyToPointRaw(y[0], y[1], y[2]);
-                    return [u + t[0] - p[0], v + t[1] - p[1], w + t[2] - p[2]];
-                };
+                return () => BondVector(cell.Atoms[central], cell.Atoms[site], op, t);
             }
             code = $"?{position}_{5 + shift[0]}{5 + shift[1]}{5 + shift[2]}";
             return () => [double.NaN, double.NaN, double.NaN];
         }
-        double Length(double[] u) => System.Math.Sqrt(Pelrenia.Math.CrystallographyMethods.MetricDot(
-            Pelrenia.Math.CrystallographyMethods.MetricArray(cell.GetLattice()), u[0], u[1], u[2], u[0], u[1], u[2]));
         // The esds, carried from the covariance of the refined variables (cell and coordinates) through the distance and the
-        // angle, each to 1e-9 (Å, °) so that one that symmetry fixes takes none from round-off; the angle as 2 atan2(|p̂ - q̂|, |p̂ + q̂|),
-        // which keeps to round-off at 180°, where the arc cosine does not. Their source: a refining pass's covariance, else the
+        // angle, each to 1e-9 (Å, °) so that one that symmetry fixes takes none from round-off. Their source: a refining pass's covariance, else the
         // diagonal of the esds the text writes, none when no refined variable moves the bond.
         string Source(double esd) => !(esd > 0) ? "nothing refined" : refined ? "full covariance of the last joint pass" : "diagonal only (the text's esds)";
         foreach (ResultsBondDistance bond in result.BondDistances)
         {
             Func<double[]> v = Bond(bond.CentralSiteIndex, bond.NeighborSiteIndex, bond.NeighborPositionIndex, bond.LatticeShift, out string code);
             bond.Symmetry = code;
-            Func<double> distance = () => System.Math.Round(Length(v()), 9);
+            Func<double> distance = () => System.Math.Round(Length(cell, v()), 9);
             (bond.DistanceEsd, bond.DistanceEsdCorrected) = (Esd(distance), Esd(distance, Robust));
             bond.EsdSource = Source(bond.DistanceEsd);
         }
@@ -714,13 +706,7 @@ public sealed partial class Interpreter
             Func<double[]> v1 = Bond(angle.CentralSiteIndex, angle.Neighbor1SiteIndex, angle.Neighbor1PositionIndex, angle.Neighbor1Shift, out string code1);
             Func<double[]> v2 = Bond(angle.CentralSiteIndex, angle.Neighbor2SiteIndex, angle.Neighbor2PositionIndex, angle.Neighbor2Shift, out string code2);
             (angle.Symmetry1, angle.Symmetry2) = (code1, code2);
-            Func<double> at = () =>
-            {
-                double[] p = v1(), q = v2();
-                double lp = Length(p), lq = Length(q);
-                double[] d = [.. p.Select((c, k) => c / lp - q[k] / lq)], s = [.. p.Select((c, k) => c / lp + q[k] / lq)];
-                return System.Math.Round(2 * System.Math.Atan2(Length(d), Length(s)) * 180 / System.Math.PI, 9);
-            };
+            Func<double> at = () => System.Math.Round(Angle(cell, v1(), v2()), 9);
             (angle.AngleEsd, angle.AngleEsdCorrected) = (Esd(at), Esd(at, Robust));
             angle.EsdSource = Source(angle.AngleEsd);
         }
@@ -747,6 +733,26 @@ public sealed partial class Interpreter
         // 1 g/mol per Å³ is 1.66054 g/cm³.
         result.Density = Number(() => cellMass * 1.66053907 / Volume(cell));
         return result;
+    }
+
+    /// <summary>The vector from the central atom to the image of another by a symmetry operation and a lattice translation, at the current values.</summary>
+    internal static double[] BondVector(AtomModel central, AtomModel site, Pelrenia.Crystallography.SymmetryOperation op, int[] t)
+    {
+        double[] y = site.Position(), p = central.Position();
+        var (u, v, w) = op.ApplyToPointRaw(y[0], y[1], y[2]);
+        return [u + t[0] - p[0], v + t[1] - p[1], w + t[2] - p[2]];
+    }
+
+    /// <summary>The length (Å) of a vector of fractions of the cell's current axes.</summary>
+    internal static double Length(CellModel cell, double[] u) => System.Math.Sqrt(Pelrenia.Math.CrystallographyMethods.MetricDot(
+        Pelrenia.Math.CrystallographyMethods.MetricArray(cell.GetLattice()), u[0], u[1], u[2], u[0], u[1], u[2]));
+
+    /// <summary>The angle (°) between two bonds as 2 atan2(|p̂ - q̂|, |p̂ + q̂|), which keeps to round-off at 180°, where the arc cosine does not.</summary>
+    internal static double Angle(CellModel cell, double[] p, double[] q)
+    {
+        double lp = Length(cell, p), lq = Length(cell, q);
+        double[] d = [.. p.Select((c, k) => c / lp - q[k] / lq)], s = [.. p.Select((c, k) => c / lp + q[k] / lq)];
+        return 2 * System.Math.Atan2(Length(cell, d), Length(cell, s)) * 180 / System.Math.PI;
     }
 
     /// <summary>

@@ -169,6 +169,25 @@ public sealed partial class InterpreterTests
         Assert.All(angles, a => Assert.True(a.Angle > 1, $"{a.Neighbor1Label} - {a.CentralLabel} - {a.Neighbor2Label} {a.Angle}"));
     }
 
+    /// <summary>What "Copy as restraint" writes (issue 59.1): a DistanceFromCell in the Cell paragraph is a variable, the distance of the bonds
+    /// table at its symmetry code, that a restraint names; a label the Cell lacks is an error at its line.</summary>
+    [Fact]
+    public async Task A_distance_from_the_cell_is_a_variable_that_a_restraint_names()
+    {
+        string text = "Experimental \"none\"\n\tRadiation 1.5406 1\n\tInterval 20 80 0.05\n\tPhase \"spinel\"\n\t\tScale 1\n\t\t"
+            + Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel.TrimEnd().Replace("\n", "\n\t\t").Replace("8.08", "8.08\n\t\t\td_T_O1 = DistanceFromCell(\"T\" \"O1\" \"4_555\")")
+            + "\nCalculation\n\tRestraint (d_T_O1) 1.92 0.01 \"d_T_O1\"";
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', text);
+        var results = interpreter.GetResults()!;
+        await interpreter.ExecuteTaskAsync('0', text.Replace("\"O1\" \"4_555\"", "\"O2\" \"4_555\""));
+
+        Assert.Equal(results.Experimentals[0].Phases[0].Cell.BondDistances.First(b => (b.CentralLabel, b.NeighborLabel, b.Symmetry) == ("T", "O1", "4_555")).Distance,
+            results.Restraints.Single().Value, 9);
+        Assert.Equal((7, "The Cell has no atom labelled \"O2\"."), interpreter.GetErrors().Select(e => (e.Line, e.MessageError)).Single());
+    }
+
     /// <summary>The corrected esd (issue 50) of a constant background fitted to a wave: the Newey-West sandwich A⁻¹BA⁻¹ by hand, with
     /// A = n, the scores the residuals e_i and B = Σ (1 - |i - j|/L) e_i e_j over |i - j| &lt; L, L Andrews' bandwidth from their lag-one ρ.</summary>
     [Fact]
