@@ -50,6 +50,10 @@ public static class SGMethods
         _ => null
     };
 
+    /// <summary>The Hermann-Mauguin symbol of a space-group number's Laue class (m-3m, 4/mmm, -1, ...); null outside 1 to 230.</summary>
+    public static string? GetLaueSymbol(byte itcNumber) =>
+        GetLaue(ref itcNumber) is { } laue ? new[] { "-1", "2/m", "mmm", "4/m", "4/mmm", "-3", "-3m1", "-31m", "6/m", "6/mmm", "m-3", "m-3m" }[(int)laue] : null;
+
     private static string Normalize(string symbol) =>
         symbol.Trim().Replace(" ", string.Empty).Replace("_", string.Empty);
 

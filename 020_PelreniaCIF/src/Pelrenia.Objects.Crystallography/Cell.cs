@@ -225,8 +225,7 @@ public class Cell
         results.SGHM = SpaceGroup.HermannMauguin;
         results.SGHall = SpaceGroup.Hall;
         results.SGNum = SpaceGroup.ITCNumber;
-        byte number = SpaceGroup.ITCNumber;
-        results.Laue = SGMethods.GetLaue(ref number)?.ToString();
+        results.Laue = SGMethods.GetLaueSymbol(SpaceGroup.ITCNumber);
         results.SymmetryOperations = [.. SpaceGroupOperations.FromSpaceGroup(SpaceGroup).Operations.Select(o => o.ToXyzString())];
         // A Site gives one row per element, each with its share of the site's occupancy.
         ResultsAtom Row(AtomBase a, string type, double occupancy, int site = -1) => new()

@@ -574,7 +574,7 @@ internal sealed class InscriptionReader
                         AddError(1003, c.Line, c.ObjectClass, "The sigma of a restraint must be more than 0.");
                     else
                         Restraints.Add(new RestraintModel(expression, target, sigma,
-                            c.Parameters.Count > 3 ? c.Parameters[3].Value.Trim('"') : "restraint_" + c.Line.ToString(CultureInfo.InvariantCulture), c.Line, c.Parameters[0].Value.Trim('"')));
+                            c.Parameters.Count > 3 ? c.Parameters[3].Value.Trim('"') : "restraint_" + c.Line.ToString(CultureInfo.InvariantCulture), c.Line, Form(c.Parameters[0].Value.Trim('"'))));
                     break;
                 default:
                     if (Pelrenia.Basic.ClassList.GetClassInfos(c.ObjectClass).Any(i => i.Parents.Contains("Calculation"))) break;
@@ -582,6 +582,15 @@ internal sealed class InscriptionReader
                     break;
             }
         }
+    }
+
+    /// <summary>A restraint's expression as its results show it, in brackets of their own: a pair that encloses the whole written expression is dropped.</summary>
+    private static string Form(string written)
+    {
+        int depth = 0;
+        for (int i = 0; i < written.Length - 1; i++)
+            if ((depth += written[i] == '(' ? 1 : written[i] == ')' ? -1 : 0) == 0) return written;
+        return written.Length > 1 && written[^1] == ')' ? written[1..^1] : written;
     }
 
     /// <summary>A source line; LorentzWavelength λ Δλ or PsvoigtWavelength λ Δλ η under it give its emission width.</summary>

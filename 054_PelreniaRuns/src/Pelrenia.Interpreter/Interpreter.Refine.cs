@@ -380,7 +380,7 @@ public sealed partial class Interpreter
                     result.Z = cell.Z is { } z ? (int)System.Math.Round(z.GetValue()) : FormulaUnits(cell);
                     if (double.IsFinite(MassAttenuation(cell, MainLambda(e, phase))))
                         result.MassAttenuationCoefficient = Number(() => MassAttenuation(cell, MainLambda(e, phase)));
-                    result.Cell.Laue = Pelrenia.Crystallography.SGMethods.GetLaue(ref cell.SpaceGroup.ITCNumber)?.ToString();
+                    result.Cell.Laue = Pelrenia.Crystallography.SGMethods.GetLaueSymbol(cell.SpaceGroup.ITCNumber);
                     result.Composition = Pelrenia.CIF.CellInscriptionReader.Formula([.. result.Cell.Atoms.GroupBy(a => a.Type.GetNeutralElement())
                         .Select(g => (AtomicWeight.AtomicInfos.First(w => w.Symbol == g.Key), g.Sum(a => a.Multiplicity * a.Occupation.Value)))], result.Z);
                     // The elements of a Site: one index, the Site's among the cell's positions (a position line each), as the CIF and the checks group them.
@@ -393,7 +393,7 @@ public sealed partial class Interpreter
                     result.Reflections = phase.Reflections.Select((r, k) => (r, k)).Where(p => p.r.Lambda == MainLambda(e, phase)).Select(p => new ResultsReflection
                     {
                         H = p.r.H, K = p.r.K, L = p.r.L, Multiplicity = p.r.Multiplicity, Count = 1, Radiation = p.r.Lambda,
-                        D = new NumberESD(p.r.D, double.NaN), TwoTheta = new NumberESD(p.r.TwoTheta, double.NaN),
+                        D = new NumberESD(p.r.D, double.NaN), TwoTheta = new NumberESD(p.r.TwoTheta + e.Shift(p.r.TwoTheta) + Microstructure.Shift(phase, p.r), double.NaN),
                         F = new NumberESD(System.Math.Sqrt(p.r.F2), double.NaN), F2 = new NumberESD(p.r.F2, double.NaN),
                         I = new NumberESD(p.r.Intensity, double.NaN),
                         IObs = e.HasData ? observed[p.k] : double.NaN, ICalcInRange = e.HasData ? inRange[p.k] : double.NaN,
@@ -733,6 +733,11 @@ public sealed partial class Interpreter
             result.Thermal = new ThermalBondAnalyzer().Analyze(result.ThermalInput,
                 new ThermalAnalysisOptions(kelvin?.GetValue() ?? double.NaN, kelvin is null ? "not given" : "the Temperature line of the inscription"));
         }
+        // The elements of a Site share its position and so its bonds: the sums and the thermal input above took each element's, the
+        // tables keep one row per site position (the Site's label and the neighbour's symmetry code tell them apart).
+        int Position(int k) => cell.Atoms[k].PositionLine;
+        result.BondDistances = [.. result.BondDistances.DistinctBy(b => (Position(b.CentralSiteIndex), Position(b.NeighborSiteIndex), b.Symmetry))];
+        result.BondAngles = [.. result.BondAngles.DistinctBy(a => (Position(a.CentralSiteIndex), Position(a.Neighbor1SiteIndex), a.Symmetry1, Position(a.Neighbor2SiteIndex), a.Symmetry2))];
         if (cell.RigidBodies.Count > 0)
             result.RigidBodies = [.. cell.RigidBodies.Select(b => new ResultsRigidBody
             {

@@ -53,8 +53,12 @@ internal static class Microstructure
         }
         return (size, strainMax, strainRms);
 
-        // The integral breadth of a pseudo-Voigt of FWHM w and Lorentzian fraction eta.
-        static double Breadth(double w, double eta) => w / (2 * eta / System.Math.PI + 2 * (1 - eta) * System.Math.Sqrt(System.Math.Log(2) / System.Math.PI));
+        // The integral breadth of the line as the pattern draws it: a Lorentzian of FWHM eta w with a Gaussian of FWHM (1 - eta) w, as their pseudo-Voigt.
+        static double Breadth(double w, double eta)
+        {
+            var (h, mix) = PatternCalculator.Tch((1 - eta) * w, eta * w);
+            return h / (2 * mix / System.Math.PI + 2 * (1 - mix) * System.Math.Sqrt(System.Math.Log(2) / System.Math.PI));
+        }
     }
 
     /// <summary>The peak shift (degrees 2θ) of the intrinsic stacking faults: 90√3 α tan θ / π² · Σ(±L0) / (h0² (u + b)).</summary>

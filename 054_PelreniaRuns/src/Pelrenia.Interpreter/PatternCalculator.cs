@@ -1,4 +1,5 @@
 using Pelrenia.Crystallography;
+using Pelrenia.Objects.Atoms;
 
 namespace Pelrenia.Interpreter;
 
@@ -261,7 +262,8 @@ internal static class PatternCalculator
         double re = 0, im = 0;
         AtomModel atom = cell.Atoms[j];
         double u = atom.Uiso?.GetValue() ?? 0;
-        double f = ScatteringFactors.F(atom.Element, s) * atom.Occupancy.GetValue();
+        // The ion's f0 where the type names a charge the International Tables hold ("Al3+"), as the library's structure factor takes it.
+        double f = (AtomMethods.TryCorrectAtomName(atom.Type) is { } ion && ion != atom.Element ? XrayScattering.F0(ion, s * s) : ScatteringFactors.F(atom.Element, s)) * atom.Occupancy.GetValue();
         double[]? uanis = atom.Uanis?.Select(n => n.GetValue()).ToArray();
         foreach (var (p, op) in sites[j])
         {
@@ -403,7 +405,7 @@ internal static class PatternCalculator
     }
 
     /// <summary>The pseudo-Voigt FWHM and η of a Voigt of Gaussian FWHM hg and Lorentzian FWHM hl (Thompson-Cox-Hastings).</summary>
-    private static (double Fwhm, double Eta) Tch(double hg, double hl)
+    internal static (double Fwhm, double Eta) Tch(double hg, double hl)
     {
         double h = System.Math.Pow(System.Math.Pow(hg, 5) + 2.69269 * System.Math.Pow(hg, 4) * hl + 2.42843 * System.Math.Pow(hg, 3) * hl * hl
             + 4.47163 * hg * hg * System.Math.Pow(hl, 3) + 0.07842 * hg * System.Math.Pow(hl, 4) + System.Math.Pow(hl, 5), 0.2);

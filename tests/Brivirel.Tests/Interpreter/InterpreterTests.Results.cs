@@ -238,12 +238,14 @@ public sealed partial class InterpreterTests
         Assert.Equal(experimental.Phases[0].MassAttenuationCoefficient.Value, experimental.TheoreticalMassAttenuation.Value, 9);
     }
 
-    private async Task<global::Pelrenia.Results.ResultsPhase> SpinelAsync(string phaseLines = "")
+    private async Task<global::Pelrenia.Results.ResultsPhase> SpinelAsync(string phaseLines = "", bool ions = false)
     {
         var interpreter = new global::Pelrenia.Interpreter.Interpreter();
         interpreter.SetWorkFolder(folder, "work");
+        string cell = Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel;
+        if (ions) cell = cell.Replace("Mg ", "Mg2+ ").Replace("Al ", "Al3+ ").Replace("O \"", "O2- \"");
         await interpreter.ExecuteTaskAsync('0', "Experimental \"none\"\n\tRadiation 1.5406 1\n\tInterval 20 80 0.05\n\tPhase \"spinel\"\n\t\tScale 1\n" + phaseLines
-            + "\t\t" + Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel.TrimEnd().Replace("\n", "\n\t\t"));
+            + "\t\t" + cell.TrimEnd().Replace("\n", "\n\t\t"));
         return interpreter.GetResults()!.Experimentals[0].Phases[0];
     }
 
@@ -260,6 +262,27 @@ public sealed partial class InterpreterTests
         Assert.Equal(("MarchDollase", 0.9), (Assert.Single(phase.POrientation).ObjectClass, phase.POrientation[0].ParametersNumber.Single(p => p.Name == "ratio").Value.Value));
     }
 
+    /// <summary>Issue 58.2: the cell page shows the Laue class as its Hermann-Mauguin symbol, from the engine's cell and the library's.</summary>
+    [Fact]
+    public async Task The_cell_page_shows_the_Laue_class_as_its_symbol()
+    {
+        _ = new Brivirel.Tests.ViewModels.ViewModelServices();
+        var cell = new Brivirel.ViewModels.Results.ResultsCellViewModel();
+        cell.SetResults((await SpinelAsync()).Cell);
+
+        Assert.Equal(("m-3m", "m-3m"), (cell.Laue, new global::Pelrenia.CIF.CellInscriptionReader().Read(Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel).Cell.Laue));
+    }
+
+    /// <summary>Issue 58.5: with charged types, the table's |F| of spinel's 311 is the reflection explorer's: both take the ions' f0.</summary>
+    [Fact]
+    public async Task The_reflections_F_of_ions_is_the_explorers()
+    {
+        var phase = await SpinelAsync(ions: true);
+
+        var f311 = phase.Reflections.Single(r => (r.H, r.K, r.L) == (3, 1, 1)).F.Value;
+        Assert.Equal(new global::Pelrenia.CIF.ReflectionExplainer().ExplainResults(phase.Cell, 3, 1, 1, 1.5406).FAbs, f311, 6);
+    }
+
     /// <summary>Issue 54.5: silicon's 111 with a graphite monochromator, a zero and a displacement: (1 + cos²2θm cos²2θ) / (1 + cos²2θm) / (sin²θ cos θ),
     /// the shift zero - 2 s cos θ, its eight equivalents, and its one site giving all of |F|².</summary>
     [Fact]
@@ -270,7 +293,7 @@ public sealed partial class InterpreterTests
         await interpreter.ExecuteTaskAsync('0', Inscription("truth", "5.4309", "1000").Replace("MonochromatorTwoTheta 0", "MonochromatorTwoTheta 26.6\n\tZero 0.05\n\tDisplacement 0.001"));
         var r111 = interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections.Single(r => (r.H, r.K, r.L) == (1, 1, 1));
 
-        double theta = r111.TwoTheta.Value * System.Math.PI / 360, k = System.Math.Pow(System.Math.Cos(26.6 * System.Math.PI / 180), 2);
+        double theta = System.Math.Asin(1.5406 / (2 * r111.D.Value)), k = System.Math.Pow(System.Math.Cos(26.6 * System.Math.PI / 180), 2);
         Assert.Equal((1 + k * System.Math.Pow(System.Math.Cos(2 * theta), 2)) / (1 + k) / (System.Math.Pow(System.Math.Sin(theta), 2) * System.Math.Cos(theta)), r111.Polarization.Value, 9);
         Assert.Equal((0.05, 0.05 - 0.002 * System.Math.Cos(theta) * 180 / System.Math.PI), (r111.Zero.Value, r111.ShiftPeak.Value));
         Assert.Equal((1.0, 1.0, 8), (r111.MultPO.Value, r111.Absorption.Value, r111.EquivalentRelfections.Count));
