@@ -45,6 +45,9 @@ public class AtomBase
     /// <summary>The Uanis line under the atom: U11 U22 U33 U12 U13 U23; null for an isotropic atom.</summary>
     internal Node[] UanisValues { get; set; }
 
+    /// <summary>The Nox line under the atom: its oxidation state; null without one.</summary>
+    internal Node NoxValue { get; set; }
+
     /// <summary>U11 U22 U33 U12 U13 U23 (Å², on the reciprocal axes); null for an isotropic atom.</summary>
     public double[] Uanis { get; private set; }
 

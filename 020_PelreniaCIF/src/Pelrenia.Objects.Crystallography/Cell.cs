@@ -34,7 +34,9 @@ public class Cell
         SpaceGroup = SGMethods.GetSpaceGroup(symbol);
         System = SpaceGroup.ITCNumber != 0 ? SpaceGroup.Lattice
             : Enum.TryParse(symbol, true, out LatticeSystem named) ? named : LatticeSystem.Triclinic;
-        // Without a group a lattice name gives the lattice's centrosymmetric primitive group.
+        // Without a group a lattice name takes P 1 in the lattice's metrics; any other symbol is the pool's error at its line.
+        if (SpaceGroup.ITCNumber == 0 && !Enum.TryParse(symbol, true, out LatticeSystem _))
+            (pools as IErrorSink)?.ErrorsWrite(fields.Line, 1004, "Cell", $"Unknown space group '{symbol}'.");
         if (SpaceGroup.ITCNumber == 0) SpaceGroup = Symbols.SpaceGroups[0];
         parameters = [.. values.Skip(1).Select(p => Read(pools, p.Value, fields.Line, p.Index))];
         foreach (ObjectFields child in fields.Children.Where(c => c.ObjectClass is not null))
@@ -50,6 +52,8 @@ public class Cell
             var atom = new AtomBase(child.ObjectClass, label, atomValues, child.Line);
             if (child.Children.FirstOrDefault(c => string.Equals(c.ObjectClass, "Uanis", StringComparison.Ordinal)) is { Parameters.Count: 6 } uanis)
                 atom.UanisValues = [.. uanis.Parameters.Select(p => Read(pools, p.Value, uanis.Line, p.Index))];
+            if (child.Children.FirstOrDefault(c => string.Equals(c.ObjectClass, "Nox", StringComparison.Ordinal)) is { Parameters.Count: 1 } nox)
+                atom.NoxValue = Read(pools, nox.Parameters[0].Value, nox.Line, nox.Parameters[0].Index);
             // A Site holds its elements as child lines, each with its fraction of the site.
             if (string.Equals(child.ObjectClass, "Site", StringComparison.Ordinal))
                 foreach (ObjectFields element in child.Children.Where(c => c.ObjectClass is not null && c.Parameters.Count > 0 && AtomMethods.TryCorrectAtomName(c.ObjectClass) is not null))
@@ -252,13 +256,18 @@ public class Cell
             : [Row(a, a.Type, a.Occ)])];
         results.Voids = Voids.Count > 0 ? [.. Voids.Select(v => Row(v, v.Type, v.Occ))] : null;
         BondValenceTable table = BondValenceTable.FromFile(bondValenceTablePath);
-        BondGeometryMethods.Compute(table, [.. results.Atoms.Select(r => new BondSite(r.DisplayLabel, r.Type,
+        // The oxidation state of each row from its atom's Nox line, NaN for none (the elements of a Site have none). A type
+        // written without a charge bonds as the ion its Nox line makes of it (Al, Nox 3: Al3+), so two ions of one sign are no bond.
+        double[] nox = [.. Atoms.SelectMany(a => a.IsSite ? a.Elements.Select(_ => double.NaN) : [a.NoxValue?.GetValue() ?? double.NaN])];
+        string Ion(string type, double ox) => !double.IsFinite(ox) || ox == 0 || double.IsFinite(BondValenceTable.Oxidation(type)) ? type
+            : type.GetNeutralElement() + (global::System.Math.Abs(ox) == 1 ? "" : global::System.Math.Abs(ox).ToString(CultureInfo.InvariantCulture)) + (ox > 0 ? "+" : "-");
+        BondGeometryMethods.Compute(table, [.. results.Atoms.Select((r, k) => new BondSite(r.DisplayLabel, Ion(r.Type, nox[k]),
                 (short)(Array.FindIndex(AtomicWeight.AtomicInfos, e => e.Symbol == r.Type.GetNeutralElement()) + 1), r.AllPositions, !string.IsNullOrWhiteSpace(r.Label)))],
             CrystallographyMethods.BuildMetric(lattice), results.BondDistances, results.BondAngles, 1.2);
         // The elements of a Site share its position: no angle between two of them at the same image.
         results.BondAngles.RemoveAll(a => results.Atoms[a.Neighbor1SiteIndex].SiteIndex >= 0 && results.Atoms[a.Neighbor1SiteIndex].SiteIndex == results.Atoms[a.Neighbor2SiteIndex].SiteIndex
             && a.Neighbor1PositionIndex == a.Neighbor2PositionIndex && a.Neighbor1Shift.SequenceEqual(a.Neighbor2Shift));
-        analyzer?.Analyze(results, table);
+        analyzer?.Analyze(results, table, nox);
     }
 
     /// <summary>

@@ -139,6 +139,27 @@ public class CellAndWyckoffTests
         Assert.Equal(["T", "T", "M", "M", "O1"], cell.Atoms.Select(a => a.Label));
     }
 
+    // Issue 60: a symbol that is neither a space group nor a lattice name is an error at its line, not P 1.
+    [Fact]
+    public void AnUnknownSpaceGroupIsAnErrorAtItsLine()
+    {
+        var result = new global::Pelrenia.CIF.CellInscriptionReader().Read("Cell \"F m -3 q\" 5.64\n\tNa 0 0 0 1 0.01\n");
+
+        Assert.Contains(result.Diagnostics, d => d.Line == 1 && d.Message.StartsWith("Unknown space group 'F m -3 q'"));
+    }
+
+    // Issue 60: Nox lines give corundum's Al and O the sums of typed Al3+ and O2-, and Al-Al is no bond.
+    [Fact]
+    public void NoxLinesGiveTheSumsOfTypedCharges()
+    {
+        const string al = " 0 0 0.35216 1 0.003", o = " 0.30624 0 0.25 1 0.003";
+        ResultsCell Corundum(string atoms) => new global::Pelrenia.CIF.CellInscriptionReader().Read("Cell \"R -3 c\" 4.7602 12.993\n\t" + atoms).Cell;
+        ResultsCell typed = Corundum($"Al3+{al}\n\tO2-{o}\n"), nox = Corundum($"Al{al}\n\t\tNox 3\n\tO{o}\n\t\tNox -2\n");
+
+        Assert.Equal(typed.SiteValences.Select(v => v.BondValenceSum), nox.SiteValences.Select(v => v.BondValenceSum));
+        Assert.DoesNotContain(nox.BondDistances, b => b.CentralLabel == "Al" && b.NeighborLabel == "Al");
+    }
+
     private static (double, double, double) Round((double X, double Y, double Z) p) =>
         (System.Math.Round(p.X, 6), System.Math.Round(p.Y, 6), System.Math.Round(p.Z, 6));
 }
