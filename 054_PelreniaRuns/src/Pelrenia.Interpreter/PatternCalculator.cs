@@ -53,7 +53,8 @@ internal static class PatternCalculator
                     int i = LowerBound(x, peak.Position - reach);
                     for (; i < x.Length && x[i] <= peak.Position + reach; i++)
                     {
-                        double v = peak.Area * peak.Shape.At(x[i] - peak.Position);
+                        // Tapered to 0 over the last 5 FWHM of its reach, so that the curve does not jump where a window edge crosses a point.
+                        double v = peak.Area * peak.Shape.At(x[i] - peak.Position) * System.Math.Min(1, (reach - System.Math.Abs(x[i] - peak.Position)) / (5 * peak.Shape.Fwhm));
                         yc[s][i] += v;
                         if (curve is not null) curve[i] += v;
                     }

@@ -225,6 +225,23 @@ public sealed partial class InterpreterTests : IDisposable
         Assert.Equal((1132, 6, (object)2), (error.Code, error.Line, error.Hint));
     }
 
+    /// <summary>A peak moved by 2e-6° across the point where its reach (25 FWHM) ends changes the curve there by next to nothing, not by the height of its tail.</summary>
+    [Fact]
+    public async Task The_curve_does_not_jump_where_the_reach_of_a_peak_crosses_a_point()
+    {
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        async Task<double> AtEdgeAsync(string position)
+        {
+            await interpreter.ExecuteTaskAsync('I', string.Join("\n", "Experimental \"none\"", "\tRadiation 1.5406 1", "\tInterval 35 45 0.01",
+                "\tPhase \"reference\"", "\t\tpsVoigt 0.1 1", $"\t\tReflectionXI {position} 1000"));
+            Assert.Empty(interpreter.GetErrors());
+            var chart = interpreter.GetChartData();
+            return chart.Yc[0][0][Array.FindIndex(chart.X[0][0], x => System.Math.Abs(x - 37.5) < 1e-6)];
+        }
+        Assert.Equal(await AtEdgeAsync("40.000001"), await AtEdgeAsync("39.999999"), 3);
+    }
+
     /// <summary>An FPA object the diffractometer export writes spreads the peak as its aberration does: the flat-specimen error moves the centroid by a third of its end, -α² cot θ / 4.</summary>
     [Fact]
     public async Task The_equatorial_divergence_of_the_instrument_profile_moves_a_peak_by_its_flat_specimen_error()
