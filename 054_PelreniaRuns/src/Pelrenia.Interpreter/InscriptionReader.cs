@@ -51,7 +51,7 @@ namespace Pelrenia.Interpreter;
 ///                 Origin "label" | Rotation rx ry rz | Shift sx sy sz | Distortion s or e1..e6 | ReferenceCell a b c α β γ
 ///                 Members "label" ... | MemberImage "label" "n_klm"
 /// Calculation
-///     Cycles n | Tolerance t | Restraint expression target sigma [label] | (other settings)
+///     Cycles n | Tolerance t | Restraint expression target sigma [label] | HighCorrelationLimit ρ | HighCorrelation true | (other settings)
 /// </code>
 /// Parameters are numbers, variable names or expressions; an esd written in braces after a number is skipped;
 /// <c>(name = value)</c> declares a variable where it stands.
@@ -88,6 +88,8 @@ internal sealed class InscriptionReader
     public int Cycles { get; private set; } = 15;
     public double Tolerance { get; private set; } = 1e-9;
     public double RestraintWeight { get; private set; } = 1;
+    public bool HighCorrelation { get; private set; }
+    public double HighCorrelationLimit { get; private set; } = 1;
     public Pools Pools => pools;
 
     public InscriptionReader(string text)
@@ -564,6 +566,12 @@ internal sealed class InscriptionReader
                     break;
                 case "restraintweight":
                     if (Count(c, 1, 1) && Param(c, 0) is { } weight) RestraintWeight = weight.GetValue();
+                    break;
+                case "highcorrelation":
+                    if (Count(c, 1, 1)) HighCorrelation = c.Parameters[0].Value.Equals("true", StringComparison.OrdinalIgnoreCase);
+                    break;
+                case "highcorrelationlimit":
+                    if (Count(c, 1, 1) && Param(c, 0) is { } limit) HighCorrelationLimit = limit.GetValue();
                     break;
                 case "restraint":
                     if (!Count(c, 3, 4)) break;

@@ -16,6 +16,8 @@ public sealed partial class Interpreter
     private bool refined;
     /// <summary>The robust (Newey-West HAC) covariance of the last refining pass; null without one.</summary>
     private HacEstimate? hac;
+    /// <summary>The refined variables left out of the joint step of the last refining pass (HighCorrelation), each refined on its own.</summary>
+    private bool[] alone = [];
 
     /// <summary>
     /// Damped least squares over the fitted variables: each cycle takes the Jacobian by forward differences,
@@ -34,6 +36,7 @@ public sealed partial class Interpreter
         {
             if (cancel) { lastRun.CanceledByUser = true; break; }
             (double[,] a, double[] g) = Normal(jacobian, r);
+            alone = LeaveOut(a);
             bool accepted = false;
             double before = s;
             for (int attempt = 0; attempt < 12 && !accepted; attempt++)
@@ -70,7 +73,9 @@ public sealed partial class Interpreter
         lastRun.Diverged = !double.IsFinite(ssr);
         double[] rf = Residuals();
         double[][] jf = Jacobian(rf);
-        double[][]? inverse = Inverse(Normal(jf, rf).A);
+        double[,] af = Normal(jf, rf).A;
+        alone = LeaveOut(af);
+        double[][]? inverse = Inverse(af);
         covariance = inverse is null ? [] : Scale(inverse, double.IsFinite(chi2) ? chi2 : 1);
         // The robust covariance A⁻¹BA⁻¹ at the same point, B the Bartlett-weighted sum of the products of the scores J_i r_i,
         // lags within each data file's points (a restraint alone); from the residuals themselves, so not scaled by χ².
@@ -79,6 +84,24 @@ public sealed partial class Interpreter
             [.. model.Experimentals.Where(e => e.HasData).SelectMany(e => e.X.Select(x => x.Length)), .. model.Restraints.Select(_ => 1)], 1);
         Evaluate();
         refined = true;
+    }
+
+    /// <summary>
+    /// With HighCorrelation, the later variable of each pair whose |ρ| (from the inverse of <paramref name="a"/>) is above HighCorrelationLimit
+    /// is left out of the joint step: its row and column of <paramref name="a"/> keep only the diagonal, so it is refined, and has its variance, on its own.
+    /// </summary>
+    private bool[] LeaveOut(double[,] a)
+    {
+        int n = a.GetLength(0);
+        var left = new bool[n];
+        if (!model!.HighCorrelation || Inverse(a) is not { } c) return left;
+        for (int p = 0; p < n; p++)
+            for (int q = p + 1; q < n; q++)
+                if (!left[p] && !left[q] && System.Math.Abs(c[p][q]) > model.HighCorrelationLimit * System.Math.Sqrt(c[p][p] * c[q][q])) left[q] = true;
+        for (int p = 0; p < n; p++)
+            for (int q = 0; q < n; q++)
+                if (p != q && (left[p] || left[q])) a[p, q] = 0;
+        return left;
     }
 
     private double Bounded(Variable v, double delta)
@@ -514,14 +537,17 @@ public sealed partial class Interpreter
         if (!refined || covariance.Length != fitted.Count || fitted.Count == 0) return null;
         double[] sd = covariance.Select((row, p) => System.Math.Sqrt(System.Math.Max(row[p], 0))).ToArray();
         double[] robust = fitted.Select((_, p) => hac is null ? double.NaN : System.Math.Sqrt(System.Math.Max(hac.Covariance[p][p], 0))).ToArray();
+        bool Alone(int p) => p < alone.Length && alone[p];
         return new ResultsCorrelation
         {
             Parameters = [.. fitted.Select((v, p) => model!.Declared.FirstOrDefault(d => ReferenceEquals(d.Variable, v)) is { Variable: not null } d
-                ? new ResultsCorrelationParameter { Label = d.Name, Line = d.Line, Value = v.GetValue(), Esd = sd[p], EsdCorrected = robust[p] }
-                : new ResultsCorrelationParameter { Label = v.Identifier, Value = v.GetValue(), Esd = sd[p], EsdCorrected = robust[p] })],
+                ? new ResultsCorrelationParameter { Label = d.Name, Line = d.Line, Value = v.GetValue(), Esd = sd[p], EsdCorrected = robust[p], InJointCovariance = !Alone(p) }
+                : new ResultsCorrelationParameter { Label = v.Identifier, Value = v.GetValue(), Esd = sd[p], EsdCorrected = robust[p], InJointCovariance = !Alone(p) })],
             Rho = [.. covariance.Select((row, p) => row.Select((c, q) => sd[p] > 0 && sd[q] > 0 ? c / (sd[p] * sd[q]) : double.NaN).ToArray())],
-            Source = "The covariance of the last least-squares pass, at its final point with every refined parameter free.",
-            FullFinalPoint = true,
+            Source = alone.Any(l => l) ? "The covariance of the last least-squares pass, at its final point, the parameters above HighCorrelationLimit refined on their own."
+                : "The covariance of the last least-squares pass, at its final point with every refined parameter free.",
+            FullFinalPoint = !alone.Any(l => l),
+            HighCorrelationLimit = model!.HighCorrelationLimit,
             UndeterminedVarianceCount = sd.Count(v => !(v > 0)),
         };
     }

@@ -13,7 +13,7 @@ public class ResultsCorrelation
     public string Source { get; set; }
     /// <summary>True when the covariance was taken at the final point with every parameter free.</summary>
     public bool FullFinalPoint { get; set; }
-    /// <summary>The |ρ| above which the engine froze parameters (NaN when it froze none).</summary>
+    /// <summary>The run's HighCorrelationLimit: with HighCorrelation, the |ρ| above which the engine left parameters out of the joint step (NaN when none was reported).</summary>
     public double HighCorrelationLimit { get; set; } = double.NaN;
     /// <summary>Parameters whose variance could not be determined.</summary>
     public int UndeterminedVarianceCount { get; set; }

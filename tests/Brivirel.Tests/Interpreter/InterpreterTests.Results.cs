@@ -62,6 +62,22 @@ public sealed partial class InterpreterTests
         Assert.All(correlation.Rho.SelectMany(r => r), rho => Assert.InRange(rho, -1 - 1e-9, 1 + 1e-9));
     }
 
+    /// <summary>HighCorrelationLimit is the results' limit; with HighCorrelation the later parameter of a pair above it is refined outside the joint step, to the same values.</summary>
+    [Fact]
+    public async Task HighCorrelation_refines_the_later_parameter_of_a_pair_above_the_limit_on_its_own()
+    {
+        await WriteDataAsync();
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('M', "a = @5.428\n" + Inscription("data.xy", "a", "@850", "@800").Replace("Zero 0", "Zero @0.01") + "\nCalculation\n\tHighCorrelationLimit 0.5\n\tHighCorrelation true");
+        await interpreter.ExecuteTaskAsync('0');
+        var results = interpreter.GetResults()!;
+
+        Assert.Equal(0.5, results.Correlation.HighCorrelationLimit);
+        Assert.Equal([true, true, false, true], results.Correlation.Parameters.Select(p => p.InJointCovariance));
+        Assert.Equal(TrueA, results.Experimentals[0].Phases[0].Cell.A.Value, 4);
+    }
+
     /// <summary>Silicon: 8 atoms on 8a (-4 3 m) in the cell, each with four bonds of a√3/4 at the tetrahedral angle.</summary>
     [Fact]
     public async Task A_walk_gives_each_atom_its_orbit_and_Wyckoff_site_and_the_cell_its_bonds()
