@@ -53,7 +53,7 @@ namespace Pelrenia.Interpreter;
 ///             d = DistanceFromCell("label" "label" ["n_klm"])           // a variable: the distance (Å) to the image the code names
 ///             t = AngleFromCell("label" "label" "label" ["n_klm" "n_klm"]) // the angle (°) at the middle atom
 /// Calculation
-///     Cycles n | Tolerance t | Restraint expression target sigma [label] | (other settings)
+///     Cycles n | Tolerance t | Restraint expression target sigma [label] | HighCorrelationLimit ρ | HighCorrelation true | (other settings)
 /// </code>
 /// Parameters are numbers, variable names or expressions; an esd written in braces after a number is skipped;
 /// <c>(name = value)</c> declares a variable where it stands.
@@ -93,6 +93,8 @@ internal sealed class InscriptionReader
     public int Cycles { get; private set; } = 15;
     public double Tolerance { get; private set; } = 1e-9;
     public double RestraintWeight { get; private set; } = 1;
+    public bool HighCorrelation { get; private set; }
+    public double HighCorrelationLimit { get; private set; } = 1;
     public Pools Pools => pools;
 
     public InscriptionReader(string text)
@@ -630,6 +632,12 @@ internal sealed class InscriptionReader
                     break;
                 case "restraintweight":
                     if (Count(c, 1, 1) && Param(c, 0) is { } weight) RestraintWeight = weight.GetValue();
+                    break;
+                case "highcorrelation":
+                    if (Count(c, 1, 1)) HighCorrelation = c.Parameters[0].Value.Equals("true", StringComparison.OrdinalIgnoreCase);
+                    break;
+                case "highcorrelationlimit":
+                    if (Count(c, 1, 1) && Param(c, 0) is { } limit) HighCorrelationLimit = limit.GetValue();
                     break;
                 case "restraint":
                     if (!Count(c, 3, 4)) break;
