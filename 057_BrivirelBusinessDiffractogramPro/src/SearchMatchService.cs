@@ -240,7 +240,7 @@ public sealed class SearchMatchService : ISearchMatchService
         };
     }
 
-    private static IReadOnlyList<SearchMatchLine> MyCrystalLines(DBCrystal c)
+    internal static IReadOnlyList<SearchMatchLine> MyCrystalLines(DBCrystal c)
     {
         List<DBReflection>? refs = c.DBReflections;
         if (refs is null || refs.Count <= 0)
@@ -265,7 +265,7 @@ public sealed class SearchMatchService : ISearchMatchService
         return SearchMatchScorer.NormalizeByMaxIntensityDescending(lines);
     }
 
-    private static IReadOnlyList<SearchMatchLine> UnpackCodLines(byte[] peaks, int formatVersion)
+    internal static IReadOnlyList<SearchMatchLine> UnpackCodLines(byte[] peaks, int formatVersion)
     {
         IReadOnlyList<CodPeak> unpacked = CodPeakPacking.Unpack(peaks, formatVersion);
         if (unpacked.Count == 0)

@@ -37,11 +37,12 @@ public sealed partial class DiffractogramProcessingViewModel
 	private async Task<bool> ApplyPhasesToModelAsync()
 	{
 		// Without a ready inscription nothing is built; the writing flag is cleared on the UI
-		// thread so the view does not stay in its writing state after the dialog closes.
+		// thread so the view does not stay in its writing state after the dialog closes, and the
+		// Instrument card opens, as Write Pelrenia inscription does.
 		if (!Instrument.IsInscriptionReady)
 		{
 			_ = await OkDialog(InstrumentNotReadyMessage("apply the phases to the model"));
-			await uiThreadServices.RunOnUIThreadAsync(() => IsWritingInscription = false);
+			await uiThreadServices.RunOnUIThreadAsync(() => { IsWritingInscription = false; _ExpandInstrument(); });
 			return false;
 		}
 

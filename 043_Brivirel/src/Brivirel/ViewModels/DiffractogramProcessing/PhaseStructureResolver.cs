@@ -108,6 +108,23 @@ public sealed class PhaseStructureResolver
             return crystal is null ? null : new PhaseStructure(crystal, CodStructureOrigin.OriginalCif, null);
         }
 
+        /// <summary>
+        /// The phase's lines as a search gives them: the COD entry's peaks, or the reflections of the My
+        /// Crystals entry. None when the entry is not found.
+        /// </summary>
+        public async Task<IReadOnlyList<SearchMatchLine>> GetLinesAsync(SearchMatchPhase phase, CancellationToken ct)
+        {
+            if (phase.Source == SearchMatchSource.MyCrystals)
+            {
+                var crystal = myCrystals is null ? null : await myCrystals.GetDBCrystalComplete(phase.EntryId).ConfigureAwait(false);
+                return crystal is null ? Array.Empty<SearchMatchLine>() : SearchMatchService.MyCrystalLines(crystal);
+            }
+
+            ensureCodDatabasePath();
+            var entry = cod is null ? null : await cod.GetByIdAsync(phase.EntryId, ct).ConfigureAwait(false);
+            return entry is null ? Array.Empty<SearchMatchLine>() : SearchMatchService.UnpackCodLines(entry.Peaks, entry.PeakFormatVersion);
+        }
+
         // Resolves the COD match entry from the COD database by entry id.
         private async Task<CodStructureEntry?> GetCodEntryAsync(SearchMatchPhase phase, CancellationToken ct)
         {

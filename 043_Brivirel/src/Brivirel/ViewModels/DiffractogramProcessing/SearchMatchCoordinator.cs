@@ -442,7 +442,8 @@ public sealed class SearchMatchCoordinator
     /// <summary>
     /// Resolves the chosen phases' structures, estimates their scales against the measured pattern and
     /// builds the loading script: the experimental header, then one block per phase. Null when no chosen
-    /// phase has a usable structure.
+    /// phase has a usable structure. The COD phases are imported into My Crystals unless
+    /// <paramref name="importToMyCrystals"/> is false (the rounds' recompute after a choose).
     /// </summary>
     public async Task<InscriptionBuild> BuildInscriptionAsync(
         DiffractogramProcessingFileViewModel file,
@@ -450,7 +451,8 @@ public sealed class SearchMatchCoordinator
         string expFileName,
         string workFolder,
         Func<Exception, Task> reportImportError,
-        CancellationToken ct = default)
+        CancellationToken ct = default,
+        bool importToMyCrystals = true)
     {
         var x = file?.X ?? Array.Empty<double>();
         var y = file is not null && x.Length != 0 ? file.Y : Array.Empty<double>();
@@ -499,11 +501,23 @@ public sealed class SearchMatchCoordinator
             PhaseStructureResolver.SetUisoAll(crystal.DBCrystallographic, 0.01);
 
             // Imports the structure into the user's crystal database unless it came from there.
-            if (myCrystals is not null && phase.Source != SearchMatchSource.MyCrystals)
+            if (myCrystals is not null && importToMyCrystals && phase.Source != SearchMatchSource.MyCrystals)
             {
                 // An import failure is reported but does not stop the build. The phase is still
-                // added to the script.
-                try { imported += (await myCrystals.AddIfNotExistsToDB(crystal, null, null).ConfigureAwait(false)).Added; }
+                // added to the script. The crystal first goes through what Library > COD > Import to
+                // My Crystals runs (completed from its cell, then checked), and drops the COD number
+                // it carries as its id, so My Crystals gives it a key of its own (its COD code still
+                // finds an earlier import).
+                try
+                {
+                    crystal.DBCrystalId = 0;
+                    var library = new global::Brivirel.Business.Library.LibraryMyCrystalsBusiness();
+                    library.SetProgressNotification(new Progress<global::Brivirel.Models.Crystals.DBCrystalProgressArgument>());
+                    await library.CompleteCrystalToAddDb(crystal).ConfigureAwait(false);
+                    var toSave = library.DrainCrystalsToSave().FirstOrDefault()
+                        ?? throw new InvalidOperationException($"\"{(global::Pelrenia.CIF.CifMethods.GetCrystalName(crystal))}\" does not have adequate information for My Crystals.");
+                    imported += (await myCrystals.AddIfNotExistsToDB(toSave.Item1, toSave.Item2, toSave.Item3).ConfigureAwait(false)).Added;
+                }
                 catch (Exception ex)
                 {
                     await reportImportError(ex).ConfigureAwait(false);
@@ -567,6 +581,32 @@ public sealed class SearchMatchCoordinator
     }
 
     /// <summary>
+    /// Gives the chosen phases restored without their lines (the saved results keep none) the lines a
+    /// search gives them, so they explain peaks again. The peaks they explain are seeded first when the
+    /// restore has not seeded them yet, as the rounds seed them.
+    /// </summary>
+    public async Task RebuildRestoredLinesAsync()
+    {
+        var file = host.SelectedFileWithPeaks();
+        if (InitialPeaks is null && file is not null)
+        {
+            InitialPeaks = await seeds.BuildPeakListAsync(file).ConfigureAwait(false);
+            InitialPeaksFile = file;
+        }
+
+        foreach (var phase in searchMatch.Chosen.Where(p => p.Lines.Count == 0).ToList())
+        {
+            var lines = await phaseStructures.GetLinesAsync(phase, CancellationToken.None).ConfigureAwait(false);
+            await uiThread.RunOnUIThreadAsync(() =>
+            {
+                var i = searchMatch.Chosen.IndexOf(phase);
+                if (i >= 0) searchMatch.Chosen[i] = new SearchMatchPhase { Source = phase.Source, EntryId = phase.EntryId,
+                    Name = phase.Name, Formula = phase.Formula, SpaceGroup = phase.SpaceGroup, Lines = lines, Score = phase.Score };
+            }).ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>
     /// Recomputes the rounds of the chosen phases against the measured file: the missing stages
     /// (Chebyshev background, Kα₂ elimination) are run first when <paramref name="createMissingStages"/>,
     /// else the recompute stops. Peak-height match subtracts the phases' peaks; the Rietveld and profile
@@ -606,7 +646,7 @@ public sealed class SearchMatchCoordinator
         if (chosen.Count > 0 && mode != SearchMatchFitMode.PeakHeightMatch)
         {
             var expFileName = "searchmatch.xy";
-            var build = await BuildInscriptionAsync(measured, chosen, expFileName, workFolder, _ => Task.CompletedTask, ct).ConfigureAwait(false);
+            var build = await BuildInscriptionAsync(measured, chosen, expFileName, workFolder, _ => Task.CompletedTask, ct, importToMyCrystals: false).ConfigureAwait(false);
             if (build is not null)
             {
                 await WriteXyFileAsync(Path.Combine(workFolder, expFileName), measured.X, measured.Y, ct).ConfigureAwait(false);

@@ -1,0 +1,156 @@
+using System.Reactive.Linq;
+using BaseLibrary;
+using BaseLibrary.DependencyInjection;
+using Brivirel.Business.COD;
+using Brivirel.Business.Crystals;
+using Brivirel.Business.Files;
+using Brivirel.Models.Basic;
+using Brivirel.Models.COD;
+using Brivirel.Models.Crystals;
+using Brivirel.Models.DiffractogramProcessing;
+using Brivirel.Tests.ViewModels;
+using Brivirel.ViewModels.Base;
+using Brivirel.ViewModels.Crystals;
+using Brivirel.ViewModels.DiffractogramProcessing;
+using Brivirel.ViewModels.Files;
+using Brivirel.ViewModels.Library;
+using Pelrenia.CIF;
+using CodCifSource = Pelrenia.SearchMatch.CodCifSource;
+using ICodCifSource = Pelrenia.SearchMatch.ICodCifSource;
+using Pelrenia.SearchMatch.Contracts;
+
+namespace Brivirel.Tests.Processing;
+
+// Processing > Search match > Apply to model: the chosen COD phases go to the model and into My Crystals.
+public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.Tests.Main.MainFixture>
+{
+    readonly string folder = Directory.CreateTempSubdirectory("brivirel-smapply-").FullName;
+    public void Dispose()
+    {
+        Locator.ConstantContainer.RegisterConstant<IModelInsertionHost>(null!);
+        Locator.ConstantContainer.RegisterConstant<ICodCifSource>(null!);
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Directory.Delete(folder, true);
+    }
+
+    const string HaliteCif = """
+        data_NaCl
+        _chemical_name_mineral 'Halite'
+        _chemical_formula_sum 'Cl Na'
+        _cell_length_a 5.6402
+        _cell_length_b 5.6402
+        _cell_length_c 5.6402
+        _cell_angle_alpha 90
+        _cell_angle_beta 90
+        _cell_angle_gamma 90
+        _symmetry_space_group_name_H-M 'F m -3 m'
+        _space_group_IT_number 225
+        loop_
+        _atom_site_label
+        _atom_site_type_symbol
+        _atom_site_fract_x
+        _atom_site_fract_y
+        _atom_site_fract_z
+        _atom_site_occupancy
+        Na1 Na 0 0 0 1
+        Cl1 Cl 0.5 0.5 0.5 1
+        """;
+
+    sealed class Model : IModelInsertionHost
+    {
+        public IObservable<bool> CanInsertChanges => Observable.Return(true);
+        public IObservable<string> BlockedReasonChanges => Observable.Return<string>(null!);
+        public Task<bool> InsertAsync(ModelInsertionRequest request, ModelInsertionPreviewOptions? options = null) => Task.FromResult(true);
+        public Task<bool> ApplyFullTextAsync(string newText, string summary, string? noChangeSummary = null) => Task.FromResult(false);
+    }
+
+    // Issue 62: the COD Halite read from its CIF (Observation unset, the COD number as its id) goes through what Library >
+    // COD > Import to My Crystals runs and is stored under a key of My Crystals' own; a second Apply adds no copy.
+    [Fact]
+    public async Task Apply_to_model_imports_a_chosen_COD_phase_into_My_Crystals_once_under_its_own_key()
+    {
+        _ = new ViewModelServices();
+        ICrystalServices crystals = new CrystalServices();
+        Locator.ConstantContainer.RegisterConstant<ITrackedCrystalFactory>(new CrystalToShowFactory(crystals, Locator.ConstantContainer.Resolve<IUIThreadServices>()));
+        Locator.ConstantContainer.RegisterConstant(crystals);
+        Locator.ConstantContainer.RegisterConstant<ICrystalsDBAccess>(new CrystalsDBAccess());
+        Locator.ConstantContainer.RegisterConstant<IModelInsertionHost>(new Model());
+        string codPath = Path.Combine(folder, "cod.db");
+        using (CodDbContext db = new(codPath))
+        {
+            var halite = new CodEntry { File = 9990001, Mineral = "Halite", Formula = "- Cl Na -", DataBase = "COD" };
+            foreach (var p in typeof(CodEntry).GetProperties().Where(p => p.CanWrite && (p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[])) && p.GetValue(halite) == null))
+                p.SetValue(halite, p.PropertyType == typeof(string) ? "" : Array.Empty<byte>());
+            db.Data.Add(halite);
+            db.SaveChanges();
+        }
+        // The entry's CIF as the COD server gives it, already in the CIF cache.
+        Directory.CreateDirectory(Path.Combine(folder, "cif"));
+        File.WriteAllText(Path.Combine(folder, "cif", "9990001.cif"), HaliteCif);
+        Locator.ConstantContainer.RegisterConstant<ICodCifSource>(new CodCifSource(() => Path.Combine(folder, "cif")));
+        var cod = new CodDbAccess();
+        cod.SetDbFilePath(codPath);
+        var myCrystals = new MyCrystalDBBusiness();
+        myCrystals.SetDBFilePath(Path.Combine(folder, "MyCrystals.db"));
+        var page = new DiffractogramProcessingViewModel(new FilesBusiness(new FileServices()), myCrystalsBusiness: myCrystals, codDbAccess: cod);
+        page.Instrument.SelectedMonochromator = page.Instrument.Monochromators[0];
+        page.Instrument.SampleChoice = page.Instrument.Samples[0];
+        page.Instrument.GeometryChoice = page.Instrument.Geometries[0];
+        page.SearchMatch.Chosen.Add(new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 9990001, Name = "Halite" });
+
+        Assert.True(await ((ISearchMatchModeHost)page).ApplyToModelAsync());
+        Assert.True(await ((ISearchMatchModeHost)page).ApplyToModelAsync());
+
+        var stored = Assert.Single(await myCrystals.SearchMatchCandidatesAsync(new CodQuery(), 10));
+        Assert.Equal(("COD", "9990001"), (stored.Database, stored.DataBaseCode));
+        Assert.NotEqual(9990001, stored.DBCrystalId);
+    }
+
+    // Issue 62: a chosen COD phase comes back after a restart without its lines; entering the search-match mode rebuilds
+    // them from the entry's peaks, so it explains the observed peaks again.
+    [Fact]
+    public async Task A_restored_chosen_phase_explains_the_peaks_again_in_the_search_match_mode()
+    {
+        _ = new ViewModelServices();
+        const double lambda = 1.5405929;
+        double[] angles = [45, 62];
+        string codPath = Path.Combine(folder, "cod.db");
+        using (CodDbContext db = new(codPath))
+        {
+            var entry = new CodEntry { File = 1, Mineral = "X", DataBase = "COD", PeakFormatVersion = CodPeakPacking.CurrentFormatVersion,
+                Peaks = CodPeakPacking.Pack([.. angles.Select((t, i) => new CodPeak((float)(lambda / (2 * Math.Sin(t * Math.PI / 360))), 100f - 40 * i))])! };
+            foreach (var p in typeof(CodEntry).GetProperties().Where(p => p.CanWrite && (p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[])) && p.GetValue(entry) == null))
+                p.SetValue(entry, p.PropertyType == typeof(string) ? "" : Array.Empty<byte>());
+            db.Data.Add(entry);
+            db.SaveChanges();
+        }
+        var cod = new CodDbAccess();
+        cod.SetDbFilePath(codPath);
+        var pool = new PoolBrivirel(new FileServices());
+        pool.SetFolderUser(folder);
+        string work = Directory.CreateDirectory(Path.Combine(pool.FolderWorks!, "W")).FullName;
+        File.WriteAllLines(Path.Combine(work, "p.xy"), Enumerable.Range(0, 2001).Select(i => 20 + 0.03 * i)
+            .Select(t => FormattableString.Invariant($"{t} {300 + angles.Sum(a => 1000 * Math.Exp(-0.5 * Math.Pow((t - a) / 0.08, 2)))}")));
+        pool.SetWorkActive(work, null);
+        var business = new FilesBusiness(new FileServices());
+        await new FilesListViewModel(null!, business, new FileServices(), null).SetPool(pool);
+        var before = new DiffractogramProcessingViewModel(business, codDbAccess: cod);
+        await before.SetPool(pool);
+        before.ViewAppeared();
+        before.Files[0].IsSelected = true;
+        await ((IPeakDetectionToolHost)before).RunAsync();
+        before.SearchMatch.SelectedFitMode = before.SearchMatch.FitModes.First(m => m.Mode == SearchMatchFitMode.PeakHeightMatch);
+        before.SearchMatch.Chosen.Add(new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 1, Name = "X" });
+        before.ViewDisappeared();
+
+        var page = new DiffractogramProcessingViewModel(business, codDbAccess: cod);
+        await page.SetPool(pool);
+        page.ViewAppeared();
+        Assert.Single(page.SearchMatch.Chosen);
+        page.SearchMatchMode.IsSearchMatchMode = true;
+        for (int i = 0; i < 400 && !page.SearchMatch.ChosenExplanationText.Contains("explain 2 of"); i++) await Task.Delay(25);
+
+        Assert.StartsWith("The chosen phases explain 2 of", page.SearchMatch.ChosenExplanationText);
+        page.ViewDisappeared();
+    }
+}
