@@ -442,8 +442,7 @@ public sealed class SearchMatchCoordinator
     /// <summary>
     /// Resolves the chosen phases' structures, estimates their scales against the measured pattern and
     /// builds the loading script: the experimental header, then one block per phase. Null when no chosen
-    /// phase has a usable structure. The COD phases are imported into My Crystals unless
-    /// <paramref name="importToMyCrystals"/> is false (the rounds' recompute after a choose).
+    /// phase has a usable structure.
     /// </summary>
     public async Task<InscriptionBuild> BuildInscriptionAsync(
         DiffractogramProcessingFileViewModel file,
@@ -451,8 +450,7 @@ public sealed class SearchMatchCoordinator
         string expFileName,
         string workFolder,
         Func<Exception, Task> reportImportError,
-        CancellationToken ct = default,
-        bool importToMyCrystals = true)
+        CancellationToken ct = default)
     {
         var x = file?.X ?? Array.Empty<double>();
         var y = file is not null && x.Length != 0 ? file.Y : Array.Empty<double>();
@@ -501,7 +499,7 @@ public sealed class SearchMatchCoordinator
             PhaseStructureResolver.SetUisoAll(crystal.DBCrystallographic, 0.01);
 
             // Imports the structure into the user's crystal database unless it came from there.
-            if (myCrystals is not null && importToMyCrystals && phase.Source != SearchMatchSource.MyCrystals)
+            if (myCrystals is not null && phase.Source != SearchMatchSource.MyCrystals)
             {
                 // An import failure is reported but does not stop the build. The phase is still
                 // added to the script. The crystal first goes through what Library > COD > Import to
@@ -646,7 +644,7 @@ public sealed class SearchMatchCoordinator
         if (chosen.Count > 0 && mode != SearchMatchFitMode.PeakHeightMatch)
         {
             var expFileName = "searchmatch.xy";
-            var build = await BuildInscriptionAsync(measured, chosen, expFileName, workFolder, _ => Task.CompletedTask, ct, importToMyCrystals: false).ConfigureAwait(false);
+            var build = await BuildInscriptionAsync(measured, chosen, expFileName, workFolder, _ => Task.CompletedTask, ct).ConfigureAwait(false);
             if (build is not null)
             {
                 await WriteXyFileAsync(Path.Combine(workFolder, expFileName), measured.X, measured.Y, ct).ConfigureAwait(false);
