@@ -502,8 +502,20 @@ public sealed class SearchMatchCoordinator
             if (myCrystals is not null && phase.Source != SearchMatchSource.MyCrystals)
             {
                 // An import failure is reported but does not stop the build. The phase is still
-                // added to the script.
-                try { imported += (await myCrystals.AddIfNotExistsToDB(crystal, null, null).ConfigureAwait(false)).Added; }
+                // added to the script. The crystal first goes through what Library > COD > Import to
+                // My Crystals runs (completed from its cell, then checked), and drops the COD number
+                // it carries as its id, so My Crystals gives it a key of its own (its COD code still
+                // finds an earlier import).
+                try
+                {
+                    crystal.DBCrystalId = 0;
+                    var library = new global::Brivirel.Business.Library.LibraryMyCrystalsBusiness();
+                    library.SetProgressNotification(new Progress<global::Brivirel.Models.Crystals.DBCrystalProgressArgument>());
+                    await library.CompleteCrystalToAddDb(crystal).ConfigureAwait(false);
+                    var toSave = library.DrainCrystalsToSave().FirstOrDefault()
+                        ?? throw new InvalidOperationException($"\"{(global::Pelrenia.CIF.CifMethods.GetCrystalName(crystal))}\" does not have adequate information for My Crystals.");
+                    imported += (await myCrystals.AddIfNotExistsToDB(toSave.Item1, toSave.Item2, toSave.Item3).ConfigureAwait(false)).Added;
+                }
                 catch (Exception ex)
                 {
                     await reportImportError(ex).ConfigureAwait(false);
@@ -564,6 +576,32 @@ public sealed class SearchMatchCoordinator
             DatabaseFallbackFromNetwork = downloadFailed,
             Declared = declared,
         };
+    }
+
+    /// <summary>
+    /// Gives the chosen phases restored without their lines (the saved results keep none) the lines a
+    /// search gives them, so they explain peaks again. The peaks they explain are seeded first when the
+    /// restore has not seeded them yet, as the rounds seed them.
+    /// </summary>
+    public async Task RebuildRestoredLinesAsync()
+    {
+        var file = host.SelectedFileWithPeaks();
+        if (InitialPeaks is null && file is not null)
+        {
+            InitialPeaks = await seeds.BuildPeakListAsync(file).ConfigureAwait(false);
+            InitialPeaksFile = file;
+        }
+
+        foreach (var phase in searchMatch.Chosen.Where(p => p.Lines.Count == 0).ToList())
+        {
+            var lines = await phaseStructures.GetLinesAsync(phase, CancellationToken.None).ConfigureAwait(false);
+            await uiThread.RunOnUIThreadAsync(() =>
+            {
+                var i = searchMatch.Chosen.IndexOf(phase);
+                if (i >= 0) searchMatch.Chosen[i] = new SearchMatchPhase { Source = phase.Source, EntryId = phase.EntryId,
+                    Name = phase.Name, Formula = phase.Formula, SpaceGroup = phase.SpaceGroup, Lines = lines, Score = phase.Score };
+            }).ConfigureAwait(false);
+        }
     }
 
     /// <summary>
