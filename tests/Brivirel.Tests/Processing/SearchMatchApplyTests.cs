@@ -107,7 +107,7 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
     }
 
     // Issue 62: a chosen COD phase comes back after a restart without its lines; entering the search-match mode rebuilds
-    // them from the entry's peaks, so it explains the observed peaks again.
+    // them from the entry's peaks, so it explains the observed peaks again, the same ones as before the restart.
     [Fact]
     public async Task A_restored_chosen_phase_explains_the_peaks_again_in_the_search_match_mode()
     {
@@ -115,10 +115,10 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         const double lambda = 1.5405929;
         double[] angles = [45, 62];
         string codPath = Path.Combine(folder, "cod.db");
+        byte[] packed = CodPeakPacking.Pack([.. angles.Select((t, i) => new CodPeak((float)(lambda / (2 * Math.Sin(t * Math.PI / 360))), 100f - 40 * i))])!;
         using (CodDbContext db = new(codPath))
         {
-            var entry = new CodEntry { File = 1, Mineral = "X", DataBase = "COD", PeakFormatVersion = CodPeakPacking.CurrentFormatVersion,
-                Peaks = CodPeakPacking.Pack([.. angles.Select((t, i) => new CodPeak((float)(lambda / (2 * Math.Sin(t * Math.PI / 360))), 100f - 40 * i))])! };
+            var entry = new CodEntry { File = 1, Mineral = "X", DataBase = "COD", PeakFormatVersion = CodPeakPacking.CurrentFormatVersion, Peaks = packed };
             foreach (var p in typeof(CodEntry).GetProperties().Where(p => p.CanWrite && (p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[])) && p.GetValue(entry) == null))
                 p.SetValue(entry, p.PropertyType == typeof(string) ? "" : Array.Empty<byte>());
             db.Data.Add(entry);
@@ -140,7 +140,13 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         before.Files[0].IsSelected = true;
         await ((IPeakDetectionToolHost)before).RunAsync();
         before.SearchMatch.SelectedFitMode = before.SearchMatch.FitModes.First(m => m.Mode == SearchMatchFitMode.PeakHeightMatch);
-        before.SearchMatch.Chosen.Add(new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 1, Name = "X" });
+        // Chosen with its lines, as a search gives it: the rounds leave the file with the residual peaks, and the restart
+        // still counts the peaks they started from.
+        double[] detected = before.Files[0].PeakHeights!;
+        before.SearchMatch.Choose(new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 1, Name = "X",
+            Lines = Brivirel.Business.DiffractogramProcessing.SearchMatchService.UnpackCodLines(packed, CodPeakPacking.CurrentFormatVersion) });
+        for (int i = 0; i < 400 && before.Files[0].PeakHeights == detected; i++) await Task.Delay(25);
+        Assert.NotSame(detected, before.Files[0].PeakHeights);
         before.ViewDisappeared();
 
         var page = new DiffractogramProcessingViewModel(business, codDbAccess: cod);

@@ -252,6 +252,8 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
     void IProcessingPersistenceHost.ClearPreview() => ClearPreview();
 
     void IProcessingPersistenceHost.ResetSearchMatchRuntime() => searchMatchCoordinator.ResetRuntime();
+    IReadOnlyList<(double TwoTheta, double Intensity, double Fwhm)>? IProcessingPersistenceHost.InitialPeaksOf(DiffractogramProcessingFileViewModel file) =>
+        searchMatchCoordinator.InitialPeaksFile == file ? searchMatchCoordinator.InitialPeaks : null;
 
     void IPeakMarkersHost.ApplyAutoYZoom() => Axes.ApplyAutoYZoom();
 

@@ -23,6 +23,8 @@ public interface IProcessingPersistenceHost : IProcessingSeriesHost
     /// </summary>
     void ClearPreview();
     void ResetSearchMatchRuntime();
+    /// <summary>The peaks the search-match rounds of a file started from (angle, area, width); null when none were seeded.</summary>
+    IReadOnlyList<(double TwoTheta, double Intensity, double Fwhm)>? InitialPeaksOf(DiffractogramProcessingFileViewModel file);
 }
 
 /// <summary>SearchMatch is a series HOST as well — it publishes the

@@ -376,6 +376,10 @@ public sealed class ProcessingPersistenceService : IDisposable
                 continue;
             }
 
+            // While the search-match rounds hold a file's residual peaks, the detected peaks they started from are stored
+            // (areas back to heights, as RestoreInitialPeaksAsync does), so restored chosen phases are counted against the
+            // same peaks; a profile fit's seed comes from the fit again.
+            var initial = file.HasProfileFit ? null : host.InitialPeaksOf(file);
             results.Files.Add(new DiffractogramFileResult
             {
                 FilePath = file.FilePath,
@@ -393,9 +397,10 @@ public sealed class ProcessingPersistenceService : IDisposable
                 KAlpha2Y = file.KAlpha2Y,
 
                 HasPeaks = file.HasPeaks,
-                PeakX = file.PeakX,
-                PeakHeights = file.PeakHeights,
-                PeakFwhm = file.PeakFwhm,
+                PeakX = initial is null ? file.PeakX : [.. initial.Select(p => p.TwoTheta)],
+                PeakHeights = initial is null ? file.PeakHeights : [.. initial.Select(p => p.Fwhm > 0
+                    ? p.Intensity * global::Pelrenia.Math.DiffractionMethods.psVoigtPeakHeight(p.Fwhm, 0.5) : p.Intensity)],
+                PeakFwhm = initial is null ? file.PeakFwhm : [.. initial.Select(p => p.Fwhm)],
 
                 HasProfileFit = file.HasProfileFit,
                 FitX = file.FitX,
