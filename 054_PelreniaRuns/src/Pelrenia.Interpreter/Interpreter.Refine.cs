@@ -16,7 +16,7 @@ public sealed partial class Interpreter
     private bool refined;
     /// <summary>The robust (Newey-West HAC) covariance of the last refining pass; null without one.</summary>
     private HacEstimate? hac;
-    /// <summary>The refined variables left out of the joint step of the last refining pass (HighCorrelation), each refined on its own.</summary>
+    /// <summary>The refined variables left out of the joint covariance of the last refining pass (HighCorrelation), each with its own variance only.</summary>
     private bool[] alone = [];
 
     /// <summary>
@@ -36,7 +36,6 @@ public sealed partial class Interpreter
         {
             if (cancel) { lastRun.CanceledByUser = true; break; }
             (double[,] a, double[] g) = Normal(jacobian, r);
-            alone = LeaveOut(a);
             bool accepted = false;
             double before = s;
             for (int attempt = 0; attempt < 12 && !accepted; attempt++)
@@ -88,7 +87,9 @@ public sealed partial class Interpreter
 
     /// <summary>
     /// With HighCorrelation, the later variable of each pair whose |ρ| (from the inverse of <paramref name="a"/>) is above HighCorrelationLimit
-    /// is left out of the joint step: its row and column of <paramref name="a"/> keep only the diagonal, so it is refined, and has its variance, on its own.
+    /// is left out of the joint covariance: its row and column of <paramref name="a"/> keep only the diagonal, so it has its variance on its own.
+    /// The cycles keep the whole step: such a variable refined on its own after the joint step, with the joint variables following its move
+    /// (coupled, as the one-by-one pass does), takes the same step of the normal equations, so the values are those of a plain refinement.
     /// </summary>
     private bool[] LeaveOut(double[,] a)
     {
@@ -544,7 +545,7 @@ public sealed partial class Interpreter
                 ? new ResultsCorrelationParameter { Label = d.Name, Line = d.Line, Value = v.GetValue(), Esd = sd[p], EsdCorrected = robust[p], InJointCovariance = !Alone(p) }
                 : new ResultsCorrelationParameter { Label = v.Identifier, Value = v.GetValue(), Esd = sd[p], EsdCorrected = robust[p], InJointCovariance = !Alone(p) })],
             Rho = [.. covariance.Select((row, p) => row.Select((c, q) => sd[p] > 0 && sd[q] > 0 ? c / (sd[p] * sd[q]) : double.NaN).ToArray())],
-            Source = alone.Any(l => l) ? "The covariance of the last least-squares pass, at its final point, the parameters above HighCorrelationLimit refined on their own."
+            Source = alone.Any(l => l) ? "The covariance of the last least-squares pass, at its final point, the parameters above HighCorrelationLimit left out of it with their own variance."
                 : "The covariance of the last least-squares pass, at its final point with every refined parameter free.",
             FullFinalPoint = !alone.Any(l => l),
             HighCorrelationLimit = model!.HighCorrelationLimit,

@@ -62,9 +62,9 @@ public sealed partial class InterpreterTests
         Assert.All(correlation.Rho.SelectMany(r => r), rho => Assert.InRange(rho, -1 - 1e-9, 1 + 1e-9));
     }
 
-    /// <summary>HighCorrelationLimit is the results' limit; with HighCorrelation the later parameter of a pair above it is refined outside the joint step, to the same values.</summary>
+    /// <summary>HighCorrelationLimit is the results' limit; with HighCorrelation the later parameter of a pair above it is left out of the joint covariance, the values staying the refinement's.</summary>
     [Fact]
-    public async Task HighCorrelation_refines_the_later_parameter_of_a_pair_above_the_limit_on_its_own()
+    public async Task HighCorrelation_leaves_the_later_parameter_of_a_pair_above_the_limit_out_of_the_joint_covariance()
     {
         await WriteDataAsync();
         var interpreter = new global::Pelrenia.Interpreter.Interpreter();
