@@ -31,9 +31,8 @@ internal static class BondRestraintText
     // The cell shapes come first, since the restraints below refer to the distances and angles defined on them.
     StringBuilder builder=new StringBuilder().AppendLine("// Paste inside the Cell paragraph of the phase:").Append(values)
         .AppendLine("// Paste inside the Calculation paragraph (at the root of the model, add one if there is none):");
-    // Splitting on CRLF relies on AppendLine writing that newline; on another platform's newline,
-    // the restraints would stay one chunk and only the first line would be indented.
-    foreach(string line in restraints.Split("\r\n",StringSplitOptions.RemoveEmptyEntries))
+    // AppendLine writes the platform's newline, so the restraints are split on that to indent each line.
+    foreach(string line in restraints.Split(Environment.NewLine,StringSplitOptions.RemoveEmptyEntries))
     {
       builder.Append('\t').AppendLine(line);
     }

@@ -131,20 +131,22 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
             string commentText = comment < 0 ? null : line[comment..].TrimEnd();
             if (content.Length == 0 && commentText is null) continue;
             if (content.Length > 0 && IsVariableDeclaration(content)) continue;
+            if (content.Length == 0)
+            {
+                // A comment line closes no paragraph: it stands under the innermost open object indented less than it,
+                // and the lines after it belong where their own indentation puts them.
+                var under = open.Where(o => o.Indent < indent).ToList();
+                (under.Count > 0 ? under[0].Fields.Children : top).Add(new ObjectFields(pools, null, [], [], i + 1, under.Count) { Comment = commentText });
+                continue;
+            }
 
             while (open.Count > 0 && open.Peek().Indent >= indent) open.Pop();
             int depth = open.Count;
-            ObjectFields fields;
-            if (content.Length == 0)
-                fields = new ObjectFields(pools, null, [], [], i + 1, depth) { Comment = commentText };
-            else
-            {
-                List<string> tokens = Tokens(content);
-                var parameters = new List<(NodeType Type, string Value, int Index)>(tokens.Count - 1);
-                for (int k = 1; k < tokens.Count; k++)
-                    parameters.Add((TypeOf(tokens[k]), tokens[k], k - 1));
-                fields = new ObjectFields(pools, tokens[0], parameters, [], i + 1, depth) { Comment = commentText };
-            }
+            List<string> tokens = Tokens(content);
+            var parameters = new List<(NodeType Type, string Value, int Index)>(tokens.Count - 1);
+            for (int k = 1; k < tokens.Count; k++)
+                parameters.Add((TypeOf(tokens[k]), tokens[k], k - 1));
+            var fields = new ObjectFields(pools, tokens[0], parameters, [], i + 1, depth) { Comment = commentText };
 
             (open.Count > 0 ? open.Peek().Fields.Children : top).Add(fields);
             if (fields.ObjectClass is not null) open.Push((fields, indent));

@@ -204,6 +204,24 @@ public sealed partial class InterpreterTests
         Assert.Equal((7, "The Cell has no atom labelled \"O2\"."), interpreter.GetErrors().Select(e => (e.Line, e.MessageError)).Single());
     }
 
+    /// <summary>"Copy as restraint" with a bond row and an angle row (issue 65.1), pasted where its comments say, each comment at column 0: every restraint line is indented into the Calculation paragraph, and a comment closes no paragraph.</summary>
+    [Fact]
+    public async Task Copy_as_restraint_of_several_rows_pastes_into_a_text_the_interpreter_reads()
+    {
+        string cell = "Experimental \"none\"\n\tRadiation 1.5406 1\n\tInterval 20 80 0.05\n\tPhase \"spinel\"\n\t\tScale 1\n\t\t"
+            + Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel.TrimEnd().Replace("\n", "\n\t\t");
+        var interpreter = new global::Pelrenia.Interpreter.Interpreter();
+        interpreter.SetWorkFolder(folder, "work");
+        await interpreter.ExecuteTaskAsync('0', cell);
+        var bonds = interpreter.GetResults()!.Experimentals[0].Phases[0].Cell;
+        string copied = Brivirel.ViewModels.Results.BondRestraintText.Build([new(bonds.BondDistances[0])], [new(bonds.BondAngles[0])]);
+        int calculation = copied.IndexOf("// Paste inside the Calculation", StringComparison.Ordinal);
+        await interpreter.ExecuteTaskAsync('0', cell + "\n\t\t\t" + copied[..calculation].TrimEnd().Replace("\n", "\n\t\t\t") + "\nCalculation\n" + copied[calculation..]);
+
+        Assert.Empty(interpreter.GetErrors());
+        Assert.Equal(2, interpreter.GetResults()!.Restraints.Count);
+    }
+
     /// <summary>The corrected esd (issue 50) of a constant background fitted to a wave: the Newey-West sandwich A⁻¹BA⁻¹ by hand, with
     /// A = n, the scores the residuals e_i and B = Σ (1 - |i - j|/L) e_i e_j over |i - j| &lt; L, L Andrews' bandwidth from their lag-one ρ.</summary>
     [Fact]
