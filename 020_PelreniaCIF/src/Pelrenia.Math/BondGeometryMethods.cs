@@ -1,3 +1,4 @@
+using Pelrenia.Crystallography;
 using Pelrenia.Math.Matrix;
 using Pelrenia.Objects.Atoms;
 using Pelrenia.Results;
@@ -147,6 +148,30 @@ public static class BondGeometryMethods
         angles.Clear();
         if ((uint)center < (uint)sites.Count && (uint)position < (uint)sites[center].Positions.Length)
             Shell(table, sites, metric, center, position, distances, angles, factor);
+    }
+
+    /// <summary>
+    /// The symmetry code n_pqr of a neighbour: operation n of <paramref name="operations"/> (1 based) on the neighbour's declared
+    /// coordinates <paramref name="x"/>, then the lattice translation pqr, 5 for none, taken from the centre at its declared coordinates
+    /// <paramref name="o"/>; <paramref name="from"/> and <paramref name="to"/> are the centre's first position and the neighbour's
+    /// position in the cell, <paramref name="shift"/> the neighbour's lattice shift. Also the operation and the translation, the
+    /// operation null (and the code "?position_pqr") when none makes the position.
+    /// </summary>
+    public static string SymmetryCode(IReadOnlyList<SymmetryOperation> operations, double[] o, double[] from, double[] x, double[] to,
+        int position, int[] shift, out SymmetryOperation op, out int[] t)
+    {
+        for (int n = 0; n < operations.Count; n++)
+        {
+            op = operations[n];
+            var (a, b, c) = op.ApplyToPointRaw(x[0], x[1], x[2]);
+            double[] d = [o[0] + to[0] + shift[0] - from[0] - a, o[1] + to[1] + shift[1] - from[1] - b, o[2] + to[2] + shift[2] - from[2] - c];
+            int[] u = [.. d.Select(v => (int)System.Math.Round(v))];
+            if (Enumerable.Range(0, 3).Any(k => System.Math.Abs(d[k] - u[k]) > 1e-4)) continue;
+            t = u;
+            return $"{n + 1}_{5 + u[0]}{5 + u[1]}{5 + u[2]}";
+        }
+        (op, t) = (null, null);
+        return $"?{position}_{5 + shift[0]}{5 + shift[1]}{5 + shift[2]}";
     }
 
     private static void Shell(BondValenceTable table, List<BondSite> sites, iMatrix metric, int center, int position,

@@ -266,6 +266,16 @@ public class Cell
         // The elements of a Site share its position: no angle between two of them at the same image.
         results.BondAngles.RemoveAll(a => results.Atoms[a.Neighbor1SiteIndex].SiteIndex >= 0 && results.Atoms[a.Neighbor1SiteIndex].SiteIndex == results.Atoms[a.Neighbor2SiteIndex].SiteIndex
             && a.Neighbor1PositionIndex == a.Neighbor2PositionIndex && a.Neighbor1Shift.SequenceEqual(a.Neighbor2Shift));
+        // Each neighbour's symmetry code n_pqr, by the Interpreter's rule, from the atom of each row (a Site's elements share the Site's atom).
+        AtomBase[] rows = [.. Atoms.SelectMany(a => a.IsSite ? a.Elements.Select(_ => a) : [a])];
+        string Code(int central, int site, int position, int[] shift) => BondGeometryMethods.SymmetryCode(SpaceGroupOperations.FromSpaceGroup(SpaceGroup).Operations,
+            [rows[central].X, rows[central].Y, rows[central].Z], rows[central].Positions[0], [rows[site].X, rows[site].Y, rows[site].Z], rows[site].Positions[position],
+            position, shift, out _, out _);
+        foreach (ResultsBondDistance bond in results.BondDistances)
+            bond.Symmetry = Code(bond.CentralSiteIndex, bond.NeighborSiteIndex, bond.NeighborPositionIndex, bond.LatticeShift);
+        foreach (ResultsBondAngle angle in results.BondAngles)
+            (angle.Symmetry1, angle.Symmetry2) = (Code(angle.CentralSiteIndex, angle.Neighbor1SiteIndex, angle.Neighbor1PositionIndex, angle.Neighbor1Shift),
+                Code(angle.CentralSiteIndex, angle.Neighbor2SiteIndex, angle.Neighbor2PositionIndex, angle.Neighbor2Shift));
         analyzer?.Analyze(results, table, nox);
     }
 

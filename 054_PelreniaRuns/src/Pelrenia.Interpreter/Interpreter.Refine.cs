@@ -701,20 +701,9 @@ public sealed partial class Interpreter
         // the lattice translation, 5 for none) and the bond's vector from the central atom as the refined variables move it.
         Func<double[]> Bond(int central, int site, int position, int[] shift, out string code)
         {
-            double[] o = cell.Atoms[central].Position(), x = cell.Atoms[site].Position();
-            double[] from = result.Atoms[central].AllPositions[0], to = result.Atoms[site].AllPositions[position];
-            for (int n = 0; n < cell.Operations.Operations.Count; n++)
-            {
-                Pelrenia.Crystallography.SymmetryOperation op = cell.Operations.Operations[n];
-                var (a, b, c) = op.ApplyToPointRaw(x[0], x[1], x[2]);
-                double[] d = [o[0] + to[0] + shift[0] - from[0] - a, o[1] + to[1] + shift[1] - from[1] - b, o[2] + to[2] + shift[2] - from[2] - c];
-                int[] t = [.. d.Select(v => (int)System.Math.Round(v))];
-                if (Enumerable.Range(0, 3).Any(k => System.Math.Abs(d[k] - t[k]) > 1e-4)) continue;
-                code = $"{n + 1}_{5 + t[0]}{5 + t[1]}{5 + t[2]}";
-                return () => BondVector(cell.Atoms[central], cell.Atoms[site], op, t);
-            }
-            code = $"?{position}_{5 + shift[0]}{5 + shift[1]}{5 + shift[2]}";
-            return () => [double.NaN, double.NaN, double.NaN];
+            code = BondGeometryMethods.SymmetryCode(cell.Operations.Operations, cell.Atoms[central].Position(), result.Atoms[central].AllPositions[0],
+                cell.Atoms[site].Position(), result.Atoms[site].AllPositions[position], position, shift, out var op, out int[] t);
+            return op is null ? () => [double.NaN, double.NaN, double.NaN] : () => BondVector(cell.Atoms[central], cell.Atoms[site], op, t);
         }
         // The esds, carried from the covariance of the refined variables (cell and coordinates) through the distance and the
         // angle, each to 1e-9 (Å, °) so that one that symmetry fixes takes none from round-off. Their source: a refining pass's covariance, else the

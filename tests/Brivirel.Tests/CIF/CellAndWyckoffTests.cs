@@ -160,6 +160,18 @@ public class CellAndWyckoffTests
         Assert.DoesNotContain(nox.BondDistances, b => b.CentralLabel == "Al" && b.NeighborLabel == "Al");
     }
 
+    // Issue 65: the cell the crystallography tool reads gives its bonds and angles the Interpreter's symmetry codes (Silicon's
+    // those of a Walk of the tutorial's cell), corundum's every row one.
+    [Fact]
+    public void TheToolsBondsAndAnglesCarryTheInterpretersSymmetryCodes()
+    {
+        ResultsCell si = new global::Pelrenia.CIF.CellInscriptionReader().Read("Cell \"F d -3 m:2\" 5.4309\n\tSi 1/8 1/8 1/8 1 0.006\n").Cell;
+        ResultsCell corundum = new global::Pelrenia.CIF.CellInscriptionReader().Read("Cell \"R -3 c\" 4.7602 12.993\n\tAl 0 0 0.35216 1 0.003\n\tO 0.30624 0 0.25 1 0.003\n").Cell;
+
+        Assert.Equal(["14_555", "2_555", "31_555", "3_555"], si.BondDistances.Select(b => b.Symmetry).Order(StringComparer.Ordinal));
+        Assert.All(corundum.BondAngles, a => Assert.Matches(@"^\d+_\d{3} \d+_\d{3}$", $"{a.Symmetry1} {a.Symmetry2}"));
+    }
+
     private static (double, double, double) Round((double X, double Y, double Z) p) =>
         (System.Math.Round(p.X, 6), System.Math.Round(p.Y, 6), System.Math.Round(p.Z, 6));
 }
