@@ -268,7 +268,8 @@ public class Cell
             && a.Neighbor1PositionIndex == a.Neighbor2PositionIndex && a.Neighbor1Shift.SequenceEqual(a.Neighbor2Shift));
         // Each neighbour's symmetry code n_pqr, by the Interpreter's rule, from the atom of each row (a Site's elements share the Site's atom).
         AtomBase[] rows = [.. Atoms.SelectMany(a => a.IsSite ? a.Elements.Select(_ => a) : [a])];
-        string Code(int central, int site, int position, int[] shift) => BondGeometryMethods.SymmetryCode(SpaceGroupOperations.FromSpaceGroup(SpaceGroup).Operations,
+        var operations = SpaceGroupOperations.FromSpaceGroup(SpaceGroup).Operations;
+        string Code(int central, int site, int position, int[] shift) => BondGeometryMethods.SymmetryCode(operations,
             [rows[central].X, rows[central].Y, rows[central].Z], rows[central].Positions[0], [rows[site].X, rows[site].Y, rows[site].Z], rows[site].Positions[position],
             position, shift, out _, out _);
         foreach (ResultsBondDistance bond in results.BondDistances)
