@@ -352,10 +352,11 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
                 lines[i] = onlyIndentation ? line : string.Empty;
                 continue;
             }
-            while (open.Count > 0 && open.Peek() >= indent) open.Pop();
             string body = line[indent..];
             int comment = CommentStart(body);
             string content = (comment < 0 ? body : body[..comment]).Trim();
+            // A comment line closes no paragraph (as GetObjects reads it): it is indented under the open objects less indented than it.
+            if (content.Length > 0) while (open.Count > 0 && open.Peek() >= indent) open.Pop();
             if (!onlyIndentation)
             {
                 string commentText = comment < 0 ? null : body[comment..].TrimEnd();
@@ -364,7 +365,7 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
                     : string.Join(' ', Tokens(content));
                 if (commentText is not null) body = body.Length == 0 ? commentText : body + " " + commentText;
             }
-            lines[i] = new string('\t', open.Count) + body;
+            lines[i] = new string('\t', content.Length > 0 ? open.Count : open.Count(o => o < indent)) + body;
             // Comment lines and variable declarations open no object.
             if (content.Length > 0 && !IsVariableDeclaration(content)) open.Push(indent);
         }

@@ -204,7 +204,7 @@ public sealed partial class InterpreterTests
         Assert.Equal((7, "The Cell has no atom labelled \"O2\"."), interpreter.GetErrors().Select(e => (e.Line, e.MessageError)).Single());
     }
 
-    /// <summary>"Copy as restraint" with a bond row and an angle row (issue 65.1), pasted where its comments say, each comment at column 0: every restraint line is indented into the Calculation paragraph, and a comment closes no paragraph.</summary>
+    /// <summary>"Copy as restraint" with a bond row and an angle row (issue 65.1), pasted where its comments say (the Cell comment at the Cell's depth, the Calculation one at column 0) and formatted as a run does: every restraint line is indented into the Calculation paragraph, and a comment closes no paragraph.</summary>
     [Fact]
     public async Task Copy_as_restraint_of_several_rows_pastes_into_a_text_the_interpreter_reads()
     {
@@ -216,7 +216,9 @@ public sealed partial class InterpreterTests
         var bonds = interpreter.GetResults()!.Experimentals[0].Phases[0].Cell;
         string copied = Brivirel.ViewModels.Results.BondRestraintText.Build([new(bonds.BondDistances[0])], [new(bonds.BondAngles[0])]);
         int calculation = copied.IndexOf("// Paste inside the Calculation", StringComparison.Ordinal);
-        await interpreter.ExecuteTaskAsync('0', cell + "\n\t\t\t" + copied[..calculation].TrimEnd().Replace("\n", "\n\t\t\t") + "\nCalculation\n" + copied[calculation..]);
+        // Pasted, then formatted as a run does first (IsAutoAdjustFormat).
+        await interpreter.ExecuteTaskAsync('0', new global::Pelrenia.Objects.PelreniaTextServices().AdjustFormatting(
+            cell + "\n\t\t" + copied[..calculation].TrimEnd().Replace("\n", "\n\t\t\t") + "\nCalculation\n" + copied[calculation..], false));
 
         Assert.Empty(interpreter.GetErrors());
         Assert.Equal(2, interpreter.GetResults()!.Restraints.Count);
