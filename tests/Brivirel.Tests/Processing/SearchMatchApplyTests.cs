@@ -106,8 +106,8 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         Assert.NotEqual(9990001, stored.DBCrystalId);
     }
 
-    // Issue 62: a chosen COD phase comes back after a restart without its lines; entering the search-match mode rebuilds
-    // them from the entry's peaks, so it explains the observed peaks again, the same ones as before the restart.
+    // Issue 62: a chosen COD phase comes back after a restart without its lines; they are rebuilt from the entry's peaks,
+    // so it explains the observed peaks again, the same ones as before the restart, in the search-match mode as well.
     [Fact]
     public async Task A_restored_chosen_phase_explains_the_peaks_again_in_the_search_match_mode()
     {
@@ -153,6 +153,10 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         await page.SetPool(pool);
         page.ViewAppeared();
         Assert.Single(page.SearchMatch.Chosen);
+        // Issue 65: a search started before the mode is entered counts the restored phase too (it explained no peak).
+        for (int i = 0; i < 400 && page.IsBusy; i++) await Task.Delay(25);
+        await ((ISearchMatchToolHost)page).RunSearchAsync();
+        Assert.StartsWith("The chosen phases explain 2 of", page.SearchMatch.ChosenExplanationText);
         page.SearchMatchMode.IsSearchMatchMode = true;
         for (int i = 0; i < 400 && !page.SearchMatch.ChosenExplanationText.Contains("explain 2 of"); i++) await Task.Delay(25);
 

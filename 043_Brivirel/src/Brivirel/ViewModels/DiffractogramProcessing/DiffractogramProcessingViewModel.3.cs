@@ -310,7 +310,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
                     if (persistence.HasRestoredChosenPhases && SearchMatch.Chosen.Count > 0)
                     {
                         persistence.HasRestoredChosenPhases = false;
-                        RecomputeSearchMatchRoundsAsync(true, rebuildEntries: true);
+                        RecomputeSearchMatchRoundsAsync(true);
                     }
                     else
                     {

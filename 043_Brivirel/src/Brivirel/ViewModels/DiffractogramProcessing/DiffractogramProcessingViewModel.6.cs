@@ -248,6 +248,12 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
             loadedFolder = folder;
             UpdateHasDataFiles();
             ApplyPersistedStateToSteps(folder, sameWork);
+            // Restored chosen phases come back without their lines (the saved results keep none); they get them once
+            // here, so a search started before the mode is entered counts them too, not as explaining no peak.
+            if (persistence.HasRestoredChosenPhases)
+            {
+                await searchMatchCoordinator.RebuildRestoredLinesAsync();
+            }
 
             // The restored results were computed over replaced experimental data, so mark them dirty.
             if (contentReplaced)

@@ -568,7 +568,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
                 persistence.HasRestoredChosenPhases = false;
                 // The task is not awaited; the auto-Y zoom below runs before the recompute
                 // finishes.
-                RecomputeSearchMatchRoundsAsync(true, rebuildEntries: true);
+                RecomputeSearchMatchRoundsAsync(true);
             }
             else
             {

@@ -13,7 +13,7 @@ namespace Brivirel.ViewModels.DiffractogramProcessing;
 
 public sealed partial class DiffractogramProcessingViewModel
 {
-	private async Task RecomputeSearchMatchRoundsAsync(bool createMissingStages = true, bool rebuildEntries = false)
+	private async Task RecomputeSearchMatchRoundsAsync(bool createMissingStages = true)
 	{
 		// The ticket is taken before cancelling the previous run, so a newer call makes this one
 		// stale and only the newest clears busy.
@@ -31,10 +31,6 @@ public sealed partial class DiffractogramProcessingViewModel
 			previous?.Cancel();
 			await searchMatchGate.EnterAsync().ConfigureAwait(false);
 			entered = true;
-			// Restored chosen phases come back without their lines; they are rebuilt even when a
-			// newer call takes over the rounds.
-			if (rebuildEntries)
-				await searchMatchCoordinator.RebuildRestoredLinesAsync().ConfigureAwait(false);
 			// A newer call began while this one was waiting at the gate; it owns the work, so this
 			// one quits.
 			if (!searchMatchGate.IsCurrent(ticket))
