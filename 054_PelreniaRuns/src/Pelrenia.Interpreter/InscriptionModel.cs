@@ -137,6 +137,8 @@ internal sealed class AtomModel
     /// <summary>The oxidation state of the atom's Nox line; NaN without one.</summary>
     public double Nox = double.NaN;
     public string Label = string.Empty;
+    /// <summary>Whether the text gives the label; without one the label is the type (or "Site") and names no atom.</summary>
+    public bool Labeled;
     public int Line;
     public Node X = null!, Y = null!, Z = null!, Occupancy = null!;
     public Node? Uiso;

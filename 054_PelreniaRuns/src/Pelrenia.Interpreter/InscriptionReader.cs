@@ -434,7 +434,7 @@ internal sealed class InscriptionReader
             if (Position(c) is not { } position) continue;
             var atom = new AtomModel
             {
-                Element = element, Type = c.ObjectClass, Line = c.Line, Label = position.Label ?? c.ObjectClass,
+                Element = element, Type = c.ObjectClass, Line = c.Line, Label = position.Label ?? c.ObjectClass, Labeled = position.Label is not null,
                 X = position.X, Y = position.Y, Z = position.Z, Occupancy = position.Occupancy, Uiso = position.Uiso, PositionLine = c.Line,
             };
             if (position.Label is { } label) labelled.TryAdd(label, [atom]);
@@ -588,7 +588,7 @@ internal sealed class InscriptionReader
         foreach (var (element, line, fraction) in members)
             cell.Atoms.Add(new AtomModel
             {
-                Element = element, Type = line.ObjectClass, Line = line.Line, Label = site.Label ?? "Site",
+                Element = element, Type = line.ObjectClass, Line = line.Line, Label = site.Label ?? "Site", Labeled = site.Label is not null,
                 X = site.X, Y = site.Y, Z = site.Z, Occupancy = new Node("*", site.Occupancy, fraction), Uiso = site.Uiso, Uanis = uanis, UanisLine = uanisLine,
                 PositionLine = c.Line,
             });

@@ -692,7 +692,7 @@ public sealed partial class Interpreter
         }
         // The bonds and angles about each atom: neighbours within 1.2 times the sum of the covalent radii.
         BondGeometryMethods.Compute(BondValenceTable.ForUser(),
-            [.. cell.Atoms.Select((a, k) => new BondSite(a.Label, a.Type, (short)AtomicWeight.AtomicInfos.First(w => w.Symbol == a.Element).AtomicNumber, result.Atoms[k].AllPositions, true))],
+            [.. cell.Atoms.Select((a, k) => new BondSite(a.Label, a.Type, (short)AtomicWeight.AtomicInfos.First(w => w.Symbol == a.Element).AtomicNumber, result.Atoms[k].AllPositions, a.Labeled))],
             Pelrenia.Math.CrystallographyMethods.BuildMetric(cell.GetLattice()), result.BondDistances, result.BondAngles, 1.2);
         // The elements of a Site share its one position (its line): no angle between two of them at the same image.
         result.BondAngles.RemoveAll(a => cell.Atoms[a.Neighbor1SiteIndex].PositionLine == cell.Atoms[a.Neighbor2SiteIndex].PositionLine

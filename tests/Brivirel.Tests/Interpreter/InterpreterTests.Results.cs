@@ -204,7 +204,8 @@ public sealed partial class InterpreterTests
         Assert.Equal((7, "The Cell has no atom labelled \"O2\"."), interpreter.GetErrors().Select(e => (e.Line, e.MessageError)).Single());
     }
 
-    /// <summary>"Copy as restraint" with a bond row and an angle row (issue 65.1), pasted where its comments say (the Cell comment at the Cell's depth, the Calculation one at column 0) and formatted as a run does: every restraint line is indented into the Calculation paragraph, and a comment closes no paragraph.</summary>
+    /// <summary>"Copy as restraint" with a bond row and an angle row (issue 65.1), pasted where its comments say (the Cell comment at the Cell's depth, the Calculation one at column 0) and formatted as a run does: every restraint line is indented into the Calculation paragraph, and a comment closes no paragraph.
+    /// An atom without a label is flagged, for the copy's warning.</summary>
     [Fact]
     public async Task Copy_as_restraint_of_several_rows_pastes_into_a_text_the_interpreter_reads()
     {
@@ -222,6 +223,9 @@ public sealed partial class InterpreterTests
 
         Assert.Empty(interpreter.GetErrors());
         Assert.Equal(2, interpreter.GetResults()!.Restraints.Count);
+        // An atom the text gives no label is told so, so the copy warns that its type names no atom.
+        await interpreter.ExecuteTaskAsync('0', cell[..cell.IndexOf("Cell", StringComparison.Ordinal)] + "Cell \"F d -3 m:2\" 5.43\n\t\t\tSi 1/8 1/8 1/8 1 0.006");
+        Assert.All(interpreter.GetResults()!.Experimentals[0].Phases[0].Cell.BondDistances, b => Assert.True(b.CentralUnlabeled && b.NeighborUnlabeled));
     }
 
     /// <summary>The corrected esd (issue 50) of a constant background fitted to a wave: the Newey-West sandwich A⁻¹BA⁻¹ by hand, with
