@@ -149,7 +149,7 @@ public sealed class PelreniaTextServices : IPelreniaTextServices
             var fields = new ObjectFields(pools, tokens[0], parameters, [], i + 1, depth) { Comment = commentText };
 
             (open.Count > 0 ? open.Peek().Fields.Children : top).Add(fields);
-            if (fields.ObjectClass is not null) open.Push((fields, indent));
+            open.Push((fields, indent));
         }
         return top;
     }

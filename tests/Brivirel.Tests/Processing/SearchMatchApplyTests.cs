@@ -33,29 +33,6 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         Directory.Delete(folder, true);
     }
 
-    const string HaliteCif = """
-        data_NaCl
-        _chemical_name_mineral 'Halite'
-        _chemical_formula_sum 'Cl Na'
-        _cell_length_a 5.6402
-        _cell_length_b 5.6402
-        _cell_length_c 5.6402
-        _cell_angle_alpha 90
-        _cell_angle_beta 90
-        _cell_angle_gamma 90
-        _symmetry_space_group_name_H-M 'F m -3 m'
-        _space_group_IT_number 225
-        loop_
-        _atom_site_label
-        _atom_site_type_symbol
-        _atom_site_fract_x
-        _atom_site_fract_y
-        _atom_site_fract_z
-        _atom_site_occupancy
-        Na1 Na 0 0 0 1
-        Cl1 Cl 0.5 0.5 0.5 1
-        """;
-
     sealed class Model : IModelInsertionHost
     {
         public IObservable<bool> CanInsertChanges => Observable.Return(true);
@@ -86,7 +63,7 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         }
         // The entry's CIF as the COD server gives it, already in the CIF cache.
         Directory.CreateDirectory(Path.Combine(folder, "cif"));
-        File.WriteAllText(Path.Combine(folder, "cif", "9990001.cif"), HaliteCif);
+        File.WriteAllText(Path.Combine(folder, "cif", "9990001.cif"), Brivirel.Tests.Pelrenia.CellTextTests.Halite);
         Locator.ConstantContainer.RegisterConstant<ICodCifSource>(new CodCifSource(() => Path.Combine(folder, "cif")));
         var cod = new CodDbAccess();
         cod.SetDbFilePath(codPath);
