@@ -140,4 +140,37 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         Assert.StartsWith("The chosen phases explain 2 of", page.SearchMatch.ChosenExplanationText);
         page.ViewDisappeared();
     }
+
+    // Issue 68: a work opened after one with candidates and a chosen phase starts with neither (a new work, no stored state).
+    [Fact]
+    public async Task A_work_opened_after_another_lists_none_of_its_candidates_or_chosen_phases()
+    {
+        _ = new ViewModelServices();
+        var pool = new PoolBrivirel(new FileServices());
+        pool.SetFolderUser(folder);
+        foreach (string name in new[] { "A", "B" })
+            File.WriteAllLines(Path.Combine(Directory.CreateDirectory(Path.Combine(pool.FolderWorks!, name)).FullName, "p.xy"),
+                Enumerable.Range(0, 2001).Select(i => FormattableString.Invariant($"{20 + 0.03 * i} {300 + 1000 * Math.Exp(-0.5 * Math.Pow((20 + 0.03 * i - 45) / 0.08, 2))}")));
+        pool.SetWorkActive(Path.Combine(pool.FolderWorks!, "A"), null);
+        var business = new FilesBusiness(new FileServices());
+        await new FilesListViewModel(null!, business, new FileServices(), null).SetPool(pool);
+        var page = new DiffractogramProcessingViewModel(business);
+        await page.SetPool(pool);
+        page.ViewAppeared();
+        for (int i = 0; i < 400 && page.IsBusy; i++) await Task.Delay(25);
+        var halite = new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 1, Name = "Halite" };
+        page.SearchMatch.SetCandidates([halite, new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 2, Name = "Silicon" }]);
+        page.SearchMatch.Chosen.Add(halite);
+        page.ViewDisappeared();
+
+        string second = Path.Combine(pool.FolderWorks!, "B");
+        pool.SetWorkActive(second, null);
+        for (int i = 0; i < 400 && !business.Files.Any(f => f.GetPathFile().StartsWith(second)); i++) await Task.Delay(25);
+        page.ViewAppeared();
+        for (int i = 0; i < 400 && page.IsBusy; i++) await Task.Delay(25);
+
+        Assert.Empty(page.SearchMatch.Candidates);
+        Assert.Empty(page.SearchMatch.Chosen);
+        page.ViewDisappeared();
+    }
 }

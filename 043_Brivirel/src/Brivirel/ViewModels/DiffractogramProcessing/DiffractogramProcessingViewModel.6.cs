@@ -243,7 +243,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
             var contentReplaced = ApplyLoadedFiles(ReadDataFiles());
             // This is computed before loadedFolder is overwritten. It decides whether the step
-            // tracker keeps its state across the restore.
+            // tracker and the search match keep their state across the restore.
             var sameWork = string.Equals(loadedFolder, folder, StringComparison.OrdinalIgnoreCase);
             loadedFolder = folder;
             UpdateHasDataFiles();
@@ -285,10 +285,6 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         {
             persistence.MarkResultsDirty();
         }
-
-        // This records the folder now shown, so a later non-forced load of the same folder is
-        // skipped.
-        loadedFolder = AppState?.FolderWorkActive;
     }
 
     /// <summary>Whether any file is tagged as a data file; no allocation.</summary>
@@ -632,6 +628,13 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     private void ApplyPersistedStateToSteps(string? folder, bool sameWork)
     {
+        // A different work keeps nothing of the previous work's search match; its own stored chosen
+        // phases come back in the restore.
+        if (!sameWork)
+        {
+            persistence.ClearSearchMatch();
+        }
+
         // The flag stays set only during the restore, and the finally clears it even when the
         // restore throws.
         restoringPersistedState = true;

@@ -695,6 +695,38 @@ public sealed class ProcessingPersistenceService : IDisposable
     }
 
     /// <summary>
+    /// Empties the search-match state before another work's stored state is restored: the mode, the
+    /// candidates, chosen phases and peaks, the card and the preview. The tool's settings and every
+    /// work's stored files are kept.
+    /// </summary>
+    public void ClearSearchMatch()
+    {
+        suppressSave = true;
+        try
+        {
+            searchMatchMode.IsSearchMatchMode = false;
+            searchMatch.SetCandidates(null);
+            searchMatch.Chosen.Clear();
+            searchMatch.SetPeaks(null);
+            searchMatch.StatusText = null;
+            ClearSearchMatchRuntime();
+        }
+        finally
+        {
+            suppressSave = false;
+        }
+    }
+
+    private void ClearSearchMatchRuntime()
+    {
+        host.ResetSearchMatchRuntime();
+        HasRestoredChosenPhases = false;
+        searchMatchMode.ClearCard();
+        searchMatchMode.CanWriteInscription = false;
+        host.ClearPreview();
+    }
+
+    /// <summary>
     /// Resets the workbench to a pristine 0-load state: every parameter back to its
     /// default, all per-file processed data cleared and the stored state removed.
     /// </summary>
@@ -746,11 +778,7 @@ public sealed class ProcessingPersistenceService : IDisposable
 
             peaks.Clear();
             customBg.Restore(null, null);
-            host.ResetSearchMatchRuntime();
-            HasRestoredChosenPhases = false;
-            searchMatchMode.ClearCard();
-            searchMatchMode.CanWriteInscription = false;
-            host.ClearPreview();
+            ClearSearchMatchRuntime();
 
             // Series are rebuilt after all data is cleared and curve visibility is reset, and auto
             // Y zoom runs on the rebuilt series.
