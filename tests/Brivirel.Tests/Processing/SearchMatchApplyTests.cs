@@ -141,9 +141,9 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         page.ViewDisappeared();
     }
 
-    // Issue 68: a work opened after one with candidates and a chosen phase starts with neither (a new work, no stored state).
-    [Fact]
-    public async Task A_work_opened_after_another_lists_none_of_its_candidates_or_chosen_phases()
+    // Opens work A on the page, where inA leaves its state, then a new work B (same kind of file, nothing stored) as the
+    // program joins it.
+    async Task<DiffractogramProcessingViewModel> OpenWorkAfterAnother(Action<DiffractogramProcessingViewModel> inA)
     {
         _ = new ViewModelServices();
         var pool = new PoolBrivirel(new FileServices());
@@ -158,9 +158,7 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         await page.SetPool(pool);
         page.ViewAppeared();
         for (int i = 0; i < 400 && page.IsBusy; i++) await Task.Delay(25);
-        var halite = new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 1, Name = "Halite" };
-        page.SearchMatch.SetCandidates([halite, new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 2, Name = "Silicon" }]);
-        page.SearchMatch.Chosen.Add(halite);
+        inA(page);
         page.ViewDisappeared();
 
         string second = Path.Combine(pool.FolderWorks!, "B");
@@ -168,9 +166,44 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         for (int i = 0; i < 400 && !business.Files.Any(f => f.GetPathFile().StartsWith(second)); i++) await Task.Delay(25);
         page.ViewAppeared();
         for (int i = 0; i < 400 && page.IsBusy; i++) await Task.Delay(25);
+        return page;
+    }
+
+    // Issue 68: a work opened after one with candidates and a chosen phase starts with neither (a new work, no stored state).
+    [Fact]
+    public async Task A_work_opened_after_another_lists_none_of_its_candidates_or_chosen_phases()
+    {
+        var page = await OpenWorkAfterAnother(a =>
+        {
+            var halite = new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 1, Name = "Halite" };
+            a.SearchMatch.SetCandidates([halite, new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 2, Name = "Silicon" }]);
+            a.SearchMatch.Chosen.Add(halite);
+        });
 
         Assert.Empty(page.SearchMatch.Candidates);
         Assert.Empty(page.SearchMatch.Chosen);
+        page.ViewDisappeared();
+    }
+
+    // Issue 71: a work opened after one with a profile fit (as a live fit leaves it) has no fit results, and its
+    // Profile fit step is not Done.
+    [Fact]
+    public async Task A_work_opened_after_another_shows_none_of_its_profile_fit()
+    {
+        var page = await OpenWorkAfterAnother(a =>
+        {
+            a.ProfileFit.LastFitSummary = "Joint fit: 1 file · χ² 4.363 · 35 parameters refined";
+            a.ProfileFit.BackgroundFunction = "Chebyshev(1, 2, 3)";
+            a.ProfileFit.ProfileFunction = "psVoigt(45, 0.08, 0.5)";
+            a.ProfileFit.RefinedScript = "Chebyshev(1, 2, 3)\npsVoigt(45, 0.08, 0.5)";
+            a.ProfileFit.RefinedPeaks.Add(new ProfileFitPeakResult(default, default, default));
+            a.ProfileFit.HasResults = true;
+        });
+
+        Assert.False(page.ProfileFit.HasResults);
+        Assert.Null(page.ProfileFit.LastFitSummary ?? page.ProfileFit.BackgroundFunction ?? page.ProfileFit.ProfileFunction ?? page.ProfileFit.RefinedScript);
+        Assert.Empty(page.ProfileFit.RefinedPeaks);
+        Assert.NotEqual(ProcessingStepState.Done, page.ProfileFitStep.State);
         page.ViewDisappeared();
     }
 }

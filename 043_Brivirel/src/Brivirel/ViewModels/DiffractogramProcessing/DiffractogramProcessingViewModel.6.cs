@@ -628,8 +628,8 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
 
     private void ApplyPersistedStateToSteps(string? folder, bool sameWork)
     {
-        // A different work keeps nothing of the previous work's search match; its own stored chosen
-        // phases come back in the restore.
+        // A different work keeps nothing of the previous work's search match or profile fit results;
+        // its own stored chosen phases and fit come back in the restore.
         if (!sameWork)
         {
             persistence.ClearSearchMatch();

@@ -622,7 +622,8 @@ public sealed class ProcessingPersistenceService : IDisposable
 
         // The first non-blank fit script among the loaded files, in collection order, feeds the
         // profile-fit panel. The script lines are looked up by the keys "Chebyshev" and "psVoigt".
-        // If no file has a script, the panel keeps its current script and functions.
+        // If no file has a script, the panel keeps its current script and functions (those of another
+        // work were emptied by ClearSearchMatch before this restore).
         string? savedScript = files.Select(f => f.FitScript).FirstOrDefault(s => !string.IsNullOrWhiteSpace(s));
         if (!string.IsNullOrWhiteSpace(savedScript))
         {
@@ -696,7 +697,8 @@ public sealed class ProcessingPersistenceService : IDisposable
 
     /// <summary>
     /// Empties the search-match state before another work's stored state is restored: the mode, the
-    /// candidates, chosen phases and peaks, the card and the preview. The tool's settings and every
+    /// candidates, chosen phases and peaks, the card and the preview, and the profile fit's results
+    /// (summary, error, function lines, refined script and peaks). The tools' settings and every
     /// work's stored files are kept.
     /// </summary>
     public void ClearSearchMatch()
@@ -710,11 +712,23 @@ public sealed class ProcessingPersistenceService : IDisposable
             searchMatch.SetPeaks(null);
             searchMatch.StatusText = null;
             ClearSearchMatchRuntime();
+            ClearProfileFitResults();
         }
         finally
         {
             suppressSave = false;
         }
+    }
+
+    private void ClearProfileFitResults()
+    {
+        profileFit.LastFitSummary = null;
+        profileFit.ErrorMessage = null;
+        profileFit.BackgroundFunction = null;
+        profileFit.ProfileFunction = null;
+        profileFit.RefinedScript = null;
+        profileFit.RefinedPeaks.Clear();
+        profileFit.HasResults = false;
     }
 
     private void ClearSearchMatchRuntime()
@@ -879,13 +893,7 @@ public sealed class ProcessingPersistenceService : IDisposable
             peaks.Clear();
         }
 
-        profileFit.LastFitSummary = null;
-        profileFit.ErrorMessage = null;
-        profileFit.BackgroundFunction = null;
-        profileFit.ProfileFunction = null;
-        profileFit.RefinedScript = null;
-        profileFit.RefinedPeaks.Clear();
-        profileFit.HasResults = false;
+        ClearProfileFitResults();
         host.ResetSearchMatchRuntime();
 
         host.RebuildSeries();
