@@ -632,7 +632,7 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         // its own stored chosen phases and fit come back in the restore.
         if (!sameWork)
         {
-            persistence.ClearSearchMatch();
+            persistence.ClearPreviousWorkResults();
         }
 
         // The flag stays set only during the restore, and the finally clears it even when the

@@ -623,7 +623,7 @@ public sealed class ProcessingPersistenceService : IDisposable
         // The first non-blank fit script among the loaded files, in collection order, feeds the
         // profile-fit panel. The script lines are looked up by the keys "Chebyshev" and "psVoigt".
         // If no file has a script, the panel keeps its current script and functions (those of another
-        // work were emptied by ClearSearchMatch before this restore).
+        // work were emptied by ClearPreviousWorkResults before this restore).
         string? savedScript = files.Select(f => f.FitScript).FirstOrDefault(s => !string.IsNullOrWhiteSpace(s));
         if (!string.IsNullOrWhiteSpace(savedScript))
         {
@@ -701,7 +701,7 @@ public sealed class ProcessingPersistenceService : IDisposable
     /// (summary, error, function lines, refined script and peaks). The tools' settings and every
     /// work's stored files are kept.
     /// </summary>
-    public void ClearSearchMatch()
+    public void ClearPreviousWorkResults()
     {
         suppressSave = true;
         try
