@@ -173,4 +173,36 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         Assert.Empty(page.SearchMatch.Chosen);
         page.ViewDisappeared();
     }
+
+    // Issue 71: the Data page re-reads the next work (FilesChanged) before this page's WorkActiveChanged flushes the first
+    // (notifications delayed to give that order); the first work's results.json keeps its file.
+    [Fact]
+    public async Task Another_works_files_before_the_switch_reaches_the_page_leave_the_first_works_stored_files()
+    {
+        _ = new ViewModelServices();
+        var pool = new PoolBrivirel(new FileServices());
+        pool.SetFolderUser(folder);
+        foreach (string name in new[] { "A", "B" })
+            File.WriteAllLines(Path.Combine(Directory.CreateDirectory(Path.Combine(pool.FolderWorks!, name)).FullName, name + ".xy"),
+                Enumerable.Range(0, 2001).Select(i => FormattableString.Invariant($"{20 + 0.03 * i} {300 + 1000 * Math.Exp(-0.5 * Math.Pow((20 + 0.03 * i - 45) / 0.08, 2))}")));
+        string first = Path.Combine(pool.FolderWorks!, "A");
+        pool.SetWorkActive(first, null);
+        var business = new FilesBusiness(new FileServices());
+        await new FilesListViewModel(null!, business, new FileServices(), null).SetPool(pool);
+        var page = new DiffractogramProcessingViewModel(business);
+        await page.SetPool(pool);
+        page.ViewAppeared();
+        for (int i = 0; i < 400 && page.IsBusy; i++) await Task.Delay(25);
+        page.Files[0].IsSelected = true;
+        await ((IBackgroundToolHost)page).RunAsync();
+        page.ViewDisappeared();
+
+        using (pool.DelayChangeNotifications())
+        {
+            pool.SetWorkActive(Path.Combine(pool.FolderWorks!, "B"), null);
+            await business.GetFilesWork(pool.FolderWorkActive);
+        }
+
+        Assert.Contains("A.xy", File.ReadAllText(Path.Combine(first, ".diffractogram-processing", "results.json")));
+    }
 }

@@ -172,8 +172,12 @@ public sealed partial class DiffractogramProcessingViewModel : ViewModelPageBase
         {
             UpdateHasDataFiles();
             // A running load or reset revalidation rebuilds the set itself. Reloading here as well
-            // would apply the same files twice and could mark results dirty a second time.
-            if (isLoading || isResetRevalidating)
+            // would apply the same files twice and could mark results dirty a second time. Files of
+            // another work than the one the page holds (the Data page re-reading the new work before
+            // this page's WorkActiveChanged) are left to WorkActiveChanged and the next load; folding
+            // them in would drop the held work's files, and the flush would store it with none.
+            if (isLoading || isResetRevalidating
+                || !string.Equals(persistence.WorkFolder, AppState?.FolderWorkActive, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
