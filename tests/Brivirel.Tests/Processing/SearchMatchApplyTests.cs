@@ -141,15 +141,14 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         page.ViewDisappeared();
     }
 
-    // Opens work A on the page, where inA leaves its state, then a new work B (same kind of file, nothing stored) as the
-    // program joins it.
-    async Task<DiffractogramProcessingViewModel> OpenWorkAfterAnother(Action<DiffractogramProcessingViewModel> inA)
+    // Opens work A (A/A.xy; B/B.xy beside it, nothing stored) on the page as the program joins it.
+    async Task<(PoolBrivirel Pool, FilesBusiness Business, DiffractogramProcessingViewModel Page)> OpenWorkA()
     {
         _ = new ViewModelServices();
         var pool = new PoolBrivirel(new FileServices());
         pool.SetFolderUser(folder);
         foreach (string name in new[] { "A", "B" })
-            File.WriteAllLines(Path.Combine(Directory.CreateDirectory(Path.Combine(pool.FolderWorks!, name)).FullName, "p.xy"),
+            File.WriteAllLines(Path.Combine(Directory.CreateDirectory(Path.Combine(pool.FolderWorks!, name)).FullName, name + ".xy"),
                 Enumerable.Range(0, 2001).Select(i => FormattableString.Invariant($"{20 + 0.03 * i} {300 + 1000 * Math.Exp(-0.5 * Math.Pow((20 + 0.03 * i - 45) / 0.08, 2))}")));
         pool.SetWorkActive(Path.Combine(pool.FolderWorks!, "A"), null);
         var business = new FilesBusiness(new FileServices());
@@ -158,6 +157,13 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         await page.SetPool(pool);
         page.ViewAppeared();
         for (int i = 0; i < 400 && page.IsBusy; i++) await Task.Delay(25);
+        return (pool, business, page);
+    }
+
+    // Opens work A on the page, where inA leaves its state, then work B as the program joins it.
+    async Task<DiffractogramProcessingViewModel> OpenWorkAfterAnother(Action<DiffractogramProcessingViewModel> inA)
+    {
+        var (pool, business, page) = await OpenWorkA();
         inA(page);
         page.ViewDisappeared();
 
@@ -205,5 +211,24 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         Assert.Empty(page.ProfileFit.RefinedPeaks);
         Assert.NotEqual(ProcessingStepState.Done, page.ProfileFitStep.State);
         page.ViewDisappeared();
+    }
+
+    // Issue 71: the Data page re-reads the next work (FilesChanged) before this page's WorkActiveChanged flushes the first
+    // (notifications delayed to give that order); the first work's results.json keeps its file.
+    [Fact]
+    public async Task Another_works_files_before_the_switch_reaches_the_page_leave_the_first_works_stored_files()
+    {
+        var (pool, business, page) = await OpenWorkA();
+        page.Files[0].IsSelected = true;
+        await ((IBackgroundToolHost)page).RunAsync();
+        page.ViewDisappeared();
+
+        using (pool.DelayChangeNotifications())
+        {
+            pool.SetWorkActive(Path.Combine(pool.FolderWorks!, "B"), null);
+            await business.GetFilesWork(pool.FolderWorkActive);
+        }
+
+        Assert.Contains("A.xy", File.ReadAllText(Path.Combine(pool.FolderWorks!, "A", ".diffractogram-processing", "results.json")));
     }
 }
