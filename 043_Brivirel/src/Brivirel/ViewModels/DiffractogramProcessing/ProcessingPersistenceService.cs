@@ -696,10 +696,10 @@ public sealed class ProcessingPersistenceService : IDisposable
     }
 
     /// <summary>
-    /// Empties the search-match state before another work's stored state is restored: the mode, the
-    /// candidates, chosen phases and peaks, the card and the preview, and the profile fit's results
-    /// (summary, error, function lines, refined script and peaks). The tools' settings and every
-    /// work's stored files are kept.
+    /// Empties the previous work's results before another work's stored state is restored: the search
+    /// match (the mode, the candidates, chosen phases and peaks, the card and the preview) and the
+    /// profile fit's results (summary, error, function lines, refined script and peaks). The tools'
+    /// settings and every work's stored files are kept.
     /// </summary>
     public void ClearPreviousWorkResults()
     {
