@@ -160,6 +160,8 @@ internal static class TelcharPeakListTools
 		var insertPos = FindBlockEnd(sin, anchor.LineStart, anchor.NextLineStart);
 		// insertPos lies after the anchor's whole block, so its own overrides stay attached to it.
 		var head = sin.Substring(0, insertPos);
+		if (insertPos == sin.Length && !sin.EndsWith('\n'))
+			head += newline;
 		var inserted = builder.ToString();
 		var tail = sin.Substring(insertPos);
 
