@@ -994,9 +994,9 @@ public class CrystalToShow : ValidatableObservableModel, ITrackedCrystal
     }
     protected override void ApplyCanSaveOnValidate()
     {
-        // After a single-field validation, CanSave depends only on the services' data check, not
-        // on outstanding errors.
-        CanSave = dBCrystal is not null && crystalServices.HasAnyData(dBCrystal);
+        // After a single-field validation, CanSave requires no outstanding errors and the
+        // services' data check.
+        CanSave = !HasErrors && dBCrystal is not null && crystalServices.HasAnyData(dBCrystal);
     }
     protected override void ApplyCanSaveOnVerifyAll()
     {
