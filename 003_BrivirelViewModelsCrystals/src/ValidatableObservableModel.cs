@@ -28,7 +28,7 @@ public abstract class ValidatableObservableModel(IUIThreadServices uiThreadServi
         {
             try
             {
-                uiThreadServices.RunOnUIThreadAsync(() => PropertyChanged(this, new PropertyChangedEventArgs(propertyName)));
+                uiThreadServices.RunOnUIThreadAsync(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
             }
             catch (Exception)
             {
