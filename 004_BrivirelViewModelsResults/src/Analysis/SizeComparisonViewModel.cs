@@ -162,8 +162,8 @@ public partial class SizeComparisonViewModel : AnalysisResultViewModelBase
             sizeComparison = this.Profile.ProfileOperation.Capacity!.SizeComparison;
         }
 
-        // Nothing is drawn while Update is still set or when neither source holds a comparison.
-        if ((this.Update) || (sizeComparison is null))
+        // Nothing is drawn when neither source holds a comparison.
+        if (sizeComparison is null)
         {
             return;
         }
