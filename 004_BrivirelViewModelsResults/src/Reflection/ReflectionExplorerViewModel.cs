@@ -497,6 +497,18 @@ public sealed partial class ReflectionExplorerViewModel : ViewModelBase
                     }
                 }).ConfigureAwait(false);
             }
+            catch (Exception ex)
+            {
+                // A failed run replaces the shown explanation with its error.
+                await OnUi(() =>
+                {
+                    if (explainGate.IsCurrent(ticket))
+                    {
+                        Apply(null, choice);
+                        SummaryText = "The reflection could not be explained: " + ex.Message;
+                    }
+                }).ConfigureAwait(false);
+            }
             finally
             {
                 if (entered)
