@@ -281,7 +281,7 @@ public sealed partial class ResultsCompositionHistogramViewModel : ViewModelBase
             {
                 Xi = center.Value - band,
                 Xj = center.Value + band,
-                Fill = new SolidColorPaint(WithAlpha(pal.Background, 64)),
+                Fill = new SolidColorPaint(WithAlpha(pal.Calculated, 64)),
                 Tag = "center",
             });
         }
