@@ -462,8 +462,11 @@ public partial class ResultsExperimentalViewModel : ResultsDataViewModelBase<Res
         base.ClearAll();
 
         Radiations.Clear();
+        changeHasRadiations.OnNext(false);
         Profiles.Clear();
+        changeHasProfiles.OnNext(false);
         ASFUser.Clear();
+        changeHasASFUser.OnNext(false);
 
         // New collections are assigned rather than cleared, matching how the chart methods replace
         // them.
