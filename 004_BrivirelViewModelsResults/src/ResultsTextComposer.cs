@@ -25,7 +25,7 @@ public sealed class ResultsTextComposer : IResultsTextComposer
         // insertion moves below that line pair.
         if (statistics + 2 < lines.Length
             && lines[statistics + 1].TrimStart().StartsWith("Corrected esd:", StringComparison.Ordinal))
-            insert = statistics + 2;
+            insert = statistics + 1;
 
         // Reuses the engine's line ending: a line still ending in '\r' means the text was split
         // from CRLF lines.
