@@ -803,8 +803,8 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       {
          // The newest read owns the slot, so Cancel stops it.
          System.Threading.CancellationTokenSource cancel = new ();
-         // A newer read overwrites the slot, and Cancel then stops only that newer read.
-         System.Threading.Volatile.Write(ref modelCancel, cancel);
+         // A newer read takes the slot and cancels the read it replaces.
+         System.Threading.Interlocked.Exchange(ref modelCancel, cancel)?.Cancel();
 
          string name = System.IO.Path.GetFileName(path);
 
@@ -844,9 +844,10 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 
          await ui.RunOnUIThreadAsync(() =>
          {
-            IsReadingModel = false;
-            // A cancelled read or a closed tool drops the result, but the reading indicator is
-            // still turned off.
+            if (System.Threading.Volatile.Read(ref modelCancel) is not { } current || current == cancel)
+               IsReadingModel = false;
+            // A cancelled read or a closed tool drops the result; the reading indicator is turned
+            // off unless a newer read holds the slot.
             if (isClosed || cancel.IsCancellationRequested)
                return;
 
@@ -920,7 +921,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       {
          System.Threading.CancellationTokenSource cancel = new ();
          // Animations share the model's slot, so Cancel stops whichever read started last.
-         System.Threading.Volatile.Write(ref modelCancel, cancel);
+         System.Threading.Interlocked.Exchange(ref modelCancel, cancel)?.Cancel();
 
          await ui.RunOnUIThreadAsync(() =>
          {
@@ -949,7 +950,8 @@ namespace Brivirel.ViewModels.Tools.Crystallography
 
          await ui.RunOnUIThreadAsync(() =>
          {
-            IsReadingModel = false;
+            if (System.Threading.Volatile.Read(ref modelCancel) is not { } current || current == cancel)
+               IsReadingModel = false;
             if (isClosed || cancel.IsCancellationRequested)
                return;
 
