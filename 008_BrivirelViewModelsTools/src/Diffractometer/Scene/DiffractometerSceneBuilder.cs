@@ -120,8 +120,9 @@ internal static partial class DiffractometerSceneBuilder
     /// coverage of the widths of the point.
     /// </param>
     /// <remarks>
-    /// The window is an arc at the distance of the detector, centred on the exit angle of the
-    /// point; its sweep is the opening times the angle factor of the scene.
+    /// The window is an arc at the distance of the detector, centred on the detector arm of the
+    /// scene (the exit angle in reflection, 2θ in transmission); its sweep is the opening times
+    /// the angle factor of the scene.
     /// </remarks>
     public static DiffractometerScene WithDetectorWindow(DiffractometerScene scene, DiffractometerSetup setup,
         DiffractometerPointResult point, double? coverageDeg = null)
@@ -144,29 +145,31 @@ internal static partial class DiffractometerSceneBuilder
 
         // The opening is drawn with the angle factor of the scene, as its angles are.
         double factor = scene.AngleFactor > 1d ? scene.AngleFactor : 1d;
-        // For example, a 10° window at a factor of 3 sweeps 30°, centred on the exit angle from
+        // For example, a 10° window at a factor of 3 sweeps 30°, centred on the detector arm from
         // -15° to +15° of it.
         double span = angle.Value * factor;
+        // A transmission scene draws the detector arm at 2θ, a reflection scene at the exit angle.
+        double armDeg = IsTransmission(setup) ? point.TwoThetaDeg : point.ExitAngleDeg;
 
         string tooltip =
             $"Detector window: {angle.Value.ToString("0.00", CultureInfo.InvariantCulture)}° in 2θ around the arm";
 
         List<ScenePrimitive> primitives = [..scene.Primitives];
         primitives.Add(new SceneArc("Detector.Window", OptionGroup.Detector, SceneRole.Guide, tooltip,
-            new ScenePoint(0d, 0d), distance, point.ExitAngleDeg - span / 2d, span));
+            new ScenePoint(0d, 0d), distance, armDeg - span / 2d, span));
 
         return scene with { Primitives = primitives };
     }
 
     /// <summary>Returns the position of the detector of the point, in millimetres, in the scene frame.</summary>
     /// <param name="setup">The setup the point belongs to.</param>
-    /// <param name="point">The point of the scan, with the exit angle pointing the arm.</param>
+    /// <param name="point">The point of the scan, with the exit angle (2θ in transmission) pointing the arm.</param>
     public static ScenePoint DetectorPositionOf(DiffractometerSetup setup, DiffractometerPointResult point)
     {
-        // The distance is measured along the detector arm at the exit angle; the offset across the
-        // arm is zero.
+        // The distance is measured along the detector arm at the exit angle, or at 2θ in
+        // transmission; the offset across the arm is zero.
         double distance = DetectorDistanceOf(setup, point);
-        return ArmFrame.Detector(point.ExitAngleDeg).At(distance, 0d);
+        return ArmFrame.Detector(IsTransmission(setup) ? point.TwoThetaDeg : point.ExitAngleDeg).At(distance, 0d);
     }
 
     /// <summary>Returns the distance of the detector of the point from the sample, in millimetres.</summary>
