@@ -11,7 +11,7 @@ namespace Brivirel.ViewModels.Works {
   using Unit = ReactiveUI.Primitives.RxVoid; // ReactiveUI 26 commands take and give RxVoid
 
   public partial class ConfirmWorkToImportViewModel: ViewModelBase {
-    private bool waitButtons;
+    private volatile bool waitButtons;
     public IEnumerable<SelectWorkToImportModel> List { get; }
 
     [Reactive]
@@ -112,13 +112,12 @@ namespace Brivirel.ViewModels.Works {
 
     /// <summary>
     /// Polls every 100 ms on a pool thread until ButtonsCommand clears the flag; the flag is set
-    /// inside the task, so a button press before the task starts is overwritten and the wait
-    /// continues.
+    /// before the task starts, so a button press after this call releases the wait.
     /// </summary>
     public async Task<bool> WaitResult() {
-      Task task = Task.Run(() => {
-        waitButtons = true;
+      waitButtons = true;
 
+      Task task = Task.Run(() => {
         while(waitButtons) Thread.Sleep(100);
       });
       
