@@ -88,8 +88,8 @@ public partial class TilePropertiesViewModel : ViewModelBase {
 			.Do(_ => isTitleChanged = true)
 			.Throttle(TimeSpan.FromMilliseconds(1000), clock)
 			.DistinctUntilChanged()
-			.Do(x => TitleChanged())
 			.ObserveOn(RxSchedulers.MainThreadScheduler)
+			.Do(x => TitleChanged())
 			.Subscribe(_ => changeTitleNotifier?.Invoke()));
 
 		// Pushes outside title changes into the field. The guard flag stops that assignment from
@@ -110,6 +110,7 @@ public partial class TilePropertiesViewModel : ViewModelBase {
 			.Skip(1)
 			.Do(_ => isDescriptionChanged = true)
 			.Throttle(TimeSpan.FromMilliseconds(1000), clock)
+			.ObserveOn(RxSchedulers.MainThreadScheduler)
 			.Where(_ => WorkInfoBase != null)
 			.Do(_ => DescriptionChanged())
 			.Subscribe(_ => { }));
