@@ -324,6 +324,10 @@ namespace Brivirel.ViewModels.Diffractogram
                 .WhenAnyValue(x => x.SettingsViewModel.IsAnimated)
                 .Skip(1)
                 .Subscribe(x => IsAnimated = x);
+            this
+                .WhenAnyValue(x => x.SettingsViewModel.IsAutoYZoom)
+                .Skip(1)
+                .Subscribe(x => IsYZoomAuto = x);
         }
 
         public void ResetZoomPublic()
@@ -443,10 +447,10 @@ namespace Brivirel.ViewModels.Diffractogram
 
                 var seriesToUpdate = SeriesProperties;
 
-                while (seriesToUpdate.Count != oriValues.Length)
+                for (int wait = 0; seriesToUpdate.Count != oriValues.Length && wait < 50; wait++)
                     await Task.Delay(100);
 
-                for (int i = 0; i < oriValues.Length; i++)
+                for (int i = 0; seriesToUpdate.Count == oriValues.Length && i < oriValues.Length; i++)
                 {
                     seriesToUpdate[i].IsVisible = oriValues[i].IsVisible;
                     seriesToUpdate[i].Color = oriValues[i].Color;
