@@ -311,13 +311,17 @@ public class FileWorkInfo : INotifyPropertyChanged, IComparable
             try
             {
                 // Only a successful move updates filePath, and folder stays the same. If the move
-                // throws, the method returns false and filePath keeps the previous path.
+                // throws, Name and Extension are restored from the previous path and the method returns false.
                 File.Move(filePath, newFilePath);
                 filePath = newFilePath;
                 return true;
             }
             catch (Exception)
             {
+                isUpdateNameExt = true;
+                Name = Path.GetFileNameWithoutExtension(filePath);
+                Extension = Path.GetExtension(filePath).TrimStart('.');
+                isUpdateNameExt = false;
             }
         }
 
