@@ -19,7 +19,7 @@ namespace Pelrenia.CIF
         /// </summary>
         public static readonly Regex EndLine = new Regex("(?>\\r\\n|\\r)", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Singleline);
 
-        public static readonly Regex DataBlock = new Regex(@"(?<=(?>\A|\r\n|\r|\n))data_\S+\s+(?<DataItems>.*)(?=(?>data_|\z))", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Singleline);
+        public static readonly Regex DataBlock = new Regex(@"(?<=(?>\A|\r\n|\r|\n))data_\S+\s+(?<DataItems>.*?)(?=(?>(?<=\r\n|\r|\n)data_|\z))", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Singleline);
 
         public static readonly Regex Comment = new Regex(@"(?<=\A|\s)#[^\r\n]*(?=(?>\r\n|\r|\n|\z))", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Singleline);
 

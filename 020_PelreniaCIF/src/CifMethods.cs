@@ -65,6 +65,14 @@ namespace Pelrenia.CIF
 
             foreach (Match mBlock in blocks)
             {
+                // Beside other blocks, a block with neither cell nor atom sites (a publication block such
+                // as data_global) holds no crystal.
+                if (blocks.Count > 1 && !mBlock.Value.Contains("_cell_length_a", StringComparison.OrdinalIgnoreCase)
+                    && !mBlock.Value.Contains("_atom_site_fract_x", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+
                 var result = new DBCrystal { CIFFile = cifTextOriginal };
                 string spg1 = null;
                 string spg2 = null;
