@@ -1587,6 +1587,11 @@ namespace Pelrenia.CIF
 
             result.Append("\"");
 
+            if (crystalInfo.Lattice == null)
+            {
+                return result.ToString();
+            }
+
             // Only the free parameters of the lattice are written. For example, tetragonal writes
             // a and c, and rhombohedral writes a and alpha.
             switch (lattice)
