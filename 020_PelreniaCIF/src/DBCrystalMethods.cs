@@ -78,18 +78,19 @@ namespace Pelrenia.CIF
         {
             bool result = true;
             // This also makes two null references compare as equal. If only one of them is null,
-            // the next line dereferences it.
+            // the crystals are not equal.
             if (crystalA == crystalB) return true;
+            if (crystalA == null || crystalB == null) return false;
             // test space group - quick
             if (crystalA.SpaceGroupIndex != crystalB.SpaceGroupIndex) return false;
             // test cell constants
             if (crystalA.Lattice == null && crystalB.Lattice != null) return false;
-            // If both Lattice arrays are null, neither null check returns, and the loop then reads
-            // crystalA.Lattice.Length.
+            // If both Lattice arrays are null, neither null check returns, and the loop is
+            // skipped.
             if (crystalA.Lattice != null && crystalB.Lattice == null) return false;
             // The loop uses A's length to index B's array, so both arrays must be at least that
             // long.
-            for(int i = 0; i < crystalA.Lattice.Length; i++)
+            for(int i = 0; crystalA.Lattice != null && i < crystalA.Lattice.Length; i++)
             {
                 // The tolerance is relative to A's value; at a = 10 Å, a difference of up to 0.01
                 // Å is allowed. Angles use the same ratio.
