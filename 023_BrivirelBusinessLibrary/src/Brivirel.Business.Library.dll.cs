@@ -25,6 +25,7 @@ namespace Brivirel.Business.Library
         private IProgress<BaseLibrary.GOSNotification> notifier;
         private BaseLibrary.IFileTXTIO fileBakTXTIO;
         private IWorkStorageService workStorage;
+        private readonly object fileBakLock = new object();
 
         public bool VerifyBak { get; set; }
         /// <summary>
@@ -115,10 +116,13 @@ namespace Brivirel.Business.Library
             if (info is not WorkInfo work || string.IsNullOrWhiteSpace(pelreniaFileName))
                 return false;
 
-            fileBakTXTIO.SetPathFile(Path.Combine(work.GetFolder(), pelreniaFileName));
             string text = null;
-            if (fileBakTXTIO.ReadTXT())
-                text = fileBakTXTIO.TextResult;
+            lock (fileBakLock)
+            {
+                fileBakTXTIO.SetPathFile(Path.Combine(work.GetFolder(), pelreniaFileName));
+                if (fileBakTXTIO.ReadTXT())
+                    text = fileBakTXTIO.TextResult;
+            }
             if (string.IsNullOrWhiteSpace(text))
                 return false;
 
@@ -133,10 +137,9 @@ namespace Brivirel.Business.Library
 
         public void RemoveAndChildren(Brivirel.Models.HubWorks.WorkInfoBase? enty)
         {
-            // Only direct children and the entry itself are collected. Keys of deeper descendants
-            // are not part of this set.
-            IEnumerable<string> codes = enty.Children?.Select(x => x.CodeID).Append(enty.CodeID)
-                ?? new[] { enty.CodeID };
+            // The entry and all its descendants are collected, so no key of the subtree stays.
+            var codes = new List<string>();
+            CollectCodes(enty, codes);
             SourceEnties.RemoveKeys(codes);
         }
 
@@ -165,14 +168,14 @@ namespace Brivirel.Business.Library
             {
                 WorkInfoBase project = list[i];
                 if (project.IsRecupered)
-                    notifier.Report(new BaseLibrary.GOSNotification(string.Format(RecoveredMessage, project.Type.Replace("Info", "")), NotificationWarning, null));
+                    notifier?.Report(new BaseLibrary.GOSNotification(string.Format(RecoveredMessage, project.Type.Replace("Info", "")), NotificationWarning, null));
 
                 for (int j = 0; j < project.Children?.Count; j++)
                 {
                     WorkInfoBase child = project.Children[j];
                     SourceEnties.AddOrUpdate(child);
                     if (child.IsRecupered)
-                        notifier.Report(new BaseLibrary.GOSNotification(string.Format(RecoveredMessage, child.Type.Replace("Info", "")), NotificationWarning, null));
+                        notifier?.Report(new BaseLibrary.GOSNotification(string.Format(RecoveredMessage, child.Type.Replace("Info", "")), NotificationWarning, null));
 
                     child.IsReady = false;
                     await WorkInfoMethods.GetChildrenInfoFromFolderAsync(null, null, child, poolCode, false, null);
@@ -188,7 +191,7 @@ namespace Brivirel.Business.Library
                         grandChild.IsReady = true;
                         SourceEnties.AddOrUpdate(grandChild);
                         if (grandChild.IsRecupered)
-                            notifier.Report(new BaseLibrary.GOSNotification(string.Format(RecoveredMessage, grandChild.Type.Replace("Info", "")), NotificationWarning, null));
+                            notifier?.Report(new BaseLibrary.GOSNotification(string.Format(RecoveredMessage, grandChild.Type.Replace("Info", "")), NotificationWarning, null));
                     }
                 }
                 // Runs once the project's whole subtree has loaded, so the summaries cover every
@@ -214,7 +217,7 @@ namespace Brivirel.Business.Library
             while (exceptions?.Count > 0)
             {
                 Exception exception = exceptions.Dequeue();
-                notifier.Report(new BaseLibrary.GOSNotification(exception.Message, NotificationError, exception));
+                notifier?.Report(new BaseLibrary.GOSNotification(exception.Message, NotificationError, exception));
             }
         }
 
@@ -268,7 +271,7 @@ namespace Brivirel.Business.Library
                     }
                     catch (Exception ex)
                     {
-                        notifier.Report(new BaseLibrary.GOSNotification(string.Format("The code {0} was duplicated and could not be changed", duplicates[i * 2 + 1].CodeID), NotificationError, ex));
+                        notifier?.Report(new BaseLibrary.GOSNotification(string.Format("The code {0} was duplicated and could not be changed", duplicates[i * 2 + 1].CodeID), NotificationError, ex));
                     }
                 }
             }
@@ -293,9 +296,12 @@ namespace Brivirel.Business.Library
 
                 for (int i = 0; i < infoBak.Count; i++)
                 {
-                    fileBakTXTIO.SetPathFile(Path.Combine(infoBak[i].GetFolder(), WorkFileName));
-                    if (!fileBakTXTIO.ReadTXT())
-                        (infoError ??= new List<(WorkInfoBase Work, Exception Error)>()).Add((infoBak[i], fileBakTXTIO.eRead));
+                    lock (fileBakLock)
+                    {
+                        fileBakTXTIO.SetPathFile(Path.Combine(infoBak[i].GetFolder(), WorkFileName));
+                        if (!fileBakTXTIO.ReadTXT())
+                            (infoError ??= new List<(WorkInfoBase Work, Exception Error)>()).Add((infoBak[i], fileBakTXTIO.eRead));
+                    }
                 }
             });
 
@@ -306,7 +312,7 @@ namespace Brivirel.Business.Library
 
             // Names each failed work by its path through the tree, one per line.
             string works = string.Join("\r\n", infoError.Select(x => x.Work.GetAllTreeParent()));
-            notifier.Report(new BaseLibrary.GOSNotification(
+            notifier?.Report(new BaseLibrary.GOSNotification(
                 "The model file of " + Brivirel.Models.Basic.UiText.Count(infoError.Count, "work", null) + " could not be recovered:" + "\r\n" + works,
                 NotificationError, null));
         }
