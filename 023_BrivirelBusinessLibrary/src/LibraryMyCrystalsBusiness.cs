@@ -109,9 +109,8 @@ public class LibraryMyCrystalsBusiness : ILibraryMyCrystalsBusiness {
         }
       }
 
-      // This line throws if SetProgressNotification was never called or was given null, because
-      // notifier is not checked.
-      notifier.Report(notification);
+      // Nothing is reported if SetProgressNotification was never called or was given null.
+      notifier?.Report(notification);
     }
   }
 
@@ -306,13 +305,15 @@ public class LibraryMyCrystalsBusiness : ILibraryMyCrystalsBusiness {
       }
     }
 
-    if (defnew) {
+    if (defnew && resultPha.Cell?.Volume is not null) {
       crystal.Volume = Math.Round(resultPha.Cell.Volume.Value, 3);
     }
 
     // Keep the declared density when there is one; otherwise fall back to
     // the recomputed one.
-    crystal.Density = declaredDensity ?? Math.Round(resultPha.Cell.Density.Value, 5);
+    if (declaredDensity is not null || resultPha.Cell?.Density is not null) {
+      crystal.Density = declaredDensity ?? Math.Round(resultPha.Cell.Density.Value, 5);
+    }
 
     return null;
   }
