@@ -585,8 +585,8 @@ public sealed class FramePreparer
         float width = 2f * rod.Radius * p.Scale * (startPerspective + endPerspective) / 2f;
         // Rod halves sort a bias nearer than their end depth, so at a ball they join they draw
         // over the ball's circle.
-        AddSegment(list, x1, y1, xm, ym, width, rod.StartColor.ToArgb(), itemIndex, true, viewStart.Z - bias);
-        AddSegment(list, xm, ym, x2, y2, width, rod.EndColor.ToArgb(), itemIndex, true, viewEnd.Z - bias);
+        AddSegment(list, x1, y1, xm, ym, width, rod.StartColor.ToArgb(), itemIndex, true, viewStart.Z + bias);
+        AddSegment(list, xm, ym, x2, y2, width, rod.EndColor.ToArgb(), itemIndex, true, viewEnd.Z + bias);
     }
 
     private void AddLine(DrawList list, in Projector p, LineItem line, int itemIndex)
