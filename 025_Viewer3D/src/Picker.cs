@@ -42,7 +42,7 @@ public static class Picker
                         // The top byte of the vertex colour is alpha; only fully opaque (255)
                         // triangles stop the search at once.
                         if ((list.TriColor[idx * 3] >> 24) == 255)
-                            return result;
+                            return coveringTranslucent ?? result;
                         if (coveringTranslucent is null)
                         {
                             coveringTranslucent = result;
