@@ -66,7 +66,7 @@ public sealed class ManualLibrary : IManualLibrary
     public IReadOnlyList<ManualSectionHeading> Sections => headings;
 
     public ManualEntry? FindEntry(string objectClass)
-        => string.IsNullOrWhiteSpace(objectClass) ? null : entries.GetValueOrDefault(Key(objectClass));
+        => string.IsNullOrWhiteSpace(objectClass) ? null : entries.GetValueOrDefault(Key(objectClass)) ?? entries.GetValueOrDefault(Key(objectClass).TrimStart('%'));
 
     public ManualSection? FindSection(string numberOrTitle)
     {
