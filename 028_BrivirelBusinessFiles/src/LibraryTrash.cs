@@ -164,17 +164,19 @@ public sealed class LibraryTrash : ILibraryTrash
 		catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
 		{
 			// The moves are undone one by one. A file that cannot be moved back stays in the trash
-			// folder, and TryDeleteFolder below then deletes that folder with the file still in
-			// it.
+			// folder, and the folder is then kept so that the file is not lost.
+			bool allMovedBack = true;
 			foreach ((string originalPath, string trashPath) in moved)
 			{
 				try { File.Move(trashPath, originalPath); }
 				catch (Exception exceptionMove) when (exceptionMove is IOException or UnauthorizedAccessException)
 				{
 					// A file that cannot be moved back stays where it is.
+					allMovedBack = false;
 				}
 			}
-			TryDeleteFolder(destination);
+			if (allMovedBack)
+				TryDeleteFolder(destination);
 			return new GOSResult(false, exception, "The data files could not be moved to the trash. Close the files that are open and try again.");
 		}
 	}
@@ -309,12 +311,19 @@ public sealed class LibraryTrash : ILibraryTrash
 		List<(string CurrentPath, string OriginalPath)> restored = new List<(string CurrentPath, string OriginalPath)>();
 		try
 		{
+			HashSet<string> taken = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 			foreach (string originalPath in item.Files)
 			{
-				// The name inside the trash is taken from the original path. A file renamed by
-				// FreeFileName, such as "a (2).txt", is therefore not found, and the move fails
-				// and is rolled back.
-				string currentPath = Path.Combine(item.Folder, Path.GetFileName(originalPath));
+				// The name inside the trash is worked out the same way FreeFileName chose it when
+				// the files were moved in, in the same order, so a renamed file such as "a (2).txt"
+				// is found.
+				string fileName = Path.GetFileName(originalPath);
+				string stem = Path.GetFileNameWithoutExtension(fileName);
+				string extension = Path.GetExtension(fileName);
+				for (int suffix = 2; taken.Contains(fileName) || fileName == "deleted.json"; suffix++)
+					fileName = $"{stem} ({suffix.ToString(System.Globalization.CultureInfo.InvariantCulture)}){extension}";
+				taken.Add(fileName);
+				string currentPath = Path.Combine(item.Folder, fileName);
 				File.Move(currentPath, originalPath);
 				restored.Add((currentPath, originalPath));
 			}
