@@ -18,6 +18,11 @@ namespace Brivirel.Models.HubWorks
             _mainCollectionLocks.GetValue(mainCollection, _ => new object());
 
         static Queue<Exception> _exceptions = new Queue<Exception>();
+        private static void EnqueueException(Exception ex)
+        {
+            lock (_exceptions)
+                _exceptions.Enqueue(ex);
+        }
         public static Queue<Exception> Exceptions
         {
             get
@@ -51,12 +56,12 @@ namespace Brivirel.Models.HubWorks
             }
             catch (UnauthorizedAccessException ex)
             {
-                Exceptions.Enqueue(ex);
+                EnqueueException(ex);
                 return Array.Empty<string>();
             }
             catch (IOException ex)
             {
-                Exceptions.Enqueue(ex);
+                EnqueueException(ex);
                 return Array.Empty<string>();
             }
         }
@@ -101,9 +106,9 @@ namespace Brivirel.Models.HubWorks
                         }
                         catch (GOSException err)
                         {
-                            // A recoverable GOSException is queued and the loop goes on, but a
-                            // null info is still enqueued for that folder.
-                            if (err.CanContinue) Exceptions.Enqueue(err);
+                            // A recoverable GOSException is queued and the loop goes on, and
+                            // that folder is skipped.
+                            if (err.CanContinue) EnqueueException(err);
                             else throw;
                         }
                         catch (Exception)
@@ -117,7 +122,7 @@ namespace Brivirel.Models.HubWorks
                         }
                         catch (GOSException err)
                         {
-                            if (err.CanContinue) Exceptions.Enqueue(err);
+                            if (err.CanContinue) EnqueueException(err);
                             else throw;
                         }
                         catch (Exception)
@@ -131,14 +136,14 @@ namespace Brivirel.Models.HubWorks
                         }
                         catch (GOSException err)
                         {
-                            if (err.CanContinue) Exceptions.Enqueue(err);
+                            if (err.CanContinue) EnqueueException(err);
                             else throw;
                         }
                         catch (Exception)
                         { throw; }
                     }
                     //Work
-                    infosTemp.Enqueue(info);
+                    if (info != null) infosTemp.Enqueue(info);
                 }
             }).ConfigureAwait(false);
 
@@ -157,7 +162,7 @@ namespace Brivirel.Models.HubWorks
                         }
                         catch (GOSException err)
                         {
-                            if (err.CanContinue) Exceptions.Enqueue(err);
+                            if (err.CanContinue) EnqueueException(err);
                             else throw;
                         }
                         catch (Exception)
@@ -232,7 +237,7 @@ namespace Brivirel.Models.HubWorks
                         if ((work != obj) && (work.GetType() == obj.GetType()) && (!string.IsNullOrWhiteSpace(work.Title)) && (originalTitle.ToUpper() == work.Title.ToUpper()))
                         {
                             isTrue = true; //só deixa falso se o nome for único!
-                            objectDone = work;
+                            objectDone ??= work;
                             // Each collision tries the next numbered suffix, starting at 1.
                             originalTitle = BaseLibrary.Text.TextExtensions.CombineNameAndSufix(newTitle, notAllowedExpressions, i);
                             i++;
