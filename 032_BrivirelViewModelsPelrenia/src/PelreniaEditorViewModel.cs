@@ -607,8 +607,8 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
                 {
                     if (SinFileManager.CreateEmptyFile(false) is var write && write.HasError)
                         throw new ApplicationException(write.Error);
-                    SetPelreniaText(string.Empty);
                 });
+                SetPelreniaText(string.Empty);
             }
         }
         finally
@@ -671,6 +671,8 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
             if (text != null)
             {
                 var textStart = documentEditor.GetOffset(new LineColumn(line, 1));
+                if (textStart < 0)
+                    return true;
                 // Selects from the start of the line to its first line break, or to the end of the
                 // text on the last line.
                 var end = text.IndexOfAny(new[] { '\r', '\n' }, Math.Min(textStart, text.Length));
