@@ -121,11 +121,11 @@ public partial class PelreniaViewModel : ViewModelPageBase, IPelreniaEditorToPel
         this.WhenAnyValue(x => x.MainGridHeigh).Where(x => x > 0).Subscribe(x =>
         {
             MainChanging = true;
-            if (PelreniaTerminalErrorVM.IsLogErrorPin)
+            if (PelreniaEditorVM!.IsShowTerminal && PelreniaTerminalErrorVM.IsLogErrorPin)
             {
                 LogErrorPinGridLength = AvaloniaCalcules.CalculeGridLength(x, ToXML!.LogPinLength);
             }
-            else
+            else if (PelreniaEditorVM!.IsShowTerminal)
             {
                 LogErrorUnpinGridLength = AvaloniaCalcules.CalculeGridLength(x, ToXML!.LogUnpinLength);
             }
@@ -312,7 +312,7 @@ public partial class PelreniaViewModel : ViewModelPageBase, IPelreniaEditorToPel
         }
         if (PelreniaEditorVM!.IsShowTerminal && PelreniaTerminalErrorVM!.IsLogErrorPin && ToXML!.LogPinLength != 0)
         {
-            LogErrorPinGridLength = AvaloniaCalcules.CalculeGridLength(MainGridWidth, ToXML!.LogPinLength);
+            LogErrorPinGridLength = AvaloniaCalcules.CalculeGridLength(MainGridHeigh, ToXML!.LogPinLength);
         }
         if (ToXML!.LogUnpinLength >= 0)
         {
@@ -320,7 +320,7 @@ public partial class PelreniaViewModel : ViewModelPageBase, IPelreniaEditorToPel
         }
         else if (PelreniaEditorVM!.IsShowTerminal && !PelreniaTerminalErrorVM!.IsLogErrorPin && ToXML!.LogUnpinLength != 0)
         {
-            LogErrorUnpinGridLength = AvaloniaCalcules.CalculeGridLength(MainGridWidth, ToXML!.LogUnpinLength);
+            LogErrorUnpinGridLength = AvaloniaCalcules.CalculeGridLength(MainGridHeigh, ToXML!.LogUnpinLength);
         }
     }
     #endregion
