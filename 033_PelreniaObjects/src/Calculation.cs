@@ -410,7 +410,7 @@ public partial class Calculation : ObjectBase
     {
         restraints = block;
     }
-    public double RestraintWeightValue => Properties is { Length: > 11 } && !Properties[11].IsNull ? pools.EvaluateNode(Properties[11].ValueDecimal) : 1.0;
+    public double RestraintWeightValue => Properties is { Length: > 10 } && !Properties[10].IsNull ? pools.EvaluateNode(Properties[10].ValueDecimal) : 1.0;
     public double Ssr => ssr;
 
     bool isMarquardt => (Properties[2] as PropertyEnumerator).Value == Pelrenia.Enumerators.EnumeratorProperty.marquardt;
@@ -423,7 +423,7 @@ public partial class Calculation : ObjectBase
     bool isDynamicLambda => (Properties[5] as PropertyBoolean).Value;
     bool isManageHighCorrelation => (Properties[6] as PropertyBoolean).Value;
 
-    CollinearityMode collinearityMode => (Properties[10] as PropertyEnumerator).Value switch
+    CollinearityMode collinearityMode => (Properties[11] as PropertyEnumerator).Value switch
     {
         Pelrenia.Enumerators.EnumeratorProperty.off => CollinearityMode.Off,
         Pelrenia.Enumerators.EnumeratorProperty.preventive => CollinearityMode.Preventive,
@@ -943,9 +943,9 @@ public partial class Calculation : ObjectBase
 
             double dPlus = ssrPlus - ssr0;
             double dMinus = ssr0 - ssrMinus;
-            // Both differences having the same sign means the SSR moves the same way on both
-            // sides, which marks the value as an extremum.
-            bool extremum = dPlus > 0 && dMinus > 0 || dPlus < 0 && dMinus < 0;
+            // Differences of opposite sign mean the SSR rises (or falls) on both sides, which
+            // marks the value as an extremum.
+            bool extremum = dPlus > 0 && dMinus < 0 || dPlus < 0 && dMinus > 0;
 
             rows.Add(new ParameterImpact(v.IndexSinText, v.Length, v.Identifier,
                 f0, slope, dPlus, dMinus, extremum));
@@ -1572,7 +1572,7 @@ public partial class Calculation : ObjectBase
         }
 
         (bool posNegativeInternal, bool posNegative, bool hasProblems) = VerifyVariablesWithProblems(
-                 functionYc, varFit, varToJump, isFullRecalcule, localTerminalLevel);
+                 functionYc, varFit, varToJump, isFullRecalcule, localTerminalLevel, indexToUpdateOne);
 
         //Never set NaN Chi2 on async cancel: the last good value is kept.
         if (pools.IsCancelAsync)
@@ -2960,6 +2960,7 @@ public partial class Calculation : ObjectBase
 
         if (recalcule || numX == 0)
         {
+            recalcule = true;
             numX = 0;
             for (int i = 0; i < functionYC.Count; i++)
             {
