@@ -5,7 +5,7 @@ namespace Pelrenia.Objects;
 public static class RefinementStatistics
 {
     [MethodImpl(MethodImplOptions.AggressiveOptimization)]
-    public static (double Chi2, double Ssr, double Rwp, double Rp, double R2) ComputeFactors(
+    public static (double Chi2, double Ssr, double Rexp, double Rwp, double R2) ComputeFactors(
         double[] y, double[] yc, double[] w, int countFit)
         => ComputeFactors(y, yc, w, countFit, y.Length);
 
@@ -13,7 +13,7 @@ public static class RefinementStatistics
     /// Only the first n points are used. The arrays must hold at least n values.
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveOptimization)]
-    public static (double Chi2, double Ssr, double Rwp, double Rp, double R2) ComputeFactors(
+    public static (double Chi2, double Ssr, double Rexp, double Rwp, double R2) ComputeFactors(
         double[] y, double[] yc, double[] w, int countFit, int n)
     {
         var ssr = 0.0;
