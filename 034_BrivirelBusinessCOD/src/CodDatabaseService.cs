@@ -389,7 +389,7 @@ public sealed partial class CodDatabaseService : ICodDatabaseService
                 if (waited.Elapsed >= _replaceRetryWait)
                 {
                     Trace.WriteLine("[GOS] COD database swap deferred: " + ex.Message);
-                    return;
+                    throw;
                 }
 
                 Trace.WriteLine("[GOS] COD database in use, retrying shortly: " + ex.Message);
