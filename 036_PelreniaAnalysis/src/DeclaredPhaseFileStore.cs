@@ -32,6 +32,19 @@ public class DeclaredPhaseFileStore : IDeclaredPhaseStore
         }
     }
 
+    private static IReadOnlyList<DeclaredPhase> ReadOrThrow(string work)
+    {
+        string path = PathFor(work);
+        if (!File.Exists(path))
+        {
+            return Array.Empty<DeclaredPhase>();
+        }
+
+        DeclaredPhasesFile? file = JsonSerializer.Deserialize(
+            File.ReadAllText(path), DeclaredPhasesJsonContext.Default.DeclaredPhasesFile);
+        return file?.Phases is null ? Array.Empty<DeclaredPhase>() : [.. file.Phases.Where(p => p is not null)];
+    }
+
     public void Write(string work, IReadOnlyList<DeclaredPhase> phases)
     {
         string path = PathFor(work);
@@ -54,7 +67,7 @@ public class DeclaredPhaseFileStore : IDeclaredPhaseStore
         List<DeclaredPhase> merged = new();
         // Kept phases stay in front in their stored order, with incoming phases appended after
         // them.
-        merged.AddRange(Read(work).Where(p => string.IsNullOrWhiteSpace(p.Label) || !incoming.Contains(p.Label.Trim())));
+        merged.AddRange(ReadOrThrow(work).Where(p => string.IsNullOrWhiteSpace(p.Label) || !incoming.Contains(p.Label.Trim())));
         // Incoming phases with blank labels are appended too, so repeated upserts can duplicate
         // them.
         merged.AddRange(phases.Where(p => p is not null));
