@@ -559,20 +559,17 @@ namespace Brivirel.Business.Main
 			while (exceptions?.Count > 0)
 			{
 				Exception ex = exceptions.Dequeue();
-				for (int t = 0; t < exceptions!.Count; t++)
+				exResult = ex;
+				if (ex is GOSException exGosT)
 				{
-					exResult = ex;
-					if (ex is GOSException exGosT)
-					{
-						if (!exGosT.CanContinue)
-						{
-							return exResult;
-						}
-					}
-					else
+					if (!exGosT.CanContinue)
 					{
 						return exResult;
 					}
+				}
+				else
+				{
+					return exResult;
 				}
 			}
 
