@@ -244,9 +244,10 @@ public class PelreniaManualFromAzureBlobBusiness : IPelreniaManualBusiness
         }
         catch (IOException ex)
         {
-            // A busy destination is deleted and the copy retried once; any other IOException falls
-            // out of the filter-less catch with no return, so the version file copy still runs.
-            if (ex.Message.Contains("The process cannot access the file"))
+            // A busy destination is deleted and the copy retried once; any other IOException is
+            // returned as a failure, so the version file is not copied.
+            if (ex.HResult is SharingViolation or LockViolation ||
+                ex.Message.Contains("The process cannot access the file"))
             {
                 try
                 {
@@ -269,6 +270,10 @@ public class PelreniaManualFromAzureBlobBusiness : IPelreniaManualBusiness
                 {
                     return new GOSResult(false);
                 }
+            }
+            else
+            {
+                return new GOSResult(false, ex);
             }
         }
         catch (Exception ex)
