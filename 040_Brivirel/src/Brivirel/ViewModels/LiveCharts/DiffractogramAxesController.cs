@@ -142,8 +142,8 @@ public sealed class DiffractogramAxesController : IDisposable {
 			// only accentDark2 is checked.
 			ScrollThumbs[0].Stroke = new SolidColorPaint(
 				appIsDarkTheme
-					? new SKColor(255, accentDark2[1], accentDark2[2], accentDark2[3])
-					: new SKColor(255, accentLight2![1], accentLight2[2], accentLight2[3]))
+					? new SKColor(accentDark2[1], accentDark2[2], accentDark2[3], 255)
+					: new SKColor(accentLight2![1], accentLight2[2], accentLight2[3], 255))
 			{
 				StrokeThickness = 2,
 			};
