@@ -18,10 +18,10 @@ internal static class __ReactiveUIGeneratedBindings
 		// over the observation; with none, the plain change-notification observable below is used.
 		var plugin = global::ReactiveUI.Binding.Reactive.Fallback.ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsVisible", 10);
 		// This fallback casts to INotifyPropertyChanged, so SeriesInfoModel must raise
-		// PropertyChanged for IsVisible or no new values arrive; beforeChange is true here but
-		// false on the plugin path.
+		// PropertyChanged for IsVisible or no new values arrive; beforeChange is false here as
+		// on the plugin path.
 		if (plugin is null)	return new global::ReactiveUI.Binding.Reactive.Observables.PropertyObservable<bool>(obj, "IsVisible", static (global::System.ComponentModel.INotifyPropertyChanged __o) => 
-			((global::Brivirel.ViewModels.LiveCharts.SeriesInfoModel)__o).IsVisible, beforeChange: true);
+			((global::Brivirel.ViewModels.LiveCharts.SeriesInfoModel)__o).IsVisible, beforeChange: false);
 		// The plugin and object are copied into locals before being passed on, so later changes to
 		// these variables cannot reach the observable.
 		var plugin_local1 = plugin;
@@ -57,7 +57,7 @@ internal static class __ReactiveUIGeneratedBindings
 		// Color is a byte array, so only a newly assigned array raises a notification; changing
 		// bytes inside the existing array emits nothing.
 		if (plugin is null)	return new global::ReactiveUI.Binding.Reactive.Observables.PropertyObservable<byte[]>(obj, "Color", static (global::System.ComponentModel.INotifyPropertyChanged __o) => 
-			((global::Brivirel.ViewModels.LiveCharts.SeriesInfoModel)__o).Color, beforeChange: true);
+			((global::Brivirel.ViewModels.LiveCharts.SeriesInfoModel)__o).Color, beforeChange: false);
 		var plugin_local1 = plugin;
 		var obj_local1 = obj;
 		var __e = global::System.Linq.Expressions.Expression.Parameter(typeof(global::Brivirel.ViewModels.LiveCharts.SeriesInfoModel), "__e");
