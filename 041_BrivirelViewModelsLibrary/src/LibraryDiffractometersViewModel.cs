@@ -11,7 +11,7 @@ public class LibraryDiffractometersViewModel : LibraryViewModelBase, INotifyProp
 {
   /// <summary>
   /// This is null while AppState is unset; GetLibrary then passes null to Directory.GetFiles, which
-  /// throws, and the empty catch swallows it.
+  /// throws, and the exception is passed on to the caller.
   /// </summary>
   private string? FolderDiffractometers => AppState is not null ? AppState.FolderDiffractometers : null;
 
@@ -64,6 +64,7 @@ public class LibraryDiffractometersViewModel : LibraryViewModelBase, INotifyProp
       }
     catch (Exception )
       {
+      throw;
       }
   }
   ///<Summary>
