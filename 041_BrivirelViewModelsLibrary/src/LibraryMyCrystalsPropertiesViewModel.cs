@@ -249,8 +249,14 @@ namespace Brivirel.ViewModels.Library
                         // hasOtherChanges is cleared before the await, so edits that land during
                         // the save set it again and cause one more pass.
                         lock (lockSendToSave) hasOtherChanges = false;
-                        await _saveDBCrystalFromPropertiers.Invoke(Crystal);
-                        lock(lockSendToSave)isSendToSave=false;
+                        try
+                        {
+                            await _saveDBCrystalFromPropertiers.Invoke(Crystal);
+                        }
+                        finally
+                        {
+                            lock(lockSendToSave)isSendToSave=false;
+                        }
                         if(!hasOtherChanges)
                             break;
                     }
@@ -578,7 +584,7 @@ namespace Brivirel.ViewModels.Library
         private void AddAtom()
         {
             var atomAdded=new AtomToShow(new DBAtom(), Crystal.SpaceGroup?.WyckoffInfos, 
-                uiThreadServices);
+                UIThreadServices);
 
             Crystal.Atoms.Add(atomAdded);
             
