@@ -261,7 +261,8 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
         {
             // The edited entry is saved synchronously here because the view model is closing.
             // WaitTaskAccess then waits for pending database work before the base close runs.
-            SaveDBCrystalFromPropertiers(GetCrystalToShowFromRigthPainel(ReadRigthPanel())).GetAwaiter().GetResult();
+            var crystalToSave = GetCrystalToShowFromRigthPainel(ReadRigthPanel());
+            Task.Run(() => SaveDBCrystalFromPropertiers(crystalToSave)).GetAwaiter().GetResult();
         }
         catch (Exception e)
         {
@@ -920,7 +921,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
 
             // Reselecting the entry already shown, by reference or by id, keeps the current panel
             // and does not save.
-            if (previousCrystal == selectedCrystalsLocal || selectedCrystalsLocal.DBCrystalId == previousCrystal?.DBCrystalId)
+            if (previousCrystal == selectedCrystalsLocal || (selectedCrystalsLocal.DBCrystalId > 0 && selectedCrystalsLocal.DBCrystalId == previousCrystal?.DBCrystalId))
                 return;
 
             // The previous entry is saved before the new one is loaded, so edits are written
