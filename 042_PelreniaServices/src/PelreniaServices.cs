@@ -66,14 +66,18 @@ public class PelreniaServices : IPelreniaServices
         }
         // The scale factor is set before the early return, so callers receive it even when the
         // file is left unchanged. For example, with min 0, max 100 and y spanning 20 to 70, mult
-        // is 2 and a value of 45 becomes 50. If every y is equal, the denominator is zero, and in
-        // double arithmetic this gives infinity or NaN.
+        // is 2 and a value of 45 becomes 50. If every y is equal, the denominator is zero, mult is
+        // infinity or NaN, and the file is refused below.
         mult = (desMax - desMin) / (maxY - minY);
         // The file is rewritten only when the range actually differs. An exact match skips the
         // write.
         if (minY == desMin && maxY == desMax)
         {
             return new BaseLibrary.GOSResult(true);
+        }
+        if (maxY == minY)
+        {
+            return new BaseLibrary.GOSResult("Error to normalize XYE: " + fileXYE);
         }
         for (int i = 0; i < y.Length; i++)
         {
@@ -82,7 +86,14 @@ public class PelreniaServices : IPelreniaServices
         }
         errors.Clear();
         TXTProcess.WriteXYE(ref buffer, ref x, ref y, ref e, errors);
-        BaseLibrary.FileMethods.WriteTXT(fileXYE, ref buffer);
+        if (errors.Count > 0)
+        {
+            return new BaseLibrary.GOSResult(false);
+        }
+        if (!BaseLibrary.FileMethods.WriteTXT(fileXYE, ref buffer))
+        {
+            return new BaseLibrary.GOSResult(false);
+        }
         return new BaseLibrary.GOSResult(true);
     }
 
