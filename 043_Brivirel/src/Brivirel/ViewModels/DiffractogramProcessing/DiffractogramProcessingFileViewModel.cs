@@ -169,6 +169,7 @@ public sealed partial class DiffractogramProcessingFileViewModel : ViewModelBase
         // Only entries present in both position and height arrays are kept, so any tail of the
         // longer array is dropped.
         Int32 total = Math.Min(positions.Length, heights.Length);
+        removed.RemoveWhere(i => i < 0 || i >= total);
         Int32 newLength = total - removed.Count;
         // Clamped so a removal list longer than the peak list cannot produce a negative array
         // size.
