@@ -120,13 +120,12 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Diffract
 
         {
             var __affinity_0 = global::ReactiveUI.Binding.Reactive.Fallback.ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), """IsSelected""", 10, false);
-            // A plugin is preferred when one is registered for IsSelected. The two branches are
-            // built with different beforeChange flags, so which one is chosen decides when a
-            // notification fires.
+            // A plugin is preferred when one is registered for IsSelected. Both branches are
+            // built with beforeChange set to false, so notifications fire after the change.
             return __affinity_0 is not null
                 ? (global::System.IObservable<bool>)new global::ReactiveUI.Binding.Reactive.Observables.PluginPropertyObservable<bool>(__affinity_0, obj, ((global::System.Linq.Expressions.Expression<global::System.Func<global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingFileViewModel, bool>>)(__e => __e.IsSelected)).Body, """IsSelected""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingFileViewModel)__o).IsSelected, beforeChange: false, false)
                 : (global::System.IObservable<bool>)new global::ReactiveUI.Binding.Reactive.Observables.PropertyObservable<bool>(
-                obj, """IsSelected""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingFileViewModel)__o).IsSelected, beforeChange: true);
+                obj, """IsSelected""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingFileViewModel)__o).IsSelected, beforeChange: false);
         }
 
         [global::System.Runtime.CompilerServices.InterceptsLocation(1, @"WgS0bsrjnG7dLKpXoSz+26fKAQBEaWZmcmFjdG9ncmFtUHJvY2Vzc2luZ1ZpZXdNb2RlbC5jcw==")]
@@ -147,7 +146,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Diffract
             return __affinity_0 is not null
                 ? (global::System.IObservable<string?>)new global::ReactiveUI.Binding.Reactive.Observables.PluginPropertyObservable<string?>(__affinity_0, obj, ((global::System.Linq.Expressions.Expression<global::System.Func<global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingFileViewModel, string?>>)(__e => __e.FitScript)).Body, """FitScript""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingFileViewModel)__o).FitScript, beforeChange: false, false)
                 : (global::System.IObservable<string?>)new global::ReactiveUI.Binding.Reactive.Observables.PropertyObservable<string?>(
-                obj, """FitScript""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingFileViewModel)__o).FitScript, beforeChange: true);
+                obj, """FitScript""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingFileViewModel)__o).FitScript, beforeChange: false);
         }
 
         /// <summary>
@@ -171,11 +170,11 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Diffract
         private static global::System.IObservable<bool> __WhenAnyValue_7FFFE84AEE7BACF7(global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel obj, global::System.Func<global::Brivirel.ViewModels.DiffractogramProcessing.MonochromatorItem, global::Brivirel.ViewModels.DiffractogramProcessing.SampleTypeItem, global::Brivirel.ViewModels.DiffractogramProcessing.GeometryTypeItem, bool> selector)
 
         {
-            // The default observer for the monochromator is created with beforeChange set to true,
-            // unlike the plugin branch below.
+            // The default observer for the monochromator is created with beforeChange set to false,
+            // like the plugin branch below.
             var propObs1 = new global::ReactiveUI.Binding.Reactive.Observables.PropertyObservable<global::Brivirel.ViewModels.DiffractogramProcessing.MonochromatorItem>(
 
-                obj, """SelectedMonochromator""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel)__o).SelectedMonochromator, beforeChange: true);
+                obj, """SelectedMonochromator""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel)__o).SelectedMonochromator, beforeChange: false);
             var __affinity_0 = global::ReactiveUI.Binding.Reactive.Fallback.ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), """SelectedMonochromator""", 10, false);
             // A registered plugin for this type and property takes precedence over the plain
             // property observable. The plain one is built beforehand either way and is simply not
@@ -185,7 +184,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Diffract
                 : propObs1;
             var propObs2 = new global::ReactiveUI.Binding.Reactive.Observables.PropertyObservable<global::Brivirel.ViewModels.DiffractogramProcessing.SampleTypeItem>(
 
-                obj, """SelectedSample""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel)__o).SelectedSample, beforeChange: true);
+                obj, """SelectedSample""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel)__o).SelectedSample, beforeChange: false);
             var __affinity_1 = global::ReactiveUI.Binding.Reactive.Fallback.ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), """SelectedSample""", 10, false);
             // Sample selection gets the same plugin-or-default choice as the monochromator,
             // checked separately, so each property may end up observed by a different mechanism.
@@ -194,7 +193,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Diffract
                 : propObs2;
             var propObs3 = new global::ReactiveUI.Binding.Reactive.Observables.PropertyObservable<global::Brivirel.ViewModels.DiffractogramProcessing.GeometryTypeItem>(
 
-                obj, """SelectedGeometry""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel)__o).SelectedGeometry, beforeChange: true);
+                obj, """SelectedGeometry""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel)__o).SelectedGeometry, beforeChange: false);
             var __affinity_2 = global::ReactiveUI.Binding.Reactive.Fallback.ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), """SelectedGeometry""", 10, false);
             // Geometry gets the same plugin-or-default choice, independent of the other two
             // properties.
@@ -236,7 +235,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Diffract
             return __affinity_0 is not null
                 ? (global::System.IObservable<global::Brivirel.ViewModels.DiffractogramProcessing.SampleTypeItem>)new global::ReactiveUI.Binding.Reactive.Observables.PluginPropertyObservable<global::Brivirel.ViewModels.DiffractogramProcessing.SampleTypeItem>(__affinity_0, obj, ((global::System.Linq.Expressions.Expression<global::System.Func<global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel, global::Brivirel.ViewModels.DiffractogramProcessing.SampleTypeItem>>)(__e => __e.SelectedSample)).Body, """SelectedSample""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel)__o).SelectedSample, beforeChange: false, false)
                 : (global::System.IObservable<global::Brivirel.ViewModels.DiffractogramProcessing.SampleTypeItem>)new global::ReactiveUI.Binding.Reactive.Observables.PropertyObservable<global::Brivirel.ViewModels.DiffractogramProcessing.SampleTypeItem>(
-                obj, """SelectedSample""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel)__o).SelectedSample, beforeChange: true);
+                obj, """SelectedSample""", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.InstrumentalToolViewModel)__o).SelectedSample, beforeChange: false);
         }
     }
 }
