@@ -596,10 +596,10 @@ public sealed class ResultsReportDataBuilder : IResultsReportDataBuilder
 					ReportColumnKind.Number));
 
 			List<IReadOnlyList<ReportCell>> rows = [];
-			double[][] positions = chart.X[e];
+			double[][] positions = chart.X[e] ?? [];
 
 			for (int g = 0; g < positions.Length; g++)
-				for (int s = 0; s < positions[g].Length; s++)
+				for (int s = 0; s < (positions[g]?.Length ?? 0); s++)
 				{
 					// Each row is one chart point over all groups in turn; the five fixed columns
 					// come first and each phase curve follows in its own order.
