@@ -147,7 +147,7 @@ internal static class AreaCoverageMath
     var origin = frame.SurfacePoint(0, 0);
     // A vertical diffraction plane contains x2, so the crossing is where x1 = 0 and the in-plane
     // angle comes from x2; otherwise the roles swap.
-    var horizontalPlane = plane == DiffractionPlane.Vertical;
+    var horizontalPlane = plane != DiffractionPlane.Vertical;
     var x0 = horizontalPlane ? origin.Position.X2 : origin.Position.X1;
     var a = horizontalPlane ? origin.Axis1.X2 : origin.Axis1.X1;
     var b = horizontalPlane ? origin.Axis2.X2 : origin.Axis2.X1;
