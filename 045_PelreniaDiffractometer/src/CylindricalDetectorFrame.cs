@@ -134,6 +134,9 @@ internal sealed class CylindricalDetectorFrame: IAreaDetectorFrame
 		// be taken into account.
 		if (detector.AngularStartDeg <= 0 && detector.AngularEndDeg >= 0)
 			Include(0, ref min, ref max);
+		if ((detector.AngularStartDeg <= 180 && detector.AngularEndDeg >= 180)
+			|| (detector.AngularStartDeg <= -180 && detector.AngularEndDeg >= -180))
+			Include(180, ref min, ref max);
 		return (min, max);
 	}
 
@@ -148,7 +151,8 @@ internal sealed class CylindricalDetectorFrame: IAreaDetectorFrame
 		// for an arc reaching ±180°, around 180°.
 		var halfExtent = MathMethods.Degrees(Math.Atan(detector.HeightMm / (2 * radius)));
 		var includesCentre = detector.AngularStartDeg <= 0 && detector.AngularEndDeg >= 0;
-		var includesReverse = detector.AngularStartDeg == -180 || detector.AngularEndDeg == 180;
+		var includesReverse = (detector.AngularStartDeg <= -180 && detector.AngularEndDeg >= -180)
+			|| (detector.AngularStartDeg <= 180 && detector.AngularEndDeg >= 180);
 		var centre = includesCentre ? 0.0 : 180.0;
 		minDeg = includesCentre || includesReverse ? centre - halfExtent : double.NaN;
 		maxDeg = includesCentre || includesReverse ? centre + halfExtent : double.NaN;
