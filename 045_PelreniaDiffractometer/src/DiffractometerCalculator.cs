@@ -54,7 +54,7 @@ public sealed class DiffractometerCalculator : IDiffractometerCalculator
             var omega = ResolveOmega(setup.Goniometer, twoThetaDeg, null);
 
             // A point outside the geometry stays inactive in the series instead of raising an exception.
-            var valid = SetupValidator.ValidatePoint(setup.Goniometer.Mode, twoThetaDeg, omega).Count == 0;
+            var valid = !SetupValidator.ValidatePoint(setup.Goniometer.Mode, twoThetaDeg, omega).Any(i => i.Severity == ValidationSeverity.Error);
             // A null point marks the entry as inactive; its 2theta and omega are still recorded.
             var point = valid ? calculator.Calculate(twoThetaDeg, omega) : null;
             scan.Set(index, twoThetaDeg, omega, point);
