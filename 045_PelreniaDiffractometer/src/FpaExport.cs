@@ -1,14 +1,14 @@
 namespace Pelrenia.Diffractometer;
 
 /// <summary>One entry of an FPA export.</summary>
-/// <remarks>An entry with ObjectClass null is a comment line.</remarks>
+/// <remarks>An entry with ObjectClass null or empty is a comment line.</remarks>
 public sealed record FpaExportEntry
 {
-    /// <summary>Object class, null in a comment line.</summary>
+    /// <summary>Object class, empty in a comment line.</summary>
     public string ObjectClass { get; init; } = "";
 
     /// <summary>True when the entry is a comment line.</summary>
-    public bool IsComment => ObjectClass == null;
+    public bool IsComment => string.IsNullOrEmpty(ObjectClass);
 
     /// <summary>Named values of the entry.</summary>
     public IReadOnlyList<FpaParameter> Parameters { get; init; } = Array.Empty<FpaParameter>();
