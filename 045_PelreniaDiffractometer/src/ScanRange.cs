@@ -15,5 +15,5 @@ public sealed record ScanRange
     /// </summary>
     public int PointCount => StepDeg <= 0.0 || EndDeg <= StartDeg || double.IsNaN(StartDeg + EndDeg + StepDeg)
         ? 0
-        : (int)Math.Min(Math.Floor((EndDeg - StartDeg) / StepDeg + 1e-9) + 1, int.MaxValue);
+        : (int)System.Math.Min(System.Math.Floor((EndDeg - StartDeg) / StepDeg + 1e-9) + 1, int.MaxValue);
 }
