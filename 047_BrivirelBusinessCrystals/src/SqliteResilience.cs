@@ -66,11 +66,13 @@ public static class SqliteResilience
       }
       catch (SqliteException ex)
       {
-        throw EnrichTelemetry(ex, dbFilePath, attempt);
+        EnrichTelemetry(ex, dbFilePath, attempt);
+        throw;
       }
       catch (Exception ex) when (dbFilePath != null)
       {
-        throw EnrichTelemetry(ex, dbFilePath, attempt);
+        EnrichTelemetry(ex, dbFilePath, attempt);
+        throw;
       }
     }
   }
