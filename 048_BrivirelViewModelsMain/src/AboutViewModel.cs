@@ -45,8 +45,8 @@ public partial class AboutViewModel : ViewModelBase
     private readonly ElmeVex.IDialogService dialog;
     private readonly EvroMex.ICopyTextClipboard clipboard;
     
-    public string BrivirelVersion => brivirelVersion.ToString();
-    public string PelreniaVersion => pelreniaVersion.ToString();
+    public string BrivirelVersion => brivirelVersion?.ToString();
+    public string PelreniaVersion => pelreniaVersion?.ToString();
 
     public string CopyrightNotice => "Copyright © 2021-" + CopyrightYear + " Jane Example. All rights reserved.";
 
@@ -134,6 +134,8 @@ public partial class AboutViewModel : ViewModelBase
     {
         this.brivirelVersion = brivirelVersion;
         this.pelreniaVersion = pelreniaVersion;
+        this.RaisePropertyChanged(nameof(BrivirelVersion));
+        this.RaisePropertyChanged(nameof(PelreniaVersion));
         this.RaisePropertyChanged(nameof(CopyrightNotice));
     }
 
