@@ -96,6 +96,7 @@ public partial class FilesViewModel : ViewModelPageBase, IFilesListToFiles
         this.WhenAnyValue(x => x.FilesListVM.SelectedFiles)
             .Merge(FilesListVM.ChangeSelectedFiles)
             .Throttle(TimeSpan.FromMilliseconds(100))
+            .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Subscribe(x => ChangeVisibilityFilesView(x));
 
         // Throttle emits off the UI thread, so the visibility flags are marshalled to the main
