@@ -62,8 +62,8 @@ public sealed class MeasurementTemperatureStore(IPropertiesFile? file = null) : 
         }
         catch (JsonException)
         {
-            // Malformed JSON drops the whole map; a following Write then rewrites the file from an
-            // empty map, losing the unreadable entries.
+            // Malformed JSON reads as an empty map; Write refuses to rewrite such a file, so the
+            // unreadable entries stay on disk.
             return new Dictionary<string, double>(StringComparer.Ordinal);
         }
     }
@@ -80,6 +80,11 @@ public sealed class MeasurementTemperatureStore(IPropertiesFile? file = null) : 
             throw new ArgumentOutOfRangeException(
                 nameof(kelvin), temperature, "The measurement temperature must be a finite number above 0 K.");
         }
+
+        // A malformed existing file is not overwritten: parsing it here lets the JsonException surface.
+        string existing = file.ReadText(PathOf(workFolder));
+        if (!string.IsNullOrWhiteSpace(existing))
+            _ = JsonSerializer.Deserialize(existing, MeasurementTemperatureJsonContext.Default.MeasurementTemperatureFile);
 
         // Read is re-run so entries that fail validation disappear on the next write as well.
         Dictionary<string, double> map = new(Read(workFolder), StringComparer.Ordinal);
