@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -121,7 +122,7 @@ public static class PropertiesXml
     {
         // The invariant culture keeps the text independent of the machine's locale; the inner
         // writer is disposed first so its output is flushed before ToString.
-        using var sw = new StringWriter(CultureInfo.InvariantCulture);
+        using var sw = new Utf8StringWriter();
         using (var writer = XmlWriter.Create(sw, Settings()))
         {
             writer.WriteStartDocument();
@@ -135,9 +136,16 @@ public static class PropertiesXml
         return sw.ToString();
     }
 
+    private sealed class Utf8StringWriter : StringWriter
+    {
+        public Utf8StringWriter() : base(CultureInfo.InvariantCulture) { }
+
+        public override Encoding Encoding => Encoding.UTF8;
+    }
+
     private static string Serialize(XDocument document)
     {
-        using var sw = new StringWriter(CultureInfo.InvariantCulture);
+        using var sw = new Utf8StringWriter();
         using (var writer = XmlWriter.Create(sw, Settings())) document.Save(writer);
         return sw.ToString();
     }
