@@ -48,7 +48,7 @@ public sealed partial class SheetNames {
 			string candidate = TrimApostrophes(((head.Length > room ? head[..room] : head)
 					+ tail).Trim() + index);
 			if (candidate.Length > MaxLength) {
-				candidate = candidate[..MaxLength]; // the suffix and counter alone overflow the limit
+				candidate = candidate[..(MaxLength - index.Length)] + index; // the suffix and counter alone overflow the limit
 			}
 
 			// An empty candidate, or one already handed out, moves on to the next counter.
