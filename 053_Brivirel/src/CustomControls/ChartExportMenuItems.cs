@@ -135,6 +135,13 @@ public static class ChartExportMenuItems
             var show = showSecond?.Invoke() ?? true;
             separator.IsVisible = show;
             sub.IsVisible = show;
+            foreach (var child in sub.Items.Cast<object?>())
+            {
+                if (child is FAMenuFlyoutItem { Command: ChartExportCommand command })
+                {
+                    command.Refresh();
+                }
+            }
         };
         return flyout;
     }
