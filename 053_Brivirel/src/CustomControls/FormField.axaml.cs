@@ -320,6 +320,7 @@ public static class FormField
         // always accepts.
         if (enter || typed != box.Value || !link.State.IsRefused)
         {
+            box.Value = typed;
             link.State.Accept();
         }
     }
