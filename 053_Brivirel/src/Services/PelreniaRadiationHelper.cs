@@ -451,6 +451,7 @@ namespace Brivirel.Services
                 return null;
             }
 
+            SkipFitMarker(text, ref i);
             int numStart = i;
             // The wavelength token ends at a brace, whitespace, an end of line or a comment slash.
             while (i < text.Length &&
