@@ -37,7 +37,7 @@ namespace Brivirel.Services
         /// platform this build targets.
         /// </summary>
         public static bool NeedsOpaqueChrome() =>
-            NeedsOpaqueChrome(isWindows: true, isMacOS: false);
+            NeedsOpaqueChrome(isWindows: OperatingSystem.IsWindows(), isMacOS: OperatingSystem.IsMacOS());
 
         /// <summary>
         /// Adds or removes the opaque chrome style slot idempotently, never
