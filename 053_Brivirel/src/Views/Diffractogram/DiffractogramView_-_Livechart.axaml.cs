@@ -319,7 +319,7 @@ namespace Brivirel.Views.Diffractogram {
                     // needRepeatUpdate instead.
                     if (isUpdating == false) {
                         await uiThreadServices.RunOnUIThreadAsync(() => {
-                            isUpdating = true;
+                            isUpdating = chartsSyncReady && CartesianChartAxesGuard.HasAxes(diffractogram);
                             UpdateAllCharts();
                         });
                     } else {
