@@ -88,25 +88,30 @@ public partial class SearchMatchToolView : UserControl
         _chosenSource.RowSelection!.SingleSelect = false;
         _chosenSource.RowSelection.SelectionChanged += ChosenSelectionChanged;
         ChosenTree.Source = _chosenSource;
+        bool firstWiring = !_dragDropWired;
         WireDragDrop();
 
-        // Double-click a row to open the entry card of the selected phase.
-        CandidatesTree.DoubleTapped += (_, _) =>
+        // Double-click a row to open the entry card of the selected phase. These handlers read the
+        // vm field, so they are added only once.
+        if (firstWiring)
         {
-            // Opens the card for the current selection, not for the row under the pointer; the
-            // first tap of the double-tap has already selected that row.
-            if (vm?.SelectedCandidate is { } phase)
+            CandidatesTree.DoubleTapped += (_, _) =>
             {
-                vm.RequestEntryCard(phase);
-            }
-        };
-        ChosenTree.DoubleTapped += (_, _) =>
-        {
-            if (vm?.SelectedChosen is { } phase)
+                // Opens the card for the current selection, not for the row under the pointer; the
+                // first tap of the double-tap has already selected that row.
+                if (vm?.SelectedCandidate is { } phase)
+                {
+                    vm.RequestEntryCard(phase);
+                }
+            };
+            ChosenTree.DoubleTapped += (_, _) =>
             {
-                vm.RequestEntryCard(phase);
-            }
-        };
+                if (vm?.SelectedChosen is { } phase)
+                {
+                    vm.RequestEntryCard(phase);
+                }
+            };
+        }
     }
 
     private void CandidateSelectionChanged(object? sender, TreeSelectionModelSelectionChangedEventArgs<SearchMatchPhase> e)
