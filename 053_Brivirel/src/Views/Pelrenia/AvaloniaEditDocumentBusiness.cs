@@ -486,7 +486,12 @@ public class AvaloniaEditDocumentBusiness
     {
         ThrowExceptionAction?.Invoke(ex);
 
-        newDocument();
+        uiThreadServices.RunOnUIThread(
+            () =>
+            {
+                newDocument();
+            }
+        );
     }
 
     private void newDocument()
