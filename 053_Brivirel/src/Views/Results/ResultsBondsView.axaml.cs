@@ -23,6 +23,7 @@ private FlatTreeDataGridSource<RigidGroupResultsToShow>? _rigidGroupsSource;
 private FlatTreeDataGridSource<ThermalBondResultsToShow>? _thermalBondsSource;
 private bool selectionHooked;
 private bool applyingDrawingSelection;
+private ResultsBondsViewModel? builtFor;
 
 public ResultsBondsView()
 {
@@ -45,8 +46,8 @@ protected override void AssociatedVM()
 }
 
 /// <summary>
-/// Builds each grid source only once; later calls keep the existing columns and selection and only
-/// re-hook if never hooked.
+/// Builds each grid source once per view model; later calls with the same view model keep the
+/// existing columns and selection and only re-hook if never hooked.
 /// </summary>
 private void InitialOperations()
 {
@@ -55,6 +56,22 @@ private void InitialOperations()
   if(vm==null)
   {
     return;
+  }
+
+  if(!ReferenceEquals(builtFor,vm))
+  {
+    if(builtFor!=null)
+    {
+      builtFor.PropertyChanged-=VmPropertyChanged;
+    }
+
+    builtFor=vm;
+    _distancesSource=null;
+    _anglesSource=null;
+    _siteValencesSource=null;
+    _rigidGroupsSource=null;
+    _thermalBondsSource=null;
+    selectionHooked=false;
   }
 
   if(_distancesSource==null)
@@ -170,8 +187,8 @@ private void InitialOperations()
   _anglesSource.RowSelection!.SingleSelect=false;
 
   // AssociatedVM may run more than once, and the sources are reused, so the handlers below must be
-  // attached only once or each selection change would publish several times. They stay bound to
-  // the first view model they were attached to.
+  // attached only once per view model or each selection change would publish several times. A
+  // different view model gets new sources and handlers.
   if(selectionHooked)
   {
     return;
@@ -196,13 +213,15 @@ private void InitialOperations()
     PublishBondSelection();
   };
 
-  vm!.PropertyChanged+=(_,e)=>
+  vm!.PropertyChanged+=VmPropertyChanged;
+}
+
+private void VmPropertyChanged(object? sender,System.ComponentModel.PropertyChangedEventArgs e)
+{
+  if(e.PropertyName==nameof(ResultsBondsViewModel.RowsSelectedInDrawing))
   {
-    if(e.PropertyName==nameof(ResultsBondsViewModel.RowsSelectedInDrawing))
-    {
-      SelectRowsFromDrawing();
-    }
-  };
+    SelectRowsFromDrawing();
+  }
 }
 
 /// <summary>
