@@ -194,8 +194,8 @@ namespace Brivirel.Views.Results {
             indicatorsStrip.Children.Add(CreateIndicator("Rexp", "Rexp", "RexpText"));
             indicatorsStrip.Children.Add(CreateIndicator("Rp", "Rp", "RpText"));
             indicatorsStrip.Children.Add(CreateIndicator("GoF", "GoodnessOfFit", "GoodnessOfFitText"));
-            // The labels note the expected value of 1 for these two statistics.
-            indicatorsStrip.Children.Add(CreateIndicator("Durbin-Watson (exp. 1)", "DurbinWatson", "DurbinWatsonText"));
+            // The labels note the expected value for these two statistics.
+            indicatorsStrip.Children.Add(CreateIndicator("Durbin-Watson (exp. 2)", "DurbinWatson", "DurbinWatsonText"));
             indicatorsStrip.Children.Add(CreateIndicator("AR(1) factor (exp. 1)", "ArFactor", "ArFactorText"));
 
             var correctedEsdText = new TextBlock {
