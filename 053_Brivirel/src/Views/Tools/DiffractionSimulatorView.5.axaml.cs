@@ -78,7 +78,7 @@ public partial class DiffractionSimulatorView : UserControl
             siteGrid.Children.Add(debyeBox);
 
             var occupantsControl = new ItemsControl();
-            occupantsControl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Sites"));
+            occupantsControl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Occupants"));
             // Each occupant row is built by Build_5 with the same service provider, so rows share
             // one source of resources.
             occupantsControl.ItemTemplate = new FuncDataTemplate<SimulatorOccupantViewModel>(
