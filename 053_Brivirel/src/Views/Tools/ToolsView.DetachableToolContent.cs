@@ -51,6 +51,13 @@ namespace Brivirel.Views.Tools
             if (state is not null)
             {
                 state.PropertyChanged -= OnStatePropertyChanged;
+                // Another tool's state takes the panel, so the content comes back from the old
+                // tool's window. Without a new state the window keeps it open, and a view bound to
+                // that state later takes the window over.
+                if (newTool is not null && newState is not null && newState != state)
+                {
+                    PlaceOnPanel();
+                }
             }
 
             // A state without a tool, or a tool without a state, counts as unbound. Both fields
