@@ -13,7 +13,7 @@ public sealed class ProfileFitRequest
 {
     /// <summary>
     /// Defaults are background order 5, 20 cycles, refined positions and 200 refinement steps.
-    /// These four values are settable only, or readable only, through their properties.
+    /// These four values are accessible only through their properties.
     /// </summary>
     private ProfileFitProfileModel profile;
     private int backgroundOrder = 5;
@@ -29,10 +29,10 @@ public sealed class ProfileFitRequest
     }
 
     /// <summary>The profile model.</summary>
-    public ProfileFitProfileModel Profile { set { profile = value; } }
+    public ProfileFitProfileModel Profile { get { return profile; } set { profile = value; } }
 
     /// <summary>Polynomial background order.</summary>
-    public int BackgroundOrder { set { backgroundOrder = value; } }
+    public int BackgroundOrder { get { return backgroundOrder; } set { backgroundOrder = value; } }
 
     /// <summary>The user's editable background-function script line (e.g. "<c>Chebyshev 10</c>").
     /// When it is a Chebyshev line it takes precedence over the default background.</summary>
@@ -55,10 +55,10 @@ public sealed class ProfileFitRequest
     public bool ReevaluatePeakList { set; get; } = true;
 
     /// <summary>Refinement cycle count.</summary>
-    public int Cycles { set { cycles = value; } }
+    public int Cycles { get { return cycles; } set { cycles = value; } }
 
     /// <summary>Whether peak positions are refined.</summary>
-    public bool RefinePositions { set { refinePositions = value; } }
+    public bool RefinePositions { get { return refinePositions; } set { refinePositions = value; } }
 
     /// <summary>Maximum number of refinement steps.</summary>
     public int MaxRefinementSteps { get { return maxRefinementSteps; } }
