@@ -384,6 +384,7 @@ public class AtomToShow : INotifyPropertyChanged, INotifyDataErrorInfo {
 		var info = GetWyckoffInfoFromPosition(true);
 		var letter = info == null ? '\0' : info.Letter;
 		WyckUI = letter == '\0' ? string.Empty : letter.ToString();
+		isWyckoffLetterProcess = false;
 		ProcessMultSymm(letter);
 	}
 
