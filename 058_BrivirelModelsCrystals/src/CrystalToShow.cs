@@ -663,8 +663,14 @@ namespace Brivirel.Models.Crystals
                     dBCrystal.ChemicalName = dbCrystalsToShow[_dbIndex].ChemicalName;
                     dBCrystal.ChemicalFormula = dbCrystalsToShow[_dbIndex].ChemicalFormula;
                     dBCrystal.MineralName = dbCrystalsToShow[_dbIndex].MineralName;
+                    dBCrystal.DBCrystalId = (int?)dbCrystalsToShow[_dbIndex].DBCrystalId ?? 0;
+                    dBCrystal.DBIncluded = (DateOnly?)dbCrystalsToShow[_dbIndex].DBIncluded ?? DateOnly.MinValue;
                     _dbIndex = -1;
                 }
+                // Atoms added while in list mode are carried into the record so the rebuild below keeps them.
+                foreach (var atom in Atoms)
+                    if (atom.GetDBAtom() is DBAtom dba)
+                        ((dBCrystal.DBCrystallographic ??= new DBCrystallographic()).DBAtoms ??= []).Add(dba);
                 dbCrystalsToShow = null;
             }
             // Keeps the record's IDDictionary equal to this view's.
