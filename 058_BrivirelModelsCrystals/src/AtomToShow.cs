@@ -562,7 +562,7 @@ public class AtomToShow : INotifyPropertyChanged, INotifyDataErrorInfo {
 	protected virtual void RaisePropertyChanged([CallerMemberName] string propertyName = null) {
 		if (PropertyChanged != null) {
 			try {
-				uiThreadServices.RunOnUIThreadAsync(() => PropertyChanged(this, new PropertyChangedEventArgs(propertyName)));
+				uiThreadServices.RunOnUIThreadAsync(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
 			} catch (Exception) {
 				throw;
 			}
