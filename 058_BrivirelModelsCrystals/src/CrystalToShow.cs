@@ -706,7 +706,7 @@ namespace Brivirel.Models.Crystals
                     uiThreadServices.RunOnUIThreadAsync(() =>
                     {
                         var args = new PropertyChangedEventArgs(propertyName);
-                        PropertyChanged(this, args);
+                        PropertyChanged?.Invoke(this, args);
                     });
                 }
                 catch (Exception)
