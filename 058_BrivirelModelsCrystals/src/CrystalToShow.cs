@@ -886,10 +886,9 @@ namespace Brivirel.Models.Crystals
         protected void ValidateAndCanSave([System.Runtime.CompilerServices.CallerMemberName] string? propertyName = null)
         {
             Validate(propertyName);
-            // On this path CanSave depends only on HasAnyData and ignores _errors and atoms.
-            // VerifyAllValidations applies the stricter rule, so CanSave reflects whichever of the
-            // two ran last.
-            CanSave = dBCrystal != null && crystalServices.HasAnyData(dBCrystal);
+            // On this path CanSave requires no stored errors and HasAnyData; VerifyAllValidations
+            // also requires the atoms.
+            CanSave = !_errors.Any() && dBCrystal != null && crystalServices.HasAnyData(dBCrystal);
         }
         protected void Validate([System.Runtime.CompilerServices.CallerMemberName] string? propertyName = null)
         {
