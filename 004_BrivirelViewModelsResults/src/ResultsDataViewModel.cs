@@ -120,8 +120,6 @@ public class ResultsDataViewModelBase<T> : ResultsViewModelBase<T> where T : Res
     /// <inheritdoc />
     protected override void ChangedResults()
     {
-        // A null result empties every list, but it does not push false to changeHasFiles, so
-        // HasFiles keeps whatever value it last had.
         if (this.Results is null)
         {
             this.ClearAll();
@@ -156,9 +154,8 @@ public class ResultsDataViewModelBase<T> : ResultsViewModelBase<T> where T : Res
     /// </summary>
     protected virtual void ClearAll()
     {
-        // Clearing Files here does not raise changeHasFiles, so HasFiles is updated only the next
-        // time ChangedResults sees a non-null result.
         this.Files.Clear();
+        this.changeHasFiles.OnNext(false);
         this.Properties.Clear();
         this.Functions.Clear();
         this.UniqueChildren.Clear();
