@@ -217,8 +217,7 @@ public partial class ResultsPhaseGeneralViewModel : ResultsViewModelBase<Results
     }
 
     /// <summary>
-    /// A null result clears every list and leaves the flag properties at their last published
-    /// values.
+    /// A null result clears every list and pushes the flag properties false.
     /// </summary>
     protected override void ChangedResults()
     {
@@ -247,6 +246,8 @@ public partial class ResultsPhaseGeneralViewModel : ResultsViewModelBase<Results
     {
         Findings.Clear();
         Profiles.Clear();
+        changeHasProfiles.OnNext(false);
         POrientation.Clear();
+        changeHasPOrientation.OnNext(false);
     }
 }
