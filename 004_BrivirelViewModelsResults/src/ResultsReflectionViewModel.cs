@@ -88,6 +88,7 @@ public partial class ResultsReflectionViewModel : ResultsViewModelBase<ResultsPh
         if (Results == null)
         {
             Reflections.Clear();
+            changeHasReflections.OnNext(false);
             return;
         }
 
@@ -104,6 +105,7 @@ public partial class ResultsReflectionViewModel : ResultsViewModelBase<ResultsPh
     protected override void ClearResults()
     {
         Reflections.Clear();
+        changeHasReflections.OnNext(false);
         Microstructures.Clear();
         EquivalentReflections.Clear();
         SiteContributions.Clear();
