@@ -129,6 +129,11 @@ public sealed partial class ReflectionReciprocalSpaceViewModel : Brivirel.ViewMo
                 // a newer one.
                 await OnUi(() => { if (gate.IsCurrent(ticket)) Apply(view, request.TwoTheta); }).ConfigureAwait(false);
             }
+            catch (Exception ex)
+            {
+                // A failed run replaces the shown construction with its error.
+                await OnUi(() => { if (gate.IsCurrent(ticket)) { Apply(null, request.TwoTheta); SummaryText = "The reciprocal space could not be built: " + ex.Message; } }).ConfigureAwait(false);
+            }
             finally
             {
                 if (entered) gate.Exit(); else gate.Abandon();
