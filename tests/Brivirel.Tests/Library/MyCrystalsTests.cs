@@ -244,4 +244,20 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         al.IsAnisotropicUI = false;
         Assert.Equal(0.0040, al.UisoUI, 10); // (U11 + U22 + U33)/3 on hexagonal axes
     }
+
+    // Job 9: a cell length edited to zero in the properties panel leaves the crystal unsavable, so the autosave does not
+    // write it; the valid length makes it savable again.
+    [Fact]
+    public void A_crystal_edited_to_a_zero_cell_length_cannot_be_saved()
+    {
+        List<DBCrystal> read = [];
+        CifMethods.GetCrystalInfoFromCIF(Corundum, read);
+        Locator.ConstantContainer.RegisterConstant<IWyckoffServices>(new WyckoffServices());
+        var crystal = new CrystalToShow(read[0], 0, new CrystalServices(), Locator.ConstantContainer.Resolve<IUIThreadServices>());
+
+        crystal.A = 0;
+        Assert.False(crystal.CanSave);
+        crystal.A = 4.7589;
+        Assert.True(crystal.CanSave);
+    }
 }
