@@ -49,6 +49,16 @@ public class ResultsTextTests
         Assert.DoesNotContain(new ResultsMainText().GetResultText(Results(robust: false)).Split("\r\n"), l => l.StartsWith("Corrected esd:"));
     }
 
+    // Job 31: the saved results text puts the run analysis right below the Chi² and Corrected esd pair.
+    [Fact]
+    public void TheAnalysisGoesRightBelowTheCorrectedEsdLine()
+    {
+        string[] lines = new Brivirel.ViewModels.Results.ResultsTextComposer().Compose(new ResultsMainText().GetResultText(Results(robust: true)), "Analysis").Split("\r\n");
+
+        int chi2 = Array.FindIndex(lines, l => l.StartsWith("Chi²:", StringComparison.Ordinal));
+        Assert.Equal(["Chi²: 1.50000", "Corrected esd: Newey-West", "Analysis"], lines[chi2..(chi2 + 3)]);
+    }
+
     [Fact]
     public void SignedPercentAndTemperatureTexts()
     {
