@@ -84,6 +84,52 @@ public class CifReadTests
     }
 
     [Fact]
+    public void EachStructureBlockOfAFileGivesItsOwnCrystal()
+    {
+        const string twoStructures = """
+            data_global
+            _journal_name_full 'Journal of Test Structures'
+            data_halite
+            _cell_length_a 5.64
+            _cell_length_b 5.64
+            _cell_length_c 5.64
+            _cell_angle_alpha 90
+            _cell_angle_beta 90
+            _cell_angle_gamma 90
+            _symmetry_space_group_name_H-M 'F m -3 m'
+            loop_
+            _atom_site_label
+            _atom_site_type_symbol
+            _atom_site_fract_x
+            _atom_site_fract_y
+            _atom_site_fract_z
+            Na1 Na 0 0 0
+            Cl1 Cl 0.5 0.5 0.5
+            data_periclase
+            _cell_length_a 4.21
+            _cell_length_b 4.21
+            _cell_length_c 4.21
+            _cell_angle_alpha 90
+            _cell_angle_beta 90
+            _cell_angle_gamma 90
+            _symmetry_space_group_name_H-M 'F m -3 m'
+            loop_
+            _atom_site_label
+            _atom_site_type_symbol
+            _atom_site_fract_x
+            _atom_site_fract_y
+            _atom_site_fract_z
+            Mg1 Mg 0 0 0
+            O1 O 0.5 0.5 0.5
+            """;
+        var crystals = new List<DBCrystal>();
+
+        Assert.Empty(CifMethods.GetCrystalInfoFromCIF(twoStructures, crystals));
+        Assert.Equal([5.64, 4.21], crystals.Select(c => c.DBCrystallographic.Lattice[0]));
+        Assert.Equal(["Na1", "Cl1", "Mg1", "O1"], crystals.SelectMany(c => c.DBCrystallographic.DBAtoms.Select(a => a.Label)));
+    }
+
+    [Fact]
     public void FaceCentredCellToItsPrimitiveRhombohedralSetting()
     {
         double[,] p = { { 0, 0.5, 0.5 }, { 0.5, 0, 0.5 }, { 0.5, 0.5, 0 } };
