@@ -124,6 +124,18 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.All(business.SourceEnties.Items, entry => Assert.True(entry.IsReady));
     }
 
+    // Job 1: a project folder that lost its Properties.xml is read back as recovered, also with no notifier set.
+    [Fact]
+    public async Task A_project_without_its_properties_is_read_as_recovered()
+    {
+        var business = new LibraryWorkBusiness(new PoolCodeID(), new FileTXTIO(), new WorkStorageService(new FileServices()));
+        string works = Directory.CreateDirectory(Path.Combine(root, "V")).FullName;
+        Directory.CreateDirectory(Path.Combine(works, "P0000000001"));
+
+        await business.GetLibrary(works);
+        Assert.Equal("RECOVERED", Assert.Single(business.SourceEnties.Items).Title);
+    }
+
     // Job 3: renaming writes the new title and moving carries the folder under the other experiment.
     [Fact]
     public async Task A_work_is_renamed_and_moved_to_another_experiment()
