@@ -152,7 +152,7 @@ namespace Brivirel.Models.HubWorks
                 new XmlSerializer(GetType()).Serialize(writer, this);
             FileTXTIO.SetPathFile(filePath);
             if (!FileTXTIO.WriteTXT(text.ToString()) && FileTXTIO.eWrite is not null)
-                Exceptions.Enqueue(FileTXTIO.eWrite);
+                lock (Exceptions) Exceptions.Enqueue(FileTXTIO.eWrite);
         }
     }
 }
