@@ -401,7 +401,7 @@ namespace Brivirel.Models.HubWorks
             }
             catch (GOSException err)
             {
-                if (err.CanContinue) Exceptions.Enqueue(err);
+                if (err.CanContinue) lock (Exceptions) Exceptions.Enqueue(err);
                 else throw;
             }
             catch (Exception)
@@ -442,7 +442,7 @@ namespace Brivirel.Models.HubWorks
             }
             catch (GOSException err)
             {
-                if (err.CanContinue) Exceptions.Enqueue(err);
+                if (err.CanContinue) lock (Exceptions) Exceptions.Enqueue(err);
                 else throw;
             }
             catch (Exception)
