@@ -42,6 +42,20 @@ public sealed class LibraryTrashTests : IDisposable
     }
 
     [Fact]
+    public void Data_files_of_the_same_name_come_back_from_the_trash()
+    {
+        string work = Work();
+        string raw = Directory.CreateDirectory(Path.Combine(work, "raw")).FullName;
+        File.WriteAllText(Path.Combine(raw, "quartz.xy"), "11 110");
+        LibraryTrash trash = new(() => library);
+        string[] files = [Path.Combine(work, "quartz.xy"), Path.Combine(raw, "quartz.xy")];
+
+        Assert.True(trash.MoveFilesToTrash(files, "Work").Success);
+        Assert.True(trash.Restore(Assert.Single(trash.List())).Success);
+        Assert.Equal(["10 100", "11 110"], files.Select(File.ReadAllText));
+    }
+
+    [Fact]
     public void A_work_comes_back_only_to_a_free_place_and_only_its_own_files_count()
     {
         string work = Work();
