@@ -43,11 +43,11 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // subscription setup and is not cached here.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "SelectedIndex", preferredAffinity: 10, suppressWarnings: false);
             // When no plugin claims the property, the built-in change-notification observable is
-            // used. When a plugin does claim it, the plugin wrapper below is used instead. The two
-            // paths are given different beforeChange flags, so the path taken decides which
-            // notification drives the stream.
+            // used. When a plugin does claim it, the plugin wrapper below is used instead. Both
+            // paths are given beforeChange false, so the stream is driven by the notification after
+            // the change.
             if (affinity_1 is null)
-                return new PropertyObservable<int>(obj, "SelectedIndex", static __o => ((global::Brivirel.ViewModels.Main.AboutViewModel)__o).SelectedIndex, beforeChange: true);
+                return new PropertyObservable<int>(obj, "SelectedIndex", static __o => ((global::Brivirel.ViewModels.Main.AboutViewModel)__o).SelectedIndex, beforeChange: false);
             // The expression body is rebuilt from a fresh lambda rather than taken from the
             // caller, because the plugin needs an expression node and the caller's expression was
             // discarded. The static getter avoids a closure allocation per subscription.
@@ -70,7 +70,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // model is only picked up after this file is generated again.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "CanGoToWork", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "CanGoToWork", static __o => ((global::Brivirel.ViewModels.Main.AgentActivityViewModel)__o).CanGoToWork, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "CanGoToWork", static __o => ((global::Brivirel.ViewModels.Main.AgentActivityViewModel)__o).CanGoToWork, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.AgentActivityViewModel, bool>>)(__e => __e.CanGoToWork)).Body, "CanGoToWork", static __o => ((global::Brivirel.ViewModels.Main.AgentActivityViewModel)__o).CanGoToWork, beforeChange: false, suppressWarnings: false);
         }
 
@@ -90,7 +90,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // does to value-type properties.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "SelectedSection", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<global::Brivirel.ViewModels.Main.HelpSectionItem?>(obj, "SelectedSection", static __o => ((global::Brivirel.ViewModels.Main.HelpPageViewModel)__o).SelectedSection, beforeChange: true);
+                return new PropertyObservable<global::Brivirel.ViewModels.Main.HelpSectionItem?>(obj, "SelectedSection", static __o => ((global::Brivirel.ViewModels.Main.HelpPageViewModel)__o).SelectedSection, beforeChange: false);
             return new PluginPropertyObservable<global::Brivirel.ViewModels.Main.HelpSectionItem?>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.HelpPageViewModel, global::Brivirel.ViewModels.Main.HelpSectionItem?>>)(__e => __e.SelectedSection)).Body, "SelectedSection", static __o => ((global::Brivirel.ViewModels.Main.HelpPageViewModel)__o).SelectedSection, beforeChange: false, suppressWarnings: false);
         }
 
@@ -109,7 +109,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // and the plugin path listen for notifications under this name.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "ShowDownloadCod", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "ShowDownloadCod", static __o => ((global::Brivirel.ViewModels.Main.HomeViewModel)__o).ShowDownloadCod, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "ShowDownloadCod", static __o => ((global::Brivirel.ViewModels.Main.HomeViewModel)__o).ShowDownloadCod, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.HomeViewModel, bool>>)(__e => __e.ShowDownloadCod)).Body, "ShowDownloadCod", static __o => ((global::Brivirel.ViewModels.Main.HomeViewModel)__o).ShowDownloadCod, beforeChange: false, suppressWarnings: false);
         }
 
@@ -127,7 +127,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
         {
             // The fallback observable is built first even when a plugin later replaces it.
             // Building it has no side effect here beyond allocating the object.
-            var prop_1 = new PropertyObservable<string>(obj, "WorkTitle", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).WorkTitle, beforeChange: true);
+            var prop_1 = new PropertyObservable<string>(obj, "WorkTitle", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).WorkTitle, beforeChange: false);
             // Each leg of a combined watch does its own affinity lookup, so one property can use a
             // plugin while the other uses plain notifications.
             var affinity_3 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "WorkTitle", preferredAffinity: 10, suppressWarnings: false);
@@ -135,7 +135,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // reported with suppressWarnings false. Without the suppression, the same property
             // would warn twice.
             IObservable<string> loq_2 = affinity_3 is null ? prop_1 : new PluginPropertyObservable<string>(affinity_3, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, string>>)(__e => __e.WorkTitle)).Body, "WorkTitle", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).WorkTitle, beforeChange: false, suppressWarnings: true);
-            var prop_4 = new PropertyObservable<bool>(obj, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: true);
+            var prop_4 = new PropertyObservable<bool>(obj, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: false);
             var affinity_6 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsRunning", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_5 = affinity_6 is null ? prop_4 : new PluginPropertyObservable<bool>(affinity_6, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.IsRunning)).Body, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: false, suppressWarnings: true);
             // The combined stream emits only after both WorkTitle and IsRunning have produced a
@@ -161,7 +161,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // passes through unchanged, so null can still arrive.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "WorkTitle", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<string>(obj, "WorkTitle", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).WorkTitle, beforeChange: true);
+                return new PropertyObservable<string>(obj, "WorkTitle", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).WorkTitle, beforeChange: false);
             return new PluginPropertyObservable<string>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, string>>)(__e => __e.WorkTitle)).Body, "WorkTitle", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).WorkTitle, beforeChange: false, suppressWarnings: false);
         }
 
@@ -184,7 +184,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Content is typed object?, so consumers must type-test the emitted values themselves.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "Content", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<object?>(obj, "Content", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).Content, beforeChange: true);
+                return new PropertyObservable<object?>(obj, "Content", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).Content, beforeChange: false);
             return new PluginPropertyObservable<object?>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, object?>>)(__e => __e.Content)).Body, "Content", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).Content, beforeChange: false, suppressWarnings: false);
         }
 
@@ -232,7 +232,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // change notification.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "HasWork", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "HasWork", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasWork, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "HasWork", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasWork, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.HasWork)).Body, "HasWork", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasWork, beforeChange: false, suppressWarnings: false);
         }
 
@@ -243,7 +243,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // against the runtime type.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "HasSidePane", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "HasSidePane", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasSidePane, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "HasSidePane", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasSidePane, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.HasSidePane)).Body, "HasSidePane", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasSidePane, beforeChange: false, suppressWarnings: false);
         }
 
@@ -254,7 +254,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // one has its own interceptor and its own notifications.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "ModeDev", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "ModeDev", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).ModeDev, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "ModeDev", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).ModeDev, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.ModeDev)).Body, "ModeDev", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).ModeDev, beforeChange: false, suppressWarnings: false);
         }
 
@@ -265,7 +265,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // false.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsRunning", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.IsRunning)).Body, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: false, suppressWarnings: false);
         }
 
@@ -284,15 +284,15 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
         {
             // Three independent legs follow. Each one chooses between the plugin path and the
             // fallback path on its own.
-            var prop_1 = new PropertyObservable<bool>(obj, "IsTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTransparent, beforeChange: true);
+            var prop_1 = new PropertyObservable<bool>(obj, "IsTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTransparent, beforeChange: false);
             var affinity_3 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTransparent", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_2 = affinity_3 is null ? prop_1 : new PluginPropertyObservable<bool>(affinity_3, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsTransparent)).Body, "IsTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTransparent, beforeChange: false, suppressWarnings: true);
-            var prop_4 = new PropertyObservable<bool>(obj, "IsAllTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsAllTransparent, beforeChange: true);
+            var prop_4 = new PropertyObservable<bool>(obj, "IsAllTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsAllTransparent, beforeChange: false);
             var affinity_6 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsAllTransparent", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_5 = affinity_6 is null ? prop_4 : new PluginPropertyObservable<bool>(affinity_6, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsAllTransparent)).Body, "IsAllTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsAllTransparent, beforeChange: false, suppressWarnings: true);
             // TransparencyLevel is a double. Equality is not filtered on any of these legs, so
             // each notification yields a new triple.
-            var prop_7 = new PropertyObservable<double>(obj, "TransparencyLevel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).TransparencyLevel, beforeChange: true);
+            var prop_7 = new PropertyObservable<double>(obj, "TransparencyLevel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).TransparencyLevel, beforeChange: false);
             var affinity_9 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "TransparencyLevel", preferredAffinity: 10, suppressWarnings: false);
             // Warnings stay suppressed on this leg, as on the other two, because the lookup just
             // above it has already reported.
@@ -317,7 +317,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // The property name "WindowsState" must stay in step with the MainViewModel member.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "WindowsState", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<int>(obj, "WindowsState", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).WindowsState, beforeChange: true);
+                return new PropertyObservable<int>(obj, "WindowsState", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).WindowsState, beforeChange: false);
             return new PluginPropertyObservable<int>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, int>>)(__e => __e.WindowsState)).Body, "WindowsState", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).WindowsState, beforeChange: false, suppressWarnings: false);
         }
 
@@ -335,13 +335,13 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
         {
             // The HasWork, IsRunning and IsTelcharRunning legs are built in that order, matching
             // the selector parameters.
-            var prop_1 = new PropertyObservable<bool>(obj, "HasWork", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasWork, beforeChange: true);
+            var prop_1 = new PropertyObservable<bool>(obj, "HasWork", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasWork, beforeChange: false);
             var affinity_3 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "HasWork", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_2 = affinity_3 is null ? prop_1 : new PluginPropertyObservable<bool>(affinity_3, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.HasWork)).Body, "HasWork", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasWork, beforeChange: false, suppressWarnings: true);
-            var prop_4 = new PropertyObservable<bool>(obj, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: true);
+            var prop_4 = new PropertyObservable<bool>(obj, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: false);
             var affinity_6 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsRunning", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_5 = affinity_6 is null ? prop_4 : new PluginPropertyObservable<bool>(affinity_6, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.IsRunning)).Body, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: false, suppressWarnings: true);
-            var prop_7 = new PropertyObservable<bool>(obj, "IsTelcharRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsTelcharRunning, beforeChange: true);
+            var prop_7 = new PropertyObservable<bool>(obj, "IsTelcharRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsTelcharRunning, beforeChange: false);
             var affinity_9 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTelcharRunning", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_8 = affinity_9 is null ? prop_7 : new PluginPropertyObservable<bool>(affinity_9, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.IsTelcharRunning)).Body, "IsTelcharRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsTelcharRunning, beforeChange: false, suppressWarnings: true);
             // The selector first runs once all three legs have emitted a value, and runs again on
@@ -364,13 +364,13 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
         {
             // These legs are built separately from the bool overload's legs, so the two call sites
             // never share a subscription.
-            var prop_1 = new PropertyObservable<bool>(obj, "HasWork", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasWork, beforeChange: true);
+            var prop_1 = new PropertyObservable<bool>(obj, "HasWork", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasWork, beforeChange: false);
             var affinity_3 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "HasWork", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_2 = affinity_3 is null ? prop_1 : new PluginPropertyObservable<bool>(affinity_3, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.HasWork)).Body, "HasWork", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).HasWork, beforeChange: false, suppressWarnings: true);
-            var prop_4 = new PropertyObservable<bool>(obj, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: true);
+            var prop_4 = new PropertyObservable<bool>(obj, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: false);
             var affinity_6 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsRunning", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_5 = affinity_6 is null ? prop_4 : new PluginPropertyObservable<bool>(affinity_6, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.IsRunning)).Body, "IsRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsRunning, beforeChange: false, suppressWarnings: true);
-            var prop_7 = new PropertyObservable<bool>(obj, "IsTelcharRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsTelcharRunning, beforeChange: true);
+            var prop_7 = new PropertyObservable<bool>(obj, "IsTelcharRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsTelcharRunning, beforeChange: false);
             var affinity_9 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTelcharRunning", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_8 = affinity_9 is null ? prop_7 : new PluginPropertyObservable<bool>(affinity_9, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainViewModel, bool>>)(__e => __e.IsTelcharRunning)).Body, "IsTelcharRunning", static __o => ((global::Brivirel.ViewModels.Main.MainViewModel)__o).IsTelcharRunning, beforeChange: false, suppressWarnings: true);
             // Combining works as in the bool overload; only the type of the projected result
@@ -394,7 +394,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // here.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "HasDataFiles", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "HasDataFiles", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingViewModel)__o).HasDataFiles, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "HasDataFiles", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingViewModel)__o).HasDataFiles, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingViewModel, bool>>)(__e => __e.HasDataFiles)).Body, "HasDataFiles", static __o => ((global::Brivirel.ViewModels.DiffractogramProcessing.DiffractogramProcessingViewModel)__o).HasDataFiles, beforeChange: false, suppressWarnings: false);
         }
 
@@ -414,7 +414,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // through that base to reach it.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "HasResult", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "HasResult", static __o => ((global::Brivirel.ViewModels.Base.ViewModelPageAfterRunningBase)(global::Brivirel.ViewModels.Diffractogram.DiffractogramViewModel)__o).HasResult, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "HasResult", static __o => ((global::Brivirel.ViewModels.Base.ViewModelPageAfterRunningBase)(global::Brivirel.ViewModels.Diffractogram.DiffractogramViewModel)__o).HasResult, beforeChange: false);
             // The double cast in the getter binds to the base-class member even if the derived
             // type hides HasResult with one of its own.
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Diffractogram.DiffractogramViewModel, bool>>)(__e => __e.HasResult)).Body, "HasResult", static __o => ((global::Brivirel.ViewModels.Base.ViewModelPageAfterRunningBase)(global::Brivirel.ViewModels.Diffractogram.DiffractogramViewModel)__o).HasResult, beforeChange: false, suppressWarnings: false);
@@ -436,7 +436,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // pages follow one rule.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "HasResult", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "HasResult", static __o => ((global::Brivirel.ViewModels.Base.ViewModelPageAfterRunningBase)(global::Brivirel.ViewModels.Results.ResultsViewModel)__o).HasResult, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "HasResult", static __o => ((global::Brivirel.ViewModels.Base.ViewModelPageAfterRunningBase)(global::Brivirel.ViewModels.Results.ResultsViewModel)__o).HasResult, beforeChange: false);
             // The getter casts through ViewModelPageAfterRunningBase for the same reason as the
             // diffractogram watch.
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Results.ResultsViewModel, bool>>)(__e => __e.HasResult)).Body, "HasResult", static __o => ((global::Brivirel.ViewModels.Base.ViewModelPageAfterRunningBase)(global::Brivirel.ViewModels.Results.ResultsViewModel)__o).HasResult, beforeChange: false, suppressWarnings: false);
@@ -458,7 +458,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // MainViewModel.WindowsState.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "WindowState", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<int>(obj, "WindowState", static __o => ((global::Brivirel.ViewModels.Main.MainWindowViewModel)__o).WindowState, beforeChange: true);
+                return new PropertyObservable<int>(obj, "WindowState", static __o => ((global::Brivirel.ViewModels.Main.MainWindowViewModel)__o).WindowState, beforeChange: false);
             return new PluginPropertyObservable<int>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainWindowViewModel, int>>)(__e => __e.WindowState)).Body, "WindowState", static __o => ((global::Brivirel.ViewModels.Main.MainWindowViewModel)__o).WindowState, beforeChange: false, suppressWarnings: false);
         }
 
@@ -476,7 +476,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // The value is typed object?, so null appears whenever no content is set.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "Content", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<object?>(obj, "Content", static __o => ((global::Brivirel.ViewModels.Main.MainWindowViewModel)__o).Content, beforeChange: true);
+                return new PropertyObservable<object?>(obj, "Content", static __o => ((global::Brivirel.ViewModels.Main.MainWindowViewModel)__o).Content, beforeChange: false);
             return new PluginPropertyObservable<object?>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.MainWindowViewModel, object?>>)(__e => __e.Content)).Body, "Content", static __o => ((global::Brivirel.ViewModels.Main.MainWindowViewModel)__o).Content, beforeChange: false, suppressWarnings: false);
         }
 
@@ -494,7 +494,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Negative or out-of-range indices pass through unchanged to subscribers.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "ReportTypeSelectedIndex", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<int>(obj, "ReportTypeSelectedIndex", static __o => ((global::Brivirel.ViewModels.Main.SendMessageViewModel)__o).ReportTypeSelectedIndex, beforeChange: true);
+                return new PropertyObservable<int>(obj, "ReportTypeSelectedIndex", static __o => ((global::Brivirel.ViewModels.Main.SendMessageViewModel)__o).ReportTypeSelectedIndex, beforeChange: false);
             return new PluginPropertyObservable<int>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SendMessageViewModel, int>>)(__e => __e.ReportTypeSelectedIndex)).Body, "ReportTypeSelectedIndex", static __o => ((global::Brivirel.ViewModels.Main.SendMessageViewModel)__o).ReportTypeSelectedIndex, beforeChange: false, suppressWarnings: false);
         }
 
@@ -514,7 +514,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // This is the same single-property pattern, looked up under the name "IsCustomAccent".
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsCustomAccent", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsCustomAccent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsCustomAccent, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsCustomAccent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsCustomAccent, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsCustomAccent)).Body, "IsCustomAccent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsCustomAccent, beforeChange: false, suppressWarnings: false);
         }
 
@@ -655,7 +655,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // MainViewModel.ModeDev watch.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "ModeDev", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "ModeDev", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).ModeDev, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "ModeDev", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).ModeDev, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.ModeDev)).Body, "ModeDev", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).ModeDev, beforeChange: false, suppressWarnings: false);
         }
 
@@ -666,7 +666,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // suppressWarnings is false on both the lookup and the plugin.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTransparent", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTransparent, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTransparent, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsTransparent)).Body, "IsTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTransparent, beforeChange: false, suppressWarnings: false);
         }
 
@@ -676,7 +676,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for IsAllTransparent.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsAllTransparent", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsAllTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsAllTransparent, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsAllTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsAllTransparent, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsAllTransparent)).Body, "IsAllTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsAllTransparent, beforeChange: false, suppressWarnings: false);
         }
 
@@ -686,7 +686,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for ReduceMotion.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "ReduceMotion", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "ReduceMotion", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).ReduceMotion, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "ReduceMotion", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).ReduceMotion, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.ReduceMotion)).Body, "ReduceMotion", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).ReduceMotion, beforeChange: false, suppressWarnings: false);
         }
 
@@ -696,7 +696,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for IsTitlePage.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTitlePage", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsTitlePage", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTitlePage, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsTitlePage", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTitlePage, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsTitlePage)).Body, "IsTitlePage", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTitlePage, beforeChange: false, suppressWarnings: false);
         }
 
@@ -706,7 +706,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for IsTelcharAllowEditModel.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTelcharAllowEditModel", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsTelcharAllowEditModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharAllowEditModel, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsTelcharAllowEditModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharAllowEditModel, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsTelcharAllowEditModel)).Body, "IsTelcharAllowEditModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharAllowEditModel, beforeChange: false, suppressWarnings: false);
         }
 
@@ -716,7 +716,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for IsTelcharProcessPreferredOrientation.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTelcharProcessPreferredOrientation", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsTelcharProcessPreferredOrientation", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharProcessPreferredOrientation, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsTelcharProcessPreferredOrientation", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharProcessPreferredOrientation, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsTelcharProcessPreferredOrientation)).Body, "IsTelcharProcessPreferredOrientation", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharProcessPreferredOrientation, beforeChange: false, suppressWarnings: false);
         }
 
@@ -726,7 +726,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for IsTelcharRunFinalMarathon.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTelcharRunFinalMarathon", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsTelcharRunFinalMarathon", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharRunFinalMarathon, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsTelcharRunFinalMarathon", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharRunFinalMarathon, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsTelcharRunFinalMarathon)).Body, "IsTelcharRunFinalMarathon", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharRunFinalMarathon, beforeChange: false, suppressWarnings: false);
         }
 
@@ -736,7 +736,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for IsTelcharEnforcePhysicalDisplacement.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTelcharEnforcePhysicalDisplacement", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsTelcharEnforcePhysicalDisplacement", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharEnforcePhysicalDisplacement, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsTelcharEnforcePhysicalDisplacement", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharEnforcePhysicalDisplacement, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsTelcharEnforcePhysicalDisplacement)).Body, "IsTelcharEnforcePhysicalDisplacement", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharEnforcePhysicalDisplacement, beforeChange: false, suppressWarnings: false);
         }
 
@@ -746,7 +746,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for IsTelcharConvertUisoToUanis.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTelcharConvertUisoToUanis", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsTelcharConvertUisoToUanis", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharConvertUisoToUanis, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsTelcharConvertUisoToUanis", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharConvertUisoToUanis, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsTelcharConvertUisoToUanis)).Body, "IsTelcharConvertUisoToUanis", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelcharConvertUisoToUanis, beforeChange: false, suppressWarnings: false);
         }
 
@@ -756,7 +756,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for IsTelemetryEnabled.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTelemetryEnabled", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "IsTelemetryEnabled", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelemetryEnabled, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "IsTelemetryEnabled", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelemetryEnabled, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsTelemetryEnabled)).Body, "IsTelemetryEnabled", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTelemetryEnabled, beforeChange: false, suppressWarnings: false);
         }
 
@@ -766,7 +766,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for CodDownloadOffered.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "CodDownloadOffered", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "CodDownloadOffered", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).CodDownloadOffered, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "CodDownloadOffered", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).CodDownloadOffered, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.CodDownloadOffered)).Body, "CodDownloadOffered", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).CodDownloadOffered, beforeChange: false, suppressWarnings: false);
         }
 
@@ -776,7 +776,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for PreviewUseInModel.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "PreviewUseInModel", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "PreviewUseInModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PreviewUseInModel, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "PreviewUseInModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PreviewUseInModel, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.PreviewUseInModel)).Body, "PreviewUseInModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PreviewUseInModel, beforeChange: false, suppressWarnings: false);
         }
 
@@ -786,7 +786,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for PreviewAddPhaseToModel.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "PreviewAddPhaseToModel", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "PreviewAddPhaseToModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PreviewAddPhaseToModel, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "PreviewAddPhaseToModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PreviewAddPhaseToModel, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.PreviewAddPhaseToModel)).Body, "PreviewAddPhaseToModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PreviewAddPhaseToModel, beforeChange: false, suppressWarnings: false);
         }
 
@@ -796,7 +796,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for PreviewApplyToModel.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "PreviewApplyToModel", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "PreviewApplyToModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PreviewApplyToModel, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "PreviewApplyToModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PreviewApplyToModel, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.PreviewApplyToModel)).Body, "PreviewApplyToModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PreviewApplyToModel, beforeChange: false, suppressWarnings: false);
         }
 
@@ -806,7 +806,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for FollowAssistant.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "FollowAssistant", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<bool>(obj, "FollowAssistant", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).FollowAssistant, beforeChange: true);
+                return new PropertyObservable<bool>(obj, "FollowAssistant", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).FollowAssistant, beforeChange: false);
             return new PluginPropertyObservable<bool>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.FollowAssistant)).Body, "FollowAssistant", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).FollowAssistant, beforeChange: false, suppressWarnings: false);
         }
 
@@ -834,7 +834,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // elsewhere.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "ThemeIndex", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<int>(obj, "ThemeIndex", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).ThemeIndex, beforeChange: true);
+                return new PropertyObservable<int>(obj, "ThemeIndex", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).ThemeIndex, beforeChange: false);
             return new PluginPropertyObservable<int>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, int>>)(__e => __e.ThemeIndex)).Body, "ThemeIndex", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).ThemeIndex, beforeChange: false, suppressWarnings: false);
         }
 
@@ -844,7 +844,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for AppUpdateModeIndex.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "AppUpdateModeIndex", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<int>(obj, "AppUpdateModeIndex", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).AppUpdateModeIndex, beforeChange: true);
+                return new PropertyObservable<int>(obj, "AppUpdateModeIndex", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).AppUpdateModeIndex, beforeChange: false);
             return new PluginPropertyObservable<int>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, int>>)(__e => __e.AppUpdateModeIndex)).Body, "AppUpdateModeIndex", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).AppUpdateModeIndex, beforeChange: false, suppressWarnings: false);
         }
 
@@ -864,7 +864,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // rounded or filtered.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "TransparencyLevel", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<double>(obj, "TransparencyLevel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).TransparencyLevel, beforeChange: true);
+                return new PropertyObservable<double>(obj, "TransparencyLevel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).TransparencyLevel, beforeChange: false);
             return new PluginPropertyObservable<double>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, double>>)(__e => __e.TransparencyLevel)).Body, "TransparencyLevel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).TransparencyLevel, beforeChange: false, suppressWarnings: false);
         }
 
@@ -900,7 +900,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // Same pattern, for PaneMenuModel.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "PaneMenuModel", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<string>(obj, "PaneMenuModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PaneMenuModel, beforeChange: true);
+                return new PropertyObservable<string>(obj, "PaneMenuModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PaneMenuModel, beforeChange: false);
             return new PluginPropertyObservable<string>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, string>>)(__e => __e.PaneMenuModel)).Body, "PaneMenuModel", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).PaneMenuModel, beforeChange: false, suppressWarnings: false);
         }
 
@@ -911,7 +911,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // the pool.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "LastFolderOpened", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<string>(obj, "LastFolderOpened", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).LastFolderOpened, beforeChange: true);
+                return new PropertyObservable<string>(obj, "LastFolderOpened", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).LastFolderOpened, beforeChange: false);
             return new PluginPropertyObservable<string>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, string>>)(__e => __e.LastFolderOpened)).Body, "LastFolderOpened", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).LastFolderOpened, beforeChange: false, suppressWarnings: false);
         }
 
@@ -968,7 +968,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // emission unless the view model raises a notification itself.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "CustomAccent", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<byte[]>(obj, "CustomAccent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).CustomAccent, beforeChange: true);
+                return new PropertyObservable<byte[]>(obj, "CustomAccent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).CustomAccent, beforeChange: false);
             return new PluginPropertyObservable<byte[]>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, byte[]>>)(__e => __e.CustomAccent)).Body, "CustomAccent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).CustomAccent, beforeChange: false, suppressWarnings: false);
         }
 
@@ -978,7 +978,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
             // The same reference rule applies to CustomAccentColor.
             var affinity_1 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "CustomAccentColor", preferredAffinity: 10, suppressWarnings: false);
             if (affinity_1 is null)
-                return new PropertyObservable<byte[]>(obj, "CustomAccentColor", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).CustomAccentColor, beforeChange: true);
+                return new PropertyObservable<byte[]>(obj, "CustomAccentColor", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).CustomAccentColor, beforeChange: false);
             return new PluginPropertyObservable<byte[]>(affinity_1, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, byte[]>>)(__e => __e.CustomAccentColor)).Body, "CustomAccentColor", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).CustomAccentColor, beforeChange: false, suppressWarnings: false);
         }
 
@@ -994,10 +994,10 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Main
         private static IObservable<PropertyValues<bool, bool>> __WhenAnyValue_7FFFEFE4ECD3F1E8(global::Brivirel.ViewModels.Main.SettingsViewModel obj)
         {
             // Each leg independently chooses between the fallback and plugin paths.
-            var prop_1 = new PropertyObservable<bool>(obj, "IsTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTransparent, beforeChange: true);
+            var prop_1 = new PropertyObservable<bool>(obj, "IsTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTransparent, beforeChange: false);
             var affinity_3 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsTransparent", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_2 = affinity_3 is null ? prop_1 : new PluginPropertyObservable<bool>(affinity_3, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsTransparent)).Body, "IsTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsTransparent, beforeChange: false, suppressWarnings: true);
-            var prop_4 = new PropertyObservable<bool>(obj, "IsAllTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsAllTransparent, beforeChange: true);
+            var prop_4 = new PropertyObservable<bool>(obj, "IsAllTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsAllTransparent, beforeChange: false);
             var affinity_6 = ObservationAffinityChecker.FindHigherAffinityPlugin(obj.GetType(), "IsAllTransparent", preferredAffinity: 10, suppressWarnings: false);
             IObservable<bool> loq_5 = affinity_6 is null ? prop_4 : new PluginPropertyObservable<bool>(affinity_6, obj, ((Expression<Func<global::Brivirel.ViewModels.Main.SettingsViewModel, bool>>)(__e => __e.IsAllTransparent)).Body, "IsAllTransparent", static __o => ((global::Brivirel.ViewModels.Main.SettingsViewModel)__o).IsAllTransparent, beforeChange: false, suppressWarnings: true);
             // A pair is emitted once both flags have produced a value, and again on each later
