@@ -33,8 +33,7 @@ public class LibrarySamplesViewModel : LibraryViewModelBase
       List<SampleInfo> samples = await Task.Run (() =>
       {
         List<SampleInfo> Temp = [];
-        // Any failure here, such as a missing folder, is swallowed by the empty catch, so callers
-        // never see it.
+        // Any failure here, such as a missing folder, is passed on to the caller.
         string[] files = Directory.GetFiles (FolderSamples!);
 
         if (files is not null && files.Length > 0) foreach (string file in files)
@@ -50,6 +49,7 @@ public class LibrarySamplesViewModel : LibraryViewModelBase
       }
     catch (Exception )
       {
+      throw;
       }
   }
 }
