@@ -37,8 +37,8 @@ public class LibraryRadiationsViewModel : LibraryViewModelBase
       {
         List<RadiationInfo> Temp = [];
 
-        // If AppState or its folder is unset this throws inside the task; the catch leaves
-        // Radiations unchanged.
+        // If AppState or its folder is unset this throws inside the task; Radiations is left
+        // unchanged and the exception is passed on to the caller.
         string[] files = Directory.GetFiles (FolderRadiations!);
         if (files is not null && files.Length > 0) foreach (string file in files)
           {
@@ -55,6 +55,7 @@ public class LibraryRadiationsViewModel : LibraryViewModelBase
       }
     catch (Exception )
       {
+      throw;
       }
   }
 
