@@ -242,6 +242,10 @@ public class PelreniaManualFromSiteBusiness : IPelreniaManualBusiness
                     return new GOSResult(false);
                 }
             }
+            else
+            {
+                return new GOSResult(false, ex);
+            }
         }
         catch (Exception ex)
         {
