@@ -29,4 +29,14 @@ public class AreaDetectorTests
         // The detector centre sits at 60 deg; its half-width of 50 mm at 150 mm spans atan(1/3) either way in the arm plane.
         Assert.Equal(60 - Math.Atan(1.0 / 3) * 180 / Math.PI, frame.TwoThetaMinDeg, 3);
     }
+
+    [Fact]
+    public void AnArmSwungDetectorCrossesItsArmPlaneAroundTheArmAngle()
+    {
+        // The arm plane runs through the detector centre: its crossing spans 60 deg ± atan(50 / 150).
+        var frame = Frame(new FlatAreaDetector { ArmTwoThetaDeg = 60 });
+        Assert.True(frame.CrossesDiffractionPlane);
+        Assert.Equal(60 - Math.Atan(1.0 / 3) * 180 / Math.PI, frame.EquatorialMinDeg, 3);
+        Assert.Equal(60 + Math.Atan(1.0 / 3) * 180 / Math.PI, frame.EquatorialMaxDeg, 3);
+    }
 }
