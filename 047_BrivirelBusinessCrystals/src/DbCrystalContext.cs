@@ -106,7 +106,8 @@ namespace Brivirel.Business.Crystals
                     // Forget the path so a later context attempts creation again instead of
                     // assuming a schema that was never built.
                     _ensuredPaths.Remove(_dbPath);
-                    throw SqliteResilience.EnrichTelemetry(ex, _dbPath);
+                    SqliteResilience.EnrichTelemetry(ex, _dbPath);
+                    throw;
                 }
             }
         }
