@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using BaseLibrary.Numbers;
 using Pelrenia.Results;
 using Pelrenia.Results.Text;
+using Pelrenia.Workspace;
 
 namespace Brivirel.Tests.Results;
 
@@ -101,5 +102,25 @@ public class ResultsTextTests
         new MeasurementTemperatureApplier().Apply(results, new Dictionary<string, double>());
         Assert.Null(cell.Thermal.TemperatureK);
         Assert.True(double.IsNaN(cell.Thermal.Sites[0].ApparentDebyeTemperature.Value));
+    }
+
+    [Fact]
+    public void RecordingATemperatureKeepsAnUnreadableTemperatureFile()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            string path = MeasurementTemperatureStore.PathOf(folder);
+            const string unreadable = "{\"schemaVersion\": 1, \"experimentals\": {\"P1\": 295,";
+            File.WriteAllText(path, unreadable);
+
+            Record.Exception(() => new MeasurementTemperatureStore().Write(folder, "P2", 300));
+
+            Assert.Equal(unreadable, File.ReadAllText(path));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
     }
 }
