@@ -45,4 +45,14 @@ public class FpaInscriptionTests
         Assert.Equal([0.1, 0.4], read[1].Parameters.Select(p => p.Value));
         Assert.Contains("\tPhase \"quartz\"", merged);
     }
+
+    [Fact]
+    public void ADiffractometerExportMergedAgainLeavesTheParagraphAsTheFirstMergeDid()
+    {
+        var merger = new FpaInscriptionMerger(new PelreniaTextServices(), new Pools());
+        FpaExport export = new DiffractometerCalculator().BuildFpaExport(new DiffractometerSetup());
+        string once = merger.Merge("Experimental \"sample\"\n\tPhase \"quartz\"\n", 0, export, replaceExisting: true);
+
+        Assert.Equal(once, merger.Merge(once, 0, export, replaceExisting: true));
+    }
 }
