@@ -442,7 +442,7 @@ namespace Brivirel.ViewModels.Pelrenia
             // The caller hears of the error first; the document is then rebuilt from textBackup
             // whatever the failure was.
             ThrowExceptionAction?.Invoke(ex);
-            newDocument();
+            uiThreadServices.RunOnUIThread(() => newDocument());
             }
 
         /// <summary>
