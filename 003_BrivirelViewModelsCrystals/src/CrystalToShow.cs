@@ -785,10 +785,16 @@ public class CrystalToShow : ValidatableObservableModel, ITrackedCrystal
                 dBCrystal.ChemicalName = dbCrystalsToShow[_dbIndex].ChemicalName;
                 dBCrystal.ChemicalFormula = dbCrystalsToShow[_dbIndex].ChemicalFormula;
                 dBCrystal.MineralName = dbCrystalsToShow[_dbIndex].MineralName;
+                dBCrystal.DBCrystalId = dbCrystalsToShow[_dbIndex].DBCrystalId;
+                dBCrystal.DBIncluded = dbCrystalsToShow[_dbIndex].DBIncluded;
                 // Setting the index to -1 makes dBCrystalToShow null even before the array is
                 // released; both must be cleared for the getters to fall through to dBCrystal.
                 _dbIndex = -1;
             }
+            // Atoms added while in list mode are carried into the record so the rebuild below keeps them.
+            foreach (var atom in Atoms)
+                if (atom.GetDBAtom() is DBAtom dba)
+                    ((dBCrystal.DBCrystallographic ??= new()).DBAtoms ??= []).Add(dba);
             dbCrystalsToShow = null;
         }
         // The record always carries this view model's IDDictionary, overwriting zero or any other
