@@ -384,6 +384,7 @@ public class AtomToShow : INotifyPropertyChanged, INotifyDataErrorInfo {
 		var info = GetWyckoffInfoFromPosition(true);
 		var letter = info == null ? '\0' : info.Letter;
 		WyckUI = letter == '\0' ? string.Empty : letter.ToString();
+		isWyckoffLetterProcess = false;
 		ProcessMultSymm(letter);
 	}
 
@@ -561,7 +562,7 @@ public class AtomToShow : INotifyPropertyChanged, INotifyDataErrorInfo {
 	protected virtual void RaisePropertyChanged([CallerMemberName] string propertyName = null) {
 		if (PropertyChanged != null) {
 			try {
-				uiThreadServices.RunOnUIThreadAsync(() => PropertyChanged(this, new PropertyChangedEventArgs(propertyName)));
+				uiThreadServices.RunOnUIThreadAsync(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
 			} catch (Exception) {
 				throw;
 			}

@@ -663,8 +663,14 @@ namespace Brivirel.Models.Crystals
                     dBCrystal.ChemicalName = dbCrystalsToShow[_dbIndex].ChemicalName;
                     dBCrystal.ChemicalFormula = dbCrystalsToShow[_dbIndex].ChemicalFormula;
                     dBCrystal.MineralName = dbCrystalsToShow[_dbIndex].MineralName;
+                    dBCrystal.DBCrystalId = (int?)dbCrystalsToShow[_dbIndex].DBCrystalId ?? 0;
+                    dBCrystal.DBIncluded = (DateOnly?)dbCrystalsToShow[_dbIndex].DBIncluded ?? DateOnly.MinValue;
                     _dbIndex = -1;
                 }
+                // Atoms added while in list mode are carried into the record so the rebuild below keeps them.
+                foreach (var atom in Atoms)
+                    if (atom.GetDBAtom() is DBAtom dba)
+                        ((dBCrystal.DBCrystallographic ??= new DBCrystallographic()).DBAtoms ??= []).Add(dba);
                 dbCrystalsToShow = null;
             }
             // Keeps the record's IDDictionary equal to this view's.
@@ -700,7 +706,7 @@ namespace Brivirel.Models.Crystals
                     uiThreadServices.RunOnUIThreadAsync(() =>
                     {
                         var args = new PropertyChangedEventArgs(propertyName);
-                        PropertyChanged(this, args);
+                        PropertyChanged?.Invoke(this, args);
                     });
                 }
                 catch (Exception)
@@ -880,10 +886,9 @@ namespace Brivirel.Models.Crystals
         protected void ValidateAndCanSave([System.Runtime.CompilerServices.CallerMemberName] string? propertyName = null)
         {
             Validate(propertyName);
-            // On this path CanSave depends only on HasAnyData and ignores _errors and atoms.
-            // VerifyAllValidations applies the stricter rule, so CanSave reflects whichever of the
-            // two ran last.
-            CanSave = dBCrystal != null && crystalServices.HasAnyData(dBCrystal);
+            // On this path CanSave requires no stored errors and HasAnyData; VerifyAllValidations
+            // also requires the atoms.
+            CanSave = !_errors.Any() && dBCrystal != null && crystalServices.HasAnyData(dBCrystal);
         }
         protected void Validate([System.Runtime.CompilerServices.CallerMemberName] string? propertyName = null)
         {

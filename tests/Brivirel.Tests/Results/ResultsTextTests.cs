@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using BaseLibrary.Numbers;
 using Pelrenia.Results;
 using Pelrenia.Results.Text;
+using Pelrenia.Workspace;
 
 namespace Brivirel.Tests.Results;
 
@@ -49,6 +50,16 @@ public class ResultsTextTests
         Assert.DoesNotContain(new ResultsMainText().GetResultText(Results(robust: false)).Split("\r\n"), l => l.StartsWith("Corrected esd:"));
     }
 
+    // Job 31: the saved results text puts the run analysis right below the Chi² and Corrected esd pair.
+    [Fact]
+    public void TheAnalysisGoesRightBelowTheCorrectedEsdLine()
+    {
+        string[] lines = new Brivirel.ViewModels.Results.ResultsTextComposer().Compose(new ResultsMainText().GetResultText(Results(robust: true)), "Analysis").Split("\r\n");
+
+        int chi2 = Array.FindIndex(lines, l => l.StartsWith("Chi²:", StringComparison.Ordinal));
+        Assert.Equal(["Chi²: 1.50000", "Corrected esd: Newey-West", "Analysis"], lines[chi2..(chi2 + 3)]);
+    }
+
     [Fact]
     public void SignedPercentAndTemperatureTexts()
     {
@@ -91,5 +102,25 @@ public class ResultsTextTests
         new MeasurementTemperatureApplier().Apply(results, new Dictionary<string, double>());
         Assert.Null(cell.Thermal.TemperatureK);
         Assert.True(double.IsNaN(cell.Thermal.Sites[0].ApparentDebyeTemperature.Value));
+    }
+
+    [Fact]
+    public void RecordingATemperatureKeepsAnUnreadableTemperatureFile()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            string path = MeasurementTemperatureStore.PathOf(folder);
+            const string unreadable = "{\"schemaVersion\": 1, \"experimentals\": {\"P1\": 295,";
+            File.WriteAllText(path, unreadable);
+
+            Record.Exception(() => new MeasurementTemperatureStore().Write(folder, "P2", 300));
+
+            Assert.Equal(unreadable, File.ReadAllText(path));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
     }
 }
