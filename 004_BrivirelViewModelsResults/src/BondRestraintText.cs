@@ -16,7 +16,7 @@ internal static class BondRestraintText
   internal static readonly string[] UnlabeledAtomsButtons=["Copy anyway","Cancel"];
 
   /// <summary>
-  /// A ready-to-paste snippet: the value definitions, then the matching restraints, each definition named *_e for its esd.
+  /// A ready-to-paste snippet: the value definitions, then the matching restraints, each labelled with its definition's name.
   /// </summary>
   public static string Build(IEnumerable<BondDistanceResultsToShow> distances,IEnumerable<BondAngleResultsToShow> angles)
   {

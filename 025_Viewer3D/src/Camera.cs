@@ -123,8 +123,8 @@ public sealed class Camera
     }
 
     /// <summary>
-    /// Orients the camera for a named standard view: the view axis (direction from the
-    /// target toward the eye) is <paramref name="direction"/> and screen-up is
+    /// Orients the camera for a named standard view: it looks along <paramref name="direction"/>
+    /// (from the eye toward the target) and screen-up is
     /// <paramref name="up"/>. Neither needs to be normalized or orthogonal.
     /// </summary>
     public void LookAlong(Vector3 direction, Vector3 up)
