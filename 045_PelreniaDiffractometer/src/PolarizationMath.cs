@@ -28,7 +28,7 @@ internal static class PolarizationMath
         double cosSampleness = c * c;
         double p = linearPolarizationFraction;
         // A horizontally polarised share p is damped by cos²2θ in a horizontal diffraction plane,
-        // and the unpolarised rest is not. In a vertical plane the roles swap.
+        // and the rest, polarised across it, is not. In a vertical plane the roles swap.
         return plane == DiffractionPlane.Horizontal
             ? p * cosSampleness + (1 - p)
             : p + (1 - p) * cosSampleness;

@@ -49,7 +49,7 @@ public sealed record SynchrotronSource : SourceBase
     // broadens peaks and smooths finite-lattice fine structure.
     RelativeBandwidth = 1.0e-4;
     // At 0.95, 95% of the intensity is linearly polarized along the axis chosen by
-    // DiffractionPlane and 5% is unpolarized. DiffractionPlane is not set here, so it keeps the
+    // DiffractionPlane and 5% is polarized across it. DiffractionPlane is not set here, so it keeps the
     // default value of its type.
     LinearPolarizationFraction = 0.95;
   }
@@ -127,7 +127,7 @@ public sealed record SynchrotronSource : SourceBase
 
   /// <summary>
   /// Fraction of the source intensity that is linearly polarized P_lin in [0, 1].
-  /// Default <c>0.95</c>. <c>0</c> means unpolarized. The orientation of the
+  /// Default <c>0.95</c>. The rest is polarized across that axis, so <c>0.5</c> means unpolarized. The orientation of the
   /// E-vector is decided by <see cref="DiffractionPlane"/>.
   /// </summary>
   public double LinearPolarizationFraction { get; init; }
