@@ -80,7 +80,7 @@ public class ReportWritersTests
         Assert.Contains("Rwp 4.9", texts);
     }
 
-    /// <summary>The value columns the report builder marks Esd (issue 54.7): the workbook gives each its esd and corrected esd columns.</summary>
+    /// <summary>The value columns the report builder marks Esd: the workbook gives each its esd and corrected esd columns.</summary>
     [Fact]
     public void Xlsx_gives_a_value_column_its_esd_and_corrected_esd()
     {

@@ -139,7 +139,7 @@ public class CellAndWyckoffTests
         Assert.Equal(["T", "T", "M", "M", "O1"], cell.Atoms.Select(a => a.Label));
     }
 
-    // Issue 60: a symbol that is neither a space group nor a lattice name is an error at its line, not P 1.
+    // A symbol that is neither a space group nor a lattice name is an error at its line, not P 1.
     [Fact]
     public void AnUnknownSpaceGroupIsAnErrorAtItsLine()
     {
@@ -148,7 +148,7 @@ public class CellAndWyckoffTests
         Assert.Contains(result.Diagnostics, d => d.Line == 1 && d.Message.StartsWith("Unknown space group 'F m -3 q'"));
     }
 
-    // Issue 60: Nox lines give corundum's Al and O the sums of typed Al3+ and O2-, and Al-Al is no bond.
+    // Nox lines give corundum's Al and O the sums of typed Al3+ and O2-, and Al-Al is no bond.
     [Fact]
     public void NoxLinesGiveTheSumsOfTypedCharges()
     {
@@ -160,7 +160,7 @@ public class CellAndWyckoffTests
         Assert.DoesNotContain(nox.BondDistances, b => b.CentralLabel == "Al" && b.NeighborLabel == "Al");
     }
 
-    // Issue 65: the cell the crystallography tool reads gives its bonds and angles the Interpreter's symmetry codes (Silicon's
+    // The cell the crystallography tool reads gives its bonds and angles the Interpreter's symmetry codes (Silicon's
     // those of a Walk of the tutorial's cell), corundum's every row one.
     [Fact]
     public void TheToolsBondsAndAnglesCarryTheInterpretersSymmetryCodes()

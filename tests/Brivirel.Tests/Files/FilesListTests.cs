@@ -52,7 +52,7 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
         Assert.Equal(string.Empty, files.MTChangeDataResult);
     }
 
-    // Job 15: a CIF of the work goes into the model as a phase, and "Use in model" with another data file swaps the
+    // A CIF of the work goes into the model as a phase, and "Use in model" with another data file swaps the
     // Experimental's file (its phase kept); the model then interprets.
     [Fact]
     public async Task A_cif_phase_and_a_swapped_data_file_give_a_model_that_interprets()
@@ -88,7 +88,7 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
         }
     }
 
-    // Job 2: a new work made with a data file while another is open - the Data page reads the new work's folder
+    // A new work made with a data file while another is open - the Data page reads the new work's folder
     // (not awaited) as MainViewModel imports the chosen file, which is copied into the new work all the same.
     [Fact]
     public async Task A_new_work_gets_a_copy_of_its_data_file_while_the_page_reads_its_folder()
@@ -113,7 +113,7 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
         public new void OpenFile(string path, sbyte os) => Path = path;
     }
 
-    // Job 14: a broken CIF and a prose file imported with a data file are kept as text files, the data file is
+    // A broken CIF and a prose file imported with a data file are kept as text files, the data file is
     // data and the work still reloads; "Open Pelrenia File" opens the work's Workfile.sin.
     [Fact]
     public async Task A_broken_cif_and_a_prose_file_beside_data_leave_the_list_working()

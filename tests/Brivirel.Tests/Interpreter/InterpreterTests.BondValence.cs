@@ -2,7 +2,7 @@ namespace Brivirel.Tests.Interpreter;
 
 public sealed partial class InterpreterTests
 {
-    // Jobs 30, 32, 36: the results of a spinel with mixed Sites carry the bond valence sums, coordination polyhedra and the thermal analysis.
+    // The results of a spinel with mixed Sites carry the bond valence sums, coordination polyhedra and the thermal analysis.
     [Fact]
     public async Task The_cell_results_carry_bond_valence_sums_polyhedra_and_the_thermal_analysis()
     {
@@ -36,7 +36,7 @@ public sealed partial class InterpreterTests
         Assert.Equal((8, 16), (sites[0].Polyhedra.Count, sites[1].Polyhedra.Count));
     }
 
-    // Job 32: with O written without a charge the cation sites have no bond in their sums: no sum, no GII term, and O1 only its own note.
+    // With O written without a charge the cation sites have no bond in their sums: no sum, no GII term, and O1 only its own note.
     [Fact]
     public async Task A_sum_made_of_no_bond_stays_empty_and_out_of_the_GII()
     {

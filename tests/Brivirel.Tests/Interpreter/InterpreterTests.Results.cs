@@ -140,7 +140,7 @@ public sealed partial class InterpreterTests
         Assert.All(cell.BondAngles, b => Assert.Equal((0, true), (b.AngleEsd, b.Symmetry1 != b.Symmetry2)));
     }
 
-    /// <summary>A refined number the text writes with an esd below 1e-15 (issue 44.1): the atoms table reads it as value(esd).</summary>
+    /// <summary>A refined number the text writes with an esd below 1e-15: the atoms table reads it as value(esd).</summary>
     [Fact]
     public async Task A_number_written_with_a_very_small_esd_reads_in_the_results()
     {
@@ -152,7 +152,7 @@ public sealed partial class InterpreterTests
         Assert.Equal("0.005000000000000000(10)", interpreter.GetResults()!.Experimentals[0].Phases[0].Cell.Atoms[0].Uiso.NumberText);
     }
 
-    /// <summary>The bonds' "esd from" (issue 44.2): a Walk's covariance; its text interpreted anew, the diagonal of the esds it writes;
+    /// <summary>The bonds' "esd from": a Walk's covariance; its text interpreted anew, the diagonal of the esds it writes;
     /// silicon's angles, which a refined a leaves fixed, nothing refined.</summary>
     [Fact]
     public async Task The_bonds_name_where_their_esds_come_from()
@@ -171,7 +171,7 @@ public sealed partial class InterpreterTests
         Assert.All(walked.BondAngles, b => Assert.Equal("nothing refined", b.EsdSource));
     }
 
-    /// <summary>Spinel's mixed T and M sites (issue 44.3): the elements of one Site are one position, so no angle pairs two of them at one image.</summary>
+    /// <summary>Spinel's mixed T and M sites: the elements of one Site are one position, so no angle pairs two of them at one image.</summary>
     [Fact]
     public async Task The_elements_of_a_mixed_site_make_no_angle_with_each_other()
     {
@@ -185,7 +185,7 @@ public sealed partial class InterpreterTests
         Assert.All(angles, a => Assert.True(a.Angle > 1, $"{a.Neighbor1Label} - {a.CentralLabel} - {a.Neighbor2Label} {a.Angle}"));
     }
 
-    /// <summary>What "Copy as restraint" writes (issue 59.1): a DistanceFromCell in the Cell paragraph is a variable, the distance of the bonds
+    /// <summary>What "Copy as restraint" writes: a DistanceFromCell in the Cell paragraph is a variable, the distance of the bonds
     /// table at its symmetry code, that a restraint names; a label the Cell lacks is an error at its line.</summary>
     [Fact]
     public async Task A_distance_from_the_cell_is_a_variable_that_a_restraint_names()
@@ -204,7 +204,7 @@ public sealed partial class InterpreterTests
         Assert.Equal((7, "The Cell has no atom labelled \"O2\"."), interpreter.GetErrors().Select(e => (e.Line, e.MessageError)).Single());
     }
 
-    /// <summary>"Copy as restraint" with a bond row and an angle row (issue 65.1), pasted where its comments say (the Cell comment at the Cell's depth, the Calculation one at column 0) and formatted as a run does: every restraint line is indented into the Calculation paragraph, and a comment closes no paragraph.
+    /// <summary>"Copy as restraint" with a bond row and an angle row, pasted where its comments say (the Cell comment at the Cell's depth, the Calculation one at column 0) and formatted as a run does: every restraint line is indented into the Calculation paragraph, and a comment closes no paragraph.
     /// An atom without a label is flagged, for the copy's warning.</summary>
     [Fact]
     public async Task Copy_as_restraint_of_several_rows_pastes_into_a_text_the_interpreter_reads()
@@ -228,7 +228,7 @@ public sealed partial class InterpreterTests
         Assert.All(interpreter.GetResults()!.Experimentals[0].Phases[0].Cell.BondDistances, b => Assert.True(b.CentralUnlabeled && b.NeighborUnlabeled));
     }
 
-    /// <summary>The corrected esd (issue 50) of a constant background fitted to a wave: the Newey-West sandwich A⁻¹BA⁻¹ by hand, with
+    /// <summary>The corrected esd of a constant background fitted to a wave: the Newey-West sandwich A⁻¹BA⁻¹ by hand, with
     /// A = n, the scores the residuals e_i and B = Σ (1 - |i - j|/L) e_i e_j over |i - j| &lt; L, L Andrews' bandwidth from their lag-one ρ.</summary>
     [Fact]
     public async Task A_walk_gives_the_corrected_esd_of_the_robust_covariance()
@@ -250,7 +250,7 @@ public sealed partial class InterpreterTests
         Assert.Equal("101.0(8)[8]", results.Variables[0].Value.NumberText);
     }
 
-    /// <summary>Two restraints on a (issue 54.1): each its residual and weighted term, their sum, and χ² of the pattern without them.</summary>
+    /// <summary>Two restraints on the variable a: each its residual and weighted term, their sum, and χ² of the pattern without them.</summary>
     [Fact]
     public async Task A_walk_gives_its_restraints_their_sum_and_the_chi2_without_them()
     {
@@ -268,7 +268,7 @@ public sealed partial class InterpreterTests
         Assert.Equal(results.Chi2 - results.RestraintSum / (results.TotalPoints - 3), results.Chi2Pattern, 9);
     }
 
-    /// <summary>The serial correlation of a Walk's residuals (issue 54.2): Durbin-Watson of the weighted residuals by hand, its ρ and factor.</summary>
+    /// <summary>The serial correlation of a Walk's residuals: Durbin-Watson of the weighted residuals by hand, its ρ and factor.</summary>
     [Fact]
     public async Task A_walk_gives_the_serial_correlation_of_its_residuals()
     {
@@ -285,7 +285,7 @@ public sealed partial class InterpreterTests
         Assert.Equal((e.Length, System.Math.Sqrt((1 + experimental.SerialRho) / (1 - experimental.SerialRho))), (experimental.SerialPoints, experimental.SerialFactor));
     }
 
-    /// <summary>The areas and μ/ρ (issue 54.3): the peaks over the background make the crystalline area, silicon's μ/ρ at Cu Kα1 near 63 cm²/g.</summary>
+    /// <summary>The areas and μ/ρ: the peaks over the background make the crystalline area, silicon's μ/ρ at Cu Kα1 near 63 cm²/g.</summary>
     [Fact]
     public async Task A_walk_gives_the_peak_and_background_areas_and_the_mass_attenuation()
     {
@@ -308,7 +308,7 @@ public sealed partial class InterpreterTests
         return interpreter.GetResults()!.Experimentals[0].Phases[0];
     }
 
-    /// <summary>Issue 54.4: the spinel's Laue class, formula and mixed sites as the library's cell reader gives them, and the phase's profile and orientation objects.</summary>
+    /// <summary>The spinel's Laue class, formula and mixed sites as the library's cell reader gives them, and the phase's profile and orientation objects.</summary>
     [Fact]
     public async Task The_results_give_the_phase_its_Laue_class_formula_site_elements_and_objects()
     {
@@ -321,7 +321,7 @@ public sealed partial class InterpreterTests
         Assert.Equal(("MarchDollase", 0.9), (Assert.Single(phase.POrientation).ObjectClass, phase.POrientation[0].ParametersNumber.Single(p => p.Name == "ratio").Value.Value));
     }
 
-    /// <summary>Issue 58.2: the cell page shows the Laue class as its Hermann-Mauguin symbol, from the engine's cell and the library's.</summary>
+    /// <summary>The cell page shows the Laue class as its Hermann-Mauguin symbol, from the engine's cell and the library's.</summary>
     [Fact]
     public async Task The_cell_page_shows_the_Laue_class_as_its_symbol()
     {
@@ -332,7 +332,7 @@ public sealed partial class InterpreterTests
         Assert.Equal(("m-3m", "m-3m"), (cell.Laue, new global::Pelrenia.CIF.CellInscriptionReader().Read(Brivirel.Tests.CIF.CellAndWyckoffTests.Spinel).Cell.Laue));
     }
 
-    /// <summary>Issue 58.5: with charged types, the table's |F| of spinel's 311 is the reflection explorer's: both take the ions' f0.</summary>
+    /// <summary>With charged types, the table's |F| of spinel's 311 is the reflection explorer's: both take the ions' f0.</summary>
     [Fact]
     public async Task The_reflections_F_of_ions_is_the_explorers()
     {
@@ -342,7 +342,7 @@ public sealed partial class InterpreterTests
         Assert.Equal(new global::Pelrenia.CIF.ReflectionExplainer().ExplainResults(phase.Cell, 3, 1, 1, 1.5406).FAbs, f311, 6);
     }
 
-    /// <summary>Issue 54.5: silicon's 111 with a graphite monochromator, a zero and a displacement: (1 + cos²2θm cos²2θ) / (1 + cos²2θm) / (sin²θ cos θ),
+    /// <summary>Silicon's 111 with a graphite monochromator, a zero and a displacement: (1 + cos²2θm cos²2θ) / (1 + cos²2θm) / (sin²θ cos θ),
     /// the shift zero - 2 s cos θ, its eight equivalents, and its one site giving all of |F|².</summary>
     [Fact]
     public async Task The_reflections_give_their_factors_shifts_equivalents_and_site_contributions()
@@ -359,7 +359,7 @@ public sealed partial class InterpreterTests
         Assert.Equal((0, 1.0, 1.0), (r111.TopSiteIndex, System.Math.Round(r111.TopSiteShare, 12), System.Math.Round(r111.CancellationIndex, 12)));
     }
 
-    /// <summary>Issue 54.6: the spinel's atoms' shares of the pattern (the intensity-weighted mean of their shares of |F|²) and of the 560 electrons of the cell (O: 32 × 8).</summary>
+    /// <summary>The spinel's atoms' shares of the pattern (the intensity-weighted mean of their shares of |F|²) and of the 560 electrons of the cell (O: 32 × 8).</summary>
     [Fact]
     public async Task The_atoms_give_their_shares_of_the_pattern_and_of_the_electrons()
     {

@@ -12,7 +12,7 @@ using Pelrenia.SearchMatch.Contracts;
 
 namespace Brivirel.Tests.Library;
 
-/// <summary>Jobs 11 to 13: Library > COD through LibraryCodViewModel; the download server hands out a cod.db the test makes.</summary>
+/// <summary>Library > COD through LibraryCodViewModel; the download server hands out a cod.db the test makes.</summary>
 public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Main.MainFixture>
 {
     readonly string folder = Directory.CreateTempSubdirectory("brivirel-codpage-").FullName;
@@ -91,7 +91,7 @@ public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Mai
         public Task<bool> IsTextInClipBoard() => Task.FromResult(Text.Length > 0);
     }
 
-    // Job 13: a selected entry's CIF comes from the COD server and is copied as a Pelrenia phase.
+    // A selected entry's CIF comes from the COD server and is copied as a Pelrenia phase.
     [Fact]
     public async Task A_selected_entry_is_copied_as_pelrenia_text()
     {
@@ -111,7 +111,7 @@ public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Mai
         Assert.Contains("Al1", clipboard.Text);
     }
 
-    // Job 12: a one-hit search lists its entry in the first row of the COD page's grid (the TreeDataGrid source over the
+    // A one-hit search lists its entry in the first row of the COD page's grid (the TreeDataGrid source over the
     // results, as LibraryCodView builds it), not the placeholder of a row still loading.
     [Fact]
     public async Task A_one_hit_search_lists_its_entry_in_the_first_row()
@@ -140,7 +140,7 @@ public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Mai
         public Task ImportFromCifFilesAsync(IReadOnlyList<string> cifPaths) { Texts.AddRange(cifPaths.Select(File.ReadAllText)); return Task.CompletedTask; }
     }
 
-    // Job 13: "Import to My Crystals" downloads the selected entry's CIF from the COD server, which the Brivirel.Hosts
+    // "Import to My Crystals" downloads the selected entry's CIF from the COD server, which the Brivirel.Hosts
     // setting points at this machine (a server here hands out cod/<id>.cif), and hands it to My Crystals.
     [Fact]
     public async Task A_selected_entry_is_downloaded_through_the_hosts_setting_and_imported_to_my_crystals()

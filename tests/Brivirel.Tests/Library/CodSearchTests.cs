@@ -50,7 +50,7 @@ public sealed class CodSearchTests : IDisposable
         Assert.False(cod.IsBusy);
     }
 
-    // Job 39: the crystallography tool's search tries the text as a formula too; one with no element matches nothing.
+    // The crystallography tool's search tries the text as a formula too; one with no element matches nothing.
     [Fact]
     public async Task Crystallography_tool_search_with_text_that_is_no_formula_finds_nothing()
     {

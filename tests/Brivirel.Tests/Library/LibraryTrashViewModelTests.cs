@@ -5,7 +5,7 @@ using Brivirel.ViewModels.Library;
 
 namespace Brivirel.Tests.Library;
 
-/// <summary>Job 6: Library > Trash through LibraryTrashViewModel over a LibraryTrash in a temporary library.</summary>
+/// <summary>Library > Trash through LibraryTrashViewModel over a LibraryTrash in a temporary library.</summary>
 public sealed class LibraryTrashViewModelTests : IDisposable, IClassFixture<Brivirel.Tests.Main.MainFixture>
 {
     sealed class Clock(DateTimeOffset now) : TimeProvider

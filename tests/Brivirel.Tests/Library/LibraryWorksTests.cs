@@ -80,7 +80,7 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         return works;
     }
 
-    // Job 2: a new work from the dialog gets its folder and Properties.xml under a project and an
+    // A new work from the dialog gets its folder and Properties.xml under a project and an
     // experiment, becomes the active work and hands its data file on.
     [Fact]
     public async Task A_new_work_is_written_opened_and_given_its_data_file()
@@ -100,7 +100,7 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Equal([data], created!.Files);
         Assert.Same(work, created.Work);
 
-        // Job 7: the data file imported into the work after its pane was made counts in the size the pane shows
+        // The data file imported into the work after its pane was made counts in the size the pane shows
         // when the page comes back.
         works.IsPropertiesShow = true;
         for (int i = 0; i < 200 && works.PropertiesToShow?.WorkInfoBase != work; i++) await Task.Delay(25);
@@ -111,7 +111,7 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Equal("57 KB", works.PropertiesToShow!.SizeText);
     }
 
-    // Job 1: the works read from the library at start are ready to open (a work not ready shows only a loading ring).
+    // The works read from the library at start are ready to open (a work not ready shows only a loading ring).
     [Fact]
     public async Task The_works_read_at_start_are_ready()
     {
@@ -124,7 +124,7 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.All(business.SourceEnties.Items, entry => Assert.True(entry.IsReady));
     }
 
-    // Job 1: a project folder that lost its Properties.xml is read back as recovered, also with no notifier set.
+    // A project folder that lost its Properties.xml is read back as recovered, also with no notifier set.
     [Fact]
     public async Task A_project_without_its_properties_is_read_as_recovered()
     {
@@ -136,7 +136,7 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Equal("RECOVERED", Assert.Single(business.SourceEnties.Items).Title);
     }
 
-    // Job 3: renaming writes the new title and moving carries the folder under the other experiment.
+    // Renaming writes the new title and moving carries the folder under the other experiment.
     [Fact]
     public async Task A_work_is_renamed_and_moved_to_another_experiment()
     {
@@ -157,7 +157,7 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Contains("Quartz 300 K", File.ReadAllText(Path.Combine(work.GetFolder(), "Properties.xml")));
     }
 
-    // Job 3: Move offers a work the experiments it may go to (not projects, which refuse a work) and moves it there,
+    // Move offers a work the experiments it may go to (not projects, which refuse a work) and moves it there,
     // in the tree too.
     [Fact]
     public async Task Move_offers_a_work_the_other_experiments_and_moves_it_to_the_one_chosen()
@@ -183,7 +183,7 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Same(other.GetParent(), works.Tree.NodeOf(work)!.Parent!.Model);
     }
 
-    // Job 5: the library exported to a zip comes back in another library with its data file, under
+    // The library exported to a zip comes back in another library with its data file, under
     // the same project.
     [Fact]
     public async Task Works_exported_to_zip_are_imported_into_another_library()
@@ -208,7 +208,7 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Equal("20 50\n", File.ReadAllText(copy));
     }
 
-    // Jobs 1 and 4: closing the active work clears it from the application state; at the next start
+    // Closing the active work clears it from the application state; at the next start
     // the library read from disk opens it again by its code, as Home's recent works do.
     [Fact]
     public async Task The_active_work_is_closed_and_reopened_from_the_library_on_disk()
@@ -228,7 +228,7 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Empty(errors);
     }
 
-    // Job 7: read again from disk (Reload), the project's tile counts its work and the entries carry the last
+    // Read again from disk (Reload), the project's tile counts its work and the entries carry the last
     // write time of their files, as the Modified column and the recent works show it.
     [Fact]
     public async Task The_library_read_again_counts_and_dates_the_works()
@@ -248,7 +248,7 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Equal("2030-01-02", project.ModifiedText);
     }
 
-    // Job 3: read again from disk, a project's size holds each file of its folder once (Salts showed 571 KB for 223 KB).
+    // Read again from disk, a project's size holds each file of its folder once (Salts showed 571 KB for 223 KB).
     [Fact]
     public async Task The_library_read_again_sizes_a_project_by_its_files_once()
     {

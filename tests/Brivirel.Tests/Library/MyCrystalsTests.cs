@@ -20,7 +20,7 @@ using Pelrenia.Objects.Atoms;
 
 namespace Brivirel.Tests.Library;
 
-/// <summary>Jobs 8 to 10: Library > My Crystals through LibraryMyCrystalsViewModel with the business objects LibraryBootstrappers registers.</summary>
+/// <summary>Library > My Crystals through LibraryMyCrystalsViewModel with the business objects LibraryBootstrappers registers.</summary>
 public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.Main.MainFixture>
 {
     readonly string root = Directory.CreateTempSubdirectory("brivirel-mycrystalsvm-").FullName;
@@ -136,7 +136,7 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         Assert.Empty(errors);
     }
 
-    // Job 9: the mineral name and an atom's Uiso edited in the properties panel are saved (when another crystal, here
+    // The mineral name and an atom's Uiso edited in the properties panel are saved (when another crystal, here
     // none, is selected) and read back after Reload.
     [Fact]
     public async Task An_edited_crystal_is_saved_and_read_back_after_reload()
@@ -199,7 +199,7 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         return [.. interpreter.GetResults()!.Experimentals[0].Phases[0].Reflections.Select(r => (r.H!.Value, r.K!.Value, r.L!.Value))];
     }
 
-    // Job 10: "Add reflection list" writes ReflectionHKL lines under the cell by default; the model then interprets, the
+    // "Add reflection list" writes ReflectionHKL lines under the cell by default; the model then interprets, the
     // cell placing the listed reflections.
     [Fact]
     public async Task A_reflection_list_added_to_the_model_interprets()
@@ -214,7 +214,7 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         Assert.Empty(errors);
     }
 
-    // Job 10: the reflection type changed in the insertion preview is what goes into the model.
+    // The reflection type changed in the insertion preview is what goes into the model.
     [Fact]
     public async Task The_reflection_type_changed_in_the_preview_is_inserted()
     {
@@ -227,7 +227,7 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         Assert.DoesNotContain("ReflectionHKL", editor.Text);
     }
 
-    // Job 9, atoms: turning a site anisotropic gives the U terms of its Uiso on the cell (hexagonal: U12 = U11/2,
+    // Turning a site anisotropic gives the U terms of its Uiso on the cell (hexagonal: U12 = U11/2,
     // U13 = U23 = 0), and turning it back gives the equivalent Uiso of the edited terms.
     [Fact]
     public void An_atom_turned_anisotropic_and_back_converts_its_displacement_on_the_cell()

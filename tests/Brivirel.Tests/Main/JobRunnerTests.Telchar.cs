@@ -59,7 +59,7 @@ public sealed partial class JobRunnerTests
         Assert.Matches(@"Scale @\d+(\.\d+)?\{±\d+(\.\d+)?\}", job.GetSinText());
     }
 
-    // Job 25: the results of a Telchar run (the Results page, Results.txt, the report) carry the esds its text writes.
+    // The results of a Telchar run (the Results page, Results.txt, the report) carry the esds its text writes.
     [Fact]
     public async Task The_results_of_a_Telchar_run_carry_the_esds_of_its_text()
     {

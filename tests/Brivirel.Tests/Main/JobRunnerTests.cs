@@ -43,7 +43,7 @@ public sealed partial class JobRunnerTests : IDisposable
         Assert.StartsWith("a = @5.430", job.GetSinText());
     }
 
-    // Job 25: Reload objects ('r', passed on every work change) reads no text: a new work's still-empty editor
+    // Reload objects ('r', passed on every work change) reads no text: a new work's still-empty editor
     // gives no syntax error.
     [Fact]
     public async Task Reload_objects_reads_no_text()
@@ -54,7 +54,7 @@ public sealed partial class JobRunnerTests : IDisposable
         Assert.Empty(job.GetErrors());
     }
 
-    // Job 28: a chart overlay's pass after Reload objects reads and evaluates nothing: no χ² of the text before the edit.
+    // A chart overlay's pass after Reload objects reads and evaluates nothing: no χ² of the text before the edit.
     [Fact]
     public async Task A_phases_overlay_after_Reload_objects_evaluates_nothing()
     {

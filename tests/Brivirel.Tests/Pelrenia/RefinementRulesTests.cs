@@ -132,7 +132,7 @@ public class RefinementRulesTests
         Assert.Contains("RestraintWeight", ManualLibrary.Embedded().FindSection("Restraints")!.Text);
     }
 
-    // Job 24: object help on an atom line ("Na 0 0 0 1") shows the atom entry of the catalogue.
+    // Object help on an atom line ("Na 0 0 0 1") shows the atom entry of the catalogue.
     [Fact]
     public void ObjectHelpOnAnElementSymbolShowsTheAtomEntry() =>
         Assert.StartsWith("# AtomSymbol", new ObjectHelpService().GetObjectHelp("Na"));

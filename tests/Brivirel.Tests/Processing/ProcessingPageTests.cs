@@ -48,7 +48,7 @@ public class ProcessingPageTests : IClassFixture<Brivirel.Tests.Main.MainFixture
         Assert.DoesNotContain("No peak list", page.SearchMatch.StatusText ?? "");
     }
 
-    // Issue 43: ⟳ on the Data page re-reads the work's folder; the unchanged file stays ticked with its background, on
+    // ⟳ on the Data page re-reads the work's folder; the unchanged file stays ticked with its background, on
     // the page and in results.json.
     [Fact]
     public async Task A_data_page_refresh_keeps_the_processing_of_unchanged_files()

@@ -41,7 +41,7 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         public Task<bool> ApplyFullTextAsync(string newText, string summary, string? noChangeSummary = null) => Task.FromResult(false);
     }
 
-    // Issue 62: the COD Halite read from its CIF (Observation unset, the COD number as its id) goes through what Library >
+    // The COD Halite read from its CIF (Observation unset, the COD number as its id) goes through what Library >
     // COD > Import to My Crystals runs and is stored under a key of My Crystals' own; a second Apply adds no copy.
     [Fact]
     public async Task Apply_to_model_imports_a_chosen_COD_phase_into_My_Crystals_once_under_its_own_key()
@@ -83,7 +83,7 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         Assert.NotEqual(9990001, stored.DBCrystalId);
     }
 
-    // Issue 62: a chosen COD phase comes back after a restart without its lines; they are rebuilt from the entry's peaks,
+    // A chosen COD phase comes back after a restart without its lines; they are rebuilt from the entry's peaks,
     // so it explains the observed peaks again, the same ones as before the restart, in the search-match mode as well.
     [Fact]
     public async Task A_restored_chosen_phase_explains_the_peaks_again_in_the_search_match_mode()
@@ -130,7 +130,7 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         await page.SetPool(pool);
         page.ViewAppeared();
         Assert.Single(page.SearchMatch.Chosen);
-        // Issue 65: a search started before the mode is entered counts the restored phase too (it explained no peak).
+        // A search started before the mode is entered counts the restored phase too (it explained no peak).
         for (int i = 0; i < 400 && page.IsBusy; i++) await Task.Delay(25);
         await ((ISearchMatchToolHost)page).RunSearchAsync();
         Assert.StartsWith("The chosen phases explain 2 of", page.SearchMatch.ChosenExplanationText);
@@ -175,7 +175,7 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         return page;
     }
 
-    // Issue 68: a work opened after one with candidates and a chosen phase starts with neither (a new work, no stored state).
+    // A work opened after one with candidates and a chosen phase starts with neither (a new work, no stored state).
     [Fact]
     public async Task A_work_opened_after_another_lists_none_of_its_candidates_or_chosen_phases()
     {
@@ -191,7 +191,7 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         page.ViewDisappeared();
     }
 
-    // Issue 71: a work opened after one with a profile fit (as a live fit leaves it) has no fit results, and its
+    // A work opened after one with a profile fit (as a live fit leaves it) has no fit results, and its
     // Profile fit step is not Done.
     [Fact]
     public async Task A_work_opened_after_another_shows_none_of_its_profile_fit()
@@ -213,7 +213,7 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         page.ViewDisappeared();
     }
 
-    // Issue 71: the Data page re-reads the next work (FilesChanged) before this page's WorkActiveChanged flushes the first
+    // The Data page re-reads the next work (FilesChanged) before this page's WorkActiveChanged flushes the first
     // (notifications delayed to give that order); the first work's results.json keeps its file.
     [Fact]
     public async Task Another_works_files_before_the_switch_reaches_the_page_leave_the_first_works_stored_files()

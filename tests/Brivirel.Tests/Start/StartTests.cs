@@ -93,7 +93,7 @@ public class StartTests
         Assert.Equal(3, editor.TextArea.Caret.Line);
         Assert.Equal("Bogus 1", editor.SelectedText);
 
-        // Job 24: an atom line typed in a Cell paragraph keeps its element symbol (the space took the list's Site), a root
+        // An atom line typed in a Cell paragraph keeps its element symbol (the space took the list's Site), a root
         // variable its name (the space took Calculation, which "a" does not begin), a wavelength its value (the point took
         // Kalpha1(Cr)).
         vm.IsShowCodeCompletion = true;
@@ -125,7 +125,7 @@ public class StartTests
         Assert.Contains(window.GetVisualDescendants(), v => v.GetType() == view);
     }
 
-    // The processing page's tool views (jobs 16-20) show the selected method's settings only, and their sliders set the
+    // The processing page's tool views show the selected method's settings only, and their sliders set the
     // view model's values that the runs read: the arPLS λ exponent, the wavelet noise threshold.
     private static void ProcessingToolsFollowTheirViewModels()
     {
@@ -172,7 +172,7 @@ public class StartTests
         window.Close();
     }
 
-    // Job 49: unticking Labels takes the atom labels off the 3D structure view and its PNG export (every atom stayed labelled).
+    // Unticking Labels takes the atom labels off the 3D structure view and its PNG export (every atom stayed labelled).
     private static void StructureLabelsFollowTheBox()
     {
         var structure = new Brivirel.ViewModels.Results.Structure.CrystalStructureViewModel();

@@ -50,7 +50,7 @@ public class CrystalDefectsToolTests
         Assert.Equal(PoloniumCell, reopened.CellText);
     }
 
-    // Job 41: the dissociation (a Copper block of 8192 atoms) draws its atoms in every frame: its frames were built under the
+    // The dissociation (a Copper block of 8192 atoms) draws its atoms in every frame: its frames were built under the
     // still scene's budget of 3000 atoms and came out empty.
     [Fact]
     public async Task TheDissociationDrawsItsAtomsInEveryFrame()

@@ -23,7 +23,7 @@ public class CrystallographyToolTests
         Assert.Equal(Math.PI / 6, tool.SpherePackingFraction!.Value, 6);
     }
 
-    // Jobs 39, 40: a typed cell lists its bonds (1.2 times the covalent radii), angles and the bond valence sums of its sites;
+    // A typed cell lists its bonds (1.2 times the covalent radii), angles and the bond valence sums of its sites;
     // a value with the esd a run writes back (as the active work's cell loads) reads as its number.
     [Fact]
     public async Task ATypedCellListsItsBondsAnglesAndBondValenceSums()
@@ -44,7 +44,7 @@ public class CrystallographyToolTests
         Assert.Equal(4, tool.Structure.PolyhedronSites[0].Polyhedra.Count);
     }
 
-    // Job 39: a slip in a typed Cell (a quote left over) is a diagnostic at its line, not a fault reported to the developer.
+    // A slip in a typed Cell (a quote left over) is a diagnostic at its line, not a fault reported to the developer.
     [Fact]
     public async Task AMistypedCellLineIsADiagnosticAtItsLine()
     {

@@ -65,7 +65,7 @@ public class PelreniaEditorTests : IClassFixture<ViewModelServices>, IClassFixtu
         Assert.True(vm.IsEditorEnable);
     }
 
-    // Job 2: a new work has no Workfile.sin yet; switching to it empties the editor instead of keeping the previous work's model.
+    // A new work has no Workfile.sin yet; switching to it empties the editor instead of keeping the previous work's model.
     [Fact]
     public async Task ANewWorkWithoutWorkfileOpensWithAnEmptyEditor()
     {
