@@ -175,7 +175,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
 
     private Task FramesTask
     {
-        set => dbu = value;
+        set => framesTask = value;
     }
 
     public ReactiveCommand<Unit, Unit> PlayCommand { get; private set; }

@@ -200,22 +200,13 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
 
     private string bondChoiceSite = string.Empty;
 
-    private IReadOnlyList<ColorLegendEntry> colorLegend = Array.Empty<ColorLegendEntry>();
 
-    private bool showAtoms = true;
-    private bool showBonds = true;
     private bool showPolyhedra = true;
     private bool showUnitCell = true;
     private double labelFontSize = 12d;
 
-    private string hideElementText = "Hide all of this element";
-    private string hideSiteText = "Hide this site";
-    private string showOnlySiteText = "Show only this site";
     private string noBondsOnSiteText = "No bonds on this site";
     private string noBondsOnElementText = "No bonds on this element";
-    private string deleteBondTip = "Leave this bond out of the drawing, in every cell. Restore bonds in the Style tab brings it back.";
-    private string restoreBondsText = "Restore bonds";
-    private string restoreBondsTip = "No bond was deleted from the drawing. Right-click a bond and choose Delete bond to leave it out.";
 
     private IReadOnlyList<AppearanceRowOption> atomRowChoices = Array.Empty<AppearanceRowOption>();
     private IReadOnlyList<AppearanceRowOption> bondRowChoices = Array.Empty<AppearanceRowOption>();
@@ -251,7 +242,6 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     private IReadOnlyList<PolyhedronSiteOption> polyhedronSites = Array.Empty<PolyhedronSiteOption>();
     private double polyhedronOpacity = 0.35;
     private bool showPolyhedronEdges = true;
-    private bool showPolyhedronCenters = true;
 
     #endregion
 

@@ -6,48 +6,48 @@ namespace Brivirel.ViewModels.Results.Structure;
 public partial class CrystalStructureViewModel
 {
     // Backing fields of the view's selection, visibility and appearance properties (.2.cs); SyncFromAppearance fills them from the drawing.
-    private IReadOnlyList<int> dbv = [];
-    private bool dev;
-    private int dew;
-    private string dbw = string.Empty;
-    private IReadOnlyList<ColorLegendEntry> dbx = [];
-    private bool dby;
-    private bool dbz;
-    private bool dca;
-    private bool dcb;
-    private int dex;
-    private int dey;
-    private double dcc = 12;
-    private int dez;
-    private string dcd = string.Empty;
-    private string dce = string.Empty;
-    private string dcf = string.Empty;
-    private string dcg = string.Empty;
-    private string dch = string.Empty;
-    private string dci = string.Empty;
-    private string dcj = string.Empty;
-    private string dck = string.Empty;
-    private IReadOnlyList<AppearanceRowOption> dcl = [];
-    private IReadOnlyList<AppearanceRowOption> dcm = [];
+    private IReadOnlyList<int> selectedItemIds = [];
+    private bool hasSelection;
+    private int hiddenAtomCount;
+    private string hiddenAtomsText = string.Empty;
+    private IReadOnlyList<ColorLegendEntry> colorLegend = [];
+    private bool showAtoms;
+    private bool showBonds;
+    private bool showCell;
+    private bool showPolyhedronCenters;
+    private int colorSchemeIndex;
+    private int labelTextIndex;
+    private double labelSize = 12;
+    private int backgroundIndex;
+    private string hideElementText = string.Empty;
+    private string hideSiteText = string.Empty;
+    private string showOnlySiteText = string.Empty;
+    private string noBondsSiteText = string.Empty;
+    private string noBondsElementText = string.Empty;
+    private string deleteBondTip = string.Empty;
+    private string restoreBondsText = string.Empty;
+    private string restoreBondsTip = string.Empty;
+    private IReadOnlyList<AppearanceRowOption> atomRows = [];
+    private IReadOnlyList<AppearanceRowOption> polyhedronRows = [];
 
-    private int dfa;
-    private Rgba? dfb;
-    private double? dfc;
-    private AppearanceContextKind dfd;
-    private bool dfe;
-    private int dff;
-    private bool dfg;
-    private bool dfh;
-    private bool dfi;
+    private int outlineIndex;
+    private Rgba? sceneBackground;
+    private double? outlineWidth;
+    private AppearanceContextKind contextKind;
+    private bool canDeleteSelectedBonds;
+    private int removedBondCount;
+    private bool hasRemovedBonds;
+    private bool canUndo;
+    private bool canRedo;
 
     // Writes an exported image (WriteImageFile): the bytes into the file at the path.
-    private Func<string, byte[], Task>? ddv = (path, bytes) => File.WriteAllBytesAsync(path, bytes);
+    private Func<string, byte[], Task>? writeImageFile = (path, bytes) => File.WriteAllBytesAsync(path, bytes);
 
     // The running save of the frames (FramesTask).
-    private Task? dbu;
+    private Task? framesTask;
 
     // The ceiling on the items a motion or frames sequence may hold (MotionMaxWeight).
-    private long deg = SceneSequence.DefaultMaxWeight;
+    private long motionMaxWeight = SceneSequence.DefaultMaxWeight;
 
     // Whether a layer's difference from its convention (Diff) holds an edited atom or bond style; the label
     // text is a view choice of its own (LabelTextIndex), not part of the appearance.

@@ -82,74 +82,74 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// Selected atom ids in full-structure order.
     /// </summary>
     public IReadOnlyList<int> SelectedItemIds {
-        get => dbv;
+        get => selectedItemIds;
         // MemberNotNull tells the nullable analysis that the backing field is assigned once the
         // setter runs. Constructors that go through this setter therefore satisfy the non-null
         // contract without assigning the field directly. The same pattern holds for the other
         // string and list properties below.
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dbv))] private set => this.RaiseAndSetIfChanged(ref dbv, value);
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(selectedItemIds))] private set => this.RaiseAndSetIfChanged(ref selectedItemIds, value);
     }
 
     /// <summary>
     /// True when the selection is non-empty.
     /// </summary>
     public bool HasSelection {
-        get => dev;
+        get => hasSelection;
         // RaiseAndSetIfChanged raises a change notification only when the value actually differs,
         // so reassigning the same value does not refire bindings or subscribers.
-        private set => this.RaiseAndSetIfChanged(ref dev, value);
+        private set => this.RaiseAndSetIfChanged(ref hasSelection, value);
     }
 
     /// <summary>
     /// Number of atoms hidden from the view.
     /// </summary>
     public int HiddenAtomCount {
-        get => dew;
-        private set => this.RaiseAndSetIfChanged(ref dew, value);
+        get => hiddenAtomCount;
+        private set => this.RaiseAndSetIfChanged(ref hiddenAtomCount, value);
     }
 
     /// <summary>
     /// Compact label for the hidden atom count, empty when none hidden.
     /// </summary>
     public string HiddenAtomsText {
-        get => dbw;
+        get => hiddenAtomsText;
         // Like the other MemberNotNull setters, assigning through this property counts as
         // initializing the backing field for nullable analysis.
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dbw))] private set => this.RaiseAndSetIfChanged(ref dbw, value);
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(hiddenAtomsText))] private set => this.RaiseAndSetIfChanged(ref hiddenAtomsText, value);
     }
 
     /// <summary>
     /// Element color key of the current scene (empty when no colored atoms).
     /// </summary>
     public IReadOnlyList<ColorLegendEntry> ColorLegend {
-        get => dbx;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dbx))] private set => this.RaiseAndSetIfChanged(ref dbx, value);
+        get => colorLegend;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(colorLegend))] private set => this.RaiseAndSetIfChanged(ref colorLegend, value);
     }
 
     /// <summary>
     /// True when atoms are visible in the structure view.
     /// </summary>
     public bool ShowAtoms {
-        get => dby;
+        get => showAtoms;
         // Public setter so two-way bindings from the view can toggle it. Subscribers see a change
         // notification only on an actual value change.
-        set => this.RaiseAndSetIfChanged(ref dby, value);
+        set => this.RaiseAndSetIfChanged(ref showAtoms, value);
     }
 
     /// <summary>
     /// True when bonds are drawn (mirrored on the controller).
     /// </summary>
     public bool ShowBonds {
-        get => dbz;
-        set => this.RaiseAndSetIfChanged(ref dbz, value);
+        get => showBonds;
+        set => this.RaiseAndSetIfChanged(ref showBonds, value);
     }
 
     /// <summary>
     /// True when the unit cell frame is visible.
     /// </summary>
     public bool ShowCell {
-        get => dca;
-        set => this.RaiseAndSetIfChanged(ref dca, value);
+        get => showCell;
+        set => this.RaiseAndSetIfChanged(ref showCell, value);
     }
 
     /// <summary>
@@ -157,18 +157,18 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// on the controller).
     /// </summary>
     public bool ShowPolyhedronCenters {
-        get => dcb;
-        set => this.RaiseAndSetIfChanged(ref dcb, value);
+        get => showPolyhedronCenters;
+        set => this.RaiseAndSetIfChanged(ref showPolyhedronCenters, value);
     }
 
     /// <summary>
     /// Selected color-scheme menu index (mirrored on the controller).
     /// </summary>
     public int ColorSchemeIndex {
-        get => dex;
+        get => colorSchemeIndex;
         // Holds a menu index into ColorSchemeOptions. The setter does not check the range, so
         // callers must keep it within the list's bounds.
-        set => this.RaiseAndSetIfChanged(ref dex, value);
+        set => this.RaiseAndSetIfChanged(ref colorSchemeIndex, value);
     }
 
     /// <summary>
@@ -176,25 +176,25 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// </summary>
     public int LabelTextIndex {
         // Holds an index into LabelTextOptions. The setter does not check the range.
-        get => dey;
-        set => this.RaiseAndSetIfChanged(ref dey, value);
+        get => labelTextIndex;
+        set => this.RaiseAndSetIfChanged(ref labelTextIndex, value);
     }
 
     /// <summary>
     /// Label size in scene units (mirrored on the controller).
     /// </summary>
     public double LabelSize {
-        get => dcc;
-        set => this.RaiseAndSetIfChanged(ref dcc, value);
+        get => labelSize;
+        set => this.RaiseAndSetIfChanged(ref labelSize, value);
     }
 
     /// <summary>
     /// Selected background menu index (mirrored on the controller).
     /// </summary>
     public int BackgroundIndex {
-        get => dez;
+        get => backgroundIndex;
         // Holds an index into BackgroundOptions. The setter does not check the range.
-        set => this.RaiseAndSetIfChanged(ref dez, value);
+        set => this.RaiseAndSetIfChanged(ref backgroundIndex, value);
     }
 
     /// <summary>
@@ -202,75 +202,75 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// </summary>
     public int OutlineIndex {
         // Holds an index into OutlineOptions. The setter does not check the range.
-        get => dfa;
-        set => this.RaiseAndSetIfChanged(ref dfa, value);
+        get => outlineIndex;
+        set => this.RaiseAndSetIfChanged(ref outlineIndex, value);
     }
 
     /// <summary>
     /// Background color driving the scene host, or null for the default dark gray.
     /// </summary>
     public Rgba? SceneBackground {
-        get => dfb;
+        get => sceneBackground;
         // Null is a meaningful value here (the default background), so bindings must handle null
         // rather than treat it as unset.
-        private set => this.RaiseAndSetIfChanged(ref dfb, value);
+        private set => this.RaiseAndSetIfChanged(ref sceneBackground, value);
     }
 
     /// <summary>
     /// Cell edge width driving the scene host, or null when there is no cell.
     /// </summary>
     public double? OutlineWidth {
-        get => dfc;
+        get => outlineWidth;
         // Null means there is no cell to outline, distinct from a width of zero.
-        private set => this.RaiseAndSetIfChanged(ref dfc, value);
+        private set => this.RaiseAndSetIfChanged(ref outlineWidth, value);
     }
 
     /// <summary>
     /// Appearance scope backed by this view's selection-bar text boxes.
     /// </summary>
     public AppearanceContextKind ContextKind {
-        get => dfd;
-        private set => this.RaiseAndSetIfChanged(ref dfd, value);
+        get => contextKind;
+        private set => this.RaiseAndSetIfChanged(ref contextKind, value);
     }
 
     /// <summary>
     /// Hint shown in the hide-element selection bar box.
     /// </summary>
     public string HideElementText {
-        get => dcd;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcd))] private set => this.RaiseAndSetIfChanged(ref dcd, value);
+        get => hideElementText;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(hideElementText))] private set => this.RaiseAndSetIfChanged(ref hideElementText, value);
     }
 
     /// <summary>
     /// Hint shown in the hide-site selection bar box.
     /// </summary>
     public string HideSiteText {
-        get => dce;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dce))] private set => this.RaiseAndSetIfChanged(ref dce, value);
+        get => hideSiteText;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(hideSiteText))] private set => this.RaiseAndSetIfChanged(ref hideSiteText, value);
     }
 
     /// <summary>
     /// Hint shown in the show-only-site selection bar box.
     /// </summary>
     public string ShowOnlySiteText {
-        get => dcf;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcf))] private set => this.RaiseAndSetIfChanged(ref dcf, value);
+        get => showOnlySiteText;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(showOnlySiteText))] private set => this.RaiseAndSetIfChanged(ref showOnlySiteText, value);
     }
 
     /// <summary>
     /// Hint shown on the no-bonds selection actions for site labels.
     /// </summary>
     public string NoBondsSiteText {
-        get => dcg;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcg))] private set => this.RaiseAndSetIfChanged(ref dcg, value);
+        get => noBondsSiteText;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(noBondsSiteText))] private set => this.RaiseAndSetIfChanged(ref noBondsSiteText, value);
     }
 
     /// <summary>
     /// Hint shown on the no-bonds selection actions for element labels.
     /// </summary>
     public string NoBondsElementText {
-        get => dch;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dch))] private set => this.RaiseAndSetIfChanged(ref dch, value);
+        get => noBondsElementText;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(noBondsElementText))] private set => this.RaiseAndSetIfChanged(ref noBondsElementText, value);
     }
 
     /// <summary>
@@ -282,48 +282,48 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// True while the selection still contains at least one live bond.
     /// </summary>
     public bool CanDeleteSelectedBonds {
-        get => dfe;
-        private set => this.RaiseAndSetIfChanged(ref dfe, value);
+        get => canDeleteSelectedBonds;
+        private set => this.RaiseAndSetIfChanged(ref canDeleteSelectedBonds, value);
     }
 
     /// <summary>
     /// State hint for the delete-bonds selection action.
     /// </summary>
     public string DeleteBondTip {
-        get => dci;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dci))] private set => this.RaiseAndSetIfChanged(ref dci, value);
+        get => deleteBondTip;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(deleteBondTip))] private set => this.RaiseAndSetIfChanged(ref deleteBondTip, value);
     }
 
     /// <summary>
     /// Number of bonds removed from the current structure.
     /// </summary>
     public int RemovedBondCount {
-        get => dff;
-        private set => this.RaiseAndSetIfChanged(ref dff, value);
+        get => removedBondCount;
+        private set => this.RaiseAndSetIfChanged(ref removedBondCount, value);
     }
 
     /// <summary>
     /// True when at least one bond was removed.
     /// </summary>
     public bool HasRemovedBonds {
-        get => dfg;
-        private set => this.RaiseAndSetIfChanged(ref dfg, value);
+        get => hasRemovedBonds;
+        private set => this.RaiseAndSetIfChanged(ref hasRemovedBonds, value);
     }
 
     /// <summary>
     /// Footer count/status hint for explicit bond restoration.
     /// </summary>
     public string RestoreBondsText {
-        get => dcj;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcj))] private set => this.RaiseAndSetIfChanged(ref dcj, value);
+        get => restoreBondsText;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(restoreBondsText))] private set => this.RaiseAndSetIfChanged(ref restoreBondsText, value);
     }
 
     /// <summary>
     /// State hint for the restore-bonds action.
     /// </summary>
     public string RestoreBondsTip {
-        get => dck;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dck))] private set => this.RaiseAndSetIfChanged(ref dck, value);
+        get => restoreBondsTip;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(restoreBondsTip))] private set => this.RaiseAndSetIfChanged(ref restoreBondsTip, value);
     }
 
     /// <summary>
@@ -340,32 +340,32 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// True when an undo step is available.
     /// </summary>
     public bool CanUndo {
-        get => dfh;
-        private set => this.RaiseAndSetIfChanged(ref dfh, value);
+        get => canUndo;
+        private set => this.RaiseAndSetIfChanged(ref canUndo, value);
     }
 
     /// <summary>
     /// True when a redo step is available.
     /// </summary>
     public bool CanRedo {
-        get => dfi;
-        private set => this.RaiseAndSetIfChanged(ref dfi, value);
+        get => canRedo;
+        private set => this.RaiseAndSetIfChanged(ref canRedo, value);
     }
 
     /// <summary>
     /// Bound rows of the Appearance page's individual-atoms section.
     /// </summary>
     public IReadOnlyList<AppearanceRowOption> AtomRows {
-        get => dcl;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcl))] private set => this.RaiseAndSetIfChanged(ref dcl, value);
+        get => atomRows;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(atomRows))] private set => this.RaiseAndSetIfChanged(ref atomRows, value);
     }
 
     /// <summary>
     /// Bound rows of the Appearance page's polyhedra section.
     /// </summary>
     public IReadOnlyList<AppearanceRowOption> PolyhedronRows {
-        get => dcm;
-        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(dcm))] private set => this.RaiseAndSetIfChanged(ref dcm, value);
+        get => polyhedronRows;
+        [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(polyhedronRows))] private set => this.RaiseAndSetIfChanged(ref polyhedronRows, value);
     }
 
     /// <summary>

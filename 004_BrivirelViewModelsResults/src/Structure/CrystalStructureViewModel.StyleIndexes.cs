@@ -158,7 +158,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
 
     public Func<byte[], System.Threading.Tasks.Task>? CopyPngToClipboard { get; set; }
 
-    internal Func<string, byte[], System.Threading.Tasks.Task>? WriteImageFile => this.ddv;
+    internal Func<string, byte[], System.Threading.Tasks.Task>? WriteImageFile => this.writeImageFile;
 
     internal CrystalScene? CrystalScene => this.crystalScene;
 

@@ -178,7 +178,7 @@ namespace Brivirel.ViewModels.Results.Structure
 				$"and the viewer keeps at most {limit:N0}. Choose fewer cells or turn off the polyhedra.");
 
 		// The ceiling the motion picture must sit under, carried on the build input.
-		internal long MotionMaxWeight => deg;
+		internal long MotionMaxWeight => motionMaxWeight;
 
 		private SceneInput PrepareScene(CrystalStructure source, SceneRequest request) {
 			if (IsCoordinationMode && coordinationSphere is { } sphere) { return PrepareCoordinationScene(source, request, sphere); }
