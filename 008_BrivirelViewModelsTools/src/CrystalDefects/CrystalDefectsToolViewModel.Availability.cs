@@ -13,12 +13,12 @@ namespace Brivirel.ViewModels.Tools.CrystalDefects;
 
 public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICrystalSceneInteraction
 {
-    public bool CanShowAlongBurgers { get => bse; private set => this.RaiseAndSetIfChanged(ref bse, value); }
+    public bool CanShowAlongBurgers { get => canShowAlongBurgers; private set => this.RaiseAndSetIfChanged(ref canShowAlongBurgers, value); }
 
     public string? AlongBurgersUnavailableReason
     {
-        get => bud;
-        private set => this.RaiseAndSetIfChanged(ref bud, value);
+        get => alongBurgersUnavailableReason;
+        private set => this.RaiseAndSetIfChanged(ref alongBurgersUnavailableReason, value);
     }
 
     private void UpdateMeasuredStrainAvailability(CrystalDefectItem item)
@@ -241,27 +241,27 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
         }
     }
 
-    public bool IsPlacing { get => bue; set => this.RaiseAndSetIfChanged(ref bue, value); }
+    public bool IsPlacing { get => isPlacing; set => this.RaiseAndSetIfChanged(ref isPlacing, value); }
 
-    public bool CanPlace { get => buf; private set => this.RaiseAndSetIfChanged(ref buf, value); }
+    public bool CanPlace { get => canPlace; private set => this.RaiseAndSetIfChanged(ref canPlace, value); }
 
-    public string? PlaceToolTip { get => bsf; private set => this.RaiseAndSetIfChanged(ref bsf, value); }
+    public string? PlaceToolTip { get => placeToolTip; private set => this.RaiseAndSetIfChanged(ref placeToolTip, value); }
 
-    public bool HasPlacement { get => bug; private set => this.RaiseAndSetIfChanged(ref bug, value); }
+    public bool HasPlacement { get => hasPlacement; private set => this.RaiseAndSetIfChanged(ref hasPlacement, value); }
 
-    public bool IsStaticDislocation { get => buh; private set => this.RaiseAndSetIfChanged(ref buh, value); }
+    public bool IsStaticDislocation { get => isStaticDislocation; private set => this.RaiseAndSetIfChanged(ref isStaticDislocation, value); }
 
-    public bool IsStaticEdge { get => bui; private set => this.RaiseAndSetIfChanged(ref bui, value); }
+    public bool IsStaticEdge { get => isStaticEdge; private set => this.RaiseAndSetIfChanged(ref isStaticEdge, value); }
 
-    public double CoreRadiusFactor { get => bsg; set => this.RaiseAndSetIfChanged(ref bsg, value); }
+    public double CoreRadiusFactor { get => coreRadiusFactor; set => this.RaiseAndSetIfChanged(ref coreRadiusFactor, value); }
 
-    public int CircuitHalfSize { get => bsh; set => this.RaiseAndSetIfChanged(ref bsh, value); }
+    public int CircuitHalfSize { get => circuitHalfSize; set => this.RaiseAndSetIfChanged(ref circuitHalfSize, value); }
 
-    public int CircuitHalfSizeMaximum { get => bsi; private set => this.RaiseAndSetIfChanged(ref bsi, value); }
+    public int CircuitHalfSizeMaximum { get => circuitHalfSizeMaximum; private set => this.RaiseAndSetIfChanged(ref circuitHalfSizeMaximum, value); }
 
-    public bool SnapCore { get => bsj; set => this.RaiseAndSetIfChanged(ref bsj, value); }
+    public bool SnapCore { get => snapCore; set => this.RaiseAndSetIfChanged(ref snapCore, value); }
 
-    public string? DragHint { get => buj; private set => this.RaiseAndSetIfChanged(ref buj, value); }
+    public string? DragHint { get => dragHint; private set => this.RaiseAndSetIfChanged(ref dragHint, value); }
 
     public ReactiveCommand<Unit, Unit> ResetPositionCommand { get; private set; } = null!;
 

@@ -35,17 +35,17 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     [ExcludeFromCodeCoverage]
     public string ExaggerationNotice
     {
-        get => btj;
+        get => exaggerationNotice;
         [MemberNotNull("field")]
-        private set => this.RaiseAndSetIfChanged(ref btj, value);
+        private set => this.RaiseAndSetIfChanged(ref exaggerationNotice, value);
     }
     [GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [ExcludeFromCodeCoverage]
     public string Notice
     {
-        get => btk;
+        get => notice;
         [MemberNotNull("field")]
-        private set => this.RaiseAndSetIfChanged(ref btk, value);
+        private set => this.RaiseAndSetIfChanged(ref notice, value);
     }
 
     public ObservableCollection<CellDiagnostic> Diagnostics { get; } = new();
@@ -60,8 +60,8 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     [ExcludeFromCodeCoverage]
     public bool ImageFocused
     {
-        get => btl;
-        set => this.RaiseAndSetIfChanged(ref btl, value);
+        get => imageFocused;
+        set => this.RaiseAndSetIfChanged(ref imageFocused, value);
     }
 
     public ReactiveCommand<Unit, Unit> FocusImageCommand { get; }
@@ -79,8 +79,8 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     [ExcludeFromCodeCoverage]
     public bool AllAtomsHidden
     {
-        get => btm;
-        private set => this.RaiseAndSetIfChanged(ref btm, value);
+        get => allAtomsHidden;
+        private set => this.RaiseAndSetIfChanged(ref allAtomsHidden, value);
     }
 
     /// <summary>

@@ -128,7 +128,6 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     private bool showArrows;
     private double markerSize;
     private bool showCircuit;
-    private int circuitHalfSize;
     private int coreCells;
     private string displacementPart;
     private double coreRadius;
@@ -217,11 +216,11 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
         [.. StackingFaultMaterials.All.Select(m => new FaultMetalChoice(m.Key, m.Name)), new FaultMetalChoice(CustomFaultMetal, CustomFaultMetal)];
 
     // The backing fields of the hand-written properties (notices, focus, placement, circuit and core settings).
-    private string btj, btk;
-    private string? bsf, bud, buj;
-    private bool btl, btm, bse, bsj, bue, buf, bug, buh, bui;
-    private double bsg;
-    private int bsh, bsi;
+    private string exaggerationNotice, notice;
+    private string? placeToolTip, alongBurgersUnavailableReason, dragHint;
+    private bool imageFocused, allAtomsHidden, canShowAlongBurgers, snapCore, isPlacing, canPlace, hasPlacement, isStaticDislocation, isStaticEdge;
+    private double coreRadiusFactor;
+    private int circuitHalfSize, circuitHalfSizeMaximum;
 
     private bool applyingFaultMetal;
     private int faultHeight;
@@ -295,7 +294,6 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     private bool animating;
     private bool buildingAnimation;
     private int frameCount;
-    private bool canPlace;
     private bool placing;
     private bool canAddDefect;
     private int entryCount;
@@ -335,7 +333,6 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
     private bool canExport;
     private bool isDislocation;
     private bool isPoint;
-    private string placeToolTip;
 
     public static IReadOnlyList<string> ColorModeOptions { get; } = ["Class", "Element", "Displacement |u|", "Dilatation", "Shear stress", "Volumetric strain", "Von Mises strain", "Strain component"];
 
