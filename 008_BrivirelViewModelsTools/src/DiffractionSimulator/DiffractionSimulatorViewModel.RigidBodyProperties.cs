@@ -12,12 +12,12 @@ public sealed partial class DiffractionSimulatorViewModel :
     ToolViewModelBase,
     ICrystalSceneInteraction
 {
-    private double atk, atl, atm, atn, ato, aqz;
-    private bool atp, atq, atr, ats, att, atu, atv, atw, atx, aty, aud;
-    private string aqv, arh, atz, aua, aub, auc, ari, arj;
-    private IReadOnlyList<string> aqw, aqx;
-    private StructureDistortionKind aqy;
-    private int ara, arb, ard, are, arf, arg;
+    private double rigidRotationY, rigidRotationZ, rigidShiftX, rigidShiftY, rigidShiftZ, rigidDistortionValue;
+    private bool canEditRotationX, canEditRotationY, canEditRotationZ, canEditShiftX, canEditShiftY, canEditShiftZ, hasDistortionValue, hasDistortionDirection, hasDistortionPlane, writeReferenceCell, isFromActiveWork;
+    private string fixedBySymmetryTip, distortionValueLabel, referenceCellReadout, rigidBodyReadout, rigidBodyWarning, rigidBodyNotice, makeRigidBodyTip, useInModelTip;
+    private IReadOnlyList<string> rigidRotationTips, rigidShiftTips;
+    private StructureDistortionKind rigidDistortion;
+    private int rigidDirectionU, rigidDirectionV, rigidDirectionW, rigidPlaneH, rigidPlaneK, rigidPlaneL;
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
@@ -25,11 +25,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return atk;
+            return rigidRotationY;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref atk, value, "RigidRotationY");
+            this.RaiseAndSetIfChanged(ref rigidRotationY, value, "RigidRotationY");
         }
     }
 
@@ -39,11 +39,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return atl;
+            return rigidRotationZ;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref atl, value, "RigidRotationZ");
+            this.RaiseAndSetIfChanged(ref rigidRotationZ, value, "RigidRotationZ");
         }
     }
 
@@ -53,11 +53,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return atm;
+            return rigidShiftX;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref atm, value, "RigidShiftX");
+            this.RaiseAndSetIfChanged(ref rigidShiftX, value, "RigidShiftX");
         }
     }
 
@@ -67,11 +67,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return atn;
+            return rigidShiftY;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref atn, value, "RigidShiftY");
+            this.RaiseAndSetIfChanged(ref rigidShiftY, value, "RigidShiftY");
         }
     }
 
@@ -81,49 +81,49 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return ato;
+            return rigidShiftZ;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref ato, value, "RigidShiftZ");
+            this.RaiseAndSetIfChanged(ref rigidShiftZ, value, "RigidShiftZ");
         }
     }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public bool CanEditRotationX { get { return atp; } private set { this.RaiseAndSetIfChanged(ref atp, value, "CanEditRotationX"); } }
+    public bool CanEditRotationX { get { return canEditRotationX; } private set { this.RaiseAndSetIfChanged(ref canEditRotationX, value, "CanEditRotationX"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public bool CanEditRotationY { get { return atq; } private set { this.RaiseAndSetIfChanged(ref atq, value, "CanEditRotationY"); } }
+    public bool CanEditRotationY { get { return canEditRotationY; } private set { this.RaiseAndSetIfChanged(ref canEditRotationY, value, "CanEditRotationY"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public bool CanEditRotationZ { get { return atr; } private set { this.RaiseAndSetIfChanged(ref atr, value, "CanEditRotationZ"); } }
+    public bool CanEditRotationZ { get { return canEditRotationZ; } private set { this.RaiseAndSetIfChanged(ref canEditRotationZ, value, "CanEditRotationZ"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public bool CanEditShiftX { get { return ats; } private set { this.RaiseAndSetIfChanged(ref ats, value, "CanEditShiftX"); } }
+    public bool CanEditShiftX { get { return canEditShiftX; } private set { this.RaiseAndSetIfChanged(ref canEditShiftX, value, "CanEditShiftX"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public bool CanEditShiftY { get { return att; } private set { this.RaiseAndSetIfChanged(ref att, value, "CanEditShiftY"); } }
+    public bool CanEditShiftY { get { return canEditShiftY; } private set { this.RaiseAndSetIfChanged(ref canEditShiftY, value, "CanEditShiftY"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public bool CanEditShiftZ { get { return atu; } private set { this.RaiseAndSetIfChanged(ref atu, value, "CanEditShiftZ"); } }
+    public bool CanEditShiftZ { get { return canEditShiftZ; } private set { this.RaiseAndSetIfChanged(ref canEditShiftZ, value, "CanEditShiftZ"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public string FixedBySymmetryTip { get { return aqv; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref aqv, value, "FixedBySymmetryTip"); } }
+    public string FixedBySymmetryTip { get { return fixedBySymmetryTip; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref fixedBySymmetryTip, value, "FixedBySymmetryTip"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public IReadOnlyList<string> RigidRotationTips { get { return aqw; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref aqw, value, "RigidRotationTips"); } }
+    public IReadOnlyList<string> RigidRotationTips { get { return rigidRotationTips; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref rigidRotationTips, value, "RigidRotationTips"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public IReadOnlyList<string> RigidShiftTips { get { return aqx; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref aqx, value, "RigidShiftTips"); } }
+    public IReadOnlyList<string> RigidShiftTips { get { return rigidShiftTips; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref rigidShiftTips, value, "RigidShiftTips"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
@@ -131,11 +131,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return aqy;
+            return rigidDistortion;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref aqy, value, "RigidDistortion");
+            this.RaiseAndSetIfChanged(ref rigidDistortion, value, "RigidDistortion");
         }
     }
 
@@ -145,11 +145,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return aqz;
+            return rigidDistortionValue;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref aqz, value, "RigidDistortionValue");
+            this.RaiseAndSetIfChanged(ref rigidDistortionValue, value, "RigidDistortionValue");
         }
     }
 
@@ -159,11 +159,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return ara;
+            return rigidDirectionU;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref ara, value, "RigidDirectionU");
+            this.RaiseAndSetIfChanged(ref rigidDirectionU, value, "RigidDirectionU");
         }
     }
 
@@ -173,11 +173,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return arb;
+            return rigidDirectionV;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref arb, value, "RigidDirectionV");
+            this.RaiseAndSetIfChanged(ref rigidDirectionV, value, "RigidDirectionV");
         }
     }
 
@@ -187,11 +187,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return ard;
+            return rigidDirectionW;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref ard, value, "RigidDirectionW");
+            this.RaiseAndSetIfChanged(ref rigidDirectionW, value, "RigidDirectionW");
         }
     }
 
@@ -201,11 +201,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return are;
+            return rigidPlaneH;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref are, value, "RigidPlaneH");
+            this.RaiseAndSetIfChanged(ref rigidPlaneH, value, "RigidPlaneH");
         }
     }
 
@@ -215,11 +215,11 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return arf;
+            return rigidPlaneK;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref arf, value, "RigidPlaneK");
+            this.RaiseAndSetIfChanged(ref rigidPlaneK, value, "RigidPlaneK");
         }
     }
 
@@ -229,29 +229,29 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return arg;
+            return rigidPlaneL;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref arg, value, "RigidPlaneL");
+            this.RaiseAndSetIfChanged(ref rigidPlaneL, value, "RigidPlaneL");
         }
     }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public bool HasDistortionValue { get { return atv; } private set { this.RaiseAndSetIfChanged(ref atv, value, "HasDistortionValue"); } }
+    public bool HasDistortionValue { get { return hasDistortionValue; } private set { this.RaiseAndSetIfChanged(ref hasDistortionValue, value, "HasDistortionValue"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public bool HasDistortionDirection { get { return atw; } private set { this.RaiseAndSetIfChanged(ref atw, value, "HasDistortionDirection"); } }
+    public bool HasDistortionDirection { get { return hasDistortionDirection; } private set { this.RaiseAndSetIfChanged(ref hasDistortionDirection, value, "HasDistortionDirection"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public bool HasDistortionPlane { get { return atx; } private set { this.RaiseAndSetIfChanged(ref atx, value, "HasDistortionPlane"); } }
+    public bool HasDistortionPlane { get { return hasDistortionPlane; } private set { this.RaiseAndSetIfChanged(ref hasDistortionPlane, value, "HasDistortionPlane"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public string DistortionValueLabel { get { return arh; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref arh, value, "DistortionValueLabel"); } }
+    public string DistortionValueLabel { get { return distortionValueLabel; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref distortionValueLabel, value, "DistortionValueLabel"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
@@ -259,41 +259,41 @@ public sealed partial class DiffractionSimulatorViewModel :
     {
         get
         {
-            return aty;
+            return writeReferenceCell;
         }
         set
         {
-            this.RaiseAndSetIfChanged(ref aty, value, "WriteReferenceCell");
+            this.RaiseAndSetIfChanged(ref writeReferenceCell, value, "WriteReferenceCell");
         }
     }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public string ReferenceCellReadout { get { return atz; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref atz, value, "ReferenceCellReadout"); } }
+    public string ReferenceCellReadout { get { return referenceCellReadout; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref referenceCellReadout, value, "ReferenceCellReadout"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public string RigidBodyReadout { get { return aua; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref aua, value, "RigidBodyReadout"); } }
+    public string RigidBodyReadout { get { return rigidBodyReadout; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref rigidBodyReadout, value, "RigidBodyReadout"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public string RigidBodyWarning { get { return aub; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref aub, value, "RigidBodyWarning"); } }
+    public string RigidBodyWarning { get { return rigidBodyWarning; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref rigidBodyWarning, value, "RigidBodyWarning"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public string RigidBodyNotice { get { return auc; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref auc, value, "RigidBodyNotice"); } }
+    public string RigidBodyNotice { get { return rigidBodyNotice; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref rigidBodyNotice, value, "RigidBodyNotice"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public string MakeRigidBodyTip { get { return ari; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref ari, value, "MakeRigidBodyTip"); } }
+    public string MakeRigidBodyTip { get { return makeRigidBodyTip; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref makeRigidBodyTip, value, "MakeRigidBodyTip"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public bool IsFromActiveWork { get { return aud; } private set { this.RaiseAndSetIfChanged(ref aud, value, "IsFromActiveWork"); } }
+    public bool IsFromActiveWork { get { return isFromActiveWork; } private set { this.RaiseAndSetIfChanged(ref isFromActiveWork, value, "IsFromActiveWork"); } }
 
     [System.CodeDom.Compiler.GeneratedCode("ReactiveUI.SourceGenerators.ReactiveGenerator", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public string UseInModelTip { get { return arj; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref arj, value, "UseInModelTip"); } }
+    public string UseInModelTip { get { return useInModelTip; } [System.Diagnostics.CodeAnalysis.MemberNotNull("field")] private set { this.RaiseAndSetIfChanged(ref useInModelTip, value, "UseInModelTip"); } }
 
     public static IReadOnlyList<StructureDistortionKind> DistortionKinds { get; } = new[]
     {
