@@ -180,17 +180,16 @@ public sealed partial class WorkRunner : IWorkRunner
 
         double chi2 = Interpreter.GetChi2();
 
-        bool resultsPossiblhis = errors.Count == 0 && internalExceptions == 0 && WorkRunModes.ProducesResults(request.Mode);
+        bool resultsPossibleThisRun = errors.Count == 0 && internalExceptions == 0 && WorkRunModes.ProducesResults(request.Mode);
         // This stored flag lets a later GetResultsAsync run the results pass on demand after a run
         // that did not harvest results; the results cached from an earlier run no longer hold.
-        resultsPossible = resultsPossiblhis;
+        resultsPossible = resultsPossibleThisRun;
         resultsCache = null;
-        double rwp = resultsPossiblhis ? Interpreter.GetRwp() : double.NaN;
+        double rwp = resultsPossibleThisRun ? Interpreter.GetRwp() : double.NaN;
 
         // The chart is still read when the solver completed and only post-calculation code threw,
         // whereas results also require zero errors and zero exceptions.
         bool chartPossible = residualErrors == 0 && (internalExceptions == 0 || completed) && WorkRunModes.ProducesResults(request.Mode);
-        bool resultsPassapproved = request.HarvestResults;
 
         // The interactive post-run passes only where the data stayed clean.
         ResultsMain? results = null;
@@ -200,7 +199,7 @@ public sealed partial class WorkRunner : IWorkRunner
         double[][][]? experimentalErrors = null;
         double[][][]? experimentalWeights = null;
 
-        if (resultsPossiblhis && resultsPassapproved)
+        if (resultsPossibleThisRun && request.HarvestResults)
         {
             (results, resultsPassExceptions) = await RunResultsPassAsync().ConfigureAwait(false);
             // Results from a run that failed in the results pass are cached too, so
