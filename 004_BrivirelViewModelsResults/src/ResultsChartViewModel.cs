@@ -1104,11 +1104,11 @@ public sealed partial class ResultsChartViewModel : ResultsViewModelBase<Results
 
             if (!(x is null && y is null))
             {
-                AddNotification(1, $"The chart data was saved in {fileTxt} file{(fileTxt.Contains(" and ") ? "s" : string.Empty)}.");
+                AddNotification(GOSMessageType.Success, $"The chart data was saved in {fileTxt} file{(fileTxt.Contains(" and ") ? "s" : string.Empty)}.");
             }
             else
             {
-                AddNotification(1, "The chart data was not saved.", false);
+                AddNotification(GOSMessageType.Success, "The chart data was not saved.", false);
             }
 
             return;
@@ -1153,7 +1153,7 @@ public sealed partial class ResultsChartViewModel : ResultsViewModelBase<Results
                                                 axis.MaxLimit,
                                                 yAxis.MinLimit,
                                                 yAxis.MaxLimit);
-        AddNotification(1, $"The chart image was saved in '{name}'.");
+        AddNotification(GOSMessageType.Success, $"The chart image was saved in '{name}'.");
     }
 
     public bool CanExecuteSaveToFile(object param)

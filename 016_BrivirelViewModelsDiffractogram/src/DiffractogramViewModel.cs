@@ -512,11 +512,11 @@ namespace Brivirel.ViewModels.Diffractogram
             // the X data and the other data were written separately. With no name, a warning-level
             // notification (2) is raised instead of the info level (1).
             if (sharedXfilename != null && otherFilename == null)
-                AddNotification(1, "Diffractogram saved to text file: " + Path.GetFileName(sharedXfilename));
+                AddNotification(GOSMessageType.Success, "Diffractogram saved to text file: " + Path.GetFileName(sharedXfilename));
             else if (sharedXfilename != null && otherFilename != null)
-                AddNotification(1, "Diffractogram saved to text files: " + Path.GetFileName(sharedXfilename) + " and " + Path.GetFileName(otherFilename));
+                AddNotification(GOSMessageType.Success, "Diffractogram saved to text files: " + Path.GetFileName(sharedXfilename) + " and " + Path.GetFileName(otherFilename));
             else
-                AddNotification(2, "Diffractogram could not be saved to text file.");
+                AddNotification(GOSMessageType.Warning, "Diffractogram could not be saved to text file.");
         }
         protected async void ExportToImageFile(string typeFile)
         {
@@ -595,7 +595,7 @@ namespace Brivirel.ViewModels.Diffractogram
                 return;
             }
 
-            AddNotification(1, "Diffractogram saved to image file: " + Path.GetFileName(pathFile));
+            AddNotification(GOSMessageType.Success, "Diffractogram saved to image file: " + Path.GetFileName(pathFile));
         }
         protected void MainChartUpdated(LiveChartsCore.Kernel.Events.ChartCommandArgs args)
         {

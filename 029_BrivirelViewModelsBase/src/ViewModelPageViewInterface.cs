@@ -263,7 +263,7 @@ namespace Brivirel.ViewModels.Base
                 && environmentFailureAdvisor.TryGetUserMessage(ex, out var message))
             {
                 // Severity 2 is the warning level in the AddNotification scale.
-                AddNotification((byte)2, message, true);
+                AddNotification(GOSMessageType.Warning, message, true);
                 return true;
             }
 
@@ -374,7 +374,7 @@ namespace Brivirel.ViewModels.Base
                 && environmentFailureAdvisor.TryGetUserMessage(ex, out var friendly))
             {
                 if (notifyUser)
-                    AddNotification((byte)2, friendly, true);
+                    AddNotification(GOSMessageType.Warning, friendly, true);
                 return;
             }
 
@@ -399,7 +399,7 @@ namespace Brivirel.ViewModels.Base
                     Environment.NewLine + (exceptionServices.IsConnectedToInternet() ?
                     "The developer has been notified" : "The developer will be notified when there is an internet connection.");
 
-                AddNotification((byte)3, exceptionMessage, true);
+                AddNotification(GOSMessageType.Error, exceptionMessage, true);
             }
         }
 

@@ -35,7 +35,7 @@ public partial class PelreniaEditorViewModel
 
         if (inscriptionSync.KeepEditorText(file, text, SinFileManager.WriteTXT, out var otherText) != InscriptionWriteOutcome.Written)
         {
-            AddNotification(2, "Your text could not be saved now: the model file is in use. Try again.", true);
+            AddNotification(BaseLibrary.GOSMessageType.Warning, "Your text could not be saved now: the model file is in use. Try again.", true);
             return;
         }
 

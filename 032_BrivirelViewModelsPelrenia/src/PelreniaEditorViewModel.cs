@@ -776,7 +776,7 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
         // choice. Leaving the work overrides this.
         if (inscriptionSync.HasConflict && !leavingWork)
         {
-            AddNotification(2, "The model was not saved: choose between your text and the Pelrenia agent's version first.", true);
+            AddNotification(GOSMessageType.Warning, "The model was not saved: choose between your text and the Pelrenia agent's version first.", true);
             return;
         }
 
@@ -856,7 +856,7 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
 
     private void NotifyAgentVersionBackedUp()
     {
-        AddNotification(2, "Your text was saved. The Pelrenia agent's version is kept in .pelrenia-agent\\Workfile.sin.bak.", true);
+        AddNotification(GOSMessageType.Warning, "Your text was saved. The Pelrenia agent's version is kept in .pelrenia-agent\\Workfile.sin.bak.", true);
     }
 
     private void ApplyExternalText(string text)
@@ -869,7 +869,7 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
         // back to disk.
         saveQueue.Reset(corrected, SinFileManager!.GetPathFile());
         ExternalChangeNotice = ReloadedNotice;
-        AddNotification(1, "Inscription updated by the Pelrenia agent.", true);
+        AddNotification(GOSMessageType.Success, "Inscription updated by the Pelrenia agent.", true);
     }
 
     private void OnExternalInscriptionChange(ExternalInscriptionChange change)
@@ -894,7 +894,7 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
                 // The popup is raised only on the first conflict. Later agent writes only refresh
                 // the banner text.
                 if (!HasPendingExternalConflict)
-                    AddNotification(2, ConflictNotice, true);
+                    AddNotification(GOSMessageType.Warning, ConflictNotice, true);
                 ExternalChangeNotice = ConflictNotice;
                 pendingAgentHighlight = null;
                 AgentEditedLines = null;
@@ -1293,7 +1293,7 @@ public partial class PelreniaEditorViewModel : ViewModelPageBase, IRunEditor, IM
                 return true;
             }
 
-            AddNotification(2,
+            AddNotification(GOSMessageType.Warning,
                 "Choose \"Standard lattice\" and \"Refine instrument parameters\" before continuing.");
         }
     }

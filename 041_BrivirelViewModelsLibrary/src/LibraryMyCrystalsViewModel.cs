@@ -316,7 +316,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
         // repeated failures do not flood the user.
         if (_dbUnavailableNotified) return;
         _dbUnavailableNotified = true;
-        AddNotification(2, ex.UserMessage);
+        AddNotification(GOSMessageType.Warning, ex.UserMessage);
     }
 
     private bool _isSearching;
@@ -568,7 +568,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
             if (outcome.Skipped > 0)
             {
                 var names = string.Join(", ", outcome.SkippedNames);
-                AddNotification(2, outcome.Skipped == 1
+                AddNotification(GOSMessageType.Warning, outcome.Skipped == 1
                     ? "1 crystal was already in My Crystals and was not updated: " + names
                     : $"{outcome.Skipped} crystals were already in My Crystals and were not updated: {names}");
             }
@@ -658,7 +658,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
                     crystal.GetDBCrystal()!, selectedCrystalsLocal.First() == crystal, pelreniaTextServices);
         }
         if (!string.IsNullOrWhiteSpace(errorMessage))
-            AddNotification(2, errorMessage);
+            AddNotification(GOSMessageType.Warning, errorMessage);
         try
         {
             // The clipboard is written even when every crystal failed, in which case it receives
@@ -670,7 +670,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
             await SendException(ex, null, "The Pelrenia inscription could not be copied to the clipboard. Try again");
             return;
         }
-        AddNotification(1, $"The Pelrenia inscription for Cell object{(selectedCrystalsLocal.Count > 1 ? "s" : string.Empty)} {(selectedCrystalsLocal.Count > 1 ? "were" : "was")} copied to the clipboard");
+        AddNotification(GOSMessageType.Success, $"The Pelrenia inscription for Cell object{(selectedCrystalsLocal.Count > 1 ? "s" : string.Empty)} {(selectedCrystalsLocal.Count > 1 ? "were" : "was")} copied to the clipboard");
     }
 
     private async Task PelreniaTextReflections()
@@ -697,7 +697,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
         }
 
         await CopyToClipBoard(pelreniaText);
-        AddNotification(1, "The Pelrenia inscription of the reflection list has been copied to the clipboard");
+        AddNotification(GOSMessageType.Success, "The Pelrenia inscription of the reflection list has been copied to the clipboard");
     }
 
     /// <summary>
@@ -715,14 +715,14 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
         var dbcrystal = selectedCrystalLocal.GetDBCrystal();
         if (dbcrystal is null)
         {
-            AddNotification(2, "The crystallographic information can not be recovered from database entry: " + (selectedCrystalLocal.MineralName ?? selectedCrystalLocal.ChemicalName ?? selectedCrystalLocal.ChemicalFormula ?? ""));
+            AddNotification(GOSMessageType.Warning, "The crystallographic information can not be recovered from database entry: " + (selectedCrystalLocal.MineralName ?? selectedCrystalLocal.ChemicalName ?? selectedCrystalLocal.ChemicalFormula ?? ""));
             return null;
         }
         // A crystal without stored reflections is still accepted when it has cell data, because
         // the reflections can be computed from the cell.
         if (dbcrystal is null || (selectedCrystalLocal.Reflections.Count == 0 && !_crystalServices.HasCellInfo(dbcrystal.DBCrystallographic)))
         {
-            AddNotification(2, "The crystallographic information does not have reflections");
+            AddNotification(GOSMessageType.Warning, "The crystallographic information does not have reflections");
             return null;
         }
         return dbcrystal;
@@ -805,7 +805,7 @@ public partial class LibraryMyCrystalsViewModel : ViewModelPageBase, ICrystalCif
                     CrystalPelreniaTextBuilder.Append(string.Empty, dbcrystal, true, pelreniaTextServices)));
         }
         if (!string.IsNullOrWhiteSpace(errorMessage))
-            AddNotification(2, errorMessage);
+            AddNotification(GOSMessageType.Warning, errorMessage);
         if (phases.Count > 0)
             await host.InsertAsync(ModelInsertionRequest.ForPhases(phases));
     }

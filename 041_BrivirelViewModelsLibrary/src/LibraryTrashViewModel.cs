@@ -148,7 +148,7 @@ namespace Brivirel.ViewModels.Library
             // The row is removed locally instead of reloading the whole trash.
             Items.Remove(row);
             IsEmpty = Items.Count == 0;
-            AddNotification(0, "\"" + item.Title + "\" was restored.", true);
+            AddNotification(GOSMessageType.Information, "\"" + item.Title + "\" was restored.", true);
 
             // A restored data file does not change the project tree, so only other kinds trigger a
             // library reload; no reload happens when none was set.

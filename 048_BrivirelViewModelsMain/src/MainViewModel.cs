@@ -769,7 +769,7 @@ namespace Brivirel.ViewModels.Main
 
         public void ShowArgs(string[] args)
         {
-            AddNotification(1, "Args: " + string.Join("\r\n", args));
+            AddNotification(GOSMessageType.Success, "Args: " + string.Join("\r\n", args));
         }
 
         public Task? StartupTask { get; private set; }

@@ -82,7 +82,7 @@ namespace Brivirel.ViewModels.Main
 
             if (result.Success)
             {
-                host.Notify(1, result.Message);
+                host.Notify(GOSMessageType.Success, result.Message);
 
                 return;
             }
@@ -293,13 +293,13 @@ namespace Brivirel.ViewModels.Main
                     workTree.IncludeOrUpdateEntryAndChildren(projectInfoToIncludeOrUpdate[i]);
 
                     host.Notify(
-                        1,
+                        GOSMessageType.Success,
                         $"The {projectInfoToIncludeOrUpdate[i].Title} projects have been created or updated");
                 }
             }
             else
             {
-                host.Notify(3, "Unable to create tutorial and example projects");
+                host.Notify(GOSMessageType.Error, "Unable to create tutorial and example projects");
             }
         }
 

@@ -321,7 +321,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
         {
             // This message is shown whenever no folder could be found, including when the fallback
             // gives none.
-            AddNotification(1, "The structure image was not saved: there is no active work.");
+            AddNotification(GOSMessageType.Success, "The structure image was not saved: there is no active work.");
             return;
         }
         // An empty render is treated like a missing one.
@@ -329,12 +329,12 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
 
         if (png is not { Length: > 0 })
         {
-            AddNotification(1, "The structure image was not saved.");
+            AddNotification(GOSMessageType.Success, "The structure image was not saved.");
             return;
         }
         await WriteImageFile(path, png);
 
-        AddNotification(1, $"The structure image was saved in '{path}'.", true);
+        AddNotification(GOSMessageType.Success, $"The structure image was saved in '{path}'.", true);
     }
 
     // Puts an image of the current view on the clipboard.
@@ -345,7 +345,7 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
 
         if (png is not { Length: > 0 } || CopyPngToClipboard is not { } copy)
         {
-            AddNotification(1, "The structure image was not copied.");
+            AddNotification(GOSMessageType.Success, "The structure image was not copied.");
             return;
         }
 
