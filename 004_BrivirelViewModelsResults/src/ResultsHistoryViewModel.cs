@@ -412,7 +412,7 @@ public sealed partial class ResultsHistoryViewModel : ViewModelPageViewInterface
             var text = await Observable.Start(() => ReadSavedText(store, work, hash), readScheduler);
             if (text is null)
             {
-                host.Notify((byte)BaseLibrary.GOSMessageType.Error, $"The model saved by run {number} could not be read. "
+                host.Notify(BaseLibrary.GOSMessageType.Error, $"The model saved by run {number} could not be read. "
                     + "Its file in the work folder is missing or in use. Close any program using the work folder and try again.");
                 return;
             }
@@ -427,7 +427,7 @@ public sealed partial class ResultsHistoryViewModel : ViewModelPageViewInterface
                 var reset = store.SetHead(work, entry.Number);
                 if (!reset.Ok)
                 {
-                    host.Notify((byte)BaseLibrary.GOSMessageType.Error, $"The editor has the model of run {number}, but the run history could not record it: {reset.Error} "
+                    host.Notify(BaseLibrary.GOSMessageType.Error, $"The editor has the model of run {number}, but the run history could not record it: {reset.Error} "
                         + "The next run will be drawn after the previous current model.");
                 }
                 // The reload runs even when SetHead failed, so the page shows the head the store
@@ -487,7 +487,7 @@ public sealed partial class ResultsHistoryViewModel : ViewModelPageViewInterface
             : store.RenamePin(work, entry.Number, pin);
         if (!result.Ok)
         {
-            host.Notify((byte)BaseLibrary.GOSMessageType.Error,
+            host.Notify(BaseLibrary.GOSMessageType.Error,
                 $"The pin of run {entry.Number.ToString(System.Globalization.CultureInfo.InvariantCulture)} could not be saved: {result.Error} "
                 + "Close any program using the work folder and try again.");
             return false;
@@ -555,7 +555,7 @@ public sealed partial class ResultsHistoryViewModel : ViewModelPageViewInterface
         var result = store.RenameBranch(work, key, trimmed);
         if (!result.Ok)
         {
-            host.Notify((byte)BaseLibrary.GOSMessageType.Error,
+            host.Notify(BaseLibrary.GOSMessageType.Error,
                 $"The name of the branch could not be saved: {result.Error} Close any program using the work folder and try again.");
             return false;
         }

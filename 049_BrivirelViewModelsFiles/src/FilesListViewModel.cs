@@ -243,7 +243,7 @@ public partial class FilesListViewModel : ViewModelPageBase
             return;
         foreach (var file in SelectedFiles)
             File.Copy(file.GetPathFile(), fileServices.Name.FileNameAvailable(Path.Combine(folder, file.GetFullName())));
-        AddNotification((byte)GOSMessageType.Success, $"{SelectedFiles.Count} file(s) exported to {folder}.");
+        AddNotification(GOSMessageType.Success, $"{SelectedFiles.Count} file(s) exported to {folder}.");
     }
 
     private async Task CopyFilesAsync()

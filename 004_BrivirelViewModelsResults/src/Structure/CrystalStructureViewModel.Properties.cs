@@ -457,6 +457,6 @@ public partial class CrystalStructureViewModel : ViewModelPageBase, IBondDrawing
     /// </summary>
     private void Notify(string text, bool ok) {
         FramesNotice = text;
-        AddNotification((byte)BaseLibrary.GOSMessageType.Information, text, ok);
+        AddNotification(BaseLibrary.GOSMessageType.Information, text, ok);
     }
 }
