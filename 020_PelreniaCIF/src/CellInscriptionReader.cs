@@ -275,7 +275,7 @@ namespace Pelrenia.CIF
                     }
                     continue;
                 }
-                if (infos.TryGetValue((int)atom.ScateringFactor.Item2, out AtomInfo info)) atom.SetASF(info);
+                if (infos.TryGetValue(atom.ScateringFactor.Item2, out AtomInfo info)) atom.SetASF(info);
             }
         }
 

@@ -96,8 +96,8 @@ namespace Pelrenia.CIF
 
                 foreach (Match mMRow in RegExCif.Entry.Matches(mBlock.Value))
                 {
-                    string label = ((Capture)mMRow.Groups["Tag"]).Value.ToLowerInvariant();
-                    string rawValue = ((Capture)mMRow.Groups["Value"]).Value;
+                    string label = mMRow.Groups["Tag"].Value.ToLowerInvariant();
+                    string rawValue = mMRow.Groups["Value"].Value;
 
                     switch (label)
                     {
@@ -371,7 +371,7 @@ namespace Pelrenia.CIF
                 // temperature.
                 result.MeasurementTemperatureK = (timperature1 ?? timperature2);
 
-                var loops = RegExCif.Loop.Matches(((Capture)mBlock).Value);
+                var loops = RegExCif.Loop.Matches(mBlock.Value);
                 Dictionary<string, double[]> anisoByLabel = null;
                 // The summary formula is preferred here, while ChemicalFormula above prefers the
                 // structural one.
@@ -550,9 +550,9 @@ namespace Pelrenia.CIF
             {
                 m = RegExCif.HRReplace.Match(s);
 
-                if (((System.Text.RegularExpressions.Group)m).Success && !m.Groups["Point"].Success)
+                if (m.Success && !m.Groups["Point"].Success)
                 {
-                    s = RegExCif.HRReplace.Replace(s, ":" + ((System.Text.RegularExpressions.Capture)m.Groups["Char"]).Value);
+                    s = RegExCif.HRReplace.Replace(s, ":" + m.Groups["Char"].Value);
                 }
             }
 
@@ -1783,13 +1783,13 @@ namespace Pelrenia.CIF
         {
             // A plain value wins over a text field. A text field has its line breaks turned into
             // spaces, repeated spaces collapsed and the ends trimmed.
-            if (m.Groups["Value"].Success && ((Capture)m.Groups["Value"]).Value.Length > 0)
+            if (m.Groups["Value"].Success && m.Groups["Value"].Value.Length > 0)
             {
                 return GetValueString(m);
             }
-            if (m.Groups["Text"].Success && ((Capture)m.Groups["Text"]).Value.Length > 0)
+            if (m.Groups["Text"].Success && m.Groups["Text"].Value.Length > 0)
             {
-                string text = ((Capture)m.Groups["Text"]).Value.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
+                string text = m.Groups["Text"].Value.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
                 while (text.Contains("  "))
                 {
                     text = text.Replace("  ", " ");
@@ -2467,15 +2467,15 @@ namespace Pelrenia.CIF
 
                 foreach (Match row in RegExCif.Entry.Matches(dataBlock.Value))
                 {
-                    string label = ((Capture)row.Groups["Tag"]).Value.ToLowerInvariant();
+                    string label = row.Groups["Tag"].Value.ToLowerInvariant();
 
                     if (label == "_diffrn_ambient_temperature")
                     {
-                        diffrn ??= ParseTemperature(((Capture)row.Groups["Value"]).Value);
+                        diffrn ??= ParseTemperature(row.Groups["Value"].Value);
                     }
                     else if (label == "_cell_measurement_temperature")
                     {
-                        measurement ??= ParseTemperature(((Capture)row.Groups["Value"]).Value);
+                        measurement ??= ParseTemperature(row.Groups["Value"].Value);
                     }
                 }
 

@@ -50,8 +50,8 @@ public sealed class StructureSymmetry : IStructureSymmetry
             // relation appears once in the list.
             if (!seen.Add(key)) continue;   // the same relation, reached through another subgroup
 
-            found.Add((new SubgroupOption(g, Symbols.SpaceGroups[g].ShortHM, (int)current.Count / (int)subOps.Count, shift),
-                       (int)Symbols.SpaceGroups[g].ITCNumber));
+            found.Add((new SubgroupOption(g, Symbols.SpaceGroups[g].ShortHM, current.Count / subOps.Count, shift),
+                       Symbols.SpaceGroups[g].ITCNumber));
         }
 
         // Smallest index first, then by ITC number.
@@ -277,7 +277,7 @@ public sealed class StructureSymmetry : IStructureSymmetry
         // group's constraints.
         var constrained = editor.ConstrainLattice(model.SpaceGroupIndex, lattice);
 
-        var sites = (IReadOnlyList<StructureSite>)model.Sites;
+        var sites = model.Sites;
 
         // Both the isotropic and the anisotropic values are scaled, so each site
         // keeps its own ellipsoid.
