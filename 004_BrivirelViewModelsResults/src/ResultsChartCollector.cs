@@ -55,7 +55,7 @@ public sealed class ResultsChartCollector : IResultsChartCollector
                 // page and is left alone.
                 if (live is null)
                 {
-                    ((ViewModelPageViewInterface)viewModel).IsClosing();
+                    viewModel.IsClosing();
                 }
             }
         }

@@ -418,7 +418,7 @@ public partial class ResultsViewModel : ViewModelPageAfterRunningBase
         // The remembered image is cleared before the caches are released, so the detach that the
         // release reports cannot store a key again.
         InvalidateSubViewModels();
-        ((ViewModelPageViewInterface)ImageStage).IsClosing();
+        ImageStage.IsClosing();
         HistoryVM?.IsClosing();
         restoreBlockedSubscription?.Dispose();
         restoreBlockedSubscription = null;

@@ -204,8 +204,8 @@ public sealed partial class CrystalDefectsToolViewModel : ToolViewModelBase, ICr
         Interlocked.Increment(ref generation);               // in-flight work is dropped
         CancelQuietly(Interlocked.Exchange(ref animationCts, null));
         disposables.Dispose();
-        ((ViewModelPageViewInterface)Structure).IsClosing();
-        ((ViewModelPageViewInterface)PerfectStructure).IsClosing();
+        Structure.IsClosing();
+        PerfectStructure.IsClosing();
     }
 
     #region Persisted state

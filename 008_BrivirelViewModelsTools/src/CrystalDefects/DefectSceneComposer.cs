@@ -754,7 +754,7 @@ internal static partial class DefectSceneComposer
                 [.. classes.Select(c => new ColorLegendEntry(Classes[c].Name, Classes[c].Color))]),
             DefectColorMode.Element => block.Atoms.Select(a => a.Element).Distinct(StringComparer.OrdinalIgnoreCase)
                 .Select(e => new ColorLegendEntry(e, ElementTable.TryGet(e, out var info) ? info.Color : MissingColor)).ToList(),
-            _ => (IReadOnlyList<ColorLegendEntry>)legend,
+            _ => legend,
         };
         return new DefectAppearance(appearance, entries);
     }

@@ -84,7 +84,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
       {
          List<SpaceGroupTypeOption> all = [];
          all.AddRange(SpaceGroupQueryResolver.Types().Select(g =>
-            new SpaceGroupTypeOption(g.Index, (int)g.ITCNumber, SpaceGroupQueryResolver.TypeSymbol(g))));
+            new SpaceGroupTypeOption(g.Index, g.ITCNumber, SpaceGroupQueryResolver.TypeSymbol(g))));
 
          System.Collections.Generic.IReadOnlyList<SpaceGroupTypeOption> result = all;
          return result;

@@ -319,7 +319,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          symmetry.Close();
          // Disposing the subscriptions stops the throttled saves and the selection watchers.
          disposables.Dispose();
-         ((ViewModelPageViewInterface)Structure).IsClosing();
+         Structure.IsClosing();
       }
 
       internal CrystallographyState ToState() => new()

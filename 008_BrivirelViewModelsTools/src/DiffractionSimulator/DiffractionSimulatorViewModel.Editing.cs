@@ -132,7 +132,7 @@ namespace Brivirel.ViewModels.Tools.DiffractionSimulator
                     // built with WithSite.
                     SiteOccupant[] changed = location.Occupants.ToArray();
                     changed[occupant] = changed[occupant] with { Occupancy = value };
-                    return WithSite(model, site, location with { Occupants = (IReadOnlyList<SiteOccupant>)changed });
+                    return WithSite(model, site, location with { Occupants = changed });
                 });
         }
 

@@ -1591,7 +1591,7 @@ namespace Brivirel.ViewModels.LiveCharts
                     {
                         // Reflection markers sit 1% of the visible y range below the lower y
                         // limit. Example: limits 0 to 1000 place them at -10.
-                        ObservableReflection obs = new((double)Refs[expIndex][i][i2][0], yMinLimit - ((yMaxLimit - yMinLimit) * 0.01), RefMillers[expIndex][i][i2], RefLabels[expIndex][i]);
+                        ObservableReflection obs = new(Refs[expIndex][i][i2][0], yMinLimit - ((yMaxLimit - yMinLimit) * 0.01), RefMillers[expIndex][i][i2], RefLabels[expIndex][i]);
                         if (i2 > Reflections[i].Count - 1)
                         {
                             Reflections[i].Add(obs);
