@@ -205,7 +205,7 @@ public class CodDbContext : DbContext
             e.ToTable("data");
             // The File column is the primary key. Peak rows reference it and are deleted along
             // with their entry.
-            e.HasKey(x => (object)x.File);
+            e.HasKey(x => x.File);
             e.Ignore(x => x.AtomsDisplay);
             e.Ignore(x => x.PeakFormatVersion);
             // Database defaults cover rows added by raw SQL. ValueGeneratedNever makes EF always
@@ -217,16 +217,16 @@ public class CodDbContext : DbContext
                 .WithOne()
                 .HasForeignKey(r => r.CodEntryFile)
                 .OnDelete(DeleteBehavior.Cascade);
-            e.HasIndex(x => (object)x.CellLengthA);
-            e.HasIndex(x => (object)x.CellLengthB);
-            e.HasIndex(x => (object)x.CellLengthC);
-            e.HasIndex(x => (object)x.Vol);
-            e.HasIndex(x => (object)x.Year);
-            e.HasIndex(x => (object)x.NelCount);
-            e.HasIndex(x => (object)x.LatticeIndex);
+            e.HasIndex(x => x.CellLengthA);
+            e.HasIndex(x => x.CellLengthB);
+            e.HasIndex(x => x.CellLengthC);
+            e.HasIndex(x => x.Vol);
+            e.HasIndex(x => x.Year);
+            e.HasIndex(x => x.NelCount);
+            e.HasIndex(x => x.LatticeIndex);
             e.HasIndex(x => x.Sg);
-            e.HasIndex(x => (object)x.Journal);
-            e.HasIndex(x => (object)x.FormulaCanonical);
+            e.HasIndex(x => x.Journal);
+            e.HasIndex(x => x.FormulaCanonical);
         });
         modelBuilder.Entity<CodPeakIndex>(e =>
         {
@@ -234,7 +234,7 @@ public class CodDbContext : DbContext
             // The composite key allows one row per DKey per entry. The separate index on
             // CodEntryFile supports lookups and cascade deletes by entry.
             e.HasKey(r => new { r.DKey, r.CodEntryFile });
-            e.HasIndex(r => (object)r.CodEntryFile);
+            e.HasIndex(r => r.CodEntryFile);
         });
     }
 }

@@ -273,7 +273,7 @@ namespace Brivirel.Business.Reporting
             // Å" when corrected esd exists.
             return hasCorrectedEsd
                 ? new[] { column.HeaderWithUnit, column.Header + " esd" + unit, column.Header + " corrected esd" + unit }
-                : (IReadOnlyList<string>)new[] { column.HeaderWithUnit, column.Header + " esd" + unit };
+                : new[] { column.HeaderWithUnit, column.Header + " esd" + unit };
         }
 
         /// <summary>
