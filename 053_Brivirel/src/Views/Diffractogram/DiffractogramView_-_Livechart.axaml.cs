@@ -50,16 +50,16 @@ namespace Brivirel.Views.Diffractogram {
             uiThreadServices = Locator.ConstantContainer.Resolve<IUIThreadServices>() ?? throw new ArgumentNullException("IUIThreadServices");
             fileServices = Locator.ConstantContainer.Resolve<IFileServices>() ?? throw new ArgumentNullException("IFileServices");
             InitializeComponent();
-            ((SyncedCartesianChart)diffractogram).UpdaterThrottler = TimeSpan.FromMilliseconds(100);
-            ((SyncedCartesianChart)residue).UpdaterThrottler = TimeSpan.FromMilliseconds(100);
-            ((SyncedCartesianChart)scrollbarchart).UpdaterThrottler = TimeSpan.FromMilliseconds(100);
+            diffractogram.UpdaterThrottler = TimeSpan.FromMilliseconds(100);
+            residue.UpdaterThrottler = TimeSpan.FromMilliseconds(100);
+            scrollbarchart.UpdaterThrottler = TimeSpan.FromMilliseconds(100);
             AvaloniaHelps.ControlChangingSize(diffractogram, 500);
             // The menu is detached from the chart here and in the Closed handler below. It is only
             // reattached by Diffractogram_PointerReleased, so only a short right click opens it,
             // never a right-button drag.
-            flyoutDiff = ((Control)diffractogram).ContextFlyout as FAMenuFlyout;
-            flyoutDiff.Closed += (sender, e) => { if (((Control)diffractogram).ContextFlyout is not null) { ((Control)diffractogram).ContextFlyout = null; } };
-            ((Control)diffractogram).ContextFlyout = null!;
+            flyoutDiff = diffractogram.ContextFlyout as FAMenuFlyout;
+            flyoutDiff.Closed += (sender, e) => { if (diffractogram.ContextFlyout is not null) { diffractogram.ContextFlyout = null; } };
+            diffractogram.ContextFlyout = null!;
             var chartExports = new ChartExportCommands() {
                 SavePng = ChartExportCommand.For(() => vm?.ExportToImageFileCommand, "PNG"),
                 SaveSvg = ChartExportCommand.For(() => vm?.ExportToImageFileCommand, "SVG"),
@@ -70,13 +70,13 @@ namespace Brivirel.Views.Diffractogram {
             // Keyboard access to the chart menu.
             ChartKeyboardMenu.Attach(diffractogram, () => flyoutDiff);
             // Open the same menu with a right click.
-            ((InputElement)diffractogram).PointerPressed += Diffractogram_PointerPressed;
-            ((InputElement)diffractogram).PointerReleased += Diffractogram_PointerReleased;
+            diffractogram.PointerPressed += Diffractogram_PointerPressed;
+            diffractogram.PointerReleased += Diffractogram_PointerReleased;
             // Drag the viewport slider directly: capture the pointer on press so
             // releasing outside the mini chart still ends the gesture cleanly.
-            ((InputElement)scrollbarchart).PointerPressed += Scrollbarchart_PointerPressed;
-            ((InputElement)scrollbarchart).PointerCaptureLost += Scrollbarchart_PointerCaptureLost;
-            ((AvaloniaObject)diffractogram).PropertyChanged += (sender, e) => {
+            scrollbarchart.PointerPressed += Scrollbarchart_PointerPressed;
+            scrollbarchart.PointerCaptureLost += Scrollbarchart_PointerCaptureLost;
+            diffractogram.PropertyChanged += (sender, e) => {
                 // The charts have AutoUpdateEnabled="False", so a size change only redraws through
                 // this manual refresh.
                 if (e.Property.Name == "Bounds") {
@@ -86,34 +86,34 @@ namespace Brivirel.Views.Diffractogram {
             // This returns early for now because chartsSyncReady is still false. The first real
             // draw comes from AssociatedVM.
             TryUpdateChart(diffractogram);
-            ((AvaloniaObject)residue).PropertyChanged += (sender, e) => {
+            residue.PropertyChanged += (sender, e) => {
                 if (e.Property.Name == "Bounds") {
                     TryUpdateChart(residue);
                 }
             };
             TryUpdateChart(residue);
-            ((AvaloniaObject)scrollbarchart).PropertyChanged += (sender, e) => {
+            scrollbarchart.PropertyChanged += (sender, e) => {
                 if (e.Property.Name == "Bounds") {
                     TryUpdateChart(scrollbarchart);
                 }
             };
             TryUpdateChart(scrollbarchart);
-            ((SyncedCartesianChart)diffractogram).Measuring += Diffractogram_Measuring;
-            ((SyncedCartesianChart)diffractogram).UpdateFinished += Diffractogram_UpdateFinished;
-            ((SyncedCartesianChart)diffractogram).UpdateStarted += Diffractogram_UpdateStarted;
+            diffractogram.Measuring += Diffractogram_Measuring;
+            diffractogram.UpdateFinished += Diffractogram_UpdateFinished;
+            diffractogram.UpdateStarted += Diffractogram_UpdateStarted;
             // Create the LiveCharts commands
             MainPointerPressedCommand = ReactiveCommand.Create<PointerCommandArgs>((PointerCommandArgs arg) => { MainPointerDown(arg); });
             MainPointerMoveCommand = ReactiveCommand.Create<PointerCommandArgs>((PointerCommandArgs arg) => { MainPointerMove(arg); });
             MainPointerReleasedCommand = ReactiveCommand.Create<PointerCommandArgs>((PointerCommandArgs arg) => { MainPointerUp(arg); });
-            ((SyncedCartesianChart)diffractogram).PointerPressedCommand = MainPointerPressedCommand;
-            ((SyncedCartesianChart)diffractogram).PointerMoveCommand = MainPointerMoveCommand;
-            ((SyncedCartesianChart)diffractogram).PointerReleasedCommand = MainPointerReleasedCommand;
+            diffractogram.PointerPressedCommand = MainPointerPressedCommand;
+            diffractogram.PointerMoveCommand = MainPointerMoveCommand;
+            diffractogram.PointerReleasedCommand = MainPointerReleasedCommand;
         }
         protected override void AssociatedVM() {
             //  Associate the components "Series" and "Axes" at the XAML file with the components from the model
-            ((SyncedCartesianChart)diffractogram).DrawMargin = vm.DrawMargin;
-            ((SyncedCartesianChart)residue).DrawMargin = vm.DrawMargin;
-            ((SyncedCartesianChart)scrollbarchart).DrawMargin = vm.DrawMargin;
+            diffractogram.DrawMargin = vm.DrawMargin;
+            residue.DrawMargin = vm.DrawMargin;
+            scrollbarchart.DrawMargin = vm.DrawMargin;
             // Sync must be installed before UpdateAllCharts, otherwise TryUpdateChart skips every
             // chart.
             InstallChartsSyncAndSignal();
@@ -153,7 +153,7 @@ namespace Brivirel.Views.Diffractogram {
                 if (chartWindow.Content is not null) { return; }
                 // Bindings resolve against the window itself: the panel stops
                 // providing the context, the window does instead.
-                ((StyledElement)chartsRoot).DataContext = vm;
+                chartsRoot.DataContext = vm;
                 // An Avalonia control has only one visual parent, so chartsRoot must leave
                 // chartsHost before the window can host it.
                 chartsHost.Child = null;
@@ -172,7 +172,7 @@ namespace Brivirel.Views.Diffractogram {
             // The charts are re-added only if the host is empty. Clearing DataContext lets
             // chartsRoot inherit the panel's context again.
             if (chartsHost.Child is null) { chartsHost.Child = chartsRoot; }
-            ((AvaloniaObject)chartsRoot).ClearValue(StyledElement.DataContextProperty);
+            chartsRoot.ClearValue(StyledElement.DataContextProperty);
         }
         private void MarkChartsHidden() {
             // With the flag down, TryUpdateChart skips every chart until ViewAppeared reinstalls
@@ -185,13 +185,13 @@ namespace Brivirel.Views.Diffractogram {
             if (vm is null) {
                 return;
             }
-            ((SyncedCartesianChart)diffractogram).SyncContext = vm.ToSyncThreadSafe;
-            ((SyncedCartesianChart)residue).SyncContext = vm.ToSyncThreadSafe;
-            ((SyncedCartesianChart)scrollbarchart).SyncContext = vm.ToSyncThreadSafe;
+            diffractogram.SyncContext = vm.ToSyncThreadSafe;
+            residue.SyncContext = vm.ToSyncThreadSafe;
+            scrollbarchart.SyncContext = vm.ToSyncThreadSafe;
             // The flag is raised before the view model is told, so an update it asks for in
             // response would not be skipped.
             chartsSyncReady = true;
-            ((ChartViewModelBase)vm).NotifyChartsSyncInstalled();
+            vm.NotifyChartsSyncInstalled();
         }
         protected override void ViewAppeared() {
             InstallChartsSyncAndSignal();
@@ -238,7 +238,7 @@ namespace Brivirel.Views.Diffractogram {
                 // is treated as a drag.
                 if (Math.Abs(BaseLibrary.Math.MathMethods.DistancePoints(pressed.X, pressed.Y, position.X, position.Y)) < 8) {
                     // The flyout goes back on only for this showing; closing it removes it again.
-                    if (((Control)diffractogram).ContextFlyout is null) { ((Control)diffractogram).ContextFlyout = flyoutDiff; }
+                    if (diffractogram.ContextFlyout is null) { diffractogram.ContextFlyout = flyoutDiff; }
                     flyoutDiff.ShowAt(diffractogram, true);
                     e.Handled = true;
                 }
@@ -288,7 +288,7 @@ namespace Brivirel.Views.Diffractogram {
             try {
                 // The readout is written on the UI thread; the call is not awaited.
                 uiThreadServices.RunOnUIThreadAsync(() => {
-                    BenchmarkerText.Text = AnimationTimingText.Format(tf, ((SyncedCartesianChart)diffractogram).AnimationsSpeed);
+                    BenchmarkerText.Text = AnimationTimingText.Format(tf, diffractogram.AnimationsSpeed);
                 });
             } catch (Exception) {
                 throw;
@@ -302,13 +302,13 @@ namespace Brivirel.Views.Diffractogram {
                 case 'L': // LegendRefresh
                     if (parameters is IChartLegend chartLegend) {
                         if (chartLegend is not null) {
-                            ((SyncedCartesianChart)diffractogram).Legend = chartLegend;
+                            diffractogram.Legend = chartLegend;
                         }
-                        ((SyncedCartesianChart)diffractogram).CoreChart.Load();
+                        diffractogram.CoreChart.Load();
                         return true;
                     } else if (parameters is null) {
-                        ((SyncedCartesianChart)diffractogram).Legend = null!;
-                        ((SyncedCartesianChart)diffractogram).CoreChart.Unload();
+                        diffractogram.Legend = null!;
+                        diffractogram.CoreChart.Unload();
                         return true;
                     }
                     throw new Exception();

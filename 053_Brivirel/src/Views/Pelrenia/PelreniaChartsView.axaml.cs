@@ -109,7 +109,7 @@ namespace Brivirel.Views.Pelrenia {
       try {
         uiThreadServices.RunOnUIThreadAsync(() => {
           this.BenchmarkerText.Text =
-            AnimationTimingText.Format(tf, ((SourceGenChart)this.diffractogram).AnimationsSpeed);
+            AnimationTimingText.Format(tf, this.diffractogram.AnimationsSpeed);
         });
       } catch (Exception) {
         throw;

@@ -200,7 +200,7 @@ namespace Brivirel.Views.Pelrenia
 
             // o Document e reatribuido em cada documento novo - reaplica
             // a sintaxe e reinstala o folding
-            ((AvaloniaObject)editor).PropertyChanged += (_, e) =>
+            editor.PropertyChanged += (_, e) =>
             {
                 // The property is matched by name because the handler is attached to the base
                 // AvaloniaObject event and sees every property change of the editor.

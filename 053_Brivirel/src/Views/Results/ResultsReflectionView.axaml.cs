@@ -121,7 +121,7 @@ public partial class ResultsReflectionView : UserControlViewModelInterface<Resul
             {
                 vm?.SetSelectedReflection(_sourceReflection!.RowSelection.SelectedItems);
             };
-            ((ITreeDataGridSource)_sourceReflection).SortBy(_sourceReflection.Columns[0], ListSortDirection.Ascending);
+            _sourceReflection.SortBy(_sourceReflection.Columns[0], ListSortDirection.Ascending);
 
             // Each row is an hkl triple, so every array must hold at least three elements or the
             // column getters throw.
