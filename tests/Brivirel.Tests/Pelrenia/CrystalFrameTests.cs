@@ -13,7 +13,7 @@ public class CrystalFrameTests
     {
         var cell = new ResultsCell { A = new NumberESD(3, 0), B = new NumberESD(3, 0), C = new NumberESD(5, 0), Alpha = new NumberESD(90, 0), Beta = new NumberESD(90, 0), Gamma = new NumberESD(120, 0), Lattice = "Hexagonal" };
         MicrostructureCrystalFrame frame = MicrostructureCrystalFrame.Resolve(cell);
-        Assert.Equal((2, true), ((int)frame.Lattice, frame.HasCell));
+        Assert.Equal((2, true), (frame.Lattice, frame.HasCell));
 
         double[] c = CrystallographyMethods.PointFromLatticeToCartesian([0, 0, 1], frame.G, frame.Lattice);
         double[] ab = CrystallographyMethods.PointFromLatticeToCartesian([1, 1, 0], frame.G, frame.Lattice);
