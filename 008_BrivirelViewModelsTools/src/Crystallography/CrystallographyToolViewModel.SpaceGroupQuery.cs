@@ -86,8 +86,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          all.AddRange(SpaceGroupQueryResolver.Types().Select(g =>
             new SpaceGroupTypeOption(g.Index, g.ITCNumber, SpaceGroupQueryResolver.TypeSymbol(g))));
 
-         System.Collections.Generic.IReadOnlyList<SpaceGroupTypeOption> result = all;
-         return result;
+         return all;
       });
 
       private void CreateSpaceGroupChoice(IScheduler scheduler)

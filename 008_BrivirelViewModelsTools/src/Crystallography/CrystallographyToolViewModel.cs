@@ -533,8 +533,7 @@ namespace Brivirel.ViewModels.Tools.Crystallography
          // For example 30 gives 20, 30, 40, 60, 80, 100, 120, 140; 40 is already there and adds
          // nothing.
          List<double> angles = [.. DepthTwoThetas.Append(chosen).Distinct().Order()];
-         IReadOnlyList<double> result = angles;
-         return result;
+         return angles;
       }
 
       /// <summary>
