@@ -316,8 +316,7 @@ OSVersion = _environment.WindowsVersion;
 Pool!.OSVersion = _environment.OSVersionDescription;
 if (OS == 1) // Linux
 {
-var isSnap = _environment.IsSnap;
-Pool!.IsSnap = isSnap;
+Pool!.IsSnap = _environment.IsSnap;
 }
 }
 
