@@ -245,7 +245,7 @@ public sealed class MyCrystalsTests : IDisposable, IClassFixture<Brivirel.Tests.
         Assert.Equal(0.0040, al.UisoUI, 10); // (U11 + U22 + U33)/3 on hexagonal axes
     }
 
-    // Job 9: a cell length edited to zero in the properties panel leaves the crystal unsavable, so the autosave does not
+    // A cell length edited to zero in the properties panel leaves the crystal unsavable, so the autosave does not
     // write it; the valid length makes it savable again.
     [Fact]
     public void A_crystal_edited_to_a_zero_cell_length_cannot_be_saved()

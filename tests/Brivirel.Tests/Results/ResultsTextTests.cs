@@ -50,7 +50,7 @@ public class ResultsTextTests
         Assert.DoesNotContain(new ResultsMainText().GetResultText(Results(robust: false)).Split("\r\n"), l => l.StartsWith("Corrected esd:"));
     }
 
-    // Job 31: the saved results text puts the run analysis right below the Chi² and Corrected esd pair.
+    // The saved results text puts the run analysis right below the Chi² and Corrected esd pair.
     [Fact]
     public void TheAnalysisGoesRightBelowTheCorrectedEsdLine()
     {
