@@ -5,7 +5,7 @@ namespace Brivirel.ViewModels.Results.Structure;
 
 public partial class CrystalStructureViewModel
 {
-    // Backing fields of the view's selection, visibility and appearance properties (.2.cs); SyncFromAppearance fills them from the drawing.
+    // Backing fields of the view's selection, visibility and appearance properties (.Properties.cs); SyncFromAppearance fills them from the drawing.
     private IReadOnlyList<int> selectedItemIds = [];
     private bool hasSelection;
     private int hiddenAtomCount;
