@@ -1,9 +1,0 @@
-using Brivirel.CustomControls;
-using Brivirel.ViewModels.Library;
-
-namespace Brivirel.Views.Library
-{
-    public partial class LibraryWorksView : UserControlViewModelInterface<LibraryWorksViewModel>
-    {
-    }
-}
