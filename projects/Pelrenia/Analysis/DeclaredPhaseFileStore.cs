@@ -12,19 +12,9 @@ public class DeclaredPhaseFileStore : IDeclaredPhaseStore
 
     public IReadOnlyList<DeclaredPhase> Read(string work)
     {
-        string path = PathFor(work);
-        if (!File.Exists(path))
-        {
-            return Array.Empty<DeclaredPhase>();
-        }
-
         try
         {
-            DeclaredPhasesFile? file = JsonSerializer.Deserialize(
-                File.ReadAllText(path), DeclaredPhasesJsonContext.Default.DeclaredPhasesFile);
-            // Drops null entries so callers never see a null phase; a file without a phases list
-            // reads as empty.
-            return file?.Phases is null ? Array.Empty<DeclaredPhase>() : [.. file.Phases.Where(p => p is not null)];
+            return ReadOrThrow(work);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or JsonException)
         {
@@ -42,6 +32,8 @@ public class DeclaredPhaseFileStore : IDeclaredPhaseStore
 
         DeclaredPhasesFile? file = JsonSerializer.Deserialize(
             File.ReadAllText(path), DeclaredPhasesJsonContext.Default.DeclaredPhasesFile);
+        // Drops null entries so callers never see a null phase; a file without a phases list
+        // reads as empty.
         return file?.Phases is null ? Array.Empty<DeclaredPhase>() : [.. file.Phases.Where(p => p is not null)];
     }
 

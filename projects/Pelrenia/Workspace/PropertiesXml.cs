@@ -136,7 +136,8 @@ public static class PropertiesXml
         return sw.ToString();
     }
 
-    private sealed class Utf8StringWriter : StringWriter
+    /// <summary>A string writer whose XML declaration says utf-8, the encoding the properties files are saved in.</summary>
+    public sealed class Utf8StringWriter : StringWriter
     {
         public Utf8StringWriter() : base(CultureInfo.InvariantCulture) { }
 

@@ -317,11 +317,7 @@ public sealed class LibraryTrash : ILibraryTrash
 				// The name inside the trash is worked out the same way FreeFileName chose it when
 				// the files were moved in, in the same order, so a renamed file such as "a (2).txt"
 				// is found.
-				string fileName = Path.GetFileName(originalPath);
-				string stem = Path.GetFileNameWithoutExtension(fileName);
-				string extension = Path.GetExtension(fileName);
-				for (int suffix = 2; taken.Contains(fileName) || fileName == "deleted.json"; suffix++)
-					fileName = $"{stem} ({suffix.ToString(System.Globalization.CultureInfo.InvariantCulture)}){extension}";
+				string fileName = FreeName(Path.GetFileName(originalPath), taken.Contains);
 				taken.Add(fileName);
 				string currentPath = Path.Combine(item.Folder, fileName);
 				File.Move(currentPath, originalPath);
@@ -397,19 +393,20 @@ public sealed class LibraryTrash : ILibraryTrash
 	}
 
 	/// <summary>A file name that is free in a trashed entry: <c>name.txt</c>, then <c>name (2).txt</c> and so on.</summary>
-	private static string FreeFileName(string folder, string fileName)
+	private static string FreeFileName(string folder, string fileName) =>
+		Path.Combine(folder, FreeName(fileName, name => File.Exists(Path.Combine(folder, name))));
+
+	private static string FreeName(string fileName, Func<string, bool> taken)
 	{
-		string destination = Path.Combine(folder, fileName);
 		string stem = Path.GetFileNameWithoutExtension(fileName);
 		string extension = Path.GetExtension(fileName);
 		// A data file named deleted.json is always renamed, for example to "deleted (2).json", so
 		// it cannot overwrite or be mistaken for the notice.
-		for (int suffix = 2; File.Exists(destination) || fileName == "deleted.json"; suffix++)
+		for (int suffix = 2; taken(fileName) || fileName == "deleted.json"; suffix++)
 		{
 			fileName = $"{stem} ({suffix.ToString(System.Globalization.CultureInfo.InvariantCulture)}){extension}";
-			destination = Path.Combine(folder, fileName);
 		}
-		return destination;
+		return fileName;
 	}
 
 	/// <summary>

@@ -663,8 +663,8 @@ namespace Brivirel.Models.Crystals
                     dBCrystal.ChemicalName = dbCrystalsToShow[_dbIndex].ChemicalName;
                     dBCrystal.ChemicalFormula = dbCrystalsToShow[_dbIndex].ChemicalFormula;
                     dBCrystal.MineralName = dbCrystalsToShow[_dbIndex].MineralName;
-                    dBCrystal.DBCrystalId = (int?)dbCrystalsToShow[_dbIndex].DBCrystalId ?? 0;
-                    dBCrystal.DBIncluded = (DateOnly?)dbCrystalsToShow[_dbIndex].DBIncluded ?? DateOnly.MinValue;
+                    dBCrystal.DBCrystalId = dbCrystalsToShow[_dbIndex].DBCrystalId;
+                    dBCrystal.DBIncluded = dbCrystalsToShow[_dbIndex].DBIncluded;
                     _dbIndex = -1;
                 }
                 // Atoms added while in list mode are carried into the record so the rebuild below keeps them.

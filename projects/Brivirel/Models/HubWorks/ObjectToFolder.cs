@@ -147,19 +147,12 @@ namespace Brivirel.Models.HubWorks
             filePath ??= GetPropertiesFilePath();
             if (string.IsNullOrWhiteSpace(filePath) || !WorkStorage.DirectoryExists(Path.GetDirectoryName(filePath)!))
                 return;
-            using var text = new Utf8StringWriter();
+            using var text = new Pelrenia.Workspace.PropertiesXml.Utf8StringWriter();
             using (var writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, NewLineChars = "\r\n" }))
                 new XmlSerializer(GetType()).Serialize(writer, this);
             FileTXTIO.SetPathFile(filePath);
             if (!FileTXTIO.WriteTXT(text.ToString()) && FileTXTIO.eWrite is not null)
                 lock (Exceptions) Exceptions.Enqueue(FileTXTIO.eWrite);
-        }
-
-        private sealed class Utf8StringWriter : StringWriter
-        {
-            public Utf8StringWriter() : base(CultureInfo.InvariantCulture) { }
-
-            public override System.Text.Encoding Encoding => System.Text.Encoding.UTF8;
         }
     }
 }

@@ -509,8 +509,8 @@ namespace Brivirel.ViewModels.Diffractogram
             }
 
             // A single returned name means one file holding the shared X column; two names mean
-            // the X data and the other data were written separately. With no name, a warning-level
-            // notification (2) is raised instead of the info level (1).
+            // the X data and the other data were written separately. With no name, a Warning
+            // notification is raised instead of a Success one.
             if (sharedXfilename != null && otherFilename == null)
                 AddNotification(GOSMessageType.Success, "Diffractogram saved to text file: " + Path.GetFileName(sharedXfilename));
             else if (sharedXfilename != null && otherFilename != null)

@@ -486,12 +486,7 @@ public class AvaloniaEditDocumentBusiness
     {
         ThrowExceptionAction?.Invoke(ex);
 
-        uiThreadServices.RunOnUIThread(
-            () =>
-            {
-                newDocument();
-            }
-        );
+        uiThreadServices.RunOnUIThread(() => newDocument());
     }
 
     private void newDocument()

@@ -38,7 +38,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Chart
             return new global::ReactiveUI.Binding.Reactive.Observables.PluginPropertyObservable<bool>(
                 plugin,
                 sender,
-                ((global::System.Linq.Expressions.LambdaExpression)global::System.Linq.Expressions.Expression.Lambda<global::System.Func<global::Brivirel.ViewModels.Chart.ChartFocusViewModel, bool>>(global::System.Linq.Expressions.Expression.Property(senderParam, typeof(global::Brivirel.ViewModels.Chart.ChartFocusViewModel).GetMethod("get_Focused", [])!), [senderParam])).Body,
+                global::System.Linq.Expressions.Expression.Lambda<global::System.Func<global::Brivirel.ViewModels.Chart.ChartFocusViewModel, bool>>(global::System.Linq.Expressions.Expression.Property(senderParam, typeof(global::Brivirel.ViewModels.Chart.ChartFocusViewModel).GetMethod("get_Focused", [])!), [senderParam]).Body,
                 "Focused",
                 static __o => ((global::Brivirel.ViewModels.Chart.ChartFocusViewModel)__o!).Focused,
                 weakReferenceAware: false,
@@ -73,7 +73,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Chart
             return new global::ReactiveUI.Binding.Reactive.Observables.PluginPropertyObservable<bool>(
                 plugin,
                 sender,
-                ((global::System.Linq.Expressions.LambdaExpression)global::System.Linq.Expressions.Expression.Lambda<global::System.Func<global::Brivirel.ViewModels.Base.DetachToWindowViewModel, bool>>(global::System.Linq.Expressions.Expression.Property(senderParam, typeof(global::Brivirel.ViewModels.Base.DetachToWindowViewModel).GetMethod("get_IsDetached", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance, null, global::System.Type.EmptyTypes, null)!), [senderParam])).Body,
+                global::System.Linq.Expressions.Expression.Lambda<global::System.Func<global::Brivirel.ViewModels.Base.DetachToWindowViewModel, bool>>(global::System.Linq.Expressions.Expression.Property(senderParam, typeof(global::Brivirel.ViewModels.Base.DetachToWindowViewModel).GetMethod("get_IsDetached", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance, null, global::System.Type.EmptyTypes, null)!), [senderParam]).Body,
                 "IsDetached",
                 static __o => ((global::Brivirel.ViewModels.Base.DetachToWindowViewModel)__o!).IsDetached,
                 weakReferenceAware: false,
@@ -106,7 +106,7 @@ namespace ReactiveUI.Binding.Generated.Interceptors.Brivirel.ViewModels.Chart
             return new global::ReactiveUI.Binding.Reactive.Observables.PluginPropertyObservable<int>(
                 plugin,
                 sender,
-                ((global::System.Linq.Expressions.LambdaExpression)global::System.Linq.Expressions.Expression.Lambda<global::System.Func<global::Brivirel.ViewModels.Chart.ChartViewModelBase, int>>(global::System.Linq.Expressions.Expression.Property(senderParam, typeof(global::Brivirel.ViewModels.Chart.ChartViewModelBase).GetMethod("get_SelectedIndex", [])!), [senderParam])).Body,
+                global::System.Linq.Expressions.Expression.Lambda<global::System.Func<global::Brivirel.ViewModels.Chart.ChartViewModelBase, int>>(global::System.Linq.Expressions.Expression.Property(senderParam, typeof(global::Brivirel.ViewModels.Chart.ChartViewModelBase).GetMethod("get_SelectedIndex", [])!), [senderParam]).Body,
                 "SelectedIndex",
                 static __o => ((global::Brivirel.ViewModels.Chart.ChartViewModelBase)__o!).SelectedIndex,
                 weakReferenceAware: false,
