@@ -54,7 +54,7 @@ public static class Picker
                     float dx = x - list.CircleData[idx * 3], dy = y - list.CircleData[idx * 3 + 1];
                     float r = list.CircleData[idx * 3 + 2];
                     if (dx * dx + dy * dy <= r * r && items[list.CircleItem[idx]].Pickable)
-                        return new PickResult(list.Scene.Items[list.CircleItem[idx]], -1, default);
+                        return coveringTranslucent ?? new PickResult(list.Scene.Items[list.CircleItem[idx]], -1, default);
                     break;
                 case DrawKind.Segment:
                     if (items[list.SegItem[idx]].Pickable
@@ -63,14 +63,14 @@ public static class Picker
                         // A stroke belonging to the remembered translucent item yields that same
                         // earlier hit rather than a new result without weights.
                         if (list.SegItem[idx] != coveringItem)
-                            return new PickResult(list.Scene.Items[list.SegItem[idx]], -1, default);
+                            return coveringTranslucent ?? new PickResult(list.Scene.Items[list.SegItem[idx]], -1, default);
                         return coveringTranslucent;
                     }
                     break;
                 case DrawKind.Ellipse:
                     if (items[list.EllipseItem[idx]].Pickable
                         && HitEllipse(list.EllipseData, idx * 21, x, y))
-                        return new PickResult(list.Scene.Items[list.EllipseItem[idx]], -1, default);
+                        return coveringTranslucent ?? new PickResult(list.Scene.Items[list.EllipseItem[idx]], -1, default);
                     break;
             }
         }

@@ -240,13 +240,18 @@ public static class SurfaceBuilder
     return new MeshItem
     {
       Id = mesh.Id,
+      Pickable = mesh.Pickable,
       Positions = mesh.Positions,
       Indices = mesh.Indices,
       Scalars = scalars,
       VertexColors = Colors(scalars, map),
+      FaceColors = mesh.FaceColors,
       Color = mesh.Color,
       DoubleSided = mesh.DoubleSided,
       Lighting = mesh.Lighting,
+      Edges = mesh.Edges,
+      EdgeColor = mesh.EdgeColor,
+      EdgeWidth = mesh.EdgeWidth,
     };
   }
 

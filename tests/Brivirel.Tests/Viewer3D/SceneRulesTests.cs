@@ -39,4 +39,37 @@ public class SceneRulesTests
         Assert.Equal(2, Picker.Pick(list, 100, 100)?.ItemId);
         Assert.Null(Picker.Pick(list, 2, 2));
     }
+
+    [Fact]
+    public void PickingReturnsATranslucentTriangleInFrontOfASphere()
+    {
+        // A half-transparent square at z = 1 covers the sphere at z = -1.
+        var square = new MeshItem
+        {
+            Id = 1, Positions = [new(-2, -2, 1), new(2, -2, 1), new(2, 2, 1), new(-2, 2, 1)], Indices = [0, 1, 2, 0, 2, 3],
+            Color = new Rgba(255, 0, 0, 128), DoubleSided = true,
+        };
+        var scene = new Scene([square, new SphereItem { Id = 2, Center = new(0, 0, -1), Radius = 0.5f }]);
+        var camera = new Camera();
+        camera.Frame(scene);
+
+        Assert.Equal(1, Picker.Pick(new FramePreparer().Prepare(scene, camera, 200, 200), 100, 100)?.ItemId);
+    }
+
+    [Fact]
+    public void RecoloringAMeshKeepsItsEdgesAndPicking()
+    {
+        var mesh = new MeshItem
+        {
+            Positions = [new(0, 0, 0), new(1, 0, 0), new(0, 1, 0)], Indices = [0, 1, 2], Scalars = [0, 1, 2],
+            Edges = [0, 1], EdgeColor = Rgba.Black, EdgeWidth = 3, Pickable = false,
+        };
+
+        MeshItem recolored = SurfaceBuilder.Recolor(mesh, new FuncColorMap(_ => Rgba.White));
+
+        Assert.Equal([0, 1], recolored.Edges);
+        Assert.Equal(Rgba.Black, recolored.EdgeColor);
+        Assert.Equal(3, recolored.EdgeWidth);
+        Assert.False(recolored.Pickable);
+    }
 }
