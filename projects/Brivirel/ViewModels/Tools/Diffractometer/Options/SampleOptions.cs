@@ -11,8 +11,9 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
 public sealed record SampleOptions
 {
     /// <summary>
-    /// No constructor is declared, so every property starts at its type default (0, false or the
-    /// enum's zero value) unless an object initializer or a with-expression sets it.
+    /// No constructor is declared, so every property starts at the library's flat-sample default
+    /// (or its seed where that default is not given) unless an object initializer or a
+    /// with-expression sets it.
     /// </summary>
     private static readonly FlatSample Flat = new();
 
