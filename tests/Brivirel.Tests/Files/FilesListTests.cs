@@ -106,6 +106,23 @@ public sealed class FilesListTests : IDisposable, IClassFixture<Brivirel.Tests.M
         Assert.True(File.Exists(Path.Combine(work, "quartz.xy")));
     }
 
+    // A zip whose name the work already holds is only copied once the user chose; cancelling keeps the old one.
+    [Fact]
+    public async Task A_zip_already_in_the_work_asks_before_it_is_copied()
+    {
+        var business = new FilesBusiness(new FileServices());
+        string? asked = null;
+        business.SetInitialAction(() => { }, (message, _) => { asked = message; return Task.FromResult<bool?>(null); }, _ => Task.CompletedTask);
+        string work = Directory.CreateDirectory(Path.Combine(root, "W")).FullName, zip = Path.Combine(root, "scans.zip");
+        File.WriteAllText(zip, "new");
+        File.WriteAllText(Path.Combine(work, "scans.zip"), "old");
+
+        Assert.False(await business.ProcessZIP(work, zip, false));
+        Assert.Contains("scans.zip", asked);
+        Assert.Equal(["scans.zip"], Directory.GetFiles(work).Select(Path.GetFileName));
+        Assert.Equal("old", File.ReadAllText(Path.Combine(work, "scans.zip")));
+    }
+
     /// <summary>The file services' "open with the default program", noting the path instead.</summary>
     sealed class Opened : FileServicesFile, IFileServicesFile
     {

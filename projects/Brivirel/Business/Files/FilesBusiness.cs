@@ -666,7 +666,7 @@ namespace Brivirel.Business.Files
         {
             if (!isGetWorkFiles)
             {
-                return await CopyFileToWorkFolder(folderToCopy, file, FileWorkType.ZIP, isOnlyToClipBoard);
+                return await CopyFileToWorkFolder(folderToCopy, file, FileWorkType.ZIP, null);
             }
             else
             {
