@@ -1,3 +1,5 @@
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using Brivirel.Business.Files;
 using Brivirel.ViewModels.Pelrenia;
 
@@ -23,5 +25,23 @@ public class InscriptionSyncTests
         Assert.Equal(InscriptionReloadDecision.Reload, sync.Decide(new(file, "c", DateTime.UtcNow), false, false, "b"));
         Assert.Equal(InscriptionReloadDecision.IgnoreRunActive, sync.Decide(new(file, "d", DateTime.UtcNow), false, true, "c"));
         Assert.Equal(InscriptionReloadDecision.Ignore, sync.Decide(new(file, "c", DateTime.UtcNow), false, false, "c"));
+    }
+
+    // Watched without a known text, the file as it reads then is known: touching it unchanged is no
+    // outside change, the next real change is.
+    [Fact]
+    public async Task WatchWithoutKnownTextTakesTheDiskText()
+    {
+        string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Workfile.sin");
+        File.WriteAllText(file, "a");
+        using var watcher = new InscriptionFileWatcher(TimeSpan.FromMilliseconds(100));
+        var first = watcher.Changes.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+        watcher.Watch(file, null!);
+
+        File.WriteAllText(file, "a");
+        await Task.Delay(1000);
+        File.WriteAllText(file, "b");
+
+        Assert.Equal("b", (await first).Text);
     }
 }

@@ -93,6 +93,8 @@ public sealed class InscriptionFileWatcher : IInscriptionFileWatcher
         ArgumentException.ThrowIfNullOrWhiteSpace(inscriptionPath);
         var fullPath = Path.GetFullPath(inscriptionPath);
         var directory = Path.GetDirectoryName(fullPath);
+        // Without a known text the file as it reads now is the baseline.
+        knownText ??= ReadWithRetry(fullPath)!;
 
         lock (this.gate)
         {
