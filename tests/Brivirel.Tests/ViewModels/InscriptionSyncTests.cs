@@ -27,6 +27,20 @@ public class InscriptionSyncTests
         Assert.Equal(InscriptionReloadDecision.Ignore, sync.Decide(new(file, "c", DateTime.UtcNow), false, false, "c"));
     }
 
+    // A change to the file open before arrives after the editor opened another: it is not applied.
+    [Fact]
+    public void ChangeToThePreviousFileIsNotApplied()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName, old = Path.Combine(folder, "old.sin"), file = Path.Combine(folder, "Workfile.sin");
+        File.WriteAllText(old, "a");
+        File.WriteAllText(file, "b");
+        using var sync = new InscriptionSyncController(new InscriptionFileWatcher(), null, null);
+        sync.Open(old, "a");
+        sync.Open(file, "b");
+
+        Assert.Equal(InscriptionReloadDecision.Ignore, sync.Decide(new(old, "a2", DateTime.UtcNow), false, false, "b"));
+    }
+
     // Watched without a known text, the file as it reads then is known: touching it unchanged is no
     // outside change, the next real change is.
     [Fact]

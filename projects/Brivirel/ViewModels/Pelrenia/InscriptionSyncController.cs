@@ -278,10 +278,9 @@ public sealed class InscriptionSyncController : IDisposable
     {
         ArgumentNullException.ThrowIfNull( change );
 
-        // A change for a file no longer followed is applied without asking, since nothing here can
-        // conflict with it.
+        // A change for a file no longer followed is not the editor's text, so it is never applied.
         if ( !IsWatching( change.FilePath ) )
-            return InscriptionReloadDecision.Reload;
+            return InscriptionReloadDecision.Ignore;
 
         // An unresolved conflict counts as unsaved edits, so a further outside change also waits
         // instead of replacing the editor text.
