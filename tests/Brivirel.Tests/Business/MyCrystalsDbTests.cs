@@ -43,4 +43,19 @@ public sealed class MyCrystalsDbTests : IDisposable
         db.DeleteDBCrystal(quartz);
         Assert.Equal(["Corundum", "Halite"], Found(new CodQuery()));
     }
+
+    // A stored crystal updated from a record with no element list (null, as the add path takes it) is saved.
+    [Fact]
+    public void A_crystal_updated_without_an_element_list_is_saved()
+    {
+        CrystalsDBAccess db = new();
+        db.SetDBFilePath(Path.Combine(folder, "mycrystals.db"));
+        db.AddToDbCrystal([Crystal("Quartz", "O2 Si", 154, 4.913, 5.405, "O", "Si")]);
+
+        DBCrystal quartz = Crystal("Alpha quartz", "O2 Si", 154, 4.913, 5.405);
+        quartz.DBCrystalId = db.GetCrystals().Single().DBCrystalId;
+        quartz.DBElements = null!;
+        db.UpdateToDbCrystal(quartz);
+        Assert.Equal("Alpha quartz", db.GetCrystals().Single().MineralName);
+    }
 }

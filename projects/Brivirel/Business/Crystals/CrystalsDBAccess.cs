@@ -413,7 +413,7 @@ namespace Brivirel.Business.Crystals
 
                 // The element set: the stored element row of each symbol, as AddToDbCrystal links them.
                 var elements = new List<DBElement>();
-                foreach (var el in crystalInfo.DBElements)
+                foreach (var el in crystalInfo.DBElements ?? [])
                 {
                     if (el?.Element == null) continue;
                     var row = stored.DBElements.FirstOrDefault(x => string.Equals(x.Element, el.Element, StringComparison.OrdinalIgnoreCase))
