@@ -76,6 +76,7 @@ public sealed class SearchMatchApplyTests : IDisposable, IClassFixture<Brivirel.
         page.SearchMatch.Chosen.Add(new SearchMatchPhase { Source = SearchMatchSource.Cod, EntryId = 9990001, Name = "Halite" });
 
         Assert.True(await ((ISearchMatchModeHost)page).ApplyToModelAsync());
+        Assert.False(page.IsWritingInscription); // the view leaves its writing state
         Assert.True(await ((ISearchMatchModeHost)page).ApplyToModelAsync());
 
         var stored = Assert.Single(await myCrystals.SearchMatchCandidatesAsync(new CodQuery(), 10));
