@@ -883,11 +883,11 @@ namespace Pelrenia.Telchar
                 // "R" with the invariant culture writes a round-trippable value with a '.' decimal
                 // point, whatever the user's locale.
                 string text = prefix + newValue.ToString("R", CultureInfo.InvariantCulture);
-                lineEdits.Add((tok.Offset, tok.End, text));
                 var key = (tokenLine[index], tokenOrder[index]);
-                // Several problems addressing the same parameter add one edit each but report the
-                // key once.
+                // Several problems addressing the same parameter edit it once, by the first, and
+                // report the key once, since two edits of one span would overlap.
                 if (!changed.Contains(key)) {
+                    lineEdits.Add((tok.Offset, tok.End, text));
                     changed.Add(key);
                 }
             }

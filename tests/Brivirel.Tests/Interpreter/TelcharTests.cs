@@ -101,6 +101,16 @@ public sealed class TelcharTests : IDisposable
         Assert.True(fit.Chi2 < 1, $"χ² {fit.Chi2}");
     }
 
+    [Fact]
+    public void Two_problems_on_one_parameter_nudge_it_once()
+    {
+        var problem = new TelcharTextTools.ProblemAdjust(2, 0, 1, global::Pelrenia.Objects.ParameterProblemAction.Increase);
+        var (text, changed) = TelcharTextTools.AdjustProblemParameters(new global::Pelrenia.Objects.PelreniaTextServices(), "Phase \"Si\"\n\tScale @1", [problem, problem], false);
+
+        Assert.Equal("Phase \"Si\"\n\tScale @1.05", text);
+        Assert.Single(changed);
+    }
+
     private sealed class SynchronousProgress(Action<TelcharMessage> report) : IProgress<TelcharMessage>
     {
         public void Report(TelcharMessage value) => report(value);
