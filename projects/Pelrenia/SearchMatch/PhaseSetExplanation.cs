@@ -26,9 +26,12 @@ public static class PhaseSetExplanation
     {
         System.ArgumentNullException.ThrowIfNull(experimental);
         System.ArgumentNullException.ThrowIfNull(phases);
-        // The total covers every experimental line, including ones outside the 2θ bounds, so lines
-        // out of range still count against the fraction.
-        var totalIntensity = experimental.Sum(l => l.Intensity);
+        // Lines outside the 2θ bounds can be matched by no phase: as in the per-phase score, the
+        // total, the counts and the unexplained list cover only the lines inside them.
+        var dWinMin = Pelrenia.Math.DiffractionMethods.CalculeDBragg(twoThetaMax, lambda);
+        var dWinMax = Pelrenia.Math.DiffractionMethods.CalculeDBragg(twoThetaMin, lambda);
+        bool Inside(SearchMatchLine l) => !(l.D < dWinMin || l.D > dWinMax);
+        var totalIntensity = experimental.Where(Inside).Sum(l => l.Intensity);
         // For each experimental line, the indices of the phases that match it; a line matched by
         // two phases is counted once in the score.
         var explainedBy = new System.Collections.Generic.List<int>[experimental.Count];
@@ -49,12 +52,12 @@ public static class PhaseSetExplanation
         var explainedIntensity = 0.0;
         var nExplained = 0;
         for (var i = 0; i < experimental.Count; i++)
-            if (explainedBy[i].Count > 0) { explainedIntensity += experimental[i].Intensity; nExplained++; }
+            if (explainedBy[i].Count > 0 && Inside(experimental[i])) { explainedIntensity += experimental[i].Intensity; nExplained++; }
         var orderedMissed = new System.Collections.Generic.List<int>();
         // Unexplained lines are listed strongest first.
-        orderedMissed.AddRange(System.Linq.Enumerable.Range(0, experimental.Count).Where(i => explainedBy[i].Count == 0).OrderByDescending(i => experimental[i].Intensity));
+        orderedMissed.AddRange(System.Linq.Enumerable.Range(0, experimental.Count).Where(i => explainedBy[i].Count == 0 && Inside(experimental[i])).OrderByDescending(i => experimental[i].Intensity));
         var missed = orderedMissed.AsReadOnly();
-        return new PhaseSetExplanationResult(experimental.Count, nExplained,
+        return new PhaseSetExplanationResult(experimental.Count(Inside), nExplained,
             totalIntensity > 0 ? explainedIntensity / totalIntensity : 0, totalIntensity, missed, explainedBy, phaseMatches);
     }
 }

@@ -40,4 +40,16 @@ public sealed class SearchMatchRankingTests : IDisposable
 
         Assert.Equal("Fe", candidates[ranked.Top[0].Item].Name);
     }
+
+    [Fact]
+    public void Peaks_outside_the_bounds_do_not_count_against_the_chosen_phases()
+    {
+        double D(double twoTheta) => global::Pelrenia.Math.DiffractionMethods.CalculeDBragg(twoTheta, 1.5406);
+        SearchMatchLine[] experimental = [new(D(40), 1), new(D(100), 0.5)];
+
+        var result = PhaseSetExplanation.Explain(experimental, [[new SearchMatchLine(D(40), 1)]], 1.5406, 20, 80);
+
+        Assert.Equal(1, result.IntensityFraction);
+        Assert.Empty(result.UnexplainedStrongestFirst);
+    }
 }
