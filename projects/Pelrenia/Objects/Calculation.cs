@@ -1157,7 +1157,9 @@ public partial class Calculation : ObjectBase
                     runCycle = false;
                     posPositive = true;
                 }
-                else
+                // A NaN SSR (a failed Jacobian rebuild after stabilization) keeps the last
+                // reference, so the next cycle is still judged against a number.
+                else if (!ssr.IsNaN())
                     ssrOld = ssr;
             }
 
@@ -2817,8 +2819,8 @@ public partial class Calculation : ObjectBase
         double ssrAverage = ssr - ssrOld;
 
         // The loop restores the variables, raises lambda and retries until the SSR no longer rises
-        // or lambda reaches the limit.
-        while (!state && ssrAverage > 0)
+        // or lambda reaches the limit. A NaN SSR, a rejected step, counts as a rise.
+        while (!state && !(ssrAverage <= 0))
         {
             TimeSpan t0 = PelreniaStatic.SW.Elapsed;
 
