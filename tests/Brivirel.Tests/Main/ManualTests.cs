@@ -47,6 +47,21 @@ public sealed class ManualTests : IClassFixture<MainFixture>, IDisposable
         Assert.Equal("%PDF downloaded", File.ReadAllText(copy));
     }
 
+    [Fact]
+    public void A_manual_that_fails_to_copy_leaves_the_version_file_uncopied()
+    {
+        // The app folder holds the version file but not the PDF: the copy throws FileNotFoundException, an IOException.
+        string folderApp = Directory.CreateDirectory(Path.Combine(control, "app")).FullName;
+        File.WriteAllText(Path.Combine(folderApp, "pelrenia_manual_version.txt"), "250301");
+        var manual = new PelreniaManualFromSiteBusiness(new HTTPServices(), new FileServices());
+        manual.SetFolders(control, folderApp, control);
+
+        GOSResult seeded = manual.VerifyExistManualFile();
+
+        Assert.False(seeded.Success);
+        Assert.False(File.Exists(Path.Combine(control, "pelrenia_manual_version.txt")));
+    }
+
     private sealed class OpenedFiles : FileServicesFile, IFileServicesFile
     {
         public readonly List<string> Paths = [];
