@@ -62,6 +62,53 @@ public sealed class ManualTests : IClassFixture<MainFixture>, IDisposable
         Assert.False(File.Exists(Path.Combine(control, "pelrenia_manual_version.txt")));
     }
 
+    [Fact]
+    public async Task A_newer_manual_whose_download_fails_leaves_the_old_manual()
+    {
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        string hosts = $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}/";
+        free.Stop();
+        using var server = new System.Net.HttpListener();
+        server.Prefixes.Add(hosts);
+        server.Start();
+        _ = Task.Run(async () =>
+        {
+            // The version file announces a newer manual; the PDF itself is not found.
+            for (int i = 0; i < 2; i++)
+            {
+                var context = await server.GetContextAsync();
+                bool version = context.Request.Url!.AbsolutePath.EndsWith("pelrenia_manual_version.txt");
+                context.Response.StatusCode = version ? 200 : 404;
+                if (version)
+                    await context.Response.OutputStream.WriteAsync("999999"u8.ToArray());
+                context.Response.Close();
+            }
+        });
+        string copy = Path.Combine(control, "Pelrenia manual.pdf");
+        File.WriteAllText(copy, "%PDF old");
+        File.WriteAllText(Path.Combine(control, "pelrenia_manual_version.txt"), "999998");
+        object? setting = AppContext.GetData(HostAddress.Setting);
+        AppContext.SetData(HostAddress.Setting, hosts);
+        try
+        {
+            // A fresh load of the class, so its fixed online addresses are resolved with the setting above.
+            Type type = new System.Runtime.Loader.AssemblyLoadContext(null).LoadFromAssemblyPath(typeof(PelreniaManualFromAzureBlobBusiness).Assembly.Location)
+                .GetType(typeof(PelreniaManualFromAzureBlobBusiness).FullName!)!;
+            dynamic manual = Activator.CreateInstance(type, new HTTPServices(), new FileServices())!;
+            manual.SetFolders(control, AppContext.BaseDirectory, control);
+
+            GOSResult result = await manual.VerifyManualOnline();
+
+            Assert.Equal((byte)GOSResultType.ErrorDownloadingFile, result.Option);
+            Assert.Equal("%PDF old", File.ReadAllText(copy));
+        }
+        finally
+        {
+            AppContext.SetData(HostAddress.Setting, setting);
+        }
+    }
+
     private sealed class OpenedFiles : FileServicesFile, IFileServicesFile
     {
         public readonly List<string> Paths = [];

@@ -120,20 +120,17 @@ public class PelreniaManualFromAzureBlobBusiness : IPelreniaManualBusiness
             return new GOSResult(false, (byte)GOSResultType.ErrorParsingSite);
 
         string filePathManual = Path.Combine(folderUser, manualFileName);
-        // The old PDF is removed first; if it is open elsewhere the update is postponed instead of
-        // failing half-way.
-        GOSResult delResult = TryDeleteOldManual(filePathManual);
-        if (!delResult.Success)
-            return delResult;
+        // The PDF is downloaded beside the manual first, so a failed or cut-off download leaves the
+        // old manual in place; the version file is only written afterwards, so the next run
+        // downloads again.
+        string filePathDownload = filePathManual + ".download";
 
         try
         {
             using var client = new HttpClient();
             var response = await client.GetAsync(manualOnlineCopy);
             response.EnsureSuccessStatusCode();
-            // FileMode.Create truncates, so a failed copy can leave a partial PDF; the version
-            // file is only written afterwards, so the next run downloads again.
-            using var fs = new FileStream(filePathManual, FileMode.Create);
+            using var fs = new FileStream(filePathDownload, FileMode.Create);
             await response.Content.CopyToAsync(fs);
         }
         catch (Exception ex)
@@ -141,8 +138,15 @@ public class PelreniaManualFromAzureBlobBusiness : IPelreniaManualBusiness
             return new GOSResult(false, ex, null, (byte)GOSResultType.ErrorDownloadingFile);
         }
 
+        // The old PDF is removed only then; if it is open elsewhere the update is postponed instead
+        // of failing half-way.
+        GOSResult delResult = TryDeleteOldManual(filePathManual);
+        if (!delResult.Success)
+            return delResult;
+
         try
         {
+            File.Move(filePathDownload, filePathManual);
             File.WriteAllText(filePathManualVersion, versionOnlineInt.ToString());
         }
         catch (Exception ex)

@@ -147,7 +147,25 @@ public class PelreniaManualFromSiteBusiness : IPelreniaManualBusiness
             return new GOSResult(false, (byte)GOSResultType.ErrorParsingSite);
 
         string filePathManual = Path.Combine(folderUser, manualFileName);
+        // The PDF is downloaded beside the manual first, so a failed or cut-off download leaves the old manual.
+        string filePathDownload = filePathManual + ".download";
 
+        try
+        {
+            using (var client = new HttpClient())
+            {
+                var response = await client.GetAsync(manualOnline);
+                response.EnsureSuccessStatusCode();
+                using (var fs = new FileStream(filePathDownload, FileMode.Create))
+                {
+                    await response.Content.CopyToAsync(fs);
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            return new GOSResult(false, ex, null, (byte)GOSResultType.ErrorDownloadingFile);
+        }
         if (File.Exists(filePathManual))
         {
             try
@@ -161,22 +179,7 @@ public class PelreniaManualFromSiteBusiness : IPelreniaManualBusiness
         }
         try
         {
-            using (var client = new HttpClient())
-            {
-                var response = await client.GetAsync(manualOnline);
-                response.EnsureSuccessStatusCode();
-                using (var fs = new FileStream(filePathManual, FileMode.Create))
-                {
-                    await response.Content.CopyToAsync(fs);
-                }
-            }
-        }
-        catch (Exception ex)
-        {
-            return new GOSResult(false, ex, null, (byte)GOSResultType.ErrorDownloadingFile);
-        }
-        try
-        {
+            File.Move(filePathDownload, filePathManual);
             // Writes the trimmed text with "version_" removed, not a reformatted number.
             File.WriteAllText(filePathManualVersion, version);
         }
