@@ -147,13 +147,7 @@ public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Mai
     {
         string db = Path.Combine(folder, "cod.db");
         using (var gz = new GZipStream(new MemoryStream(GzippedDatabase()), CompressionMode.Decompress)) using (var file = File.Create(db)) gz.CopyTo(file);
-        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        free.Start();
-        string hosts = $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}/";
-        free.Stop();
-        using var server = new System.Net.HttpListener();
-        server.Prefixes.Add(hosts);
-        server.Start();
+        using var server = StartLocalHosts(out string hosts);
         _ = Task.Run(async () =>
         {
             var context = await server.GetContextAsync();
@@ -182,5 +176,18 @@ public sealed class CodPageTests : IDisposable, IClassFixture<Brivirel.Tests.Mai
         {
             AppContext.SetData(HostAddress.Setting, setting);
         }
+    }
+
+    // A server on a free port of this machine, for the Brivirel.Hosts setting to point at.
+    internal static System.Net.HttpListener StartLocalHosts(out string hosts)
+    {
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        hosts = $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}/";
+        free.Stop();
+        var server = new System.Net.HttpListener();
+        server.Prefixes.Add(hosts);
+        server.Start();
+        return server;
     }
 }

@@ -65,13 +65,7 @@ public sealed class ManualTests : IClassFixture<MainFixture>, IDisposable
     [Fact]
     public async Task A_newer_manual_whose_download_fails_leaves_the_old_manual()
     {
-        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        free.Start();
-        string hosts = $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}/";
-        free.Stop();
-        using var server = new System.Net.HttpListener();
-        server.Prefixes.Add(hosts);
-        server.Start();
+        using var server = Brivirel.Tests.Library.CodPageTests.StartLocalHosts(out string hosts);
         _ = Task.Run(async () =>
         {
             // The version file announces a newer manual; the PDF itself is not found.
