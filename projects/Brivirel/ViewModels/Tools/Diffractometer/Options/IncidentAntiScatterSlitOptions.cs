@@ -7,7 +7,7 @@ namespace Brivirel.ViewModels.Tools.Diffractometer.Options;
 public sealed record IncidentAntiScatterSlitOptions
 {
     /// <summary>
-    /// Shared instance; no default is taken from it, so every property must be set.
+    /// Shared instance supplying the aperture and distance defaults; IsOn takes none from it.
     /// </summary>
     private static readonly IncidentAntiScatterSlit Library = new ();
     
