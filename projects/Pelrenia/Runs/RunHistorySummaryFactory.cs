@@ -6,8 +6,6 @@ namespace Pelrenia.Runs;
 
 /// <summary>
 /// Builds the compact record of a completed work run from its results and, when it holds data, its chart.
-/// 
-/// <i>Seconds</i> is <i>null</i> for every run recorded here, because there is no run timer.
 /// </summary>
 public static class RunHistorySummaryFactory
 {
