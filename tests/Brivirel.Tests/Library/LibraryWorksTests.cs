@@ -157,6 +157,27 @@ public sealed class LibraryWorksTests : IDisposable, IClassFixture<Brivirel.Test
         Assert.Contains("Quartz 300 K", File.ReadAllText(Path.Combine(work.GetFolder(), "Properties.xml")));
     }
 
+    // A title typed in the properties pane with a pause after a space keeps that space: the save during the pause
+    // does not take it out of the field, so "Quartz 30" is saved, not "Quartz30".
+    [Fact]
+    public async Task A_pause_after_a_space_in_the_properties_title_keeps_the_space()
+    {
+        var works = await Library("T");
+        (User.Picked, User.NewExperiment) = ([], null);
+        WorkInfo work = (await works.NewWorkAsync())!;
+        var clock = new System.Reactive.Concurrency.HistoricalScheduler();
+        var properties = new TilePropertiesViewModel(work, () => { }, clock);
+
+        foreach (string typed in new[] { "Q", "Quartz", "Quartz " }) properties.Title = typed;
+        clock.AdvanceBy(TimeSpan.FromSeconds(2));
+        foreach (string typed in new[] { properties.Title + "3", properties.Title + "30" }) properties.Title = typed;
+        clock.AdvanceBy(TimeSpan.FromSeconds(2));
+        properties.IsClosing();
+
+        Assert.Equal("Quartz 30", work.Title);
+        Assert.Contains("Quartz 30", File.ReadAllText(Path.Combine(work.GetFolder(), "Properties.xml")));
+    }
+
     // Move offers a work the experiments it may go to (not projects, which refuse a work) and moves it there,
     // in the tree too.
     [Fact]

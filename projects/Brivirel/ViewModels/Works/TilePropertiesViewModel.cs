@@ -93,9 +93,10 @@ public partial class TilePropertiesViewModel : ViewModelBase {
 			.Subscribe(_ => changeTitleNotifier?.Invoke()));
 
 		// Pushes outside title changes into the field. The guard flag stops that assignment from
-		// being treated as a user edit.
+		// being treated as a user edit. The field's own save, trimmed, is no outside change: a pause
+		// after a typed space must not take that space out of the field.
 		_disposables.Add(this.WhenAnyValue(x => x.WorkInfoBase.Title)
-			.Where(x => x is null || Title is null || x != Title)
+			.Where(x => x is null || Title is null || x != Title.Trim())
 			.ObserveOn(RxSchedulers.MainThreadScheduler)
 			.Subscribe(x => {
 				isUpdatingTitleUI = true;
