@@ -101,7 +101,9 @@ public sealed class CartesianChartImageSource : IChartImageSource
         }
 
         using var stream = new MemoryStream(png);
-        using var bitmap = new Bitmap(stream);
+        // The clipboard keeps the bitmap, and reads it whenever another program pastes: it is not
+        // disposed here.
+        var bitmap = new Bitmap(stream);
         await clipboard.SetBitmapAsync(bitmap);
         return true;
     }

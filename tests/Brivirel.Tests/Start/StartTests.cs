@@ -66,6 +66,7 @@ public class StartTests
             StructureLabelsFollowTheBox();
             Assert.Empty(bindingErrors.Missing);
             EditorFollowsItsViewModel();
+            ChartImageStaysOnTheClipboard();
             window.Close();
         }
         finally
@@ -111,6 +112,29 @@ public class StartTests
             }
             Assert.Equal(model + line, editor.Text);
         }
+        host.Close();
+    }
+
+    // "Copy image" leaves a picture on the clipboard that can still be read when another program pastes it after the
+    // copy has finished.
+    private static void ChartImageStaysOnTheClipboard()
+    {
+        var chart = new LiveChartsCore.SkiaSharpView.Avalonia.CartesianChart
+        {
+            Series = [new LiveChartsCore.SkiaSharpView.LineSeries<double> { Values = [1, 3, 2] }]
+        };
+        var host = new Window { Content = chart, Width = 200, Height = 120 };
+        host.Show();
+        Dispatcher.UIThread.RunJobs();
+        var source = new Brivirel.CustomControls.CartesianChartImageSource(chart);
+        byte[] png = source.RenderPng()!;
+        Assert.True(source.CopyPngAsync(png).GetAwaiter().GetResult());
+
+        // A paste reads the picture from the clipboard as the copy left it: saving it must not find it disposed (the
+        // headless drawing writes no bytes, so only the read itself is checked).
+        var pasted = Avalonia.Input.Platform.ClipboardExtensions.TryGetBitmapAsync(TopLevel.GetTopLevel(chart)!.Clipboard!).GetAwaiter().GetResult();
+        Assert.NotNull(pasted);
+        pasted.Save(new MemoryStream());
         host.Close();
     }
 
