@@ -218,6 +218,14 @@ public class StartTests
         byte[] shown = structure.RenderPng!(1)!;
         window.GetVisualDescendants().OfType<CheckBox>().Single(c => c.Content is "Cl").IsChecked = false;
         Until(() => !shown.SequenceEqual(structure.RenderPng!(1)!));
+
+        // "Copy image" leaves the structure's picture on the clipboard, still readable when another program pastes it.
+        bool copied = false;
+        structure.CopyPngCommand.Execute().Subscribe(_ => copied = true);
+        Until(() => copied);
+        var pasted = Avalonia.Input.Platform.ClipboardExtensions.TryGetBitmapAsync(window.Clipboard!).GetAwaiter().GetResult();
+        Assert.NotNull(pasted);
+        pasted.Save(new MemoryStream());
         window.Close();
     }
 

@@ -144,7 +144,9 @@ public partial class CrystalStructureView : UserControlViewModelInterface<Crysta
         if (clipboard is null)
             return;
         using System.IO.MemoryStream stream = new(png);
-        using Bitmap bitmap = new(stream);
+        // The clipboard keeps the bitmap, and reads it whenever another program pastes: it is not
+        // disposed here.
+        Bitmap bitmap = new(stream);
         await clipboard.SetBitmapAsync(bitmap);
     }
 }

@@ -164,7 +164,9 @@ namespace Brivirel.Views.Results
       if (TopLevel.GetTopLevel(this)?.Clipboard is not IClipboard clipboard)
         return;
       using var stream = new MemoryStream(png);
-      using var bitmap = new Bitmap(stream);
+      // The clipboard keeps the bitmap, and reads it whenever another program pastes: it is not
+      // disposed here.
+      var bitmap = new Bitmap(stream);
       await clipboard.SetBitmapAsync(bitmap);
     }
   }
